@@ -272,7 +272,7 @@ namespace Evtero.Particles.Emotion
             // and index at 0, then it moves to keyframe 1 as usual.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -295,9 +295,8 @@ namespace Evtero.Particles.Emotion
                     while (emitterContext.EmitParticleCount > 0 && layer.ParticlesCount < particleLimit)
                     {
                         InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, 0f);
-                        // This sets up the deltas toward keyframe 1. It needs at least two
-                        // keyframes, since the index is advanced without a bound check when
-                        // looping is off.
+                        // This sets up the deltas toward keyframe 1. With fewer than two
+                        // keyframes it returns false and sets none.
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
                         ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
@@ -528,7 +527,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -272,7 +272,7 @@ namespace Evtero.Particles.Emotion {
 			// At the last keyframe, Loopback restarts from keyframe 0 with the elapsed time reset.
 			// A looping layer therefore never releases its particles to the death layer.
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				else {
 					particle->KeyFrameIndex = 0;

@@ -467,7 +467,7 @@ namespace Evtero.Particles.Emotion
             // time reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length-1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

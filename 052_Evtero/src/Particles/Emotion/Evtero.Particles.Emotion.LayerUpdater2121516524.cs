@@ -290,7 +290,7 @@ namespace Evtero.Particles.Emotion
             // restarts at key frame 0 with ElapsedTime reset to 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

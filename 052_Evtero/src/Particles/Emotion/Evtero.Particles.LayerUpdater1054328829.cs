@@ -424,7 +424,7 @@ namespace Evtero.Particles.Emotion
             // with it, the age and keyframe index restart at 0.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

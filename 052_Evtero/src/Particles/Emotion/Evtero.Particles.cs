@@ -414,7 +414,7 @@ namespace Evtero.Particles.Emotion {
             // At the last key frame a particle dies unless Loopback restarts it from frame 0 with
             // age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if(!emitter.Loopback) {
+                if(!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

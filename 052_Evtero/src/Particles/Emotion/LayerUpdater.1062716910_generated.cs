@@ -409,7 +409,7 @@ namespace Evtero.Particles.Emotion
             // On the last keyframe a looping particle restarts at keyframe 0 with elapsed time
             // reset, and otherwise false signals death.
             if((*particle).KeyFrameIndex >= keyframes.Length - 1) {
-                if(!emitter.Loopback) return false;
+                if(!emitter.Loopback || keyframes.Length < 2) return false;
 
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;

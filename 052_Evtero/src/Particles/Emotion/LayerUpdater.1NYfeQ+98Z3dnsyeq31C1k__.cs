@@ -410,7 +410,7 @@ namespace Evtero.Particles.Emotion
             // index 0 with elapsed time reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -247,7 +247,7 @@ namespace Evtero.Particles.Emotion
             // caller the particle has expired.
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                     particle->KeyFrameIndex = 0;
                 else
                     return false;

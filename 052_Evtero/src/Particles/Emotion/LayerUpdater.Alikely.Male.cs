@@ -531,7 +531,7 @@ namespace Evtero.Particles.Emotion
             float vec2e;
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     // Looping restarts both the keyframe index and the particle's age. The deltas
                     // below then lead toward keyframe 1 again.

@@ -571,7 +571,7 @@ namespace Evtero.Particles.Emotion
             // StepParticle.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

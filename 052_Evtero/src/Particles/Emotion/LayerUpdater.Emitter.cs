@@ -383,7 +383,7 @@ namespace Evtero.Particles.Emotion
             // check next keyframe
             if( particle->KeyFrameIndex >= keyframes.Length - 1 )
             {
-                if( !emitter.Loopback )
+                if( !emitter.Loopback || keyframes.Length < 2 )
                 {
                     return false;
                 }

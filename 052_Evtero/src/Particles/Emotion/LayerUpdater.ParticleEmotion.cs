@@ -604,7 +604,7 @@ namespace Evtero.Particles.Emotion
 
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Loopback restarts both the keyframe and the particle's age.

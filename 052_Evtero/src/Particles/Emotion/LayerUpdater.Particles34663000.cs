@@ -231,12 +231,12 @@ namespace Evtero.Particles.Emotion
         /// current keyframe and per-second deltas so that each flagged value reaches the next
         /// keyframe's value, with its variance, when the lifetime ends. Returns false at the last
         /// keyframe unless Loopback is set, in which case the particle restarts at keyframe 0.
-        /// Reading KeyFrameIndex + 1 needs at least two keyframes.
+        /// With fewer than two keyframes there is no KeyFrameIndex + 1, so it returns false.
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle3391496* particle)
         {
             if ((*particle).KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-                if (layer.Emitter.Loopback) {
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) {
                     (*particle).KeyFrameIndex = 0;
                 }
                 else {

@@ -281,7 +281,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle16236616* particle)
         {
             if ((*particle).KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-                if (layer.Emitter.Loopback) {
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) {
                     (*particle).KeyFrameIndex = 0;
                 }
                 else {

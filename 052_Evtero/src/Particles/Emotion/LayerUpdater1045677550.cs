@@ -270,7 +270,7 @@ namespace Evtero.Particles.Emotion {
             // At the last keyframe, a looping emitter resets to keyframe 0 and zero age. A
             // non-looping one returns false, which means the particle dies.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

@@ -426,7 +426,7 @@ namespace Evtero.Particles.Emotion
 			// otherwise the particle is finished.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

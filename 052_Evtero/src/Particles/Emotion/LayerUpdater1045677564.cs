@@ -347,7 +347,7 @@ namespace Evtero.Particles.Emotion
             // timeline at keyframe 0, but the current attribute values are kept.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -209,8 +209,8 @@ namespace Evtero.Particles.Emotion
                     {
                         //Emit initial particle
                         InitParticle(random, layer, ref emitter, origin, transform, &particles[layer.ParticlesCount], 0.0f);
-                        // Sets the deltas toward key frame 1. This needs at least two key frames
-                        // or Loopback, otherwise index 1 is out of range.
+                        // Sets the deltas toward key frame 1. With fewer than two key frames it sets
+                        // none and returns false.
                         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                         layer.ParticlesCount++;
                         emitter.EmitParticleCount--;
@@ -381,7 +381,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 //Banned dead
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 //Alive reset key frame

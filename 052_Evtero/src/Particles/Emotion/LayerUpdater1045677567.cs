@@ -375,7 +375,7 @@ namespace Evtero.Particles.Emotion {
             // On the last key frame, looping restarts from key frame 0 with elapsed time reset, so
             // the lifetime repeats.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

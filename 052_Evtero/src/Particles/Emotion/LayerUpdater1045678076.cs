@@ -328,7 +328,7 @@ namespace Evtero.Particles.Emotion
 
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && emitter.KeyFrames.Length >= 2)
                 {
                     // On loop the clock restarts, but current values carry over as the starting
                     // point.

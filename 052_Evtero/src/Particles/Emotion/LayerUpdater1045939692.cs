@@ -339,7 +339,7 @@ namespace Evtero.Particles.Emotion
             // particle ends here. With Loopback it restarts from keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -385,7 +385,7 @@ namespace Evtero.Particles.Emotion
             // instead of ending it.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

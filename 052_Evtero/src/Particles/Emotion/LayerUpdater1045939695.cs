@@ -483,7 +483,7 @@ namespace Evtero.Particles.Emotion
                 // When the last keyframe is reached, a non-looping particle returns false and its
                 // caller treats that as death. A looping particle restarts at keyframe 0 with
                 // elapsed time reset, so it lives on through the same keyframes.
-                if(!emitter.Loopback) return false;
+                if(!emitter.Loopback || keyframes.Length < 2) return false;
 
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

@@ -174,7 +174,7 @@ namespace Evtero.Particles.Emotion
                     {
                         //Emit initial particle
                         InitParticle(random, layer, ref emitter, origin, transform, &particles[layer.ParticlesCount], 0.0f);
-                        // Needs two or more key frames, or Loopback, for index 1 to exist.
+                        // Needs two or more key frames for index 1 to exist.
                         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                         layer.ParticlesCount++;
                         emitter.EmitParticleCount--;
@@ -329,7 +329,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 //Banned dead
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 //Alive reset key frame

@@ -371,7 +371,7 @@ namespace Evtero.Particles.Emotion
             // Loopback starts again at keyframe 0 and sets the particle's age back to zero.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

@@ -408,7 +408,7 @@ namespace Evtero.Particles.Emotion
             // cleared when Loopback is set.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 //Reset index and time

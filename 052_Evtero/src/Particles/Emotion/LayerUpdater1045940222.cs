@@ -268,7 +268,7 @@ namespace Evtero.Particles.Emotion
 			// reset, or reports false, which the caller treats as death.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 				{
 					return false;
 				}

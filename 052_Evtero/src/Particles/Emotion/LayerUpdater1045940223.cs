@@ -373,7 +373,7 @@ namespace Evtero.Particles.Emotion
 			// elapsed time; otherwise it reports that it is finished.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 				{
 					return false;
 				}

@@ -419,7 +419,7 @@ namespace Evtero.Particles.Emotion
             // Loopback, it restarts from key frame 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     // Removes a particle from the level
                     return false;
                 particle->KeyFrameIndex = 0;

@@ -336,7 +336,7 @@ namespace Evtero.Particles.Emotion{
 			// The last keyframe has no successor. Without Loopback the particle dies; with it, the
 			// particle starts again from keyframe 0 at age 0.
 			if(particle->KeyFrameIndex >= (keyframes.Length - 1)){
-				if(!emitter.Loopback){
+				if(!emitter.Loopback || keyframes.Length < 2){
 					return false;
 				}
 				particle->KeyFrameIndex = 0;

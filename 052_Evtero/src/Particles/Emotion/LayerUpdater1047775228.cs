@@ -271,7 +271,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
                 // Looping restarts the timeline, so ElapsedTime goes back to 0.
                 particle->KeyFrameIndex = 0;

@@ -477,7 +477,7 @@ public class LayerUpdater1048036845: LayerUpdater
         // current values are kept and blend toward key frame 1.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

@@ -440,7 +440,7 @@ namespace Evtero.Particles.Emotion
             {
                 // With Loopback on, the particle restarts from keyframe 0 with elapsed time reset,
                 // and its current values carry on as the new start.
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

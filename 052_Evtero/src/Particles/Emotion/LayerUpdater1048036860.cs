@@ -346,7 +346,7 @@ namespace Evtero.Particles.Emotion
             // again from the start of LifeTime.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

@@ -422,7 +422,7 @@ namespace Evtero.Particles.Emotion
             // interpolates from its current values, not from keyframe 0's values.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -441,7 +441,7 @@ namespace Evtero.Particles.Emotion
             // lifetime.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -304,7 +304,7 @@ namespace Evtero.Particles.Emotion
 			// emitter restarts the keyframes and the clock from zero.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;

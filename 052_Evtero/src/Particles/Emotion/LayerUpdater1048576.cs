@@ -231,7 +231,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // prevent timeOffset from overshooting
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -246,8 +246,7 @@ namespace Evtero.Particles.Emotion
 
             particle->KeyFrameIndex++;
 
-            // Reads past the array when it holds only one keyframe and Loopback is set.
-            ref var current = ref keyframes[particle->KeyFrameIndex]; // possible exception
+            ref var current = ref keyframes[particle->KeyFrameIndex];
 
             // pre-calculate delta
             var deltaTime = 1.0f / (current.StartTimePercent * particle->LifeTime - particle->ElapsedTime);

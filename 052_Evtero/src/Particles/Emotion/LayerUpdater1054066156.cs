@@ -324,7 +324,7 @@ namespace Evtero.Particles.Emotion {
             // and index restart, and the particle keeps its current values as the new start.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
                 // Bail out if loopback disabled.
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

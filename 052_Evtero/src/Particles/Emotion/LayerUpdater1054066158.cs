@@ -301,7 +301,7 @@ namespace Evtero.Particles.Emotion
 			// its clock from keyframe 0 before interpolating toward keyframe 1.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

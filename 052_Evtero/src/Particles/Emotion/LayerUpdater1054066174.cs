@@ -339,7 +339,7 @@ namespace Evtero.Particles.Emotion
                 // current values as the new start point.
                 if (keyFrameIndex >= keyframes.Length - 1)
                 {
-                    if(!emitter.Loopback)
+                    if(!emitter.Loopback || keyframes.Length < 2)
                     {
                         // Done.
                         return false;

@@ -494,7 +494,7 @@ namespace Evtero.Particles.Emotion
             // and time restart, and then keyframe 1 is targeted again.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -329,7 +329,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with elapsed time 0. Without it the particle is finished.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

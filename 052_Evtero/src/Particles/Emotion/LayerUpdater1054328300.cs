@@ -358,7 +358,7 @@ public class LayerUpdater1054328300 : LayerUpdater
 		// 1.
 		if ( particle->KeyFrameIndex >= keyframes.Length - 1 )
 		{
-			if ( !emitter.Loopback )
+			if ( !emitter.Loopback || keyframes.Length < 2 )
 				return false;
 
 			particle->KeyFrameIndex = 0;

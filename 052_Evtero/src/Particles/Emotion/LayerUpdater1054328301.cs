@@ -434,7 +434,7 @@ namespace Evtero.Particles.Emotion
             // without loopback, false tells the caller to remove the particle.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

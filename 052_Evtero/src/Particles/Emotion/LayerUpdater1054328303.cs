@@ -450,7 +450,7 @@ namespace Evtero.Particles.Emotion
 			// it ends the particle's life.
 			if((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(!emitter.Loopback)
+				if(!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -387,7 +387,7 @@ namespace Evtero.Particles.Emotion
             // age zero. A non-looping one reports the particle as dead.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -410,7 +410,7 @@ namespace Evtero.Particles.Emotion
             // reset; otherwise false tells the caller the particle is finished.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

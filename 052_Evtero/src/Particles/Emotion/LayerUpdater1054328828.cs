@@ -337,7 +337,7 @@ namespace Evtero.Particles.Emotion
             // one.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     // フレームアニメ終了、削除対象
                     return false;

@@ -373,7 +373,7 @@ namespace Evtero.Particles.Emotion
             // frame 0 with its elapsed time reset.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

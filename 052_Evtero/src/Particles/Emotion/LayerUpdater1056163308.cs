@@ -511,7 +511,7 @@ namespace Evtero.Particles.Emotion
 			// 0 again.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

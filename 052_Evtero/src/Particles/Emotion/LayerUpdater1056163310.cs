@@ -340,7 +340,7 @@ namespace Evtero.Particles.Emotion
             // LifeTime.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

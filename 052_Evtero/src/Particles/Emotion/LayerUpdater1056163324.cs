@@ -416,7 +416,7 @@ namespace Evtero.Particles.Emotion
             // sequence with its age reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -414,7 +414,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

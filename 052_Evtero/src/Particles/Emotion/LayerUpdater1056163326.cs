@@ -379,7 +379,7 @@ public class LayerUpdater1056163326 : LayerUpdater
         // false tells the caller that the particle has ended.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

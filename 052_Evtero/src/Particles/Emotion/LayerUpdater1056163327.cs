@@ -416,7 +416,7 @@ public class LayerUpdater1056163327 : LayerUpdater {
         // On the last keyframe the particle dies unless Loopback is set. With Loopback, it
         // restarts from keyframe 0 with its elapsed time reset.
         if ( particle->KeyFrameIndex >= keyframes.Length - 1 ) {
-            if ( !emitter.Loopback ) return false;
+            if ( !emitter.Loopback || keyframes.Length < 2 ) return false;
 
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0f;

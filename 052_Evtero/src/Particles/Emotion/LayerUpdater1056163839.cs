@@ -386,7 +386,7 @@ namespace Evtero.Particles.Emotion {
             // At the last keyframe, Loopback restarts the cycle from keyframe 0 with the age
             // reset. Without it, false tells the caller the particle has ended.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
                     return false;
                 } else {
                     particle->KeyFrameIndex = 0;

@@ -298,7 +298,7 @@ namespace Evtero.Particles.Emotion
 			{
 				// When the last keyframe is reached, a non-looping particle expires. A looping one
 				// restarts from keyframe 0 with its time reset.
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -438,7 +438,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with age reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

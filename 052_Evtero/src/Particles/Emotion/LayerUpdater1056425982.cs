@@ -382,7 +382,7 @@ namespace Evtero.Particles.Emotion
             // or reports false so the caller removes it.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -444,7 +444,7 @@ namespace Evtero.Particles.Emotion {
             // At the last keyframe, Loopback restarts the particle's clock and keyframes instead
             // of ending its life.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
                     return false;
                 }
 

@@ -388,7 +388,7 @@ namespace Evtero.Particles.Emotion
             // restarts from keyframe 0 with zero age and keeps its current values.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

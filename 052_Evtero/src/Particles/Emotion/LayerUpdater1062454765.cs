@@ -338,7 +338,7 @@ protected unsafe bool NextKeyFrame(XorshiftRandom random,in Emitter emitter,KeyF
 // deltas touched) or restarts at keyframe 0 with its age reset, if the emitter loops back.
 if(particle->KeyFrameIndex>=keyframes.Length-1)
 {
-if(!emitter.Loopback)
+if(!emitter.Loopback||keyframes.Length<2)
 {
 return false;
 }

@@ -443,7 +443,7 @@ public class LayerUpdater1062454781 : LayerUpdater
 		// restarts from frame 0 at age 0.
 		if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 		{
-			if (!emitter.Loopback)
+			if (!emitter.Loopback || keyframes.Length < 2)
 			{
 				return false;
 			}

@@ -404,7 +404,7 @@ namespace Evtero.Particles.Emotion {
             // At the last keyframe the particle dies unless the emitter loops, in which case it
             // restarts at keyframe 0 with its time reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
 

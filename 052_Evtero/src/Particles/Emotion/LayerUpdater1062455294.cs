@@ -388,7 +388,7 @@ namespace Evtero.Particles.Emotion
             // restarts at key frame 0 with its elapsed time reset.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;
             }            

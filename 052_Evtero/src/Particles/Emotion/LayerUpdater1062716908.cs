@@ -421,7 +421,7 @@ namespace Evtero.Particles.Emotion
 			// start.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -374,7 +374,7 @@ public class LayerUpdater1062716924 : LayerUpdater
         // rotation carry over as the new starting values.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
 
             // Update Particle for next loop

@@ -442,7 +442,7 @@ namespace Evtero.Particles.Emotion
             // elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

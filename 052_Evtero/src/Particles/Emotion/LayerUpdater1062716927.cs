@@ -485,7 +485,7 @@ namespace Evtero.Particles.Emotion {
 			// 如果是最后一个KeyFrame
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -445,7 +445,7 @@ namespace Evtero.Particles.Emotion
             // reset, when Loopback is set, or reports that it has expired.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

@@ -456,7 +456,7 @@ namespace Evtero.Particles.Emotion
             // dies; with it, the cycle restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

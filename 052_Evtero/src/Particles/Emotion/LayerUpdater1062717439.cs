@@ -426,7 +426,7 @@ namespace Evtero.Particles.Emotion
             // Loopback it dies: false tells the caller to remove it.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -293,7 +293,7 @@ namespace Evtero.Particles.Emotion {
             // On the last keyframe a non-looping particle expires; a looping one restarts from
             // keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

@@ -422,7 +422,7 @@ namespace Evtero.Particles.Emotion
 			// restarts at keyframe 0 with its age reset.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback) { return false; }
+				if (!emitter.Loopback || keyframes.Length < 2) { return false; }
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0f;
 			}

@@ -422,7 +422,7 @@ namespace Evtero.Particles.Emotion
             // its elapsed time reset, so it lives another full lifetime.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

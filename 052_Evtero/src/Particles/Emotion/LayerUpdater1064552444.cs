@@ -523,8 +523,8 @@ namespace Evtero.Particles.Emotion
         /// <summary>
         /// Starts the next key frame segment by storing per-second changes. These changes make each
         /// flagged value reach the target key frame, plus variance, exactly when the segment ends.
-        /// Returns false when the last key frame is reached and the emitter does not loop. At least
-        /// two key frames are needed.
+        /// Returns false when the last key frame is reached and the emitter does not loop, or when
+        /// there are fewer than two key frames.
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle7585864* particle)
         {
@@ -533,7 +533,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
 
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

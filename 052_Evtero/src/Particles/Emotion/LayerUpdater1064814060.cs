@@ -489,7 +489,7 @@ namespace Evtero.Particles.Emotion
             // 到结尾看loopback
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

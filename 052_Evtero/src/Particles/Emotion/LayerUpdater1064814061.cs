@@ -498,7 +498,7 @@ namespace Evtero.Particles.Emotion
             // restarts at keyframe 0 with zero elapsed time.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -455,7 +455,7 @@ namespace Evtero.Particles.Emotion
 			// keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -356,7 +356,7 @@ namespace Evtero.Particles.Emotion
             // particle expires.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (false == emitter.Loopback)
+                if (false == emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

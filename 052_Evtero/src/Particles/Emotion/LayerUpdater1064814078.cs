@@ -442,7 +442,7 @@ namespace Evtero.Particles.Emotion
 			// its age reset when Loopback is set.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -337,7 +337,7 @@ namespace Evtero.Particles.Emotion {
             if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
             {
                 //don't cycle around, we're done here
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

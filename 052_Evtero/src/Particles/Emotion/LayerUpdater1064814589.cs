@@ -435,7 +435,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 // When looping, age restarts so the keyframe start times apply again from the

@@ -336,7 +336,7 @@ namespace Evtero.Particles.Emotion
             // cycle over from keyframe 0 with its clock reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

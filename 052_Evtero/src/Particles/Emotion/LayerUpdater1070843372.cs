@@ -392,7 +392,7 @@ namespace Evtero.Particles.Emotion
             // at keyframe 0 with its time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -372,7 +372,7 @@ namespace Evtero.Particles.Emotion
 			{
 				// Returns false at the last keyframe when the emitter does not loop. Update takes
 				// this as the particle's death.
-				if (!emitter.Loopback) return false;
+				if (!emitter.Loopback || keyframes.Length < 2) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}

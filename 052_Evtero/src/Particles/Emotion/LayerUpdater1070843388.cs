@@ -473,7 +473,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // В случае, если закольцованность кейфреймов не выключена - возвращаем её обратно
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

@@ -400,7 +400,7 @@ namespace Evtero.Particles.Emotion
 			// with its time reset.
 			if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 				{
 					return false;
 				}

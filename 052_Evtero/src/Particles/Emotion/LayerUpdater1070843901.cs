@@ -402,7 +402,7 @@ namespace Evtero.Particles.Emotion {
 			// On the last key frame, looping resets to frame 0 and restarts elapsed time, so the
 			// lifetime repeats.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-				if (!emitter.Loopback) {
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
 					return false;
 				}
 				particle->KeyFrameIndex = 0;

@@ -326,7 +326,7 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
         // non-looping emitter reports the particle as dead.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

@@ -480,7 +480,7 @@ namespace Evtero.Particles.Emotion
             // otherwise false means the particle has expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

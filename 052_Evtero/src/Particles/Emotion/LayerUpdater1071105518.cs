@@ -438,7 +438,7 @@ namespace Evtero.Particles.Emotion
             // restarts its age and keyframe index from zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

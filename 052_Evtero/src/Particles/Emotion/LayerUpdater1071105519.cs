@@ -384,7 +384,7 @@ namespace Evtero.Particles.Emotion {
 			// On the final keyframe the particle either dies (returns false) or restarts at
 			// keyframe 0 with its time reset, if Loopback is set.
 			if( particle->KeyFrameIndex >= keyframes.Length - 1 ) {
-				if( !emitter.Loopback ) {
+				if( !emitter.Loopback || keyframes.Length < 2 ) {
 					return false;
 				}
 				particle->KeyFrameIndex = 0;

@@ -238,9 +238,8 @@ namespace Evtero.Particles.Emotion
                     while (emitterContext.EmitParticleCount > 0 && layer.ParticlesCount < limit)
                     {
                         InitParticle(random, layer, ref emitterContext, origin, transform, &ptr[layer.ParticlesCount], 0.0f);
-                        // This computes per-second deltas toward keyframe 1. A layer needs at
-                        // least two keyframes, or keyframes[1] is read out of range when Loopback
-                        // is on.
+                        // This computes per-second deltas toward keyframe 1. With fewer than two
+                        // keyframes it computes none and returns false.
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]);
                         layer.ParticlesCount++;
                         emitterContext.EmitParticleCount--;
@@ -459,7 +458,7 @@ namespace Evtero.Particles.Emotion
             // current values then interpolate toward keyframe 1.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0; particle->ElapsedTime = 0f;
                 }

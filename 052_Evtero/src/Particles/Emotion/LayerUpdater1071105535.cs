@@ -505,7 +505,7 @@ namespace Evtero.Particles.Emotion
             // Loopback its age restarts, while LifeTime and current values carry over.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

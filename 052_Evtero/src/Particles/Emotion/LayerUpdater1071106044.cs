@@ -398,7 +398,7 @@ namespace Evtero.Particles.Emotion
 			// with its elapsed time cleared.
 			if (particle->KeyFrameIndex >= keyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyFrames.Length < 2)
 				{
 					return false;
 				}

@@ -403,7 +403,7 @@ namespace Evtero.Particles.Emotion {
 			// At the last keyframe the particle dies unless Loopback is set; with Loopback it
 			// restarts from keyframe 0 and age 0.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 					return false;
 				else {
 					particle->KeyFrameIndex = 0;

@@ -151,7 +151,7 @@ namespace Evtero.Particles.Emotion
             // from keyframe 0 with its elapsed time reset.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

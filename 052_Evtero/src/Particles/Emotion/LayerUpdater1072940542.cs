@@ -559,7 +559,7 @@ namespace Evtero.Particles.Emotion
             // with it, the particle restarts at keyframe 0 with its age reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

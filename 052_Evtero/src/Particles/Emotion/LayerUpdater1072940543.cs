@@ -568,7 +568,7 @@ namespace Evtero.Particles.Emotion
             // otherwise it expires.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

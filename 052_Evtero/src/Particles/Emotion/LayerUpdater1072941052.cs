@@ -287,7 +287,7 @@ namespace Evtero.Particles.Emotion {
 			// On the last keyframe, Loopback restarts from the first with the age reset; otherwise
 			// false tells the caller to remove the particle.
 			if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-				if (!emitter.Loopback) {
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
 					return false;
 				}
 				(*particle).KeyFrameIndex = 0;

@@ -482,7 +482,7 @@ namespace Evtero.Particles.Emotion
 			// ElapsedTime; otherwise false tells the caller to remove the particle.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 				{
 					return false;
 				}

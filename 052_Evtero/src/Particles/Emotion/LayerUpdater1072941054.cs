@@ -462,7 +462,7 @@ namespace Evtero.Particles.Emotion
             // reset, and then moves at once toward frame 1.
             if( particle->KeyFrameIndex >= ( emitter.KeyFrames.Length - 1 ) )
             {
-                if( !emitter.Loopback )
+                if( !emitter.Loopback || emitter.KeyFrames.Length < 2 )
                     return false;
 
                 particle->KeyFrameIndex = 0; // First frame won't execute.

@@ -581,7 +581,7 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 		// with its age reset.
 		if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 		{
-			if (!emitter.Loopback) return false;
+			if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
 
 			particle->KeyFrameIndex = 0;
 			particle->ElapsedTime = 0.0f;

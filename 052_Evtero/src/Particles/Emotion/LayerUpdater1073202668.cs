@@ -458,7 +458,7 @@ namespace Evtero.Particles.Emotion
         /// Moves the particle to the following keyframe and recomputes per-second deltas so each
         /// property reaches that keyframe's value (plus fresh variance) exactly at its start time.
         /// Returns false only when the particle is on the last keyframe and the emitter does not
-        /// loop back; keyframes needs at least two entries for the increment to stay in range.
+        /// loop back, or keyframes has fewer than two entries for the increment to stay in range.
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
@@ -467,7 +467,7 @@ namespace Evtero.Particles.Emotion
 
             if (i >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -443,7 +443,7 @@ public class LayerUpdater1073202669 : LayerUpdater
         // the particle repeats its life.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

@@ -465,7 +465,7 @@ namespace Evtero.Particles.Emotion
             // elapsed time reset. Its current colour and size become the start of the new cycle.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -626,11 +626,11 @@
                 Particle16236616* particle)
             {
                 // At the last keyframe, the particle either ends (false) or restarts from keyframe
-                // 0 with its clock reset when Loopback is set. A single keyframe with Loopback set
-                // would then index past the array.
+                // 0 with its clock reset when Loopback is set. A single keyframe ends it even with
+                // Loopback set, since there is no next keyframe.
                 if (particle->KeyFrameIndex >= keyframes.Length - 1)
                 {
-                    if (!emitter.Loopback)
+                    if (!emitter.Loopback || keyframes.Length < 2)
                     {
                         return false;
                     }

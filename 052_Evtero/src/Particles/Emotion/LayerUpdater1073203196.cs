@@ -424,7 +424,7 @@ namespace Evtero.Particles.Emotion
             // rotation as the starting values.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

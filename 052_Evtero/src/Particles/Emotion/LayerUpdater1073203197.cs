@@ -490,7 +490,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
                 //reach limit, return false if we does'n need loopback
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 //otherwise reinit data and elapsed time

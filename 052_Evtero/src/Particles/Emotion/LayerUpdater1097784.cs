@@ -156,7 +156,7 @@ namespace Evtero.Particles.Emotion {
 			// with its elapsed time reset.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {
 
-				if ( !emitter.Loopback ) {
+				if ( !emitter.Loopback || keyframes.Length < 2 ) {
 					return false;
 				}
 				( *particle ).KeyFrameIndex = 0;

@@ -185,7 +185,7 @@ namespace Evtero.Particles.Emotion {
       // At the last keyframe the particle dies unless the emitter loops, which restarts at
       // keyframe zero with elapsed time cleared.
       if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-        if(!emitter.Loopback) return false;
+        if(!emitter.Loopback || keyframes.Length < 2) return false;
 
         particle->KeyFrameIndex   = 0;
         particle->ElapsedTime     = 0.0f;

@@ -240,7 +240,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -198,7 +198,7 @@ namespace Evtero.Particles.Emotion {
 			// restarts from keyframe 0 with its age reset.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {
 				
-				if ( !emitter.Loopback ) {
+				if ( !emitter.Loopback || keyframes.Length < 2 ) {
 					return false;
 				}
 				( *particle ).KeyFrameIndex = 0;

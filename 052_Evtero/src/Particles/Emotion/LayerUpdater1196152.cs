@@ -262,7 +262,7 @@ namespace Evtero.Particles.Emotion
 			// dies; with it, the particle restarts at keyframe 0 and its age resets.
 			if (particle->KeyFrameIndex + 1 > keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -269,7 +269,7 @@ namespace Evtero.Particles.Emotion
             // Past the last keyframe the particle dies unless Loopback restarts it at keyframe 0.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

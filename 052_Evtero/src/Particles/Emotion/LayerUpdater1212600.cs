@@ -266,7 +266,7 @@ namespace Evtero.Particles.Emotion
             // Last keyframe: die unless Loopback, which restarts at keyframe 0 with age 0.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -253,7 +253,7 @@ namespace Evtero.Particles.Emotion
 			// and age reset.
 			if (particle->KeyFrameIndex + 1 > keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -269,11 +269,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,
             Particle1228872* particle)
         {
-            // At least two keyframes are needed; with one, the index is reset to 0 and then
-            // targets index 1.
+            // With fewer than two keyframes the particle ends even with Loopback, as there is no
+            // index 1 to target.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -215,7 +215,7 @@ namespace Evtero.Particles.Emotion
 			// Last keyframe: the particle dies, or restarts at keyframe 0 when Loopback is set.
 			if (particle->KeyFrameIndex + 1 > keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

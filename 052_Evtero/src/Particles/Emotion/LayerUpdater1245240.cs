@@ -230,7 +230,7 @@ namespace Evtero.Particles.Emotion
             // After the last keyframe, the particle dies unless Loopback resets it to keyframe 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -253,7 +253,7 @@ public class LayerUpdater1261816 : LayerUpdater
     {
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

@@ -252,7 +252,7 @@ namespace Evtero.Particles.Emotion
         {
             if( particle->KeyFrameIndex >= ( keyframes.Length - 1 ) )
             {
-                if( !emitter.Loopback )
+                if( !emitter.Loopback || keyframes.Length < 2 )
                     return false;
                 // Looping restarts elapsed time at zero, so the particle replays its keyframes
                 // from the start.

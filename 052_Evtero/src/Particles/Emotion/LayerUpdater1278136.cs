@@ -213,7 +213,7 @@ namespace Evtero.Particles.Emotion
             // its clock and index restart at zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

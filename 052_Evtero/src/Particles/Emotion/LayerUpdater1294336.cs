@@ -183,7 +183,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
 				// check if we can loop back
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				else
 				{

@@ -195,7 +195,7 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
                     // and current positions.
                     InitParticle(random, layer, ref emitter, in origin, in transform, &particles1294344[layer.ParticlesCount], dt * deltaTime);
                     // Called once to set deltas towards keyframe 1 before the first step; a layer
-                    // with one keyframe gets no deltas unless Loopback is set.
+                    // with one keyframe gets no deltas.
                     NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles1294344[layer.ParticlesCount]);
 
                     // The new particle is aged by the leftover time dt; if that already passes its
@@ -290,7 +290,7 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
         // fresh lifetime.
         if (particle->KeyFrameIndex >= (keyframes.Length - 1))
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
 
             particle->KeyFrameIndex = 0;

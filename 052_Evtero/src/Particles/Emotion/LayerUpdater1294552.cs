@@ -299,7 +299,7 @@ namespace Evtero.Particles.Emotion
             {
                 // On the last key frame, a looping particle restarts at frame 0 with its age
                 // reset. A non-looping one reports that it has expired.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -218,8 +218,8 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], delta);
 
                             // This call sets up the first interpolation segment. Its return value
-                            // is ignored, so a layer with a single key frame relies on Loopback or
-                            // on ProcessLifeTime rejecting the particle.
+                            // is ignored, so a layer with a single key frame relies on
+                            // ProcessLifeTime rejecting the particle.
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                             // A particle whose first segment already ended within the catch-up
@@ -319,7 +319,7 @@ namespace Evtero.Particles.Emotion
             // Check the last KeyFrame.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     // On loopback, ElapsedTime restarts from zero but the current colour and size

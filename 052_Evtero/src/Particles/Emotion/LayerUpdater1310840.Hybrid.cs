@@ -241,7 +241,7 @@ namespace Evtero.Particles.Emotion
 			// At the last keyframe the particle ends, unless Loopback sends it back to keyframe 0.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(emitter.Loopback == false) return false;
+				if(emitter.Loopback == false || keyframes.Length < 2) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -241,7 +241,7 @@ namespace Evtero.Particles.Emotion
             // 0 with its clock reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -246,7 +246,7 @@ namespace Evtero.Particles.Emotion
             // zero elapsed time.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -228,7 +228,7 @@ namespace Evtero.Particles.Emotion
             // index and elapsed time restart at 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

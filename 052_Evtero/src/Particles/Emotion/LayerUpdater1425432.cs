@@ -311,7 +311,7 @@ namespace Evtero.Particles.Emotion
             // expires. With Loopback, its clock resets to the first keyframe.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

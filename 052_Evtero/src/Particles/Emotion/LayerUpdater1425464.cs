@@ -200,7 +200,7 @@ namespace Evtero.Particles.Emotion {
             // Past the last keyframe the particle dies unless looping is on, in which case it
             // restarts from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

@@ -239,7 +239,7 @@ namespace Evtero.Particles.Emotion
 			// With Loopback, age and index reset to keyframe 0, so the lifetime begins again.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(emitter.Loopback == false) return false;
+				if(emitter.Loopback == false || keyframes.Length < 2) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

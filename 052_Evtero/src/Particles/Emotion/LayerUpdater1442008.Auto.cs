@@ -187,7 +187,7 @@ namespace Evtero.Particles.Emotion
 			// time reset, otherwise the particle is removed.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0.0f;

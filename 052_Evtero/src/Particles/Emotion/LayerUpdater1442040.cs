@@ -231,7 +231,7 @@ namespace Evtero.Particles.Emotion
             // its keyframe index and clock.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -280,7 +280,7 @@ namespace Evtero.Particles.Emotion
             // 0 with zero elapsed time.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

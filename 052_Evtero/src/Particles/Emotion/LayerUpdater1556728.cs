@@ -349,7 +349,7 @@ namespace Evtero.Particles.Emotion
             // A non-looping one expires.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -366,7 +366,6 @@ namespace Evtero.Particles.Emotion
 
             particle->KeyFrameIndex++;
 
-            // With fewer than two keyframes this index is out of range.
             ref KeyFrame2 keyframe = ref keyframes[particle->KeyFrameIndex];
 
             // Inverse of the seconds remaining to the target keyframe. For example, 0.25 of a 4 s

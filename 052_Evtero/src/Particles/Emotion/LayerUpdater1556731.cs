@@ -379,7 +379,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
 				// 是否循环
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				// 数据初始化

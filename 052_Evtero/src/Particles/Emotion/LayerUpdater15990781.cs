@@ -268,9 +268,9 @@ namespace Evtero.Particles.Emotion
 		}
 
 		protected bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle15974472* particle) {
-			// With one keyframe, index 1 below falls outside the array.
+			// With one keyframe there is no index 1 below, so the particle ends even with Loopback.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-				if (layer.Emitter.Loopback) {
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) {
 					particle->KeyFrameIndex = 0;
 				} else return false;
 			}

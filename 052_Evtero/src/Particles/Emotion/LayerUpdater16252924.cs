@@ -321,7 +321,7 @@ namespace Evtero.Particles.Emotion
             // frame 0 toward frame 1 while keeping its current values.
             if(particle->KeyFrameIndex>=layer.Emitter.KeyFrames.Length-1)
             {
-                if(layer.Emitter.Loopback)particle->KeyFrameIndex=0;
+                if(layer.Emitter.Loopback&&layer.Emitter.KeyFrames.Length>=2)particle->KeyFrameIndex=0;
                 else return false;
             }
 

@@ -301,10 +301,10 @@ namespace Evtero.Particles.Emotion
 		/// keyframe exists and Loopback is off.
 		/// </summary>
 		protected bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle16236616* particle) {
-			// At the last keyframe, Loopback restarts at 0; with a single keyframe the lookup of
-			// index 1 below falls outside the array.
+			// At the last keyframe, Loopback restarts at 0; with a single keyframe there is no
+			// index 1 below, so the particle ends.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-				if (layer.Emitter.Loopback) {
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) {
 					particle->KeyFrameIndex = 0;
 				} else return false;
 			}

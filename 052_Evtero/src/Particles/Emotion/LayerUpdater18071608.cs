@@ -244,7 +244,7 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
     {
         if (particle->KeyFrameIndex >= (keyframes.Length - 1))
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
 
             particle->KeyFrameIndex = 0;

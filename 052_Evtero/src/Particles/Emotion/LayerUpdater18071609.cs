@@ -328,7 +328,7 @@ namespace Evtero.Particles.Emotion
             // it from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false) return false;
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

@@ -347,7 +347,7 @@ public class LayerUpdater2119419372 : LayerUpdater
         // particle ends here, with loopback it restarts from keyframe 0 with its age reset.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

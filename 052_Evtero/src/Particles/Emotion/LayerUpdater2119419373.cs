@@ -472,7 +472,7 @@ public class LayerUpdater2119419373 : LayerUpdater {
         // At the last keyframe a particle dies unless Loopback is set, in which case the sequence
         // and its age restart at 0.
         if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-            if (!emitter.Loopback) {
+            if (!emitter.Loopback || keyframes.Length < 2) {
                 return false;
             }
 

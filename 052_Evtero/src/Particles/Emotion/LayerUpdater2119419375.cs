@@ -389,7 +389,7 @@ namespace Evtero.Particles.Emotion
             // time reset; the caller then revisits it.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

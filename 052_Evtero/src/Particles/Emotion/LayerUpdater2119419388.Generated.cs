@@ -239,7 +239,7 @@ namespace Evtero.Particles.Emotion {
 			// At the last keyframe, Loopback restarts the particle at keyframe 0 with its elapsed
 			// time reset; otherwise false tells the caller to remove it.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if(!emitter.Loopback) { return false; }
+				if(!emitter.Loopback || keyframes.Length < 2) { return false; }
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;
 			}

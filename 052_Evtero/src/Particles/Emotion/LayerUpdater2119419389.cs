@@ -346,7 +346,7 @@ namespace Evtero.Particles.Emotion
 			// At the last keyframe, loopback restarts from keyframe 0 with the age reset to zero.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -379,11 +379,11 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
-            // With a single keyframe this branch is always taken, so a non-looping emitter kills
-            // such particles at their first boundary.
+            // With a single keyframe this branch is always taken, so such particles die at their
+            // first boundary, looping or not.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                 { 
                     return false;
                 }

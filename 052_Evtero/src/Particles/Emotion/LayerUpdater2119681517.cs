@@ -403,7 +403,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with age 0; otherwise the method returns false.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

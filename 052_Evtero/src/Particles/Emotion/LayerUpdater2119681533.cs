@@ -405,7 +405,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with its age reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -401,7 +401,7 @@ namespace Evtero.Particles.Emotion
             // Loopback, restarts from key frame 0 and elapsed time 0.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;

@@ -432,7 +432,7 @@ namespace Evtero.Particles.Emotion
             // reset to zero, or reports the end of its life.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

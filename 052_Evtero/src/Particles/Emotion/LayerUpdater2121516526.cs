@@ -404,11 +404,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
 		{
 			// On the last keyframe the particle either dies (no Loopback) or restarts from
-			// keyframe 0 with elapsed time reset; a layer needs at least two keyframes or
-			// keyframes[1] below is out of range.
+			// keyframe 0 with elapsed time reset; with fewer than two keyframes there is no
+			// keyframes[1] below, so it dies either way.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

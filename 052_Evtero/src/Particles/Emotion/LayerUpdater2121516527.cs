@@ -222,7 +222,7 @@ namespace Evtero.Particles.Emotion
                         InitParticle(random, layer, ref contextPtr, in origin, in transform, &particles[layer.ParticlesCount], 0f);
                         // This call leaves the first keyframe and sets interpolation deltas toward
                         // keyframe 1. Its result is ignored, so a layer with only one keyframe
-                        // relies on Loopback.
+                        // gets no deltas.
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                         ref EmitterContext particleAlloc = ref birthLayer.AddEmitter();
@@ -434,7 +434,7 @@ namespace Evtero.Particles.Emotion
             // keyframe cycle with its age reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -423,7 +423,7 @@ namespace Evtero.Particles.Emotion
             // loopback it returns false, which marks it expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

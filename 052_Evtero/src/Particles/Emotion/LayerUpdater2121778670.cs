@@ -459,7 +459,7 @@ namespace Evtero.Particles.Emotion
 			// We attempt looping it, or killing it depending on emitter settings
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					// Delete particle
 					return false;

@@ -335,7 +335,7 @@ namespace Evtero.Particles.Emotion
             // both the age and the index at zero.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -370,7 +370,7 @@ namespace Evtero.Particles.Emotion
             // time reset, so the loop lasts one full lifetime again.
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!(emitter.Loopback))
+                if (!(emitter.Loopback) || keyframes.Length < 2)
                     return false;
                 
                 (*particle).KeyFrameIndex = 0;

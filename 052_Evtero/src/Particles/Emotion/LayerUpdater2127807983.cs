@@ -459,11 +459,11 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
-            // With a single keyframe this is always true, so the particle either dies at once or
-            // loops on every call.
+            // With a single keyframe this is always true, so the particle dies at once, looping
+            // or not.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

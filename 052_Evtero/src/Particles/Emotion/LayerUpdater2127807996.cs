@@ -308,7 +308,7 @@ namespace Evtero.Particles.Emotion {
 			// removing it.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -444,7 +444,7 @@ namespace Evtero.Particles.Emotion
             // restarts at key frame 0 with its clock reset to zero.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

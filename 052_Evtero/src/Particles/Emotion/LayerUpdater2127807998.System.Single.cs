@@ -364,7 +364,7 @@ namespace Evtero.Particles.Emotion
             // expires, otherwise it restarts from keyframe zero with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -459,7 +459,7 @@ namespace Evtero.Particles.Emotion
         /// <summary>
         /// Returns false when the particle has finished its last keyframe and the emitter does not
         /// loop. Otherwise it sets per-second rates that reach the next keyframe's values when that
-        /// keyframe starts. At least two keyframes are needed.
+        /// keyframe starts. With fewer than two keyframes it returns false.
         /// </summary>
         protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle )
 		{
@@ -467,7 +467,7 @@ namespace Evtero.Particles.Emotion
 			// at keyframe 0.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 )
 			{
-				if ( !emitter.Loopback )
+				if ( !emitter.Loopback || keyframes.Length < 2 )
 				{
 					return false;
 				}

@@ -399,7 +399,7 @@ namespace Evtero.Particles.Emotion
             // size and rotation.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -238,7 +238,7 @@ namespace Evtero.Particles.Emotion
 							particles + layer.ParticlesCount, 0);
 
 						// Sets up deltas toward keyframe 1; the return value is ignored, so a
-						// layer needs at least two keyframes unless Loopback is on.
+						// layer needs at least two keyframes, Loopback or not.
 						NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
 
@@ -491,7 +491,7 @@ namespace Evtero.Particles.Emotion
 			// keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (emitter.Loopback)
+				if (emitter.Loopback && keyframes.Length >= 2)
 				{
 					particle->KeyFrameIndex = 0;
 					particle->ElapsedTime = 0;

@@ -337,16 +337,15 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
 		{
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1)) {
-				if (emitter.Loopback == false)
+				if (emitter.Loopback == false || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}
 			ref KeyFrame2 currentKeyFrame = ref keyframes[particle->KeyFrameIndex];
 			ParticlesFlags flags = currentKeyFrame.UpdateFlags;
-			// The index is advanced before nextKeyFrame is read, so the arrays need at least two
-			// keyframes; with one, the check above returns false or wraps to 0 and then reads
-			// index 1.
+			// The index is advanced before nextKeyFrame is read, so with fewer than two keyframes
+			// the check above returns false, even with Loopback.
 			particle->KeyFrameIndex++;
 
 			float n;

@@ -381,7 +381,7 @@ namespace Evtero.Particles.Emotion
 		// At the last keyframe there is no segment to blend toward. Without Loopback the particle
 		// ends. With Loopback its time restarts from keyframe 0.
 		if ((*particle).KeyFrameIndex >= keyframes.Length - 1) {
-			if (!emitter.Loopback) {
+			if (!emitter.Loopback || keyframes.Length < 2) {
 				return false;
 			}
 

@@ -373,7 +373,7 @@ namespace Evtero.Particles.Emotion
             // With Loopback, age and index restart at 0, so it runs the keyframe sequence again.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;

@@ -427,7 +427,7 @@ namespace Evtero.Particles.Emotion
             // index restart at the first keyframe.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -462,7 +462,7 @@ namespace Evtero.Particles.Emotion
             // from keyframe 0 and its age resets; without it the caller removes the particle.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -550,7 +550,7 @@ namespace Evtero.Particles.Emotion
             // (Loopback) or ends.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -493,7 +493,7 @@ namespace Evtero.Particles.Emotion
 			// otherwise there is no next segment.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

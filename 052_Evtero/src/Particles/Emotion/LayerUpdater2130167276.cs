@@ -448,7 +448,7 @@ namespace Evtero.Particles.Emotion
             // or returns false so that the caller removes it.
             if((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     (*particle).KeyFrameIndex = 0;
                     (*particle).ElapsedTime = 0.0f;

@@ -441,7 +441,7 @@ namespace Evtero.Particles.Emotion
             // zero. A particle that does not loop reports false so the caller can remove it.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

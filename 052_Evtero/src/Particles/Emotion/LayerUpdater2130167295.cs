@@ -427,7 +427,7 @@ namespace Evtero.Particles.Emotion
             // particle restarts at keyframe 0 with its clock reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -449,7 +449,7 @@ namespace Evtero.Particles.Emotion
             // at keyframe 0 with its age reset to 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -469,7 +469,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 and resets elapsed time, so the particle lives again.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

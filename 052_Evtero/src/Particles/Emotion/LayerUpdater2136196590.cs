@@ -494,7 +494,7 @@ namespace Evtero.Particles.Emotion
             // 0. A non-looping emitter reports that the particle has expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false) return false;
+                if (emitter.Loopback == false || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

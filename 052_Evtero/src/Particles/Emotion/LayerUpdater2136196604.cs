@@ -407,7 +407,7 @@ namespace Evtero.Particles.Emotion
             // at keyframe 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

@@ -418,7 +418,7 @@ namespace Evtero.Particles.Emotion
             // frames and its age from zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -487,7 +487,7 @@ namespace Evtero.Particles.Emotion
             // age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -517,7 +517,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 
                 // Loopback restarts at keyframe 0 with ElapsedTime reset, so the segment timing

@@ -531,7 +531,7 @@ namespace Evtero.Particles.Emotion
 			// particle restarts at keyframe 0 and elapsed time 0.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -451,7 +451,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Without loopback, a particle past its last keyframe reports false and is removed
                 // by Update.
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

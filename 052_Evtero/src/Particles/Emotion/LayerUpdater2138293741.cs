@@ -425,7 +425,7 @@ public class LayerUpdater2138293741 : LayerUpdater
     {
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

@@ -314,7 +314,7 @@ namespace Evtero.Particles.Emotion {
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle) {
 			// Past the last keyframe, a looping particle restarts its clock at keyframe 0.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if (!emitter.Loopback) return false;
+				if (!emitter.Loopback || keyframes.Length < 2) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}

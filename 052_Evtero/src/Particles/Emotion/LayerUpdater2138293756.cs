@@ -400,7 +400,7 @@ namespace Evtero.Particles.Emotion
             // non-looping one reports that the particle has expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

@@ -550,7 +550,7 @@ namespace Evtero.Particles.Emotion
 				// On the last keyframe a non-looping particle ends here and the caller moves it to
 				// the death layer. A looping particle restarts its timeline and keeps its
 				// lifetime.
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -504,7 +504,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
             {
                 // Must die
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Loopback

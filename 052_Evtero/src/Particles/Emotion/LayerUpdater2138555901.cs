@@ -476,7 +476,7 @@ namespace Evtero.Particles.Emotion
             // Otherwise false tells the caller to remove the particle.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -510,7 +510,7 @@ namespace Evtero.Particles.Emotion {
             // At the last keyframe, Loopback restarts the cycle at keyframe 0 with elapsed time
             // reset. Otherwise the particle dies.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

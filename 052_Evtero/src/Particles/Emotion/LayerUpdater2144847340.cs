@@ -352,7 +352,7 @@ namespace Evtero.Particles.Emotion {
             // restarts at keyframe 0 with elapsed time reset, so the particle replays its whole
             // life from its current values.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

@@ -451,7 +451,7 @@ namespace Evtero.Particles.Emotion
 			// expires. With loopback it restarts at keyframe 0 with elapsed time 0.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

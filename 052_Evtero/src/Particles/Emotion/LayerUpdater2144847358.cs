@@ -396,7 +396,7 @@ namespace Evtero.Particles.Emotion
             // Loopback its time and keyframe index start over from the first keyframe.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -407,7 +407,7 @@ namespace Evtero.Particles.Emotion
 			// its clock and key frames.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -571,7 +571,7 @@ namespace Evtero.Particles.Emotion
             // frame, there is no further target.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Resetting particle

@@ -514,7 +514,7 @@ namespace Evtero.Particles.Emotion
 			// from frame 0 with elapsed time reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -561,7 +561,7 @@ namespace Evtero.Particles.Emotion
             // At or past the last keyframe, looping restarts the particle's life from keyframe 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -512,7 +512,7 @@ namespace Evtero.Particles.Emotion
 			//  Kill particle and return if we have reached the end of the transition 
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

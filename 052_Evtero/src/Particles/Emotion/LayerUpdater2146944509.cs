@@ -479,7 +479,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with zero elapsed time but keeps its current colour and size.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -476,7 +476,7 @@ namespace Evtero.Particles.Emotion
             // index and age restart at zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

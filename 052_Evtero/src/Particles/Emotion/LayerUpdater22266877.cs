@@ -240,11 +240,11 @@ namespace Evtero.Particles.Emotion
 		/// </summary>
 		protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, Layer layer, Particle5488712* particle)
 		{
-			// Needs at least two keyframes; with Loopback the particle restarts from keyframe 0
-			// with its current values, not fresh ones.
+			// Fewer than two keyframes end the particle; otherwise Loopback restarts it from
+			// keyframe 0 with its current values, not fresh ones.
 			if ((*particle).KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
 				{
 					(*particle).KeyFrameIndex = 0;
 				}

@@ -213,7 +213,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if ((*particle).KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
 				{
 					(*particle).KeyFrameIndex = 0;
 				}

@@ -340,7 +340,7 @@ namespace Evtero.Particles.Emotion
             // End of particle life, if the loop, then the first time.
             if ((*particle).KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     (*particle).KeyFrameIndex = 0;
                 }

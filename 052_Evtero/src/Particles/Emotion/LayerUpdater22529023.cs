@@ -383,7 +383,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping only resets the index, and the current values carry over as the start of
                 // the segment from keyframe 0 to keyframe 1.
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                     particle->KeyFrameIndex = 0;
                 else
                     return false;

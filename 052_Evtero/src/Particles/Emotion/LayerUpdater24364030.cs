@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     // Looping restarts from keyframe 0's span. Current values are kept, so the
                     // particle eases toward keyframe 1 from wherever it is.

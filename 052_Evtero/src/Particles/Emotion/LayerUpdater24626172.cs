@@ -331,7 +331,7 @@ namespace Evtero.Particles.Emotion
 			// Without Loopback, false means remove the particle.
 			if( particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1 )
 			{
-				if( layer.Emitter.Loopback == true )
+				if( layer.Emitter.Loopback == true && layer.Emitter.KeyFrames.Length >= 2 )
 					particle->KeyFrameIndex = 0;
 				else
 					return false;

@@ -361,7 +361,7 @@ namespace Evtero.Particles.Emotion
 			// particle.
 			if( particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1 )
 			{
-				if( layer.Emitter.Loopback == true )
+				if( layer.Emitter.Loopback == true && layer.Emitter.KeyFrames.Length >= 2 )
 					particle->KeyFrameIndex = 0;
 				else
 					return false;

@@ -286,10 +286,10 @@ namespace Evtero.Particles.Emotion
 		/// </summary>
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle7848008* particle)
 		{
-			// Needs at least two keyframes, since the segment reads index plus one.
+			// Fewer than two keyframes end the particle, since the segment reads index plus one.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
 					particle->KeyFrameIndex = 0;
 				else
 					return false;

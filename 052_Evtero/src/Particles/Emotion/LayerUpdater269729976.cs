@@ -230,7 +230,7 @@ public class LayerUpdater269729976 : LayerUpdater
         // After the last keyframe the particle dies, unless Loopback sends it back to keyframe 0.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;

@@ -367,7 +367,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     // Looping starts again at segment 0→1. Current values carry on, so there is no
                     // jump back to the start color.

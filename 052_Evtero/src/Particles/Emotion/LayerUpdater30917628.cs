@@ -312,7 +312,7 @@ namespace Evtero.Particles.Emotion
 			// ends.
 			if (particle->KeyFrameIndex >= frames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && frames.Length >= 2)
 				{
 					particle->KeyFrameIndex = 0;
 				}

@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion
 			// either loops back to frame 0 or ends.
 			if (particle->KeyFrameIndex >= frames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && frames.Length >= 2)
 				{
 					particle->KeyFrameIndex = 0;
 				}

@@ -298,7 +298,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts the segments from keyframe 0, but values continue from where
                 // they are; they do not jump back.
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                     particle->KeyFrameIndex = 0;
                 else
                     return false;

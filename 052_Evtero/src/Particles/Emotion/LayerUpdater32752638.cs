@@ -257,7 +257,7 @@ namespace Evtero.Particles.Emotion
             // Loopback restarts at key frame 0.
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback) particle->KeyFrameIndex = 0;
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) particle->KeyFrameIndex = 0;
                 else return false;
             }
             var kf = layer.Emitter.KeyFrames[particle->KeyFrameIndex];

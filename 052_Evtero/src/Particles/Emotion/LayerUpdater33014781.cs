@@ -366,7 +366,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts at segment 0 from the particle's current values, so nothing
                 // jumps.
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                 }

@@ -336,7 +336,7 @@ namespace Evtero.Particles.Emotion
             // reset. Otherwise the particle has expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -353,7 +353,6 @@ namespace Evtero.Particles.Emotion
 
             particle->KeyFrameIndex++;
 
-            // Needs at least two keyframes, or this index is out of range after a loop.
             ref KeyFrame2 keyframe = ref keyframes[particle->KeyFrameIndex];
 
             // Inverse of the time left until the target keyframe. For example, a start of 0.5 on a

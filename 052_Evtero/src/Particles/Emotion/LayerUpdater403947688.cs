@@ -252,7 +252,7 @@ public class LayerUpdater403947688 : LayerUpdater
         // size.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;

@@ -276,11 +276,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5242952* particle)
         {
-            // Keyframes are needed. An empty array makes Length - 1 negative and the index below
-            // it throws.
+            // With fewer than two keyframes, even an empty array, there is no next keyframe and
+            // the particle ends.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

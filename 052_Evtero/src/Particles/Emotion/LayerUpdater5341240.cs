@@ -163,7 +163,7 @@ namespace Evtero.Particles.Emotion {
   /// </summary>
   protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5341192* particle) {
    if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-    if (!emitter.Loopback) {
+    if (!emitter.Loopback || keyframes.Length < 2) {
      return false;
     }
     particle->KeyFrameIndex = 0;

@@ -254,7 +254,7 @@ namespace Evtero.Particles.Emotion
             // the array.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

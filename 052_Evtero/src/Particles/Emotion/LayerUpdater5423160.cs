@@ -262,7 +262,7 @@ public class LayerUpdater5423160 : LayerUpdater
         // ends the particle.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (emitter.Loopback)
+            if (emitter.Loopback && keyframes.Length >= 2)
             {
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0F;

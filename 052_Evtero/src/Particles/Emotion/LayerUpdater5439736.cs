@@ -275,11 +275,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,
             Particle5439560* particle)
         {
-            // On loop the age is reset to 0, so the timing starts over from keyframe 0. The
-            // keyframe array needs at least two entries, or the lookup below reads past the end.
+            // On loop the age is reset to 0, so the timing starts over from keyframe 0. With
+            // fewer than two keyframes there is no next one to look up, so the particle ends.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

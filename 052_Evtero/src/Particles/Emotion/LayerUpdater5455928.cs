@@ -230,7 +230,7 @@ public class LayerUpdater5455928 : LayerUpdater
         // The last keyframe either loops back to 0 or ends the particle.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (emitter.Loopback)
+            if (emitter.Loopback && keyframes.Length >= 2)
             {
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0F;

@@ -217,7 +217,7 @@ namespace Evtero.Particles.Emotion {
       // Reaching the last keyframe ends the particle unless the emitter loops, in which case life
       // restarts from the first keyframe with elapsed time reset.
       if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-        if(!emitter.Loopback) return false;
+        if(!emitter.Loopback || keyframes.Length < 2) return false;
 
         particle->KeyFrameIndex   = 0;
         particle->ElapsedTime     = 0.0f;

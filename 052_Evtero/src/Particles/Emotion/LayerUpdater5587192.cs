@@ -222,7 +222,7 @@ namespace Evtero.Particles.Emotion {
       // Past the final keyframe the particle expires, or with Loopback restarts its keyframes from
       // the beginning with elapsed time zeroed.
       if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-        if(!emitter.Loopback) return false;
+        if(!emitter.Loopback || keyframes.Length < 2) return false;
 
         particle->KeyFrameIndex   = 0;
         particle->ElapsedTime     = 0.0f;

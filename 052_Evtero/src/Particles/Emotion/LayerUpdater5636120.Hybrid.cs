@@ -229,7 +229,7 @@ namespace Evtero.Particles.Emotion
 			// 0 with zero age.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(emitter.Loopback == false) return false;
+				if(emitter.Loopback == false || keyframes.Length < 2) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -293,7 +293,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 // Looping restarts the particle's age at zero against keyframe 0, with no new
                 // LifeTime drawn.

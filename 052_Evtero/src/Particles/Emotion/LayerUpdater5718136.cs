@@ -313,7 +313,7 @@ namespace Evtero.Particles.Emotion
             // 0 with its elapsed time reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -257,7 +257,7 @@ namespace Evtero.Particles.Emotion
 			// drop the particle.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
 				particle->KeyFrameIndex = 0;

@@ -355,7 +355,7 @@ namespace Evtero.Particles.Emotion
 			// particle restarts from keyframe 0 with its clock reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

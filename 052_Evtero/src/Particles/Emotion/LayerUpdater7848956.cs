@@ -228,7 +228,7 @@ namespace Evtero.Particles.Emotion {
 		/// </summary>
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle7848008 *particle) {
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-				if (!layer.Emitter.Loopback) {
+				if (!layer.Emitter.Loopback || layer.Emitter.KeyFrames.Length < 2) {
 					return false;
 				}
 

@@ -312,7 +312,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts from keyframe 0 while keeping the current values. The deltas
                 // then run from where the particle is now toward keyframe 1.
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                 }

@@ -283,7 +283,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
                 // Looping resets the index but keeps the current values as the starting point.
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                 }

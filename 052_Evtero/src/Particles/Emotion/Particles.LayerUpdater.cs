@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion{
 			// at keyframe 0 with its elapsed time reset, but its current color and size are kept
 			// as the new start values.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1){
-				if(!emitter.Loopback){
+				if(!emitter.Loopback || keyframes.Length < 2){
 					return false;
 				}
 				particle->KeyFrameIndex=0;

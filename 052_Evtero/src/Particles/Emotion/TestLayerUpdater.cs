@@ -250,7 +250,7 @@ namespace Evtero.Particles.Emotion
             // continues with the transition from keyframe 0 to keyframe 1.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -526,7 +526,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -786,7 +786,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

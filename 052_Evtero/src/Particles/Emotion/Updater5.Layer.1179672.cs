@@ -249,7 +249,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts the timeline from key frame 0, keeping the present alpha and
                 // size as start values.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
             }

@@ -236,7 +236,7 @@ namespace Evtero.Particles.Emotion
             {
                 // A looping particle restarts from key frame 0 using its present values as the new
                 // start.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
             }

@@ -252,7 +252,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts the particle's own clock at key frame 0 while keeping its
                 // current size, rotation and frame as the start values.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
             }

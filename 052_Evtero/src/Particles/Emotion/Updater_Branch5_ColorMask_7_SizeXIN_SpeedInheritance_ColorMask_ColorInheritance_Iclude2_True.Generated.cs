@@ -492,7 +492,7 @@ namespace Evtero.Particles.Emotion
             // reset.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

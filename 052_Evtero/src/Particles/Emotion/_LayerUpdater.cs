@@ -322,7 +322,7 @@ namespace Evtero.Particles.Emotion {
             // When the last keyframe is reached with Loopback on, the particle restarts at
             // keyframe 0 with its age reset. Colour and size continue from their current values.
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1)) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 (*particle).KeyFrameIndex = 0;
