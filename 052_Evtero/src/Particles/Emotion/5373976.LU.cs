@@ -89,11 +89,15 @@ namespace Evtero.Particles.Emotion
                     else
                     {
                         // At a keyframe boundary: advance, or swap-remove when keyframes run out
-                        // without looping. The i-- revisits the slot and adds ft again.
+                        // without looping. The i-- revisits the slot after ft is taken back below.
                         if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                         {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= ft;
                         }
                         i--;
                     }

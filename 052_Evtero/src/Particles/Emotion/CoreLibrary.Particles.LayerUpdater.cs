@@ -109,6 +109,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Stepping i back re-runs this slot: after a keyframe advance the same
                         // particle is tested against its new segment, and after removal the
                         // swapped-in particle gets its turn. The same particle may move across
@@ -402,6 +406,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -668,6 +676,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                     }

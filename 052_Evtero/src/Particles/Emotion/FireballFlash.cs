@@ -108,6 +108,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Step back so the same slot is visited again. It now holds either this
                         // particle on its next keyframe or the last particle swapped in, and
                         // either must be processed in this frame.
@@ -364,6 +368,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Revisit slot i, which now holds the next keyframe state or the
                         // swapped-in particle.
                         i -= 1;
@@ -568,6 +576,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
                         }
                         // The slot is revisited so that the particle moved into it is not skipped.
                         i -= 1;

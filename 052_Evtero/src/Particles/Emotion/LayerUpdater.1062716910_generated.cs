@@ -190,6 +190,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Steps back so slot i is handled again: it now holds either the moved
                         // last particle or the same particle on its next keyframe, which must be
                         // checked against the new keyframe end time.

@@ -178,6 +178,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[x] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[x].ElapsedTime -= timeInSeconds;
+                        }
 
                         x--;
                         continue;

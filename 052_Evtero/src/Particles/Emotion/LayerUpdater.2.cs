@@ -133,10 +133,11 @@ namespace Evtero.Particles.Emotion
                     }
                     else if (NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                     {
+                        particles[i].ElapsedTime -= seconds;
                         // The particle has just entered a new keyframe span, so i is stepped back
                         // to run ProcessLifeTime again on it; ElapsedTime is not advanced twice
-                        // because the retry adds the full frame time only if the span check is
-                        // repeated, and the loop keeps advancing keyframes until one span still
+                        // because the frame time is taken back above before the retry adds it
+                        // again, and the loop keeps advancing keyframes until one span still
                         // has time left or the particle dies.
                         i--;
                     }
@@ -485,6 +486,7 @@ namespace Evtero.Particles.Emotion
                     }
                     else if (NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                     {
+                        particles[i].ElapsedTime -= seconds;
                         i--;
                     }
                     else

@@ -334,11 +334,15 @@ namespace Evtero.Particles.Emotion
                             // preserved but removal costs O(1).
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Revisit index i: it now holds either the moved-in particle or the same
-                        // particle on its new key frame. The revisit adds no time because
-                        // ProcessLifeTime is then called with the same delta again, which advances
-                        // ElapsedTime twice in that frame.
+                        // particle on its new key frame. The revisit adds no time because delta
+                        // was taken back above before ProcessLifeTime adds it again, so ElapsedTime
+                        // advances once in that frame.
                         i--;
                     }
                 }

@@ -151,6 +151,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         ptr2[i] = ptr2[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        ptr2[i].ElapsedTime -= num;
+                    }
                     i--;
                 }
                 layer.EmitterFunction.Prepare(layer.EmitterFunctionParameters);

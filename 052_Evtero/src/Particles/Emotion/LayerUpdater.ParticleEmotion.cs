@@ -207,6 +207,10 @@ namespace Evtero.Particles.Emotion
                             // dense but does not preserve order.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is visited again, either for the particle moved into it or for
                         // the same particle in its new segment.
                         i--;

@@ -73,9 +73,13 @@ namespace Evtero.Particles.Emotion
 							// particle with its new deltas.
 							particles[a] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[a].ElapsedTime -= timeInSeconds;
+						}
 
-						// ProcessLifeTime already added the frame time, so the revisit adds it
-						// again; this applies to both the death and keyframe branches.
+						// ProcessLifeTime already added the frame time, so it is taken back above for a
+						// particle on its next keyframe before the revisit adds it again.
 						a--;
 
 						continue;

@@ -144,6 +144,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         // Slot i is processed again, either with its new keyframe or with the
                         // particle swapped in from the end.
                         i--;

@@ -131,6 +131,10 @@ namespace Evtero.Particles.Emotion {
                             // stays packed without shifting. Order is not kept.
                             pCur[pn] = pCur[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pCur[pn].ElapsedTime -= t;
+                        }
                         // The slot at pn is visited again, either to step the particle with its
                         // new keyframe or to look at the particle swapped in from the end of the
                         // array.

@@ -188,6 +188,10 @@ namespace Evtero.Particles.Emotion
 							// this same pass.
 							particlesPtr[i] = particlesPtr[layer.ParticlesCount];
 						}
+						else
+						{
+							particlesPtr[i].ElapsedTime -= delta;
+						}
 						// Also reached after a keyframe advance that succeeded: the same particle
 						// is revisited so its new segment's time check runs again before it moves.
 						i--;

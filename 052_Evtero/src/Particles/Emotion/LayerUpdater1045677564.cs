@@ -147,6 +147,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= ms;
+                    }
                     // Slot i is examined again, either because it now holds the moved particle or
                     // because it has started a new keyframe segment.
                     i--;

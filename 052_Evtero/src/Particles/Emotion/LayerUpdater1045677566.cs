@@ -184,6 +184,10 @@ namespace Evtero.Particles.Emotion
                             // particle order is not kept and removal costs O(1).
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= elapsed;
+                        }
                         // Revisits slot i, which now holds either the swapped-in particle or this
                         // particle on its next key frame, so a particle can cross several key
                         // frames in one update.

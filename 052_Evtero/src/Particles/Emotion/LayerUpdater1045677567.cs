@@ -153,6 +153,10 @@ namespace Evtero.Particles.Emotion {
                             // index i was removed in the same step so indices stay paired.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Steps back so the same index is checked again: after a removal it holds
                         // the particle swapped in from the end, and after a key frame advance the
                         // same particle is checked against its new key frame.

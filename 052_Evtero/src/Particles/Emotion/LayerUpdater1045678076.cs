@@ -149,6 +149,10 @@ namespace Evtero.Particles.Emotion
                             // particle get processed in this pass.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Checks the same slot again, whether for the swapped-in particle or for
                         // the new keyframe segment.

@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Slot i is processed again. It now holds either the swapped-in particle
                         // or the same particle under its new keyframe.

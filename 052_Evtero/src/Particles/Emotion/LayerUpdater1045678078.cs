@@ -143,6 +143,10 @@ namespace Evtero.Particles.Emotion
                             // per-particle context has to follow.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Slot i is revisited, and it now holds either the swapped-in particle or
                         // the same particle under its next keyframe.

@@ -185,6 +185,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
+                        }
 
                         // Index i is visited again. It now holds either the particle swapped in
                         // from the end, or the same particle checked against its new keyframe.

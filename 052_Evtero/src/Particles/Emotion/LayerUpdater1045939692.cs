@@ -147,6 +147,10 @@ namespace Evtero.Particles.Emotion
                         // buffer.
                         particle[index] = particle[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particle[index].ElapsedTime -= timeInSeconds;
+                    }
 
                     // The slot is revisited rather than advanced. After a swap-removal it now
                     // holds the particle moved in from the end. If the particle survived a

@@ -131,6 +131,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // After a keyframe change the particle is re-tested with zero time, so a
                         // particle whose elapsed time has passed several keyframe starts in one
                         // frame moves through all of them before it is stepped.

@@ -187,6 +187,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSeconds;
+                        }
                         i--;
                     }
                 }

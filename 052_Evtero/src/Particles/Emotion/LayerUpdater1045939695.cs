@@ -206,11 +206,15 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pParticles[index] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[index].ElapsedTime -= timeInSeconds;
+                        }
 
                         // The slot at index now holds the particle moved in from the end, or the
                         // same particle on its next keyframe, so it is processed again. In the
-                        // second case its time was already added, and ProcessLifeTime adds the
-                        // frame time once more.
+                        // second case its time was already added and is taken back above, so
+                        // ProcessLifeTime adds the frame time only once.
                         index--;
                         continue;
                     }

@@ -151,6 +151,10 @@ namespace Evtero.Particles.Emotion
                             // is not kept. This layer spawns no follow-up emitters on death.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= elapsed;
+                        }
                         // Revisits slot i, which holds the swapped-in particle or this particle on
                         // its next key frame.
                         i--;

@@ -139,6 +139,10 @@ namespace Evtero.Particles.Emotion
 								// BirthLayer emitter contexts stay index-aligned.
 								particles[particleIndex] = particles[layer.ParticlesCount];
 							}
+							else
+							{
+								particles[particleIndex].ElapsedTime -= frameTimeSeconds;
+							}
 							// The slot is visited again. It now holds either the moved-in particle
 							// or this particle with its next keyframe segment set up.
 							--particleIndex;

@@ -137,6 +137,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Repeats this index: either the particle got a new keyframe and must be
 						// re-tested, or the last particle was swapped into this slot and has not
 						// been processed yet.

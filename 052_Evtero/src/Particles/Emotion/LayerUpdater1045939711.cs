@@ -166,6 +166,10 @@ namespace Evtero.Particles.Emotion
                             // is not kept.
                             _particles[i] = _particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            _particles[i].ElapsedTime -= elapsedTime;
+                        }
                         // Slot i is processed again. It now holds either the same particle on its
                         // new keyframe or the particle that was swapped in, which the ascending
                         // loop has not reached yet.

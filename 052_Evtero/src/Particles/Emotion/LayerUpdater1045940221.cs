@@ -176,6 +176,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // i-- reprocesses the particle moved into slot i, or steps a particle that
                         // changed key frame by 0 seconds.
                         i--;

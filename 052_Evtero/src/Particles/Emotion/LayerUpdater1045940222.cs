@@ -121,6 +121,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Revisit slot i without advancing. After a removal it now holds the
 						// particle swapped in from the end. After a keyframe change it holds the
 						// same particle, checked against its new segment.

@@ -163,6 +163,10 @@ namespace Evtero.Particles.Emotion
 							emitterIndex--;
 							continue;
 						}
+						else
+						{
+							particles[emitterIndex].ElapsedTime -= delta;
+						}
 
 						emitterIndex--;
 						continue;

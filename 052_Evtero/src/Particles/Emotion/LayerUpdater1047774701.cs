@@ -159,6 +159,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particleData[particleIndex] = particleData[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particleData[particleIndex].ElapsedTime -= deltaTime;
+                        }
                         // The slot is visited again. After a removal it now holds the particle
                         // moved in from the end. After a key-frame change, the same particle is
                         // checked against its new segment.

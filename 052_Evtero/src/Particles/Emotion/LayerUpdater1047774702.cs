@@ -169,6 +169,10 @@ namespace Evtero.Particles.Emotion
                             // Remove from list by swapping
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Must reprocess same particle in case it used the last one to swap
                         i--;

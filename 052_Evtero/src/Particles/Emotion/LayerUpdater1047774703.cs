@@ -202,6 +202,10 @@ namespace Evtero.Particles.Emotion
 							// not kept.
 							particlesDataTyped[particleIndex] = particlesDataTyped[layer.ParticlesCount];
 						}
+						else
+						{
+							particlesDataTyped[particleIndex].ElapsedTime -= timeDeltaInSeconds;
+						}
 
 						// Steps back so this same slot is processed again. If NextKeyFrame
 						// succeeded, the particle has entered a new keyframe and its lifetime is

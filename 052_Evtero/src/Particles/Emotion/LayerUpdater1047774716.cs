@@ -110,6 +110,10 @@ namespace Evtero.Particles.Emotion
        --layer.ParticlesCount;
        particlePointer[particleIndex] = particlePointer[layer.ParticlesCount];
       }
+      else
+      {
+          particlePointer[particleIndex].ElapsedTime -= timeInSeconds;
+      }
       // Reprocesses this slot, since it now holds either the same particle on a new keyframe or
       // the particle swapped in from the end.
       --particleIndex;

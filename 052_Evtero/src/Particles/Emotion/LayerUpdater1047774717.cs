@@ -135,6 +135,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         // Slot i is processed again. It now holds either the swapped-in last
                         // particle or the same particle aimed at its next keyframe, which still
                         // needs its lifetime checked and its step applied this frame.

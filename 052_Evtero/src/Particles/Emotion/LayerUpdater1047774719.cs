@@ -137,6 +137,10 @@ namespace Evtero.Particles.Emotion{
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= frameTimeDesired;
+						}
 						// Revisit slot i. After a death it now holds the particle moved in from
 						// the end; after a loopback or a keyframe change it holds the same
 						// particle, now timed against its next keyframe.

@@ -120,6 +120,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= updateTime;
+                        }
                         // After a keyframe advance this re-tests the same particle, so one frame
                         // may cross several short keyframes in turn.
                         i--;

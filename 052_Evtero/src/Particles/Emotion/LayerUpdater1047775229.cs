@@ -105,6 +105,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= updateTime;
+                        }
                         i--;
                         // Skips the context sync, since slot i now holds a different particle or a
                         // new keyframe and is checked again.

@@ -185,6 +185,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         pi[i] = pi[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        pi[i].ElapsedTime -= timeInSeconds;
+                    }
                     // Slot i is visited again. After a removal it holds a different particle.
                     // After a key frame advance, the same particle is checked against its new key
                     // frame.

@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
                             // index.
                             p[j] = p[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            p[j].ElapsedTime -= frameTimeInSeconds;
+                        }
                         // Process slot j again: after a keyframe advance the same particle is
                         // checked against its new keyframe, and after a removal the particle moved
                         // into j gets its update this frame.

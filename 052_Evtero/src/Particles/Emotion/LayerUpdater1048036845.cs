@@ -161,10 +161,14 @@ public class LayerUpdater1048036845: LayerUpdater
 
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
 
                     // Index i is processed again, either as the same particle on its new key frame
                     // or as the particle swapped in from the end. Its ProcessLifeTime then runs
-                    // with this frame's time added a second time.
+                    // with this frame's time, which was taken back above, so it is added once.
                     i--;
                     continue;
                 }

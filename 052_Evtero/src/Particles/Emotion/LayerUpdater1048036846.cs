@@ -204,6 +204,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the order of particles is not kept.
                             particles[index] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[index].ElapsedTime -= timeInSeconds;
+                        }
 
                         index--;
                     }

@@ -175,6 +175,10 @@ namespace Evtero.Particles.Emotion
                             // pairing.
                             particles[n] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[n].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Either the particle moved on to its next keyframe and must be tested
                         // again, or the last particle was copied into slot n; stepping n back

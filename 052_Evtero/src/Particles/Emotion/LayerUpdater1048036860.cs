@@ -152,6 +152,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= delta;
+                        }
                         // Also reached when the keyframe advanced, so a particle that crossed
                         // several keyframes in one frame advances through all of them before being
                         // stepped.

@@ -202,8 +202,9 @@ namespace Evtero.Particles.Emotion
                     else
                     {
                         // A keyframe transition happened without death. The same particle is
-                        // checked again against its new segment. ProcessLifeTime adds the frame
-                        // time to it once more.
+                        // checked again against its new segment. The frame time is taken back
+                        // first, so ProcessLifeTime adds it only once this frame.
+                        particles[i].ElapsedTime -= timeInSeconds;
                         i--;
                     }
                 }

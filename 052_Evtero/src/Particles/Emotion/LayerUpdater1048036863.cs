@@ -180,6 +180,10 @@ namespace Evtero.Particles.Emotion
                             // frame.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSec;
+                        }
 
                         // Revisits index i, which now holds either the particle swapped in from
                         // the end or, if NextKeyFrame advanced this one, the same particle with a

@@ -166,6 +166,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // This index is revisited, so either the particle that moved into the slot
                         // or the one with a new keyframe target gets processed this frame.
                         i--;

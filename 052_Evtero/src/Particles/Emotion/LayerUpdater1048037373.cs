@@ -119,6 +119,7 @@ namespace Evtero.Particles.Emotion
 					}
 					else
 					{
+						particles[particleIndex].ElapsedTime -= timeInSeconds;
 						particleIndex--;
 						continue;
 					}

@@ -172,6 +172,10 @@ namespace Evtero.Particles.Emotion
 							// reprocesses the moved particle.
 							particlesIterator[index] = particlesIterator[layer.ParticlesCount];
 						}
+						else
+						{
+							particlesIterator[index].ElapsedTime -= deltaSeconds;
+						}
 						// Runs on both paths: after a keyframe advance the same particle is
 						// processed again with zero extra time, so a step that crosses several
 						// keyframes is handled within one frame.

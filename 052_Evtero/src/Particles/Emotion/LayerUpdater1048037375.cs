@@ -136,6 +136,10 @@ namespace Evtero.Particles.Emotion
               layer.ParticlesCount--;
               particles[i] = particles[layer.ParticlesCount];
             }
+            else
+            {
+                particles[i].ElapsedTime -= delta;
+            }
             i--;
             continue;
           }

@@ -105,6 +105,10 @@ namespace Evtero.Particles.Emotion
                             // processed next through i--.
                             particleArray[i] = particleArray[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particleArray[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
                         i--;
                     }
                 }

@@ -92,6 +92,10 @@ namespace Evtero.Particles.Emotion
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= dt;
+					}
 					// Reprocesses slot i, which now holds either the same particle in a new
 					// segment or the swapped-in particle that has not been updated yet.
 					i--;

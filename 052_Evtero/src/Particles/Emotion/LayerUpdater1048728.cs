@@ -109,6 +109,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= elapsedTime;
+                        }
                         i--;
                     }
                 }

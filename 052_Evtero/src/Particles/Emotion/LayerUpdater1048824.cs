@@ -75,6 +75,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             buffer[i] = buffer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            buffer[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }

@@ -163,6 +163,10 @@ namespace Evtero.Particles.Emotion {
                             // through the decrement below.
                             particles[pidx] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[pidx].ElapsedTime -= timeInSeconds;
+                        }
                         // Reruns this index either way: after a keyframe advance the same particle
                         // is checked against its new keyframe end, and after a removal the moved
                         // particle still needs its update.

@@ -215,6 +215,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Slot i is processed again: after a keyframe change the same particle
                         // gets a new lifetime check, and after a removal the particle moved in

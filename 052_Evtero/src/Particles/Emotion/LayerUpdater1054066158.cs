@@ -150,6 +150,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaTime;
+						}
 						// Re-runs the same index: a particle that advanced a keyframe is
 						// re-checked against the new keyframe's end time, and a removed one is
 						// replaced by the last particle, which still needs its update this frame.

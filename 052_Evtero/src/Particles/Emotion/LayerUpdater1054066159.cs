@@ -230,6 +230,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particlesPtr[i] = particlesPtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPtr[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is processed again, either with the particle swapped in or with
                         // the same particle on its new keyframe.
                         --i;

@@ -131,6 +131,10 @@ namespace Evtero.Particles.Emotion
        --layer.ParticlesCount;
        particlePointer[particleIndex] = particlePointer[layer.ParticlesCount];
       }
+      else
+      {
+          particlePointer[particleIndex].ElapsedTime -= timeInSeconds;
+      }
       // The slot is processed again because it now holds a particle that has not yet been handled.
       --particleIndex;
      }

@@ -178,6 +178,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particlesLocal[i] = particlesLocal[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesLocal[i].ElapsedTime -= elapsedTime;
+                        }
 
                         // Slot i is revisited: it holds either the swapped-in last particle or the
                         // same particle with a freshly set keyframe span.

@@ -145,8 +145,8 @@ namespace Evtero.Particles.Emotion
                 {
                     // False means the particle has reached the start time of its current keyframe
                     // target; it then either advances to the next keyframe or dies. After an
-                    // advance the same slot is processed again through i--, so ProcessLifeTime
-                    // adds deltaSec a second time to the same particle within this frame.
+                    // advance the same slot is processed again through i--, with deltaSec taken
+                    // back first so ProcessLifeTime adds it only once within this frame.
                     if (ProcessLifeTime(particle + i, layer.KeyFrames, deltaSec))
                     {
                         StepParticle(layer.PhysicsEnvironment, physContext, particle + i, deltaSec);
@@ -182,6 +182,10 @@ namespace Evtero.Particles.Emotion
                             // slot i, which now holds that moved particle; when i was already the
                             // last slot the count has dropped and the loop ends.
                             particle[i] = particle[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particle[i].ElapsedTime -= deltaSec;
                         }
                         // update i-th particle, which is not updated(last) particle
                         i--;

@@ -222,6 +222,10 @@ namespace Evtero.Particles.Emotion
                             // aligned by index.
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
 
                         // Repeats index i. After a swap-remove, i now holds the moved particle.
                         // After a keyframe change, the same particle is rechecked against its new

@@ -177,6 +177,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaInSeconds;
+                    }
 
                     // Index i is visited again, holding either the swapped-in particle or the same
                     // particle with its new keyframe.

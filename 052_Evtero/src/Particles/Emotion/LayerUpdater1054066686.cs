@@ -167,6 +167,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[idx] = particle[layer.ParticlesCount];//Move last particle to released index
                         }
+                        else
+                        {
+                            particle[idx].ElapsedTime -= timeStepStep;
+                        }
                         // Not advancing idx makes the same slot run again: after a keyframe switch
                         // the particle is checked against its new keyframe time, and after a
                         // removal the slot holds the particle moved from the end.

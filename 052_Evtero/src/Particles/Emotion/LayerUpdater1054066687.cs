@@ -192,6 +192,10 @@ namespace Evtero.Particles.Emotion
 							// and removal costs O(1).
 							particles[j] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[j].ElapsedTime -= delta;
+						}
 
 						// Revisits index j: it now holds either the swapped-in last particle or
 						// the same particle with its new key frame, so nothing is skipped.

@@ -168,6 +168,10 @@ public class LayerUpdater1054328300 : LayerUpdater
 						layer.ParticlesCount--;
 						particles[ i ] = particles[ layer.ParticlesCount ];
 					}
+					else
+					{
+						particles[ i ].ElapsedTime -= timeInSeconds;
+					}
 					// Revisits the same slot: either the particle just moved to a new keyframe and
 					// must be tested again in this frame, or the last particle was swapped into
 					// this slot and has not been updated yet.

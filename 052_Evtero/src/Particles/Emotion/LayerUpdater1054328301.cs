@@ -187,6 +187,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             base_particle[i] = base_particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            base_particle[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                         continue;
                     }

@@ -210,6 +210,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle->ElapsedTime -= timeInSeconds;
+                        }
 
                         // Steps back so the same slot is checked again this frame: either the
                         // particle just moved to its next keyframe, or the last particle was

@@ -207,6 +207,10 @@ namespace Evtero.Particles.Emotion
 							// RemoveEmitter compacts the same way.
 							parts[particle] = parts[layer.ParticlesCount];
 						}
+						else
+						{
+							parts[particle].ElapsedTime -= timeDelta;
+						}
 						--particle;
 						continue;
 					}

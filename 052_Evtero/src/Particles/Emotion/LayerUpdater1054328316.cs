@@ -172,6 +172,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         // The same index is visited again, either to keep stepping the current
                         // particle against its new keyframe (it may cross several in one frame) or
                         // to process the particle just swapped in.

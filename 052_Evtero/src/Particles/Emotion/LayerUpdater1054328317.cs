@@ -184,6 +184,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Slot i is visited again, either to handle the particle just moved in or
                         // to run the keyframe this particle just switched to. Without the step

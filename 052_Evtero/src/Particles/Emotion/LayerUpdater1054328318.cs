@@ -207,6 +207,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaSeconds;
+                        }
 
                         // Steps back so the same index is examined again: after a keyframe advance
                         // the particle is re-checked against its new target, and after removal the

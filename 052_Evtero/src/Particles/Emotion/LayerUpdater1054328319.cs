@@ -258,6 +258,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits slot i, which now holds either the moved-in particle or the
                         // same particle with its next keyframe set.

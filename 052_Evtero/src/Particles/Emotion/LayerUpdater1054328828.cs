@@ -154,8 +154,12 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= oneFrameTime;
+                        }
                         // A particle that advanced keyframes is run through ProcessLifeTime again
-                        // with the frame time added a second time; a segment shorter than that
+                        // after the frame time is taken back, so it is added once; a segment shorter than that
                         // time can advance again within the same frame.
                         i--;
                     }

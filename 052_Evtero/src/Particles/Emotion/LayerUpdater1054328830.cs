@@ -189,6 +189,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         // Revisits the same index. After a swap-remove it holds the former last
                         // particle, and after a key frame advance it is checked against the new
                         // frame's start time.

@@ -248,6 +248,10 @@ namespace Evtero.Particles.Emotion
 							// this slot, which now holds the moved particle.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaTime;
+						}
 
 						// Revisit the same slot. After NextKeyFrame succeeds, the particle is
 						// checked against its new key frame in the same frame, so it can skip

@@ -216,6 +216,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Index i is visited again. It now holds either the swapped-in particle or
                         // the same particle on its new keyframe.

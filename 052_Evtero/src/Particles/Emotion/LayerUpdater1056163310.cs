@@ -171,6 +171,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSeconds;
+                        }
                         // Step back so the same index is processed again: it now holds either the
                         // same particle, moved to its next keyframe, or the last particle swapped
                         // into the freed slot.

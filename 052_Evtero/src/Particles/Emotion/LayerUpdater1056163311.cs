@@ -200,6 +200,10 @@ namespace Evtero.Particles.Emotion
                             // emitter context i pointing at the same particle.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Index i is visited again. It now holds either the swapped-in particle,
                         // or the same particle aimed at its next keyframe, whose end time may
                         // already have passed.

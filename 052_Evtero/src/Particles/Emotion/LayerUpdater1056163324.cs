@@ -186,10 +186,14 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= t;
+                        }
 
                         // Step back so this slot is processed again. It now holds either the
                         // swapped-in last particle or the same particle aimed at its next
-                        // keyframe. That particle is then aged again by t.
+                        // keyframe. t was taken back above, so that particle is aged by t once.
                         i--;
                     }
                 }

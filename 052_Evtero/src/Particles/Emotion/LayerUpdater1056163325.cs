@@ -167,6 +167,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             __an_Particles[__particleIterator] = __an_Particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            __an_Particles[__particleIterator].ElapsedTime -= __timeInSeconds;
+                        }
                         // Runs on both paths so this slot is handled again. After a removal it
                         // holds the moved particle. After a successful keyframe advance the same
                         // particle runs again with its new keyframe.

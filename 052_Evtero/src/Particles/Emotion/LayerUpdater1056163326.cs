@@ -194,6 +194,10 @@ public class LayerUpdater1056163326 : LayerUpdater
                         // is not kept.
                         particles[pIndex] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[pIndex].ElapsedTime -= delta;
+                    }
                     // The same slot is visited again: either the particle has just moved on to its
                     // next key frame, or the last particle was swapped into this slot.
                     pIndex--;

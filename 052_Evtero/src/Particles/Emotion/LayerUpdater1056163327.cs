@@ -187,6 +187,9 @@ public class LayerUpdater1056163327 : LayerUpdater {
                         // drops, so the order of particles is not kept.
                         layerParticlesData[particleIndex] = layerParticlesData[layer.ParticlesCount];
                     }
+                    else {
+                        layerParticlesData[particleIndex].ElapsedTime -= fFrameTime;
+                    }
                     // Stepping the index back makes the loop visit this slot again. That slot now
                     // holds either the particle moved in from the end or the same particle with
                     // its new keyframe.

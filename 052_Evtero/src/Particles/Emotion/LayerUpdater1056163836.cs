@@ -167,6 +167,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInterval;
+						}
 						// Reprocess the same index, which now holds either the same particle with
 						// its next keyframe's deltas or, after a removal, the particle moved in
 						// from the end.

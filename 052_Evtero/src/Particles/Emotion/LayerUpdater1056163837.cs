@@ -168,6 +168,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The same index is run again. It now holds either the swapped-in particle
                         // or this particle with its next keyframe already set up.
                         i--;

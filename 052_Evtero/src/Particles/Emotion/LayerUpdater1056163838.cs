@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion {
                             // holds the moved particle.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= seconds;
+                        }
                         // Also runs when NextKeyFrame advanced the keyframe, so the same particle
                         // is checked again against its new keyframe's end time and may pass
                         // several keyframes in one frame.

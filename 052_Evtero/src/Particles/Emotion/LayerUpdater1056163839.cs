@@ -150,7 +150,7 @@ namespace Evtero.Particles.Emotion {
                         // NextKeyFrame returns false once the last keyframe is passed without
                         // Loopback; the particle dies here. When it returns true, decrementing
                         // particle_i re-runs the same particle against its new target keyframe,
-                        // which also adds frame time again.
+                        // after the frame time is taken back so it is added only once.
                         if (!NextKeyFrame(random, emitter, &particles[particle_i])) {
                             // Line 150 relies on birth-layer context i belonging to particle i.
                             // This removal must stay in step with the swap-with-last removal at
@@ -181,6 +181,7 @@ namespace Evtero.Particles.Emotion {
                             particle_i--;
                             continue;
                         } else {
+                            particles[particle_i].ElapsedTime -= frameTimeInSeconds;
                             particle_i--;
                             continue;
                         }

@@ -134,6 +134,10 @@ namespace Evtero.Particles.Emotion
 						layer.ParticlesCount--;
 						ptr2[i] = ptr2[layer.ParticlesCount];
 					}
+					else
+					{
+						ptr2[i].ElapsedTime -= num;
+					}
 					// Revisits the same slot. After a swap-remove it now holds the former last
 					// particle, which has not been updated yet. Otherwise it holds this particle
 					// with its next keyframe already set up.

@@ -187,6 +187,10 @@ namespace Evtero.Particles.Emotion
 							// aligned one-to-one with the particles.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaTime;
+						}
 
 						--i;
 						continue;

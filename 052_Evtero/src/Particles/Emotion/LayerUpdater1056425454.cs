@@ -179,6 +179,10 @@ namespace Evtero.Particles.Emotion
                             // is constant time and particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
+                        }
 
                         // The same index is visited again: after a removal it now holds the
                         // particle swapped in from the end, otherwise it holds this particle with

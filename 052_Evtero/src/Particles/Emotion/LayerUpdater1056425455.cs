@@ -193,6 +193,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSeconds;
+                        }
                         // Also reached when the particle only advanced a keyframe, so the same
                         // particle is checked again; this lets one long frame cross several
                         // keyframes in a single update.

@@ -172,6 +172,10 @@ namespace Evtero.Particles.Emotion
                             // packed without shifting the others.
                             particles[j] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[j].ElapsedTime -= delta;
+                        }
 
                         // The same slot is visited again. That slot now holds either the
                         // swapped-in particle or this particle on its next keyframe segment.

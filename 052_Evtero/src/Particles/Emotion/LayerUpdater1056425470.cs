@@ -232,6 +232,7 @@ namespace Evtero.Particles.Emotion
                     // against the new rates.
                     if (NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[j]))
                     {
+                        particle[j].ElapsedTime -= deltaTime;
                         j--;
                         continue;
                     }

@@ -164,6 +164,10 @@ namespace Evtero.Particles.Emotion
 							// gets updated this frame.
 							particlePtr[index] = particlePtr[layer.ParticlesCount];
 						}
+						else
+						{
+							particlePtr[index].ElapsedTime -= num;
+						}
 						// Both paths skip the emitter sync below. A surviving particle has just
 						// crossed into a new segment and is stepped on the next pass through the
 						// loop.

@@ -188,6 +188,10 @@ public class LayerUpdater1056425981 : LayerUpdater {
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= timedelta;
+					}
 					i--;
 					continue;
 				}

@@ -189,6 +189,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is visited again. It now holds either the same particle with its
                         // next keyframe set, or the last particle swapped into it.
                         i--;

@@ -199,6 +199,10 @@ namespace Evtero.Particles.Emotion {
                             layer.ParticlesCount--;
                             particlePtr[k] = particlePtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlePtr[k].ElapsedTime -= timeInSeconds;
+                        }
 
                         // The loop revisits slot k, either for the particle swapped in or for this
                         // one under its new keyframe.

@@ -151,6 +151,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaSeconds;
+                        }
                         --i;
                     }
                 }

@@ -112,6 +112,10 @@ layer.ParticlesCount--;
 // Swap-with-last removal. Particle order is not preserved.
 particles[i]=particles[layer.ParticlesCount];
 }
+else
+{
+    particles[i].ElapsedTime -= timeInSeconds;
+}
 // Step back so the same slot is processed again. It now holds either the particle swapped in from
 // the end or this particle with its next keyframe set.
 i--;

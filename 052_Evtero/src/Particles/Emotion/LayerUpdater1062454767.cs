@@ -166,6 +166,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particlesBuffer[j] = particlesBuffer[layer.ParticlesCount];
 						}
+						else
+						{
+							particlesBuffer[j].ElapsedTime -= timeInSeconds;
+						}
 						// The same slot is visited again. Either the particle has just moved on to
 						// its next key frame, or the last particle was swapped into this slot, and
 						// both cases need processing this frame.

@@ -142,6 +142,10 @@ public class LayerUpdater1062454781 : LayerUpdater
 						// context i still pairs with particle i.
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= timeInSeconds;
+					}
 					// Revisits index i. After a removal it holds the swapped-in particle, which
 					// has not been processed yet. After a key-frame advance it is the same
 					// particle, now aiming at its next key frame.

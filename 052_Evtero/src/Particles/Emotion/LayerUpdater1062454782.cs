@@ -154,6 +154,9 @@ namespace Evtero.Particles.Emotion {
                             layer.ParticlesCount -= 1;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Undo the loop's increment so this slot is processed again: either the
                         // same particle with its new keyframe segment (ElapsedTime may still be

@@ -154,6 +154,10 @@ namespace Evtero.Particles.Emotion
                             // paired only if it also swaps with the last entry.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= tmp.FrameTime;
+                        }
 
                         // Reached both when a particle is removed and when it only crossed into
                         // its next keyframe; in the second case the same particle is processed

@@ -113,6 +113,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[j] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[j].ElapsedTime -= delta;
+                        }
                         // Recheck this same slot. It now holds either the swapped-in particle or
                         // the same particle on its new keyframe, which may already be past that
                         // keyframe's start too.

@@ -180,6 +180,10 @@ namespace Evtero.Particles.Emotion
                             // without shifting; the order of particles is not kept.
                             particles[i] = particles[layer.ParticlesCount]; // swap old and last alive particle
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisits slot i: after a key frame change the same particle is checked
                         // again, and after a death the last alive particle now sits in slot i.
                         i--;

@@ -161,6 +161,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
 
                         // The same slot is visited again. After a death it now holds the
                         // swapped-in particle; after a keyframe change it holds the same particle

@@ -166,6 +166,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Re-run the same index: after a swap it holds the moved particle, and
 						// after a keyframe advance the particle's elapsed time is checked again

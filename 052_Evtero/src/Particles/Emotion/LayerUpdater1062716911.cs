@@ -196,6 +196,10 @@ namespace Evtero.Particles.Emotion
                             // same as particles (line 176 relies on that).
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is visited again in both cases: either the particle just swapped
                         // in, or the same particle now timed against its next key frame.
                         i--;

@@ -148,6 +148,10 @@ public class LayerUpdater1062716924 : LayerUpdater
                         // order is not preserved but removal costs no shifting.
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= timeInSeconds;
+                    }
                     // Steps back so the same slot is processed again: after a keyframe advance it
                     // may still be past the next keyframe's start time, and after a removal it now
                     // holds the particle moved from the end of the array.

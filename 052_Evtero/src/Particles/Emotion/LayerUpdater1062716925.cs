@@ -160,6 +160,10 @@ namespace Evtero.Particles.Emotion
                         // fill hole
                         particles[i] = particles[layer.ParticlesCount];
                         }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
 
                     // resume stepping from this point
                     i--;

@@ -170,6 +170,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particleData[i] = particleData[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particleData[i].ElapsedTime -= timeInSeconds;
+                        }
                         // This slot is visited again, holding either the same particle after it
                         // moved to its next keyframe or the particle just moved in from the end.
                         i--;

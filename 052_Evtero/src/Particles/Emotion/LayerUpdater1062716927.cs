@@ -166,6 +166,10 @@ namespace Evtero.Particles.Emotion {
 							// why RemoveEmitter(i) runs for the same slot.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Revisits index i. That is either the particle moved in by the swap or
 						// the same particle now on its next keyframe.

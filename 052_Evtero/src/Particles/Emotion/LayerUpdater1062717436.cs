@@ -182,6 +182,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[j] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[j].ElapsedTime -= deltaInSeconds;
+                        }
 
                         // Steps back so the same slot is examined again. After a removal it now
                         // holds the particle swapped in from the end. Otherwise it holds the same

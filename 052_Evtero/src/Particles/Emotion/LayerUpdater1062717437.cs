@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion
                             // already been reduced.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
 
                         // Revisits slot i. After a removal it now holds the swapped-in particle;
                         // after a retarget it is checked against its new keyframe.

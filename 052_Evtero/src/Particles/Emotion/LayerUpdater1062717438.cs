@@ -179,6 +179,10 @@ namespace Evtero.Particles.Emotion
 							// particle order is not preserved and removal costs no shifting.
 							particles[ l ] = particles[ layer.ParticlesCount ];
 						}
+						else
+						{
+							particles[l].ElapsedTime -= timeInSeconds;
+						}
 
 						// Stepping back one index makes the next pass revisit this slot: either
 						// the same particle, now on its next key frame, or the last particle that

@@ -158,6 +158,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i1] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i1].ElapsedTime -= secondsPerFrame;
+                        }
 
                         // The index is stepped back on both paths. After a keyframe advance, the
                         // same particle is checked again against its new keyframe. After a death,

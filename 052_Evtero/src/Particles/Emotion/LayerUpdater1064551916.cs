@@ -104,6 +104,10 @@ namespace Evtero.Particles.Emotion {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Paired with the swap-remove above: it re-examines slot i, either the
                         // same particle on its new keyframe or the particle moved in from the end.
                         // If a keyframe segment can be zero length, this repeats until the time

@@ -158,6 +158,10 @@ namespace Evtero.Particles.Emotion
 							// its emitter list in step with this same index.
 							particle[i] = particle[layer.ParticlesCount];
 						}
+						else
+						{
+							particle[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Re-run slot i: after a keyframe change the same particle is tested again
 						// against its new keyframe, and after a death slot i now holds the

@@ -184,6 +184,10 @@ namespace Evtero.Particles.Emotion
                         // is not kept.
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= frame_time_in_seconds;
+                    }
                     // The same slot is processed again. It now holds either the same particle
                     // after its keyframe change, or the particle that was swapped in.
                     i--;

@@ -204,6 +204,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is processed again. It now holds either the particle swapped in
                         // from the end or the same particle under its new keyframe.
                         i--;

@@ -198,6 +198,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[particleIndex] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[particleIndex].ElapsedTime -= deltaTime;
+						}
 
 						// The same slot is processed again. It now holds either the particle moved
 						// in from the end or the same particle on its next keyframe.

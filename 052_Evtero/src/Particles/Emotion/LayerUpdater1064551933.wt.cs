@@ -125,8 +125,9 @@ namespace Evtero.Particles.Emotion
 					else
 					{
 						// A keyframe advance retries the same particle, so several keyframes whose
-						// start times have passed can be skipped in one frame. The elapsed time is
-						// added again on each retry.
+						// start times have passed can be skipped in one frame. The frame time is
+						// taken back before each retry, so it is added only once.
+						particles[i].ElapsedTime -= deltaSeconds;
 						--i;
 						continue;
 					}

@@ -179,6 +179,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeAtSeconds;
+                        }
                         // Revisit index i: either the particle moved into a new keyframe segment
                         // and must be checked again, or the last particle was swapped into this
                         // slot.

@@ -201,6 +201,10 @@ namespace Evtero.Particles.Emotion
                             particles[i] = particles[layer.ParticlesCount];
 
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
 
                         // Process the same slot again
                         i--;

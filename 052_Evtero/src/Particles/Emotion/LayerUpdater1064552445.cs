@@ -157,6 +157,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--; 
 							ptr[i] = ptr[layer.ParticlesCount];
 						}
+						else
+						{
+							ptr[i].ElapsedTime -= t;
+						}
 						// The same slot is processed again, either with the new keyframe or with
 						// the particle swapped into it.
 						i--;

@@ -182,6 +182,10 @@ namespace Evtero.Particles.Emotion
                             // array packed in O(1) but does not keep particle order.
                             particles[index] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[index].ElapsedTime -= timeInSeconds;
+                        }
                         // Step back so this slot is checked again: after a swap-removal it holds
                         // the particle moved in from the end, and after NextKeyFrame the same
                         // particle is re-tested against its new keyframe, so it can pass several

@@ -157,6 +157,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Slot i is processed again. It now holds either the same particle on its
 						// new keyframe or the particle swapped in from the end.
 						i--;

@@ -201,6 +201,10 @@ namespace Evtero.Particles.Emotion
                             // particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // 减一计数再循环，防止访问到刚替换的无效的粒子
                         i--;
                     }

@@ -163,6 +163,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSeconds;
+                        }
 
                         // The same index is processed again. Either the particle has just entered
                         // a new keyframe segment, or the last particle has been swapped into this

@@ -190,6 +190,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[particleIndex] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[particleIndex].ElapsedTime -= seconds;
+						}
 
 						// Undoes the loop increment so the same slot is processed again: either
 						// the particle just moved to its next keyframe and must be re-checked

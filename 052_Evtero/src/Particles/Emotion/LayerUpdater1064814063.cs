@@ -254,6 +254,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Step back so slot i is processed again. It now holds either the same
                         // particle on its next keyframe or the particle swapped in from the end.

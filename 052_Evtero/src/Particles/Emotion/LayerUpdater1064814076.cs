@@ -117,6 +117,10 @@ namespace Evtero.Particles.Emotion
                             // the order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The same slot is visited again. It now holds either the particle moved
                         // in from the end, which has not been stepped yet, or this particle with
                         // its next keyframe set. In both cases ProcessLifeTime runs on it again.

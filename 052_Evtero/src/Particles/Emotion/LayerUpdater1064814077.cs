@@ -185,6 +185,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount --;
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                         continue;
                     }

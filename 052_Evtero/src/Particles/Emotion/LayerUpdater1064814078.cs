@@ -178,6 +178,10 @@ namespace Evtero.Particles.Emotion
 							// not kept; the u-- below makes the loop revisit the moved particle.
 							particles[u] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[u].ElapsedTime -= invFrameTime;
+						}
 
 						// Also runs when a new keyframe was entered, so the same particle is
 						// checked again against the next keyframe's end time; several keyframes

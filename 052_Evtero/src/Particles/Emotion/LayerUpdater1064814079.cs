@@ -162,6 +162,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Index i is processed again. It now holds either the swapped-in particle
                         // or this particle with its new keyframe segment.
                         i--;

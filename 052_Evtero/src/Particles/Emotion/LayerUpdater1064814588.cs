@@ -125,6 +125,10 @@ namespace Evtero.Particles.Emotion {
                             layer.ParticlesCount--;
                             particles [i] = particles [layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         i--;
                     }

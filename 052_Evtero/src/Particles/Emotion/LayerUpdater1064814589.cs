@@ -154,6 +154,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[j] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[j].ElapsedTime -= deltaTime;
+                        }
                         // Revisits slot j. After a removal it now holds the moved particle. After
                         // a keyframe advance, the same particle is processed again toward its new
                         // target.

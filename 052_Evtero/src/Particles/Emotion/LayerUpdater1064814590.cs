@@ -142,6 +142,10 @@ namespace Evtero.Particles.Emotion
                             // not preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The same slot is revisited: after a keyframe change the particle is
                         // checked again against its new target, and after removal the slot holds
                         // the particle moved from the end. A particle can cross several keyframes

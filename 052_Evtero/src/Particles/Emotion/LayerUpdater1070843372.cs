@@ -167,6 +167,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[pi] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[pi].ElapsedTime -= deltaInSeconds;
+                        }
                         // Stepping back makes the loop revisit this slot. It now holds either the
                         // last particle swapped in, or the same particle after it moved to its
                         // next keyframe.

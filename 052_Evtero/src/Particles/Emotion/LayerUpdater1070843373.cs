@@ -152,6 +152,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            p->ElapsedTime -= timeInSeconds;
+                        }
                         // Stepping back re-examines the same slot: after a keyframe advance the
                         // particle's new segment is checked again, and after removal the slot now
                         // holds the particle copied in from the end, which has not been updated

@@ -166,6 +166,10 @@ namespace Evtero.Particles.Emotion
 							// but particle order is not kept.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Steps i back so the same slot is processed again. After a keyframe
 						// advance the particle needs another lifetime check, and after a removal
 						// the slot holds the particle moved in from the end of the array.

@@ -161,6 +161,10 @@ namespace Evtero.Particles.Emotion
                             particles[particleIndex] = particles[layer.ParticlesCount];
 
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
                         // The slot now holds either the last particle swapped in or the same
                         // particle after a new keyframe, so the index is revisited. A particle
                         // that moves on to its next keyframe is not stepped on that pass, and this

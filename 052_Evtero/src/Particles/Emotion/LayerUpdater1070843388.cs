@@ -198,6 +198,10 @@ namespace Evtero.Particles.Emotion
                             // so particle order is not kept.
                             data[i] = data[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            data[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Reprocess the same slot, because it now holds either this particle in
                         // its next keyframe or the last particle swapped in.

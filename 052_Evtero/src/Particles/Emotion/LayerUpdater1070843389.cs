@@ -188,6 +188,10 @@ namespace Evtero.Particles.Emotion
                             // so that index i of the birth layer keeps matching particle i.
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= time;
+                        }
 
                         // Recheck the current particle...
                         --particleIndex;

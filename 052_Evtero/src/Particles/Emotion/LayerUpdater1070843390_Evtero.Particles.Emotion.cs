@@ -165,6 +165,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         
                         // Revisit slot i. After a removal it now holds the former last particle.
                         // Otherwise the same particle is checked again against its new keyframe.

@@ -157,6 +157,10 @@ namespace Evtero.Particles.Emotion
                             // index-aligned with the particles.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Slot i is processed again. It now holds either the swapped-in particle
                         // or the same particle after it moved on to its next keyframe.
                         i--;

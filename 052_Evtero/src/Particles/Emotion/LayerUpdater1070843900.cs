@@ -159,6 +159,10 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							particlesData[k] = particlesData[layer.ParticlesCount];
 						}
+						else
+						{
+							particlesData[k].ElapsedTime -= timeInSeconds;
+						}
 						// Decrementing k reprocesses the same slot: either the same particle with
 						// its new keyframe, or the last particle swapped in by the removal above.
 						--k;

@@ -154,6 +154,10 @@ namespace Evtero.Particles.Emotion {
 							// layer's context i stays paired with particle i.
 							particle[i] = particle[layer.ParticlesCount];
 						}
+						else
+						{
+							particle[i].ElapsedTime -= frameTimeInSeconds;
+						}
 						// Re-run slot i. It now holds either the same particle moved to its next
 						// key frame (time already charged, so the check repeats with zero
 						// remaining) or the swapped-in last particle, which has not been processed

@@ -171,6 +171,10 @@ namespace Evtero.Particles.Emotion
                         // slots; order is not preserved.
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= updateTime;
+                    }
                     // Re-runs the same slot: either the particle just advanced a keyframe and must
                     // have its time checked again, or it was replaced by the last particle, which
                     // has not been updated yet this frame.

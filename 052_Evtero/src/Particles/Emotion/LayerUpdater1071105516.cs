@@ -134,6 +134,10 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
                     layer.ParticlesCount--;
                     ptr2[i] = ptr2[layer.ParticlesCount];
                 }
+                else
+                {
+                    ptr2[i].ElapsedTime -= num;
+                }
                 // Counteracts the loop increment so the same slot is processed again. That slot
                 // holds either the particle that just moved to its next keyframe or the last
                 // particle swapped in after a removal.

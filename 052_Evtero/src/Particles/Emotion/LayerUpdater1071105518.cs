@@ -184,6 +184,10 @@ namespace Evtero.Particles.Emotion
                             // why the loop index is stepped back below instead of advancing.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Stepping back one index re-runs the same slot: it either holds the
                         // particle just given its next keyframe, which is then aged again with

@@ -156,6 +156,10 @@ namespace Evtero.Particles.Emotion {
 							// contexts stay index-aligned with particles.
 							particles[ i ] = particles[ layer.ParticlesCount ];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeStep;
+						}
 						// The same index is revisited. After a keyframe advance, ProcessLifeTime
 						// runs again with the particle's time already added, and adding zero time
 						// is not guaranteed. After a removal, the swapped-in particle is

@@ -129,6 +129,10 @@ namespace Evtero.Particles.Emotion
                         // for the particle that moved in.
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaSeconds;
+                    }
                     // Runs for both outcomes. After a key frame advance the same particle is
                     // processed again with zero added time, so one frame can cross several short
                     // key frames. After a removal the swapped-in particle gets its turn.

@@ -214,6 +214,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             ptr[count] = ptr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            ptr[count].ElapsedTime -= time;
+                        }
                         // The slot is revisited in both cases: after a keyframe advance the same
                         // particle is tested again, and after removal the slot now holds the
                         // particle moved in from the end of the array.

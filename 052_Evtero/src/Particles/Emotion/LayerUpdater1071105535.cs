@@ -218,6 +218,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesArray[i] = particlesArray[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesArray[i].ElapsedTime -= timeInSeconds;
+                        }
                         // This also runs when a keyframe advanced without removal, so the same
                         // particle is re-checked against its new keyframe in the same frame.
                         i--;

@@ -169,6 +169,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particlesPtr[i] = particlesPtr[layer.ParticlesCount];
 						}
+						else
+						{
+							particlesPtr[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Revisits index i: after a keyframe advance the same particle is
 						// rechecked against the new target, and after removal slot i now holds the

@@ -147,6 +147,10 @@ namespace Evtero.Particles.Emotion {
 							layer.ParticlesCount--;
 							p[i] = p[layer.ParticlesCount];
 						}
+						else
+						{
+							p[i].ElapsedTime -= deltaInSeconds;
+						}
 
 						// Re-examines the same slot after a keyframe change or a swap-remove:
 						// either the particle just entered a new keyframe segment and must be

@@ -222,6 +222,10 @@ namespace Evtero.Particles.Emotion
                             // slot is overwritten here.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Re-runs the same index. The swapped-in particle has not been processed
                         // yet, or the current particle has just entered a new keyframe that must

@@ -196,6 +196,10 @@ namespace Evtero.Particles.Emotion
                             // preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Reprocesses this index. That index holds either the swapped-in particle
                         // or the same particle with its next keyframe, so several keyframe

@@ -318,6 +318,10 @@ namespace Evtero.Particles.Emotion
                             // order is not preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits this slot: it now holds either the same particle on its next
                         // keyframe or the particle swapped in from the end, and either must be

@@ -190,6 +190,10 @@ namespace Evtero.Particles.Emotion
                                                         // be processed again, which the following i-- does.
                                                         particles[i] = particles[layer.ParticlesCount];
                                                 }
+                                                else
+                                                {
+                                                    particles[i].ElapsedTime -= delta;
+                                                }
                                                 // Runs for both the keyframe advance and the kill.
                                                 // After an advance the same particle is checked
                                                 // again with no extra time, so it can pass several

@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion
                             // describing the same particle.
                             particles[p] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[p].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot p is processed again. After a keyframe advance it is the same
                         // particle with new deltas, and after a removal it holds the particle
                         // swapped in from the end. With no particles left the loop simply ends.

@@ -242,6 +242,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaSeconds;
+                        }
 
                         // Revisits slot i. After NextKeyFrame it holds the same particle with a
                         // new keyframe window, which is checked again before it is stepped. After

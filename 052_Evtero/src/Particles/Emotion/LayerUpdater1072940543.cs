@@ -245,6 +245,10 @@ namespace Evtero.Particles.Emotion
                             // shifting; order is not preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
 
                         // Revisits the same index: after a swap-remove it now holds the former
                         // last particle, and after a keyframe advance the same particle must be

@@ -126,6 +126,10 @@ namespace Evtero.Particles.Emotion {
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= frameTimeInSeconds;
+						}
 
 						// The slot at i now holds the former last particle, or the same particle
 						// on a new keyframe, so it is processed again this pass; a removed last

@@ -208,6 +208,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particlePtr[i] = particlePtr[layer.ParticlesCount];
 						}
+						else
+						{
+							particlePtr[i].ElapsedTime -= secondFrameTime;
+						}
 						// Slot i is processed again, now holding either the swapped-in particle or
 						// the same particle on its new keyframe.
 						i--;

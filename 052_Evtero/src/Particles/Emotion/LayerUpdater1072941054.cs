@@ -210,6 +210,10 @@ namespace Evtero.Particles.Emotion
                             // in the same pass.
                             particles[ i ] = particles[ layer.ParticlesCount ];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Revisits slot i. A particle that just advanced a key frame is checked
                         // again, so it may skip several short key frames in one update. A particle

@@ -250,6 +250,10 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 					layer.ParticlesCount--;
 					particles[i] = particles[layer.ParticlesCount];
 				}
+				else
+				{
+					particles[i].ElapsedTime -= timeInSeconds;
+				}
 
 				// Runs both after a removal and after advancing a key frame, so slot i is
 				// processed again.

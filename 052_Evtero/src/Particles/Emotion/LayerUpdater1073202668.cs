@@ -202,6 +202,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[x] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[x].ElapsedTime -= timeInSeconds;
+                        }
 
                         // This re-visit also means a particle whose keyframes all start at or
                         // before its elapsed time advances through several keyframes in one frame

@@ -181,6 +181,10 @@ public class LayerUpdater1073202669 : LayerUpdater
                         layer.ParticlesCount--;
                         pData[i] = pData[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        pData[i].ElapsedTime -= timeInSeconds;
+                    }
                     // Slot i is visited again, either for the particle swapped into it or for the
                     // same particle now on its new key frame. If a particle jumps past several key
                     // frames in one step, each is consumed here before the loop moves on.

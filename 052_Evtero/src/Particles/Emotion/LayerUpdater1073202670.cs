@@ -201,6 +201,10 @@ namespace Evtero.Particles.Emotion
                             // particle is the source.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= dt;
+                        }
                         // Repeats index i: the slot now holds either the same particle on its new
                         // key frame or the former last particle, and both still need this frame's
                         // lifetime check.

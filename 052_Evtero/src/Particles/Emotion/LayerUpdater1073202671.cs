@@ -223,6 +223,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= seconds;
+                        }
                         // i is revisited either way. After a swap the moved-in particle still
                         // needs its update. After a new keyframe the same particle runs its
                         // lifetime check again.

@@ -201,6 +201,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Either the slot now holds a different particle or the same particle has
                         // a new keyframe, so index i is processed again. A looping particle may

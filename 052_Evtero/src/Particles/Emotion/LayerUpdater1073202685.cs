@@ -139,6 +139,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particlesPtr[i] = particlesPtr[layer.ParticlesCount];
 						}
+						else
+						{
+							particlesPtr[i].ElapsedTime -= timeInSeconds;
+						}
 						// Slot i is processed again. It now holds either the swapped-in particle
 						// or the same particle with its next keyframe set up.
 						--i;

@@ -289,6 +289,10 @@
 
                                 particlesPtr[j] = particlesPtr[layer.ParticlesCount];
                             }
+                            else
+                            {
+                                particlesPtr[j].ElapsedTime -= deltaInSeconds;
+                            }
 
                             // Stepping back makes the loop look at this slot again. After removal
                             // it holds the swapped-in particle. After a keyframe change it is the

@@ -191,6 +191,10 @@ namespace Evtero.Particles.Emotion
                             // order is not kept.
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Stepping the index back makes the loop visit this slot again. If the
                         // particle moved on to its next key frame, it is checked again against the

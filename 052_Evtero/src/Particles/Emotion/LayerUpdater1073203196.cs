@@ -171,6 +171,10 @@ namespace Evtero.Particles.Emotion
                             // the same one on its new keyframe.
                             particlesData[i] = particlesData[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesData[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Also runs when NextKeyFrame succeeds, so the same particle is checked
                         // again against its new keyframe's end time in this frame with zero extra
                         // time, letting it skip several short keyframes at once.

@@ -194,6 +194,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // The slot is revisited either way: after a removal it holds the moved
                         // last particle, and after a key frame change the same particle runs

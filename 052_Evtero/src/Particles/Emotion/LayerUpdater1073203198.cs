@@ -222,6 +222,10 @@ namespace Evtero.Particles.Emotion
                         // dense but its order is not kept.
                         array[i] = array[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        array[i].ElapsedTime -= delta;
+                    }
 
                     // Runs the same slot again. If the particle moved to a later key frame, the
                     // next key frame boundary gets checked. If it was removed, the last particle

@@ -111,6 +111,10 @@ namespace Evtero.Particles.Emotion
                         // preserved.
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= updateTime;
+                    }
                     // Revisits this slot: either the particle moved to its next keyframe and needs
                     // its time rechecked, or the last particle was swapped in and is not updated
                     // yet.

@@ -94,6 +94,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= frameTimeInSeconds;
+                        }
 
                         // Processes this slot again for the particle that moved in or for the next
                         // segment.

@@ -139,6 +139,10 @@ namespace Evtero.Particles.Emotion
                             // order is not preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         i--;
 

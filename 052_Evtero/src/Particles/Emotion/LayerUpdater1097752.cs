@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion
                             // processed.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         i--;
                         continue;
                     }

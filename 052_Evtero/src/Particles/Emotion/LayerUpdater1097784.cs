@@ -78,6 +78,10 @@ namespace Evtero.Particles.Emotion {
 							// decrement of i makes the moved particle get processed.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= dT;
+						}
 						i--;
 					}
 				}

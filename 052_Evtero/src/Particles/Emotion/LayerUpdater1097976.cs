@@ -112,6 +112,10 @@ public class LayerUpdater1097976 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     i--;
                 }
             }

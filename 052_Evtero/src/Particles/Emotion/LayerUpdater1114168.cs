@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion
                             // remove dead particle
                             particles[particleIndex] = particles[--layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Repeats the same index. After a removal it processes the moved-in
                         // particle. After an advance it re-tests the same particle, which may

@@ -89,6 +89,10 @@ namespace Evtero.Particles.Emotion {
               // preserving order.
               particles[i] = particles[layer.ParticlesCount];
             }
+            else
+            {
+                particles[i].ElapsedTime -= timeInSeconds;
+            }
             // Revisits this slot, since it now holds either the same particle on a later keyframe
             // or the one moved in from the end.
             --i;

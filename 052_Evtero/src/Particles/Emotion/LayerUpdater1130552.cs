@@ -94,6 +94,10 @@ namespace Evtero.Particles.Emotion
                             // not preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         --i;
                     }
                 }

@@ -95,6 +95,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[k] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[k].ElapsedTime -= deltaSeconds;
+                        }
                         k--;
                     }
                 }

@@ -146,6 +146,10 @@ namespace Evtero.Particles.Emotion
                             // processed.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         i--;
                         continue;
                     }

@@ -125,10 +125,14 @@ public class LayerUpdater1163448 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
                     // Slot i is processed again: after a keyframe change the same particle is
                     // re-tested with its new target, and after a removal the particle moved in
-                    // from the end is processed. This is safe because time is added again only for
-                    // the particle that was moved in; a re-tested particle gains another delta.
+                    // from the end is processed. This is safe because delta was taken back above for
+                    // a re-tested particle, so it does not gain another delta.
                     i--;
                 }
             }

@@ -115,6 +115,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesData[i] = particlesData[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesData[i].ElapsedTime -= delta;
+                        }
 
                         i--;
                     }

@@ -81,6 +81,10 @@ namespace Evtero.Particles.Emotion
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= dt;
+					}
 					// Revisits slot i, which now holds this particle in its new segment or the
 					// moved particle not yet updated this frame.
 					i--;

@@ -93,6 +93,10 @@ namespace Evtero.Particles.Emotion {
 							// processed.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= dT;
+						}
 						// Revisits the same slot, either to step the particle in its new keyframe
 						// segment or to process the particle swapped into it.
 						i--;

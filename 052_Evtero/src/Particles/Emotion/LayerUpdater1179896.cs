@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
                                 layer.ParticlesCount--;
                                 particles[i] = particles[layer.ParticlesCount];
                             }
+                            else
+                            {
+                                particles[i].ElapsedTime -= deltaTime;
+                            }
                             i--;//reprocess new particle
                         }
                     }

@@ -119,6 +119,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*(currentParticle + i) = *(currentParticle + layer.ParticlesCount);
 						}
+						else
+						{
+							currentParticle[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Revisits the same slot, either to process the moved-in particle or to
 						// test the retargeted one again, since more than one keyframe may have

@@ -125,6 +125,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPointer[i] = particlesPointer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPointer[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Re-check slot i: either the particle swapped in from the end, or this
                         // one against its next keyframe.
                         i--;

@@ -127,6 +127,10 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Processes slot i again, now holding either the moved particle or the
                         // same one with a new target keyframe.

@@ -125,6 +125,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPointer[i] = particlesPointer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPointer[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Re-test slot i after a swap-remove or a keyframe advance.
                         i--;
                     }

@@ -116,6 +116,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*(currentParticle + i) = *(currentParticle + layer.ParticlesCount);
 						}
+						else
+						{
+							currentParticle[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Re-examines this slot for the swapped-in particle or for a further
 						// keyframe change.

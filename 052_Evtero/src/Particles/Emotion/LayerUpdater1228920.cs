@@ -130,6 +130,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= tsec;
+                        }
                         --i;
                     }
                 }

@@ -232,6 +232,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[iterator] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[iterator].ElapsedTime -= deltaTime;
+                        }
                         // Re-running the same index handles either the swapped-in particle or the
                         // same particle on its new segment.
                         iterator--;

@@ -102,6 +102,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*(currentParticle + i) = *(currentParticle + layer.ParticlesCount);
 						}
+						else
+						{
+							currentParticle[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Repeats this slot for the moved particle or a further keyframe.
 						i--;

@@ -123,6 +123,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove keeps the live particles packed in [0, ParticlesCount).
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeStep;
+                        }
 
                         // The slot is revisited: it now holds either the moved particle or a
                         // retargeted one that may already be past its next key frame.

@@ -130,6 +130,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particle[index] = particle[layer.ParticlesCount];
 						}
+						else
+						{
+							particle[index].ElapsedTime -= timeInSeconds;
+						}
 						// This is also reached when the keyframe advanced, so the same particle is
 						// checked again with zero added time.
 						index--;

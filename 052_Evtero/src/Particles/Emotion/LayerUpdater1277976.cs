@@ -130,8 +130,12 @@ namespace Evtero.Particles.Emotion
                             // particle order.
                             sourceParticles[ i ] = sourceParticles[ layer.ParticlesCount ];
                         }
+                        else
+                        {
+                            sourceParticles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Reprocesses slot i: either the swapped-in particle or the same particle
-                        // against its new keyframe, which adds this frame's time again.
+                        // against its new keyframe, whose time was taken back above so it is added once.
                         i--;
                     }
                 }

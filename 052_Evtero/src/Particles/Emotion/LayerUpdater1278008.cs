@@ -109,6 +109,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particle[index] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[index].ElapsedTime -= timeInSeconds;
+                        }
                         --index;
                     }
                 }

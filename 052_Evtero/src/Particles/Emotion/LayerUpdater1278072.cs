@@ -243,6 +243,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[iterator] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[iterator].ElapsedTime -= deltaTime;
+                        }
                         // The same slot is processed again, whether it now holds a swapped-in
                         // particle or a particle on a new segment.
                         iterator--;

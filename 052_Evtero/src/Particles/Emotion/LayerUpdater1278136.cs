@@ -102,6 +102,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is revisited, either holding the moved particle or the same
                         // particle with a new segment, whose leftover time is checked again
                         // without adding more time.

@@ -99,6 +99,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[n] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[n].ElapsedTime -= timeInSeconds;
+						}
 							// Slot n is revisited so either the moved particle or the advanced
 							// particle is processed this frame.
 							n--;

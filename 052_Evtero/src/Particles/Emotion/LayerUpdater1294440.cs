@@ -125,6 +125,10 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							particles[ particleIndex ] = particles[ layer.ParticlesCount ];
 						}
+						else
+						{
+							particles[particleIndex].ElapsedTime -= timeInSeconds;
+						}
 
 						particleIndex--;
 					}

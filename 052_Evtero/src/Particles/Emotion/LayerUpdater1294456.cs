@@ -144,6 +144,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= tsec;
+                        }
                         // After a keyframe change the same particle is checked again, since its
                         // elapsed time may already pass the new keyframe too.
                         --i;

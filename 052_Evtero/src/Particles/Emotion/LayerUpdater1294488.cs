@@ -117,6 +117,10 @@ public class LayerUpdater1294488 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
                     // Slot i is processed again, either with the particle's new keyframe target or
                     // with the particle moved in from the end.
                     i--;

@@ -112,9 +112,9 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
                 }
                 else if (NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles1294344[i]))
                 {
-                    // The keyframe advanced, so the same particle is processed again;
-                    // ProcessLifeTime then adds another frame's time, so a keyframe change costs
-                    // one extra frame step.
+                    particles1294344[i].ElapsedTime -= timeInSeconds;
+                    // The keyframe advanced, so the same particle is processed again; its
+                    // frame time is taken back first, so ProcessLifeTime adds it only once.
                     --i;
                 }
                 else

@@ -141,6 +141,10 @@ namespace Evtero.Particles.Emotion
                             // live particles packed in [0, ParticlesCount).
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeStep;
+                        }
 
                         // The same slot is visited again. After a removal it holds the moved
                         // particle. After a retarget the particle may already be past the new key

@@ -132,8 +132,8 @@ namespace Evtero.Particles.Emotion
 
                 // Swap-remove: a dead particle is overwritten by the last one, and i is stepped
                 // back so the moved particle is processed in this pass. A particle that only
-                // changed key frame is also revisited, so it gets ElapsedTime added again and then
-                // steps.
+                // changed key frame is also revisited, with its frame time taken back first, so
+                // ElapsedTime is added once and then it steps.
                 for (int i = 0; i < layer.ParticlesCount; ++i)
                 {
                     if (ProcessLifeTime(&particles[i], layer.KeyFrames, timeInSeconds))
@@ -146,6 +146,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                     }

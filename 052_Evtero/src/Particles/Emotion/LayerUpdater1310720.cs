@@ -97,6 +97,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount -= 1;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaTimeInSeconds;
+						}
 						// Revisits slot i, which now holds either the swapped-in particle or this
 						// particle with its new keyframe.
 						i--;

@@ -118,6 +118,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPtr[i] = particlesPtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPtr[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
                         i--;
                     }
                 }

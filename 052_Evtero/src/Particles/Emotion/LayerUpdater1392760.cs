@@ -122,6 +122,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPtr[i] = particlesPtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPtr[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
                         i--;
                     }
                 }

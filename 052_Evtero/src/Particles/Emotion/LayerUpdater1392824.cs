@@ -127,6 +127,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pSource[i] = pSource[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pSource[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisits the same slot. That slot now holds either the particle swapped
                         // in or this particle aimed at its next keyframe.
                         i--;

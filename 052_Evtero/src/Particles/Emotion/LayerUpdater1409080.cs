@@ -140,6 +140,10 @@ namespace Evtero.Particles.Emotion
                         --layer.ParticlesCount;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= elapsed;
+                    }
                     // Reprocesses the same index, since it now holds a re-keyed or swapped-in
                     // particle.
                     i--;

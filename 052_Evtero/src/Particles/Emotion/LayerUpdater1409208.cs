@@ -123,6 +123,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pSource[i] = pSource[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pSource[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisits the slot, which now holds the particle swapped in or this
                         // particle aimed at its next keyframe.
                         i--;

@@ -105,6 +105,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[n] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[n].ElapsedTime -= timeInSeconds;
+						}
 							// Slot n is visited again either way: after a removal it holds the
 							// moved particle, and after a keyframe advance the same particle is
 							// stepped against its new segment.

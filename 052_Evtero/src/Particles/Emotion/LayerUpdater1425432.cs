@@ -150,6 +150,10 @@ namespace Evtero.Particles.Emotion
                         --layer.ParticlesCount;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= elapsed;
+                    }
                     // Revisits the same slot. It now holds either the same particle on its new
                     // keyframe, whose time may also be past, or the particle moved from the end.
                     // Without this, the swapped-in particle would skip this frame.

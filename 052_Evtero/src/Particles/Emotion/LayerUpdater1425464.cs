@@ -98,6 +98,10 @@ namespace Evtero.Particles.Emotion {
                             layer.ParticlesCount--;
                             pParticle[i] = pParticle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticle[i].ElapsedTime -= delta;
+                        }
                         // Revisits this index either to step the particle with its new keyframe
                         // deltas or to process the particle just moved into the slot.
                         i--;

@@ -123,6 +123,8 @@ namespace Evtero.Particles.Emotion
                         // particle into its slot. Either way i-- revisits the slot.
                         if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                             particles[i] = particles[--layer.ParticlesCount];
+                        else
+                            particles[i].ElapsedTime -= ft;
 
                         i--;
                     }

@@ -144,6 +144,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPointer[i] = particlesPointer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPointer[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Re-visit index i, either to test the particle swapped in from the end or
                         // to test the same particle against its new keyframe. A single frame can
                         // cross several keyframes this way.

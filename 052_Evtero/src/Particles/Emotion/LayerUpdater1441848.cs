@@ -77,6 +77,10 @@ namespace Evtero.Particles.Emotion {
 							// decrement of i below reprocesses the moved particle.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= dT;
+						}
 						i--;
 					}
 				}

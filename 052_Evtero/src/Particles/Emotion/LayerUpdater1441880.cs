@@ -100,8 +100,8 @@ namespace Evtero.Particles.Emotion
 				TransformPhysicsParameters(layer.PhysicsEnvironment, scale, physicsContext);
 
 				// A particle that reaches its keyframe either advances or is swap-removed with the
-				// last one. Then i is decremented so the slot is processed again, which adds dt
-				// once more.
+				// last one. Then i is decremented so the slot is processed again; dt is taken back
+				// first, so it is added once.
 				for (var i = 0; i < layer.ParticlesCount; i++)
 				{
 					if (ProcessLifeTime(&ptr[i], layer.KeyFrames, dt))
@@ -115,6 +115,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 
 							ptr[i] = ptr[layer.ParticlesCount];
+						}
+						else
+						{
+							ptr[i].ElapsedTime -= dt;
 						}
 
 						i--;

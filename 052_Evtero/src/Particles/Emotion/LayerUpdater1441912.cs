@@ -109,8 +109,8 @@ namespace Evtero.Particles.Emotion
 				TransformPhysicsParameters(layer.PhysicsEnvironment, scale, physicsContext);
 
 				// A particle that reaches its keyframe either advances or is swap-removed with the
-				// last one. i is decremented so the slot is processed again, which ages it by dt
-				// twice.
+				// last one. i is decremented so the slot is processed again; dt is taken back
+				// first, so it ages by dt once.
 				for (var i = 0; i < layer.ParticlesCount; i++)
 				{
 					if (ProcessLifeTime(&ptr[i], layer.KeyFrames, dt))
@@ -124,6 +124,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 
 							ptr[i] = ptr[layer.ParticlesCount];
+						}
+						else
+						{
+							ptr[i].ElapsedTime -= dt;
 						}
 
 						i--;

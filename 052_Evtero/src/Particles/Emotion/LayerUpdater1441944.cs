@@ -114,6 +114,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove keeps the live particles packed in [0, ParticlesCount).
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeStep;
+                        }
 
                         // The slot is revisited to process either the moved particle or a
                         // retargeted one that is already past its next key frame.

@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                                 layer.ParticlesCount--;
                                 particles[i] = particles[layer.ParticlesCount];
                             }
+                            else
+                            {
+                                particles[i].ElapsedTime -= deltaTime;
+                            }
                             i--;//reprocess new particle
                         }
                     }

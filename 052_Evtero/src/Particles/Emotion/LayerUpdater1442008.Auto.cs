@@ -83,6 +83,10 @@ namespace Evtero.Particles.Emotion
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= dt;
+					}
 					// The slot is processed again because it now holds a different or re-segmented
 					// particle.
 					i--;

@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion
                         --layer.ParticlesCount;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= elapsed;
+                    }
                     // Revisits the same slot, which now holds either the particle with its new
                     // keyframe or the one swapped in from the end.
                     i--;

@@ -117,6 +117,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
                     // Slot i is processed again, either the swapped-in particle or this one under
                     // its new keyframe.
                     --i;

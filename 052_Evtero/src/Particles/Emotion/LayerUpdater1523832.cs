@@ -137,6 +137,10 @@ namespace Evtero.Particles.Emotion
                             // processes that slot again. Particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Reprocesses the same slot. This lets a particle cross several keyframes
                         // in one frame, or be checked again after a swap.

@@ -251,6 +251,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[iterator] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[iterator].ElapsedTime -= deltaTime;
+                        }
                         // Re-running the same index processes either the particle that was swapped
                         // in or the same particle with its new keyframe deltas. With a lifetime of
                         // zero this could keep repeating on the same slot, because ProcessLifeTime

@@ -154,6 +154,10 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits slot i. It now holds either the particle swapped in from the
                         // end or the same particle checked against its new keyframe.

@@ -120,6 +120,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= time;
+                        }
                         i--;
                     }
                 }

@@ -143,6 +143,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
 
                         // Revisits this slot, which now holds either the moved-in particle or the
                         // same particle with its new keyframe.

@@ -120,6 +120,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*particle = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particle->ElapsedTime -= lifeTimeInSeconds;
+						}
 
 						// Also runs after a keyframe advance, so the same particle is tested again
 						// against the new keyframe and can skip several short keyframes in one

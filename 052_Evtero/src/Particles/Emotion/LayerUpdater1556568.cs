@@ -94,6 +94,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Revisits slot i. This holds either the same particle with new deltas or
                         // the particle just moved in.
                         --i;

@@ -150,6 +150,10 @@ namespace Evtero.Particles.Emotion
                             // again this frame, now holding the moved particle.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Reprocesses the same slot. A particle that just advanced a keyframe is
                         // checked again against the next keyframe's start time with a zero time

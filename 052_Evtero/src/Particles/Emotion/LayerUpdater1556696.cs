@@ -155,6 +155,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= dt;
+                        }
 
                         // Slot i is visited again. It now holds either the particle moved in from
                         // the end or the same particle with its new keyframe deltas.

@@ -176,6 +176,10 @@ namespace Evtero.Particles.Emotion
                             // is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits slot i, either for the particle moved in or for the same
                         // particle against its next keyframe.

@@ -172,6 +172,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// The slot is revisited after either a keyframe advance or a swap.
 						// continue skips the birth-layer sync below for this pass.
 						i--;

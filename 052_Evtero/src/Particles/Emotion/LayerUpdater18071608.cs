@@ -101,6 +101,10 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
                         --layer.ParticlesCount;
                         particles1294344[i] = particles1294344[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles1294344[i].ElapsedTime -= timeInSeconds;
+                    }
                     --i; continue;
                 }
             }

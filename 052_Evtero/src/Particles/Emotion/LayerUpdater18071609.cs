@@ -129,6 +129,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         // Процесс обработки жизненного цикла текущей ветки частицы. Живучести
                         // не должно светить всем кому не попадя. По этому нужно обработать текущую
                         // и встать в ожидание до следующего цикла.

@@ -136,6 +136,10 @@ public class LayerUpdater2119419372 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaTime;
+                    }
 
                     // Step back so the same slot is processed again: after a keyframe change it is
                     // re-tested against the new keyframe's start time, and after removal it holds

@@ -178,10 +178,14 @@ public class LayerUpdater2119419373 : LayerUpdater {
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
 
                     // Revisits the same slot: after a keyframe change it gets stepped, and after
-                    // removal it holds the moved last particle. The zero delta on the retry keeps
-                    // time from counting twice.
+                    // removal it holds the moved last particle. Taking delta back before the retry
+                    // keeps time from counting twice.
                     i--;
                     continue;
                 }

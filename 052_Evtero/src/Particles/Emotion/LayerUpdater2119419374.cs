@@ -190,6 +190,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= seconds;
+                        }
 
                         // Slot i is visited again. After a removal it holds the particle moved in
                         // from the end. After a keyframe advance it holds the same particle, now

@@ -164,6 +164,10 @@ namespace Evtero.Particles.Emotion
                             // particles[p].
                             particles[p] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[p].ElapsedTime -= elapsedTime;
+                        }
                         // The slot at p now holds the former last particle (or, on Loopback, the
                         // same particle on its restarted keyframe), so p is revisited instead of
                         // advanced; this also covers a particle that crosses several keyframes in

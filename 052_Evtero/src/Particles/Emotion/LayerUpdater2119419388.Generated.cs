@@ -100,6 +100,10 @@ namespace Evtero.Particles.Emotion {
 							// order is not preserved; this is O(1) per removal.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= f2;
+						}
 						--i;
 					}
 				}

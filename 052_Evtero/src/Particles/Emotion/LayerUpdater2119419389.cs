@@ -138,8 +138,12 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Steps back so the same slot runs again: either the particle just moved
-						// to its next keyframe and must age again this frame, or another particle
+						// to its next keyframe and must be checked again this frame, or another particle
 						// was swapped in.
 						i--;
 						continue;

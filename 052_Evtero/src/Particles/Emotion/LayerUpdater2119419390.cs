@@ -160,6 +160,10 @@ namespace Evtero.Particles.Emotion
                             // kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
+                        }
                         // The same slot is visited again. It now holds either the same particle on
                         // its next keyframe or the particle swapped in from the end.
                         i--;

@@ -157,6 +157,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills the slot. Order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSeconds;
+                        }
 
                         // Processes slot i again: after a keyframe advance it steps the same
                         // particle; after a removal it handles the particle moved into this slot.

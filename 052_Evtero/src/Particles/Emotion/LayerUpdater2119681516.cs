@@ -165,6 +165,10 @@ namespace Evtero.Particles.Emotion
                             // shrinks, so particle order is not preserved.
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisit slot i. It now holds either the same particle, which has moved
                         // on to its next keyframe, or the particle swapped in from the end, which

@@ -146,6 +146,10 @@ namespace Evtero.Particles.Emotion
                             // preserved and the removal costs O(1).
                             particles[index] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[index].ElapsedTime -= deltaSeconds;
+                        }
                         --index;
                         continue;
                     }

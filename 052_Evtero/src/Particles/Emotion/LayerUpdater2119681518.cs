@@ -147,8 +147,8 @@ namespace Evtero.Particles.Emotion
                 {
                     // ProcessLifeTime returns false once the particle's elapsed time reaches the
                     // start of its next keyframe; the particle then either advances a keyframe or
-                    // dies, and i-- revisits the same slot without advancing time again only if
-                    // ElapsedTime is past the new boundary.
+                    // dies, and i-- revisits the same slot, with the frame time taken back first so
+                    // it is not added twice.
                     if (ProcessLifeTime(particles + i, layer.KeyFrames, timeInSeconds))
                     {
                         StepParticle(layer.PhysicsEnvironment, context, particles + i, timeInSeconds);
@@ -182,8 +182,12 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Re-examines slot i: after a keyframe advance the same particle is
-                        // checked again (ProcessLifeTime adds this frame's time a second time),
+                        // checked again (this frame's time is taken back above, so it is added once),
                         // and after a death the slot holds the particle swapped in from the end.
                         i--;
                     }

@@ -138,6 +138,10 @@ namespace Evtero.Particles.Emotion
                             // order.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Step back so this slot is checked again. It now holds either the
                         // moved-in particle or the same particle with its next keyframe set.
                         i--;

@@ -153,6 +153,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= seconds;
+                        }
                         // Slot i is processed again. It now holds either the same particle with
                         // new rates, which may cross another keyframe in the same frame, or the
                         // particle that was swapped in from the end.

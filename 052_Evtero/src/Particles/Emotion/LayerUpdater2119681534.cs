@@ -198,6 +198,10 @@ namespace Evtero.Particles.Emotion
                             // particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Recheck the same slot. After a removal it now holds the particle swapped
                         // in from the end. Otherwise it holds the same particle, now tested
                         // against its next key frame.

@@ -180,6 +180,10 @@ namespace Evtero.Particles.Emotion
                                 layer.ParticlesCount--;
                                 particles[index] = particles[layer.ParticlesCount];
                             }
+                            else
+                            {
+                                particles[index].ElapsedTime -= dt;
+                            }
                             // Stepping index back revisits this slot. It now holds either the
                             // swapped-in particle or the same particle with its next keyframe,
                             // which still has to be aged and stepped this frame.

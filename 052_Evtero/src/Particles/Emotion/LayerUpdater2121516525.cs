@@ -156,6 +156,10 @@ namespace Evtero.Particles.Emotion
                             // shifts or swaps in the same way.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
+                        }
 
                         // Revisit slot i: after a keyframe advance the same particle is checked
                         // again, and after a removal the particle moved in from the end has not

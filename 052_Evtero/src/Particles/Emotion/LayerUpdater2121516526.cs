@@ -185,6 +185,10 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							*particle = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particle->ElapsedTime -= timeInSeconds;
+						}
 
 						// Stepping back re-examines this slot: it now holds either the same
 						// particle advanced to its next keyframe or the last particle swapped in,

@@ -178,6 +178,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[p] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[p].ElapsedTime -= elapsed;
+                        }
                         // Stepping p back revisits the same slot. After a keyframe change it steps
                         // the particle on its new segment with zero extra time. After a death it
                         // picks up the particle that was swapped in from the end.

@@ -136,6 +136,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
                         // Stepping back re-examines this slot: either the same particle now on its
                         // next keyframe, or the last particle swapped in from the end. Both still
                         // need their lifetime checked this frame.

@@ -138,6 +138,10 @@ namespace Evtero.Particles.Emotion
                             // preserved and removal costs O(1).
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
 
                         // Revisit the same index. After a removal the last particle has been
                         // swapped into slot i, and after a keyframe advance the same particle must

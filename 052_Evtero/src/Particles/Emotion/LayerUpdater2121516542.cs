@@ -197,6 +197,10 @@ namespace Evtero.Particles.Emotion
                             // kept and the count drops before the copy.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
+                        }
 
                         // The slot is processed again on the next pass. After a keyframe advance
                         // it runs ProcessLifeTime against the new keyframe, and after a removal it

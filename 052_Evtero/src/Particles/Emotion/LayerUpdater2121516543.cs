@@ -149,6 +149,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The same slot is visited again. After a keyframe change it is the same
                         // particle under its new keyframe; after a removal it is the particle
                         // moved in from the end.

@@ -130,9 +130,13 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[p] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[p].ElapsedTime -= cTimeInSeconds;
+						}
 						// Slot p is processed again. It holds either the swapped-in particle or
 						// the same particle aimed at its new keyframe, and that pass adds the
-						// frame time to it again.
+						// frame time taken back above, so it is counted once.
 						p--;
 					}
 				}

@@ -160,6 +160,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSeconds;
+                        }
                         // Slot i is visited again: after removal it holds the moved-in particle,
                         // and after advancing a keyframe it is re-checked, so a particle can cross
                         // several short keyframes in one frame without being stepped.

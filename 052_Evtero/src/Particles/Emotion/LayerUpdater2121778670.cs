@@ -228,6 +228,10 @@ namespace Evtero.Particles.Emotion
 							// Remove a particle and move the last
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Re-examines the same slot: after removal it holds the particle moved
 						// from the end, and after a keyframe advance the same particle must be

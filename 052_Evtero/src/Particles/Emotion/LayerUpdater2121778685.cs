@@ -170,6 +170,10 @@ namespace Evtero.Particles.Emotion
 							// stay paired with birth-layer emitter i.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= delta;
+						}
 						// A particle that crossed its keyframe boundary is revisited in the same
 						// slot: either with the next keyframe's deltas set, or as the particle
 						// moved in from the end after removal.

@@ -216,6 +216,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[key] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[key].ElapsedTime -= rateTime;
+                        }
 
                         // Decrementing key makes the loop look at this index again. After a death
                         // it holds the particle copied from the end; after a keyframe advance it

@@ -157,6 +157,10 @@ namespace Evtero.Particles.Emotion
 							// makes slot i be processed again.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= dtime;
+						}
 						// Runs on both paths: after a removal slot i holds a different particle,
 						// and after a keyframe advance the same particle is rechecked against its
 						// new keyframe end time.

@@ -211,6 +211,10 @@ namespace Evtero.Particles.Emotion
                             // packed without shifting.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Slot i is visited again. It now holds either the swapped-in particle or
                         // this particle with its new keyframe segment.

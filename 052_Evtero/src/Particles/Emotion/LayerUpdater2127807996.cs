@@ -135,6 +135,10 @@ namespace Evtero.Particles.Emotion {
 							layer.ParticlesCount--;
 							particles[particleIndex] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[particleIndex].ElapsedTime -= timeInSeconds;
+						}
 						// Re-examines the same index: either the particle just moved into it, or
 						// the current particle whose keyframe advanced and may already have passed
 						// the next boundary within this frame.

@@ -172,6 +172,10 @@ namespace Evtero.Particles.Emotion
                             // stay index-aligned with this array.
                             particles_array[i] = particles_array[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles_array[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // The slot is revisited either way: after a key-frame advance the same
                         // particle is checked against its new key frame, and after a removal the

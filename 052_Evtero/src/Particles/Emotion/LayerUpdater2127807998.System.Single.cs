@@ -173,6 +173,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= delta;
+                        }
                         // Revisit the same index: either the particle advanced to a new keyframe
                         // and must be rechecked, or the last particle was swapped into this slot
                         // and has not been processed yet.

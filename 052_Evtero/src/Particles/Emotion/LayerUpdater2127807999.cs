@@ -200,6 +200,10 @@ namespace Evtero.Particles.Emotion
 							// array dense without shifting.
 							pParticles[ i ] = pParticles[ layer.ParticlesCount ];
 						}
+						else
+						{
+							pParticles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Index i is visited again, either for the particle swapped in or for the
 						// same particle under its new keyframe.

@@ -185,6 +185,10 @@ namespace Evtero.Particles.Emotion
                             // emission.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The slot at i now holds either the same particle on its next keyframe or
                         // the last particle moved down, so i is revisited; the loop bound re-reads
                         // ParticlesCount, so the moved-in particle is not skipped.

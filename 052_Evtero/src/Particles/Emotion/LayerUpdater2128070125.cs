@@ -187,6 +187,10 @@ namespace Evtero.Particles.Emotion
 
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaFrame;
+						}
 
 						// Revisit index i: either the swapped-in particle still needs this frame's
 						// update, or the same particle now sits in its new keyframe and must be

@@ -175,6 +175,9 @@ namespace Evtero.Particles.Emotion
 							// holds the moved particle.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else {
+							particles[i].ElapsedTime -= delta;
+						}
 
 						// Runs on both branches. After a keyframe advance the same particle is
 						// checked again, so if its next keyframe boundary was already passed this

@@ -214,6 +214,10 @@ namespace Evtero.Particles.Emotion
 	                        layer.ParticlesCount--;
 	                        *particle = particles[layer.ParticlesCount];
 	                    }
+						else
+						{
+							particle->ElapsedTime -= deltaTime;
+						}
 	                    // The current slot now holds either the particle that just crossed a
 	                    // keyframe or the last particle swapped in, so the index is stepped back
 	                    // to process that slot again this frame rather than skip it.

@@ -175,6 +175,10 @@ namespace Evtero.Particles.Emotion
 						layer.ParticlesCount -= 1;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= delta;
+					}
 					--i;
 				}
 			}

@@ -154,11 +154,15 @@ namespace Evtero.Particles.Emotion
                             // their particles.
                             particles[i] = particles[layer.ParticlesCount]; //swap thie dead particle with a alive one
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Slot i is handled again, either because a dead particle was replaced by
                         // the last one or because a keyframe boundary was crossed and the same
-                        // particle must be aged with its new keyframe. The retry passes delta
-                        // again, so ElapsedTime grows by delta once more.
+                        // particle must be aged with its new keyframe. delta is taken back before
+                        // the retry passes it again, so ElapsedTime grows by delta only once.
                         i--;
                         continue;
                     }

@@ -214,6 +214,10 @@ namespace Evtero.Particles.Emotion
                                 // pass.
                                 particles[i] = particles[layer.ParticlesCount];
                             }
+                            else
+                            {
+                                particles[i].ElapsedTime -= timeInSeconds;
+                            }
                             // Runs in both branches. After a keyframe advance the same particle is
                             // re-checked, so a frame that crosses several keyframe boundaries
                             // advances through all of them before stepping. After a removal the

@@ -188,6 +188,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Step back so index i is examined again, whether it now holds the
                         // swapped-in last particle or the same particle after advancing to its
                         // next keyframe.

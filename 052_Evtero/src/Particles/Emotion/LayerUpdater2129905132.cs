@@ -184,6 +184,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							active_particles[i] = active_particles[layer.ParticlesCount];
 						}
+						else
+						{
+							active_particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						i--;
 						continue;

@@ -189,11 +189,15 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Re-run index i: either the swapped-in last particle still needs this
                         // frame's update, or the particle just entered its next keyframe and must
-                        // be aged again. ElapsedTime was already advanced, so the retry adds the
-                        // frame time a second time for a surviving particle.
+                        // be checked again. ElapsedTime was already advanced, so the frame time is
+                        // taken back above before the retry adds it again.
                         i--;
                         continue;
                     }

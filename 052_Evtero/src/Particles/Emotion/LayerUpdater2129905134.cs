@@ -286,6 +286,10 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Slot i is checked again. After a removal it holds the particle that was
                         // moved in. After a keyframe advance it is tested against the new

@@ -201,6 +201,10 @@ namespace Evtero.Particles.Emotion
                             // list must be shrunk at the same index to stay aligned.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Undo the increment so slot i is processed again: either it now holds the
                         // swapped-in last particle, or NextKeyFrame advanced the key frame and the

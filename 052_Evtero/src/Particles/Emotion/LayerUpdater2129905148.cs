@@ -194,7 +194,11 @@ namespace Evtero.Particles.Emotion
                         particles[i] = particles[layer.ParticlesCount];
                         i--;
                     }
-                    else i--;
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                        i--;
+                    }
                 }
 
                 layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);

@@ -176,6 +176,10 @@ namespace Evtero.Particles.Emotion
               layer.ParticlesCount--;
               particles[i] = particles[layer.ParticlesCount];
             }
+            else
+            {
+                particles[i].ElapsedTime -= timeInSeconds;
+            }
             // Revisiting i lets a particle that just moved to a new keyframe be checked against
             // that keyframe's start time in the same frame, and processes the particle swapped in
             // from the end.

@@ -246,6 +246,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= delta;
+						}
 						
 						// Slot i is processed again. It holds either the swapped-in particle or
 						// the same particle on its next keyframe.

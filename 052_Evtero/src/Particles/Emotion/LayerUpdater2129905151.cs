@@ -217,6 +217,10 @@ public partial class LayerUpdater2129905151 : LayerUpdater
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= deltaSeconds;
+					}
 
 					// Revisits slot i, either for the particle moved into it or for this particle
 					// after it entered its next keyframe span.

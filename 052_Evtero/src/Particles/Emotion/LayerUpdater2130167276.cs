@@ -234,6 +234,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Slot i is revisited. After removal it holds the moved particle; after
                         // advancing a key frame, the same particle is checked against its new
                         // frame, with a time step of zero, since ElapsedTime was already advanced.

@@ -171,6 +171,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Stepping back makes the same slot run again, because the loop only
                         // advanced the keyframe or swapped the last particle in here, and that
                         // slot has not been updated this frame. When a particle dies, the last

@@ -230,6 +230,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSecond;
+                        }
                         // Index i is revisited in both cases: after a release it now holds the
                         // particle swapped in from the end, and after a keyframe advance the same
                         // particle must be tested again, since a large frame time can carry it

@@ -184,6 +184,10 @@ namespace Evtero.Particles.Emotion
                             // move for its contexts to stay aligned with particles.
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= delta;
+                        }
 
                         // Revisit slot i: after a key-frame advance the same particle gets its
                         // lifetime check again with zero added time, and after a removal the slot

@@ -200,6 +200,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount = layer.ParticlesCount - 1;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeFactorS;
+                        }
 
                         // Reprocess the same slot, which now holds either this particle aimed at
                         // its next keyframe or the particle moved in from the end.

@@ -188,6 +188,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Stepping back re-examines slot i: either the same particle now on its
                         // next keyframe, or the last particle swapped in after a death, so nothing
                         // is skipped.

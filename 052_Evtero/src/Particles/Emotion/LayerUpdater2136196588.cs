@@ -165,6 +165,10 @@ namespace Evtero.Particles.Emotion
                             // slot onto itself.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Runs the same slot again. After a removal it now holds the particle
                         // swapped in from the end. After a keyframe advance the same particle is

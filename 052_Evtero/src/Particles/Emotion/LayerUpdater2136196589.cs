@@ -154,12 +154,16 @@ namespace Evtero.Particles.Emotion
                             // list stays index-aligned with this particle array.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Re-runs slot i: after a keyframe advance the same particle is checked
                         // against its next keyframe, and after a removal the particle swapped in
-                        // from the end still needs its update this frame. ProcessLifeTime adds the
-                        // time again on the retry, so elapsed time grows by timeInSeconds per
-                        // pass.
+                        // from the end still needs its update this frame. The time is taken back
+                        // before the retry, so elapsed time grows by timeInSeconds only once per
+                        // frame.
                         i--;
                         continue;
                     }

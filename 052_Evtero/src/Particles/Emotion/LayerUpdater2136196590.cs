@@ -207,6 +207,10 @@ namespace Evtero.Particles.Emotion
                             // order is not preserved.
                             at[i] = at[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            at[i].ElapsedTime -= delta;
+                        }
                         // Revisits slot i. After a removal, it holds the particle moved from the
                         // end. After a keyframe advance, the same particle is checked against its
                         // new keyframe.

@@ -153,6 +153,7 @@ namespace Evtero.Particles.Emotion
                     }
                     else if (NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + i))
                     {
+                        particles[i].ElapsedTime -= deltaTimeInSeconds;
                         // The particle has entered a new keyframe segment. It is processed again
                         // without resetting ElapsedTime, so any time past the boundary counts
                         // against the new segment.

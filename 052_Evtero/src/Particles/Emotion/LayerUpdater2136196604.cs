@@ -150,6 +150,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[layerParticleIndex] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[layerParticleIndex].ElapsedTime -= timeInSeconds;
+                    }
 
                     // Revisits the same slot. It now holds either the particle moved from the end
                     // or the same particle aimed at its next keyframe.

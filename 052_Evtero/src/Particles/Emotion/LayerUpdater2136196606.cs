@@ -175,6 +175,10 @@ namespace Evtero.Particles.Emotion
 							// again.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						//PROCESS THIS SLOT AGAIN
 						i--;

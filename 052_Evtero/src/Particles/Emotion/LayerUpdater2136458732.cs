@@ -124,6 +124,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is processed again, either as the particle swapped in from the
                         // end or as the same particle after it moved to its next keyframe.
                         i--;

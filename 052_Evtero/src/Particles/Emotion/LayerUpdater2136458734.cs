@@ -210,6 +210,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // The slot is visited again in two cases. Either the last particle was
                         // just swapped into it, or the particle moved to a later keyframe and must

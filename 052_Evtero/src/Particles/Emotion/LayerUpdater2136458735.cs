@@ -180,6 +180,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							floatParticles[index] = floatParticles[layer.ParticlesCount];
 						}
+						else
+						{
+							floatParticles[index].ElapsedTime -= frameTimeInSecond;
+						}
 
 						// The same slot is visited again: either the last particle was moved into
 						// it, or this particle has just moved on to its next key frame segment.

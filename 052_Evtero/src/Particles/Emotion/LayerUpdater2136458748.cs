@@ -204,6 +204,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             *particle = _pdata[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle->ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits the same slot so that the swapped-in particle, or this particle
                         // under its new keyframe, is checked again in this frame.

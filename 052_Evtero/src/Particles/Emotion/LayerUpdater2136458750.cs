@@ -168,6 +168,10 @@ namespace Evtero.Particles.Emotion
                             // process the moved particle.
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
                         // Also reached when a keyframe boundary is crossed and the particle
                         // survives: the same particle is processed again this frame against its
                         // new keyframe, so one frame can cross several boundaries.

@@ -192,6 +192,10 @@ namespace Evtero.Particles.Emotion
 							// slot, so particle order is not kept.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaInSeconds;
+						}
 
 						// The slot at i now holds either the next keyframe of the same particle or
 						// the last particle swapped in, so i is stepped back and that slot is

@@ -167,6 +167,10 @@ namespace Evtero.Particles.Emotion
                             // ParticlesCount.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Re-run this slot. After removal it holds the particle swapped in from
                         // the end, and after a keyframe change it holds the same particle checked

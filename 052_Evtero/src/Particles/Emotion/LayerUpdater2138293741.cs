@@ -139,6 +139,10 @@ public class LayerUpdater2138293741 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaSeconds;
+                    }
                     // Revisit index i. It now holds either the swapped-in last particle or the
                     // same particle aimed at its next keyframe. A particle that moves to a
                     // keyframe it has already passed is checked again, without advancing time,

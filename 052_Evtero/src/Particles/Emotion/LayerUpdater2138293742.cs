@@ -132,6 +132,10 @@ namespace Evtero.Particles.Emotion {
 							// that last particle.
 							particlesPointer[i] = particlesPointer[(int)layer.ParticlesCount];
 						}
+						else
+						{
+							particlesPointer[i].ElapsedTime -= frameTimeInSeconds;
+						}
 						// Whether the particle moved to a new keyframe or was replaced by the last
 						// live one, slot i is processed again; the replacement has not been aged
 						// this frame, and a particle that skipped a short keyframe is tested

@@ -215,6 +215,10 @@ namespace Evtero.Particles.Emotion
                             // not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Slot i is processed again. It either holds the swapped-in particle, or
                         // the same particle checked against its new segment.

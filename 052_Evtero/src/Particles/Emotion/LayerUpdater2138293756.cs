@@ -153,6 +153,10 @@ namespace Evtero.Particles.Emotion
                             // this same pass.
                             cache[i] = cache[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            cache[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Also runs when a key frame was advanced, so the same particle is tested
                         // again against its new key frame's start time before it is stepped.
                         i--;

@@ -162,6 +162,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
                         // The same slot runs again. It now holds either the swapped-in last
                         // particle or this particle with its next key frame set up.
                         particleIndex--;

@@ -214,6 +214,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							ptr[i] = ptr[layer.ParticlesCount];
 						}
+						else
+						{
+							ptr[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Test the swapped particle
 						i--;

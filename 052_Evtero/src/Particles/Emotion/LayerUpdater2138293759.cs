@@ -192,6 +192,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove is O(1) but does not keep particle order.
                             particlesArray[n] = particlesArray[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesArray[n].ElapsedTime -= floatedDelta;
+                        }
                         // Revisits slot n. After a removal it holds the former last particle.
                         // After a key frame advance the same particle is rechecked against its new
                         // segment.

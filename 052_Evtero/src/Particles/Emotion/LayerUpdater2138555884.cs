@@ -229,6 +229,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSecords;
+                        }
 
                         // Revisits the same slot, either for the particle moved into it or for the
                         // same particle against its new keyframe.

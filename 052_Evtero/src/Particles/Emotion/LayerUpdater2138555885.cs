@@ -189,6 +189,10 @@ namespace Evtero.Particles.Emotion
                             // index and both arrays stay aligned.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTimeSeconds;
+                        }
                         // The loop index steps back so slot i is processed again, either the same
                         // particle with its new keyframe or the one swapped in; this relies on
                         // NextKeyFrame resetting the keyframe deltas before the retry.

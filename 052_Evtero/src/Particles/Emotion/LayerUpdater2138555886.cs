@@ -176,6 +176,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= delta;
+						}
 						
 						// Go back particle and process at once
 						--i;

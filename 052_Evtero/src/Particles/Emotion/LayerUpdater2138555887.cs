@@ -229,6 +229,10 @@ namespace Evtero.Particles.Emotion
                             // particles is not kept.
                             particlePtr[i] = particlePtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlePtr[i].ElapsedTime -= timeInMilliseconds;
+                        }
                         // Slot i is looked at again, either holding the moved particle or the same
                         // particle on its next keyframe.
                         i--;

@@ -190,6 +190,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particle[j] = particle[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particle[j].ElapsedTime -= deltaTimeInSeconds;
+                    }
                     // Runs on both branches: after removal slot j holds a new particle, after a
                     // key frame change the same particle needs its time checked again with zero
                     // added time (it was already aged by ProcessLifeTime).

@@ -166,6 +166,10 @@ namespace Evtero.Particles.Emotion
                             // Order is not preserved.
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Slot i is processed again. After a removal it holds the moved particle.
                         // After a keyframe advance it re-checks the same particle against its new

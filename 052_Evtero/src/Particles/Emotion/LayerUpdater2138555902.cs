@@ -147,6 +147,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particlesPtr[index] = particlesPtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPtr[index].ElapsedTime -= timeInSeconds;
+                        }
                         // Steps the index back so the same slot is handled again: after a keyframe
                         // advance it is checked against the new keyframe, and after a removal it
                         // holds the particle that was swapped in.

@@ -197,6 +197,10 @@ namespace Evtero.Particles.Emotion
 							// ParticlesCount)` holds only live particles.
 							particles[particleIndex] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[particleIndex].ElapsedTime -= deltaTime;
+						}
 						// The same index is visited again. That either processes the particle
 						// swapped in above, or re-checks this particle against the key frame it
 						// just entered.

@@ -200,6 +200,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-with-last removal. Particle order is not preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= elapsedTimeInSeconds;
+                        }
                         // Revisits the same index. After a keyframe advance it re-tests the new
                         // segment with zero added time. After a removal it processes the particle
                         // that was swapped in.

@@ -206,6 +206,10 @@ namespace Evtero.Particles.Emotion
 							// but removal costs O(1).
 							pParticle[i] = pParticle[layer.ParticlesCount];
 						}
+						else
+						{
+							pParticle[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Revisit this slot, which now holds either the moved-in particle or the
 						// same particle with its next keyframe, so it is checked again in this

@@ -232,6 +232,10 @@ namespace Evtero.Particles.Emotion {
                             // keyframe.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
 
                         // Also needed after a keyframe advance: the same particle is checked
                         // again, so one long frame can cross several keyframes in a single update.

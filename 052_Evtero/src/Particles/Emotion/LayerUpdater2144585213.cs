@@ -185,6 +185,10 @@ namespace Evtero.Particles.Emotion
                             // kept but removal costs no shifting.
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The slot is run again, because it now holds either the particle moved in
                         // from the end or the same particle at its next keyframe.
                         i--;

@@ -186,6 +186,10 @@ namespace Evtero.Particles.Emotion
                             // particles is not kept.
                             particlePtr[i] = particlePtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlePtr[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The slot is visited again. After a removal it now holds the particle
                         // moved in from the end of the list; after a keyframe advance it is the
                         // same particle, checked against its new keyframe.

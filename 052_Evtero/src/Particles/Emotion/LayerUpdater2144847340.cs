@@ -154,9 +154,12 @@ namespace Evtero.Particles.Emotion {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // After a keyframe advance the slot is re-run through ProcessLifeTime with
-                        // the same time step, so elapsed time is counted a second time for that
-                        // particle.
+                        // the same time step, which was taken back above, so elapsed time is counted
+                        // once for that particle.
                         i--;
                     }
                 }

@@ -189,6 +189,10 @@ birthLayer.RemoveEmitter(processCount);
 layer.ParticlesCount--;
 particles[processCount] = particles[layer.ParticlesCount];
 }
+else
+{
+    particles[processCount].ElapsedTime -= deltaTime;
+}
 // processCount is not advanced. The same slot is processed again, either for the particle moved in
 // or for the one that just entered its next keyframe.
 continue;

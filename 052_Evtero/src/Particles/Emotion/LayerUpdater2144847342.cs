@@ -252,6 +252,10 @@ namespace Evtero.Particles.Emotion
 
                             #endregion
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSecond;
+                        }
 
                         // Slot i is revisited, either to handle the particle swapped in or to
                         // re-check this particle against its new keyframe.

@@ -209,6 +209,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount = (int)particlesCount;
                             particles[i] = particles[particlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Visits slot i again, which now holds either the swapped-in particle or
                         // the same particle aimed at its new keyframe. When i is 0 the unsigned

@@ -178,6 +178,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= frameTimeInSeconds;
+                    }
                     // Runs both after a removal and after a keyframe change, so this slot is
                     // processed again. It then holds either the particle moved in from the end or
                     // the same particle starting its new segment.

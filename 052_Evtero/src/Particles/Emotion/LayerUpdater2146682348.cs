@@ -170,6 +170,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							ptr2[index] = ptr2[layer.ParticlesCount];
 						}
+						else
+						{
+							ptr2[index].ElapsedTime -= ptime;
+						}
 
 						index--;
 					}

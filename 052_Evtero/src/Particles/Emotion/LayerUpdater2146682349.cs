@@ -193,6 +193,10 @@ namespace Evtero.Particles.Emotion
                             // paired.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisits slot i, which holds either the swapped-in particle or the same
                         // particle after NextKeyFrame advanced it. That particle gets a fresh
                         // ProcessLifeTime call, which adds this frame's time to ElapsedTime once

@@ -224,6 +224,10 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							particlePtr[i] = particlePtr[layer.ParticlesCount];
 						}
+						else
+						{
+							particlePtr[i].ElapsedTime -= deltaTime;
+						}
 						// Slot i is checked again, either with its new key frame or with the
 						// particle just swapped into it.
 						--i;

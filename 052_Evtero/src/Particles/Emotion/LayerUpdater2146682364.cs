@@ -219,6 +219,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Stepping the index back makes the same slot run again: either the
                         // particle now aims at its next keyframe, or the slot holds the particle

@@ -204,6 +204,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles_ptr[i] = particles_ptr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles_ptr[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Slot i is processed again, either holding the moved particle or the same
                         // particle with its new keyframe deltas.

@@ -226,6 +226,10 @@ namespace Evtero.Particles.Emotion
                             // order is not kept.
                             particle[particleIndex] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[particleIndex].ElapsedTime -= deltaTime;
+                        }
 
                         // The same slot is processed again. After a removal it holds the particle
                         // that was moved in. After a keyframe advance, the particle is checked

@@ -194,6 +194,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							_particles[i] = _particles[layer.ParticlesCount];
 						}
+						else
+						{
+							_particles[i].ElapsedTime -= timeInSeconds;
+						}
 						//  Decrement forced by removing dead particle
 						i--;
 						continue;

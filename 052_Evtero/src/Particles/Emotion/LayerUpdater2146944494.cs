@@ -203,6 +203,10 @@ namespace Evtero.Particles.Emotion
                             // pass.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         // Also runs when NextKeyFrame succeeded, so the same particle is checked
                         // again against its new keyframe's end time; one long frame can cross
                         // several keyframes.

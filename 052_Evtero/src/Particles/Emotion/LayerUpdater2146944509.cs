@@ -190,6 +190,10 @@ namespace Evtero.Particles.Emotion
                             // index-aligned with this particle array.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
+                        }
                         // Also reached when the particle only moved to its next keyframe; it is
                         // processed again so the leftover time is checked against the new
                         // keyframe's start before it steps.

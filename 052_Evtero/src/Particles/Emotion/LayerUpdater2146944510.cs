@@ -219,6 +219,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisit slot i. After a death it holds the particle swapped in from the
                         // end. After a key-frame advance, the same particle is checked again
                         // against its new target.

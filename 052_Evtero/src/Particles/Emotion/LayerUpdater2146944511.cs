@@ -280,6 +280,10 @@ namespace Evtero.Particles.Emotion
                             // drops, so particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits index i. That slot now holds either the particle swapped in, or
                         // the same particle after it advanced to its next keyframe, so one long

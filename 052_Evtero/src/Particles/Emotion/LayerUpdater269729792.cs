@@ -110,6 +110,10 @@ namespace Evtero.Particles.Emotion
                             // preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         i--;
 

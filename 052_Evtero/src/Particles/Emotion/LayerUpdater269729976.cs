@@ -119,6 +119,10 @@ public class LayerUpdater269729976 : LayerUpdater
                         --layer.ParticlesCount;
                         *(particlePointer + index) = *(particlePointer + layer.ParticlesCount);
                     }
+                    else
+                    {
+                        particlePointer[index].ElapsedTime -= deltaTime;
+                    }
                     --index;
                 }
             }

@@ -124,6 +124,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= updateTime;
+                        }
 
                         // The same slot is processed again. After removal, it holds the moved
                         // particle, which has not been updated yet this frame. After a keyframe
@@ -436,6 +440,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= updateTime;
+                        }
 
                         particleIndex--;
                     }
@@ -728,6 +736,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-with-last removal; the moved particle is processed when the
                             // slot is revisited.
                             particles[particleIndex] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= updateTime;
                         }
 
                         particleIndex--;

@@ -180,6 +180,10 @@ namespace Evtero.Particles.Emotion
                             // own update this frame.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits index i, either to update the particle moved into this slot or
                         // to check the same particle again against its next keyframe.

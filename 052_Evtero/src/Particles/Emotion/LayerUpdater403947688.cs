@@ -131,6 +131,10 @@ public class LayerUpdater403947688 : LayerUpdater
                         --layer.ParticlesCount;
                         *(particlePointer + index) = *(particlePointer + layer.ParticlesCount);
                     }
+                    else
+                    {
+                        particlePointer[index].ElapsedTime -= deltaTime;
+                    }
                     --index;
                 }
             }

@@ -163,7 +163,7 @@ namespace Evtero.Particles.Emotion
                     {
                         // Removal swaps the last particle into slot i, so order is not kept. The
                         // i-- recheck covers both cases. After a keyframe advance, the same
-                        // particle is re-tested with its time added again. After a swap, the moved
+                        // particle is re-tested with its frame time taken back first. After a swap, the moved
                         // particle gets its own turn. A segment that is already over can chain
                         // through several keyframes in one frame.
                         if(NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + i) == false)
@@ -171,6 +171,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
 
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                     }

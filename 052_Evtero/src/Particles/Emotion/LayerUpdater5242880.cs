@@ -121,6 +121,10 @@ namespace Evtero.Particles.Emotion
                             // remove dead particle
                             particles[particleIndex] = particles[--layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Repeats the same index, either for the moved-in particle or to let this
                         // one cross several short keyframes in one frame.

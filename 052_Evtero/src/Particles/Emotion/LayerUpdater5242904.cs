@@ -119,8 +119,12 @@ namespace Evtero.Particles.Emotion
                             // because of the i-- below.
                             particleArray[i] = particleArray[layer.ParticlesCount];
                         }
-                        // Re-running the slot calls ProcessLifeTime again and adds
-                        // deltaTimeInSeconds once more to the same particle.
+                        else
+                        {
+                            particleArray[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
+                        // Re-running the slot calls ProcessLifeTime again, which adds back the
+                        // deltaTimeInSeconds taken off above, so the particle ages once.
                         i--;
                     }
                 }

@@ -137,9 +137,13 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             buffer[i] = buffer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            buffer[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The retry also runs after a successful NextKeyFrame. The particle is
-                        // then processed again with another full frame time, so a particle that
-                        // crosses a keyframe advances its time twice in one frame.
+                        // then processed again after its frame time is taken back, so a particle that
+                        // crosses a keyframe advances its time once in one frame.
                         i--;
                     }
                 }

@@ -120,6 +120,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameSeconds;
+                        }
                         // Revisits slot i, which now holds either the moved-in particle or the
                         // same particle on its next keyframe.
                         i--;

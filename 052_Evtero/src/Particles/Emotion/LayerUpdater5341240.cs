@@ -83,6 +83,10 @@ namespace Evtero.Particles.Emotion {
        layer.ParticlesCount--;
        pParticle[i] = pParticle[layer.ParticlesCount];
       }
+      else
+      {
+          pParticle[i].ElapsedTime -= delta;
+      }
       i--;
      }
     }

@@ -123,6 +123,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= elapsedTime;
+                        }
                         i--;
                     }
                 }

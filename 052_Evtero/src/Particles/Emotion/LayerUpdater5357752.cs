@@ -117,7 +117,7 @@ namespace Evtero.Particles.Emotion
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
                     // When a segment ends, the particle moves to the next keyframe and the same
-                    // slot runs again, with its time advanced once more.
+                    // slot runs again, with this frame's time taken back first so it is added once.
                     if (ProcessLifeTime(&buffer[i], layer.KeyFrames, timeInSeconds))
                     {
                         StepParticle(layer.PhysicsEnvironment, environmentContext, &buffer[i], timeInSeconds);
@@ -130,6 +130,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             buffer[i] = buffer[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            buffer[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                     }

@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= dt;
+                        }
 
                         // Same slot is processed again, because it now holds a different particle
                         // or new deltas.

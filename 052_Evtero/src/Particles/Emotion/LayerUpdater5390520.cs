@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
                     // Slot i is visited again, either to process the particle that was swapped in
                     // or to re-check this one against its new keyframe.
                     --i;

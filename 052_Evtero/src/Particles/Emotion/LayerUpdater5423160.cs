@@ -139,6 +139,10 @@ public class LayerUpdater5423160 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     // Also decremented when the keyframe advanced, so the same particle is
                     // rechecked against its new segment and given this frame's step.
                     i--;

@@ -99,6 +99,10 @@ namespace Evtero.Particles.Emotion
                             // particles changes.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         --i;
                     }
                 }

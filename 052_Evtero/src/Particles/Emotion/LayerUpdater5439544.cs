@@ -141,6 +141,10 @@ namespace Evtero.Particles.Emotion
                         // in O(1), at the cost of their order.
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= timeInSeconds;
+                    }
 
                     // Because the current particle is already dead now, the index points
                     // back to this exactly point.

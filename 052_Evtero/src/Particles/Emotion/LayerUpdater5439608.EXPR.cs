@@ -160,10 +160,14 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Stepping back re-examines this slot, either the swapped-in particle or
                         // the same particle against its new keyframe, which receives no extra time
-                        // because ProcessLifeTime is called with this frame's time again.
+                        // because this frame's time was taken back before ProcessLifeTime adds it again.
                         i--;
                     }
                 }

@@ -116,6 +116,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaTimeInSecond;
+                    }
 
                     i--;
                 }

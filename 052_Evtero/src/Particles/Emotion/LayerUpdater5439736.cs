@@ -113,6 +113,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaTimeInSecond;
+                    }
 
                     // Also taken after a successful NextKeyFrame, so the same particle is checked
                     // again against its new keyframe; this way a long frame can cross several

@@ -127,6 +127,10 @@ public class LayerUpdater5455928 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     i--;
                 }
             }

@@ -111,6 +111,10 @@ namespace Evtero.Particles.Emotion {
               // Removal is swap-with-last, so particle order in the buffer is not preserved.
               particles[i] = particles[layer.ParticlesCount];
             }
+            else
+            {
+                particles[i].ElapsedTime -= timeInSeconds;
+            }
             // Reprocesses the same slot: either the same particle against its new keyframe, which
             // may also already be past, or the particle swapped in from the end of the array.
             --i;

@@ -129,6 +129,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= frameTimeInSeconds;
+                        }
 
                         // Runs this slot again, either for the particle just moved in or for the
                         // same particle against its new key frame.

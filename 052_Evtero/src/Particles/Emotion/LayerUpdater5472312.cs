@@ -162,6 +162,10 @@ namespace Evtero.Particles.Emotion
                         // packed at the front in O(1), but their order is not preserved.
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= timeInSeconds;
+                    }
 
                     // Because the current particle is already dead now, the index points
                     // back to this exactly point.

@@ -114,6 +114,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[particlesCount] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[particlesCount].ElapsedTime -= deltaTimeInSeconds;
+						}
 
 						// Checks this slot again in the next pass, since it now holds either the
 						// swapped-in particle or the same particle on a new keyframe.

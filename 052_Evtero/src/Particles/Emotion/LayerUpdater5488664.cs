@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= frameTimeInSeconds;
+                        }
 
                         // Processes this slot again, for the moved-in particle or for the same one
                         // on its next segment.

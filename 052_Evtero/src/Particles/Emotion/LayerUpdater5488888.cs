@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits slot i. The slot now holds either the same particle aimed at
                         // its next keyframe, or the particle just swapped in from the end, which

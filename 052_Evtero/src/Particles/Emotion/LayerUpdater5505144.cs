@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }

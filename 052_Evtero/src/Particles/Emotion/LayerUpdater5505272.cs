@@ -126,6 +126,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[k] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[k].ElapsedTime -= deltaSeconds;
+                        }
                         k--;
                     }
                 }

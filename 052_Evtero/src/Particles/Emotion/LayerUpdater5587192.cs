@@ -112,6 +112,10 @@ namespace Evtero.Particles.Emotion {
               --layer.ParticlesCount;
               particles[i] = particles[layer.ParticlesCount];
             }
+            else
+            {
+                particles[i].ElapsedTime -= timeInSeconds;
+            }
             // Reprocesses the slot, now holding a particle on a new keyframe or the last particle
             // swapped in.
             --i;

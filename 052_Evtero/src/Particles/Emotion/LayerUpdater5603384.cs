@@ -102,6 +102,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[n] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[n].ElapsedTime -= timeInSeconds;
+						}
 							n--;
 					}
 				}

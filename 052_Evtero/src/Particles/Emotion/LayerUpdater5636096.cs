@@ -109,6 +109,10 @@ namespace Evtero.Particles.Emotion
                             // the moved particle is handled next via i--.
                             particleArray[i] = particleArray[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particleArray[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
                         i--;
                     }
                 }

@@ -126,6 +126,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The slot is handled again, either for the swapped-in particle or for the
                         // same particle against its new target keyframe.
                         i--;

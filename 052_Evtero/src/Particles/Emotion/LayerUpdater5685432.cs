@@ -136,6 +136,10 @@ namespace Evtero.Particles.Emotion
                         // again after a keyframe switch.
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= delta;
+                    }
 
                     // After a keyframe switch the same particle is checked again, so it can cross
                     // several short keyframes in one frame before moving.

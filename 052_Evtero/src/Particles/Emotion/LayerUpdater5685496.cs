@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
                             // particle order.
                             sourceParticles[ i ] = sourceParticles[ layer.ParticlesCount ];
                         }
+                        else
+                        {
+                            sourceParticles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Reprocesses slot i: either the swapped-in particle or the same particle
                         // against its new keyframe.
                         i--;

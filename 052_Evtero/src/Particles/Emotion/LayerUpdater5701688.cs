@@ -121,8 +121,8 @@ namespace Evtero.Particles.Emotion
 
 				// When a particle reaches its keyframe time, it either moves to the next keyframe
 				// or is removed by swapping in the last particle. Either way, i is decremented so
-				// the same slot is processed again. This reruns ProcessLifeTime on it and adds dt
-				// a second time.
+				// the same slot is processed again. This reruns ProcessLifeTime on it, after dt
+				// is taken back, so dt is added once.
 				for (var i = 0; i < layer.ParticlesCount; i++)
 				{
 					if (ProcessLifeTime(&ptr[i], layer.KeyFrames, dt))
@@ -136,6 +136,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 
 							ptr[i] = ptr[layer.ParticlesCount];
+						}
+						else
+						{
+							ptr[i].ElapsedTime -= dt;
 						}
 
 						i--;

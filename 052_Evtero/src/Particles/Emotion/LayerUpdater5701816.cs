@@ -125,6 +125,8 @@ namespace Evtero.Particles.Emotion
                         // array is not preserved.
                         if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                             particles[i] = particles[--layer.ParticlesCount];
+                        else
+                            particles[i].ElapsedTime -= ft;
 
                         i--;
                     }

@@ -146,10 +146,14 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle is copied into slot i, so order is
                             // not kept. i-- then reprocesses slot i, whether it now holds the
                             // moved particle or the same one on its new keyframe. The moved
-                            // particle gets its elapsed time added again, and a particle that just
-                            // advanced also gets a second full frame of time.
+                            // particle gets this frame's time added, and a particle that just advanced
+                            // has its frame time taken back first, so it is added once.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
                         }
 
                         i--;

@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                         // particle moved in is not skipped.
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= delta;
+                    }
                     index--; // recounting
                 }
                 // setup function parameters

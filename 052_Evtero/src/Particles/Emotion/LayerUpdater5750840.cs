@@ -122,6 +122,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*particle = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particle->ElapsedTime -= lifeTimeInSeconds;
+						}
 
 						// Retests the same particle after a keyframe advance, so several short
 						// keyframes can be passed in one frame.

@@ -129,6 +129,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount -= 1;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisit slot i, either to step the same particle toward its new keyframe
                         // or to process the particle just moved in. If one frame spans several
                         // keyframes, the particle advances through them one at a time with no

@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= frameTimeInSeconds;
+						}
 						// Slot i is processed again, either with the particle moved in or with the
 						// same particle in its next segment.
 						i--;

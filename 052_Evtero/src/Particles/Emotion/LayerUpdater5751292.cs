@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[particlesCount] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[particlesCount].ElapsedTime -= deltaTimeInSeconds;
+						}
 
 						// Step back so this same slot is checked again in the next pass. That slot
 						// now holds either the swapped-in particle or the same particle on its

@@ -148,10 +148,14 @@ namespace Evtero.Particles.Emotion
                             // kept, and the moved particle has not yet been processed this frame.
                             pParticlesAddress[i] = pParticlesAddress[particlesCount];
                         }
+                        else
+                        {
+                            pParticlesAddress[i].ElapsedTime -= time;
+                        }
                         // Revisits slot i, which is either the particle swapped in from the end or
                         // the same particle retargeted to a later keyframe. The frame time is
-                        // applied again to it through ProcessLifeTime, so a particle can cross
-                        // several keyframes within one frame.
+                        // taken back above and applied again through ProcessLifeTime, so a particle
+                        // can cross several keyframes within one frame and still ages once.
                         i--;
                     }
                 }
@@ -484,6 +488,10 @@ namespace Evtero.Particles.Emotion
                             particlesCount--;
                             pParticlesAddress[i] = pParticlesAddress[particlesCount];
                         }
+                        else
+                        {
+                            pParticlesAddress[i].ElapsedTime -= time;
+                        }
                         i--;
                     }
                 }
@@ -758,6 +766,10 @@ namespace Evtero.Particles.Emotion
                         {
                             particlesCount--;
                             pParticlesAddress[i] = pParticlesAddress[particlesCount];
+                        }
+                        else
+                        {
+                            pParticlesAddress[i].ElapsedTime -= time;
                         }
                         i--;
                     }

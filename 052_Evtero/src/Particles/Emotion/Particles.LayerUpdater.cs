@@ -136,6 +136,10 @@ namespace Evtero.Particles.Emotion{
 							// index-aligned with particles.
 							particles[i]=particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= frameTimeInSeconds;
+						}
 						// Slot i is processed again, either as the swapped-in particle or as the
 						// same particle now on its next keyframe, so one particle can cross
 						// several keyframes in one frame.

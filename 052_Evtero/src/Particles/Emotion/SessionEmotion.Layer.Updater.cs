@@ -161,6 +161,10 @@ namespace Evtero.Particles.Emotion
                         // O(1) but particle order is not kept.
                         particles[particleIndex] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[particleIndex].ElapsedTime -= time;
+                    }
 
                     particleIndex -= 1;
                 }

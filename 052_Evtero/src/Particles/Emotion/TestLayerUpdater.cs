@@ -119,6 +119,10 @@ namespace Evtero.Particles.Emotion
                             // move the last particle to this position
                             particles[id] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[id].ElapsedTime -= updatesTime;
+                        }
                         // Revisiting the same index is needed in both cases. After removal, the
                         // slot now holds the swapped-in, unprocessed particle. After a keyframe
                         // advance, the same particle is checked again with zero extra time, so it
@@ -416,6 +420,10 @@ namespace Evtero.Particles.Emotion
                             // move the last particle to this position
                             particles[id] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[id].ElapsedTime -= updatesTime;
+                        }
                         id--;
                     }
                 }
@@ -676,6 +684,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             // move the last particle to this position
                             particles[id] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[id].ElapsedTime -= updatesTime;
                         }
                         id--;
                     }

@@ -600,6 +600,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particleAddr[i] = particleAddr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particleAddr[i].ElapsedTime -= timeInSeconds;
+                        }
                         // This revisits index i. After a removal it holds the particle swapped in
                         // from the end, and after a keyframe advance it holds the same particle on
                         // its new segment.

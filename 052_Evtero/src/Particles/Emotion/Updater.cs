@@ -127,6 +127,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     // Revisits the same index. After a key frame advance, the particle is checked
                     // again against the new key frame's start time. After a removal, the
                     // swapped-in last particle has not been processed yet this frame. Either way
@@ -461,6 +465,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     i--;
                 }
 
@@ -741,6 +749,10 @@ namespace Evtero.Particles.Emotion
                     {
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
                     }
                     i--;
                 }

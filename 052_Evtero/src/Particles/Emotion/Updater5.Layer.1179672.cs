@@ -132,6 +132,7 @@ namespace Evtero.Particles.Emotion
                     {
                         // The same particle is checked again against its new key frame so that
                         // several short key frames can pass in one update.
+                        particles[i].ElapsedTime -= frameTimeInSeconds;
                         i--;
                     }
                 }

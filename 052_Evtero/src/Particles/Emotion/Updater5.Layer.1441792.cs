@@ -124,6 +124,7 @@ namespace Evtero.Particles.Emotion
                     {
                         // Re-tests the same particle against its new key frame at no extra time,
                         // so key frames shorter than one update are skipped in turn.
+                        particles[i].ElapsedTime -= frameTimeInSeconds;
                         i--;
                     }
                 }

@@ -134,8 +134,10 @@ namespace Evtero.Particles.Emotion
                     else
                     {
                         // After advancing to a new key frame the same particle is tested again
-                        // with zero extra time, since ProcessLifeTime has already added this
-                        // frame's time; it may skip several short key frames in one update.
+                        // with zero extra time, since this frame's time is taken back before
+                        // ProcessLifeTime adds it again; it may skip several short key frames in
+                        // one update.
+                        particles[i].ElapsedTime -= frameTimeInSeconds;
                         i--;
                     }
                 }

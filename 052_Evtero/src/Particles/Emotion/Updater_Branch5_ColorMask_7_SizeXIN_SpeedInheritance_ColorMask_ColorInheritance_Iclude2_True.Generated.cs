@@ -260,6 +260,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle_[particleIndex] = particle_[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle_[particleIndex].ElapsedTime -= frameTimeInSeconds;
+                        }
                         // Revisits this slot, which now holds either the moved particle or this
                         // particle with its next keyframe.
                         particleIndex--;

@@ -138,6 +138,10 @@ namespace Evtero.Particles.Emotion {
                             // changes their order.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisit this same index. It now holds either the particle with its new
                         // keyframe span, which still needs its ProcessLifeTime check, or the
                         // particle moved in from the end. A particle that passes over several
