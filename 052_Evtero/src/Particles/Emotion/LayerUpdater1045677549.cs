@@ -56,8 +56,8 @@ namespace Evtero.Particles.Emotion
 			position2.X += emitter.DirectionOrigin.X;
 			position2.Y += emitter.DirectionOrigin.Y;
 
-			// The zero check avoids normalising a zero vector. An emit point at the direction
-			// origin then gets no direction, and only inherited speed moves it.
+			// The zero check avoids normalising a zero vector. DirectionOrigin is added, so an
+			// emit point at minus DirectionOrigin gets no direction; only inherited speed moves it.
 			if (position2.X != 0.0f || position2.Y != 0.0f)
 			{
 				Vector2D.Normalize(in position2, out position2);
@@ -156,6 +156,10 @@ namespace Evtero.Particles.Emotion
 							// shrinks, so particle order is not kept.
 							layer.ParticlesCount--;
 							particle[i] = particle[layer.ParticlesCount];
+						}
+						else
+						{
+							particle[i].ElapsedTime -= sec;
 						}
 						// Slot i is run again: it now holds either the particle moved in from the
 						// end, or this particle under its new keyframe.
