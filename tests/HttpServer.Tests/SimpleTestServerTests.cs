@@ -68,6 +68,23 @@ namespace HttpServer.Tests
             }
         }
 
+        [Fact]
+        public async Task AQueryParameterWithoutAValueStillGetsTheRequestAnswered()
+        {
+            var port = Net.FreePort();
+            var server = Start(port, Handlers("/echo", HttpMethod.GET, c => c.SendAsString(c.Query["name"], 200)));
+            try
+            {
+                var response = await Net.Send(port, "GET", "/echo?flag&name=reel").WaitAsync(TimeSpan.FromSeconds(10));
+
+                Assert.Equal("reel", await response.Content.ReadAsStringAsync());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
         [Theory]
         [InlineData("gzip, deflate", "gzip")]
         [InlineData("deflate", "deflate")]
