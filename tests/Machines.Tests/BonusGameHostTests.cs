@@ -817,7 +817,7 @@ namespace Machines.Tests
             // The player takes the third seat: their short name and picture (none given: the no-avatar sprite) show there, and the server answers.
             Press(host, scene, "player3.button");
             Assert.Equal("Alexandr.", scene.FindById<BitmapTextSceneObject>("name3.text").TextRenderer.Text);
-            Assert.Single(scene.FindById<SceneObject>("user3.placeholder").Children);
+            Assert.False(((SpriteSceneObject)Assert.Single(scene.FindById<SceneObject>("user3.placeholder").Children)).SpriteRenderer.SpriteFrameSheet.IsDisposed);
             host.RunUntil(() => host.Server.Balance > balance, "the seat is answered");
 
             // Its rounds: each shows its places and wins (the answer's icons, a seat's each), then its next round, one seat fewer, where the
