@@ -55,5 +55,24 @@ namespace Android.Tests
                 File.Delete(png);
             }
         }
+
+        [Fact]
+        public void FourthFingerDownReachesTheTouchPanel()
+        {
+            var activity = (AndroidActivity)ActivityThread.Main();
+            try
+            {
+                using var down = new System.Threading.ManualResetEventSlim();
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => activity.Platform.TouchPanel != null, TimeSpan.FromSeconds(30)));
+                activity.Platform.TouchPanel.Down += touch => { if (touch.TouchId == 3) down.Set(); };
+                activity.OnTouchEvent(Views.MotionEvent.Obtain(0, Views.MotionEventActions.PointerDown, 3,
+                    new[] { 0, 1, 2, 3 }, new float[] { 10, 20, 30, 40 }, new float[] { 10, 20, 30, 40 }, null));
+                Assert.True(down.Wait(TimeSpan.FromSeconds(30)));
+            }
+            finally
+            {
+                activity.Finish();
+            }
+        }
     }
 }
