@@ -29,6 +29,17 @@ namespace Graphics.Tests
         }
 
         [Fact]
+        public void Joint2WithBothYuvPathsAndAnExternalTextureEqualsItsTwin()
+        {
+            using var platform = new GlTestPlatform(4, 4);
+            using var game = new Game(platform);
+            var factory = game.RenderSupport.EffectFactory;
+            uint mask = YuvConversion.InterfaceMask | Yuv420BiPlanar.InterfaceMask | ExternalTexture.InterfaceMask;
+
+            Assert.True(factory.CreateEffect(mask).Equals(factory.CreateEffect(mask)));
+        }
+
+        [Fact]
         public void ResourceTypesGetTheirInterfaceBit()
         {
             var registrator = EffectRegistrator.DefaultEffectRegistrator;
