@@ -87,5 +87,21 @@ namespace Graphics.Tests
 
             Assert.Equal(new byte[] { 0, 255, 0, 255 }, platform.View.ReadPixel(4, 4));
         }
+
+        [Fact]
+        public void EndedFrameIsHandedOverWhenTheNextFrameBeginsFirst()
+        {
+            using var platform = new GlTestPlatform(8, 8);
+            using var game = new Game(platform);
+            using var deferred = new DeferredContext(platform.GameView, game.RenderSupport);
+
+            deferred.Begin();
+            deferred.Clear(new Color(0, 0, 255, 255));
+            deferred.End();
+            deferred.Begin();
+            Replay(game, deferred);
+
+            Assert.Equal(new byte[] { 0, 0, 255, 255 }, platform.View.ReadPixel(4, 4));
+        }
     }
 }
