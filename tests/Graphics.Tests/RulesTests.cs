@@ -40,6 +40,15 @@ namespace Graphics.Tests
         }
 
         [Fact]
+        public void ThorWithNoHoleHasItsInnerVerticesAtTheRingCentre()
+        {
+            var thor = new Evtero.Graphics.Primitives.Thor(10f, 10f, 4);
+
+            for (int i = 1; i < thor.Vertices.Length; i += 2)
+                Assert.Equal(new Vector2D(10f, 10f), thor.Vertices[i]);
+        }
+
+        [Fact]
         public void ResourceTypesGetTheirInterfaceBit()
         {
             var registrator = EffectRegistrator.DefaultEffectRegistrator;
