@@ -54,6 +54,26 @@ namespace EngineCore.Tests
 		}
 
 		[Fact]
+		public void MasksNestedFiveDeepKeepTheFourSlotsAndTheOwnMaskFirst()
+		{
+			using var game = NewGame();
+			var root = new MultiMaskTextureSceneObject(game, null);
+			var inner = root;
+			for (int i = 0; i < 4; i++)
+			{
+				var next = new MultiMaskTextureSceneObject(game, null);
+				inner.AddChild(next);
+				inner = next;
+			}
+
+			root.Update(Frame(1));
+
+			var masks = (MultiMaskModel)inner.ProcessedCustomModels[MultiMaskModel.IntType];
+			Assert.Equal(MultiMaskModel.MaxMaskModels, masks.ModelsCount);
+			Assert.Same(inner.MaskModel, masks.MaskModels[0]);
+		}
+
+		[Fact]
 		public void BreadthFirstSearchFindsTheNearestMatchOfTheType()
 		{
 			using var game = NewGame();
