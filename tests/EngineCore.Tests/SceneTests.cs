@@ -91,5 +91,17 @@ namespace EngineCore.Tests
 			Assert.Null(root.BfSearch<string>("sound"));
 			Assert.Null(deep.BfSearch<SceneObject>("none"));
 		}
+
+		[Fact]
+		public void ARenderTargetEnteringTheLoopOnAReadyDeviceRendersOffscreen()
+		{
+			using var game = NewGame();
+			var target = new RenderTargetSceneObject(game);
+
+			target.SetInUpdateRenderLoop(true);
+			game.RenderTargetPass.Do(Frame(1));
+
+			Assert.False(target.Renderer.Dirty);
+		}
 	}
 }
