@@ -103,5 +103,18 @@ namespace EngineCore.Tests
 
 			Assert.False(target.Renderer.Dirty);
 		}
+
+		[Fact]
+		public void TappingATextFieldWithNoTextOpensTheKeyboard()
+		{
+			using var game = NewGame();
+			var field = new Evtero.Scene.V3.Widgets.BitmapTextEditNode(game, null, 0);
+			object opened = null;
+			game.Platform.SoftInput.InputOpened += r => opened = r;
+
+			field.ShowSoftInput();
+
+			Assert.Same(field, opened);
+		}
 	}
 }
