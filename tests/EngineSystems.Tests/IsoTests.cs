@@ -66,5 +66,24 @@ namespace EngineSystems.Tests
 			Assert.Equal(new Vector2D(5.0f, 2.5f - 6.0f), view.TransformModel.Position);
 			Assert.Equal(0, ((ContainerNode)map.GetData(new TileIndex(1, 2)).View).Children.Count);
 		}
+
+		[Fact]
+		public void ACharacterWalkingOffTheMapLeavesItsLayerAndComesBack()
+		{
+			var map = new TileMap(32, new Size(4, 3));
+			var node = new TileMapNode(_game, map);
+			var view = new AbstractNode(_game);
+			var character = new Character(view);
+			node.AddCharacter(character, new TileIndex(0, 0));
+			node.Update(new GameTime(1, TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+
+			character.Position2D = new Vector2D(200.0f, 10.0f);
+			node.Update(new GameTime(2, TimeSpan.FromMilliseconds(16), TimeSpan.FromMilliseconds(16)));
+			Assert.Null(view.Parent);
+
+			character.Position2D = new Vector2D(10.0f, 10.0f);
+			node.Update(new GameTime(3, TimeSpan.FromMilliseconds(32), TimeSpan.FromMilliseconds(16)));
+			Assert.Same(map.GetData(new TileIndex(0, 0)).View, view.Parent);
+		}
 	}
 }
