@@ -99,6 +99,30 @@ namespace EngineSystems.Tests
 		}
 
 		[Fact]
+		public void AParticleCrossingKeyFramesAgesOnceAFrame()
+		{
+			// LayerUpdater5374008's flags; keyframes every tenth of the half-second life.
+			ParticlesFlags flags = ParticlesFlags.Direction | ParticlesFlags.Angle | ParticlesFlags.Speed | ParticlesFlags.ColorA | ParticlesFlags.SizeX | ParticlesFlags.Frame;
+			var frames = new KeyFrame2[11];
+			for (int i = 0; i < frames.Length; i++)
+			{
+				frames[i].StartTimePercent = i / 10.0f;
+			}
+			var emitter = new EmitterResource { EmissionRate = 0.01f, Duration = 0.02f, LifeTime = 0.5f, ParticleLimit = 1, EmitProbability = 1.0f, EndEmitTimePercent = 1.0f };
+			var system = new EmotionParticleSystem(7)
+			{
+				RootLayer = ParticleLayerBuilder.BuildLayers(new EmotionParticle(new[] { new EmotionParticleLayer(emitter, frames, null, null, null, flags, 4, -1, -1) }), 1)
+			};
+			system.Begin();
+			Assert.IsType<LayerUpdater5374008>(system.RootLayer.Updater);
+
+			Run(system, 25);
+			Assert.Equal(1, system.RootLayer.ParticlesCount);
+			Run(system, 10);
+			Assert.Equal(0, system.RootLayer.ParticlesCount);
+		}
+
+		[Fact]
 		public void GeneratedUpdatersAreRegisteredUnderTheFlagsTheyAreNamedAfter()
 		{
 			Assert.NotEmpty(EmotionParticlesFactory.Updaters);
