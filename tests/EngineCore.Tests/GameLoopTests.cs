@@ -86,5 +86,20 @@ namespace EngineCore.Tests
 			Assert.InRange(pulses[1], 25f, 5000f);
 			Assert.Equal(game.GameTime.ElapsedMilliseconds, pulses[1]);
 		}
+
+		[Fact]
+		public void AComponentNamedPastTheEnginesCountIsAddedAndOtherEntitiesLackIt()
+		{
+			using var game = NewGame();
+			var engine = new Evtero.Entities.Engine(game, 1);
+			var holder = new Evtero.Entities.Entity(engine);
+			var other = new Evtero.Entities.Entity(engine);
+			holder.AddComponent("first", 1);
+
+			var second = holder.AddComponent("second", 2);
+
+			Assert.Equal(2, holder.Get<int>(second));
+			Assert.False(other.HasComponent<int>(second));
+		}
 	}
 }
