@@ -181,6 +181,26 @@ namespace EngineSystems.Tests
 			Assert.Equal(Color.White, block.GlyphsLines[0].Colors[0]);
 		}
 
+		[Fact]
+		public void JustifyStretchesASpaceAndCarriageReturnBeforeTheLastWord()
+		{
+			var a = new Glyph('A', new Rectangle(0, 0, 9, 14), new Point(0, 0), new Size(10, 16), 0, 0);
+			var space = new Glyph(' ', new Rectangle(0, 0, 0, 0), new Point(0, 0), new Size(5, 16), 0, 0);
+			var line = new GlyphBlockLine
+			{
+				Glyphs = new[] { a, space, Glyph.ReturnCarretGlyph, a },
+				Advance = new[] { new Vector2D(10, 0), new Vector2D(5, 0), new Vector2D(5, 0), new Vector2D(10, 0) },
+				Count = 4,
+				Bounds = new SizeF(30, 20)
+			};
+			var block = new GlyphBlock { GlyphsLines = new[] { line, GlyphBlockLine.EmptyGlyphLine }, Bounds = new SizeF(30, 20) };
+
+			new GlyphBlockJustifier().Justify(new Size(40, 40), true, false, ref block);
+
+			Assert.Equal(10, block.GlyphsLines[0].Advance[1].X);
+			Assert.Equal(10, block.GlyphsLines[0].Advance[2].X);
+		}
+
 		private static string Chars(GlyphBlockLine line)
 		{
 			var chars = new char[line.Count];
