@@ -201,6 +201,19 @@ namespace EngineSystems.Tests
 			Assert.Equal(10, block.GlyphsLines[0].Advance[2].X);
 		}
 
+		[Fact]
+		public void MovingTheCursorUpInAnEmptyTextBlockLeavesItInPlace()
+		{
+			using var game = new Game(new NullPlatform(new NullPlatformOptions()), 1);
+			var node = new MultilineBitmapTextNode(game, null);
+			node.TextBlockRenderer.GlyphMap = Map();
+			var cursor = new VisualBlockCursor { GlyphProvider = node.TextBlockRenderer.GlyphBlockProvider };
+
+			cursor.PreviousLine();
+
+			Assert.Equal(0, cursor.CursorPosition.GlyphPosition.Position);
+		}
+
 		private static string Chars(GlyphBlockLine line)
 		{
 			var chars = new char[line.Count];
