@@ -44,5 +44,18 @@ namespace Reels.Tests
 
             Assert.Equal("1,234,567", message.GetPropertyValue("win"));
         }
+
+        [Fact]
+        public void A_counter_of_a_billion_shows_each_step_of_its_count()
+        {
+            using var game = new Evtero.Game(new Evtero.Platform.Null.NullPlatform(new Evtero.Platform.Null.NullPlatformOptions()), 1);
+            var text = new Evtero.Scene.V3.TextRendererNode(game, new Evtero.Renderers.TextLineRenderer());
+            var counter = new MinigameEngine.Infrastructure.Executor.CustomAction.CounterDigitAction(text, 1000000000, 1000000100, 1000);
+            counter.Begin();
+
+            counter.Step(500);
+
+            Assert.Equal("1,000,000,050", text.TextRenderer.Text);
+        }
     }
 }
