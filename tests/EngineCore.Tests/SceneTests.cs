@@ -54,6 +54,26 @@ namespace EngineCore.Tests
 		}
 
 		[Fact]
+		public void MasksNestedFiveDeepKeepTheFourSlotsAndTheOwnMaskFirst()
+		{
+			using var game = NewGame();
+			var root = new MultiMaskTextureSceneObject(game, null);
+			var inner = root;
+			for (int i = 0; i < 4; i++)
+			{
+				var next = new MultiMaskTextureSceneObject(game, null);
+				inner.AddChild(next);
+				inner = next;
+			}
+
+			root.Update(Frame(1));
+
+			var masks = (MultiMaskModel)inner.ProcessedCustomModels[MultiMaskModel.IntType];
+			Assert.Equal(MultiMaskModel.MaxMaskModels, masks.ModelsCount);
+			Assert.Same(inner.MaskModel, masks.MaskModels[0]);
+		}
+
+		[Fact]
 		public void BreadthFirstSearchFindsTheNearestMatchOfTheType()
 		{
 			using var game = NewGame();
@@ -70,6 +90,31 @@ namespace EngineCore.Tests
 			Assert.Same(root, root.BfSearch<SceneObject>("root"));
 			Assert.Null(root.BfSearch<string>("sound"));
 			Assert.Null(deep.BfSearch<SceneObject>("none"));
+		}
+
+		[Fact]
+		public void ARenderTargetEnteringTheLoopOnAReadyDeviceRendersOffscreen()
+		{
+			using var game = NewGame();
+			var target = new RenderTargetSceneObject(game);
+
+			target.SetInUpdateRenderLoop(true);
+			game.RenderTargetPass.Do(Frame(1));
+
+			Assert.False(target.Renderer.Dirty);
+		}
+
+		[Fact]
+		public void TappingATextFieldWithNoTextOpensTheKeyboard()
+		{
+			using var game = NewGame();
+			var field = new Evtero.Scene.V3.Widgets.BitmapTextEditNode(game, null, 0);
+			object opened = null;
+			game.Platform.SoftInput.InputOpened += r => opened = r;
+
+			field.ShowSoftInput();
+
+			Assert.Same(field, opened);
 		}
 	}
 }

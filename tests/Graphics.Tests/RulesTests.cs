@@ -29,6 +29,26 @@ namespace Graphics.Tests
         }
 
         [Fact]
+        public void Joint2WithBothYuvPathsAndAnExternalTextureEqualsItsTwin()
+        {
+            using var platform = new GlTestPlatform(4, 4);
+            using var game = new Game(platform);
+            var factory = game.RenderSupport.EffectFactory;
+            uint mask = YuvConversion.InterfaceMask | Yuv420BiPlanar.InterfaceMask | ExternalTexture.InterfaceMask;
+
+            Assert.True(factory.CreateEffect(mask).Equals(factory.CreateEffect(mask)));
+        }
+
+        [Fact]
+        public void ThorWithNoHoleHasItsInnerVerticesAtTheRingCentre()
+        {
+            var thor = new Evtero.Graphics.Primitives.Thor(10f, 10f, 4);
+
+            for (int i = 1; i < thor.Vertices.Length; i += 2)
+                Assert.Equal(new Vector2D(10f, 10f), thor.Vertices[i]);
+        }
+
+        [Fact]
         public void ResourceTypesGetTheirInterfaceBit()
         {
             var registrator = EffectRegistrator.DefaultEffectRegistrator;

@@ -76,6 +76,10 @@ namespace Evtero.Scene.V2
                         _videoFrameSource = new VideoDecoderFrameSource(GraphicsDevice, decoder);
                         VideoFrameSource = _videoFrameSource;
                     }
+                    else
+                    {
+                        stream.Dispose();
+                    }
                 }
             }
         }
@@ -89,6 +93,8 @@ namespace Evtero.Scene.V2
             if (_videoFrameSource != null)
             {
                 _videoFrameSource.Dispose();
+                if (_videoFrameSource == VideoFrameSource) VideoFrameSource = null;
+                _videoFrameSource = null;
             }
             base.OnDeinitialize();
         }

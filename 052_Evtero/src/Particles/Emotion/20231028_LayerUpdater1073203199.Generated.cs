@@ -123,9 +123,11 @@ namespace Evtero.Particles.Emotion
       (*particle).SizeX = emitter.KeyFrames[0].Size.X ;
       (*particle).SizeX = (*particle).SizeX * ( 1 - emitter.SizeInheritance ) + emitterContext.Size.X * emitter.SizeInheritance ;
       (*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * ( 1 - random.NextFloat() * 2 ) ;
+      (*particle).RenderSizeX = (*particle).SizeX;
       (*particle).SizeY = emitter.KeyFrames[0].Size.Y ;
       (*particle).SizeY = (*particle).SizeY * ( 1 - emitter.SizeInheritance ) + emitterContext.Size.Y * emitter.SizeInheritance ;
       (*particle).SizeY += emitter.KeyFrames[0].SizeVariance.Y * ( 1 - random.NextFloat() * 2 ) ;
+      (*particle).RenderSizeY = (*particle).SizeY;
       (*particle).Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * ( 1 - random.NextFloat() * 2 ) ;
       (*particle).Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * ( 1 - random.NextFloat() * 2 ) ;
       (*particle).FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * ( 1 - random.NextFloat() * 2 ) ;
@@ -166,14 +168,19 @@ namespace Evtero.Particles.Emotion
         if( particleLimit > layer.Capacity )
           particleLimit = layer.Capacity ;
         // Iterate over particles and simulate it.
+        float lifeTimeDelta = delta ;
         for( int iParticle = 0 ; iParticle < layer.ParticlesCount ; iParticle ++ )
          {
           // Disable particle if it life time is ended.
-          if( !ProcessLifeTime(ptrParticlesData + iParticle , description.KeyFrames , delta ) )
+          if( !ProcessLifeTime(ptrParticlesData + iParticle , description.KeyFrames , lifeTimeDelta ) )
            {
+            // The same particle revisiting its slot has already been aged this frame.
+            lifeTimeDelta = 0f ;
             // Process key frames.
             if( !NextKeyFrame(random, description , ptrParticlesData + iParticle ) )
              {
+              // The swapped-in rear particle has not been aged this frame yet.
+              lifeTimeDelta = delta ;
               // When a particle has no further key frame it is retired: its birth-layer emitter
               // slot is dropped, a death-layer emitter is spawned at its final render state, and
               // the rear particle is swapped into slot iParticle, so birth emitter contexts must
@@ -208,6 +215,7 @@ namespace Evtero.Particles.Emotion
             // pass.
             continue ;
            }
+          lifeTimeDelta = delta ;
           StepParticle(description , ptrParticlesData + iParticle , delta) ;
           // Birth emitter contexts follow the particle each frame; PrevPosition keeps the last
           // frame's position for spawn interpolation.
@@ -477,7 +485,7 @@ namespace Evtero.Particles.Emotion
       if( ( *particle ).KeyFrameIndex >= emitter.KeyFrames.Length - 1 )
        {
         // Restore life cycle
-        if( !emitter.Loopback )
+        if( !emitter.Loopback || emitter.KeyFrames.Length < 2 )
           return false ;
         (*particle).KeyFrameIndex = 0;
         (*particle).ElapsedTime = 0;

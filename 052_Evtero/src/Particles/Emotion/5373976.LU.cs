@@ -89,11 +89,15 @@ namespace Evtero.Particles.Emotion
                     else
                     {
                         // At a keyframe boundary: advance, or swap-remove when keyframes run out
-                        // without looping. The i-- revisits the slot and adds ft again.
+                        // without looping. The i-- revisits the slot after ft is taken back below.
                         if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                         {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= ft;
                         }
                         i--;
                     }
@@ -115,6 +119,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[en];
                         float totalEmitTime = emitterContext.ElapsedTime += ft;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalEmitTime < 0) continue;
                         // A Duration of -1 means emit forever. The 0..1 window test below is
                         // skipped when set to its default.
                         if (environment.Duration == -1f || totalEmitTime <= environment.Duration)
@@ -199,7 +205,7 @@ namespace Evtero.Particles.Emotion
             // 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -122,9 +122,13 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= ft;
+                        }
                         // Revisit slot i, either for the particle just moved into it or for the
-                        // same particle under its new keyframe. ProcessLifeTime runs again and
-                        // adds ft a second time to its elapsed time.
+                        // same particle under its new keyframe. ProcessLifeTime runs again, so ft
+                        // is taken back first for the same particle and counted only once.
                         i--;
                     }
                 }
@@ -147,6 +151,8 @@ namespace Evtero.Particles.Emotion
                         // Each emitter has its own clock, advanced here even when the start and
                         // end window below skips emission.
                         float totalEmitTime = emitterContext.ElapsedTime += ft;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalEmitTime < 0) continue;
                         // A Duration of -1 means the emitter never stops; otherwise emission ends
                         // once its clock passes Duration.
                         if (environment.Duration == -1f || totalEmitTime <= environment.Duration)
@@ -266,7 +272,7 @@ namespace Evtero.Particles.Emotion
             // and index at 0, then it moves to keyframe 1 as usual.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

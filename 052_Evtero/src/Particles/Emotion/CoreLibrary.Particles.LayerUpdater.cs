@@ -109,6 +109,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Stepping i back re-runs this slot: after a keyframe advance the same
                         // particle is tested against its new segment, and after removal the
                         // swapped-in particle gets its turn. The same particle may move across
@@ -137,6 +141,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter never stops. Elapsed time still grows
                         // for emitters that are skipped.
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
@@ -247,7 +254,7 @@ namespace Evtero.Particles.Emotion
         {
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
@@ -399,6 +406,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -422,6 +433,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
                             continue;
                         if (environment.StartEmitTimePercent != 0 || environment.EndEmitTimePercent != 1)
@@ -504,7 +518,7 @@ namespace Evtero.Particles.Emotion
         {
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
@@ -663,6 +677,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -686,6 +704,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
                             continue;
                         if (environment.StartEmitTimePercent != 0 || environment.EndEmitTimePercent != 1)
@@ -767,7 +788,7 @@ namespace Evtero.Particles.Emotion
         {
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

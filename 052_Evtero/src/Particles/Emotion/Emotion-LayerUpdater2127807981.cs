@@ -196,6 +196,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random1D0;
+            particle->RenderSizeX = particle->SizeX;
 
             random1D0 = 1f - random.NextFloat() * 2f;
 
@@ -244,9 +245,15 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            // The frame time was already added, so it is taken back before the
+                            // same index is processed again.
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
                         // This always steps back, so the same index is processed again. That
                         // covers the swapped-in particle, and also the particle that just moved to
-                        // its next keyframe, which then ages and moves this frame.
+                        // its next keyframe, which then moves this frame with its clock advanced once.
                         particleIndex--;
 
                         continue;
@@ -288,9 +295,8 @@ namespace Evtero.Particles.Emotion
                     while (emitterContext.EmitParticleCount > 0 && layer.ParticlesCount < particleLimit)
                     {
                         InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, 0f);
-                        // This sets up the deltas toward keyframe 1. It needs at least two
-                        // keyframes, since the index is advanced without a bound check when
-                        // looping is off.
+                        // This sets up the deltas toward keyframe 1. With fewer than two
+                        // keyframes it returns false and sets none.
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
                         ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
@@ -521,7 +527,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

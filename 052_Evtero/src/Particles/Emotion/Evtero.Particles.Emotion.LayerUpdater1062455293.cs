@@ -136,6 +136,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * delta2;
+            particle->RenderSizeX = particle->SizeX;
             
 
 
@@ -184,6 +185,8 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                            particles[i].ElapsedTime -= second;
 
                         // Index i is processed again: it now holds either the same particle with a
                         // new keyframe or the particle swapped in from the end.
@@ -464,7 +467,7 @@ namespace Evtero.Particles.Emotion
             // time reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length-1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

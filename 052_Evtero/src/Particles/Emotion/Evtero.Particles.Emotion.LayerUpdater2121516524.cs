@@ -79,10 +79,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter7585864.SizeInheritance) + emitterContext.Size.X * emitter7585864.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance7585864;
+            particle->RenderSizeX = particle->SizeX;
             variance7585864 = 1 - random.NextFloat() * 2;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter7585864.SizeInheritance) + emitterContext.Size.Y * emitter7585864.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * variance7585864;
+            particle->RenderSizeY = particle->SizeY;
             variance7585864 = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance7585864;
             variance7585864 = 1 - random.NextFloat() * 2;
@@ -103,23 +105,27 @@ namespace Evtero.Particles.Emotion
                 PhysicsEnvironmentContext* context7585864 = stackalloc PhysicsEnvironmentContext[1];
                 context7585864->ElapsedTime = layer.ElapsedTime;
                 TransformPhysicsParameters(layer.PhysicsEnvironment, scale, context7585864);
+                float addTime7585864 = dt7585864;
                 for (int index7585864 = 0; index7585864 < layer.ParticlesCount; index7585864++)
                 {
                     // Fails once ElapsedTime reaches the current key frame's StartTimePercent of
                     // LifeTime; the particle then moves to the next key frame rather than being
                     // stepped this frame.
-                    if (ProcessLifeTime(&particles7585864[index7585864], layer.KeyFrames, dt7585864))
+                    if (ProcessLifeTime(&particles7585864[index7585864], layer.KeyFrames, addTime7585864))
                     {
                         StepParticle(layer.PhysicsEnvironment, context7585864, &particles7585864[index7585864], dt7585864);
+                        addTime7585864 = dt7585864;
                     }
                     else
                     {
+                        addTime7585864 = 0;
                         if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles7585864[index7585864]))
                         {
                             // Swap-remove: the last live particle fills this slot, so the order of
                             // particles in the buffer is not kept.
                             layer.ParticlesCount--;
                             particles7585864[index7585864] = particles7585864[layer.ParticlesCount];
+                            addTime7585864 = dt7585864;
                         }
                         // Revisits the same slot, both after a key-frame advance and after
                         // swap-removal. After an advance the particle is stepped from its new
@@ -158,6 +164,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext7585864 = ref emitterContexts7585864[emitterIndex7585864];
                         float emitElapsedTime7585864 = emitterContext7585864.ElapsedTime += dt7585864;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitElapsedTime7585864 < 0)
+                            continue;
                         // A Duration of -1 means emit with no time limit. Otherwise emission stops
                         // once this emitter's elapsed time passes Duration.
                         if (environment7585864.Duration != -1f && emitElapsedTime7585864 > environment7585864.Duration)
@@ -281,7 +290,7 @@ namespace Evtero.Particles.Emotion
             // restarts at key frame 0 with ElapsedTime reset to 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -99,6 +99,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random2;
+			particle->RenderSizeX = particle->SizeX;
 
 			random2 = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * random2;
@@ -134,14 +135,17 @@ namespace Evtero.Particles.Emotion
 				TransformPhysicsParameters(in layer.PhysicsEnvironment, in scale, context);
 			
 				// Process particle movement and remove ones that over its lifetime
+				var stepTime = timeInSeconds;
 				for (var i = 0; i < layer.ParticlesCount; i++)
 				{
-					if (ProcessLifeTime(&particle[i], layer.KeyFrames, timeInSeconds))
+					if (ProcessLifeTime(&particle[i], layer.KeyFrames, stepTime))
 					{
+						stepTime = timeInSeconds;
 						StepParticle(in layer.PhysicsEnvironment, context, &particle[i], timeInSeconds);
 					}
 					else
 					{
+						stepTime = 0;
 						if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[i]))
 						{
 							birthLayer.RemoveEmitter(i);
@@ -150,6 +154,7 @@ namespace Evtero.Particles.Emotion
 							// order is not preserved. The child emitter at i is removed first, so
 							// it must mirror the same swap to stay index-aligned with particles.
 							particle[i] = particle[layer.ParticlesCount];
+							stepTime = timeInSeconds;
 						}
 						
 						// Revisit slot i: after a keyframe advance the same particle is rechecked
@@ -230,6 +235,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						var emitterElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0)
+							continue;
 						// Duration -1 means the emitter never stops. Otherwise it stops once its
 						// own elapsed time passes Duration.
 						if (emitterEnvironment.Duration != -1 && emitterElapsedTime > emitterEnvironment.Duration)
@@ -443,7 +451,7 @@ namespace Evtero.Particles.Emotion
 			// keyframe 0 with elapsed time reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				
 				particle->KeyFrameIndex = 0;

@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * s;
+            particle->RenderSizeX = particle->SizeX;
 
             s = 1f - random.NextFloat() * 2;
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * s;
@@ -165,6 +166,11 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            // The revisit below adds this frame's time again, so it is taken back here.
+                            particles[i].ElapsedTime -= delta;
                         }
 
                         // The index is visited again: after a removal it now holds the particle
@@ -418,7 +424,7 @@ namespace Evtero.Particles.Emotion
             // with it, the age and keyframe index restart at 0.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -103,6 +103,7 @@ namespace Evtero.Particles.Emotion {
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * random_factor;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
 
             random_factor = 1.0f - random.NextFloat() * 2.0f;
@@ -142,6 +143,8 @@ namespace Evtero.Particles.Emotion {
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        } else {
+                            particles[i].ElapsedTime -= t;
                         }
 
                         // The current slot is re-checked rather than stepped, so leftover time
@@ -215,6 +218,9 @@ namespace Evtero.Particles.Emotion {
                     ref var emitterContext = ref contexts[i];
 
                     float elapsedTime = emitterContext.ElapsedTime += t;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                        continue;
 
                     if (environment.Duration != -1f && elapsedTime > environment.Duration)
                         continue;
@@ -408,7 +414,7 @@ namespace Evtero.Particles.Emotion {
             // At the last key frame a particle dies unless Loopback restarts it from frame 0 with
             // age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if(!emitter.Loopback) {
+                if(!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

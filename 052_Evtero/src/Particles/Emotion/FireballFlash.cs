@@ -108,6 +108,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Step back so the same slot is visited again. It now holds either this
                         // particle on its next keyframe or the last particle swapped in, and
                         // either must be processed in this frame.
@@ -133,6 +137,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[e];
                         float emitterRunningTimeInSeconds = emitter.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterRunningTimeInSeconds < 0) continue;
                         // A Duration of -1 means the emitter never stops on its own. Otherwise it
                         // stops once its running time passes Duration.
                         if (environment.Duration == -1 || emitterRunningTimeInSeconds <= environment.Duration)
@@ -240,7 +246,7 @@ namespace Evtero.Particles.Emotion
             // elapsed time.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
@@ -362,6 +368,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Revisit slot i, which now holds the next keyframe state or the
                         // swapped-in particle.
                         i -= 1;
@@ -384,6 +394,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[e];
                         float emitterRunningTimeInSeconds = emitter.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterRunningTimeInSeconds < 0) continue;
                         if (environment.Duration == -1 || emitterRunningTimeInSeconds <= environment.Duration)
                         {
                             if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)
@@ -450,7 +462,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
@@ -565,6 +577,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // The slot is revisited so that the particle moved into it is not skipped.
                         i -= 1;
                     }
@@ -586,6 +602,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[e];
                         float emitterRunningTimeInSeconds = emitter.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterRunningTimeInSeconds < 0) continue;
                         if (environment.Duration == -1 || emitterRunningTimeInSeconds <= environment.Duration)
                         {
                             if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)
@@ -671,7 +689,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

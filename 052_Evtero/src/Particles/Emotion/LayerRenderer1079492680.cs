@@ -39,7 +39,7 @@ namespace Evtero.Particles.Emotion
                     particles -= remain;
 
                     // The buffer must be prepared for the same count that is allocated next.
-                    currentBuffer.PrepareBuffer(null, remain);
+                    currentBuffer.PrepareBuffer(texture, remain);
                     VertexPosition2DColorFTexture* worker = (VertexPosition2DColorFTexture*)(IntPtr)currentBuffer.AllocBuffer(remain);
 
                     // These are read again for each batch but do not change within this call.
@@ -61,7 +61,10 @@ namespace Evtero.Particles.Emotion
                         SpriteFrame spr = spriteFrameSheet.FrameArray[frame];
 
                         #region Color
-                        temporaryColor = ColorF.Fuchsia;
+                        temporaryColor.R = basedColor.R * t->ColorR;
+                        temporaryColor.G = basedColor.G * t->ColorG;
+                        temporaryColor.B = basedColor.B * t->ColorB;
+                        temporaryColor.A = basedColor.A * t->ColorA;
                         #endregion
 
                         // These map the sprite's pixel quad onto the particle's render size.

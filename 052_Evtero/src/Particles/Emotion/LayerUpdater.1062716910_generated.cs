@@ -119,6 +119,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * random_float_next;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             // rotate
 
@@ -189,6 +190,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Steps back so slot i is handled again: it now holds either the moved
                         // last particle or the same particle on its next keyframe, which must be
                         // checked against the new keyframe end time.
@@ -229,6 +234,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float elapsedtime_next = ( emitterContext.ElapsedTime += timeInSeconds );
+                        // A context that failed its probability roll never emits over time.
+                        if(elapsedtime_next < 0) continue;
                         // A Duration of -1 means the emitter keeps emitting with no end.
                         if((emitterEnvironment.Duration != -1.0f && elapsedtime_next > emitterEnvironment.Duration)) continue;
 
@@ -406,7 +413,7 @@ namespace Evtero.Particles.Emotion
             // On the last keyframe a looping particle restarts at keyframe 0 with elapsed time
             // reset, and otherwise false signals death.
             if((*particle).KeyFrameIndex >= keyframes.Length - 1) {
-                if(!emitter.Loopback) return false;
+                if(!emitter.Loopback || keyframes.Length < 2) return false;
 
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;

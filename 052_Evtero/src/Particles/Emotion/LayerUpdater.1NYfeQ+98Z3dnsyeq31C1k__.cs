@@ -109,6 +109,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += (emitter.KeyFrames[0].SizeVariance.X * sclS);
+            particle->RenderSizeX = particle->SizeX;
 
             sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
             particle->Rotate = emitter.KeyFrames[0].Rotate + (emitter.KeyFrames[0].RotateVariance * sclS);
@@ -176,6 +177,10 @@ namespace Evtero.Particles.Emotion
                             // visit the moved particle.
                             layer.ParticlesCount--;
                             particles[x] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[x].ElapsedTime -= timeInSeconds;
                         }
 
                         x--;
@@ -409,7 +414,7 @@ namespace Evtero.Particles.Emotion
             // index 0 with elapsed time reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -97,11 +97,13 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * emitterContext.Size.X;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             rand = 1f - random.NextFloat() * 2f;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * emitterContext.Size.Y;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * rand;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             rand = 1f - random.NextFloat() * 2f;
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * rand;
@@ -154,6 +156,10 @@ namespace Evtero.Particles.Emotion
                             // not kept. The birth layer's emitter list has to move its entries the
                             // same way to stay aligned.
                             particlesData[i] = particlesData[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particlesData[i].ElapsedTime -= dTime;
                         }
 
                         // The slot at i now holds either the particle moved in from the end or the
@@ -240,6 +246,9 @@ namespace Evtero.Particles.Emotion
                         // The chained assignment also writes the new time back into the stored
                         // context.
                         float elapsedTime = emitterContext.ElapsedTime += dTime;
+                        
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         
                         // A Duration of -1 means the emitter never stops by time.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
@@ -413,7 +422,7 @@ namespace Evtero.Particles.Emotion
             // Loopback it restarts from keyframe 0 with its age reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;
             }

@@ -133,10 +133,11 @@ namespace Evtero.Particles.Emotion
                     }
                     else if (NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                     {
+                        particles[i].ElapsedTime -= seconds;
                         // The particle has just entered a new keyframe span, so i is stepped back
                         // to run ProcessLifeTime again on it; ElapsedTime is not advanced twice
-                        // because the retry adds the full frame time only if the span check is
-                        // repeated, and the loop keeps advancing keyframes until one span still
+                        // because the frame time is taken back above before the retry adds it
+                        // again, and the loop keeps advancing keyframes until one span still
                         // has time left or the particle dies.
                         i--;
                     }
@@ -173,6 +174,8 @@ namespace Evtero.Particles.Emotion
                             ref EmitterContext emitterContext = ref emitterContexts[i];
 
                             float elapsedTime = emitterContext.ElapsedTime += seconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0) continue;
                             // A Duration of -1 means the emitter never stops; otherwise emission
                             // ends once the emitter's own elapsed time passes Duration.
                             if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
@@ -285,7 +288,7 @@ namespace Evtero.Particles.Emotion
             // as the start.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -483,6 +486,7 @@ namespace Evtero.Particles.Emotion
                     }
                     else if (NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                     {
+                        particles[i].ElapsedTime -= seconds;
                         i--;
                     }
                     else
@@ -513,6 +517,8 @@ namespace Evtero.Particles.Emotion
                             ref EmitterContext emitterContext = ref emitterContexts[i];
 
                             float elapsedTime = emitterContext.ElapsedTime += seconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0) continue;
                             if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                             {
                                 // Process emit control
@@ -624,7 +630,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -243,6 +243,7 @@ namespace Evtero.Particles.Emotion
 
                     particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                     particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rndValue;
+                    particle->RenderSizeX = particle->SizeX;
                 }
 
                 {
@@ -252,6 +253,7 @@ namespace Evtero.Particles.Emotion
 
                     particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
                     particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rndValue;
+                    particle->RenderSizeY = particle->SizeY;
                 }
             }
 
@@ -332,11 +334,15 @@ namespace Evtero.Particles.Emotion
                             // preserved but removal costs O(1).
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Revisit index i: it now holds either the moved-in particle or the same
-                        // particle on its new key frame. The revisit adds no time because
-                        // ProcessLifeTime is then called with the same delta again, which advances
-                        // ElapsedTime twice in that frame.
+                        // particle on its new key frame. The revisit adds no time because delta
+                        // was taken back above before ProcessLifeTime adds it again, so ElapsedTime
+                        // advances once in that frame.
                         i--;
                     }
                 }
@@ -720,7 +726,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // loopback
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -137,6 +137,9 @@ namespace Evtero.Particles.Emotion
                     for (var i = 0; i < layer.EmittersCount; i++)
                     {
                         var elapsed = (emittercontexts[i].ElapsedTime += inSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0)
+                            continue;
                         // Duration of -1 means emit forever; otherwise an emitter stops once its
                         // own elapsed time passes Duration, while its live particles keep
                         // updating.
@@ -244,7 +247,7 @@ namespace Evtero.Particles.Emotion
             // caller the particle has expired.
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                     particle->KeyFrameIndex = 0;
                 else
                     return false;

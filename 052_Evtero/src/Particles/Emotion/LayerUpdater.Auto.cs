@@ -130,11 +130,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX*(1.0f - emitter.SizeInheritance) + emitterContext.Size.X*emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X*rv;
+            particle->RenderSizeX = particle->SizeX;
 
             rv = 1 - random.NextFloat()*2;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY*(1.0f - emitter.SizeInheritance) + emitterContext.Size.Y*emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y*rv;
+            particle->RenderSizeY = particle->SizeY;
 
             // ---- Initialize rotate.
 
@@ -184,7 +186,9 @@ namespace Evtero.Particles.Emotion
                         {
                             // NextKeyFrame has moved this particle on to a new segment, or looped
                             // it back to keyframe 0, so the same index is processed again against
-                            // the new target time instead of being retired.
+                            // the new target time instead of being retired. This frame's time is
+                            // taken back first, because ProcessLifeTime adds it again.
+                            particle[i].ElapsedTime -= timeInSeconds;
                             i--;
                             continue;
                         }
@@ -567,7 +571,7 @@ namespace Evtero.Particles.Emotion
             // StepParticle.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -108,10 +108,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * r;
+            particle->RenderSizeX = particle->SizeX;
             r = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * r;
+            particle->RenderSizeY = particle->SizeY;
             r = 1f - random.NextFloat() * 2f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * r;
             r = 1f - random.NextFloat() * 2f;
@@ -149,6 +151,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         ptr2[i] = ptr2[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        ptr2[i].ElapsedTime -= num;
+                    }
                     i--;
                 }
                 layer.EmitterFunction.Prepare(layer.EmitterFunctionParameters);
@@ -185,6 +191,8 @@ namespace Evtero.Particles.Emotion
                         // ElapsedTime is advanced even when emission is filtered out by the time
                         // window below. A Duration of -1 means no end.
                         float num3 = reference2.ElapsedTime += num;
+                        // A context that failed its probability roll never emits over time.
+                        if (num3 < 0) continue;
                         if (!(emitterEnvironment.Duration != -1f && num3 > emitterEnvironment.Duration))
                         {
                             // The emit window is a fraction of the context's LifeTime. The default
@@ -324,7 +332,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -93,10 +93,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * num;
+			particle->RenderSizeX = particle->SizeX;
 			num = 1f - random.NextFloat() * 2f;
 			particle->SizeY = emitter.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * num;
+			particle->RenderSizeY = particle->SizeY;
 			num = 1f - random.NextFloat() * 2f;
 			particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * num;
 			num = 1f - random.NextFloat() * 2f;
@@ -115,14 +117,22 @@ namespace Evtero.Particles.Emotion
 				Particle16236616* particle = (Particle16236616*)ptr;
 				Emitter function = layer.Emitter;
 				EmitterContext[] emitterContexts = layer.EmitterContexts;
+				// Time still to add to the particle at index i; zero when the same particle is
+				// revisited after moving to its next keyframe.
+				float stepTime = num;
 				for (int i = 0; i < layer.ParticlesCount; i++)
 				{
-					if (ProcessLifeTime(particle + i, function.KeyFrames, num))
+					if (ProcessLifeTime(particle + i, function.KeyFrames, stepTime))
+					{
 						StepParticle(function, particle + i, num);
+						stepTime = num;
+					}
 					else
 					{
+						stepTime = 0f;
 						if (!NextKeyFrame(random, function, particle + i))
 						{
+							stepTime = num;
 							layer.ParticlesCount--;
 							// Swap-remove: the last live particle fills the hole, so the particle
 							// order is not kept.
@@ -265,7 +275,7 @@ namespace Evtero.Particles.Emotion
 			// restarts at keyframe 0 with its clock reset.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;

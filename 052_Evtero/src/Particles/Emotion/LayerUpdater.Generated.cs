@@ -96,6 +96,12 @@ namespace Evtero.Particles.Emotion
 							// ParticlesCount.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							// This frame's time is already counted in the age, so it is taken
+							// back before the slot is processed again.
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Whether the slot was refilled by the last particle or moved on to a new
 						// keyframe, it must be processed again in this pass. The decrement makes
 						// the loop revisit the same index, so a particle can cross several
@@ -121,6 +127,11 @@ namespace Evtero.Particles.Emotion
                     {
 						ref EmitterContext emitterContext = ref contexts[j];
 						float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (newElapsedTime < 0)
+						{
+							continue;
+						}
 						// A Duration of -1 means the emitter runs with no end. Its elapsed time is
 						// still advanced so that it stays in step.
 						if (environment.Duration != -1.0f && newElapsedTime > environment.Duration)
@@ -223,7 +234,7 @@ namespace Evtero.Particles.Emotion
 			// restarts at keyframe 0 with its age reset, and LifeTime and position are kept.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}
@@ -352,6 +363,10 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						--i;
 					}
 				}
@@ -370,6 +385,11 @@ namespace Evtero.Particles.Emotion
                     {
 						ref EmitterContext emitterContext = ref contexts[j];
 						float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (newElapsedTime < 0)
+						{
+							continue;
+						}
 						if (environment.Duration != -1.0f && newElapsedTime > environment.Duration)
 						{
 							continue;
@@ -434,7 +454,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}
@@ -556,6 +576,10 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						--i;
 					}
 				}
@@ -574,6 +598,11 @@ namespace Evtero.Particles.Emotion
                     {
 						ref EmitterContext emitterContext = ref contexts[j];
 						float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (newElapsedTime < 0)
+						{
+							continue;
+						}
 						if (environment.Duration != -1.0f && newElapsedTime > environment.Duration)
 						{
 							continue;
@@ -638,7 +667,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

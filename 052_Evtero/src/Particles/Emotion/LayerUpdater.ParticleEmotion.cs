@@ -137,6 +137,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+            particle->RenderSizeX = particle->SizeX;
             #endregion
 
             rand = 1.0f - random.NextFloat() * 2.0f;
@@ -205,6 +206,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills slot i. This keeps the buffer
                             // dense but does not preserve order.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // Slot i is visited again, either for the particle moved into it or for
                         // the same particle in its new segment.
@@ -603,7 +608,7 @@ namespace Evtero.Particles.Emotion
 
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Loopback restarts both the keyframe and the particle's age.

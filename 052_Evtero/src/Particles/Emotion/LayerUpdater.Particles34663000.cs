@@ -132,6 +132,8 @@ namespace Evtero.Particles.Emotion
                         // rate of 0.1 and 0.25 s built up, two particles are emitted and 0.05 s
                         // carries over.
                         float elapsedTime = emitterContexts[i].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 emits forever. Any other value stops emission once that
                         // emitter's elapsed time passes it.
@@ -199,8 +201,8 @@ namespace Evtero.Particles.Emotion
                 byte* map = (byte*)description.TurbulenceMapImage;
                 // The map is read as one byte per pixel in row-major order. With width 64 and
                 // height 32, the point (0.5, 0.5) reads byte 32 + 16 * 64 = 1056.
-                map += (int)(normalizedTurbulencePoint.X * description.TurbulenceMapImageSize.Width
-                                        + normalizedTurbulencePoint.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                map += (int)(normalizedTurbulencePoint.X * description.TurbulenceMapImageSize.Width)
+                                        + (int)(normalizedTurbulencePoint.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // The byte value 0 to 255 is scaled to an angle from 0 to 2π, and the unit vector
                 // at that angle is multiplied by TurbulenceForce.
@@ -229,12 +231,12 @@ namespace Evtero.Particles.Emotion
         /// current keyframe and per-second deltas so that each flagged value reaches the next
         /// keyframe's value, with its variance, when the lifetime ends. Returns false at the last
         /// keyframe unless Loopback is set, in which case the particle restarts at keyframe 0.
-        /// Reading KeyFrameIndex + 1 needs at least two keyframes.
+        /// With fewer than two keyframes there is no KeyFrameIndex + 1, so it returns false.
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle3391496* particle)
         {
             if ((*particle).KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-                if (layer.Emitter.Loopback) {
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) {
                     (*particle).KeyFrameIndex = 0;
                 }
                 else {

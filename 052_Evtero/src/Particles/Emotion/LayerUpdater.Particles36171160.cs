@@ -163,6 +163,8 @@ namespace Evtero.Particles.Emotion
                 if (emissionRate > 0f) {
                     for (int i = 0; i < layer.EmittersCount; i++) {
                         float elapsedTime = emitterContexts[i].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         if (description.Duration == -1f || elapsedTime <= description.Duration) {
                             float emitCount = emitterContexts[i].EmitCount + timeInSeconds;
@@ -232,8 +234,8 @@ namespace Evtero.Particles.Emotion
             if (normalizedTurbulencePoint.X >= 0f && normalizedTurbulencePoint.Y >= 0f
                 && normalizedTurbulencePoint.X < 1f && normalizedTurbulencePoint.Y < 1f) {
                 byte* map = (byte*)description.TurbulenceMapImage;
-                map += (int)(normalizedTurbulencePoint.X * description.TurbulenceMapImageSize.Width
-                                        + normalizedTurbulencePoint.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                map += (int)(normalizedTurbulencePoint.X * description.TurbulenceMapImageSize.Width)
+                                        + (int)(normalizedTurbulencePoint.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 MathHelper.CosSin(*map / 255f * 6.2831855f, out normalizedTurbulencePoint.X, out normalizedTurbulencePoint.Y);
                 Vector2D.Multiply(in normalizedTurbulencePoint, description.TurbulenceForce, out normalizedTurbulencePoint);
@@ -279,7 +281,7 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle16236616* particle)
         {
             if ((*particle).KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-                if (layer.Emitter.Loopback) {
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) {
                     (*particle).KeyFrameIndex = 0;
                 }
                 else {

@@ -140,11 +140,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0F - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * tempNum;
+            particle->RenderSizeX = particle->SizeX;
             // Size.y
             tempNum = 1.0F - random.NextFloat() * 2;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0F - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * tempNum;
+            particle->RenderSizeY = particle->SizeY;
 
             // Rotate
             tempNum = 1.0F - random.NextFloat() * 2;
@@ -206,6 +208,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[index] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[index].ElapsedTime -= delta;
+                        }
                         // Also runs after a successful keyframe advance, so a particle can cross
                         // several short keyframes in one frame before it is stepped.
                         index--;
@@ -247,6 +253,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         float emitTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitTime < 0)
+                            continue;
                         // A Duration of -1 means emit without a time limit.
                         if ((emitterEnvironment.Duration != -1 && emitTime > emitterEnvironment.Duration))
                             continue;
@@ -458,7 +467,7 @@ namespace Evtero.Particles.Emotion
             // KeyFrame
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -73,9 +73,13 @@ namespace Evtero.Particles.Emotion
 							// particle with its new deltas.
 							particles[a] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[a].ElapsedTime -= timeInSeconds;
+						}
 
-						// ProcessLifeTime already added the frame time, so the revisit adds it
-						// again; this applies to both the death and keyframe branches.
+						// ProcessLifeTime already added the frame time, so it is taken back above for a
+						// particle on its next keyframe before the revisit adds it again.
 						a--;
 
 						continue;
@@ -168,6 +172,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[a];
 
 						float elapsedtime = (emitterContext. ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if ( elapsedtime < 0 ) continue;
 
 						// Duration -1 means the emitter runs forever.
 						if ( emitterEnvironment. Duration == -1 || elapsedtime <= emitterEnvironment. Duration )
@@ -409,7 +415,7 @@ namespace Evtero.Particles.Emotion
 			// with its elapsed time reset.
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -103,6 +103,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance;
@@ -142,6 +143,10 @@ namespace Evtero.Particles.Emotion
                             // copied into slot i, and the order of particles is not kept.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
                         }
                         // Slot i is processed again, either with its new keyframe or with the
                         // particle swapped in from the end.
@@ -186,6 +191,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float time = (emitterContext.ElapsedTime += deltaTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration != -1.0f && time > environment.Duration)
                         {
@@ -332,7 +342,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

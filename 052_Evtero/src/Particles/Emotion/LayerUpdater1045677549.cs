@@ -56,8 +56,8 @@ namespace Evtero.Particles.Emotion
 			position2.X += emitter.DirectionOrigin.X;
 			position2.Y += emitter.DirectionOrigin.Y;
 
-			// The zero check avoids normalising a zero vector. An emit point at the direction
-			// origin then gets no direction, and only inherited speed moves it.
+			// The zero check avoids normalising a zero vector. DirectionOrigin is added, so an
+			// emit point at minus DirectionOrigin gets no direction; only inherited speed moves it.
 			if (position2.X != 0.0f || position2.Y != 0.0f)
 			{
 				Vector2D.Normalize(in position2, out position2);
@@ -106,6 +106,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * a;
+			particle->RenderSizeX = particle->SizeX;
 
 			a = 1.0f - random.NextFloat() * 2.0f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * a;
@@ -155,6 +156,10 @@ namespace Evtero.Particles.Emotion
 							// shrinks, so particle order is not kept.
 							layer.ParticlesCount--;
 							particle[i] = particle[layer.ParticlesCount];
+						}
+						else
+						{
+							particle[i].ElapsedTime -= sec;
 						}
 						// Slot i is run again: it now holds either the particle moved in from the
 						// end, or this particle under its new keyframe.
@@ -232,6 +237,8 @@ namespace Evtero.Particles.Emotion
 						// The compound assignment advances the emitter's own clock as well as
 						// reading it.
 						float duration = ec.ElapsedTime += sec;
+						// A context that failed its probability roll never emits over time.
+						if (duration < 0) continue;
 						// A Duration of -1 means the emitter has no time limit.
 						if (environment.Duration == -1.0f || duration <= environment.Duration)
 						{
@@ -406,7 +413,7 @@ namespace Evtero.Particles.Emotion
 			// restarts from keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

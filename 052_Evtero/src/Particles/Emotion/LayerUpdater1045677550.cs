@@ -76,6 +76,7 @@ namespace Evtero.Particles.Emotion {
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rn;
+            particle->RenderSizeX = particle->SizeX;
             rn = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rn;
             rn = 1.0f - random.NextFloat() * 2.0f;
@@ -130,6 +131,10 @@ namespace Evtero.Particles.Emotion {
                             // stays packed without shifting. Order is not kept.
                             pCur[pn] = pCur[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pCur[pn].ElapsedTime -= t;
+                        }
                         // The slot at pn is visited again, either to step the particle with its
                         // new keyframe or to look at the particle swapped in from the end of the
                         // array.
@@ -163,6 +168,8 @@ namespace Evtero.Particles.Emotion {
                     for (int i = 0; i < layer.EmittersCount; i++) {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += t;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration) {
                             if (emitterEnvironment.StartEmitTimePercent != 0.0f || emitterEnvironment.EndEmitTimePercent != 1.0f) {
                                 float starttime, endtime;
@@ -267,7 +274,7 @@ namespace Evtero.Particles.Emotion {
             // At the last keyframe, a looping emitter resets to keyframe 0 and zero age. A
             // non-looping one returns false, which means the particle dies.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

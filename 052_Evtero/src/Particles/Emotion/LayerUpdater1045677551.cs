@@ -113,6 +113,7 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = layer.KeyFrames[0].Size.X;
 			(*particle).SizeX = (*particle).SizeX * (1f - data.SizeInheritance) + emitterContext.Size.X * data.SizeInheritance;
 			(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+			(*particle).RenderSizeX = (*particle).SizeX;
 
 			rnd = 1f - random.NextFloat() * 2f;
 			(*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rnd;
@@ -186,6 +187,10 @@ namespace Evtero.Particles.Emotion
 							// not kept, and i-- below makes the moved particle get processed in
 							// this same pass.
 							particlesPtr[i] = particlesPtr[layer.ParticlesCount];
+						}
+						else
+						{
+							particlesPtr[i].ElapsedTime -= delta;
 						}
 						// Also reached after a keyframe advance that succeeded: the same particle
 						// is revisited so its new segment's time check runs again before it moves.
@@ -261,6 +266,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext inputData = ref laydata[i];
 						float currentLifeTime = (inputData.ElapsedTime += delta);
+						// A context that failed its probability roll never emits over time.
+						if (currentLifeTime < 0) continue;
 
 						// Duration -1 means the emitter emits for as long as it lives.
 						if (layerEnv.Duration == -1f || currentLifeTime <= layerEnv.Duration)
@@ -423,7 +430,7 @@ namespace Evtero.Particles.Emotion
 			// otherwise the particle is finished.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -105,6 +105,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
             
             rnd = 1f - (random.NextFloat() * 2f);
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rnd;
@@ -145,6 +146,10 @@ namespace Evtero.Particles.Emotion
                         // preserved.
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        particles[i].ElapsedTime -= ms;
                     }
                     // Slot i is examined again, either because it now holds the moved particle or
                     // because it has started a new keyframe segment.
@@ -189,6 +194,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[i];
                         // Accumulates per-emitter time even when the checks below skip emission.
                         float elapsedTime = emitter.ElapsedTime += ms;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means emission never stops.
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
@@ -343,7 +351,7 @@ namespace Evtero.Particles.Emotion
             // timeline at keyframe 0, but the current attribute values are kept.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -106,6 +106,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * valueVariance;
+            particle->RenderSizeX = particle->SizeX;
 
             valueVariance = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * valueVariance;
@@ -183,6 +184,10 @@ namespace Evtero.Particles.Emotion
                             // particle order is not kept and removal costs O(1).
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= elapsed;
+                        }
                         // Revisits slot i, which now holds either the swapped-in particle or this
                         // particle on its next key frame, so a particle can cross several key
                         // frames in one update.
@@ -208,8 +213,8 @@ namespace Evtero.Particles.Emotion
                     {
                         //Emit initial particle
                         InitParticle(random, layer, ref emitter, origin, transform, &particles[layer.ParticlesCount], 0.0f);
-                        // Sets the deltas toward key frame 1. This needs at least two key frames
-                        // or Loopback, otherwise index 1 is out of range.
+                        // Sets the deltas toward key frame 1. With fewer than two key frames it sets
+                        // none and returns false.
                         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                         layer.ParticlesCount++;
                         emitter.EmitParticleCount--;
@@ -228,6 +233,8 @@ namespace Evtero.Particles.Emotion
 
                         //Duration update and test
                         var emitterElapsedTime = emitter.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter runs without end; otherwise emission
                         // stops once its elapsed time passes Duration.
                         if (environment.Duration == -1.0f || emitterElapsedTime <= environment.Duration)
@@ -378,7 +385,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 //Banned dead
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 //Alive reset key frame

@@ -85,6 +85,7 @@ namespace Evtero.Particles.Emotion {
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * var;
+            particle->RenderSizeX = particle->SizeX;
 
             var = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * var;
@@ -152,6 +153,10 @@ namespace Evtero.Particles.Emotion {
                             // index i was removed in the same step so indices stay paired.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Steps back so the same index is checked again: after a removal it holds
                         // the particle swapped in from the end, and after a key frame advance the
                         // same particle is checked against its new key frame.
@@ -216,6 +221,8 @@ namespace Evtero.Particles.Emotion {
                     for (int i = 0; i < layer.EmittersCount; ++i) {
                         ref var emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration == -1 || elapsedTime <= environment.Duration) {
                             // The window check is skipped for the full 0 to 1 range, where it
@@ -372,7 +379,7 @@ namespace Evtero.Particles.Emotion {
             // On the last key frame, looping restarts from key frame 0 with elapsed time reset, so
             // the lifetime repeats.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -106,6 +106,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * mod;
+            particle->RenderSizeX = particle->SizeX;
 
             mod = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * mod;
@@ -147,6 +148,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove does not keep order. The decrement below makes the moved
                             // particle get processed in this pass.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
                         }
 
                         // Checks the same slot again, whether for the swapped-in particle or for
@@ -327,7 +332,7 @@ namespace Evtero.Particles.Emotion
 
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && emitter.KeyFrames.Length >= 2)
                 {
                     // On loop the clock restarts, but current values carry over as the starting
                     // point.

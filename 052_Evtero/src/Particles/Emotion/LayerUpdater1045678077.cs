@@ -105,6 +105,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = 1 - random.NextFloat() * 2;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * variance;
@@ -143,6 +144,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
 
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Slot i is processed again. It now holds either the swapped-in particle
@@ -374,7 +379,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

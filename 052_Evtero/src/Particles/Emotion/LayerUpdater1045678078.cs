@@ -89,6 +89,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = 1 - random.NextFloat() * 2;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * variance;
@@ -141,6 +142,10 @@ namespace Evtero.Particles.Emotion
                             // The last particle is swapped into slot i. Order is not kept, and no
                             // per-particle context has to follow.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Slot i is revisited, and it now holds either the swapped-in particle or
@@ -311,7 +316,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -109,6 +109,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * value;
+            particle->RenderSizeX = particle->SizeX;
         
 
             value = 1.0f - random.NextFloat() * 2;
@@ -183,6 +184,10 @@ namespace Evtero.Particles.Emotion
                             // order of particles is not preserved.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
                         }
 
                         // Index i is visited again. It now holds either the particle swapped in
@@ -430,7 +435,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -102,6 +102,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * num1;
+            particle->RenderSizeX = particle->SizeX;
 
             num1 = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * num1;
@@ -145,6 +146,10 @@ namespace Evtero.Particles.Emotion
                         // is not preserved. The live range stays packed at the front of the
                         // buffer.
                         particle[index] = particle[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        particle[index].ElapsedTime -= timeInSeconds;
                     }
 
                     // The slot is revisited rather than advanced. After a swap-removal it now
@@ -191,6 +196,11 @@ namespace Evtero.Particles.Emotion
                         // Accumulates the emitter's age and reads it back in one step. It advances
                         // even in frames where the window checks below skip emission.
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter has no time limit.
                         if (emitterEnvironment.Duration != -1.0f && emitterElapsedTime > emitterEnvironment.Duration)
                         {
@@ -333,7 +343,7 @@ namespace Evtero.Particles.Emotion
             // particle ends here. With Loopback it restarts from keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

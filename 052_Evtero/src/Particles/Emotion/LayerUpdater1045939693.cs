@@ -85,6 +85,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * value;
+            particle->RenderSizeX = particle->SizeX;
             value = 1f - random.NextFloat() * 2f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * value;
             value = 1f - random.NextFloat() * 2f;
@@ -129,6 +130,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
                         }
                         // After a keyframe change the particle is re-tested with zero time, so a
                         // particle whose elapsed time has passed several keyframe starts in one
@@ -197,6 +202,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter's elapsed time advances even when no particle is spawned, so
                         // the Duration and window checks rely on it.
                         float totalTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalTime < 0) continue;
                         // A Duration of -1 means emission never stops.
                         if (environment.Duration == -1f || totalTime <= environment.Duration)
                         {
@@ -343,7 +350,7 @@ namespace Evtero.Particles.Emotion
             // with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -112,6 +112,7 @@ namespace Evtero.Particles.Emotion
                 particle->SizeX = layer.KeyFrames[0].Size.X;
                 particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * m;
+                particle->RenderSizeX = particle->SizeX;
 
                 m = 1f - random.NextFloat() * 2f;
                 particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * m;
@@ -186,6 +187,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -228,6 +233,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitters[i];
 
                         emitter.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitter.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (ee.Duration != -1f && emitter.ElapsedTime > ee.Duration)
@@ -379,7 +389,7 @@ namespace Evtero.Particles.Emotion
             // instead of ending it.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -123,6 +123,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             // Rotation
             rand = 1.0f - random.NextFloat() * 2.0f;
@@ -205,11 +206,15 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pParticles[index] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[index].ElapsedTime -= timeInSeconds;
+                        }
 
                         // The slot at index now holds the particle moved in from the end, or the
                         // same particle on its next keyframe, so it is processed again. In the
-                        // second case its time was already added, and ProcessLifeTime adds the
-                        // frame time once more.
+                        // second case its time was already added and is taken back above, so
+                        // ProcessLifeTime adds the frame time only once.
                         index--;
                         continue;
                     }
@@ -279,6 +284,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext ctx = ref emitters[emitterIndex];
 
                         ctx.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if ( ctx.ElapsedTime < 0 ) continue;
 
                         // loopback
                         if ( layer.EmitterEnvironment.Duration == -1.0f || ctx.ElapsedTime <= layer.EmitterEnvironment.Duration)
@@ -480,7 +487,7 @@ namespace Evtero.Particles.Emotion
                 // When the last keyframe is reached, a non-looping particle returns false and its
                 // caller treats that as death. A looping particle restarts at keyframe 0 with
                 // elapsed time reset, so it lives on through the same keyframes.
-                if(!emitter.Loopback) return false;
+                if(!emitter.Loopback || keyframes.Length < 2) return false;
 
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

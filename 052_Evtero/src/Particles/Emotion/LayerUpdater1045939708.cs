@@ -95,6 +95,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * valueVariance;
+            particle->RenderSizeX = particle->SizeX;
 
             valueVariance = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * valueVariance;
@@ -150,6 +151,10 @@ namespace Evtero.Particles.Emotion
                             // is not kept. This layer spawns no follow-up emitters on death.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= elapsed;
+                        }
                         // Revisits slot i, which holds the swapped-in particle or this particle on
                         // its next key frame.
                         i--;
@@ -173,7 +178,7 @@ namespace Evtero.Particles.Emotion
                     {
                         //Emit initial particle
                         InitParticle(random, layer, ref emitter, origin, transform, &particles[layer.ParticlesCount], 0.0f);
-                        // Needs two or more key frames, or Loopback, for index 1 to exist.
+                        // Needs two or more key frames for index 1 to exist.
                         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                         layer.ParticlesCount++;
                         emitter.EmitParticleCount--;
@@ -192,6 +197,8 @@ namespace Evtero.Particles.Emotion
 
                         //Duration update and test
                         var emitterElapsedTime = emitter.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops on time.
                         if (environment.Duration == -1.0f || emitterElapsedTime <= environment.Duration)
                         {
@@ -326,7 +333,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 //Banned dead
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 //Alive reset key frame

@@ -89,6 +89,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rnd1;
+			particle->RenderSizeX = particle->SizeX;
 
 			rnd1 = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate+ layer.KeyFrames[0].RotateVariance * rnd1;
@@ -137,6 +138,10 @@ namespace Evtero.Particles.Emotion
 								// child emitter at the same index is removed, so particles and
 								// BirthLayer emitter contexts stay index-aligned.
 								particles[particleIndex] = particles[layer.ParticlesCount];
+							}
+							else
+							{
+								particles[particleIndex].ElapsedTime -= frameTimeSeconds;
 							}
 							// The slot is visited again. It now holds either the moved-in particle
 							// or this particle with its next keyframe segment set up.
@@ -210,6 +215,8 @@ namespace Evtero.Particles.Emotion
 						{
 							ref EmitterContext emitterContext = ref contexts[emitterIndex];
 							float emitterElapsedTime = (emitterContext.ElapsedTime += frameTimeSeconds);
+							// A context that failed its probability roll never emits over time.
+							if (emitterElapsedTime < 0) continue;
 							// A Duration of -1 means the emitter never stops emitting.
 							if (emitterEnvironment.Duration == -1 || emitterElapsedTime <= emitterEnvironment.Duration)
 							{
@@ -351,7 +358,7 @@ namespace Evtero.Particles.Emotion
 			// with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

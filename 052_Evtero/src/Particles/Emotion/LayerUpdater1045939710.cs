@@ -78,6 +78,7 @@ namespace Evtero.Particles.Emotion
 				(*particle).SizeX = layer.KeyFrames[0].Size.X;
 				(*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 				(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * num;
+				(*particle).RenderSizeX = (*particle).SizeX;
 				num = 1f - random.NextFloat() * 2f;
 				(*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * num;
 				num = 1f - random.NextFloat() * 2f;
@@ -136,6 +137,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Repeats this index: either the particle got a new keyframe and must be
 						// re-tested, or the last particle was swapped into this slot and has not
 						// been processed yet.
@@ -173,6 +178,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops emitting.
 						if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
 						{
@@ -313,7 +320,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

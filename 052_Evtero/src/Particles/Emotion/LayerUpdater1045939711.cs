@@ -95,6 +95,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX = (*particle).SizeX + layer.KeyFrames[0].SizeVariance.X * variation;
+            (*particle).RenderSizeX = (*particle).SizeX;
             variation = 1.0f - random.NextFloat() * 2.0f;
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variation;
             variation = 1.0f - random.NextFloat() * 2.0f;
@@ -164,6 +165,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle moves into slot i, so particle order
                             // is not kept.
                             _particles[i] = _particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            _particles[i].ElapsedTime -= elapsedTime;
                         }
                         // Slot i is processed again. It now holds either the same particle on its
                         // new keyframe or the particle that was swapped in, which the ascending
@@ -370,7 +375,7 @@ namespace Evtero.Particles.Emotion
             // Loopback starts again at keyframe 0 and sets the particle's age back to zero.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

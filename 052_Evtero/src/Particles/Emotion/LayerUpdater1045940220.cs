@@ -126,6 +126,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * mvariance;
+            particle->RenderSizeX = particle->SizeX;
 
             mvariance = 1.0f - random.NextFloat() * 2;
 
@@ -173,6 +174,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                     }
@@ -376,7 +381,7 @@ namespace Evtero.Particles.Emotion
             // restarts at key frame 0 with its elapsed time cleared when Loopback is set.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 //Reset index and time

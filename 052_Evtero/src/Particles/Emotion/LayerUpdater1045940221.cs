@@ -113,6 +113,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * mvariance;
+            particle->RenderSizeX = particle->SizeX;
 
             mvariance = 1.0f - random.NextFloat() * 2;
 
@@ -174,6 +175,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // i-- reprocesses the particle moved into slot i, or steps a particle that
                         // changed key frame by 0 seconds.
@@ -407,7 +412,7 @@ namespace Evtero.Particles.Emotion
             // cleared when Loopback is set.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 //Reset index and time

@@ -70,6 +70,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * multiplier;
+			particle->RenderSizeX = particle->SizeX;
 			multiplier = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * multiplier;
 			multiplier = 1.0f - random.NextFloat() * 2.0f;
@@ -119,6 +120,10 @@ namespace Evtero.Particles.Emotion
 							// order is not preserved.
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
 						}
 						// Revisit slot i without advancing. After a removal it now holds the
 						// particle swapped in from the end. After a keyframe change it holds the
@@ -267,7 +272,7 @@ namespace Evtero.Particles.Emotion
 			// reset, or reports false, which the caller treats as death.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 				{
 					return false;
 				}

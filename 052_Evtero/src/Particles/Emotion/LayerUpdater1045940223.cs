@@ -93,6 +93,7 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = emitter.KeyFrames[0].Size.X;
 			(*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			(*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * randomVariance;
+			(*particle).RenderSizeX = (*particle).SizeX;
         
 			randomVariance = 1.0f - random.NextFloat() * 2.0f;
 			(*particle).Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * randomVariance;
@@ -161,6 +162,10 @@ namespace Evtero.Particles.Emotion
 							particles[emitterIndex] = particles[layer.ParticlesCount];
 							emitterIndex--;
 							continue;
+						}
+						else
+						{
+							particles[emitterIndex].ElapsedTime -= delta;
 						}
 
 						emitterIndex--;
@@ -372,7 +377,7 @@ namespace Evtero.Particles.Emotion
 			// elapsed time; otherwise it reports that it is finished.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 				{
 					return false;
 				}

@@ -106,12 +106,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rndVar;
+            particle->RenderSizeX = particle->SizeX;
 
             // SIZE Y
             rndVar = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rndVar;
+            particle->RenderSizeY = particle->SizeY;
 
             // FRAME
             rndVar = 1.0f - random.NextFloat() * 2.0f;
@@ -156,6 +158,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(particleIndex);
                             layer.ParticlesCount--;
                             particleData[particleIndex] = particleData[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particleData[particleIndex].ElapsedTime -= deltaTime;
                         }
                         // The slot is visited again. After a removal it now holds the particle
                         // moved in from the end. After a key-frame change, the same particle is
@@ -239,6 +245,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         // Advances the emitter's own clock and stores it back.
                         float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the emitter's clock passes Duration.
                         if (emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration)
@@ -415,7 +423,7 @@ namespace Evtero.Particles.Emotion
             // Loopback, it restarts from key frame 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     // Removes a particle from the level
                     return false;
                 particle->KeyFrameIndex = 0;

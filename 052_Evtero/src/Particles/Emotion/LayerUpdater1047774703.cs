@@ -115,11 +115,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - Emitter.SizeInheritance) + emitterContext.Size.X * Emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * @base;
+			particle->RenderSizeX = particle->SizeX;
 
 			@base = 1f - random.NextFloat() * 2f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - Emitter.SizeInheritance) + emitterContext.Size.Y * Emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * @base;
+			particle->RenderSizeY = particle->SizeY;
 
 			@base = 1f - random.NextFloat() * 2f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * @base;
@@ -199,6 +201,10 @@ namespace Evtero.Particles.Emotion
 							// stepped back so it gets updated this frame. Order among particles is
 							// not kept.
 							particlesDataTyped[particleIndex] = particlesDataTyped[layer.ParticlesCount];
+						}
+						else
+						{
+							particlesDataTyped[particleIndex].ElapsedTime -= timeDeltaInSeconds;
 						}
 
 						// Steps back so this same slot is processed again. If NextKeyFrame
@@ -280,6 +286,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
 						float timeElapsed = emitterContext.ElapsedTime += timeDeltaInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (timeElapsed < 0) continue;
 
 						// Emit while Duration duration is valid or duration is infinite
 						if (emitterEnvironment.Duration == -1f || timeElapsed <= emitterEnvironment.Duration)
@@ -440,7 +448,7 @@ namespace Evtero.Particles.Emotion
 			// keyframe 0 with elapsed time reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

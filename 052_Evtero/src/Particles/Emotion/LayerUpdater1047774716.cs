@@ -67,10 +67,12 @@ namespace Evtero.Particles.Emotion
    particle->SizeX = layer.KeyFrames[0].Size.X;
    particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
    particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+   particle->RenderSizeX = particle->SizeX;
    variance = 1.0f - random.NextFloat() * 2.0f;
    particle->SizeY = layer.KeyFrames[0].Size.Y;
    particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
    particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * variance;
+   particle->RenderSizeY = particle->SizeY;
    variance = 1.0f - random.NextFloat() * 2.0f;
    particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance;
    variance = 1.0f - random.NextFloat() * 2.0f;
@@ -108,6 +110,10 @@ namespace Evtero.Particles.Emotion
        --layer.ParticlesCount;
        particlePointer[particleIndex] = particlePointer[layer.ParticlesCount];
       }
+      else
+      {
+          particlePointer[particleIndex].ElapsedTime -= timeInSeconds;
+      }
       // Reprocesses this slot, since it now holds either the same particle on a new keyframe or
       // the particle swapped in from the end.
       --particleIndex;
@@ -143,6 +149,8 @@ namespace Evtero.Particles.Emotion
      {
       ref EmitterContext emitterContext = ref emitterContexts[emitterContextIndex];
       Single elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+      // A context that failed its probability roll never emits over time.
+      if (elapsedTime < 0) continue;
       // A Duration of -1 means the emitter never stops emitting.
       if (environment.Duration == -1.0f || elapsedTime <= environment.Duration)
       {
@@ -273,7 +281,7 @@ namespace Evtero.Particles.Emotion
    // reset.
    if (particle->KeyFrameIndex >= keyframes.Length - 1)
    {
-    if (!emitter.Loopback)
+    if (!emitter.Loopback || keyframes.Length < 2)
     {
      return false;
     }

@@ -88,10 +88,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * k;
+            particle->RenderSizeX = particle->SizeX;
             k = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * k;
+            particle->RenderSizeY = particle->SizeY;
 
             k = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * k;
@@ -132,6 +134,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
                         }
                         // Slot i is processed again. It now holds either the swapped-in last
                         // particle or the same particle aimed at its next keyframe, which still
@@ -212,6 +218,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterElements[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter keeps emitting for as long as it
                         // exists.
                         if ((emitterEnvironment.Duration == -1) || (elapsedTime <= emitterEnvironment.Duration))
@@ -376,7 +384,7 @@ namespace Evtero.Particles.Emotion
             // starting point.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -81,10 +81,12 @@ namespace Evtero.Particles.Emotion{
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = ((particle->SizeX * (1F - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance));
 			particle->SizeX += (layer.KeyFrames[0].SizeVariance.X * multiplier);
+			particle->RenderSizeX = particle->SizeX;
 			multiplier = (1F - (random.NextFloat() * 2F));
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = ((particle->SizeY * (1F - emitter.SizeInheritance)) + (emitterContext.Size.Y * emitter.SizeInheritance));
 			particle->SizeY += (layer.KeyFrames[0].SizeVariance.Y * multiplier);
+			particle->RenderSizeY = particle->SizeY;
 			multiplier = (1F - (random.NextFloat() * 2F));
 			particle->Frame = layer.KeyFrames[0].Frame + (layer.KeyFrames[0].FrameVariance * multiplier);
 			multiplier = (1F - (random.NextFloat() * 2F));
@@ -134,6 +136,10 @@ namespace Evtero.Particles.Emotion{
 							// ParticlesCount.
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= frameTimeDesired;
 						}
 						// Revisit slot i. After a death it now holds the particle moved in from
 						// the end; after a loopback or a keyframe change it holds the same
@@ -195,6 +201,8 @@ namespace Evtero.Particles.Emotion{
 					for(int i = 0; i < layer.EmittersCount; i++){
 						ref EmitterContext currentEmitterContext = ref emitterContexts[i];
 						float elapsedTime = currentEmitterContext.ElapsedTime += frameTimeDesired;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if((emitterEnvironment.Duration == -1F) || (elapsedTime <= emitterEnvironment.Duration)){
 							// The window is only computed when it is narrower than the full
@@ -332,7 +340,7 @@ namespace Evtero.Particles.Emotion{
 			// The last keyframe has no successor. Without Loopback the particle dies; with it, the
 			// particle starts again from keyframe 0 at age 0.
 			if(particle->KeyFrameIndex >= (keyframes.Length - 1)){
-				if(!emitter.Loopback){
+				if(!emitter.Loopback || keyframes.Length < 2){
 					return false;
 				}
 				particle->KeyFrameIndex = 0;

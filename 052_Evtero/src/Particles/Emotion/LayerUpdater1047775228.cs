@@ -84,10 +84,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * r;
+            particle->RenderSizeX = particle->SizeX;
             r = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * r;
+            particle->RenderSizeY = particle->SizeY;
             r = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * r;
             r = 1.0f - random.NextFloat() * 2.0f;
@@ -117,6 +119,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= updateTime;
                         }
                         // After a keyframe advance this re-tests the same particle, so one frame
                         // may cross several short keyframes in turn.
@@ -269,7 +275,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
                 // Looping restarts the timeline, so ElapsedTime goes back to 0.
                 particle->KeyFrameIndex = 0;

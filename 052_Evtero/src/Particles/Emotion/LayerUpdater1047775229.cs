@@ -68,10 +68,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * r;
+            particle->RenderSizeX = particle->SizeX;
             r = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * r;
+            particle->RenderSizeY = particle->SizeY;
             r = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * r;
             r = 1.0f - random.NextFloat() * 2.0f;
@@ -102,6 +104,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= updateTime;
                         }
                         i--;
                         // Skips the context sync, since slot i now holds a different particle or a
@@ -281,7 +287,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

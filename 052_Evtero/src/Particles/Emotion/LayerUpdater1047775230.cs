@@ -112,11 +112,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = (1f - random.NextFloat() * 2f);
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * variance;
+            particle->RenderSizeY = particle->SizeY;
 
             variance = (1f - random.NextFloat() * 2f);
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * variance;
@@ -182,6 +184,10 @@ namespace Evtero.Particles.Emotion
                         // preserved.
                         layer.ParticlesCount--;
                         pi[i] = pi[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        pi[i].ElapsedTime -= timeInSeconds;
                     }
                     // Slot i is visited again. After a removal it holds a different particle.
                     // After a key frame advance, the same particle is checked against its new key
@@ -377,7 +383,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -80,10 +80,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * varPct;
+            particle->RenderSizeX = particle->SizeX;
             varPct = 1.0f - (random.NextFloat() * 2);
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * varPct;
+            particle->RenderSizeY = particle->SizeY;
             varPct = 1.0f - (random.NextFloat() * 2);
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * varPct;
             varPct = 1.0f - (random.NextFloat() * 2);
@@ -142,6 +144,10 @@ namespace Evtero.Particles.Emotion
                             // removed at the same time, which keeps the two arrays aligned by
                             // index.
                             p[j] = p[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            p[j].ElapsedTime -= frameTimeInSeconds;
                         }
                         // Process slot j again: after a keyframe advance the same particle is
                         // checked against its new keyframe, and after a removal the particle moved
@@ -355,7 +361,7 @@ namespace Evtero.Particles.Emotion
             // restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

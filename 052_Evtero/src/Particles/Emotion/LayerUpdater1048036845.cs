@@ -97,11 +97,13 @@ public class LayerUpdater1048036845: LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomMultiplier;
+        particle->RenderSizeX = particle->SizeX;
 
         randomMultiplier = 1.0f - random.NextFloat() * 2.0f;
         particle->SizeY = layer.KeyFrames[0].Size.Y;
         particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
         particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomMultiplier;
+        particle->RenderSizeY = particle->SizeY;
 
         randomMultiplier = 1.0f - random.NextFloat() * 2.0f;
         particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomMultiplier;
@@ -159,10 +161,14 @@ public class LayerUpdater1048036845: LayerUpdater
 
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
 
                     // Index i is processed again, either as the same particle on its new key frame
                     // or as the particle swapped in from the end. Its ProcessLifeTime then runs
-                    // with this frame's time added a second time.
+                    // with this frame's time, which was taken back above, so it is added once.
                     i--;
                     continue;
                 }
@@ -262,6 +268,11 @@ public class LayerUpdater1048036845: LayerUpdater
 
 
                     float progress = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (progress < 0)
+                    {
+                        continue;
+                    }
 
                     // A Duration of -1 means the emitter never expires. The negated <= also skips
                     // the emitter when progress is NaN.
@@ -470,7 +481,7 @@ public class LayerUpdater1048036845: LayerUpdater
         // current values are kept and blend toward key frame 1.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

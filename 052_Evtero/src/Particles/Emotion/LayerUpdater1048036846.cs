@@ -116,11 +116,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * (emitter.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * value;
+            particle->RenderSizeX = particle->SizeX;
 
             value = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * (emitter.SizeInheritance);
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * value;
+            particle->RenderSizeY = particle->SizeY;
 
             // Rotate
             value = 1.0f - random.NextFloat() * 2.0f;
@@ -202,6 +204,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the order of particles is not kept.
                             particles[index] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[index].ElapsedTime -= timeInSeconds;
+                        }
 
                         index--;
                     }
@@ -247,6 +253,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[index];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never expires.
                         if (layerEmitterEnvironment.Duration != -1.0f &&
@@ -433,7 +444,7 @@ namespace Evtero.Particles.Emotion
             {
                 // With Loopback on, the particle restarts from keyframe 0 with elapsed time reset,
                 // and its current values carry on as the new start.
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -97,11 +97,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * value;
+            particle->RenderSizeX = particle->SizeX;
 
             value = 1f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * value;
+            particle->RenderSizeY = particle->SizeY;
 
             value = 1f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * value;
@@ -172,6 +174,10 @@ namespace Evtero.Particles.Emotion
                             // order is not kept. RemoveEmitter(n) above must keep the same index
                             // pairing.
                             particles[n] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[n].ElapsedTime -= timeInSeconds;
                         }
 
                         // Either the particle moved on to its next keyframe and must be tested
@@ -249,6 +255,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[n];
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                            continue;
                         // Duration -1 means the context emits with no time limit.
                         if (environment.Duration != -1 && emitterContext.ElapsedTime > environment.Duration)
                             continue;
@@ -417,7 +426,7 @@ namespace Evtero.Particles.Emotion
             // given a new lifetime.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -100,11 +100,13 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * ran1;
+            (*particle).RenderSizeX = (*particle).SizeX;
             ran1 = 1.0f - random.NextFloat() * 2.0f;
 
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * ran1;
+            (*particle).RenderSizeY = (*particle).SizeY;
             ran1 = 1.0f - random.NextFloat() * 2.0f;
 
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * ran1;
@@ -149,6 +151,10 @@ namespace Evtero.Particles.Emotion
                             // same pass.
                             layer.ParticlesCount--;
                             pParticles[i] = pParticles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= delta;
                         }
                         // Also reached when the keyframe advanced, so a particle that crossed
                         // several keyframes in one frame advances through all of them before being
@@ -196,6 +202,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter's own clock advances only while emissionRate is positive and
                         // is checked against Duration; -1 means emit without end.
                         float elapsedTime = (context.ElapsedTime += delta);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (environment.Duration == -1.0f || elapsedTime <= environment.Duration)
                         {
                             // The default window of 0 to 1 skips this test; otherwise emission
@@ -342,7 +350,7 @@ namespace Evtero.Particles.Emotion
             // again from the start of LifeTime.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

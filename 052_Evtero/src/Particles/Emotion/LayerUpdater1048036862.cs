@@ -118,12 +118,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+            particle->RenderSizeX = particle->SizeX;
 
             rand = (1.0f - (random.NextFloat() * 2));
 
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rand;
+            particle->RenderSizeY = particle->SizeY;
 
             rand = (1.0f - (random.NextFloat() * 2));
 
@@ -200,8 +202,9 @@ namespace Evtero.Particles.Emotion
                     else
                     {
                         // A keyframe transition happened without death. The same particle is
-                        // checked again against its new segment. ProcessLifeTime adds the frame
-                        // time to it once more.
+                        // checked again against its new segment. The frame time is taken back
+                        // first, so ProcessLifeTime adds it only once this frame.
+                        particles[i].ElapsedTime -= timeInSeconds;
                         i--;
                     }
                 }
@@ -245,6 +248,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitters[i];
                         var elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops because of its own age.
                         if ((emitterEnvironment.Duration != -1) && (elapsedTime > emitterEnvironment.Duration))
@@ -415,7 +423,7 @@ namespace Evtero.Particles.Emotion
             // interpolates from its current values, not from keyframe 0's values.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -94,11 +94,13 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * var;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             var = 1.0f - (random.NextFloat() * 2.0f);
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * var;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             var = 1.0f - (random.NextFloat() * 2.0f);
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * var;
@@ -177,6 +179,10 @@ namespace Evtero.Particles.Emotion
                             // the moved particle now sits at i and has not been processed this
                             // frame.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSec;
                         }
 
                         // Revisits index i, which now holds either the particle swapped in from
@@ -261,6 +267,11 @@ namespace Evtero.Particles.Emotion
 
                         // update time of emitter
                         var emitterElapsedTime = (emitterContext.ElapsedTime += frameTimeInSec);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // Duration -1 means the emitter runs forever.
                         if (emitterEnvironment.Duration != -1.0f && emitterElapsedTime > emitterEnvironment.Duration)
                         {
@@ -434,7 +445,7 @@ namespace Evtero.Particles.Emotion
             // lifetime.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -73,10 +73,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * v;
+			particle->RenderSizeX = particle->SizeX;
 			v = 1f - random.NextFloat() * 2f;
 			particle->SizeY = emitter.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * v;
+			particle->RenderSizeY = particle->SizeY;
 			v = 1f - random.NextFloat() * 2f;
 			particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * v;
 			v = 1f - random.NextFloat() * 2f;
@@ -117,6 +119,7 @@ namespace Evtero.Particles.Emotion
 					}
 					else
 					{
+						particles[particleIndex].ElapsedTime -= timeInSeconds;
 						particleIndex--;
 						continue;
 					}
@@ -302,7 +305,7 @@ namespace Evtero.Particles.Emotion
 			// emitter restarts the keyframes and the clock from zero.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;

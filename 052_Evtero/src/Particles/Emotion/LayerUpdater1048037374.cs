@@ -99,10 +99,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * r;
+			particle->RenderSizeX = particle->SizeX;
 			r = 1.0f - random.NextFloat() * 2.0f;
 			particle->SizeY = emitter.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * r;
+			particle->RenderSizeY = particle->SizeY;
 
 			r = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * r;
@@ -169,6 +171,10 @@ namespace Evtero.Particles.Emotion
 							// count shrinks, so order is not kept; the loop's index-- then
 							// reprocesses the moved particle.
 							particlesIterator[index] = particlesIterator[layer.ParticlesCount];
+						}
+						else
+						{
+							particlesIterator[index].ElapsedTime -= deltaSeconds;
 						}
 						// Runs on both paths: after a keyframe advance the same particle is
 						// processed again with zero extra time, so a step that crosses several
@@ -348,7 +354,7 @@ namespace Evtero.Particles.Emotion
 			// time reset; without loopback nothing is changed.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback) return false;
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0.0f;
 			}

@@ -120,6 +120,10 @@ namespace Evtero.Particles.Emotion
                             // remove dead particle
                             particles[particleIndex] = particles[--layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Repeats the same index, either for the moved-in particle or to let this
                         // one cross several short keyframes in one frame.
@@ -150,6 +154,9 @@ namespace Evtero.Particles.Emotion
                 {
                     ref var emitterContext = ref emitterContexts[contextIndex];
                     var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                        continue;
 
                     // emit, only if we're permanent or the duration has not elapsed
                     if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
@@ -228,7 +235,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // prevent timeOffset from overshooting
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -243,8 +250,7 @@ namespace Evtero.Particles.Emotion
 
             particle->KeyFrameIndex++;
 
-            // Reads past the array when it holds only one keyframe and Loopback is set.
-            ref var current = ref keyframes[particle->KeyFrameIndex]; // possible exception
+            ref var current = ref keyframes[particle->KeyFrameIndex];
 
             // pre-calculate delta
             var deltaTime = 1.0f / (current.StartTimePercent * particle->LifeTime - particle->ElapsedTime);

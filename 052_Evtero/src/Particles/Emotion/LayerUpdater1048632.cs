@@ -105,6 +105,10 @@ namespace Evtero.Particles.Emotion
                             // processed next through i--.
                             particleArray[i] = particleArray[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particleArray[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -126,6 +130,9 @@ namespace Evtero.Particles.Emotion
                         ref var instance = ref contexts[em];
 
                         instance.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (instance.ElapsedTime < 0)
+                            continue;
                         // Duration -1 disables the time cutoff.
                         if ((enenv.Duration != -1) && (instance.ElapsedTime > enenv.Duration))
                             continue;
@@ -219,7 +226,7 @@ namespace Evtero.Particles.Emotion
             // restarts at key frame 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -92,6 +92,10 @@ namespace Evtero.Particles.Emotion
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= dt;
+					}
 					// Reprocesses slot i, which now holds either the same particle in a new
 					// segment or the swapped-in particle that has not been updated yet.
 					i--;
@@ -207,7 +211,7 @@ namespace Evtero.Particles.Emotion
 			// first keyframe with its clock reset, or finishes.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0.0f;

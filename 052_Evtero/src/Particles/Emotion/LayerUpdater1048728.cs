@@ -109,6 +109,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= elapsedTime;
+                        }
                         i--;
                     }
                 }
@@ -134,6 +138,11 @@ namespace Evtero.Particles.Emotion
 
                         //---Check duration
                         var elapsedTime2 = emitterContext.ElapsedTime += elapsedTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime2 < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter runs with no time limit.
                         if (envirment.Duration != -1.0f && elapsedTime2 > envirment.Duration)
                         {
@@ -234,7 +243,7 @@ namespace Evtero.Particles.Emotion
             // the array.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion {
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             // Frame.
             t = 1.0f - random.NextFloat() * 2.0f;
@@ -162,6 +163,10 @@ namespace Evtero.Particles.Emotion {
                             // through the decrement below.
                             particles[pidx] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[pidx].ElapsedTime -= timeInSeconds;
+                        }
                         // Reruns this index either way: after a keyframe advance the same particle
                         // is checked against its new keyframe end, and after a removal the moved
                         // particle still needs its update.
@@ -199,6 +204,8 @@ namespace Evtero.Particles.Emotion {
                     for (int eidx = 0; eidx < layer.EmittersCount; eidx++) {
                         ref EmitterContext ctx = ref emittersCtx[eidx];
                         float t1 = (ctx.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (t1 < 0) continue;
                         // A Duration of -1 means emit without end. Otherwise an emitter stops
                         // after its duration while its ElapsedTime keeps growing.
                         if (emitterEnv.Duration != -1 && t1 > emitterEnv.Duration) continue;
@@ -321,7 +328,7 @@ namespace Evtero.Particles.Emotion {
             // and index restart, and the particle keeps its current values as the new start.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
                 // Bail out if loopback disabled.
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

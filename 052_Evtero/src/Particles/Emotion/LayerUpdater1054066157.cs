@@ -163,6 +163,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * v;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             v = 1 - random.NextFloat() * 2;
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * v;
@@ -213,6 +214,10 @@ namespace Evtero.Particles.Emotion
                             parentLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Slot i is processed again: after a keyframe change the same particle
@@ -301,6 +306,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[e];
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                            continue;
 
                         // Duration -1 means no limit.
                         if (environment.Duration != -1f && emitterContext.ElapsedTime > environment.Duration)
@@ -484,7 +492,7 @@ namespace Evtero.Particles.Emotion
             // With Loopback the particle restarts from keyframe 0 with its age reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

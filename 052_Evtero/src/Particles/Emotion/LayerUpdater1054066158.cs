@@ -97,6 +97,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomness;
+			particle->RenderSizeX = particle->SizeX;
 			randomness = 1.0f - random.NextFloat() * 2;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomness;
 			randomness = 1.0f - random.NextFloat() * 2;
@@ -149,6 +150,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaTime;
+						}
 						// Re-runs the same index: a particle that advanced a keyframe is
 						// re-checked against the new keyframe's end time, and a removed one is
 						// replaced by the last particle, which still needs its update this frame.
@@ -186,6 +191,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						float elapse = emitterContext.ElapsedTime += deltaTime;
+						// A context that failed its probability roll never emits over time.
+						if (elapse < 0)
+							continue;
 						// A Duration of -1 means emit forever.
 						if (envrionment.Duration != -1 && elapse > envrionment.Duration)
 							continue;
@@ -297,7 +305,7 @@ namespace Evtero.Particles.Emotion
 			// its clock from keyframe 0 before interpolating toward keyframe 1.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

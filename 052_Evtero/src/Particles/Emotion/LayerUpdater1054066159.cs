@@ -158,6 +158,7 @@ namespace Evtero.Particles.Emotion
                 particle->SizeX = layer.KeyFrames[0].Size.X;
                 particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * actualSpawnRandom;
+                particle->RenderSizeX = particle->SizeX;
 
                 actualSpawnRandom = 1.0f - random.NextFloat() * 2f;
                 particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * actualSpawnRandom;
@@ -229,6 +230,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particlesPtr[i] = particlesPtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPtr[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is processed again, either with the particle swapped in or with
                         // the same particle on its new keyframe.
                         --i;
@@ -297,6 +302,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i1];
 
                         float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
@@ -471,7 +481,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -93,6 +93,7 @@ namespace Evtero.Particles.Emotion
     particle->SizeX = layer.KeyFrames[0].Size.X;
     particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
     particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+    particle->RenderSizeX = particle->SizeX;
     variance = 1.0f - random.NextFloat() * 2.0f;
     particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance;
     variance = 1.0f - random.NextFloat() * 2.0f;
@@ -130,6 +131,10 @@ namespace Evtero.Particles.Emotion
        --layer.ParticlesCount;
        particlePointer[particleIndex] = particlePointer[layer.ParticlesCount];
       }
+      else
+      {
+          particlePointer[particleIndex].ElapsedTime -= timeInSeconds;
+      }
       // The slot is processed again because it now holds a particle that has not yet been handled.
       --particleIndex;
      }
@@ -162,6 +167,8 @@ namespace Evtero.Particles.Emotion
      {
       ref EmitterContext emitterContext = ref emitterContexts[emitterContextIndex];
       Single elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+      // A context that failed its probability roll never emits over time.
+      if (elapsedTime < 0) continue;
       // -1 marks an emitter with no duration limit.
       if (environment.Duration == -1.0f || elapsedTime <= environment.Duration)
       {
@@ -271,7 +278,7 @@ namespace Evtero.Particles.Emotion
   {
    if (particle->KeyFrameIndex >= keyframes.Length - 1)
    {
-    if (!emitter.Loopback)
+    if (!emitter.Loopback || keyframes.Length < 2)
     {
      return false;
     }

@@ -133,6 +133,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) +
                               emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             t = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * t;
@@ -176,6 +177,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             --layer.ParticlesCount;
                             particlesLocal[i] = particlesLocal[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particlesLocal[i].ElapsedTime -= elapsedTime;
                         }
 
                         // Slot i is revisited: it holds either the swapped-in last particle or the
@@ -258,6 +263,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float elapsed = emitter.ElapsedTime += elapsedTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops on age.
                         if (environment.Duration != -1.0f && elapsed > environment.Duration)
                         {
@@ -435,7 +445,7 @@ namespace Evtero.Particles.Emotion
             // again.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

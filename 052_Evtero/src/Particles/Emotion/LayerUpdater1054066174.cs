@@ -113,6 +113,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = ((*particle).SizeX * (1.0f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * v;
+            (*particle).RenderSizeX = (*particle).SizeX;
             v = (1.0f - random.NextFloat() * 2f);
             // frame
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * v;
@@ -144,8 +145,8 @@ namespace Evtero.Particles.Emotion
                 {
                     // False means the particle has reached the start time of its current keyframe
                     // target; it then either advances to the next keyframe or dies. After an
-                    // advance the same slot is processed again through i--, so ProcessLifeTime
-                    // adds deltaSec a second time to the same particle within this frame.
+                    // advance the same slot is processed again through i--, with deltaSec taken
+                    // back first so ProcessLifeTime adds it only once within this frame.
                     if (ProcessLifeTime(particle + i, layer.KeyFrames, deltaSec))
                     {
                         StepParticle(layer.PhysicsEnvironment, physContext, particle + i, deltaSec);
@@ -182,6 +183,10 @@ namespace Evtero.Particles.Emotion
                             // last slot the count has dropped and the loop ends.
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= deltaSec;
+                        }
                         // update i-th particle, which is not updated(last) particle
                         i--;
                     }
@@ -217,6 +222,8 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref emitterContexts[i];
                             float emitterContextElapsedTime = (emitterContext.ElapsedTime += deltaSec);
+                            // A context that failed its probability roll never emits over time.
+                            if (emitterContextElapsedTime < 0) continue;
                             // enabled
                             if (emitterEnvironment.Duration != -1.0f && emitterContextElapsedTime > emitterEnvironment.Duration) continue;
                             if (emitterEnvironment.StartEmitTimePercent != 0f || emitterEnvironment.EndEmitTimePercent != 1f)
@@ -336,7 +343,7 @@ namespace Evtero.Particles.Emotion
                 // current values as the new start point.
                 if (keyFrameIndex >= keyframes.Length - 1)
                 {
-                    if(!emitter.Loopback)
+                    if(!emitter.Loopback || keyframes.Length < 2)
                     {
                         // Done.
                         return false;

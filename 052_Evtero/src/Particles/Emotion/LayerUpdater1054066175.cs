@@ -141,6 +141,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * v;
+            particle->RenderSizeX = particle->SizeX;
 
             // Particle frame setup.
             v = 1.0f - random.NextFloat() * 2.0f;
@@ -220,6 +221,10 @@ namespace Evtero.Particles.Emotion
                             // emitter at index i must be removed in step so both arrays stay
                             // aligned by index.
                             pParticles[i] = pParticles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= deltaTimeInSeconds;
                         }
 
                         // Repeats index i. After a swap-remove, i now holds the moved particle.
@@ -303,8 +308,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         // ElapsedTime may be float.MinValue for emitters that lost the
                         // emit-probability roll. Adding a frame time never makes it non-negative,
-                        // so such emitters never pass the duration or window checks below.
+                        // so the check below skips such emitters.
                         float v = emitterContext.ElapsedTime += deltaTimeInSeconds;
+                        if (v < 0) continue;
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnvironment.Duration == -1.0f || v <= emitterEnvironment.Duration)
@@ -492,7 +498,7 @@ namespace Evtero.Particles.Emotion
             // and time restart, and then keyframe 1 is targeted again.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -136,6 +136,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * value;
+            particle->RenderSizeX = particle->SizeX;
 
             value = 1.0f - random.NextFloat() * 2;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * value;
@@ -175,6 +176,10 @@ namespace Evtero.Particles.Emotion
                     {
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaInSeconds;
                     }
 
                     // Index i is visited again, holding either the swapped-in particle or the same
@@ -358,7 +363,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

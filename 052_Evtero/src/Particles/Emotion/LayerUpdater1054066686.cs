@@ -107,6 +107,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = description.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - description.SizeInheritance) + emitterContext.Size.X * description.SizeInheritance;
             (*particle).SizeX += description.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             variance = 1f - random.NextFloat() * 2f;
             (*particle).Frame = description.KeyFrames[0].Frame + description.KeyFrames[0].FrameVariance * variance;
@@ -165,6 +166,10 @@ namespace Evtero.Particles.Emotion
                             // and the repeated idx runs it.
                             layer.ParticlesCount--;
                             particle[idx] = particle[layer.ParticlesCount];//Move last particle to released index
+                        }
+                        else
+                        {
+                            particle[idx].ElapsedTime -= timeStepStep;
                         }
                         // Not advancing idx makes the same slot run again: after a keyframe switch
                         // the particle is checked against its new keyframe time, and after a
@@ -328,7 +333,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with elapsed time 0. Without it the particle is finished.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -124,6 +124,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * random1;
+			particle->RenderSizeX = particle->SizeX;
 
 			// frame
 			random1 = 1 - random.NextFloat() * 2; /* [-1 , 1] */
@@ -190,6 +191,10 @@ namespace Evtero.Particles.Emotion
 							// Swap-remove: the last particle fills slot j, so order is not kept
 							// and removal costs O(1).
 							particles[j] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[j].ElapsedTime -= delta;
 						}
 
 						// Revisits index j: it now holds either the swapped-in last particle or
@@ -428,7 +433,7 @@ namespace Evtero.Particles.Emotion
 			// the particle has no further segment.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 					return false;
 				
 				particle->KeyFrameIndex = 0;

@@ -122,6 +122,7 @@ public class LayerUpdater1054328300 : LayerUpdater
 	particle->SizeX = layer.KeyFrames[ 0 ].Size.X;
 	particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 	particle->SizeX += layer.KeyFrames[ 0 ].SizeVariance.X * randomValueSigned;
+	particle->RenderSizeX = particle->SizeX;
 
 	// Rotation
 	randomValueSigned = 1.0f - random.NextFloat() * 2.0f;
@@ -166,6 +167,10 @@ public class LayerUpdater1054328300 : LayerUpdater
 						// kept and the array stays dense from 0 to ParticlesCount.
 						layer.ParticlesCount--;
 						particles[ i ] = particles[ layer.ParticlesCount ];
+					}
+					else
+					{
+						particles[ i ].ElapsedTime -= timeInSeconds;
 					}
 					// Revisits the same slot: either the particle just moved to a new keyframe and
 					// must be tested again in this frame, or the last particle was swapped into
@@ -214,6 +219,9 @@ public class LayerUpdater1054328300 : LayerUpdater
 				// The per-emitter clock moves forward before the Duration test. A Duration of -1
 				// means emission never stops.
 				float eleapsedTime = emitterElapsedTime += timeInSeconds;
+				// A context that failed its probability roll never emits over time.
+				if ( eleapsedTime < 0 )
+					continue;
 				if ( environment.Duration != -1 && eleapsedTime > environment.Duration )
 					continue;
 
@@ -354,7 +362,7 @@ public class LayerUpdater1054328300 : LayerUpdater
 		// 1.
 		if ( particle->KeyFrameIndex >= keyframes.Length - 1 )
 		{
-			if ( !emitter.Loopback )
+			if ( !emitter.Loopback || keyframes.Length < 2 )
 				return false;
 
 			particle->KeyFrameIndex = 0;

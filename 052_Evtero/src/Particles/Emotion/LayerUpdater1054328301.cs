@@ -133,6 +133,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * (emitter.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomRange;
+            particle->RenderSizeX = particle->SizeX;
 
             randomRange = 1 - random.NextFloat() * 2;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomRange;
@@ -185,6 +186,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             base_particle[i] = base_particle[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            base_particle[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                         continue;
@@ -263,6 +268,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float newElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (newElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter keeps emitting for as long as it
                         // exists.
                         if (emitterEnvironment.Duration == -1 || newElapsedTime <= emitterEnvironment.Duration)
@@ -431,7 +438,7 @@ namespace Evtero.Particles.Emotion
             // without loopback, false tells the caller to remove the particle.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -140,6 +140,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             t = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * t;
@@ -208,6 +209,10 @@ namespace Evtero.Particles.Emotion
                             // order is not kept.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particle->ElapsedTime -= timeInSeconds;
                         }
 
                         // Steps back so the same slot is checked again this frame: either the
@@ -391,7 +396,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Looping restarts both the keyframe index and the particle's age.

@@ -131,6 +131,7 @@ namespace Evtero.Particles.Emotion
 				(*particle).SizeX = layer.KeyFrames[0].Size.X;
 				(*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 				(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+				(*particle).RenderSizeX = (*particle).SizeX;
 				
 				// Rotate
 				rnd = 1.0f - random.NextFloat() * 2.0f; // (0, 2)-1 = (-1, 1)
@@ -206,6 +207,10 @@ namespace Evtero.Particles.Emotion
 							// RemoveEmitter compacts the same way.
 							parts[particle] = parts[layer.ParticlesCount];
 						}
+						else
+						{
+							parts[particle].ElapsedTime -= timeDelta;
+						}
 						--particle;
 						continue;
 					}
@@ -275,6 +280,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[emit];
 						// Update elapsed time
 						float elapsedTime = emitterContext.ElapsedTime += timeDelta;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0) continue;
 						
 						// Emitter Envelope
 						if(environment.Duration == -1.0f || elapsedTime <= environment.Duration)
@@ -447,7 +454,7 @@ namespace Evtero.Particles.Emotion
 			// it ends the particle's life.
 			if((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(!emitter.Loopback)
+				if(!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

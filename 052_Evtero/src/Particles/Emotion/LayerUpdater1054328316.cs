@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * var;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
 
             var = 1.0f - random.NextFloat() * 2.0f;
@@ -170,6 +171,10 @@ namespace Evtero.Particles.Emotion
                             // index.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
                         }
                         // The same index is visited again, either to keep stepping the current
                         // particle against its new keyframe (it may cross several in one frame) or
@@ -386,7 +391,7 @@ namespace Evtero.Particles.Emotion
             // age zero. A non-looping one reports the particle as dead.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

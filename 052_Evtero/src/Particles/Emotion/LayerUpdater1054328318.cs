@@ -130,6 +130,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - settings.SizeInheritance) + emitterContext.Size.X * settings.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = 1.0f - random.NextFloat() * 2;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variance;
@@ -206,6 +207,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaSeconds;
+                        }
 
                         // Steps back so the same index is examined again: after a keyframe advance
                         // the particle is re-checked against its new target, and after removal the
@@ -255,6 +260,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += deltaSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // If emitter is still within its duration
                         if (environment.Duration == -1 || elapsedTime <= environment.Duration)
@@ -407,7 +414,7 @@ namespace Evtero.Particles.Emotion
             // reset; otherwise false tells the caller the particle is finished.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -169,6 +169,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * var;
+            particle->RenderSizeX = particle->SizeX;
             #endregion
 
             #region step15
@@ -257,6 +258,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pParticles[i] = pParticles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits slot i, which now holds either the moved-in particle or the
                         // same particle with its next keyframe set.
@@ -332,6 +337,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         // Emitter age in seconds. Duration -1 means no time limit.
                         float time = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0)
+                        {
+                            continue;
+                        }
 
                         if (emitterEnvironment.Duration != -1f && time > emitterEnvironment.Duration)
                         {
@@ -505,7 +515,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -109,6 +109,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
             // Rotate
             rnd = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * rnd;
@@ -153,8 +154,12 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= oneFrameTime;
+                        }
                         // A particle that advanced keyframes is run through ProcessLifeTime again
-                        // with the frame time added a second time; a segment shorter than that
+                        // after the frame time is taken back, so it is added once; a segment shorter than that
                         // time can advance again within the same frame.
                         i--;
                     }
@@ -336,7 +341,7 @@ namespace Evtero.Particles.Emotion
             // one.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     // フレームアニメ終了、削除対象
                     return false;

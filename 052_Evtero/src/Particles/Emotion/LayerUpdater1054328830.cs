@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = emitter.KeyFrames[0].Size.X;
             (*particle).SizeX = ((*particle).SizeX * (1.0f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             (*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * rndfloat1111;
+            (*particle).RenderSizeX = (*particle).SizeX;
             rndfloat1111 = 1.0f - (random.NextFloat() * 2.0f);
             (*particle).Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * rndfloat1111;
             rndfloat1111 = 1.0f - (random.NextFloat() * 2.0f);
@@ -187,6 +188,10 @@ namespace Evtero.Particles.Emotion
                             // shrinks, so order is not kept but removal stays constant time.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
                         }
                         // Revisits the same index. After a swap-remove it holds the former last
                         // particle, and after a key frame advance it is checked against the new
@@ -372,7 +377,7 @@ namespace Evtero.Particles.Emotion
             // frame 0 with its elapsed time reset.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

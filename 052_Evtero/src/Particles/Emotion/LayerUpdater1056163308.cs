@@ -248,6 +248,10 @@ namespace Evtero.Particles.Emotion
 							// this slot, which now holds the moved particle.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaTime;
+						}
 
 						// Revisit the same slot. After NextKeyFrame succeeds, the particle is
 						// checked against its new key frame in the same frame, so it can skip
@@ -309,6 +313,9 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[i];
 
 						float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 
 						// Check duration
 						if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
@@ -508,7 +515,7 @@ namespace Evtero.Particles.Emotion
 			// 0 again.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -155,10 +155,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * minusOneToOne;
+            particle->RenderSizeX = particle->SizeX;
             minusOneToOne = 1.0f - (random.NextFloat() * 2);
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * minusOneToOne;
+            particle->RenderSizeY = particle->SizeY;
 
             minusOneToOne = 1.0f - (random.NextFloat() * 2);
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * minusOneToOne;
@@ -213,6 +215,10 @@ namespace Evtero.Particles.Emotion
 
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Index i is visited again. It now holds either the swapped-in particle or
@@ -300,6 +306,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter emits for its whole life.
                         if (environment.Duration == -1.0f || elapsedTime <= environment.Duration)
@@ -487,7 +495,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Looping resets the age, so keyframe times are measured again from zero.

@@ -127,10 +127,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * offsetRatio;
+            particle->RenderSizeX = particle->SizeX;
             offsetRatio = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * offsetRatio;
+            particle->RenderSizeY = particle->SizeY;
             offsetRatio = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * offsetRatio;
             offsetRatio = 1f - random.NextFloat() * 2f;
@@ -198,6 +200,10 @@ namespace Evtero.Particles.Emotion
                             // emitter context i pointing at the same particle.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Index i is visited again. It now holds either the swapped-in particle,
                         // or the same particle aimed at its next keyframe, whose end time may
                         // already have passed.
@@ -260,6 +266,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitters[emitterIndex];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if(elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never expires.
                         if(emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                         {
@@ -427,7 +435,7 @@ namespace Evtero.Particles.Emotion
         {
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

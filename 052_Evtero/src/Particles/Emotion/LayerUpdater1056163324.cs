@@ -186,10 +186,14 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= t;
+                        }
 
                         // Step back so this slot is processed again. It now holds either the
                         // swapped-in last particle or the same particle aimed at its next
-                        // keyframe. That particle is then aged again by t.
+                        // keyframe. t was taken back above, so that particle is aged by t once.
                         i--;
                     }
                 }
@@ -243,6 +247,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[iem];
 
                         float emitTime = emitterContext.ElapsedTime += t;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnvironment.Duration != -1.0F && emitTime > emitterEnvironment.Duration)
@@ -411,7 +420,7 @@ namespace Evtero.Particles.Emotion
             // sequence with its age reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -114,11 +114,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - __emitter.SizeInheritance) + emitterContext.Size.X * __emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * __t;
+            particle->RenderSizeX = particle->SizeX;
 
             __t = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - __emitter.SizeInheritance) + emitterContext.Size.Y * __emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * __t;
+            particle->RenderSizeY = particle->SizeY;
 
             __t = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * __t;
@@ -164,6 +166,10 @@ namespace Evtero.Particles.Emotion
                             __birthLayer.RemoveEmitter(__particleIterator);
                             layer.ParticlesCount--;
                             __an_Particles[__particleIterator] = __an_Particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            __an_Particles[__particleIterator].ElapsedTime -= __timeInSeconds;
                         }
                         // Runs on both paths so this slot is handled again. After a removal it
                         // holds the moved particle. After a successful keyframe advance the same
@@ -246,6 +252,8 @@ namespace Evtero.Particles.Emotion
                         // The time is added before the Duration and window checks, so it keeps
                         // growing even in frames that emit nothing.
                         float __lastElapsed = (__emitterContext.ElapsedTime += __timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (__lastElapsed < 0) continue;
                         // A Duration of -1 means the emitter emits with no time limit.
                         if ((__emitter.Duration == -1 || __lastElapsed <= __emitter.Duration))
                         {
@@ -410,7 +418,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

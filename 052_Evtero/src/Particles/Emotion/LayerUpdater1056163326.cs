@@ -194,6 +194,10 @@ public class LayerUpdater1056163326 : LayerUpdater
                         // is not kept.
                         particles[pIndex] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[pIndex].ElapsedTime -= delta;
+                    }
                     // The same slot is visited again: either the particle has just moved on to its
                     // next key frame, or the last particle was swapped into this slot.
                     pIndex--;
@@ -234,6 +238,8 @@ public class LayerUpdater1056163326 : LayerUpdater
                 {
                     ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                     var elapsedTime = emitterContext.ElapsedTime += delta;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0) continue;
                     // A Duration of -1 means the emitter emits with no time limit.
                     if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)
                     {
@@ -377,7 +383,7 @@ public class LayerUpdater1056163326 : LayerUpdater
         // false tells the caller that the particle has ended.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

@@ -117,12 +117,14 @@ public class LayerUpdater1056163327 : LayerUpdater {
         particle->SizeX = particle->SizeX * ( 1f - emitter.SizeInheritance )
             + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * f;
+        particle->RenderSizeX = particle->SizeX;
 
         f = 1f - random.NextFloat() * 2f;
         particle->SizeY = layer.KeyFrames[0].Size.Y;
         particle->SizeY = particle->SizeY * ( 1f - emitter.SizeInheritance )
             + emitterContext.Size.Y * emitter.SizeInheritance;
         particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * f;
+        particle->RenderSizeY = particle->SizeY;
 
         f = 1f - random.NextFloat() * 2f;
         particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * f;
@@ -184,6 +186,9 @@ public class LayerUpdater1056163327 : LayerUpdater {
                         // Swap-remove: the last particle is moved into this slot and the count
                         // drops, so the order of particles is not kept.
                         layerParticlesData[particleIndex] = layerParticlesData[layer.ParticlesCount];
+                    }
+                    else {
+                        layerParticlesData[particleIndex].ElapsedTime -= fFrameTime;
                     }
                     // Stepping the index back makes the loop visit this slot again. That slot now
                     // holds either the particle moved in from the end or the same particle with
@@ -256,6 +261,8 @@ public class LayerUpdater1056163327 : LayerUpdater {
                 for ( var emitterIndex = 0; emitterIndex < layer.EmittersCount; emitterIndex++ ) {
                     ref var emitterContext = ref layerEmitterContexts[emitterIndex];
                     var emitterElapsedTime = emitterContext.ElapsedTime += fFrameTime;
+                    // A context that failed its probability roll never emits over time.
+                    if ( emitterElapsedTime < 0 ) continue;
 
                     // A Duration of -1 means the emitter never expires.
                     if ( layerEmitterEnv.Duration != -1f && emitterElapsedTime > layerEmitterEnv.Duration ) continue;
@@ -412,7 +419,7 @@ public class LayerUpdater1056163327 : LayerUpdater {
         // On the last keyframe the particle dies unless Loopback is set. With Loopback, it
         // restarts from keyframe 0 with its elapsed time reset.
         if ( particle->KeyFrameIndex >= keyframes.Length - 1 ) {
-            if ( !emitter.Loopback ) return false;
+            if ( !emitter.Loopback || keyframes.Length < 2 ) return false;
 
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0f;

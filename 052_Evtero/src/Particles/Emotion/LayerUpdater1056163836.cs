@@ -167,6 +167,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInterval;
+						}
 						// Reprocess the same index, which now holds either the same particle with
 						// its next keyframe's deltas or, after a removal, the particle moved in
 						// from the end.
@@ -353,7 +357,7 @@ namespace Evtero.Particles.Emotion
 			// timeline from keyframe 0.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

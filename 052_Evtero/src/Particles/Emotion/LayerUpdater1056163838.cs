@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion {
                             // holds the moved particle.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= seconds;
+                        }
                         // Also runs when NextKeyFrame advanced the keyframe, so the same particle
                         // is checked again against its new keyframe's end time and may pass
                         // several keyframes in one frame.
@@ -292,7 +296,7 @@ namespace Evtero.Particles.Emotion {
         /// </summary>
         protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, Emitter emitter, Particle15974472* particle) {
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
                     return false;
                 }
                 (*particle).KeyFrameIndex = 0;

@@ -92,10 +92,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * val;
+			particle->RenderSizeX = particle->SizeX;
 			val = 1f - random.NextFloat() * 2f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * val;
+			particle->RenderSizeY = particle->SizeY;
 			val = 1f - random.NextFloat() * 2f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * val;
 			val = 1f - random.NextFloat() * 2f;
@@ -131,6 +133,10 @@ namespace Evtero.Particles.Emotion
 						// particle order is not preserved.
 						layer.ParticlesCount--;
 						ptr2[i] = ptr2[layer.ParticlesCount];
+					}
+					else
+					{
+						ptr2[i].ElapsedTime -= num;
 					}
 					// Revisits the same slot. After a swap-remove it now holds the former last
 					// particle, which has not been updated yet. Otherwise it holds this particle
@@ -296,7 +302,7 @@ namespace Evtero.Particles.Emotion
 			{
 				// When the last keyframe is reached, a non-looping particle expires. A looping one
 				// restarts from keyframe 0 with its time reset.
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -125,12 +125,14 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = particle->SizeX * (1.0f - pemitter.SizeInheritance) +
 				emitterContext.Size.X * pemitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * f;
+			particle->RenderSizeX = particle->SizeX;
 
 			f = 1.0f - random.NextFloat() * 2.0f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - pemitter.SizeInheritance) +
 				emitterContext.Size.Y * pemitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * f;
+			particle->RenderSizeY = particle->SizeY;
 
 			f = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * f;
@@ -184,6 +186,10 @@ namespace Evtero.Particles.Emotion
 							// called with the same index so the child emitter contexts stay
 							// aligned one-to-one with the particles.
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaTime;
 						}
 
 						--i;
@@ -268,6 +274,11 @@ namespace Evtero.Particles.Emotion
 
 						ref float emitElapsedTime = ref emitter.ElapsedTime;
 						float elapsed = emitElapsedTime += deltaTime;
+						// A context that failed its probability roll never emits over time.
+						if (elapsed < 0)
+						{
+							continue;
+						}
 
 						if (environment.Duration != -1.0f && elapsed > environment.Duration)
 						{
@@ -445,7 +456,7 @@ namespace Evtero.Particles.Emotion
 			// keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

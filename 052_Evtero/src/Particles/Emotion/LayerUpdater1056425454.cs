@@ -114,10 +114,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX    = layer.KeyFrames[0].Size.X;
             particle->SizeX    = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX    += layer.KeyFrames[0].SizeVariance.X * arg;
+            particle->RenderSizeX = particle->SizeX;
             arg              = 1f - random.NextFloat() * 2f;
             particle->SizeY    = layer.KeyFrames[0].Size.Y;
             particle->SizeY    =  particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY    += layer.KeyFrames[0].SizeVariance.Y * arg;
+            particle->RenderSizeY = particle->SizeY;
             arg              = 1f - random.NextFloat() * 2f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * arg;
             arg              = 1f - random.NextFloat() * 2f;
@@ -177,6 +179,10 @@ namespace Evtero.Particles.Emotion
                             // is constant time and particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
+                        }
 
                         // The same index is visited again: after a removal it now holds the
                         // particle swapped in from the end, otherwise it holds this particle with
@@ -215,6 +221,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i_0];
                         var                elapsedTime    = (emitterContext.ElapsedTime += deltaInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never times out.
                         if (emitterEnvironment.Duration != -1f && elapsedTime > emitterEnvironment.Duration) continue;
                         // The window check is skipped for the default full range of 0 to 1.
@@ -350,7 +358,7 @@ namespace Evtero.Particles.Emotion
             // Otherwise false marks the particle as dead.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime   = 0f;
             }

@@ -116,11 +116,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = 1 - random.NextFloat() * 2;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * variance;
+            particle->RenderSizeY = particle->SizeY;
 
             variance = 1 - random.NextFloat() * 2;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variance;
@@ -190,6 +192,10 @@ namespace Evtero.Particles.Emotion
                             // preserved, and the loop revisits slot i through i-- below.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSeconds;
                         }
                         // Also reached when the particle only advanced a keyframe, so the same
                         // particle is checked again; this lets one long frame cross several
@@ -265,6 +271,11 @@ namespace Evtero.Particles.Emotion
                         // Each emitter's age grows even when it is skipped below, so a finished or
                         // disabled emitter stays finished.
                         float elapsedTime = emitterContext.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter has no time limit.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                         {
@@ -431,7 +442,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with age reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

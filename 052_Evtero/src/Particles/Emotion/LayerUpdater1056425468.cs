@@ -94,10 +94,12 @@ namespace Evtero.Particles.Emotion
                 particle->SizeX = layer.KeyFrames[0].Size.X;
                 particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+                particle->RenderSizeX = particle->SizeX;
                 t = 1f - random.NextFloat() * 2f;
                 particle->SizeY = layer.KeyFrames[0].Size.Y;
                 particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
                 particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * t;
+                particle->RenderSizeY = particle->SizeY;
                 t = 1f - random.NextFloat() * 2f;
                 particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * t;
                 t = 1f - random.NextFloat() * 2f;
@@ -144,6 +146,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     i--;
                 }
                 layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);
@@ -173,6 +179,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[emitterIndex];
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without a time limit.
                         if (emitterEnvironment.Duration != -1 && emitterContext.ElapsedTime > emitterEnvironment.Duration) continue;
                         // The emit window check is skipped for the default full range of 0 to 1 of
@@ -297,7 +305,7 @@ namespace Evtero.Particles.Emotion
             // restarts from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;
             }

@@ -113,10 +113,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * temp;
+            particle->RenderSizeX = particle->SizeX;
             temp = 1 - random.NextFloat() * 2;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * temp;
+            particle->RenderSizeY = particle->SizeY;
 
             temp = 1 - random.NextFloat() * 2;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * temp;
@@ -169,6 +171,10 @@ namespace Evtero.Particles.Emotion
                             // The last particle moves into the freed slot, which keeps the array
                             // packed without shifting the others.
                             particles[j] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[j].ElapsedTime -= delta;
                         }
 
                         // The same slot is visited again. That slot now holds either the
@@ -250,6 +256,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref emitterContexts[i];
                         float elapsedTime = context.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
                         {
@@ -419,7 +430,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -91,10 +91,12 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = layer.KeyFrames[0].Size.X;
 			(*particle).SizeX = ((*particle).SizeX * (1f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
 			(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * num3;
+			(*particle).RenderSizeX = (*particle).SizeX;
 			num3 = 1f - (random.NextFloat() * 2f);
 			(*particle).SizeY = layer.KeyFrames[0].Size.Y;
 			(*particle).SizeY = ((*particle).SizeY * (1f - emitter.SizeInheritance)) + (emitterContext.Size.Y * emitter.SizeInheritance);
 			(*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * num3;
+			(*particle).RenderSizeY = (*particle).SizeY;
 			num3 = 1f - (random.NextFloat() * 2f);
 			(*particle).Rotate = layer.KeyFrames[0].Rotate + (layer.KeyFrames[0].RotateVariance * num3);
 			num3 = 1f - (random.NextFloat() * 2f);
@@ -161,6 +163,10 @@ namespace Evtero.Particles.Emotion
 							// revisits the slot without incrementing, so the moved particle still
 							// gets updated this frame.
 							particlePtr[index] = particlePtr[layer.ParticlesCount];
+						}
+						else
+						{
+							particlePtr[index].ElapsedTime -= num;
 						}
 						// Both paths skip the emitter sync below. A surviving particle has just
 						// crossed into a new segment and is stepped on the next pass through the
@@ -229,6 +235,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext local6 = ref emitterContexts[index];
 						float num3 = local6.ElapsedTime += num;
+						// A context that failed its probability roll never emits over time.
+						if (num3 < 0) continue;
 						// A Duration of -1 means the emitter never stops emitting on time.
 						if ((local5.Duration == -1f) || (num3 <= local5.Duration))
 						{
@@ -373,7 +381,7 @@ namespace Evtero.Particles.Emotion
 			// keyframe 0 with its elapsed time reset.
 			if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -130,11 +130,13 @@ public class LayerUpdater1056425981 : LayerUpdater {
 		particle->SizeX = emitter.KeyFrames[0].Size.X;
 		particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 		particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * rval;
+		particle->RenderSizeX = particle->SizeX;
 
 		rval = (1f - random.NextFloat() * 2f);
 		particle->SizeY = emitter.KeyFrames[0].Size.Y;
 		particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 		particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * rval;
+		particle->RenderSizeY = particle->SizeY;
 
 		rval = (1f - random.NextFloat() * 2f);
 		particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * rval;
@@ -185,6 +187,10 @@ public class LayerUpdater1056425981 : LayerUpdater {
 						subLayer.RemoveEmitter(i);
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
+					}
+					else
+					{
+						particles[i].ElapsedTime -= timedelta;
 					}
 					i--;
 					continue;
@@ -393,7 +399,7 @@ public class LayerUpdater1056425981 : LayerUpdater {
 	/// </summary>
 	protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle16236616* particle) {
 		if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-			if (emitter.Loopback == false) {
+			if (emitter.Loopback == false || emitter.KeyFrames.Length < 2) {
 				return false;
 			}
 

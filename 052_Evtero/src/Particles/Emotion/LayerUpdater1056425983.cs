@@ -120,11 +120,13 @@ namespace Evtero.Particles.Emotion {
             (*particle).SizeX = emitter.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
             
             variance = 1.0f - random.NextFloat() * 2.0f;
             (*particle).SizeY = emitter.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += emitter.KeyFrames[0].SizeVariance.Y * variance;
+            (*particle).RenderSizeY = (*particle).SizeY;
             
             variance = 1.0f - random.NextFloat() * 2.0f;
             (*particle).Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * variance;
@@ -196,6 +198,10 @@ namespace Evtero.Particles.Emotion {
                             // not kept.
                             layer.ParticlesCount--;
                             particlePtr[k] = particlePtr[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particlePtr[k].ElapsedTime -= timeInSeconds;
                         }
 
                         // The loop revisits slot k, either for the particle swapped in or for this
@@ -442,7 +448,7 @@ namespace Evtero.Particles.Emotion {
             // At the last keyframe, Loopback restarts the particle's clock and keyframes instead
             // of ending its life.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
                     return false;
                 }
 

@@ -102,6 +102,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0F - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * tmp;
+            particle->RenderSizeX = particle->SizeX;
 
             tmp = 1.0F - random.NextFloat() * 2.0F;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * tmp;
@@ -150,6 +151,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaSeconds;
+                        }
                         --i;
                     }
                 }
@@ -188,6 +193,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += deltaSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter emits forever.
                         if (ee.Duration == -1 || elapsedTime <= ee.Duration)
@@ -385,7 +392,7 @@ namespace Evtero.Particles.Emotion
             // restarts from keyframe 0 with zero age and keeps its current values.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

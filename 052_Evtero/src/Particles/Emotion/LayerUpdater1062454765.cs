@@ -76,6 +76,7 @@ randomness=1f-random.NextFloat()*2f;
 particle->SizeX=layer.KeyFrames[0].Size.X;
 particle->SizeX=particle->SizeX*(1f-emitter.SizeInheritance)+emitterContext.Size.X*emitter.SizeInheritance;
 particle->SizeX+=layer.KeyFrames[0].SizeVariance.X*randomness;
+particle->RenderSizeX=particle->SizeX;
 randomness=1f-random.NextFloat()*2f;
 particle->Frame=layer.KeyFrames[0].Frame+layer.KeyFrames[0].FrameVariance*randomness;
 randomness=1f-random.NextFloat()*2f;
@@ -110,6 +111,10 @@ prevLayer.RemoveEmitter(i);
 layer.ParticlesCount--;
 // Swap-with-last removal. Particle order is not preserved.
 particles[i]=particles[layer.ParticlesCount];
+}
+else
+{
+    particles[i].ElapsedTime -= timeInSeconds;
 }
 // Step back so the same slot is processed again. It now holds either the particle swapped in from
 // the end or this particle with its next keyframe set.
@@ -175,6 +180,8 @@ for(int i=0;i<layer.EmittersCount;i++)
 {
 ref EmitterContext emitterContext=ref emitterContexts[i];
 float elapsedTime=emitterContext.ElapsedTime+=timeInSeconds;
+// A context that failed its probability roll never emits over time.
+if(elapsedTime < 0) continue;
 if(emitterEnvironment.Duration==-1f||elapsedTime<=emitterEnvironment.Duration)
 {
 if(emitterEnvironment.StartEmitTimePercent!=0f||emitterEnvironment.EndEmitTimePercent!=1f)
@@ -335,7 +342,7 @@ protected unsafe bool NextKeyFrame(XorshiftRandom random,in Emitter emitter,KeyF
 // deltas touched) or restarts at keyframe 0 with its age reset, if the emitter loops back.
 if(particle->KeyFrameIndex>=keyframes.Length-1)
 {
-if(!emitter.Loopback)
+if(!emitter.Loopback||keyframes.Length<2)
 {
 return false;
 }

@@ -131,6 +131,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * particleLifeTime;
+            particle->RenderSizeX = particle->SizeX;
 
             // Initialize frame
             particleLifeTime = random.NextFloat() * 2f - 1f;
@@ -188,6 +189,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -223,6 +228,9 @@ namespace Evtero.Particles.Emotion
                 {
                     ref EmitterContext context = ref emitterContexts[i];
                     context.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (context.ElapsedTime < 0)
+                        continue;
                     if (emitterEnvironment.Duration != -1f && context.ElapsedTime > emitterEnvironment.Duration)
                         continue;
                     if (emitterEnvironment.StartEmitTimePercent != 0f || emitterEnvironment.EndEmitTimePercent != 1f)
@@ -426,7 +434,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Repeat keyframes

@@ -99,6 +99,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * formfactor;
+			particle->RenderSizeX = particle->SizeX;
 
 			formfactor = 1.0f - random.NextFloat() * 2.0f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * formfactor;
@@ -164,6 +165,10 @@ namespace Evtero.Particles.Emotion
 							// reads the old last slot.
 							layer.ParticlesCount--;
 							particlesBuffer[j] = particlesBuffer[layer.ParticlesCount];
+						}
+						else
+						{
+							particlesBuffer[j].ElapsedTime -= timeInSeconds;
 						}
 						// The same slot is visited again. Either the particle has just moved on to
 						// its next key frame, or the last particle was swapped into this slot, and
@@ -238,6 +243,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitter = ref emitters[i];
 						float emitElapsedTime = emitter.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitElapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter keeps emitting without a time limit.
 						if (environment.Duration == -1.0f || emitElapsedTime <= environment.Duration)
@@ -441,7 +448,7 @@ namespace Evtero.Particles.Emotion
 			// it at key frame 0 with zero age.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0.0f;

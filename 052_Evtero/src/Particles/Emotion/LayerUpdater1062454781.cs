@@ -98,6 +98,7 @@ public class LayerUpdater1062454781 : LayerUpdater
 		(*particle).SizeX = layer.KeyFrames[0].Size.X;
 		(*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 		(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+		(*particle).RenderSizeX = (*particle).SizeX;
 
 		variance = 1f - random.NextFloat() * 2f;
 		(*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance;
@@ -140,6 +141,10 @@ public class LayerUpdater1062454781 : LayerUpdater
 						// packed at the front. RemoveEmitter(i) runs in the same step so emitter
 						// context i still pairs with particle i.
 						particles[i] = particles[layer.ParticlesCount];
+					}
+					else
+					{
+						particles[i].ElapsedTime -= timeInSeconds;
 					}
 					// Revisits index i. After a removal it holds the swapped-in particle, which
 					// has not been processed yet. After a key-frame advance it is the same
@@ -226,6 +231,8 @@ public class LayerUpdater1062454781 : LayerUpdater
 
 					// Age advances even when the emission window below skips this emitter.
 					float elapsedTime = (emitter.ElapsedTime += timeInSeconds);
+					// A context that failed its probability roll never emits over time.
+					if (elapsedTime < 0) continue;
 					if (environment.Duration == -1f || elapsedTime <= environment.Duration)
 					{
 						// The default window of 0..1 needs no check. Otherwise the window is a
@@ -440,7 +447,7 @@ public class LayerUpdater1062454781 : LayerUpdater
 		// restarts from frame 0 at age 0.
 		if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 		{
-			if (!emitter.Loopback)
+			if (!emitter.Loopback || keyframes.Length < 2)
 			{
 				return false;
 			}

@@ -80,6 +80,7 @@ namespace Evtero.Particles.Emotion {
 
             temp = 1f - random.NextFloat() * 2f;
             (*particle).SizeX = layer.KeyFrames[0].Size.X * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance + layer.KeyFrames[0].SizeVariance.X * temp;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             temp = 1f - random.NextFloat() * 2f;
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * temp;
@@ -153,6 +154,9 @@ namespace Evtero.Particles.Emotion {
                             layer.ParticlesCount -= 1;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Undo the loop's increment so this slot is processed again: either the
                         // same particle with its new keyframe segment (ElapsedTime may still be
@@ -198,6 +202,8 @@ namespace Evtero.Particles.Emotion {
                     for (var i = 0; i < layer.EmittersCount; ++i) {
                         ref var emitterContext = ref emitterContexts[i];
                         var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter runs without end.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration) {
@@ -401,7 +407,7 @@ namespace Evtero.Particles.Emotion {
             // At the last keyframe the particle dies unless the emitter loops, in which case it
             // restarts at keyframe 0 with its time reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
 

@@ -87,6 +87,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1.0f - emitter.SizeInheritance)) + (emitterContext.Size.X *  emitter.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * tmpVar.Variance;
+            particle->RenderSizeX = particle->SizeX;
 
             tmpVar.Variance = 1.0f - (random.NextFloat() * 2.0f);
 
@@ -152,6 +153,10 @@ namespace Evtero.Particles.Emotion
                             // way by RemoveEmitter, which keeps particle i and birth emitter i
                             // paired only if it also swaps with the last entry.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= tmp.FrameTime;
                         }
 
                         // Reached both when a particle is removed and when it only crossed into
@@ -225,6 +230,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext context = ref emitterContexts[i];
 
                         context.ElapsedTime += tmp.FrameTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (context.ElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without end.
                         if (env.Duration == -1.0f || context.ElapsedTime <= env.Duration)
                         {
@@ -437,11 +444,11 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
             // At the last keyframe the particle either dies (false) or wraps to keyframe 0 with
-            // its elapsed time reset when Loopback is set. This requires at least two keyframes,
-            // because the index is advanced below.
+            // its elapsed time reset when Loopback is set. With fewer than two keyframes it dies even
+            // with Loopback, because the index is advanced below.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -76,6 +76,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * spread;
+            particle->RenderSizeX = particle->SizeX;
             spread = 1f - (random.NextFloat() * 2f);
             particle->Frame = emitter.KeyFrames[0].Frame + (emitter.KeyFrames[0].FrameVariance * spread);
             spread = 1f - (random.NextFloat() * 2f);
@@ -111,6 +112,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             particles[j] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[j].ElapsedTime -= delta;
                         }
                         // Recheck this same slot. It now holds either the swapped-in particle or
                         // the same particle on its new keyframe, which may already be past that
@@ -302,7 +307,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -115,6 +115,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * sign;
+            particle->RenderSizeX = particle->SizeX;
 
             sign = 1f - random.NextFloat() * 2;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * sign;
@@ -178,6 +179,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove keeps the live particles packed in [0, ParticlesCount)
                             // without shifting; the order of particles is not kept.
                             particles[i] = particles[layer.ParticlesCount]; // swap old and last alive particle
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // Revisits slot i: after a key frame change the same particle is checked
                         // again, and after a death the last alive particle now sits in slot i.
@@ -387,7 +392,7 @@ namespace Evtero.Particles.Emotion
             // restarts at key frame 0 with its elapsed time reset.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;
             }            

@@ -97,6 +97,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * tempVariance;
+            particle->RenderSizeX = particle->SizeX;
 
             tempVariance = 1.0f - (random.NextFloat() * 2.0f);
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * tempVariance;
@@ -159,6 +160,10 @@ namespace Evtero.Particles.Emotion
                             // count shrinks, so order is not kept.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
                         }
 
                         // The same slot is visited again. After a death it now holds the
@@ -438,7 +443,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -113,6 +113,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX = particle->SizeX + (layer.KeyFrames[0].SizeVariance.X * variance);
+			particle->RenderSizeX = particle->SizeX;
 
 			//----
 
@@ -165,6 +166,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Re-run the same index: after a swap it holds the moved particle, and
 						// after a keyframe advance the particle's elapsed time is checked again
@@ -200,6 +205,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						var elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 
 						// A Duration of -1 means emit forever.
 						if (emitterEnvironemtn.Duration != -1.0f && elapsedTime > emitterEnvironemtn.Duration)
@@ -417,7 +425,7 @@ namespace Evtero.Particles.Emotion
 			// start.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

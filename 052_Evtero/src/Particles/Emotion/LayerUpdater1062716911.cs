@@ -123,6 +123,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX = particle->SizeX + layer.KeyFrames[0].SizeVariance.X * percent;
+            particle->RenderSizeX = particle->SizeX;
 
             percent = 1 - random.NextFloat() * 2;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * percent;
@@ -195,6 +196,10 @@ namespace Evtero.Particles.Emotion
                             // same as particles (line 176 relies on that).
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is visited again in both cases: either the particle just swapped
                         // in, or the same particle now timed against its next key frame.
                         i--;
@@ -261,6 +266,11 @@ namespace Evtero.Particles.Emotion
                         // The compound assignment also stores the advanced time back into the
                         // emitter context.
                         float elapsedTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops because of its own age.
                         if (environment.Duration != -1 && elapsedTime > environment.Duration)
                         {
@@ -498,7 +508,7 @@ namespace Evtero.Particles.Emotion
             // its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -101,6 +101,7 @@ public class LayerUpdater1062716924 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * factor;
+        particle->RenderSizeX = particle->SizeX;
 
         factor = 1 - (random.NextFloat() * 2);
         particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * factor;
@@ -146,6 +147,10 @@ public class LayerUpdater1062716924 : LayerUpdater
                         // Swap-remove: the last live particle overwrites this slot, so particle
                         // order is not preserved but removal costs no shifting.
                         particles[index] = particles[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        particles[index].ElapsedTime -= timeInSeconds;
                     }
                     // Steps back so the same slot is processed again: after a keyframe advance it
                     // may still be past the next keyframe's start time, and after a removal it now
@@ -373,7 +378,7 @@ public class LayerUpdater1062716924 : LayerUpdater
         // rotation carry over as the new starting values.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
 
             // Update Particle for next loop

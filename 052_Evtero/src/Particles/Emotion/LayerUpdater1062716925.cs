@@ -106,6 +106,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * value;
+            particle->RenderSizeX = particle->SizeX;
 
             value = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * value;
@@ -159,6 +160,10 @@ namespace Evtero.Particles.Emotion
                         // fill hole
                         particles[i] = particles[layer.ParticlesCount];
                         }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
 
                     // resume stepping from this point
                     i--;
@@ -243,6 +248,8 @@ namespace Evtero.Particles.Emotion
                     float time;
 
                     emitterInstance.ElapsedTime += delta;
+                    // A context that failed its probability roll never emits over time.
+                    if (emitterInstance.ElapsedTime < 0) continue;
 
                     // A Duration of -1 means the emitter never stops. Otherwise, emitting stops
                     // once ElapsedTime passes Duration.
@@ -439,7 +446,7 @@ namespace Evtero.Particles.Emotion
             // elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

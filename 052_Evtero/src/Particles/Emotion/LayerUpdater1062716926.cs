@@ -103,6 +103,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * alpha;
+            particle->RenderSizeX = particle->SizeX;
 
             // Rotate
             alpha = (1f - (random.NextFloat() * 2f));
@@ -169,6 +170,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particleData[i] = particleData[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particleData[i].ElapsedTime -= timeInSeconds;
+                        }
                         // This slot is visited again, holding either the same particle after it
                         // moved to its next keyframe or the particle just moved in from the end.
                         i--;
@@ -215,6 +220,8 @@ namespace Evtero.Particles.Emotion
 
                         ref float emitterContextElapsedTime = ref emitterContext.ElapsedTime;
                         float emitterElapsedTime = emitterContextElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without a time limit.
                         if (environment.Duration == -1 || emitterElapsedTime <= environment.Duration)
                         {
@@ -407,7 +414,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

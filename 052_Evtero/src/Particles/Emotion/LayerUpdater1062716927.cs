@@ -91,6 +91,7 @@ namespace Evtero.Particles.Emotion {
 			randn = 1F - random.NextFloat() * 2F;
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1F - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance + layer.KeyFrames[0].SizeVariance.X * randn;
+			particle->RenderSizeX = particle->SizeX;
 
 			randn = 1F - random.NextFloat() * 2F;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randn;
@@ -164,6 +165,10 @@ namespace Evtero.Particles.Emotion {
 							// Birth-layer emitter contexts are indexed by particle index, which is
 							// why RemoveEmitter(i) runs for the same slot.
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
 						}
 
 						// Revisits index i. That is either the particle moved in by the swap or
@@ -245,6 +250,8 @@ namespace Evtero.Particles.Emotion {
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 
 						emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitterContext.ElapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never times out.
 						if (environment.Duration == -1F || emitterContext.ElapsedTime <= environment.Duration)
 						{
@@ -482,7 +489,7 @@ namespace Evtero.Particles.Emotion {
 			// 如果是最后一个KeyFrame
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -128,6 +128,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = emitter.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * f;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             f = 1.0f - random.NextFloat() * 2;
 
@@ -180,6 +181,10 @@ namespace Evtero.Particles.Emotion
                             // buffer dense but does not preserve particle order.
                             layer.ParticlesCount--;
                             particles[j] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[j].ElapsedTime -= deltaInSeconds;
                         }
 
                         // Steps back so the same slot is examined again. After a removal it now
@@ -444,7 +449,7 @@ namespace Evtero.Particles.Emotion
             // reset, when Loopback is set, or reports that it has expired.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

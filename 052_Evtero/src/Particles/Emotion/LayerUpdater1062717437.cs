@@ -92,6 +92,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance)) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * randomFactor;
+            particle->RenderSizeX = particle->SizeX;
 
             randomFactor = 1 - random.NextFloat() * 2;
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * randomFactor;
@@ -146,6 +147,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle moves into slot i, and the count has
                             // already been reduced.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
                         }
 
                         // Revisits slot i. After a removal it now holds the swapped-in particle;
@@ -455,7 +460,7 @@ namespace Evtero.Particles.Emotion
             // dies; with it, the cycle restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -109,6 +109,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX  =            emitter.KeyFrames[ 0 ].Size.X;
 			particle->SizeX  = particle->SizeX  * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX +=            emitter.KeyFrames[ 0 ].SizeVariance.X * t;
+			particle->RenderSizeX = particle->SizeX;
 
 			t = 1.0f - random.NextFloat() * 2.0f;
 
@@ -177,6 +178,10 @@ namespace Evtero.Particles.Emotion
 							// Swap-remove: the last live particle fills the freed slot, so
 							// particle order is not preserved and removal costs no shifting.
 							particles[ l ] = particles[ layer.ParticlesCount ];
+						}
+						else
+						{
+							particles[l].ElapsedTime -= timeInSeconds;
 						}
 
 						// Stepping back one index makes the next pass revisit this slot: either
@@ -419,7 +424,7 @@ namespace Evtero.Particles.Emotion
 			// from key frame 0 with its clock reset.
 			if( particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1 )
 			{
-				if( ! emitter.Loopback )
+				if( ! emitter.Loopback || emitter.KeyFrames.Length < 2 )
 				{
 					return false;
 				}

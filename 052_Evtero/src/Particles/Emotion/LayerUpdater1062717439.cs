@@ -96,6 +96,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * v3;
+            particle->RenderSizeX = particle->SizeX;
 
             v3 = 1 - (random.NextFloat() * 2);
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * v3;
@@ -156,6 +157,10 @@ namespace Evtero.Particles.Emotion
                             // by index.
                             layer.ParticlesCount--;
                             particles[i1] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i1].ElapsedTime -= secondsPerFrame;
                         }
 
                         // The index is stepped back on both paths. After a keyframe advance, the
@@ -425,7 +430,7 @@ namespace Evtero.Particles.Emotion
             // Loopback it dies: false tells the caller to remove it.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

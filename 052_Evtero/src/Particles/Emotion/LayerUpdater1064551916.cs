@@ -70,10 +70,12 @@ namespace Evtero.Particles.Emotion {
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * factor;
+            particle->RenderSizeX = particle->SizeX;
             factor = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * factor;
+            particle->RenderSizeY = particle->SizeY;
             factor = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * factor;
             factor = 1.0f - random.NextFloat() * 2.0f;
@@ -101,6 +103,10 @@ namespace Evtero.Particles.Emotion {
                         if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + i)) {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // Paired with the swap-remove above: it re-examines slot i, either the
                         // same particle on its new keyframe or the particle moved in from the end.
@@ -135,6 +141,8 @@ namespace Evtero.Particles.Emotion {
                     for (int i = 0; i < layer.EmittersCount; i++) {
                         ref EmitterContext emitter = ref emitters[i];
                         float elapsedTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means emit forever; otherwise emission stops once the
                         // emitter's own elapsed time passes Duration.
                         if (environment.Duration == -1.0f || elapsedTime <= environment.Duration) {
@@ -289,7 +297,7 @@ namespace Evtero.Particles.Emotion {
             // On the last keyframe a non-looping particle expires; a looping one restarts from
             // keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

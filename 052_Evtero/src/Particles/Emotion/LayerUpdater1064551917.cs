@@ -95,10 +95,12 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = layer.KeyFrames[0].Size.X;
 			(*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+			(*particle).RenderSizeX = (*particle).SizeX;
 			variance = 1f - random.NextFloat() * 2f;
 			(*particle).SizeY = layer.KeyFrames[0].Size.Y;
 			(*particle).SizeY = (*particle).SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			(*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * variance;
+			(*particle).RenderSizeY = (*particle).SizeY;
 			variance = 1f - random.NextFloat() * 2f;
 			(*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance;
 			variance = 1f - random.NextFloat() * 2f;
@@ -155,6 +157,10 @@ namespace Evtero.Particles.Emotion
 							// is not kept. The child layer's RemoveEmitter(i) just above must keep
 							// its emitter list in step with this same index.
 							particle[i] = particle[layer.ParticlesCount];
+						}
+						else
+						{
+							particle[i].ElapsedTime -= timeInSeconds;
 						}
 
 						// Re-run slot i: after a keyframe change the same particle is tested again
@@ -233,6 +239,8 @@ namespace Evtero.Particles.Emotion
 						// The increment is stored back into the context and also kept in a local
 						// for the checks below.
 						float elapsedTime = emitter.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter emits with no time limit.
 						if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)
 						{
@@ -418,7 +426,7 @@ namespace Evtero.Particles.Emotion
 			// restarts at keyframe 0 with its age reset.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback) { return false; }
+				if (!emitter.Loopback || keyframes.Length < 2) { return false; }
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0f;
 			}

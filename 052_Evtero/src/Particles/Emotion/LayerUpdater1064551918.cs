@@ -109,11 +109,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX) * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random_multiplier;
+            particle->RenderSizeX = particle->SizeX;
 
             random_multiplier = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = (particle->SizeY) * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * random_multiplier;
+            particle->RenderSizeY = particle->SizeY;
 
             random_multiplier = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * random_multiplier;
@@ -182,6 +184,10 @@ namespace Evtero.Particles.Emotion
                         // is not kept.
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= frame_time_in_seconds;
+                    }
                     // The same slot is processed again. It now holds either the same particle
                     // after its keyframe change, or the particle that was swapped in.
                     i--;
@@ -225,6 +231,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter_context = ref emitter_contexts[i];
                         float emitter_elapsed = (emitter_context.ElapsedTime += frame_time_in_seconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitter_elapsed < 0)
+                        {
+                            continue;
+                        }
                         if (environment_emitter.Duration != -1.0f && emitter_elapsed > environment_emitter.Duration)
                         {
                             continue;
@@ -415,7 +426,7 @@ namespace Evtero.Particles.Emotion
             // its elapsed time reset, so it lives another full lifetime.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

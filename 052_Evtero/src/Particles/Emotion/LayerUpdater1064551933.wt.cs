@@ -78,10 +78,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - m.SizeInheritance) + emitterContext.Size.X * m.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * f;
+			particle->RenderSizeX = particle->SizeX;
 			f = 1f - random.NextFloat() * 2f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - m.SizeInheritance) + emitterContext.Size.Y * m.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * f;
+			particle->RenderSizeY = particle->SizeY;
 			f = 1f - random.NextFloat() * 2f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * f;
 			f = 1f - random.NextFloat() * 2f;
@@ -123,8 +125,9 @@ namespace Evtero.Particles.Emotion
 					else
 					{
 						// A keyframe advance retries the same particle, so several keyframes whose
-						// start times have passed can be skipped in one frame. The elapsed time is
-						// added again on each retry.
+						// start times have passed can be skipped in one frame. The frame time is
+						// taken back before each retry, so it is added only once.
+						particles[i].ElapsedTime -= deltaSeconds;
 						--i;
 						continue;
 					}
@@ -183,6 +186,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float elapsedTime = (emitterContext.ElapsedTime += deltaSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter has no time limit.
 						if (environment.Duration == -1 || elapsedTime <= environment.Duration)
 						{
@@ -347,7 +352,7 @@ namespace Evtero.Particles.Emotion
 			// zero.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback) return false;
+				if (!emitter.Loopback || keyframes.Length < 2) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}

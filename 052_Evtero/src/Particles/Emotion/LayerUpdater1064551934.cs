@@ -101,12 +101,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance)
                 + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             t = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance)
                 + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * t;
+            particle->RenderSizeY = particle->SizeY;
 
             t = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * t;
@@ -177,6 +179,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeAtSeconds;
+                        }
                         // Revisit index i: either the particle moved into a new keyframe segment
                         // and must be checked again, or the last particle was swapped into this
                         // slot.
@@ -215,6 +221,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsed = emitterContext.ElapsedTime += timeAtSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
                         // Duration -1 means the emitter runs forever.
                         if (emitterEnv.Duration == -1f || elapsed <= emitterEnv.Duration)
                         {
@@ -430,7 +438,7 @@ namespace Evtero.Particles.Emotion
             // particle is finished.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

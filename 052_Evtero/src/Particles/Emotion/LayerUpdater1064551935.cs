@@ -95,11 +95,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * f;
+            particle->RenderSizeX = particle->SizeX;
 
             f = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * f;
+            particle->RenderSizeY = particle->SizeY;
 
             f = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * f;
@@ -168,6 +170,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         i--;
                         continue;
                     }
@@ -234,8 +240,9 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         // Emitter age accumulates here. An emitter whose age started at
-                        // float.MinValue never passes the lifetime-window test.
+                        // float.MinValue stays negative and is skipped below.
                         var elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means emit forever.
                         if (environment.Duration == -1.0f || elapsedTime <= environment.Duration)
                         {
@@ -451,7 +458,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with its age reset, when Loopback is set.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -132,11 +132,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
             
             rnd = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * rnd;
+            particle->RenderSizeY = particle->SizeY;
 
             rnd = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * rnd;
@@ -198,6 +200,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
 
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
                         }
 
                         // Process the same slot again
@@ -521,8 +527,8 @@ namespace Evtero.Particles.Emotion
         /// <summary>
         /// Starts the next key frame segment by storing per-second changes. These changes make each
         /// flagged value reach the target key frame, plus variance, exactly when the segment ends.
-        /// Returns false when the last key frame is reached and the emitter does not loop. At least
-        /// two key frames are needed.
+        /// Returns false when the last key frame is reached and the emitter does not loop, or when
+        /// there are fewer than two key frames.
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle7585864* particle)
         {
@@ -531,7 +537,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
 
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -111,11 +111,13 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = emitter.KeyFrames[0].Size.X;
 			(*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			(*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * factor;
+			(*particle).RenderSizeX = (*particle).SizeX;
 			
 			factor = 1f - random.NextFloat() * 2f;
 			(*particle).SizeY = emitter.KeyFrames[0].Size.Y;
 			(*particle).SizeY = (*particle).SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			(*particle).SizeY += emitter.KeyFrames[0].SizeVariance.Y * factor;
+			(*particle).RenderSizeY = (*particle).SizeY;
 			
 			factor = 1f - random.NextFloat() * 2f;
 			(*particle).Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * factor;
@@ -154,6 +156,10 @@ namespace Evtero.Particles.Emotion
 							child.RemoveEmitter(i);
 							layer.ParticlesCount--; 
 							ptr[i] = ptr[layer.ParticlesCount];
+						}
+						else
+						{
+							ptr[i].ElapsedTime -= t;
 						}
 						// The same slot is processed again, either with the new keyframe or with
 						// the particle swapped into it.
@@ -440,7 +446,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 					return false;
 				
 				(*particle).KeyFrameIndex = 0;

@@ -103,6 +103,7 @@ namespace Evtero.Particles.Emotion
                 emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX +=
                 emitter.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
             variance = 1.0f - random.NextFloat() * 2.0f;
             (*particle).SizeY = emitter.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f -
@@ -110,6 +111,7 @@ namespace Evtero.Particles.Emotion
                 emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY +=
                 emitter.KeyFrames[0].SizeVariance.Y * variance;
+            (*particle).RenderSizeY = (*particle).SizeY;
             variance = 1.0f - random.NextFloat() * 2.0f;
             (*particle).Frame =
                 emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * variance;
@@ -179,6 +181,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-removal: the last particle fills the dead slot, which keeps the
                             // array packed in O(1) but does not keep particle order.
                             particles[index] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[index].ElapsedTime -= timeInSeconds;
                         }
                         // Step back so this slot is checked again: after a swap-removal it holds
                         // the particle moved in from the end, and after NextKeyFrame the same
@@ -361,7 +367,7 @@ namespace Evtero.Particles.Emotion
             // particle restarts from keyframe 0 and time 0.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

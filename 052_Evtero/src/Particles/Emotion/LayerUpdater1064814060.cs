@@ -132,12 +132,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * uniform;
+            particle->RenderSizeX = particle->SizeX;
 
             // 计算出Y轴发射粒子大小
             uniform = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * uniform;
+            particle->RenderSizeY = particle->SizeY;
 
             // 计算出发射旋转
             uniform = 1f - random.NextFloat() * 2f;
@@ -198,6 +200,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last live particle is copied into slot i, so
                             // particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // 减一计数再循环，防止访问到刚替换的无效的粒子
                         i--;
@@ -487,7 +493,7 @@ namespace Evtero.Particles.Emotion
             // 到结尾看loopback
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

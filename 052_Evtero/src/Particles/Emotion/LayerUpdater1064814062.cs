@@ -114,12 +114,14 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX = particle->SizeX + layer.KeyFrames[0].SizeVariance.X * nextRandom;
+			particle->RenderSizeX = particle->SizeX;
 
 			nextRandom = 1f - random.NextFloat() * 2f;
 
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY = particle->SizeY + layer.KeyFrames[0].SizeVariance.Y * nextRandom;
+			particle->RenderSizeY = particle->SizeY;
 
 			nextRandom = 1f - random.NextFloat() * 2f;
 
@@ -187,6 +189,10 @@ namespace Evtero.Particles.Emotion
 							// particle keeping its index.
 							layer.ParticlesCount--;
 							particles[particleIndex] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[particleIndex].ElapsedTime -= seconds;
 						}
 
 						// Undoes the loop increment so the same slot is processed again: either
@@ -453,7 +459,7 @@ namespace Evtero.Particles.Emotion
 			// keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

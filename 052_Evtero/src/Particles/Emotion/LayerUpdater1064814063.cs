@@ -145,11 +145,13 @@ namespace Evtero.Particles.Emotion
             // Same inheritance lerp as colour, applied to size.
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * v0;
+            particle->RenderSizeX = particle->SizeX;
             v0 = 1f - random.NextFloat() * 2f;
 
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * v0;
+            particle->RenderSizeY = particle->SizeY;
             v0 = 1f - random.NextFloat() * 2f;
 
             // Rotate
@@ -252,6 +254,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Step back so slot i is processed again. It now holds either the same
                         // particle on its next keyframe or the particle swapped in from the end.
@@ -340,6 +346,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
 
                         if (emitterEnvironment.Duration == -1 || emitterContext.ElapsedTime <= emitterEnvironment.Duration)
                         {
@@ -643,7 +651,7 @@ namespace Evtero.Particles.Emotion
             // is out of bounds?
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

@@ -80,10 +80,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX = particle->SizeX + layer.KeyFrames[0].SizeVariance.X * randomFactor;
+            particle->RenderSizeX = particle->SizeX;
             randomFactor = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY = particle->SizeY + layer.KeyFrames[0].SizeVariance.Y * randomFactor;
+            particle->RenderSizeY = particle->SizeY;
             randomFactor = 1f - random.NextFloat() * 2f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomFactor;
             randomFactor = 1f - random.NextFloat() * 2f;
@@ -114,6 +116,10 @@ namespace Evtero.Particles.Emotion
                             // This is a swap-remove: the last particle fills the freed slot and
                             // the order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // The same slot is visited again. It now holds either the particle moved
                         // in from the end, which has not been stepped yet, or this particle with
@@ -157,6 +163,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref emittersContext[i];
                         float elapsedTimeOfEmitter = context.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTimeOfEmitter < 0) continue;
                         // A Duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration == -1 || elapsedTimeOfEmitter <= environment.Duration)
                         {
@@ -352,7 +360,7 @@ namespace Evtero.Particles.Emotion
             // particle expires.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (false == emitter.Loopback)
+                if (false == emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -121,11 +121,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * values;
+            particle->RenderSizeX = particle->SizeX;
 
             values = (1f - random.NextFloat() * 2f);
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * values;
+            particle->RenderSizeY = particle->SizeY;
 
             values = (1f - random.NextFloat() * 2f);
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * values;
@@ -182,6 +184,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount --;
                             pParticles[i] = pParticles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                         continue;
@@ -260,6 +266,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         var elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
@@ -505,7 +513,7 @@ namespace Evtero.Particles.Emotion
             // next.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

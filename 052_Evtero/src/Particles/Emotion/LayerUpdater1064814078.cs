@@ -101,11 +101,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * s;
+			particle->RenderSizeX = particle->SizeX;
 
 			s = 1.0f - random.NextFloat() * 2.0f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * s;
+			particle->RenderSizeY = particle->SizeY;
 
 			s = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * s;
@@ -176,6 +178,10 @@ namespace Evtero.Particles.Emotion
 							// not kept; the u-- below makes the loop revisit the moved particle.
 							particles[u] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[u].ElapsedTime -= invFrameTime;
+						}
 
 						// Also runs when a new keyframe was entered, so the same particle is
 						// checked again against the next keyframe's end time; several keyframes
@@ -228,6 +234,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitter = ref emitterContexts[i];
 						float timesUp = emitter.ElapsedTime += invFrameTime;
+						// A context that failed its probability roll never emits over time.
+						if (timesUp < 0) continue;
 
 						if (environment.Duration == -1 || timesUp <= environment.Duration)
 						{
@@ -438,7 +446,7 @@ namespace Evtero.Particles.Emotion
 			// its age reset when Loopback is set.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

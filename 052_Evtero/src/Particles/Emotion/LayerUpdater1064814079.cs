@@ -86,11 +86,13 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * random2;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             random2 = 1.0f - random.NextFloat() * 2;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * random2;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             random2 = 1.0f - random.NextFloat() * 2;
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * random2;
@@ -160,6 +162,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Index i is processed again. It now holds either the swapped-in particle
                         // or this particle with its new keyframe segment.
                         i--;
@@ -227,6 +233,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops by time.
                         if (emitterEnvironment.Duration == -1.0f || emitterElapsedTime <= emitterEnvironment.Duration)
                         {
@@ -434,7 +442,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // On loopback the particle's age restarts at 0, so the keyframe times repeat.

@@ -79,12 +79,14 @@ namespace Evtero.Particles.Emotion {
                     emitter.KeyFrames [0].Size.X * (1f - emitter.SizeInheritance) +
                     emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += emitter.KeyFrames [0].SizeVariance.X * variance;
+                particle->RenderSizeX = particle->SizeX;
 
                 variance = 1f - (random.NextFloat () * 2f);
                 particle->SizeY =
                     emitter.KeyFrames [0].Size.Y * (1f - emitter.SizeInheritance) +
                     emitterContext.Size.Y * emitter.SizeInheritance;
                 particle->SizeY += emitter.KeyFrames [0].SizeVariance.Y * variance;
+                particle->RenderSizeY = particle->SizeY;
 
                 variance = 1f - (random.NextFloat () * 2f);
                 particle->Rotate = emitter.KeyFrames [0].Rotate +
@@ -122,6 +124,10 @@ namespace Evtero.Particles.Emotion {
                             //No cycle, remove it
                             layer.ParticlesCount--;
                             particles [i] = particles [layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
                         }
 
                         i--;
@@ -335,7 +341,7 @@ namespace Evtero.Particles.Emotion {
             if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
             {
                 //don't cycle around, we're done here
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

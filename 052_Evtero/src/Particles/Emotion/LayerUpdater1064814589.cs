@@ -101,10 +101,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * turbulance;
+            particle->RenderSizeX = particle->SizeX;
             turbulance = 1f - (random.NextFloat() * 2f);
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * turbulance;
+            particle->RenderSizeY = particle->SizeY;
 
             turbulance = 1f - (random.NextFloat() * 2f);
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * turbulance;
@@ -151,6 +153,10 @@ namespace Evtero.Particles.Emotion
                             outputLayer.RemoveEmitter(j);
                             layer.ParticlesCount--;
                             particle[j] = particle[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particle[j].ElapsedTime -= deltaTime;
                         }
                         // Revisits slot j. After a removal it now holds the moved particle. After
                         // a keyframe advance, the same particle is processed again toward its new
@@ -433,7 +439,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 // When looping, age restarts so the keyframe start times apply again from the

@@ -82,11 +82,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * spread;
+            particle->RenderSizeX = particle->SizeX;
             spread = (1f - (random.NextFloat() * 2f));
             // 2D from emitter.KeyFrames[0].Size, emitterContext.Size, emitter.SizeInheritance
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * spread;
+            particle->RenderSizeY = particle->SizeY;
             spread = (1f - (random.NextFloat() * 2f));
             particle->Rotate = emitter.KeyFrames[0].Rotate + (emitter.KeyFrames[0].RotateVariance * spread);
             spread = (1f - (random.NextFloat() * 2f));
@@ -139,6 +141,10 @@ namespace Evtero.Particles.Emotion
                             // Removal swaps the last particle into this slot, so particle order is
                             // not preserved.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // The same slot is revisited: after a keyframe change the particle is
                         // checked again against its new target, and after removal the slot holds
@@ -334,7 +340,7 @@ namespace Evtero.Particles.Emotion
             // cycle over from keyframe 0 with its clock reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -123,6 +123,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * tmpRandLow;
+            particle->RenderSizeX = particle->SizeX;
 
             tmpRandLow = 1f - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * tmpRandLow;
@@ -165,6 +166,10 @@ namespace Evtero.Particles.Emotion
                             // not kept. Removing one particle costs constant time.
                             layer.ParticlesCount--;
                             particles[pi] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[pi].ElapsedTime -= deltaInSeconds;
                         }
                         // Stepping back makes the loop revisit this slot. It now holds either the
                         // last particle swapped in, or the same particle after it moved to its
@@ -212,6 +217,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[ei];
 
                         float localTime = emitterContext.ElapsedTime += deltaInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (localTime < 0) continue;
                         // A Duration of -1 means the emitter runs without end.
                         if (emitterEnvironment.Duration == -1 || localTime <= emitterEnvironment.Duration)
                         {
@@ -389,7 +396,7 @@ namespace Evtero.Particles.Emotion
             // at keyframe 0 with its time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -109,6 +109,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
             variance = 1 - (random.NextFloat() * 2);
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance;
             variance = 1 - (random.NextFloat() * 2);
@@ -150,6 +151,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            p->ElapsedTime -= timeInSeconds;
                         }
                         // Stepping back re-examines the same slot: after a keyframe advance the
                         // particle's new segment is checked again, and after removal the slot now
@@ -218,6 +223,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref cemitters[i];
                         var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without time limit.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                         {
@@ -396,7 +403,7 @@ namespace Evtero.Particles.Emotion
             // from keyframe 0 and its elapsed time resets.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

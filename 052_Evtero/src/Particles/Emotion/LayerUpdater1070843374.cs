@@ -110,6 +110,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - e.SizeInheritance) + emitterContext.Size.X * e.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * frandom;
+			particle->RenderSizeX = particle->SizeX;
 			
 			frandom = 1f - random.NextFloat() * 2f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * frandom;
@@ -165,6 +166,10 @@ namespace Evtero.Particles.Emotion
 							// but particle order is not kept.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Steps i back so the same slot is processed again. After a keyframe
 						// advance the particle needs another lifetime check, and after a removal
 						// the slot holds the particle moved in from the end of the array.
@@ -203,6 +208,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0) continue;
 						
 						// A Duration of -1 means the emitter runs without a time limit.
 						if (emitterEnvironment.Duration == -1f || emitterElapsedTime <= emitterEnvironment.Duration)
@@ -369,7 +376,7 @@ namespace Evtero.Particles.Emotion
 			{
 				// Returns false at the last keyframe when the emitter does not loop. Update takes
 				// this as the particle's death.
-				if (!emitter.Loopback) return false;
+				if (!emitter.Loopback || keyframes.Length < 2) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}

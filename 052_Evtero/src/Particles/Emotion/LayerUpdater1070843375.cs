@@ -105,6 +105,7 @@ namespace Evtero.Particles.Emotion
                 particle->SizeX = layer.KeyFrames[0].Size.X;
                 particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomValue;
+                particle->RenderSizeX = particle->SizeX;
                 randomValue = 1f - random.NextFloat() * 2f;
                 particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomValue;
                 randomValue = 1f - random.NextFloat() * 2f;
@@ -159,6 +160,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
 
+                        }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
                         }
                         // The slot now holds either the last particle swapped in or the same
                         // particle after a new keyframe, so the index is revisited. A particle
@@ -231,6 +236,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         float duration = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (duration < 0) continue;
                         // A Duration of -1 means emit for ever.
                         if (environment.Duration == -1f || duration <= environment.Duration)
                         {
@@ -414,7 +421,7 @@ namespace Evtero.Particles.Emotion
             // with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

@@ -141,6 +141,7 @@ namespace Evtero.Particles.Emotion
             // The same inheritance blend is applied to size.
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
 
             // Позиция текстуры
 
@@ -196,6 +197,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last live particle fills the gap in constant time,
                             // so particle order is not kept.
                             data[i] = data[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            data[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Reprocess the same slot, because it now holds either this particle in
@@ -253,6 +258,9 @@ namespace Evtero.Particles.Emotion
 
                         // Если время существования эмиттера вышло - ничего не делаем
                         float emitElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitElapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration != -1 && emitElapsedTime > emitterEnvironment.Duration)
@@ -469,7 +477,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // В случае, если закольцованность кейфреймов не выключена - возвращаем её обратно
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

@@ -140,6 +140,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * var;
+            particle->RenderSizeX = particle->SizeX;
 
             var = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * var;
@@ -186,6 +187,10 @@ namespace Evtero.Particles.Emotion
                             // RemoveEmitter must compact the child emitter contexts the same way,
                             // so that index i of the birth layer keeps matching particle i.
                             particles[particleIndex] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= time;
                         }
 
                         // Recheck the current particle...
@@ -262,6 +267,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[emitterIndex];
                         float emitterElapsedTime = emitterContext.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter runs for ever.
                         if (emitterEnvironment.Duration != -1.0f && emitterElapsedTime > emitterEnvironment.Duration)
@@ -482,7 +490,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

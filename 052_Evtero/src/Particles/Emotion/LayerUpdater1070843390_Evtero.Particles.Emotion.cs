@@ -102,6 +102,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomBias;
+            particle->RenderSizeX = particle->SizeX;
             
             randomBias = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomBias;
@@ -164,6 +165,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         
                         // Revisit slot i. After a removal it now holds the former last particle.
                         // Otherwise the same particle is checked again against its new keyframe.
@@ -204,6 +209,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var ctx = ref emitterContexts[i];
                         var currentTime = ctx.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (currentTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnvironment.Duration == -1f || currentTime <= emitterEnvironment.Duration)
                         {
@@ -379,7 +386,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // Loopback
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

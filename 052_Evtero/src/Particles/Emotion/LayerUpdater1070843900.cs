@@ -120,6 +120,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * s;
+			particle->RenderSizeX = particle->SizeX;
 			
 			s = 1.0f - random.NextFloat() * 2.0f;
 			particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * s;
@@ -157,6 +158,10 @@ namespace Evtero.Particles.Emotion
 							// not preserved.
 							--layer.ParticlesCount;
 							particlesData[k] = particlesData[layer.ParticlesCount];
+						}
+						else
+						{
+							particlesData[k].ElapsedTime -= timeInSeconds;
 						}
 						// Decrementing k reprocesses the same slot: either the same particle with
 						// its new keyframe, or the last particle swapped in by the removal above.
@@ -399,7 +404,7 @@ namespace Evtero.Particles.Emotion
 			// with its time reset.
 			if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 				{
 					return false;
 				}

@@ -110,6 +110,7 @@ namespace Evtero.Particles.Emotion {
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * rand;
+			particle->RenderSizeX = particle->SizeX;
 
 			// Init particle frame.
 			rand = 1f - random.NextFloat() * 2f;
@@ -152,6 +153,10 @@ namespace Evtero.Particles.Emotion {
 							// dense but not ordered. RemoveEmitter(i) must run first so the birth
 							// layer's context i stays paired with particle i.
 							particle[i] = particle[layer.ParticlesCount];
+						}
+						else
+						{
+							particle[i].ElapsedTime -= frameTimeInSeconds;
 						}
 						// Re-run slot i. It now holds either the same particle moved to its next
 						// key frame (time already charged, so the check repeats with zero
@@ -401,7 +406,7 @@ namespace Evtero.Particles.Emotion {
 			// On the last key frame, looping resets to frame 0 and restarts elapsed time, so the
 			// lifetime repeats.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-				if (!emitter.Loopback) {
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
 					return false;
 				}
 				particle->KeyFrameIndex = 0;

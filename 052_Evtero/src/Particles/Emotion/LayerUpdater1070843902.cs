@@ -112,6 +112,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * preTeleport;
+            particle->RenderSizeX = particle->SizeX;
 
             preTeleport = 1f - random.NextFloat() * 2;
             particle->Frame = emitter.KeyFrames[0].Frame + emitter.KeyFrames[0].FrameVariance * preTeleport;
@@ -169,6 +170,10 @@ namespace Evtero.Particles.Emotion
                         // Swap-remove keeps the live particles packed in the first ParticlesCount
                         // slots; order is not preserved.
                         particles[i] = particles[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        particles[i].ElapsedTime -= updateTime;
                     }
                     // Re-runs the same slot: either the particle just advanced a keyframe and must
                     // have its time checked again, or it was replaced by the last particle, which
@@ -376,7 +381,7 @@ namespace Evtero.Particles.Emotion
             // from time zero.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

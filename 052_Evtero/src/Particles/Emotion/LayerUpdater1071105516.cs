@@ -94,6 +94,7 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * num2;
+        particle->RenderSizeX = particle->SizeX;
         num2 = 1f - random.NextFloat() * 2f;
         particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * num2;
         num2 = 1f - random.NextFloat() * 2f;
@@ -132,6 +133,10 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
                     // preserved but the array stays dense.
                     layer.ParticlesCount--;
                     ptr2[i] = ptr2[layer.ParticlesCount];
+                }
+                else
+                {
+                    ptr2[i].ElapsedTime -= num;
                 }
                 // Counteracts the loop increment so the same slot is processed again. That slot
                 // holds either the particle that just moved to its next keyframe or the last
@@ -325,7 +330,7 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
         // non-looping emitter reports the particle as dead.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

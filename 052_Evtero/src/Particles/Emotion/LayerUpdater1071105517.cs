@@ -130,6 +130,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomValue;
+            particle->RenderSizeX = particle->SizeX;
 
             randomValue = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomValue;
@@ -178,6 +179,10 @@ namespace Evtero.Particles.Emotion
 
                             layer.ParticlesCount--;
                             pParticles[i] = pParticles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= delta;
                         }
 
                         i--;
@@ -259,6 +264,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // Duration -1 means the emitter runs forever.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                         {
@@ -474,7 +484,7 @@ namespace Evtero.Particles.Emotion
             // otherwise false means the particle has expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

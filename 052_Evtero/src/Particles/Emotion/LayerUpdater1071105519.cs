@@ -101,6 +101,7 @@ namespace Evtero.Particles.Emotion {
 			particle->SizeX = layer.KeyFrames[ 0 ].Size.X;
 			particle->SizeX = particle->SizeX * ( 1.0f - emitter.SizeInheritance ) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[ 0 ].SizeVariance.X * value;
+			particle->RenderSizeX = particle->SizeX;
 			value = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[ 0 ].Rotate + ( layer.KeyFrames[ 0 ].RotateVariance * value );
 			value = 1.0f - random.NextFloat() * 2.0f;
@@ -154,6 +155,10 @@ namespace Evtero.Particles.Emotion {
 							// BirthLayer.RemoveEmitter(i) is called first so that birth emitter
 							// contexts stay index-aligned with particles.
 							particles[ i ] = particles[ layer.ParticlesCount ];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= timeStep;
 						}
 						// The same index is revisited. After a keyframe advance, ProcessLifeTime
 						// runs again with the particle's time already added, and adding zero time
@@ -214,6 +219,8 @@ namespace Evtero.Particles.Emotion {
 					for( int j = 0; j < layer.EmittersCount; j++ ) {
 						ref var emitterContext = ref emitterContexts[ j ];
 						float elapsedTime = ( emitterContext.ElapsedTime += timeStep );
+						// A context that failed its probability roll never emits over time.
+						if( elapsedTime < 0 ) continue;
 						if( emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration ) {
 							float emitCount;
 							if( emitterEnvironment.StartEmitTimePercent != 0.0f || emitterEnvironment.EndEmitTimePercent != 1.0f ) {
@@ -381,7 +388,7 @@ namespace Evtero.Particles.Emotion {
 			// On the final keyframe the particle either dies (returns false) or restarts at
 			// keyframe 0 with its time reset, if Loopback is set.
 			if( particle->KeyFrameIndex >= keyframes.Length - 1 ) {
-				if( !emitter.Loopback ) {
+				if( !emitter.Loopback || keyframes.Length < 2 ) {
 					return false;
 				}
 				particle->KeyFrameIndex = 0;

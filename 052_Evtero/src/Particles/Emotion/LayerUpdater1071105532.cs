@@ -90,6 +90,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
             variance = 1f - random.NextFloat() * 2f;
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variance;
             variance = 1f - random.NextFloat() * 2f;
@@ -127,6 +128,10 @@ namespace Evtero.Particles.Emotion
                         // is not kept, and the decremented i-- below makes the same slot run again
                         // for the particle that moved in.
                         particles[i] = particles[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaSeconds;
                     }
                     // Runs for both outcomes. After a key frame advance the same particle is
                     // processed again with zero added time, so one frame can cross several short
@@ -334,7 +339,7 @@ namespace Evtero.Particles.Emotion
             // at frame 0 with its elapsed time reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -131,6 +131,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             //Init Rotate
             variance = 1.0f - (random.NextFloat() * 2.0f);
@@ -213,6 +214,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             ptr[count] = ptr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            ptr[count].ElapsedTime -= time;
+                        }
                         // The slot is revisited in both cases: after a keyframe advance the same
                         // particle is tested again, and after removal the slot now holds the
                         // particle moved in from the end of the array.
@@ -237,9 +242,8 @@ namespace Evtero.Particles.Emotion
                     while (emitterContext.EmitParticleCount > 0 && layer.ParticlesCount < limit)
                     {
                         InitParticle(random, layer, ref emitterContext, origin, transform, &ptr[layer.ParticlesCount], 0.0f);
-                        // This computes per-second deltas toward keyframe 1. A layer needs at
-                        // least two keyframes, or keyframes[1] is read out of range when Loopback
-                        // is on.
+                        // This computes per-second deltas toward keyframe 1. With fewer than two
+                        // keyframes it computes none and returns false.
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]);
                         layer.ParticlesCount++;
                         emitterContext.EmitParticleCount--;
@@ -255,6 +259,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref contexts[i];
                         float elapsedTime = (emitterContext.ElapsedTime += time);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without limit. Otherwise
                         // elapsed time past Duration stops emission, although ElapsedTime keeps
                         // growing.
@@ -456,7 +462,7 @@ namespace Evtero.Particles.Emotion
             // current values then interpolate toward keyframe 1.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0; particle->ElapsedTime = 0f;
                 }

@@ -143,6 +143,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             // Spin angle
             variance = 1.0f - random.NextFloat() * 2;
@@ -216,6 +217,10 @@ namespace Evtero.Particles.Emotion
                             // This is swap-remove: the order of particles is not kept.
                             layer.ParticlesCount--;
                             particlesArray[i] = particlesArray[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particlesArray[i].ElapsedTime -= timeInSeconds;
                         }
                         // This also runs when a keyframe advanced without removal, so the same
                         // particle is re-checked against its new keyframe in the same frame.
@@ -295,6 +300,11 @@ namespace Evtero.Particles.Emotion
                         // ElapsedTime advances even when the emitter is skipped below. A Duration
                         // of -1 means it never expires.
                         float elapsedTimeSec = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTimeSec < 0)
+                        {
+                            continue;
+                        }
                         if (emitterEnvironment.Duration != -1f && elapsedTimeSec > emitterEnvironment.Duration)
                         {
                             continue;
@@ -499,7 +509,7 @@ namespace Evtero.Particles.Emotion
             // Loopback its age restarts, while LifeTime and current values carry over.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

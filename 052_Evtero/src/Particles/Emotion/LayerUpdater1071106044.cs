@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = (particle->SizeX * (1.0F - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * s;
+			particle->RenderSizeX = particle->SizeX;
 			s = 1.0F - random.NextFloat() * 2.0F;
 			particle->Rotate = emitter.KeyFrames[0].Rotate + (emitter.KeyFrames[0].RotateVariance * s);
 			s = 1.0F - random.NextFloat() * 2.0F;
@@ -167,6 +168,10 @@ namespace Evtero.Particles.Emotion
 							// not preserved.
 							layer.ParticlesCount--;
 							particlesPtr[i] = particlesPtr[layer.ParticlesCount];
+						}
+						else
+						{
+							particlesPtr[i].ElapsedTime -= timeInSeconds;
 						}
 
 						// Revisits index i: after a keyframe advance the same particle is
@@ -397,7 +402,7 @@ namespace Evtero.Particles.Emotion
 			// with its elapsed time cleared.
 			if (particle->KeyFrameIndex >= keyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyFrames.Length < 2)
 				{
 					return false;
 				}

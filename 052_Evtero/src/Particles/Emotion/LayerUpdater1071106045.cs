@@ -110,6 +110,7 @@ namespace Evtero.Particles.Emotion {
 			particle->SizeX = emitter.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * f;
+			particle->RenderSizeX = particle->SizeX;
 
 			//	Rotation.
 			f = 1f - random.NextFloat() * 2f;
@@ -145,6 +146,10 @@ namespace Evtero.Particles.Emotion {
 							parentLayer.RemoveEmitter(i);
 							layer.ParticlesCount--;
 							p[i] = p[layer.ParticlesCount];
+						}
+						else
+						{
+							p[i].ElapsedTime -= deltaInSeconds;
 						}
 
 						// Re-examines the same slot after a keyframe change or a swap-remove:
@@ -402,7 +407,7 @@ namespace Evtero.Particles.Emotion {
 			// At the last keyframe the particle dies unless Loopback is set; with Loopback it
 			// restarts from keyframe 0 and age 0.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 					return false;
 				else {
 					particle->KeyFrameIndex = 0;

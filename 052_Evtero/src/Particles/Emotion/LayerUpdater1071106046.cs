@@ -144,6 +144,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * mod;
+            particle->RenderSizeX = particle->SizeX;
 
             mod = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * mod;
@@ -220,6 +221,10 @@ namespace Evtero.Particles.Emotion
                             // kept. Moving the dead particle's data out first matters, because the
                             // slot is overwritten here.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
                         }
 
                         // Re-runs the same index. The swapped-in particle has not been processed
@@ -473,7 +478,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping starts the particle's clock again, but its current colour, size and
                 // other values are kept. Rates are then worked out towards keyframe 1.
-                if (emitter.Loopback)
+                if (emitter.Loopback && emitter.KeyFrames.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0.0f;

@@ -196,6 +196,10 @@ namespace Evtero.Particles.Emotion
                             // preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Reprocesses this index. That index holds either the swapped-in particle
                         // or the same particle with its next keyframe, so several keyframe
@@ -247,6 +251,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float emitterElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                            continue;
 
                         // 是否超出时间限制
                         if (emitterEnvironment.Duration != -1 && emitterElapsedTime > emitterEnvironment.Duration)
@@ -445,7 +452,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Looping restarts the lifetime clock together with the index, keeping ElapsedTime

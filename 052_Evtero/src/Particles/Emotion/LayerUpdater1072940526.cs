@@ -151,7 +151,7 @@ namespace Evtero.Particles.Emotion
             // from keyframe 0 with its elapsed time reset.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -318,6 +318,10 @@ namespace Evtero.Particles.Emotion
                             // order is not preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits this slot: it now holds either the same particle on its next
                         // keyframe or the particle swapped in from the end, and either must be
@@ -362,6 +366,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if(elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         if(emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
                         {

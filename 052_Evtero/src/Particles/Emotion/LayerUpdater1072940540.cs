@@ -190,6 +190,10 @@ namespace Evtero.Particles.Emotion
                                                         // be processed again, which the following i-- does.
                                                         particles[i] = particles[layer.ParticlesCount];
                                                 }
+                                                else
+                                                {
+                                                    particles[i].ElapsedTime -= delta;
+                                                }
                                                 // Runs for both the keyframe advance and the kill.
                                                 // After an advance the same particle is checked
                                                 // again with no extra time, so it can pass several
@@ -241,6 +245,8 @@ namespace Evtero.Particles.Emotion
                                                 ref EmitterContext emitterContext = ref emitters[i];
 
                                                 float newTime = (emitterContext.ElapsedTime += delta);
+                                                // A context that failed its probability roll never emits over time.
+                                                if (newTime < 0) continue;
                                                 // A Duration of -1 means the emitter streams
                                                 // forever. Otherwise it stops once its own elapsed
                                                 // time passes Duration.
@@ -471,7 +477,7 @@ namespace Evtero.Particles.Emotion
                         // process keyframes
                         if (particle->KeyFrameIndex >= keyframes.Length - 1)
                         {
-                                if (emitter.Loopback)
+                                if (emitter.Loopback && keyframes.Length >= 2)
                                 {
                                         // On loop the particle time restarts at 0 from keyframe 0.
                                         // Its current values carry over, with no reset to keyframe

@@ -97,10 +97,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random1;
+            particle->RenderSizeX = particle->SizeX;
             random1 = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * random1;
+            particle->RenderSizeY = particle->SizeY;
             random1 = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * random1;
             random1 = 1.0f - random.NextFloat() * 2.0f;
@@ -145,6 +147,10 @@ namespace Evtero.Particles.Emotion
                             // is removed first, which keeps particle p and emitter context p
                             // describing the same particle.
                             particles[p] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[p].ElapsedTime -= timeInSeconds;
                         }
                         // Slot p is processed again. After a keyframe advance it is the same
                         // particle with new deltas, and after a removal it holds the particle
@@ -218,6 +224,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[e];
                         float elapsed = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
                         // A Duration of -1 means the emitter emits with no time limit.
                         if (env.Duration == -1 || elapsed <= env.Duration)
                         {
@@ -415,7 +423,7 @@ namespace Evtero.Particles.Emotion
             // same time.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

@@ -242,6 +242,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaSeconds;
+                        }
 
                         // Revisits slot i. After NextKeyFrame it holds the same particle with a
                         // new keyframe window, which is checked again before it is stepped. After
@@ -296,6 +300,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[i];
 
                         float elapsedTime = (emitter.ElapsedTime += deltaSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter has no time limit.
                         if (environment.Duration != -1.0f &&
@@ -554,7 +563,7 @@ namespace Evtero.Particles.Emotion
             // with it, the particle restarts at keyframe 0 with its age reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -126,6 +126,10 @@ namespace Evtero.Particles.Emotion {
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= frameTimeInSeconds;
+						}
 
 						// The slot at i now holds the former last particle, or the same particle
 						// on a new keyframe, so it is processed again this pass; a removed last
@@ -287,7 +291,7 @@ namespace Evtero.Particles.Emotion {
 			// On the last keyframe, Loopback restarts from the first with the age reset; otherwise
 			// false tells the caller to remove the particle.
 			if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-				if (!emitter.Loopback) {
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
 					return false;
 				}
 				(*particle).KeyFrameIndex = 0;

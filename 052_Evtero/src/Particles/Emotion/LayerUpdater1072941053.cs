@@ -208,6 +208,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particlePtr[i] = particlePtr[layer.ParticlesCount];
 						}
+						else
+						{
+							particlePtr[i].ElapsedTime -= secondFrameTime;
+						}
 						// Slot i is processed again, now holding either the swapped-in particle or
 						// the same particle on its new keyframe.
 						i--;
@@ -482,7 +486,7 @@ namespace Evtero.Particles.Emotion
 			// ElapsedTime; otherwise false tells the caller to remove the particle.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
 				{
 					return false;
 				}

@@ -210,6 +210,10 @@ namespace Evtero.Particles.Emotion
                             // in the same pass.
                             particles[ i ] = particles[ layer.ParticlesCount ];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Revisits slot i. A particle that just advanced a key frame is checked
                         // again, so it may skip several short key frames in one update. A particle
@@ -462,7 +466,7 @@ namespace Evtero.Particles.Emotion
             // reset, and then moves at once toward frame 1.
             if( particle->KeyFrameIndex >= ( emitter.KeyFrames.Length - 1 ) )
             {
-                if( !emitter.Loopback )
+                if( !emitter.Loopback || emitter.KeyFrames.Length < 2 )
                     return false;
 
                 particle->KeyFrameIndex = 0; // First frame won't execute.

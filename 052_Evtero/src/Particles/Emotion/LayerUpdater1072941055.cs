@@ -250,6 +250,10 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 					layer.ParticlesCount--;
 					particles[i] = particles[layer.ParticlesCount];
 				}
+				else
+				{
+					particles[i].ElapsedTime -= timeInSeconds;
+				}
 
 				// Runs both after a removal and after advancing a key frame, so slot i is
 				// processed again.
@@ -581,7 +585,7 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 		// with its age reset.
 		if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 		{
-			if (!emitter.Loopback) return false;
+			if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
 
 			particle->KeyFrameIndex = 0;
 			particle->ElapsedTime = 0.0f;

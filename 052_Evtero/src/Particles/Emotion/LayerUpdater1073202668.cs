@@ -135,12 +135,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = 1.0f - random.NextFloat() * 2.0f;
 
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * variance;
+            particle->RenderSizeY = particle->SizeY;
 
             // Rotate
             variance = 1.0f - random.NextFloat() * 2.0f;
@@ -200,6 +202,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[x] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[x].ElapsedTime -= timeInSeconds;
+                        }
 
                         // This re-visit also means a particle whose keyframes all start at or
                         // before its elapsed time advances through several keyframes in one frame
@@ -246,6 +252,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitCtx = ref emissionContexts[x];
                         float elapsedTime = emitCtx.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means emit forever; otherwise emission stops once this
                         // context's elapsed time passes Duration.
@@ -454,7 +462,7 @@ namespace Evtero.Particles.Emotion
         /// Moves the particle to the following keyframe and recomputes per-second deltas so each
         /// property reaches that keyframe's value (plus fresh variance) exactly at its start time.
         /// Returns false only when the particle is on the last keyframe and the emitter does not
-        /// loop back; keyframes needs at least two entries for the increment to stay in range.
+        /// loop back, or keyframes has fewer than two entries for the increment to stay in range.
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
@@ -463,7 +471,7 @@ namespace Evtero.Particles.Emotion
 
             if (i >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

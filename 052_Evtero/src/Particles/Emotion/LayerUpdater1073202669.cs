@@ -122,11 +122,13 @@ public class LayerUpdater1073202669 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random2;
+        particle->RenderSizeX = particle->SizeX;
 
         random2 = 1 - random.NextFloat() * 2;
         particle->SizeY = layer.KeyFrames[0].Size.Y;
         particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
         particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * random2;
+        particle->RenderSizeY = particle->SizeY;
 
         random2 = 1 - random.NextFloat() * 2;
         particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * random2;
@@ -178,6 +180,10 @@ public class LayerUpdater1073202669 : LayerUpdater
                         // is not kept but the array stays packed.
                         layer.ParticlesCount--;
                         pData[i] = pData[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        pData[i].ElapsedTime -= timeInSeconds;
                     }
                     // Slot i is visited again, either for the particle swapped into it or for the
                     // same particle now on its new key frame. If a particle jumps past several key
@@ -249,6 +255,8 @@ public class LayerUpdater1073202669 : LayerUpdater
                 {
                     ref EmitterContext emiCtx = ref lpEmitterContext[i];
                     var ctimeInMiliseconds = emiCtx.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (ctimeInMiliseconds < 0) continue;
                     // A Duration of -1 means the emitter runs without a time limit.
                     if (layerEmitter.Duration != -1 && ctimeInMiliseconds > layerEmitter.Duration) continue;
                     // The percent window is only checked when it differs from the full 0 to 1
@@ -439,7 +447,7 @@ public class LayerUpdater1073202669 : LayerUpdater
         // the particle repeats its life.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

@@ -115,11 +115,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - e.SizeInheritance) + emitterContext.Size.X * e.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             t = 1 - (random.NextFloat() * 2);
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - e.SizeInheritance) + emitterContext.Size.Y * e.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * t;
+            particle->RenderSizeY = particle->SizeY;
 
             t = 1 - (random.NextFloat() * 2);
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * t;
@@ -198,6 +200,10 @@ namespace Evtero.Particles.Emotion
                             // order. ParticlesCount is decremented first, so the last live
                             // particle is the source.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= dt;
                         }
                         // Repeats index i: the slot now holds either the same particle on its new
                         // key frame or the former last particle, and both still need this frame's
@@ -445,7 +451,7 @@ namespace Evtero.Particles.Emotion
             // 0 at elapsed time 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -142,6 +142,7 @@ namespace Evtero.Particles.Emotion
                               emitterContext.Size.X * emitter.SizeInheritance;
 
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomFactor;
+            particle->RenderSizeX = particle->SizeX;
             randomFactor = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
 
@@ -149,6 +150,7 @@ namespace Evtero.Particles.Emotion
                               emitterContext.Size.Y * emitter.SizeInheritance;
 
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomFactor;
+            particle->RenderSizeY = particle->SizeY;
 
             randomFactor = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate +
@@ -199,6 +201,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Either the slot now holds a different particle or the same particle has
                         // a new keyframe, so index i is processed again. A looping particle may
@@ -245,6 +251,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[i];
                         var elapsedTime = emitter.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter emits forever.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
@@ -460,7 +469,7 @@ namespace Evtero.Particles.Emotion
             // elapsed time reset. Its current colour and size become the start of the new cycle.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

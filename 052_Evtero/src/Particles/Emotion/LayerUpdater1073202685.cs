@@ -99,10 +99,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1F - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * c;
+			particle->RenderSizeX = particle->SizeX;
 			c = 1f - random.NextFloat() * 2f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1F - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * c;
+			particle->RenderSizeY = particle->SizeY;
 			c = 1f - random.NextFloat() * 2f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * c;
 			c = 1f - random.NextFloat() * 2f;
@@ -136,6 +138,10 @@ namespace Evtero.Particles.Emotion
 							birthLayer.RemoveEmitter(i);
 							layer.ParticlesCount--;
 							particlesPtr[i] = particlesPtr[layer.ParticlesCount];
+						}
+						else
+						{
+							particlesPtr[i].ElapsedTime -= timeInSeconds;
 						}
 						// Slot i is processed again. It now holds either the swapped-in particle
 						// or the same particle with its next keyframe set up.
@@ -196,6 +202,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter has no time limit.
 						if (renderenEnvironment.Duration == -1F || elapsedTime <= renderenEnvironment.Duration)
 						{
@@ -374,7 +382,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0F;

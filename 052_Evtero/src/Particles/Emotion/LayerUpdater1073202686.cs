@@ -177,6 +177,7 @@
                     (particle->SizeX * (1 - emitter.SizeInheritance)) +
                     (emitterContext.Size.X * emitter.SizeInheritance);
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+                particle->RenderSizeX = particle->SizeX;
 
                 t = 1 - (random.NextFloat() * 2);
 
@@ -185,6 +186,7 @@
                     (particle->SizeY * (1 - emitter.SizeInheritance)) +
                     (emitterContext.Size.Y * emitter.SizeInheritance);
                 particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * t;
+                particle->RenderSizeY = particle->SizeY;
 
                 t = 1 - (random.NextFloat() * 2);
 
@@ -287,6 +289,10 @@
 
                                 particlesPtr[j] = particlesPtr[layer.ParticlesCount];
                             }
+                            else
+                            {
+                                particlesPtr[j].ElapsedTime -= deltaInSeconds;
+                            }
 
                             // Stepping back makes the loop look at this slot again. After removal
                             // it holds the swapped-in particle. After a keyframe change it is the
@@ -345,6 +351,11 @@
                             ref EmitterContext emitterContext = ref emitterContexts[i];
 
                             emitterContext.ElapsedTime += deltaInSeconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (emitterContext.ElapsedTime < 0)
+                            {
+                                continue;
+                            }
 
                             if (emitterEnvironment.Duration != -1 &&
                                 emitterContext.ElapsedTime > emitterEnvironment.Duration)
@@ -619,11 +630,11 @@
                 Particle16236616* particle)
             {
                 // At the last keyframe, the particle either ends (false) or restarts from keyframe
-                // 0 with its clock reset when Loopback is set. A single keyframe with Loopback set
-                // would then index past the array.
+                // 0 with its clock reset when Loopback is set. A single keyframe ends it even with
+                // Loopback set, since there is no next keyframe.
                 if (particle->KeyFrameIndex >= keyframes.Length - 1)
                 {
-                    if (!emitter.Loopback)
+                    if (!emitter.Loopback || keyframes.Length < 2)
                     {
                         return false;
                     }

@@ -113,10 +113,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
             variance = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * variance;
+            particle->RenderSizeY = particle->SizeY;
             variance = 1f - random.NextFloat() * 2f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variance;
             variance = 1f - random.NextFloat() * 2f;
@@ -188,6 +190,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills the freed slot, so particle
                             // order is not kept.
                             particles[particleIndex] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
                         }
 
                         // Stepping the index back makes the loop visit this slot again. If the
@@ -263,6 +269,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[emitterContextIndex];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter has no end.
                         if (environment.Duration == -1f || emitterElapsedTime <= environment.Duration)
@@ -482,7 +490,7 @@ namespace Evtero.Particles.Emotion
             // with its clock reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -125,10 +125,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * r;
+            particle->RenderSizeX = particle->SizeX;
             r = 1f - random.NextFloat() * 2f;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * r;
+            particle->RenderSizeY = particle->SizeY;
 
             r = 1f - random.NextFloat() * 2f;
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * r;
@@ -168,6 +170,10 @@ namespace Evtero.Particles.Emotion
                             // loop revisit slot i, which now holds either the moved particle or
                             // the same one on its new keyframe.
                             particlesData[i] = particlesData[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particlesData[i].ElapsedTime -= timeInSeconds;
                         }
                         // Also runs when NextKeyFrame succeeds, so the same particle is checked
                         // again against its new keyframe's end time in this frame with zero extra
@@ -422,7 +428,7 @@ namespace Evtero.Particles.Emotion
             // rotation as the starting values.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -130,11 +130,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * rand;
+            particle->RenderSizeX = particle->SizeX;
 
             rand = (1f - random.NextFloat() * 2);
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * rand;
+            particle->RenderSizeY = particle->SizeY;
 
             rand = (1f - random.NextFloat() * 2);
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * rand;
@@ -191,6 +193,10 @@ namespace Evtero.Particles.Emotion
                             birth.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
                         }
 
                         // The slot is revisited either way: after a removal it holds the moved
@@ -488,7 +494,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
                 //reach limit, return false if we does'n need loopback
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                     return false;
 
                 //otherwise reinit data and elapsed time

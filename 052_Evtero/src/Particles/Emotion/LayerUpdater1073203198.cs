@@ -152,11 +152,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += emitter.KeyFrames[0].SizeVariance.X * randomCenterAngle;
+            particle->RenderSizeX = particle->SizeX;
 
             randomCenterAngle = 1 - random.NextFloat() * 2;
             particle->SizeY = emitter.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += emitter.KeyFrames[0].SizeVariance.Y * randomCenterAngle;
+            particle->RenderSizeY = particle->SizeY;
 
             randomCenterAngle = 1 - random.NextFloat() * 2;
             particle->Rotate = emitter.KeyFrames[0].Rotate + emitter.KeyFrames[0].RotateVariance * randomCenterAngle;
@@ -219,6 +221,10 @@ namespace Evtero.Particles.Emotion
                         // Swap-remove: the last live particle fills the hole, so the array stays
                         // dense but its order is not kept.
                         array[i] = array[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        array[i].ElapsedTime -= delta;
                     }
 
                     // Runs the same slot again. If the particle moved to a later key frame, the
@@ -471,7 +477,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
                 {
                     return false;
                 }

@@ -113,6 +113,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             buffer[i] = buffer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            buffer[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -138,6 +142,11 @@ namespace Evtero.Particles.Emotion
                 {
                     ref EmitterContext emitterContext = ref emitterContexts[i];
                     float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // Check the total elapsed time
                     if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                     {
@@ -219,11 +228,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1081352* particle)
         {
-            // Past the last keyframe the particle ends unless Loopback is on. An empty keyframe
-            // array throws.
+            // Past the last keyframe the particle ends unless Loopback is on. With fewer than two
+            // keyframes it ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -139,6 +139,10 @@ namespace Evtero.Particles.Emotion
                             // order is not preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         i--;
 
@@ -188,6 +192,11 @@ namespace Evtero.Particles.Emotion
                 {
                     ref EmitterContext context = ref emitterContexts[i];
                     float ElapsedTime = context.ElapsedTime += delta;
+                    // A context that failed its probability roll never emits over time.
+                    if (ElapsedTime < 0)
+                    {
+                        continue;
+                    }
 
                     // A Duration of -1 means emit forever.
                     if (environment.Duration != -1 && ElapsedTime > environment.Duration)
@@ -398,7 +407,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

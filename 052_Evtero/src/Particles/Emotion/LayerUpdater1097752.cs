@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion
                             // processed.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         i--;
                         continue;
                     }
@@ -266,7 +270,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

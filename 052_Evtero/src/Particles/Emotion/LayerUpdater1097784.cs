@@ -78,6 +78,10 @@ namespace Evtero.Particles.Emotion {
 							// decrement of i makes the moved particle get processed.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= dT;
+						}
 						i--;
 					}
 				}
@@ -92,6 +96,9 @@ namespace Evtero.Particles.Emotion {
 					for ( int k = 0 ; k < layer.EmittersCount ; k++ ) {
 						ref EmitterContext emitterCtx = ref emitterContexts[k];
 						float elapsed = emitterCtx.ElapsedTime += dT;
+						// A context that failed its probability roll never emits over time.
+						if ( elapsed < 0 )
+							continue;
 						// A Duration of -1 means emit forever.
 						if ( envtCtx.Duration != -1f && elapsed > envtCtx.Duration )
 							continue;
@@ -153,7 +160,7 @@ namespace Evtero.Particles.Emotion {
 			// with its elapsed time reset.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {
 
-				if ( !emitter.Loopback ) {
+				if ( !emitter.Loopback || keyframes.Length < 2 ) {
 					return false;
 				}
 				( *particle ).KeyFrameIndex = 0;

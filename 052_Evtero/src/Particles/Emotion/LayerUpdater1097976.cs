@@ -112,6 +112,10 @@ public class LayerUpdater1097976 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     i--;
                 }
             }
@@ -133,6 +137,11 @@ public class LayerUpdater1097976 : LayerUpdater
 
                     // Emit duration.
                     var elapsedTime = emitterSituation.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // Duration -1 disables the duration cutoff.
                     if (emitterEnvironment.Duration != -1.0F && elapsedTime > emitterEnvironment.Duration)
                     {
@@ -232,7 +241,7 @@ public class LayerUpdater1097976 : LayerUpdater
         // The last keyframe either loops back to 0 or ends the particle.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (emitter.Loopback)
+            if (emitter.Loopback && keyframes.Length >= 2)
             {
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0F;

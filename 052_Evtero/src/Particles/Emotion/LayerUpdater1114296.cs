@@ -89,6 +89,10 @@ namespace Evtero.Particles.Emotion {
               // preserving order.
               particles[i] = particles[layer.ParticlesCount];
             }
+            else
+            {
+                particles[i].ElapsedTime -= timeInSeconds;
+            }
             // Revisits this slot, since it now holds either the same particle on a later keyframe
             // or the one moved in from the end.
             --i;
@@ -109,6 +113,8 @@ namespace Evtero.Particles.Emotion {
           for(Int32 e = 0; e < layer.EmittersCount; ++e) {
             ref EmitterContext context3 = ref emitterContexts[e];
             context3.ElapsedTime += timeInSeconds;
+            // A context that failed its probability roll never emits over time.
+            if(context3.ElapsedTime < 0) continue;
             // -1 marks an emitter without an end.
             if(environment.Duration == -1.0f || context3.ElapsedTime <= environment.Duration) {
               // Leftover time from earlier frames accumulates so spawning follows EmissionRate
@@ -183,7 +189,7 @@ namespace Evtero.Particles.Emotion {
       // At the last keyframe the particle dies unless the emitter loops, which restarts at
       // keyframe zero with elapsed time cleared.
       if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-        if(!emitter.Loopback) return false;
+        if(!emitter.Loopback || keyframes.Length < 2) return false;
 
         particle->KeyFrameIndex   = 0;
         particle->ElapsedTime     = 0.0f;

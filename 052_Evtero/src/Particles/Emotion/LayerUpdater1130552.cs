@@ -94,6 +94,10 @@ namespace Evtero.Particles.Emotion
                             // not preserved.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         --i;
                     }
                 }
@@ -116,6 +120,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         var timeInSeconds = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (timeInSeconds < 0) continue;
                         // A Duration of -1 means the emitter runs without end.
                         if (emitter.Duration == -1 || timeInSeconds <= emitter.Duration)
                         {
@@ -198,7 +204,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -146,6 +146,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
 
                         // Revisits this slot, which now holds either the moved-in particle or the
                         // same particle with its new keyframe.
@@ -175,6 +179,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float elapsedTime = emitter.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means unlimited emission time.
                         if (environment.Duration == -1 || elapsedTime <= environment.Duration)
@@ -298,7 +304,7 @@ namespace Evtero.Particles.Emotion
             // 0 with zero elapsed time.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

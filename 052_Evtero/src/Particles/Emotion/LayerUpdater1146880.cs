@@ -95,6 +95,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[k] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[k].ElapsedTime -= deltaSeconds;
+                        }
                         k--;
                     }
                 }
@@ -115,6 +119,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref contexts[k];
                         float time = (context.ElapsedTime += deltaSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
                         // A Duration of -1 means the emitter runs indefinitely.
                         if (environment.Duration == -1.0f || time <= environment.Duration)
                         {
@@ -192,7 +198,7 @@ namespace Evtero.Particles.Emotion
             // with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -109,6 +109,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
 
                         i--;
                     }
@@ -135,6 +139,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         var elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops.
                         if (environment.Duration != -1.0f && elapsedTime > environment.Duration)
                         {
@@ -235,7 +244,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
                                 layer.ParticlesCount--;
                                 particles[i] = particles[layer.ParticlesCount];
                             }
+                            else
+                            {
+                                particles[i].ElapsedTime -= deltaTime;
+                            }
                             i--;//reprocess new particle
                         }
                     }
@@ -168,6 +172,8 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref contexts[i];
                             float etime = emitterContext.ElapsedTime += deltaTime;
+                            // A context that failed its probability roll never emits over time.
+                            if (etime < 0) continue;
                             // A Duration of -1 means the emitter never stops.
                             if (emitter.Duration == -1 || etime <= emitter.Duration)
                             {
@@ -279,7 +285,7 @@ namespace Evtero.Particles.Emotion
             // particle restarts from keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

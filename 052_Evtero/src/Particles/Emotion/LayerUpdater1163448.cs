@@ -125,10 +125,14 @@ public class LayerUpdater1163448 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
                     // Slot i is processed again: after a keyframe change the same particle is
                     // re-tested with its new target, and after a removal the particle moved in
-                    // from the end is processed. This is safe because time is added again only for
-                    // the particle that was moved in; a re-tested particle gains another delta.
+                    // from the end is processed. This is safe because delta was taken back above for
+                    // a re-tested particle, so it does not gain another delta.
                     i--;
                 }
             }
@@ -151,6 +155,8 @@ public class LayerUpdater1163448 : LayerUpdater
                 {
                     ref var emitterContext = ref emitterContexts[i];
                     var elapsed = (emitterContext.ElapsedTime += delta);
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsed < 0) continue;
                     // A Duration of -1 means the emitter never expires.
                     if (emitterEnvironment.Duration == -1 || elapsed <= emitterEnvironment.Duration)
                     {
@@ -244,7 +250,7 @@ public class LayerUpdater1163448 : LayerUpdater
     {
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

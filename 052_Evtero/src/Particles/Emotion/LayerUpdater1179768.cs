@@ -115,6 +115,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesData[i] = particlesData[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesData[i].ElapsedTime -= delta;
+                        }
 
                         i--;
                     }
@@ -140,6 +144,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref contexts[i];
                         var elapsedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter runs for an unlimited time.
                         if (emitter.Duration == -1f || elapsedTime <= emitter.Duration)
@@ -254,7 +260,7 @@ namespace Evtero.Particles.Emotion
             // its clock reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

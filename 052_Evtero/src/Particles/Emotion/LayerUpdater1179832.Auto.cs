@@ -81,6 +81,10 @@ namespace Evtero.Particles.Emotion
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= dt;
+					}
 					// Revisits slot i, which now holds this particle in its new segment or the
 					// moved particle not yet updated this frame.
 					i--;
@@ -176,7 +180,7 @@ namespace Evtero.Particles.Emotion
 			// loopback is set, or ends the particle.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0.0f;

@@ -93,6 +93,10 @@ namespace Evtero.Particles.Emotion {
 							// processed.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= dT;
+						}
 						// Revisits the same slot, either to step the particle in its new keyframe
 						// segment or to process the particle swapped into it.
 						i--;
@@ -112,6 +116,9 @@ namespace Evtero.Particles.Emotion {
 					for ( int k = 0 ; k < layer.EmittersCount ; k++ ) {
 						ref EmitterContext emitterCtx = ref emitterContexts[k];
 						float elapsed = emitterCtx.ElapsedTime += dT;
+						// A context that failed its probability roll never emits over time.
+						if ( elapsed < 0 )
+							continue;
 						// A Duration of -1 means the emitter never stops.
 						if ( envtCtx.Duration != -1f && elapsed > envtCtx.Duration )
 							continue;
@@ -195,7 +202,7 @@ namespace Evtero.Particles.Emotion {
 			// restarts from keyframe 0 with its age reset.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {
 				
-				if ( !emitter.Loopback ) {
+				if ( !emitter.Loopback || keyframes.Length < 2 ) {
 					return false;
 				}
 				( *particle ).KeyFrameIndex = 0;

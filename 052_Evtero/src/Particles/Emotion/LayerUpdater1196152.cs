@@ -119,6 +119,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*(currentParticle + i) = *(currentParticle + layer.ParticlesCount);
 						}
+						else
+						{
+							currentParticle[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Revisits the same slot, either to process the moved-in particle or to
 						// test the retargeted one again, since more than one keyframe may have
@@ -148,6 +152,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[e];
 						float currentDuration = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (currentDuration < 0)
+							continue;
 						// A Duration of -1 means the emitter never stops. The emitter's
 						// ElapsedTime still advances while it is past its duration.
 						if (emitterEnvironment.Duration != -1f && currentDuration > emitterEnvironment.Duration)
@@ -259,7 +266,7 @@ namespace Evtero.Particles.Emotion
 			// dies; with it, the particle restarts at keyframe 0 and its age resets.
 			if (particle->KeyFrameIndex + 1 > keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

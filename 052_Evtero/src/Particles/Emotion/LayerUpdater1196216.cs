@@ -125,6 +125,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPointer[i] = particlesPointer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPointer[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Re-check slot i: either the particle swapped in from the end, or this
                         // one against its next keyframe.
                         i--;
@@ -145,6 +149,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if(emitterElapsedTime < 0)
+                            continue;
 
                         // -1 means no duration limit.
                         if(parameters.Duration != -1.0f &&
@@ -266,7 +273,7 @@ namespace Evtero.Particles.Emotion
             // Past the last keyframe the particle dies unless Loopback restarts it at keyframe 0.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

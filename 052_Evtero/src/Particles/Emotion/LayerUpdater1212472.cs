@@ -127,6 +127,10 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Processes slot i again, now holding either the moved particle or the
                         // same one with a new target keyframe.
@@ -153,6 +157,9 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitters[emitter];
 
                         var duration = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (duration < 0)
+                            continue;
 
                         // -1 disables the duration cut-off.
                         if (enviroment.Duration != -1f && duration > enviroment.Duration)
@@ -258,7 +265,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

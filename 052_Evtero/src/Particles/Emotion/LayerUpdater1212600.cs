@@ -125,6 +125,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPointer[i] = particlesPointer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPointer[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Re-test slot i after a swap-remove or a keyframe advance.
                         i--;
                     }
@@ -143,6 +147,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if(emitterElapsedTime < 0)
+                            continue;
 
                         // -1 disables the duration limit.
                         if(parameters.Duration != -1.0f &&
@@ -263,7 +270,7 @@ namespace Evtero.Particles.Emotion
             // Last keyframe: die unless Loopback, which restarts at keyframe 0 with age 0.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

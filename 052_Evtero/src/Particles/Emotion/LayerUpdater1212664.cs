@@ -116,6 +116,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*(currentParticle + i) = *(currentParticle + layer.ParticlesCount);
 						}
+						else
+						{
+							currentParticle[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Re-examines this slot for the swapped-in particle or for a further
 						// keyframe change.
@@ -143,6 +147,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[e];
 						float currentDuration = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (currentDuration < 0)
+							continue;
 						// -1 marks an unlimited duration.
 						if (emitterEnvironment.Duration != -1f && currentDuration > emitterEnvironment.Duration)
 							continue;
@@ -250,7 +257,7 @@ namespace Evtero.Particles.Emotion
 			// and age reset.
 			if (particle->KeyFrameIndex + 1 > keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

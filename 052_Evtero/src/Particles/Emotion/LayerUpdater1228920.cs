@@ -130,6 +130,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= tsec;
+                        }
                         --i;
                     }
                 }
@@ -154,6 +158,8 @@ namespace Evtero.Particles.Emotion
                         // update emitter context timeInSeconds
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float emitterTime = emitterContext.ElapsedTime += tsec;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
 
                         // skip emitter which exceeded duration
                         if (emitterEnvironment.Duration == -1f || emitterTime <= emitterEnvironment.Duration)
@@ -267,11 +273,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,
             Particle1228872* particle)
         {
-            // At least two keyframes are needed; with one, the index is reset to 0 and then
-            // targets index 1.
+            // With fewer than two keyframes the particle ends even with Loopback, as there is no
+            // index 1 to target.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

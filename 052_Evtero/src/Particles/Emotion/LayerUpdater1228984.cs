@@ -232,6 +232,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[iterator] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[iterator].ElapsedTime -= deltaTime;
+                        }
                         // Re-running the same index handles either the swapped-in particle or the
                         // same particle on its new segment.
                         iterator--;
@@ -259,6 +263,8 @@ namespace Evtero.Particles.Emotion
 
                         // A Duration of -1 means the emitter never stops over time.
                         float deltaDelay = (emitter.ElapsedTime += deltaTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (deltaDelay < 0) continue;
 
                         // Do we need to emit new particles?
                         if (emitterEnvironment.Duration == -1f || deltaDelay <= emitterEnvironment.Duration)
@@ -409,7 +415,7 @@ namespace Evtero.Particles.Emotion
             // Have we reached the end of the life of this particle?
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 // Otherwise, bounce particle back to start of the animation cycle
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0f;

@@ -102,6 +102,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*(currentParticle + i) = *(currentParticle + layer.ParticlesCount);
 						}
+						else
+						{
+							currentParticle[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Repeats this slot for the moved particle or a further keyframe.
 						i--;
@@ -128,6 +132,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[e];
 						float currentDuration = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (currentDuration < 0)
+							continue;
 						// -1 means no duration limit.
 						if (emitterEnvironment.Duration != -1f && currentDuration > emitterEnvironment.Duration)
 							continue;
@@ -212,7 +219,7 @@ namespace Evtero.Particles.Emotion
 			// Last keyframe: the particle dies, or restarts at keyframe 0 when Loopback is set.
 			if (particle->KeyFrameIndex + 1 > keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -123,6 +123,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove keeps the live particles packed in [0, ParticlesCount).
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeStep;
+                        }
 
                         // The slot is revisited: it now holds either the moved particle or a
                         // retargeted one that may already be past its next key frame.
@@ -150,6 +154,8 @@ namespace Evtero.Particles.Emotion
 
                         // update time 
                         var elapsedTime = (emitterCtx.ElapsedTime += timeStep);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means no end to emission.
                         if (emitterEnvironments.Duration == -1.0f || elapsedTime <= emitterEnvironments.Duration)
                         {
@@ -261,7 +267,7 @@ namespace Evtero.Particles.Emotion
             {
                 // On the last key frame, a looping particle restarts at frame 0 with its age
                 // reset. A non-looping one expires.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

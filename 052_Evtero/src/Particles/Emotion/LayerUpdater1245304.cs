@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Don't forget to count down index!
                         i--;
                     }
@@ -171,6 +175,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterCtx = ref emitterContexts[i];
 
                         float elapsedTimeFrm = (emitterCtx.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTimeFrm < 0) continue;
 
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnv.Duration == -1 || elapsedTimeFrm <= emitterEnv.Duration)
@@ -310,7 +316,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // End of frame
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

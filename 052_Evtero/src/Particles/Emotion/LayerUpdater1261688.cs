@@ -130,6 +130,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particle[index] = particle[layer.ParticlesCount];
 						}
+						else
+						{
+							particle[index].ElapsedTime -= timeInSeconds;
+						}
 						// This is also reached when the keyframe advanced, so the same particle is
 						// checked again with zero added time.
 						index--;
@@ -154,6 +158,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterCtx = ref emitterContexts[eIndex];
 
 						var elapsedTime = emitterCtx.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)
 						{
@@ -270,7 +276,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

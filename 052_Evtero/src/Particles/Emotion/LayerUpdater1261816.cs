@@ -124,6 +124,10 @@ public class LayerUpdater1261816 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
                     // Slot i is processed again, either with the particle's new keyframe target or
                     // with the particle moved in from the end.
                     i--;
@@ -147,6 +151,8 @@ public class LayerUpdater1261816 : LayerUpdater
                 {
                     ref var emitterContext = ref emitterContexts[i];
                     var elapsed = (emitterContext.ElapsedTime += delta);
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsed < 0) continue;
                     // A Duration of -1 means the emitter never expires.
                     if (emitterEnvironment.Duration == -1 || elapsed <= emitterEnvironment.Duration)
                     {
@@ -251,7 +257,7 @@ public class LayerUpdater1261816 : LayerUpdater
     {
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

@@ -130,8 +130,12 @@ namespace Evtero.Particles.Emotion
                             // particle order.
                             sourceParticles[ i ] = sourceParticles[ layer.ParticlesCount ];
                         }
+                        else
+                        {
+                            sourceParticles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Reprocesses slot i: either the swapped-in particle or the same particle
-                        // against its new keyframe, which adds this frame's time again.
+                        // against its new keyframe, whose time was taken back above so it is added once.
                         i--;
                     }
                 }
@@ -156,6 +160,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[ e ];
                         float timeElapsed = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if( timeElapsed < 0 )
+                            continue;
 
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if( emitterEnv.Duration != -1f && timeElapsed > emitterEnv.Duration )
@@ -249,7 +256,7 @@ namespace Evtero.Particles.Emotion
         {
             if( particle->KeyFrameIndex >= ( keyframes.Length - 1 ) )
             {
-                if( !emitter.Loopback )
+                if( !emitter.Loopback || keyframes.Length < 2 )
                     return false;
                 // Looping restarts elapsed time at zero, so the particle replays its keyframes
                 // from the start.

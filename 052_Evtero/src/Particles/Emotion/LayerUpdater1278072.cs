@@ -243,6 +243,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[iterator] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[iterator].ElapsedTime -= deltaTime;
+                        }
                         // The same slot is processed again, whether it now holds a swapped-in
                         // particle or a particle on a new segment.
                         iterator--;
@@ -268,6 +272,8 @@ namespace Evtero.Particles.Emotion
 
                         // A Duration of -1 means emission has no time limit.
                         float deltaDelay = (emitter.ElapsedTime += deltaTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (deltaDelay < 0) continue;
 
                         // Do we need to emit new particles?
                         if (emitterEnvironment.Duration == -1f || deltaDelay <= emitterEnvironment.Duration)
@@ -456,7 +462,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping resets time and index but keeps the current values as the starting
                 // point.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 // Otherwise, bounce particle back to start of the animation cycle
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0f;

@@ -124,6 +124,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount -= 1;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaTimeInSeconds;
+						}
 						// Revisits slot i, which now holds either the swapped-in particle or this
 						// particle with its new keyframe.
 						i--;
@@ -252,7 +256,7 @@ namespace Evtero.Particles.Emotion
 			// elapsed time reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

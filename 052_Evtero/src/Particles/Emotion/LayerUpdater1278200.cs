@@ -136,6 +136,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= frameTimeInSeconds;
+						}
 						// Slot i is processed again, either with the particle moved in or with the
 						// same particle now in its next segment.
 						i--;
@@ -289,7 +293,7 @@ namespace Evtero.Particles.Emotion
         {
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				// Loopback restarts the particle's timeline from key frame 0 while keeping its
 				// current values.

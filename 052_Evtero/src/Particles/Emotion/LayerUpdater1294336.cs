@@ -99,6 +99,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[n] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[n].ElapsedTime -= timeInSeconds;
+						}
 							// Slot n is revisited so either the moved particle or the advanced
 							// particle is processed this frame.
 							n--;
@@ -120,6 +124,8 @@ namespace Evtero.Particles.Emotion
 					{
 						 ref EmitterContext emitterContext = ref emitterContexts[n];
 						 float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						 // A context that failed its probability roll never emits over time.
+						 if (elapsedTime < 0) continue;
 						// A Duration of -1 disables the time limit.
 						if (emitterEnv.Duration == -1f || elapsedTime <= emitterEnv.Duration)
 						{
@@ -181,7 +187,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
 				// check if we can loop back
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				else
 				{

@@ -125,6 +125,10 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							particles[ particleIndex ] = particles[ layer.ParticlesCount ];
 						}
+						else
+						{
+							particles[particleIndex].ElapsedTime -= timeInSeconds;
+						}
 
 						particleIndex--;
 					}
@@ -154,6 +158,9 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[ emitterIndex ];
 
 						float elapsed = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if ( elapsed < 0 )
+							continue;
 
 						// A Duration of -1 means the emitter never stops by duration.
 						if ( emitterEnvironment.Duration != -1f && elapsed > emitterEnvironment.Duration )
@@ -260,7 +267,7 @@ namespace Evtero.Particles.Emotion
 			// from keyframe 0 with its age reset.
 			if ( particle->KeyFrameIndex >= keyframes.Length - 1 )
 			{
-				if ( !emitter.Loopback )
+				if ( !emitter.Loopback || keyframes.Length < 2 )
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -112,9 +112,9 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
                 }
                 else if (NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles1294344[i]))
                 {
-                    // The keyframe advanced, so the same particle is processed again;
-                    // ProcessLifeTime then adds another frame's time, so a keyframe change costs
-                    // one extra frame step.
+                    particles1294344[i].ElapsedTime -= timeInSeconds;
+                    // The keyframe advanced, so the same particle is processed again; its
+                    // frame time is taken back first, so ProcessLifeTime adds it only once.
                     --i;
                 }
                 else
@@ -169,6 +169,8 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
             {
                 ref var emitter = ref emitterContexts[i];
                 var time = emitter.ElapsedTime += timeInSeconds;
+                // A context that failed its probability roll never emits over time.
+                if (time < 0) continue;
 
                 // A Duration of -1 means the emitter never stops on elapsed time.
                 if (environment.Duration != -1.0f && time > environment.Duration) continue;
@@ -193,7 +195,7 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
                     // and current positions.
                     InitParticle(random, layer, ref emitter, in origin, in transform, &particles1294344[layer.ParticlesCount], dt * deltaTime);
                     // Called once to set deltas towards keyframe 1 before the first step; a layer
-                    // with one keyframe gets no deltas unless Loopback is set.
+                    // with one keyframe gets no deltas.
                     NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles1294344[layer.ParticlesCount]);
 
                     // The new particle is aged by the leftover time dt; if that already passes its
@@ -288,7 +290,7 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
         // fresh lifetime.
         if (particle->KeyFrameIndex >= (keyframes.Length - 1))
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
 
             particle->KeyFrameIndex = 0;

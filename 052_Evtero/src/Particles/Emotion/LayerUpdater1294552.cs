@@ -141,6 +141,10 @@ namespace Evtero.Particles.Emotion
                             // live particles packed in [0, ParticlesCount).
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeStep;
+                        }
 
                         // The same slot is visited again. After a removal it holds the moved
                         // particle. After a retarget the particle may already be past the new key
@@ -169,6 +173,8 @@ namespace Evtero.Particles.Emotion
 
                         // update time 
                         var elapsedTime = (emitterCtx.ElapsedTime += timeStep);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter runs without end. Otherwise emission
                         // stops once this emitter's own elapsed time passes Duration.
                         if (emitterEnvironments.Duration == -1.0f || elapsedTime <= emitterEnvironments.Duration)
@@ -297,7 +303,7 @@ namespace Evtero.Particles.Emotion
             {
                 // On the last key frame, a looping particle restarts at frame 0 with its age
                 // reset. A non-looping one reports that it has expired.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -132,8 +132,8 @@ namespace Evtero.Particles.Emotion
 
                 // Swap-remove: a dead particle is overwritten by the last one, and i is stepped
                 // back so the moved particle is processed in this pass. A particle that only
-                // changed key frame is also revisited, so it gets ElapsedTime added again and then
-                // steps.
+                // changed key frame is also revisited, with its frame time taken back first, so
+                // ElapsedTime is added once and then it steps.
                 for (int i = 0; i < layer.ParticlesCount; ++i)
                 {
                     if (ProcessLifeTime(&particles[i], layer.KeyFrames, timeInSeconds))
@@ -146,6 +146,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                     }
@@ -218,8 +222,8 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], delta);
 
                             // This call sets up the first interpolation segment. Its return value
-                            // is ignored, so a layer with a single key frame relies on Loopback or
-                            // on ProcessLifeTime rejecting the particle.
+                            // is ignored, so a layer with a single key frame relies on
+                            // ProcessLifeTime rejecting the particle.
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                             // A particle whose first segment already ended within the catch-up
@@ -319,7 +323,7 @@ namespace Evtero.Particles.Emotion
             // Check the last KeyFrame.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     // On loopback, ElapsedTime restarts from zero but the current colour and size

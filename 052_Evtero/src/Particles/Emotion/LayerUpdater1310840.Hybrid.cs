@@ -108,6 +108,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= delta;
+						}
 
 						i--;
 					}
@@ -130,6 +134,11 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 
 						float elapsedTime = emitterContext.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0)
+						{
+							continue;
+						}
 
 						if(emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
 						{
@@ -236,7 +245,7 @@ namespace Evtero.Particles.Emotion
 			// At the last keyframe the particle ends, unless Loopback sends it back to keyframe 0.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(emitter.Loopback == false) return false;
+				if(emitter.Loopback == false || keyframes.Length < 2) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

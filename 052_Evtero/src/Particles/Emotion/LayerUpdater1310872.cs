@@ -106,6 +106,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						i--;
 					}
@@ -128,6 +132,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[e];
 
 						float emitTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitTime < 0) continue;
 
 						// Duration -1 disables the duration limit.
 						if (emitterEnvironment.Duration == -1.0f || emitTime <= emitterEnvironment.Duration) {
@@ -224,7 +230,7 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1310728* particle)
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

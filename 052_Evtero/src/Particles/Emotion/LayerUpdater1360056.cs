@@ -105,6 +105,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particle[index] = particle[layer.ParticlesCount];
 						}
+						else
+						{
+							particle[index].ElapsedTime -= timeInSeconds;
+						}
 						index--;
 					}
 				}
@@ -125,6 +129,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterCtx = ref emitterContexts[eIndex];
 
 						var elapsedTime = emitterCtx.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)
 						{
 							if (emitterEnv.StartEmitTimePercent != 0 || emitterEnv.EndEmitTimePercent != 1)
@@ -211,7 +217,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -118,6 +118,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pSource[i] = pSource[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pSource[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisits the slot, which now holds the particle swapped in or this
                         // particle aimed at its next keyframe.
                         i--;
@@ -228,7 +232,7 @@ namespace Evtero.Particles.Emotion
             // index and elapsed time restart at 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -122,6 +122,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPtr[i] = particlesPtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPtr[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -252,7 +256,7 @@ namespace Evtero.Particles.Emotion
         {
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 else
                 {

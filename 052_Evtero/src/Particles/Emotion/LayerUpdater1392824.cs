@@ -127,6 +127,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             pSource[i] = pSource[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pSource[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisits the same slot. That slot now holds either the particle swapped
                         // in or this particle aimed at its next keyframe.
                         i--;
@@ -243,7 +247,7 @@ namespace Evtero.Particles.Emotion
             // index and elapsed time restart at 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -140,6 +140,10 @@ namespace Evtero.Particles.Emotion
                         --layer.ParticlesCount;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= elapsed;
+                    }
                     // Reprocesses the same index, since it now holds a re-keyed or swapped-in
                     // particle.
                     i--;
@@ -163,6 +167,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitContext = ref emitterContexts[j];
                         var elapsedTime = emitContext.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Ignore the expired emitters.
                         if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)
@@ -287,7 +293,7 @@ namespace Evtero.Particles.Emotion
             // 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -105,6 +105,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[n] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[n].ElapsedTime -= timeInSeconds;
+						}
 							// Slot n is visited again either way: after a removal it holds the
 							// moved particle, and after a keyframe advance the same particle is
 							// stepped against its new segment.
@@ -128,6 +132,8 @@ namespace Evtero.Particles.Emotion
 					{
 						 ref EmitterContext emitterContext = ref emitterContexts[n];
 						 float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						 // A context that failed its probability roll never emits over time.
+						 if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if (emitterEnv.Duration == -1f || elapsedTime <= emitterEnv.Duration)
 						{
@@ -202,7 +208,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
 				// check if we can loop back
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				else
 				{

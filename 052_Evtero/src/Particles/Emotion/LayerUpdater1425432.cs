@@ -150,6 +150,10 @@ namespace Evtero.Particles.Emotion
                         --layer.ParticlesCount;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= elapsed;
+                    }
                     // Revisits the same slot. It now holds either the same particle on its new
                     // keyframe, whose time may also be past, or the particle moved from the end.
                     // Without this, the swapped-in particle would skip this frame.
@@ -176,6 +180,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitContext = ref emitterContexts[j];
                         // Advances the emitter's own clock even if it emits nothing this frame.
                         var elapsedTime = emitContext.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Ignore the expired emitters.
                         if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)
@@ -309,7 +315,7 @@ namespace Evtero.Particles.Emotion
             // expires. With Loopback, its clock resets to the first keyframe.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

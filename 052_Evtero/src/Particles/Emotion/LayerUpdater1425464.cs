@@ -98,6 +98,10 @@ namespace Evtero.Particles.Emotion {
                             layer.ParticlesCount--;
                             pParticle[i] = pParticle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            pParticle[i].ElapsedTime -= delta;
+                        }
                         // Revisits this index either to step the particle with its new keyframe
                         // deltas or to process the particle just moved into the slot.
                         i--;
@@ -117,6 +121,8 @@ namespace Evtero.Particles.Emotion {
                     for (int i = 0; i < layer.EmittersCount; i++) {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float t = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (t < 0) continue;
                         // A Duration of -1 means the emitter runs forever; otherwise emission
                         // stops once its elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1f || t <= emitterEnvironment.Duration) {
@@ -198,7 +204,7 @@ namespace Evtero.Particles.Emotion {
             // Past the last keyframe the particle dies unless looping is on, in which case it
             // restarts from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

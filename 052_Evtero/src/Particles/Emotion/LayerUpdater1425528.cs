@@ -123,6 +123,8 @@ namespace Evtero.Particles.Emotion
                         // particle into its slot. Either way i-- revisits the slot.
                         if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                             particles[i] = particles[--layer.ParticlesCount];
+                        else
+                            particles[i].ElapsedTime -= ft;
 
                         i--;
                     }
@@ -137,6 +139,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         emitterContext.ElapsedTime += ft;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
 
                         // A Duration of -1 means emission never ends.
                         if ((environment.Duration == -1.0f) ||
@@ -259,7 +263,7 @@ namespace Evtero.Particles.Emotion
             // with elapsed time reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

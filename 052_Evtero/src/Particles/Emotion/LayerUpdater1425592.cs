@@ -144,6 +144,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particlesPointer[i] = particlesPointer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPointer[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Re-visit index i, either to test the particle swapped in from the end or
                         // to test the same particle against its new keyframe. A single frame can
                         // cross several keyframes this way.
@@ -166,6 +170,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if(emitterElapsedTime < 0)
+                            continue;
 
                         // -1 means the emitter has no duration and runs for ever.
                         if(parameters.Duration != -1.0f &&
@@ -300,7 +307,7 @@ namespace Evtero.Particles.Emotion
             // restarts at keyframe 0 with its age reset.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -107,6 +107,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= delta;
+						}
 
 						i--;
 					}
@@ -132,6 +136,11 @@ namespace Evtero.Particles.Emotion
 						// The emitter clock advances even when emission is skipped below, so
 						// Duration and the emit window are measured from the emitter's start.
 						float elapsedTime = emitterContext.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0)
+						{
+							continue;
+						}
 
 						// A Duration of -1 means the emitter never stops on time.
 						if(emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
@@ -234,7 +243,7 @@ namespace Evtero.Particles.Emotion
 			// With Loopback, age and index reset to keyframe 0, so the lifetime begins again.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(emitter.Loopback == false) return false;
+				if(emitter.Loopback == false || keyframes.Length < 2) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -77,6 +77,10 @@ namespace Evtero.Particles.Emotion {
 							// decrement of i below reprocesses the moved particle.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= dT;
+						}
 						i--;
 					}
 				}
@@ -91,6 +95,9 @@ namespace Evtero.Particles.Emotion {
 					for ( int k = 0 ; k < layer.EmittersCount ; k++ ) {
 						ref EmitterContext emitterCtx = ref emitterContexts[k];
 						float elapsed = emitterCtx.ElapsedTime += dT;
+						// A context that failed its probability roll never emits over time.
+						if ( elapsed < 0 )
+							continue;
 						// A Duration of -1 disables the time limit.
 						if ( envtCtx.Duration != -1f && elapsed > envtCtx.Duration )
 							continue;
@@ -147,7 +154,7 @@ namespace Evtero.Particles.Emotion {
 		protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1441800* particle ) {
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {
 
-				if ( !emitter.Loopback ) {
+				if ( !emitter.Loopback || keyframes.Length < 2 ) {
 					return false;
 				}
 				( *particle ).KeyFrameIndex = 0;

@@ -100,8 +100,8 @@ namespace Evtero.Particles.Emotion
 				TransformPhysicsParameters(layer.PhysicsEnvironment, scale, physicsContext);
 
 				// A particle that reaches its keyframe either advances or is swap-removed with the
-				// last one. Then i is decremented so the slot is processed again, which adds dt
-				// once more.
+				// last one. Then i is decremented so the slot is processed again; dt is taken back
+				// first, so it is added once.
 				for (var i = 0; i < layer.ParticlesCount; i++)
 				{
 					if (ProcessLifeTime(&ptr[i], layer.KeyFrames, dt))
@@ -115,6 +115,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 
 							ptr[i] = ptr[layer.ParticlesCount];
+						}
+						else
+						{
+							ptr[i].ElapsedTime -= dt;
 						}
 
 						i--;
@@ -140,6 +144,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitters[i];
 						var emitElapsedTime = emitterContext.ElapsedTime += dt;
+						// A context that failed its probability roll never emits over time.
+						if (emitElapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter emits forever.
 						if (emitterEnvironment.Duration == -1f || emitElapsedTime <= emitterEnvironment.Duration)
@@ -257,7 +263,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					// No more loopback.
 					return false;

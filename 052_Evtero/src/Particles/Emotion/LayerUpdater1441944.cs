@@ -114,6 +114,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove keeps the live particles packed in [0, ParticlesCount).
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeStep;
+                        }
 
                         // The slot is revisited to process either the moved particle or a
                         // retargeted one that is already past its next key frame.
@@ -139,6 +143,8 @@ namespace Evtero.Particles.Emotion
 
                         // update time 
                         var elapsedTime = (emitterCtx.ElapsedTime += timeStep);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means no end to emission.
                         if (emitterEnvironments.Duration == -1.0f || elapsedTime <= emitterEnvironments.Duration)
                         {
@@ -231,7 +237,7 @@ namespace Evtero.Particles.Emotion
             // non-looping one expires.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

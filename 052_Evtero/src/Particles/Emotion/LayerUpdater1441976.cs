@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                                 layer.ParticlesCount--;
                                 particles[i] = particles[layer.ParticlesCount];
                             }
+                            else
+                            {
+                                particles[i].ElapsedTime -= deltaTime;
+                            }
                             i--;//reprocess new particle
                         }
                     }
@@ -151,6 +155,8 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref contexts[i];
                             float etime = emitterContext.ElapsedTime += deltaTime;
+                            // A context that failed its probability roll never emits over time.
+                            if (etime < 0) continue;
                             if (emitter.Duration == -1 || etime <= emitter.Duration)
                             {
                                 if (emitter.StartEmitTimePercent != 0 || emitter.EndEmitTimePercent != 1)
@@ -261,7 +267,7 @@ namespace Evtero.Particles.Emotion
             // restarts from keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -83,6 +83,10 @@ namespace Evtero.Particles.Emotion
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= dt;
+					}
 					// The slot is processed again because it now holds a different or re-segmented
 					// particle.
 					i--;
@@ -187,7 +191,7 @@ namespace Evtero.Particles.Emotion
 			// time reset, otherwise the particle is removed.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0.0f;

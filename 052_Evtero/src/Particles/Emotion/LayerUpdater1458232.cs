@@ -82,6 +82,10 @@ namespace Evtero.Particles.Emotion {
        layer.ParticlesCount--;
        pParticle[i] = pParticle[layer.ParticlesCount];
       }
+      else
+      {
+          pParticle[i].ElapsedTime -= delta;
+      }
       i--;
      }
     }
@@ -97,6 +101,8 @@ namespace Evtero.Particles.Emotion {
      for (int i = 0; i < layer.EmittersCount; i++) {
       ref EmitterContext emitterContext = ref emitterContexts[i];
       float t = emitterContext.ElapsedTime += delta;
+      // A context that failed its probability roll never emits over time.
+      if (t < 0) continue;
       // A Duration of -1 means no end to emission.
       if (emitterEnvironment.Duration == -1f || t <= emitterEnvironment.Duration) {
        if (emitterEnvironment.StartEmitTimePercent != 0f || emitterEnvironment.EndEmitTimePercent != 1f) {
@@ -161,7 +167,7 @@ namespace Evtero.Particles.Emotion {
   /// </summary>
   protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1458184* particle) {
    if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-    if (!emitter.Loopback) {
+    if (!emitter.Loopback || keyframes.Length < 2) {
      return false;
     }
     particle->KeyFrameIndex = 0;

@@ -109,6 +109,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         i--;
                     }
@@ -131,6 +135,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext currEmitterContext = ref emitters[i];
 
                         float emitterCurrElapsedTime = currEmitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterCurrElapsedTime < 0) continue;
 
                         // -1 means unlimited duration.
                         if (emitterEnvironment.Duration == -1.0f || emitterCurrElapsedTime <= emitterEnvironment.Duration)
@@ -221,10 +227,10 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1507336* particle)
         {
             // At the last frame, the particle ends without Loopback. With it, the particle
-            // restarts at frame 0 with zero age, which relies on there being at least two frames.
+            // restarts at frame 0 with zero age, if there are at least two frames.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

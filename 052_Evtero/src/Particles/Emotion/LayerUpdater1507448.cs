@@ -148,6 +148,10 @@ namespace Evtero.Particles.Emotion
                         --layer.ParticlesCount;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= elapsed;
+                    }
                     // Revisits the same slot, which now holds either the particle with its new
                     // keyframe or the one swapped in from the end.
                     i--;
@@ -171,6 +175,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitContext = ref emitterContexts[j];
                         var elapsedTime = emitContext.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Ignore the expired emitters.
                         if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)
@@ -318,7 +324,7 @@ namespace Evtero.Particles.Emotion
             // with its clock reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

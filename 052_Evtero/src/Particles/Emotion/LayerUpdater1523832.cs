@@ -137,6 +137,10 @@ namespace Evtero.Particles.Emotion
                             // processes that slot again. Particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Reprocesses the same slot. This lets a particle cross several keyframes
                         // in one frame, or be checked again after a swap.
@@ -163,6 +167,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[iEmitter];
                         var elapsedTime = (emitter.ElapsedTime += delta);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // if no negative duration
                         if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
@@ -276,7 +283,7 @@ namespace Evtero.Particles.Emotion
             // with its time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

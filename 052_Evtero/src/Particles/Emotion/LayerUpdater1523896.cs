@@ -153,6 +153,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						i--;
 					}
@@ -188,6 +192,9 @@ namespace Evtero.Particles.Emotion
 
 						// 减少循环次数，减少运算。
 						float elapsedTime = context.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 						// A Duration of -1 means the emitter has no time limit.
 						if (emitEnv.Duration != -1 && elapsedTime > emitEnv.Duration)
 							continue;
@@ -299,7 +306,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
 				// 是否循环
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				return false;
 
 				// 数据初始化

@@ -113,6 +113,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= dt;
+                        }
 
                         // Slot is visited again with its new occupant or new deltas.
                         i--;
@@ -141,6 +145,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[j];
 
                         float elapsedTime = emitterContext.ElapsedTime += dt;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // Duration of -1 means the emitter emits without an age limit.
                         if (emitterEnv.Duration != -1 && elapsedTime > emitterEnv.Duration)
@@ -241,7 +250,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -251,6 +251,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[iterator] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[iterator].ElapsedTime -= deltaTime;
+                        }
                         // Re-running the same index processes either the particle that was swapped
                         // in or the same particle with its new keyframe deltas. With a lifetime of
                         // zero this could keep repeating on the same slot, because ProcessLifeTime
@@ -281,6 +285,8 @@ namespace Evtero.Particles.Emotion
                         // Each emitter keeps its own clock. A Duration of -1 means the emitter
                         // emits without any time limit.
                         float deltaDelay = (emitter.ElapsedTime += deltaTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (deltaDelay < 0) continue;
 
                         // Do we need to emit new particles?
                         if (emitterEnvironment.Duration == -1f || deltaDelay <= emitterEnvironment.Duration)
@@ -435,7 +441,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping resets the particle's elapsed time but keeps its lifetime and current
                 // values, so the next segment interpolates from wherever the particle ended up.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 // Otherwise, bounce particle back to start of the animation cycle
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0f;

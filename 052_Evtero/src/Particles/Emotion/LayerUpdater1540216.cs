@@ -126,6 +126,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         i--;
                     }
@@ -148,6 +152,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext currEmitterContext = ref emitters[i];
 
                         float emitterCurrElapsedTime = currEmitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterCurrElapsedTime < 0) continue;
 
                         // Duration -1 means the emitter emits forever.
                         if (emitterEnvironment.Duration == -1.0f || emitterCurrElapsedTime <= emitterEnvironment.Duration)
@@ -254,10 +260,10 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1540168* particle)
         {
             // The particle ends at the last frame unless Loopback restarts it at frame 0 with its
-            // age reset. This needs at least two frames.
+            // age reset. With fewer than two frames it ends.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

@@ -154,6 +154,10 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits slot i. It now holds either the particle swapped in from the
                         // end or the same particle checked against its new keyframe.
@@ -181,6 +185,9 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitters[emitter];
 
                         var duration = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (duration < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter never stops on its own.
                         if (enviroment.Duration != -1f && duration > enviroment.Duration)
@@ -318,7 +325,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -120,6 +120,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= time;
+                        }
                         i--;
                     }
                 }
@@ -143,6 +147,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[j];
 
                         float elapsedTime = emitter.ElapsedTime = emitter.ElapsedTime + time;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter runs forever.
                         if (environment.Duration == -1f || elapsedTime <= environment.Duration)
@@ -236,7 +242,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -120,6 +120,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*particle = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particle->ElapsedTime -= lifeTimeInSeconds;
+						}
 
 						// Also runs after a keyframe advance, so the same particle is tested again
 						// against the new keyframe and can skip several short keyframes in one
@@ -149,6 +153,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						float elapsedTime = emitterContext.ElapsedTime += lifeTimeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 
 						// A Duration of -1 means the emitter never stops by duration.
 						if (emitter.Duration != -1.0f && elapsedTime > emitter.Duration)
@@ -263,7 +270,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
 				// Looping restarts the particle's keyframe timeline, but it keeps its current

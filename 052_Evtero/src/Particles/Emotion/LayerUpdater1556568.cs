@@ -94,6 +94,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Revisits slot i. This holds either the same particle with new deltas or
                         // the particle just moved in.
                         --i;
@@ -118,6 +122,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         var timeInSeconds = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (timeInSeconds < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once this context's elapsed time passes Duration.
                         if (emitter.Duration == -1 || timeInSeconds <= emitter.Duration)
@@ -238,7 +244,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

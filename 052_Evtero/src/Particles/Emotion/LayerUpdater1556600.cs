@@ -150,6 +150,10 @@ namespace Evtero.Particles.Emotion
                             // again this frame, now holding the moved particle.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Reprocesses the same slot. A particle that just advanced a keyframe is
                         // checked again against the next keyframe's start time with a zero time
@@ -178,6 +182,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[iEmitter];
                         var elapsedTime = (emitter.ElapsedTime += delta);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // if no negative duration
                         if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
@@ -299,7 +306,7 @@ namespace Evtero.Particles.Emotion
             // restarts at keyframe 0 and its elapsed time is reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

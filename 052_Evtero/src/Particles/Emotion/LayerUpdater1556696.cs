@@ -155,6 +155,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= dt;
+                        }
 
                         // Slot i is visited again. It now holds either the particle moved in from
                         // the end or the same particle with its new keyframe deltas.
@@ -187,6 +191,11 @@ namespace Evtero.Particles.Emotion
 
                         // Each emitter's clock advances even on frames when it emits nothing.
                         float elapsedTime = emitterContext.ElapsedTime += dt;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // Duration of -1 means the emitter never stops by age.
                         if (emitterEnv.Duration != -1 && elapsedTime > emitterEnv.Duration)
@@ -331,7 +340,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

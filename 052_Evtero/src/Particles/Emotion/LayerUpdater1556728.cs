@@ -176,6 +176,10 @@ namespace Evtero.Particles.Emotion
                             // is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits slot i, either for the particle moved in or for the same
                         // particle against its next keyframe.
@@ -207,6 +211,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[j];
 
                         float elapsedTime = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (emitterEnv.Duration == -1.0F || elapsedTime <= emitterEnv.Duration)
@@ -347,7 +353,7 @@ namespace Evtero.Particles.Emotion
             // A non-looping one expires.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -364,7 +370,6 @@ namespace Evtero.Particles.Emotion
 
             particle->KeyFrameIndex++;
 
-            // With fewer than two keyframes this index is out of range.
             ref KeyFrame2 keyframe = ref keyframes[particle->KeyFrameIndex];
 
             // Inverse of the seconds remaining to the target keyframe. For example, 0.25 of a 4 s

@@ -172,6 +172,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// The slot is revisited after either a keyframe advance or a swap.
 						// continue skips the birth-layer sync below for this pass.
 						i--;
@@ -222,6 +226,9 @@ namespace Evtero.Particles.Emotion
 
 						// 减少循环次数，减少运算。
 						float elapsedTime = context.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 						if (emitEnv.Duration != -1 && elapsedTime > emitEnv.Duration)
 							continue;
 
@@ -376,7 +383,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
 				// 是否循环
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				// 数据初始化

@@ -157,6 +157,8 @@ namespace Evtero.Particles.Emotion {
 						// A Duration of -1 means emit forever; otherwise emission stops once the
 						// emitter's accumulated time passes Duration.
 						var elapsedTime = emittersContext[emitter].ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (description.Duration == -1 || elapsedTime <= description.Duration) {
 							// EmitCount accumulates seconds; one particle is spawned per
 							// emissionRate seconds, so emissionRate is a period, not a count per
@@ -296,7 +298,7 @@ namespace Evtero.Particles.Emotion {
 		/// </summary>
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle15974472 *particle) {
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-				if (!layer.Emitter.Loopback) {
+				if (!layer.Emitter.Loopback || layer.Emitter.KeyFrames.Length < 2) {
 					return false;
 				}
 

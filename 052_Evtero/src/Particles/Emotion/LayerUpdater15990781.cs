@@ -154,6 +154,8 @@ namespace Evtero.Particles.Emotion
 				if (emissionFreq > 0) {
 					for (int k = 0; k < layer.EmittersCount; k++) {
 						float elapsedTime = context [k].ElapsedTime += elapsed;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if ((description.Duration == -1.0f || elapsedTime <= description.Duration)) {
 							// Leftover time carries over; interval 0.1 and 0.25 s spawn two and
 							// keep 0.05 s.
@@ -266,9 +268,9 @@ namespace Evtero.Particles.Emotion
 		}
 
 		protected bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle15974472* particle) {
-			// With one keyframe, index 1 below falls outside the array.
+			// With one keyframe there is no index 1 below, so the particle ends even with Loopback.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-				if (layer.Emitter.Loopback) {
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) {
 					particle->KeyFrameIndex = 0;
 				} else return false;
 			}

@@ -172,6 +172,8 @@ namespace Evtero.Particles.Emotion
                     for(var e=0;e<layer.EmittersCount;e++)
                     {
                         var elapsedTime=emitters[e].ElapsedTime+=dt;
+                        // A context that failed its probability roll never emits over time.
+                        if(elapsedTime < 0)continue;
 
                         // A Duration of -1 means emit forever. Otherwise emission stops once the
                         // emitter's accumulated time exceeds it.
@@ -319,7 +321,7 @@ namespace Evtero.Particles.Emotion
             // frame 0 toward frame 1 while keeping its current values.
             if(particle->KeyFrameIndex>=layer.Emitter.KeyFrames.Length-1)
             {
-                if(layer.Emitter.Loopback)particle->KeyFrameIndex=0;
+                if(layer.Emitter.Loopback&&layer.Emitter.KeyFrames.Length>=2)particle->KeyFrameIndex=0;
                 else return false;
             }
 

@@ -175,6 +175,8 @@ namespace Evtero.Particles.Emotion
 					for (int k = 0; k < layer.EmittersCount; k++) {
 						// Accumulates per-emitter age; Duration -1 means emit forever.
 						float elapsedTime = context [k].ElapsedTime += elapsed;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if ((description.Duration == -1.0f || elapsedTime <= description.Duration)) {
 							// EmitCount carries leftover time between frames. With interval 0.1
 							// and 0.25 s of time, two particles spawn and 0.05 s carries over.
@@ -299,10 +301,10 @@ namespace Evtero.Particles.Emotion
 		/// keyframe exists and Loopback is off.
 		/// </summary>
 		protected bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle16236616* particle) {
-			// At the last keyframe, Loopback restarts at 0; with a single keyframe the lookup of
-			// index 1 below falls outside the array.
+			// At the last keyframe, Loopback restarts at 0; with a single keyframe there is no
+			// index 1 below, so the particle ends.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-				if (layer.Emitter.Loopback) {
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) {
 					particle->KeyFrameIndex = 0;
 				} else return false;
 			}

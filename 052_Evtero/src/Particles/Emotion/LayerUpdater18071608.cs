@@ -101,6 +101,10 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
                         --layer.ParticlesCount;
                         particles1294344[i] = particles1294344[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles1294344[i].ElapsedTime -= timeInSeconds;
+                    }
                     --i; continue;
                 }
             }
@@ -119,6 +123,8 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
             {
                 ref var emitter = ref emitterContexts[i];
                 var time = emitter.ElapsedTime += timeInSeconds;
+                // A context that failed its probability roll never emits over time.
+                if (time < 0) continue;
 
                 if (environment.Duration != -1.0f && time > environment.Duration) continue;
                 if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)
@@ -242,7 +248,7 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
     {
         if (particle->KeyFrameIndex >= (keyframes.Length - 1))
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
 
             particle->KeyFrameIndex = 0;

@@ -129,6 +129,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         // Процесс обработки жизненного цикла текущей ветки частицы. Живучести
                         // не должно светить всем кому не попадя. По этому нужно обработать текущую
                         // и встать в ожидание до следующего цикла.
@@ -328,7 +332,7 @@ namespace Evtero.Particles.Emotion
             // it from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false) return false;
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

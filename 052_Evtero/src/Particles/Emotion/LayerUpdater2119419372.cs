@@ -91,6 +91,7 @@ public class LayerUpdater2119419372 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomnumber;
+        particle->RenderSizeX = particle->SizeX;
         randomnumber = 1f - random.NextFloat() * 2;
         // Frame and FrameSpeed set here are replaced by NextKeyFrame right after InitParticle.
         particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomnumber;
@@ -134,6 +135,10 @@ public class LayerUpdater2119419372 : LayerUpdater
                         // preserved and the count shrinks by one.
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaTime;
                     }
 
                     // Step back so the same slot is processed again: after a keyframe change it is
@@ -180,6 +185,8 @@ public class LayerUpdater2119419372 : LayerUpdater
                     ref EmitterContext emitterContext = ref emitterContexts[i];
 
                     emitterContext.ElapsedTime += deltaTime;
+                    // A context that failed its probability roll never emits over time.
+                    if (emitterContext.ElapsedTime < 0) continue;
 
                     // A Duration of -1 means the emitter runs forever.
                     if (emitterEnvironment.Duration == -1f ||
@@ -344,7 +351,7 @@ public class LayerUpdater2119419372 : LayerUpdater
         // particle ends here, with loopback it restarts from keyframe 0 with its age reset.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

@@ -127,6 +127,7 @@ public class LayerUpdater2119419373 : LayerUpdater {
         particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) +
                           emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * r2;
+        particle->RenderSizeX = particle->SizeX;
 
         // Init frame
 
@@ -177,10 +178,14 @@ public class LayerUpdater2119419373 : LayerUpdater {
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
 
                     // Revisits the same slot: after a keyframe change it gets stepped, and after
-                    // removal it holds the moved last particle. The zero delta on the retry keeps
-                    // time from counting twice.
+                    // removal it holds the moved last particle. Taking delta back before the retry
+                    // keeps time from counting twice.
                     i--;
                     continue;
                 }
@@ -263,6 +268,10 @@ public class LayerUpdater2119419373 : LayerUpdater {
                     ref EmitterContext emitter = ref emitters[emitterIndex];
 
                     emitter.ElapsedTime += delta;
+                    // A context that failed its probability roll never emits over time.
+                    if (emitter.ElapsedTime < 0) {
+                        continue;
+                    }
 
                     // Duration -1 means emit without a time limit.
                     if (emitEnvironment.Duration != -1 && emitter.ElapsedTime > emitEnvironment.Duration) {
@@ -467,7 +476,7 @@ public class LayerUpdater2119419373 : LayerUpdater {
         // At the last keyframe a particle dies unless Loopback is set, in which case the sequence
         // and its age restart at 0.
         if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-            if (!emitter.Loopback) {
+            if (!emitter.Loopback || keyframes.Length < 2) {
                 return false;
             }
 

@@ -111,6 +111,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) +
                 emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random0;
+            particle->RenderSizeX = particle->SizeX;
 
             random0 = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * random0;
@@ -189,6 +190,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= seconds;
+                        }
 
                         // Slot i is visited again. After a removal it holds the particle moved in
                         // from the end. After a keyframe advance it holds the same particle, now
@@ -239,6 +244,8 @@ namespace Evtero.Particles.Emotion
 
                         float prevElapsedTime = emitter.ElapsedTime;
                         float elapsedTime = emitter.ElapsedTime = prevElapsedTime + seconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (emitterEnv.Duration == -1 ||
@@ -429,7 +436,7 @@ namespace Evtero.Particles.Emotion
             // it restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -92,6 +92,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
             variance = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance;
             variance = 1f - random.NextFloat() * 2f;
@@ -163,6 +164,10 @@ namespace Evtero.Particles.Emotion
                             // particles[p].
                             particles[p] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[p].ElapsedTime -= elapsedTime;
+                        }
                         // The slot at p now holds the former last particle (or, on Loopback, the
                         // same particle on its restarted keyframe), so p is revisited instead of
                         // advanced; this also covers a particle that crosses several keyframes in
@@ -231,6 +236,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[e];
                         var emitterElapsedTime = (emitterContext.ElapsedTime += elapsedTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops on time.
                         if (environment.Duration != -1 && emitterElapsedTime > environment.Duration)
                         {
@@ -383,7 +393,7 @@ namespace Evtero.Particles.Emotion
             // time reset; the caller then revisits it.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

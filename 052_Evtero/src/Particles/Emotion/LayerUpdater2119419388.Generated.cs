@@ -68,6 +68,7 @@ namespace Evtero.Particles.Emotion {
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX = particle->SizeX + layer.KeyFrames[0].SizeVariance.X * f;
+			particle->RenderSizeX = particle->SizeX;
 			f = 1.0f - random.NextFloat() * 2.0f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * f;
 			f = 1.0f - random.NextFloat() * 2.0f;
@@ -99,6 +100,10 @@ namespace Evtero.Particles.Emotion {
 							// order is not preserved; this is O(1) per removal.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= f2;
+						}
 						--i;
 					}
 				}
@@ -128,6 +133,8 @@ namespace Evtero.Particles.Emotion {
 					for(int i = 0; i < layer.EmittersCount; i++) {
 						ref EmitterContext e = ref emitters[i];
 						float et = e.ElapsedTime += f2;
+						// A context that failed its probability roll never emits over time.
+						if(et < 0) continue;
 						// A Duration of -1 means the emitter emits without a time limit.
 						if(emitterEnvironment.Duration != -1 && et > emitterEnvironment.Duration) continue;
 						// Emission is limited to a window given as fractions of the emitter's own
@@ -236,7 +243,7 @@ namespace Evtero.Particles.Emotion {
 			// At the last keyframe, Loopback restarts the particle at keyframe 0 with its elapsed
 			// time reset; otherwise false tells the caller to remove it.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if(!emitter.Loopback) { return false; }
+				if(!emitter.Loopback || keyframes.Length < 2) { return false; }
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;
 			}

@@ -97,6 +97,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * startAngle;
+			particle->RenderSizeX = particle->SizeX;
 
 			startAngle = 1.0f - random.NextFloat() * 2;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * startAngle;
@@ -137,8 +138,12 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 						// Steps back so the same slot runs again: either the particle just moved
-						// to its next keyframe and must age again this frame, or another particle
+						// to its next keyframe and must be checked again this frame, or another particle
 						// was swapped in.
 						i--;
 						continue;
@@ -198,6 +203,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitter = ref emitters[i];
 						Single emitterTimeInSeconds = emitter.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitterTimeInSeconds < 0)
+							continue;
 						// A Duration of -1 means the emitter never stops.
 						if (environment.Duration != -1 && emitterTimeInSeconds > environment.Duration)
 							continue;
@@ -342,7 +350,7 @@ namespace Evtero.Particles.Emotion
 			// At the last keyframe, loopback restarts from keyframe 0 with the age reset to zero.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

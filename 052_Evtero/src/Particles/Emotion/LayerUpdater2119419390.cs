@@ -98,6 +98,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitterProps.SizeInheritance) + (emitterContext.Size.X * emitterProps.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random0;
+            particle->RenderSizeX = particle->SizeX;
             random0 = 1.0f - random.NextFloat() * 2.0f;
 
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * random0;
@@ -158,6 +159,10 @@ namespace Evtero.Particles.Emotion
                             // Removal swaps in the last particle, so the order of particles is not
                             // kept.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
                         }
                         // The same slot is visited again. It now holds either the same particle on
                         // its next keyframe or the particle swapped in from the end.
@@ -365,7 +370,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -87,6 +87,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
             variance = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * variance;
             variance = 1.0f - random.NextFloat() * 2.0f;
@@ -155,6 +156,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             // Swap-remove: the last particle fills the slot. Order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSeconds;
                         }
 
                         // Processes slot i again: after a keyframe advance it steps the same
@@ -225,6 +230,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emittersContexts[i];
                         var elapsed = emitterContext.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if(elapsed < 0) continue;
 
                         // A Duration of -1 means the emitter never stops.
                         if(emitterEnvironment.Duration == -1.0f || elapsed <= emitterEnvironment.Duration)
@@ -376,11 +383,11 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
-            // With a single keyframe this branch is always taken, so a non-looping emitter kills
-            // such particles at their first boundary.
+            // With a single keyframe this branch is always taken, so such particles die at their
+            // first boundary, looping or not.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                 { 
                     return false;
                 }

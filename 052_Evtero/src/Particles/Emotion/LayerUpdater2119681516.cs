@@ -114,6 +114,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             //Fetch Particle Rotation
             t = 1 - (random.NextFloat() * 2);
@@ -163,6 +164,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last live particle moves into slot i and the count
                             // shrinks, so particle order is not preserved.
                             pParticles[i] = pParticles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Revisit slot i. It now holds either the same particle, which has moved
@@ -217,6 +222,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref contextList[i];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
 
                         // Duration check.
                         if ((sharedContext.Duration == -1.0f) || (emitterContext.ElapsedTime <= sharedContext.Duration))
@@ -380,7 +387,7 @@ namespace Evtero.Particles.Emotion
             //IF it's the last keyframe
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -88,6 +88,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) +
               emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
             variance = 1f - random.NextFloat() * 2f;
             (*particle).Rotate = layer.KeyFrames[0].Rotate +
               layer.KeyFrames[0].RotateVariance * variance;
@@ -144,6 +145,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills the hole, so order is not
                             // preserved and the removal costs O(1).
                             particles[index] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[index].ElapsedTime -= deltaSeconds;
                         }
                         --index;
                         continue;
@@ -223,6 +228,8 @@ namespace Evtero.Particles.Emotion
                         // The compound assignment advances the context clock and reads it back in
                         // one step. A Duration of -1 means emit forever.
                         float elapsed = context.ElapsedTime += deltaSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
                         if (emitterEnvironment.Duration == -1f || elapsed <= emitterEnvironment.Duration)
                         {
                             // The lifetime window is checked only when it is narrower than the
@@ -400,7 +407,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with age 0; otherwise the method returns false.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

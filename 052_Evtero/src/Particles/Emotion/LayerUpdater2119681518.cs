@@ -107,6 +107,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * tmpScale;
+            particle->RenderSizeX = particle->SizeX;
 
             //Rotate
             tmpScale = 1f - random.NextFloat() * 2f;
@@ -146,8 +147,8 @@ namespace Evtero.Particles.Emotion
                 {
                     // ProcessLifeTime returns false once the particle's elapsed time reaches the
                     // start of its next keyframe; the particle then either advances a keyframe or
-                    // dies, and i-- revisits the same slot without advancing time again only if
-                    // ElapsedTime is past the new boundary.
+                    // dies, and i-- revisits the same slot, with the frame time taken back first so
+                    // it is not added twice.
                     if (ProcessLifeTime(particles + i, layer.KeyFrames, timeInSeconds))
                     {
                         StepParticle(layer.PhysicsEnvironment, context, particles + i, timeInSeconds);
@@ -181,8 +182,12 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Re-examines slot i: after a keyframe advance the same particle is
-                        // checked again (ProcessLifeTime adds this frame's time a second time),
+                        // checked again (this frame's time is taken back above, so it is added once),
                         // and after a death the slot holds the particle swapped in from the end.
                         i--;
                     }
@@ -231,6 +236,11 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[i];
 
                         emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitter.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter emits for as long as it exists.
                         if (emitterEnvironment.Duration != -1 && emitter.ElapsedTime > emitterEnvironment.Duration)
@@ -393,7 +403,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 //To Death
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -104,6 +104,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variance;
@@ -151,6 +152,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= seconds;
                         }
                         // Slot i is processed again. It now holds either the same particle with
                         // new rates, which may cross another keyframe in the same frame, or the
@@ -225,6 +230,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter's age advances only while the rate is positive. With a
                         // Duration of -1 the emitter emits for ever.
                         var time = emitter.ElapsedTime += seconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
                         if (emitterEnv.Duration == -1.0f || time <= emitterEnv.Duration) 
                         {
                             float rateTime;
@@ -402,7 +409,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with its age reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

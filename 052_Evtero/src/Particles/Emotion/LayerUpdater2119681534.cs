@@ -110,6 +110,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * temp;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             temp = 1 - random.NextFloat() * 2;
 
@@ -197,6 +198,10 @@ namespace Evtero.Particles.Emotion
                             // particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Recheck the same slot. After a removal it now holds the particle swapped
                         // in from the end. Otherwise it holds the same particle, now tested
                         // against its next key frame.
@@ -249,6 +254,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float dur = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (dur < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration != -1 && dur > emitterEnvironment.Duration)
@@ -397,7 +405,7 @@ namespace Evtero.Particles.Emotion
             // Loopback, restarts from key frame 0 and elapsed time 0.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;

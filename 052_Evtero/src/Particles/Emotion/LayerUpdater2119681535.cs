@@ -101,6 +101,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * s;
+            (*particle).RenderSizeX = (*particle).SizeX;
       
             s = 1f - random.NextFloat() * 2f;
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * s;
@@ -178,6 +179,10 @@ namespace Evtero.Particles.Emotion
                                 // The order of particles is not kept.
                                 layer.ParticlesCount--;
                                 particles[index] = particles[layer.ParticlesCount];
+                            }
+                            else
+                            {
+                                particles[index].ElapsedTime -= dt;
                             }
                             // Stepping index back revisits this slot. It now holds either the
                             // swapped-in particle or the same particle with its next keyframe,
@@ -431,7 +436,7 @@ namespace Evtero.Particles.Emotion
             // reset to zero, or reports the end of its life.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -98,11 +98,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random13;
+            particle->RenderSizeX = particle->SizeX;
 
             random13 = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * random13;
+            particle->RenderSizeY = particle->SizeY;
 
             random13 = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * random13;
@@ -153,6 +155,10 @@ namespace Evtero.Particles.Emotion
                             // layer, which keeps the two arrays aligned only if RemoveEmitter
                             // shifts or swaps in the same way.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
                         }
 
                         // Revisit slot i: after a keyframe advance the same particle is checked
@@ -239,6 +245,9 @@ namespace Evtero.Particles.Emotion
                             // This updates the stored context time and also takes a local copy of
                             // it.
                             float elapsedTime = context.ElapsedTime += deltaInSeconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0)
+                                continue;
 
                             // Detect duration is end
                             if (environment.Duration != -1.0f && elapsedTime > environment.Duration)
@@ -407,7 +416,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

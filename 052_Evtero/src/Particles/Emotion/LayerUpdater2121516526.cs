@@ -105,11 +105,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+			particle->RenderSizeX = particle->SizeX;
 
 			rand = 1f - (random.NextFloat() * 2);
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rand;
+			particle->RenderSizeY = particle->SizeY;
 
 			rand = 1f - (random.NextFloat() * 2);
 			particle->Frame =
@@ -182,6 +184,10 @@ namespace Evtero.Particles.Emotion
 							// is overwritten.
 							--layer.ParticlesCount;
 							*particle = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particle->ElapsedTime -= timeInSeconds;
 						}
 
 						// Stepping back re-examines this slot: it now holds either the same
@@ -402,11 +408,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
 		{
 			// On the last keyframe the particle either dies (no Loopback) or restarts from
-			// keyframe 0 with elapsed time reset; a layer needs at least two keyframes or
-			// keyframes[1] below is out of range.
+			// keyframe 0 with elapsed time reset; with fewer than two keyframes there is no
+			// keyframes[1] below, so it dies either way.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -102,11 +102,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
 
             rnd = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rnd;
+            particle->RenderSizeY = particle->SizeY;
 
             //Random Frame
             rnd = 1f - random.NextFloat() * 2f;
@@ -176,6 +178,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[p] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[p].ElapsedTime -= elapsed;
+                        }
                         // Stepping p back revisits the same slot. After a keyframe change it steps
                         // the particle on its new segment with zero extra time. After a death it
                         // picks up the particle that was swapped in from the end.
@@ -220,7 +226,7 @@ namespace Evtero.Particles.Emotion
                         InitParticle(random, layer, ref contextPtr, in origin, in transform, &particles[layer.ParticlesCount], 0f);
                         // This call leaves the first keyframe and sets interpolation deltas toward
                         // keyframe 1. Its result is ignored, so a layer with only one keyframe
-                        // relies on Loopback.
+                        // gets no deltas.
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                         ref EmitterContext particleAlloc = ref birthLayer.AddEmitter();
@@ -252,6 +258,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterPtr = ref emitters[e];
                         float emitterElapsed = emitterPtr.ElapsedTime += elapsed;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsed < 0) continue;
                         // A Duration of -1 means the emitter emits forever. Otherwise emission
                         // stops once the emitter's own elapsed time passes Duration.
                         if (emitterEnv.Duration == -1f || emitterElapsed <= emitterEnv.Duration)
@@ -430,7 +438,7 @@ namespace Evtero.Particles.Emotion
             // keyframe cycle with its age reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

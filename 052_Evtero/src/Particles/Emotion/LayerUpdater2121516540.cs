@@ -87,10 +87,12 @@ namespace Evtero.Particles.Emotion
             randomValue = 1.0f - (random.NextFloat() * 2.0f);
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance + layer.KeyFrames[0].SizeVariance.X * randomValue;
+            particle->RenderSizeX = particle->SizeX;
 
             randomValue = 1.0f - (random.NextFloat() * 2.0f);
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance + layer.KeyFrames[0].SizeVariance.Y * randomValue;
+            particle->RenderSizeY = particle->SizeY;
 
             //emit frame
             randomValue = 1.0f - (random.NextFloat() * 2.0f);
@@ -134,6 +136,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
                         // Stepping back re-examines this slot: either the same particle now on its
                         // next keyframe, or the last particle swapped in from the end. Both still
                         // need their lifetime checked this frame.
@@ -174,6 +180,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext context = ref emitterContexts[i];
 
                         float emitterElapsedTime = context.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits for as long as it runs.
                         if (environment.Duration == -1.0f || emitterElapsedTime <= environment.Duration)
                         {
@@ -321,7 +329,7 @@ namespace Evtero.Particles.Emotion
             // A looping particle restarts at keyframe 0 with its time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -84,10 +84,12 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * var;
+            (*particle).RenderSizeX = (*particle).SizeX;
             var = 1f - random.NextFloat() * 2f;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * var;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             var = 1f - random.NextFloat() * 2f;
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * var;
@@ -135,6 +137,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last live particle fills the hole, so order is not
                             // preserved and removal costs O(1).
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTimeInSeconds;
                         }
 
                         // Revisit the same index. After a removal the last particle has been
@@ -408,7 +414,7 @@ namespace Evtero.Particles.Emotion
             // Loopback its keyframe index and age restart at 0.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -121,12 +121,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance)) + (emitterContext.Size.X * (emitter.SizeInheritance));
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rv;
+            particle->RenderSizeX = particle->SizeX;
 
             rv = 1 - random.NextFloat() * 2;
 
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = (particle->SizeY * (1 - emitter.SizeInheritance)) + (emitterContext.Size.Y * (emitter.SizeInheritance));
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rv;
+            particle->RenderSizeY = particle->SizeY;
 
             rv = 1 - random.NextFloat() * 2;
 
@@ -195,6 +197,10 @@ namespace Evtero.Particles.Emotion
                             // kept and the count drops before the copy.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
+                        }
 
                         // The slot is processed again on the next pass. After a keyframe advance
                         // it runs ProcessLifeTime against the new keyframe, and after a removal it
@@ -243,6 +249,9 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref emitterContexts[i];
                             float elapsedTime = emitterContext.ElapsedTime += deltaInSeconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0)
+                                continue;
 
                             // A Duration of -1 means the emitter has no time limit.
                             if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
@@ -418,7 +427,7 @@ namespace Evtero.Particles.Emotion
             // loopback it returns false, which marks it expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

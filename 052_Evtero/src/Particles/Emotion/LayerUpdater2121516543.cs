@@ -81,10 +81,12 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
             rnd = 1.0f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rnd;
+            particle->RenderSizeY = particle->SizeY;
             rnd = 1.0f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rnd;
             rnd = 1.0f - random.NextFloat() * 2f;
@@ -146,6 +148,10 @@ namespace Evtero.Particles.Emotion
                             // not kept.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // The same slot is visited again. After a keyframe change it is the same
                         // particle under its new keyframe; after a removal it is the particle
@@ -216,6 +222,8 @@ namespace Evtero.Particles.Emotion
                 {
                     ref EmitterContext ctx3 = ref emitterContexts[i2];
                     float duration = (ctx3.ElapsedTime += timeInSeconds);
+                    // A context that failed its probability roll never emits over time.
+                    if (duration < 0) continue;
                     // A Duration of -1 means no end.
                     if (emitterEnvironment.Duration == -1f || duration <= emitterEnvironment.Duration)
                     {
@@ -366,7 +374,7 @@ namespace Evtero.Particles.Emotion
             // with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

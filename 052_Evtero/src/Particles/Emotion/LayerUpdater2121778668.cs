@@ -87,10 +87,12 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * cValue;
+			particle->RenderSizeX = particle->SizeX;
 			cValue = 1.0f - random.NextFloat() * 2.0f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * cValue;
+			particle->RenderSizeY = particle->SizeY;
 			cValue = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * cValue;
 			cValue = 1.0f - random.NextFloat() * 2.0f;
@@ -128,9 +130,13 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[p] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[p].ElapsedTime -= cTimeInSeconds;
+						}
 						// Slot p is processed again. It holds either the swapped-in particle or
 						// the same particle aimed at its new keyframe, and that pass adds the
-						// frame time to it again.
+						// frame time taken back above, so it is counted once.
 						p--;
 					}
 				}
@@ -163,6 +169,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext cEmitterContext = ref vEmitterContexts[i];
 						float cElapsedTime = (cEmitterContext.ElapsedTime += cTimeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (cElapsedTime < 0) continue;
 						// A Duration of -1 means the emitter runs without a time limit.
 						if (environment.Duration != -1.0f && cElapsedTime > environment.Duration) continue;
 						if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)
@@ -299,7 +307,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

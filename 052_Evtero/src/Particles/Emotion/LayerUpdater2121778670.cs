@@ -130,11 +130,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = (particle->SizeX * (1.0f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * multiRnd; // Random variance
+			particle->RenderSizeX = particle->SizeX;
 
 			multiRnd = 1.0f - (random.NextFloat() * 2.0f);
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = (particle->SizeY * (1.0f - emitter.SizeInheritance)) + (emitterContext.Size.Y * emitter.SizeInheritance);
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * multiRnd; // Random variance
+			particle->RenderSizeY = particle->SizeY;
 
 			// Rotate
 
@@ -225,6 +227,10 @@ namespace Evtero.Particles.Emotion
 
 							// Remove a particle and move the last
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
 						}
 
 						// Re-examines the same slot: after removal it holds the particle moved
@@ -457,7 +463,7 @@ namespace Evtero.Particles.Emotion
 			// We attempt looping it, or killing it depending on emitter settings
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					// Delete particle
 					return false;

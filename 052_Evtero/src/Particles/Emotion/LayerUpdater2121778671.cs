@@ -110,11 +110,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomscalar;
+			particle->RenderSizeX = particle->SizeX;
 
 			randomscalar = 1.0f - random.NextFloat() * 2.0f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomscalar;
+			particle->RenderSizeY = particle->SizeY;
 
 			randomscalar = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomscalar;
@@ -195,6 +197,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						i--;
 						continue;
@@ -274,6 +280,8 @@ namespace Evtero.Particles.Emotion
 						// Duration of -1 means emit forever; otherwise the emitter stops once its
 						// own elapsed time passes Duration.
 						var time = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (time < 0) continue;
 
 						if ((environment.Duration == -1.0f) || (time <= environment.Duration))
 						{
@@ -453,7 +461,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -101,11 +101,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * value;
+            particle->RenderSizeX = particle->SizeX;
 
             value = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * value;
+            particle->RenderSizeY = particle->SizeY;
 
             value = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * value;
@@ -151,6 +153,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -191,6 +197,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float emitterElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if(emitterElapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the emitter's own elapsed time passes Duration.
@@ -331,7 +339,7 @@ namespace Evtero.Particles.Emotion
             // both the age and the index at zero.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback)
+                if(!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

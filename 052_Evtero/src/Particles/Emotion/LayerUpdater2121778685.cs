@@ -102,11 +102,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + (emitterContext.Size.X * emitter.SizeInheritance);
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+			particle->RenderSizeX = particle->SizeX;
 
 			rand = 1 - random.NextFloat() * 2;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + (emitterContext.Size.Y * emitter.SizeInheritance);
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rand;
+			particle->RenderSizeY = particle->SizeY;
 
 			rand = 1 - random.NextFloat() * 2;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * rand;
@@ -167,6 +169,10 @@ namespace Evtero.Particles.Emotion
 							// the next pass, so particle order is not preserved and slot i must
 							// stay paired with birth-layer emitter i.
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= delta;
 						}
 						// A particle that crossed its keyframe boundary is revisited in the same
 						// slot: either with the next keyframe's deltas set, or as the particle
@@ -422,7 +428,7 @@ namespace Evtero.Particles.Emotion
 			// the particle's keyframe time at zero.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback) return false;
+				if (!emitter.Loopback || keyframes.Length < 2) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

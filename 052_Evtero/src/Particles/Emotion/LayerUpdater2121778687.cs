@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * factor;
+            particle->RenderSizeX = particle->SizeX;
 
             // size: y
             factor = 1.0f - random.NextFloat() * 2.0f;
@@ -128,6 +129,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * factor;
+            particle->RenderSizeY = particle->SizeY;
 
             // rotate
             factor = 1.0f - random.NextFloat() * 2.0f;
@@ -213,6 +215,10 @@ namespace Evtero.Particles.Emotion
                             // dense range [0, ParticlesCount).
                             layer.ParticlesCount--;
                             particles[key] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[key].ElapsedTime -= rateTime;
                         }
 
                         // Decrementing key makes the loop look at this index again. After a death
@@ -301,6 +307,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[key];
 
                         var elapsedTime = (emitterContext.ElapsedTime += rateTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // Duration -1 means emit forever.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                         {
@@ -497,7 +508,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // check loop back status
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -126,6 +126,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = (layer.KeyFrames[0].Size).X;
             (*particle).SizeX = ((*particle).SizeX * (1 - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             (*particle).SizeX += (layer.KeyFrames[0].SizeVariance).X * v1;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             v1 = 1 - (random.NextFloat() * 2);
             (*particle).Frame = (layer.KeyFrames[0].Frame) + (layer.KeyFrames[0].FrameVariance * v1);
@@ -172,6 +173,10 @@ namespace Evtero.Particles.Emotion
                             // ParticlesCount).
                             layer.ParticlesCount--;
                             pParticles[i] = pParticles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= delta;
                         }
                         
                         i--;
@@ -369,7 +374,7 @@ namespace Evtero.Particles.Emotion
             // time reset, so the loop lasts one full lifetime again.
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!(emitter.Loopback))
+                if (!(emitter.Loopback) || keyframes.Length < 2)
                     return false;
                 
                 (*particle).KeyFrameIndex = 0;

@@ -94,6 +94,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * r;
+			particle->RenderSizeX = particle->SizeX;
 			r = 1.0f - random.NextFloat() * 2.0f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * r;
 			r = 1.0f - random.NextFloat() * 2.0f;
@@ -156,6 +157,10 @@ namespace Evtero.Particles.Emotion
 							// makes slot i be processed again.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= dtime;
+						}
 						// Runs on both paths: after a removal slot i holds a different particle,
 						// and after a keyframe advance the same particle is rechecked against its
 						// new keyframe end time.
@@ -195,6 +200,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[i];
 						// The emitter's clock advances even when it emits nothing this frame.
 						float emitterTime = (emitterContext.ElapsedTime += dtime);
+						// A context that failed its probability roll never emits over time.
+						if (emitterTime < 0) continue;
 						// A Duration of -1 means the emitter runs with no time limit.
 						if (emitterEnvironment.Duration == -1.0f || 
 							emitterTime <= emitterEnvironment.Duration)
@@ -324,7 +331,7 @@ namespace Evtero.Particles.Emotion
 			// keeping its current colour and size as the start values.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -135,6 +135,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * temp;
+            particle->RenderSizeX = particle->SizeX;
 
             temp = 1.0f - random.NextFloat() * 2.0f;
             // With the Frame flag unset, NextKeyFrame replaces this FrameSpeed. With it set,
@@ -209,6 +210,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills slot i, which keeps the array
                             // packed without shifting.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
                         }
 
                         // Slot i is visited again. It now holds either the swapped-in particle or
@@ -287,6 +292,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext context = ref contexts[i];
 
                         float elapsedEmitTime = context.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedEmitTime < 0) continue;
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if (environment.Duration != -1.0f && elapsedEmitTime > environment.Duration) continue;
                         
@@ -456,11 +463,11 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
-            // With a single keyframe this is always true, so the particle either dies at once or
-            // loops on every call.
+            // With a single keyframe this is always true, so the particle dies at once, looping
+            // or not.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

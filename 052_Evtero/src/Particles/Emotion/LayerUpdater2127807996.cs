@@ -99,6 +99,7 @@ namespace Evtero.Particles.Emotion {
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomValue;
+			particle->RenderSizeX = particle->SizeX;
 			randomValue = 1.0f - random.NextFloat() * 2.0f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomValue;
 			randomValue = 1.0f - random.NextFloat() * 2.0f;
@@ -133,6 +134,10 @@ namespace Evtero.Particles.Emotion {
 						{
 							layer.ParticlesCount--;
 							particles[particleIndex] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[particleIndex].ElapsedTime -= timeInSeconds;
 						}
 						// Re-examines the same index: either the particle just moved into it, or
 						// the current particle whose keyframe advanced and may already have passed
@@ -171,6 +176,11 @@ namespace Evtero.Particles.Emotion {
 						ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 						ref float emitterElapsedTime = ref emitterContext.ElapsedTime;
 						float elapsedTime = emitterElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+						{
+							continue;
+						}
 						if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
 						{
 							continue;
@@ -302,7 +312,7 @@ namespace Evtero.Particles.Emotion {
 			// removing it.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

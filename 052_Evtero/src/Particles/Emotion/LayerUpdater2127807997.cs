@@ -123,6 +123,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * v;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             v = 1.0f - random.NextFloat() * 2;
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * v;
@@ -170,6 +171,10 @@ namespace Evtero.Particles.Emotion
                             // drops, so order is not kept. The parent layer's emitter list must
                             // stay index-aligned with this array.
                             particles_array[i] = particles_array[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles_array[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // The slot is revisited either way: after a key-frame advance the same
@@ -257,6 +262,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitter = ref emitters[i];
 
                         emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitter.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (emitterEnvironment.Duration != -1.0f && emitter.ElapsedTime > emitterEnvironment.Duration)
@@ -438,7 +448,7 @@ namespace Evtero.Particles.Emotion
             // restarts at key frame 0 with its clock reset to zero.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -114,6 +114,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) +
                 emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rv;
+            particle->RenderSizeX = particle->SizeX;
             rv = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rv;
             rv = 1f - random.NextFloat() * 2f;
@@ -172,6 +173,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= delta;
+                        }
                         // Revisit the same index: either the particle advanced to a new keyframe
                         // and must be rechecked, or the last particle was swapped into this slot
                         // and has not been processed yet.
@@ -210,6 +215,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         var time = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
                         // A Duration of -1 means the emitter runs indefinitely.
                         if (environment.Duration == -1f || time <= environment.Duration)
                         {
@@ -361,7 +368,7 @@ namespace Evtero.Particles.Emotion
             // expires, otherwise it restarts from keyframe zero with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -126,6 +126,7 @@ namespace Evtero.Particles.Emotion
 			(*particle).SizeX = layer.KeyFrames[0].Size.X;
 			(*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			(*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * d;
+			(*particle).RenderSizeX = (*particle).SizeX;
 
 			d = 1.0f - (random.NextFloat() * 2);
 			(*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * d;
@@ -198,6 +199,10 @@ namespace Evtero.Particles.Emotion
 							// Swap-remove: the last particle fills the freed slot, keeping the
 							// array dense without shifting.
 							pParticles[ i ] = pParticles[ layer.ParticlesCount ];
+						}
+						else
+						{
+							pParticles[i].ElapsedTime -= timeInSeconds;
 						}
 
 						// Index i is visited again, either for the particle swapped in or for the
@@ -272,6 +277,11 @@ namespace Evtero.Particles.Emotion
 						// The compound assignment yields the updated value, so lastElapsedTime
 						// already includes this frame.
 						float lastElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if ( lastElapsedTime < 0 )
+						{
+							continue;
+						}
 
 						// A Duration of -1 means the emitter never times out.
 						if ( environment.Duration != -1 && lastElapsedTime > environment.Duration )
@@ -453,7 +463,7 @@ namespace Evtero.Particles.Emotion
         /// <summary>
         /// Returns false when the particle has finished its last keyframe and the emitter does not
         /// loop. Otherwise it sets per-second rates that reach the next keyframe's values when that
-        /// keyframe starts. At least two keyframes are needed.
+        /// keyframe starts. With fewer than two keyframes it returns false.
         /// </summary>
         protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle )
 		{
@@ -461,7 +471,7 @@ namespace Evtero.Particles.Emotion
 			// at keyframe 0.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 )
 			{
-				if ( !emitter.Loopback )
+				if ( !emitter.Loopback || keyframes.Length < 2 )
 				{
 					return false;
 				}

@@ -135,6 +135,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomFactor;
+            particle->RenderSizeX = particle->SizeX;
 
             randomFactor = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomFactor;
@@ -183,6 +184,10 @@ namespace Evtero.Particles.Emotion
                             // order; the freed tail slot is left as is and is only reused by later
                             // emission.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // The slot at i now holds either the same particle on its next keyframe or
                         // the last particle moved down, so i is revisited; the loop bound re-reads
@@ -398,7 +403,7 @@ namespace Evtero.Particles.Emotion
             // size and rotation.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

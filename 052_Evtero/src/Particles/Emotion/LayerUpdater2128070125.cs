@@ -132,6 +132,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * deltaFactor;
+			particle->RenderSizeX = particle->SizeX;
 
 
 			deltaFactor = 1 - random.NextFloat() * 2;
@@ -186,6 +187,10 @@ namespace Evtero.Particles.Emotion
 
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaFrame;
+						}
 
 						// Revisit index i: either the swapped-in particle still needs this frame's
 						// update, or the same particle now sits in its new keyframe and must be
@@ -237,7 +242,7 @@ namespace Evtero.Particles.Emotion
 							particles + layer.ParticlesCount, 0);
 
 						// Sets up deltas toward keyframe 1; the return value is ignored, so a
-						// layer needs at least two keyframes unless Loopback is on.
+						// layer needs at least two keyframes, Loopback or not.
 						NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
 
@@ -289,6 +294,8 @@ namespace Evtero.Particles.Emotion
 						// Elapsed time advances even on frames where the emit window below skips
 						// emission.
 						float emitterElapsedTime = emitterContext.ElapsedTime += deltaFrame;
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0) continue;
 
 						if (emitterEnvironment.Duration == -1 ||
 							emitterElapsedTime <= emitterEnvironment.Duration)
@@ -488,7 +495,7 @@ namespace Evtero.Particles.Emotion
 			// keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (emitter.Loopback)
+				if (emitter.Loopback && keyframes.Length >= 2)
 				{
 					particle->KeyFrameIndex = 0;
 					particle->ElapsedTime = 0;

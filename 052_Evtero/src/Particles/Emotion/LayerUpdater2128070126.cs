@@ -112,6 +112,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * e0;
+			particle->RenderSizeX = particle->SizeX;
 
 			e0 = 1f - random.NextFloat() * 2f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * e0;
@@ -174,6 +175,9 @@ namespace Evtero.Particles.Emotion
 							// holds the moved particle.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else {
+							particles[i].ElapsedTime -= delta;
+						}
 
 						// Runs on both branches. After a keyframe advance the same particle is
 						// checked again, so if its next keyframe boundary was already passed this
@@ -210,6 +214,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 
 						float elapsedTime = emitterContext.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (emitter.Duration == -1f || elapsedTime <= emitter.Duration) {
 							float emitCount;
 							if (emitter.StartEmitTimePercent != 0f || emitter.EndEmitTimePercent != 1f) {
@@ -334,16 +340,15 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
 		{
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1)) {
-				if (emitter.Loopback == false)
+				if (emitter.Loopback == false || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}
 			ref KeyFrame2 currentKeyFrame = ref keyframes[particle->KeyFrameIndex];
 			ParticlesFlags flags = currentKeyFrame.UpdateFlags;
-			// The index is advanced before nextKeyFrame is read, so the arrays need at least two
-			// keyframes; with one, the check above returns false or wraps to 0 and then reads
-			// index 1.
+			// The index is advanced before nextKeyFrame is read, so with fewer than two keyframes
+			// the check above returns false, even with Loopback.
 			particle->KeyFrameIndex++;
 
 			float n;

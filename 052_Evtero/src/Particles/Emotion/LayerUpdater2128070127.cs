@@ -141,6 +141,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+			particle->RenderSizeX = particle->SizeX;
 
 	        rnd = 1.0f - (random.NextFloat() * 2.0f);
 
@@ -213,6 +214,10 @@ namespace Evtero.Particles.Emotion
 	                        layer.ParticlesCount--;
 	                        *particle = particles[layer.ParticlesCount];
 	                    }
+						else
+						{
+							particle->ElapsedTime -= deltaTime;
+						}
 	                    // The current slot now holds either the particle that just crossed a
 	                    // keyframe or the last particle swapped in, so the index is stepped back
 	                    // to process that slot again this frame rather than skip it.
@@ -291,6 +296,8 @@ namespace Evtero.Particles.Emotion
 	                    ref EmitterContext emitterContext = ref layerEmitters[i1];
 
 	                    var elapsedTime = emitterContext.ElapsedTime += deltaTime;
+	                    // A context that failed its probability roll never emits over time.
+	                    if (elapsedTime < 0) continue;
 
 	                    // A duration of -1 means emit forever.
 	                    if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)
@@ -464,7 +471,7 @@ namespace Evtero.Particles.Emotion
 	    {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

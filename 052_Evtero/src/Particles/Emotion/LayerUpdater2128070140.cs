@@ -129,6 +129,7 @@ namespace Evtero.Particles.Emotion
 		(*particle).SizeX = layer.KeyFrames[0].Size.X;
 		(*particle).SizeX = ((*particle).SizeX) * (1.0f - (emitter.SizeInheritance)) + (emitterContext.Size.X) * (emitter.SizeInheritance);
 		(*particle).SizeX += (layer.KeyFrames[0].SizeVariance.X * x);
+		(*particle).RenderSizeX = (*particle).SizeX;
 
 		x = 1.0f - random.NextFloat() * 2.0f;
 		(*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * x;
@@ -173,6 +174,10 @@ namespace Evtero.Particles.Emotion
 					if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[i])) {
 						layer.ParticlesCount -= 1;
 						particles[i] = particles[layer.ParticlesCount];
+					}
+					else
+					{
+						particles[i].ElapsedTime -= delta;
 					}
 					--i;
 				}
@@ -380,7 +385,7 @@ namespace Evtero.Particles.Emotion
 		// At the last keyframe there is no segment to blend toward. Without Loopback the particle
 		// ends. With Loopback its time restarts from keyframe 0.
 		if ((*particle).KeyFrameIndex >= keyframes.Length - 1) {
-			if (!emitter.Loopback) {
+			if (!emitter.Loopback || keyframes.Length < 2) {
 				return false;
 			}
 

@@ -110,6 +110,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * v;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             v = 1.0f - random.NextFloat() * 2.0f;
             (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * v;
@@ -153,11 +154,15 @@ namespace Evtero.Particles.Emotion
                             // their particles.
                             particles[i] = particles[layer.ParticlesCount]; //swap thie dead particle with a alive one
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Slot i is handled again, either because a dead particle was replaced by
                         // the last one or because a keyframe boundary was crossed and the same
-                        // particle must be aged with its new keyframe. The retry passes delta
-                        // again, so ElapsedTime grows by delta once more.
+                        // particle must be aged with its new keyframe. delta is taken back before
+                        // the retry passes it again, so ElapsedTime grows by delta only once.
                         i--;
                         continue;
                     }
@@ -223,6 +228,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[em];
                         float totalEmittedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalEmittedTime < 0)
+                            continue;
                         // A Duration of -1 means emit forever.
                         if (emitterEnviroment.Duration != -1 && totalEmittedTime > emitterEnviroment.Duration)
                             continue;
@@ -369,7 +377,7 @@ namespace Evtero.Particles.Emotion
             // With Loopback, age and index restart at 0, so it runs the keyframe sequence again.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;

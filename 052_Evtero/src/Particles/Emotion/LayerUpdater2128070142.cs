@@ -136,6 +136,7 @@ namespace Evtero.Particles.Emotion
                 particle->SizeX = layer.KeyFrames[0].Size.X;
                 particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
                 particle->SizeX += layer.KeyFrames[0].SizeVariance.X * temp;
+                particle->RenderSizeX = particle->SizeX;
 
                 // Rotate
                 temp = 1 - random.NextFloat() * 2;
@@ -213,6 +214,10 @@ namespace Evtero.Particles.Emotion
                                 // pass.
                                 particles[i] = particles[layer.ParticlesCount];
                             }
+                            else
+                            {
+                                particles[i].ElapsedTime -= timeInSeconds;
+                            }
                             // Runs in both branches. After a keyframe advance the same particle is
                             // re-checked, so a frame that crosses several keyframe boundaries
                             // advances through all of them before stepping. After a removal the
@@ -255,6 +260,9 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext emitterContext = ref emitterContexts[i];
                             float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0)
+                                continue;
                             // A Duration of -1 means the emitter never times out.
                             if (environment.Duration != -1f && elapsedTime > environment.Duration)
                                 continue;
@@ -409,7 +417,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // If we are also the end of lifetime return false
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 else
                 {

@@ -117,6 +117,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomPercent;
+            particle->RenderSizeX = particle->SizeX;
 
             randomPercent = 1f - random.NextFloat() * 2f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomPercent;
@@ -187,6 +188,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Step back so index i is examined again, whether it now holds the
                         // swapped-in last particle or the same particle after advancing to its
                         // next keyframe.
@@ -256,6 +261,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[j];
                         float duration = emitterContext.ElapsedTime += (timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (duration < 0) continue;
 
                         if (emitterEnvironment.Duration == -1f || duration <= emitterEnvironment.Duration)
                         {
@@ -424,7 +431,7 @@ namespace Evtero.Particles.Emotion
             // index restart at the first keyframe.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

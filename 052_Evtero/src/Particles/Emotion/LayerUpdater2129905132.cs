@@ -184,6 +184,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							active_particles[i] = active_particles[layer.ParticlesCount];
 						}
+						else
+						{
+							active_particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						i--;
 						continue;
@@ -228,6 +232,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitters[i];
 
 						float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 
 						// Duration -1 means the emitter never stops.
 						if (layerEnvironment.Duration == -1.0f || elapsedTime <= layerEnvironment.Duration) // -1 for infinite duration
@@ -403,7 +409,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -131,11 +131,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random_value;
+            particle->RenderSizeX = particle->SizeX;
 
             random_value = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * random_value;
+            particle->RenderSizeY = particle->SizeY;
 
             random_value = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * random_value;
@@ -187,11 +189,15 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Re-run index i: either the swapped-in last particle still needs this
                         // frame's update, or the particle just entered its next keyframe and must
-                        // be aged again. ElapsedTime was already advanced, so the retry adds the
-                        // frame time a second time for a surviving particle.
+                        // be checked again. ElapsedTime was already advanced, so the frame time is
+                        // taken back above before the retry adds it again.
                         i--;
                         continue;
                     }
@@ -273,6 +279,8 @@ namespace Evtero.Particles.Emotion
                         // The compound assignment advances the context's own clock and keeps the
                         // new value for the Duration test.
                         var elapsed_time = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed_time < 0) continue;
                         if ((environment.Duration == -1 || elapsed_time <= environment.Duration))
                         {
                             float emit_count;
@@ -458,7 +466,7 @@ namespace Evtero.Particles.Emotion
             // from keyframe 0 and its age resets; without it the caller removes the particle.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -122,11 +122,13 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             rand = 1F - (random.NextFloat() * 2F);
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * rand;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             rand = 1F - (random.NextFloat() * 2F);
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rand;
@@ -198,6 +200,10 @@ namespace Evtero.Particles.Emotion
                             // revisits it, so particle order is not kept and the birth emitter
                             // list must be shrunk at the same index to stay aligned.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Undo the increment so slot i is processed again: either it now holds the
@@ -281,6 +287,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitters[emitterIndex];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Duration of -1 means emit forever; otherwise emission stops once the
                         // emitter's elapsed time passes Duration.
@@ -467,7 +475,7 @@ namespace Evtero.Particles.Emotion
             // with elapsed time reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -194,7 +194,11 @@ namespace Evtero.Particles.Emotion
                         particles[i] = particles[layer.ParticlesCount];
                         i--;
                     }
-                    else i--;
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                        i--;
+                    }
                 }
 
                 layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);
@@ -232,6 +236,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float currentElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (currentElapsedTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if (environment.Duration != -1f && currentElapsedTime > environment.Duration)
                             continue;
@@ -379,7 +386,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                     return false;
                 else
                 {

@@ -118,10 +118,12 @@ namespace Evtero.Particles.Emotion
       particle->SizeX = layer.KeyFrames[0].Size.X;
       particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
       particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomFactor;
+      particle->RenderSizeX = particle->SizeX;
       randomFactor = 1.0f - random.NextFloat() * 2f;
       particle->SizeY = layer.KeyFrames[0].Size.Y;
       particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
       particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomFactor;
+      particle->RenderSizeY = particle->SizeY;
       randomFactor = 1.0f - random.NextFloat() * 2f;
       particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomFactor;
       randomFactor = 1.0f - random.NextFloat() * 2f;
@@ -173,6 +175,10 @@ namespace Evtero.Particles.Emotion
               renderLayer.RemoveEmitter(i);
               layer.ParticlesCount--;
               particles[i] = particles[layer.ParticlesCount];
+            }
+            else
+            {
+                particles[i].ElapsedTime -= timeInSeconds;
             }
             // Revisiting i lets a particle that just moved to a new keyframe be checked against
             // that keyframe's start time in the same frame, and processes the particle swapped in
@@ -251,6 +257,11 @@ namespace Evtero.Particles.Emotion
           {
             ref EmitterContext e = ref emitters[i];
             Single elapsedTime = e.ElapsedTime += timeInSeconds;
+            // A context that failed its probability roll never emits over time.
+            if(elapsedTime < 0)
+            {
+              continue;
+            }
 
             // A Duration of -1 means the emitter never stops emitting by age.
             if(environment.Duration != -1.0f && elapsedTime > environment.Duration)
@@ -454,7 +465,7 @@ namespace Evtero.Particles.Emotion
       // values.
       if(particle->KeyFrameIndex >= keyframes.Length - 1)
       {        
-        if(!emitter.Loopback)
+        if(!emitter.Loopback || keyframes.Length < 2)
         {
           return false;
         }

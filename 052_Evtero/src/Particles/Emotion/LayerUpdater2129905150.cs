@@ -246,6 +246,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= delta;
+						}
 						
 						// Slot i is processed again. It holds either the swapped-in particle or
 						// the same particle on its next keyframe.
@@ -295,6 +299,8 @@ namespace Evtero.Particles.Emotion
 							ref EmitterContext emitterContext = ref emitterContexts[i];
 							
 							float elapseTime = (emitterContext.ElapsedTime += delta);
+							// A context that failed its probability roll never emits over time.
+							if (elapseTime < 0) continue;
 							// A Duration of -1 means the emitter never stops.
 							if (emitterEnvironment.Duration == -1.0f ||
 								elapseTime <= emitterEnvironment.Duration)
@@ -491,7 +497,7 @@ namespace Evtero.Particles.Emotion
 			// otherwise there is no next segment.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

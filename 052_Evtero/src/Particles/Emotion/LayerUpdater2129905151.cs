@@ -126,11 +126,13 @@ public partial class LayerUpdater2129905151 : LayerUpdater
 		particle->SizeX = layer.KeyFrames[0].Size.X;
 		particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance);
 		particle->SizeX += layer.KeyFrames[0].SizeVariance.X * f;
+		particle->RenderSizeX = particle->SizeX;
 
 		f = (1 - random.NextFloat() * 2);
 		particle->SizeY = layer.KeyFrames[0].Size.Y;
 		particle->SizeY = (particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance);
 		particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * f;
+		particle->RenderSizeY = particle->SizeY;
 
 		f = (1 - random.NextFloat() * 2);
 		particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * f;
@@ -215,6 +217,10 @@ public partial class LayerUpdater2129905151 : LayerUpdater
 						layer.ParticlesCount--;
 						particles[i] = particles[layer.ParticlesCount];
 					}
+					else
+					{
+						particles[i].ElapsedTime -= deltaSeconds;
+					}
 
 					// Revisits slot i, either for the particle moved into it or for this particle
 					// after it entered its next keyframe span.
@@ -270,6 +276,8 @@ public partial class LayerUpdater2129905151 : LayerUpdater
 					// EmitCount carries the unspent seconds between frames, and EmissionRate is
 					// the number of seconds per particle. A Duration of -1 means emit forever.
 					float elapsed = emitterContext.ElapsedTime += deltaSeconds;
+					// A context that failed its probability roll never emits over time.
+					if (elapsed < 0) continue;
 					if (emitterEnvironment.Duration == -1 || elapsed <= emitterEnvironment.Duration)
 					{
 						// The window check is skipped when it covers the whole lifetime (0 to 1).

@@ -169,6 +169,7 @@ namespace Evtero.Particles.Emotion
                     (*particle).SizeX = layer.KeyFrames[0].Size.X;
                     (*particle).SizeX = (*particle).SizeX * (1.0f - emitter_.SizeInheritance) + (emitterContext_.Size.X) * emitter_.SizeInheritance;
                     (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * coord;
+                    (*particle).RenderSizeX = (*particle).SizeX;
                 }
 
                 {
@@ -176,6 +177,7 @@ namespace Evtero.Particles.Emotion
                     (*particle).SizeY = layer.KeyFrames[0].Size.Y;
                     (*particle).SizeY = (*particle).SizeY * (1.0f - emitter_.SizeInheritance) + (emitterContext_.Size.Y) * emitter_.SizeInheritance;
                     (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * coord;
+                    (*particle).RenderSizeY = (*particle).SizeY;
                 }
 
                 {
@@ -232,6 +234,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         // Slot i is revisited. After removal it holds the moved particle; after
                         // advancing a key frame, the same particle is checked against its new
                         // frame, with a time step of zero, since ElapsedTime was already advanced.
@@ -278,6 +284,8 @@ namespace Evtero.Particles.Emotion
                             ref EmitterContext emitterContext = ref emitterContexts_[emitterContextIndex];
 
                             float elapsedTime = (emitterContext.ElapsedTime += delta);
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0) continue;
                             // A Duration of -1 means the emitter never stops. Otherwise emission
                             // ends once this context's elapsed time passes Duration.
                             if (!(emitter_.Duration != -1.0f && (elapsedTime > emitter_.Duration)))
@@ -444,7 +452,7 @@ namespace Evtero.Particles.Emotion
             // or returns false so that the caller removes it.
             if((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     (*particle).KeyFrameIndex = 0;
                     (*particle).ElapsedTime = 0.0f;

@@ -134,12 +134,14 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * x;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             //  Init size Y
             x = 1.0f - random.NextFloat() * 2;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * x;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             //  Init rotate
             x = 1.0f - random.NextFloat() * 2;
@@ -228,6 +230,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSecond;
+                        }
                         // Index i is revisited in both cases: after a release it now holds the
                         // particle swapped in from the end, and after a keyframe advance the same
                         // particle must be tested again, since a large frame time can carry it
@@ -307,6 +313,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref srcEmitterCtxs[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += timeInSecond;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops; otherwise emission ends
                         // once the context's own elapsed time exceeds Duration.
                         if (emitterEnv.Duration == -1.0f || elapsedTime <= emitterEnv.Duration)
@@ -485,7 +493,7 @@ namespace Evtero.Particles.Emotion
             //  Next key frame
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -129,11 +129,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+            particle->RenderSizeX = particle->SizeX;
 
             rand = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * rand;
+            particle->RenderSizeY = particle->SizeY;
 
             rand = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * rand;
@@ -181,6 +183,10 @@ namespace Evtero.Particles.Emotion
                             // The emitter removed from the birth layer at index i must mirror this
                             // move for its contexts to stay aligned with particles.
                             particle[i] = particle[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particle[i].ElapsedTime -= delta;
                         }
 
                         // Revisit slot i: after a key-frame advance the same particle gets its
@@ -439,7 +445,7 @@ namespace Evtero.Particles.Emotion
             // zero. A particle that does not loop reports false so the caller can remove it.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -110,11 +110,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * temp;
+            particle->RenderSizeX = particle->SizeX;
 
             temp = 1 - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * temp;
+            particle->RenderSizeY = particle->SizeY;
 
             temp = 1 - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * temp;
@@ -185,6 +187,10 @@ namespace Evtero.Particles.Emotion
                             // still pairs particle i with its follower emitter.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // Stepping back re-examines slot i: either the same particle now on its
                         // next keyframe, or the last particle swapped in after a death, so nothing
@@ -259,6 +265,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitter = ref emitters[i];
                         float nextEmitTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (nextEmitTime < 0) continue;
 
                         // A Duration of -1 means emit forever.
                         if (environment.Duration == -1 || nextEmitTime <= environment.Duration)
@@ -423,7 +431,7 @@ namespace Evtero.Particles.Emotion
             // particle restarts at keyframe 0 with its clock reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

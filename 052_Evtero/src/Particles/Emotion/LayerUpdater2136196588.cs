@@ -117,6 +117,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1f - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * spread;
+            particle->RenderSizeX = particle->SizeX;
             spread = 1.0f - (random.NextFloat() * 2.0f);
 
             // Generate base frame and frame speed.
@@ -163,6 +164,10 @@ namespace Evtero.Particles.Emotion
                             // order is not preserved. When i was the last slot, this copies the
                             // slot onto itself.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
                         }
 
                         // Runs the same slot again. After a removal it now holds the particle
@@ -219,6 +224,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter clock advances even when emission is skipped below, so the
                         // start/end window and Duration are measured from the emitter's own start.
                         float elapsedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Validate duration.
                         if (emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration)
@@ -446,7 +453,7 @@ namespace Evtero.Particles.Emotion
             // at keyframe 0 with its age reset to 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -104,6 +104,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            particle->RenderSizeX = particle->SizeX;
 
             t = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * t;
@@ -153,12 +154,16 @@ namespace Evtero.Particles.Emotion
                             // list stays index-aligned with this particle array.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Re-runs slot i: after a keyframe advance the same particle is checked
                         // against its next keyframe, and after a removal the particle swapped in
-                        // from the end still needs its update this frame. ProcessLifeTime adds the
-                        // time again on the retry, so elapsed time grows by timeInSeconds per
-                        // pass.
+                        // from the end still needs its update this frame. The time is taken back
+                        // before the retry, so elapsed time grows by timeInSeconds only once per
+                        // frame.
                         i--;
                         continue;
                     }
@@ -242,6 +247,8 @@ namespace Evtero.Particles.Emotion
                         // Emission timing is measured from each emitter's own ElapsedTime, not the
                         // layer's.
                         var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means emit without end.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                         {
@@ -466,7 +473,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 and resets elapsed time, so the particle lives again.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -131,6 +131,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
 
             rnd = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * rnd;
@@ -206,6 +207,10 @@ namespace Evtero.Particles.Emotion
                             // order is not preserved.
                             at[i] = at[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            at[i].ElapsedTime -= delta;
+                        }
                         // Revisits slot i. After a removal, it holds the particle moved from the
                         // end. After a keyframe advance, the same particle is checked against its
                         // new keyframe.
@@ -250,6 +255,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emit = ref emitters[i];
                         float elapsedTime = emit.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitEnv.Duration != -1 && elapsedTime > emitEnv.Duration)
@@ -488,7 +498,7 @@ namespace Evtero.Particles.Emotion
             // 0. A non-looping emitter reports that the particle has expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false) return false;
+                if (emitter.Loopback == false || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -114,6 +114,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * percent;
+            particle->RenderSizeX = particle->SizeX;
 
             percent = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * percent;
@@ -152,6 +153,7 @@ namespace Evtero.Particles.Emotion
                     }
                     else if (NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + i))
                     {
+                        particles[i].ElapsedTime -= deltaTimeInSeconds;
                         // The particle has entered a new keyframe segment. It is processed again
                         // without resetting ElapsedTime, so any time past the boundary counts
                         // against the new segment.
@@ -250,6 +252,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext ctx = ref emitters[i];
                         float elapsedTime = (ctx.ElapsedTime += deltaTimeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         if (env.Duration == -1f || elapsedTime <= env.Duration)
                         {
@@ -457,7 +461,7 @@ namespace Evtero.Particles.Emotion
             // particle restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -103,6 +103,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * ((float)1.0 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * var;
+            particle->RenderSizeX = particle->SizeX;
 
             var = (float)1 - random.NextFloat() * (float)2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * var;
@@ -149,6 +150,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[layerParticleIndex] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[layerParticleIndex].ElapsedTime -= timeInSeconds;
+                    }
 
                     // Revisits the same slot. It now holds either the particle moved from the end
                     // or the same particle aimed at its next keyframe.
@@ -190,6 +195,8 @@ namespace Evtero.Particles.Emotion
 
                         // Updates the emitter's clock and reads the new value in one step.
                         float emitterTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
 
                         // A duration of -1 means the emitter never stops on time.
                         if (environment.Duration != -1f && emitterTime > environment.Duration) continue;
@@ -404,7 +411,7 @@ namespace Evtero.Particles.Emotion
             // at keyframe 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

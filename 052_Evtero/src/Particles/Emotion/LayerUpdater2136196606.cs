@@ -113,6 +113,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * value;
+			particle->RenderSizeX = particle->SizeX;
 
 			//Frame
 			value = 1.0f - random.NextFloat() * 2;
@@ -174,6 +175,10 @@ namespace Evtero.Particles.Emotion
 							// again.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						//PROCESS THIS SLOT AGAIN
 						i--;
@@ -218,6 +223,11 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitters[i];
 						emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitterContext.ElapsedTime < 0)
+						{
+							continue;
+						}
 						if (emitterEnvironment.Duration != -1 && emitterContext.ElapsedTime > emitterEnvironment.Duration)
 						{
 							continue;
@@ -403,7 +413,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

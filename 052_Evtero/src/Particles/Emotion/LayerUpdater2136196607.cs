@@ -89,6 +89,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * nRandom;
+            particle->RenderSizeX = particle->SizeX;
             nRandom = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * nRandom;
             nRandom = 1f - random.NextFloat() * 2f;
@@ -149,6 +150,10 @@ namespace Evtero.Particles.Emotion
                             // shrinks, so order is not kept.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // process the particle at this index again
                         i--;
@@ -417,7 +422,7 @@ namespace Evtero.Particles.Emotion
             // frames and its age from zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

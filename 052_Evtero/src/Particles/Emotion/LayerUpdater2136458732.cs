@@ -85,6 +85,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX = particle->SizeX + layer.KeyFrames[0].SizeVariance.X * temp3;
+            particle->RenderSizeX = particle->SizeX;
             temp3 = 1 - (random.NextFloat() * 2f);
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * temp3;
             temp3 = 1 - (random.NextFloat() * 2f);
@@ -123,6 +124,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Slot i is processed again, either as the particle swapped in from the
                         // end or as the same particle after it moved to its next keyframe.
                         i--;
@@ -160,6 +165,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[j];
                         float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (newElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the emitter's elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1f || newElapsedTime <= emitterEnvironment.Duration)
@@ -332,7 +339,7 @@ namespace Evtero.Particles.Emotion
             // from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -130,6 +130,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * q;
+            particle->RenderSizeX = particle->SizeX;
 
             q = 1.0f - random.NextFloat() * 2.0f;
 
@@ -208,6 +209,10 @@ namespace Evtero.Particles.Emotion
                             // preserved.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // The slot is visited again in two cases. Either the last particle was
@@ -486,7 +491,7 @@ namespace Evtero.Particles.Emotion
             // age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -116,6 +116,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+			particle->RenderSizeX = particle->SizeX;
 
 			variance = 1 - random.NextFloat() * 2;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variance;
@@ -178,6 +179,10 @@ namespace Evtero.Particles.Emotion
 							// is why RemoveEmitter(index) is called first.
 							layer.ParticlesCount--;
 							floatParticles[index] = floatParticles[layer.ParticlesCount];
+						}
+						else
+						{
+							floatParticles[index].ElapsedTime -= frameTimeInSecond;
 						}
 
 						// The same slot is visited again: either the last particle was moved into
@@ -255,6 +260,11 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref contexts[index];
 
 						float timeElapse = (emitterContext.ElapsedTime += frameTimeInSecond);
+						// A context that failed its probability roll never emits over time.
+						if (timeElapse < 0)
+						{
+							continue;
+						}
 						// A Duration of -1 means the emitter never expires.
 						if (emitterEnvironment.Duration != -1 && timeElapse > emitterEnvironment.Duration)
 						{
@@ -484,7 +494,7 @@ namespace Evtero.Particles.Emotion
 			// returns false, which the caller treats as death.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -137,6 +137,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rv;
+            particle->RenderSizeX = particle->SizeX;
 
             #endregion
 
@@ -203,6 +204,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             *particle = _pdata[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle->ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits the same slot so that the swapped-in particle, or this particle
                         // under its new keyframe, is checked again in this frame.
@@ -253,6 +258,9 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext ecump = ref emitterContext[i];
 
                         float elapsedTime = ecump.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration != -1f && elapsedTime > environment.Duration)
@@ -513,7 +521,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 
                 // Loopback restarts at keyframe 0 with ElapsedTime reset, so the segment timing

@@ -102,6 +102,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * ( 1 - emitter.SizeInheritance ) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomVariance;
+            particle->RenderSizeX = particle->SizeX;
             #endregion
 
             randomVariance = 1 - random.NextFloat() * 2;
@@ -167,6 +168,10 @@ namespace Evtero.Particles.Emotion
                             // process the moved particle.
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
                         // Also reached when a keyframe boundary is crossed and the particle
                         // survives: the same particle is processed again this frame against its
                         // new keyframe, so one frame can cross several boundaries.
@@ -205,8 +210,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         // Also stores the sum back; a death emitter seeded with float.MinValue
-                        // stays far below any duration and start time, so it never emits.
+                        // stays negative, so the check below skips it and it never emits.
                         float elapedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        if ( elapedTime < 0 ) continue;
                         // A duration of -1 means the emitter runs forever.
                         if ( environment.Duration == -1 || elapedTime <= environment.Duration )
                         {
@@ -394,7 +400,7 @@ namespace Evtero.Particles.Emotion
             // its timeline at keyframe 0 with zero elapsed time.
             if ( particle->KeyFrameIndex >= keyframes.Length - 1 )
             {
-                if ( !emitter.Loopback )
+                if ( !emitter.Loopback || keyframes.Length < 2 )
                     return false;
 
                 particle->KeyFrameIndex = 0;

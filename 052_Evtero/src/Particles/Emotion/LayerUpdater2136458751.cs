@@ -117,6 +117,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * value;
+			particle->RenderSizeX = particle->SizeX;
 
 			// Rotate
 			value = 1f - random.NextFloat() * 2f;
@@ -190,6 +191,10 @@ namespace Evtero.Particles.Emotion
 							// The dead particle is removed by moving the last particle into its
 							// slot, so particle order is not kept.
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= deltaInSeconds;
 						}
 
 						// The slot at i now holds either the next keyframe of the same particle or
@@ -274,6 +279,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float elapsedTime = emitterContext.ElapsedTime += deltaInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 
 						// process emit time
 						if (emitExtra.Duration != -1 && elapsedTime > emitExtra.Duration)
@@ -527,7 +535,7 @@ namespace Evtero.Particles.Emotion
 			// particle restarts at keyframe 0 and elapsed time 0.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -116,11 +116,13 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * vrandom;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             vrandom = 1.0f - random.NextFloat() * 2.0f;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * vrandom;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             vrandom = 1.0f - random.NextFloat() * 2.0f;
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * vrandom;
@@ -164,6 +166,10 @@ namespace Evtero.Particles.Emotion
                             // particle order is not kept. The tail slot is left stale past
                             // ParticlesCount.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Re-run this slot. After removal it holds the particle swapped in from
@@ -218,6 +224,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emittersContexts[e];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration != -1f &&
                             emitterContext.ElapsedTime > emitterEnvironment.Duration)
@@ -444,7 +455,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Without loopback, a particle past its last keyframe reports false and is removed
                 // by Update.
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -91,12 +91,14 @@ public class LayerUpdater2138293741 : LayerUpdater
         particle->SizeX = layer.KeyFrames[0].Size.X;
         particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
         particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randCoef;
+        particle->RenderSizeX = particle->SizeX;
 
         randCoef = 1 - random.NextFloat() * 2;
 
         particle->SizeY = layer.KeyFrames[0].Size.Y;
         particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
         particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randCoef;
+        particle->RenderSizeY = particle->SizeY;
 
         randCoef = 1 - random.NextFloat() * 2;
         particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randCoef;
@@ -136,6 +138,10 @@ public class LayerUpdater2138293741 : LayerUpdater
                         nextLayer.RemoveEmitter(i);
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
+                    }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaSeconds;
                     }
                     // Revisit index i. It now holds either the swapped-in last particle or the
                     // same particle aimed at its next keyframe. A particle that moves to a
@@ -216,6 +222,8 @@ public class LayerUpdater2138293741 : LayerUpdater
                     ref var emitterContext = ref emitterContexts[emitterIndex];
 
                     var elapsedTime = (emitterContext.ElapsedTime += deltaSeconds);
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0) continue;
                     // A Duration of -1 means the emitter never stops by time.
                     if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                     {
@@ -421,7 +429,7 @@ public class LayerUpdater2138293741 : LayerUpdater
     {
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
             {
                 return false;
             }

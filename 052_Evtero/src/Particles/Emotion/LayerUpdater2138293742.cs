@@ -74,10 +74,12 @@ namespace Evtero.Particles.Emotion {
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * r;
+			particle->RenderSizeX = particle->SizeX;
 			r = 1f - random.NextFloat() * 2f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * r;
+			particle->RenderSizeY = particle->SizeY;
 			r = 1f - random.NextFloat() * 2f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * r;
 			r = 1f - random.NextFloat() * 2f;
@@ -130,6 +132,10 @@ namespace Evtero.Particles.Emotion {
 							// that last particle.
 							particlesPointer[i] = particlesPointer[(int)layer.ParticlesCount];
 						}
+						else
+						{
+							particlesPointer[i].ElapsedTime -= frameTimeInSeconds;
+						}
 						// Whether the particle moved to a new keyframe or was replaced by the last
 						// live one, slot i is processed again; the replacement has not been aged
 						// this frame, and a particle that skipped a short keyframe is tested
@@ -162,6 +168,8 @@ namespace Evtero.Particles.Emotion {
 					for (var i = 0; i < layer.EmittersCount; i++) {
 						ref var emitterContext = ref emitterContexts[i];
 						var emitterElapsedTime = emitterContext.ElapsedTime += frameTimeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0) continue;
 						// A Duration of exactly -1 means the emitter never expires.
 						if (emitterDuration != -1f && emitterElapsedTime > emitterDuration) continue;
 						// The window test runs only when the percentages differ from the full 0..1
@@ -310,7 +318,7 @@ namespace Evtero.Particles.Emotion {
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle) {
 			// Past the last keyframe, a looping particle restarts its clock at keyframe 0.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if (!emitter.Loopback) return false;
+				if (!emitter.Loopback || keyframes.Length < 2) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}

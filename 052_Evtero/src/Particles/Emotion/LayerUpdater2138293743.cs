@@ -133,11 +133,13 @@ namespace Evtero.Particles.Emotion
             // Same blend as colour. The parent size is RenderSizeX/Y, which includes turbulence.
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomValue;
+            particle->RenderSizeX = particle->SizeX;
 
             randomValue = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomValue;
+            particle->RenderSizeY = particle->SizeY;
 
             // Frame caculations.
             randomValue = 1f - random.NextFloat() * 2f;
@@ -212,6 +214,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills slot i, so particle order is
                             // not kept.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Slot i is processed again. It either holds the swapped-in particle, or
@@ -296,6 +302,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitters[i];
                         float startTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (startTime < 0) continue;
                         // A Duration of -1 means the emitter emits without limit.
                         if (emitterEnvironment.Duration == -1 || startTime <= emitterEnvironment.Duration)
                         {
@@ -540,7 +548,7 @@ namespace Evtero.Particles.Emotion
             // its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -102,11 +102,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X; 
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomNr;
+            particle->RenderSizeX = particle->SizeX;
 
             randomNr = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y; 
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomNr;
+            particle->RenderSizeY = particle->SizeY;
 
             randomNr = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomNr;
@@ -151,6 +153,10 @@ namespace Evtero.Particles.Emotion
                             // this same pass.
                             cache[i] = cache[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            cache[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Also runs when a key frame was advanced, so the same particle is tested
                         // again against its new key frame's start time before it is stepped.
                         i--;
@@ -189,6 +195,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float bElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (bElapsedTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter emits for ever; otherwise it stops
                         // once its elapsed time passes Duration.
                         if (emitterEnvironment.Duration != -1f && bElapsedTime > emitterEnvironment.Duration)
@@ -395,7 +404,7 @@ namespace Evtero.Particles.Emotion
             // non-looping one reports that the particle has expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

@@ -99,11 +99,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = keyFrame.Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += keyFrame.SizeVariance.X * temp;
+            particle->RenderSizeX = particle->SizeX;
             // [SizeY]
             temp = 1.0f - random.NextFloat() * 2;
             particle->SizeY = keyFrame.Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += keyFrame.SizeVariance.Y * temp;
+            particle->RenderSizeY = particle->SizeY;
             // [Frame]
             temp = 1.0f - random.NextFloat() * 2;
             particle->Frame = keyFrame.Frame + keyFrame.FrameVariance * temp;
@@ -159,6 +161,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(particleIndex);
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
                         }
                         // The same slot runs again. It now holds either the swapped-in last
                         // particle or this particle with its next key frame set up.
@@ -232,6 +238,8 @@ namespace Evtero.Particles.Emotion
                         // between particles. One particle is emitted for each whole EmitRate
                         // contained in the accumulated time.
                         float newElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (newElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission stops
                         // once the emitter's own elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1.0f || newElapsedTime <= emitterEnvironment.Duration)
@@ -442,7 +450,7 @@ namespace Evtero.Particles.Emotion
             // frame 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

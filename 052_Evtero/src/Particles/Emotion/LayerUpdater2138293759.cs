@@ -107,10 +107,12 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
             variance = 1.0f - (random.NextFloat() * 2.0f);
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * variance;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             // Initialize frame
             variance = 1.0f - (random.NextFloat() * 2.0f);
@@ -189,6 +191,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             // Swap-remove is O(1) but does not keep particle order.
                             particlesArray[n] = particlesArray[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particlesArray[n].ElapsedTime -= floatedDelta;
                         }
                         // Revisits slot n. After a removal it holds the former last particle.
                         // After a key frame advance the same particle is rechecked against its new
@@ -502,7 +508,7 @@ namespace Evtero.Particles.Emotion
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
             {
                 // Must die
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Loopback

@@ -164,11 +164,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             variance = 1 - random.NextFloat() * 2;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * variance;
+            particle->RenderSizeY = particle->SizeY;
 
             variance = 1 - (random.NextFloat() * 2);
             particle->Rotate =
@@ -226,6 +228,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSecords;
                         }
 
                         // Revisits the same slot, either for the particle moved into it or for the
@@ -515,7 +521,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -124,12 +124,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emit.SizeInheritance) + emitterContext.Size.X * emit.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * factor;
+            particle->RenderSizeX = particle->SizeX;
 
             // SizeY
             factor = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emit.SizeInheritance) + emitterContext.Size.Y * emit.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * factor;
+            particle->RenderSizeY = particle->SizeY;
 
             // Rotate
             factor = 1f - random.NextFloat() * 2f;
@@ -186,6 +188,10 @@ namespace Evtero.Particles.Emotion
                             // called first so the child emitter list is compacted by the same
                             // index and both arrays stay aligned.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTimeSeconds;
                         }
                         // The loop index steps back so slot i is processed again, either the same
                         // particle with its new keyframe or the one swapped in; this relies on
@@ -263,6 +269,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float ellapsedTime = (emitterContext.ElapsedTime += deltaTimeSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (ellapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops by time.
                         if (emitterEnvironment.Duration != -1f && ellapsedTime > emitterEnvironment.Duration)
@@ -509,7 +520,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts at keyframe 0 with elapsed time reset, so the particle lives
                 // again with the same lifetime.
-                if (emitter.Loopback)
+                if (emitter.Loopback && keyframes.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0f;

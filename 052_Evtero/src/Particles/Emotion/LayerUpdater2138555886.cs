@@ -104,11 +104,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1F - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * varianceFactor;
+			particle->RenderSizeX = particle->SizeX;
 
 			varianceFactor = (1F - random.NextFloat() * 2F);
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1F - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * varianceFactor;
+			particle->RenderSizeY = particle->SizeY;
 
 			varianceFactor = (1F - random.NextFloat() * 2F);
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * varianceFactor;
@@ -174,6 +176,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= delta;
+						}
 						
 						// Go back particle and process at once
 						--i;
@@ -221,6 +227,11 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext context = ref contexts[i];
 
 						context.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (context.ElapsedTime < 0)
+						{
+							continue;
+						}
 
 						// Check emitter time
 						if (environment.Duration != -1 && context.ElapsedTime > environment.Duration)
@@ -439,7 +450,7 @@ namespace Evtero.Particles.Emotion
 			// restarts from frame 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -125,12 +125,14 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             // 计算高度
             variance = 1f - random.NextFloat() * 2f;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * variance;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             // 计算旋转
             variance = 1f - random.NextFloat() * 2f;
@@ -227,6 +229,10 @@ namespace Evtero.Particles.Emotion
                             // particles is not kept.
                             particlePtr[i] = particlePtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlePtr[i].ElapsedTime -= timeInMilliseconds;
+                        }
                         // Slot i is looked at again, either holding the moved particle or the same
                         // particle on its next keyframe.
                         i--;
@@ -313,6 +319,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         emitterContext.ElapsedTime += timeInMilliseconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration == -1f || emitterContext.ElapsedTime <= emitterEnvironment.Duration)
                         {
@@ -554,7 +562,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with its age reset.
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
 
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0f;

@@ -124,11 +124,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomMultiplier;
+            particle->RenderSizeX = particle->SizeX;
 
             randomMultiplier = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomMultiplier;
+            particle->RenderSizeY = particle->SizeY;
 
             randomMultiplier = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * randomMultiplier;
@@ -188,6 +190,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particle[j] = particle[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particle[j].ElapsedTime -= deltaTimeInSeconds;
+                    }
                     // Runs on both branches: after removal slot j holds a new particle, after a
                     // key frame change the same particle needs its time checked again with zero
                     // added time (it was already aged by ProcessLifeTime).
@@ -223,6 +229,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         // A Duration of -1 means emission never ends by duration.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                             continue;
@@ -427,7 +436,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // And if loopback is disabled, return false
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

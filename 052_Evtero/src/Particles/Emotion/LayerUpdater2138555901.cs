@@ -105,12 +105,14 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomVariance;
+            particle->RenderSizeX = particle->SizeX;
 
 
             randomVariance = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomVariance;
+            particle->RenderSizeY = particle->SizeY;
 
 
             randomVariance = 1.0f - random.NextFloat() * 2.0f;
@@ -163,6 +165,10 @@ namespace Evtero.Particles.Emotion
                             // RemoveEmitter(i) keeps the birth-layer contexts aligned with it.
                             // Order is not preserved.
                             particle[i] = particle[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particle[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Slot i is processed again. After a removal it holds the moved particle.
@@ -242,6 +248,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without a time limit.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                         {
@@ -472,7 +480,7 @@ namespace Evtero.Particles.Emotion
             // Otherwise false tells the caller to remove the particle.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -82,11 +82,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) +
                 emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
             variance = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) +
                 emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * variance;
+            particle->RenderSizeY = particle->SizeY;
             variance = 1f - random.NextFloat() * 2f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variance;
             variance = 1f - random.NextFloat() * 2f;
@@ -145,6 +147,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particlesPtr[index] = particlesPtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesPtr[index].ElapsedTime -= timeInSeconds;
+                        }
                         // Steps the index back so the same slot is handled again: after a keyframe
                         // advance it is checked against the new keyframe, and after a removal it
                         // holds the particle that was swapped in.
@@ -180,6 +186,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[alive];
                         float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A duration of -1 means the emitter runs without a time limit.
                         if (emitterEnvironment.Duration != -1f && elapsedTime > emitterEnvironment.Duration)
                         {
@@ -350,7 +361,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

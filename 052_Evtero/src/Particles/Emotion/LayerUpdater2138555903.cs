@@ -114,12 +114,14 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) +
 							emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * r;
+			particle->RenderSizeX = particle->SizeX;
 
 			r = 1.0f - random.NextFloat() * 2.0f;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) +
 							emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * r;
+			particle->RenderSizeY = particle->SizeY;
 
 			r = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * r;
@@ -194,6 +196,10 @@ namespace Evtero.Particles.Emotion
 							// count shrinks. Order is not kept, but the array stays dense so `[0,
 							// ParticlesCount)` holds only live particles.
 							particles[particleIndex] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[particleIndex].ElapsedTime -= deltaTime;
 						}
 						// The same index is visited again. That either processes the particle
 						// swapped in above, or re-checks this particle against the key frame it
@@ -501,7 +507,7 @@ namespace Evtero.Particles.Emotion
 			// at key frame 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -149,6 +149,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * scalar;
+            particle->RenderSizeX = particle->SizeX;
 
             scalar = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * scalar;
@@ -198,6 +199,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             // Swap-with-last removal. Particle order is not preserved.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= elapsedTimeInSeconds;
                         }
                         // Revisits the same index. After a keyframe advance it re-tests the new
                         // segment with zero added time. After a removal it processes the particle
@@ -278,6 +283,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterInfo = ref emitterContexts[i];
 
                         float elapsedTime = (emitterInfo.ElapsedTime += elapsedTimeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitter.Duration != -1.0f && elapsedTime > emitter.Duration)
@@ -505,7 +515,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -137,6 +137,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * v0;
+			particle->RenderSizeX = particle->SizeX;
 
 			v0 = 1f - (random.NextFloat() * 2f);
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * v0;
@@ -205,6 +206,10 @@ namespace Evtero.Particles.Emotion
 							// but removal costs O(1).
 							pParticle[i] = pParticle[layer.ParticlesCount];
 						}
+						else
+						{
+							pParticle[i].ElapsedTime -= timeInSeconds;
+						}
 
 						// Revisit this slot, which now holds either the moved-in particle or the
 						// same particle with its next keyframe, so it is checked again in this
@@ -251,6 +256,8 @@ namespace Evtero.Particles.Emotion
 
 						// update emitter context 
 						context.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (context.ElapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter runs without end.
 						if (emitterEnvironment.Duration == -1f || context.ElapsedTime <= emitterEnvironment.Duration)
@@ -454,7 +461,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(!emitter.Loopback)
+				if(!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

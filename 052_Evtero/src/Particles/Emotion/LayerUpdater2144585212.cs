@@ -178,6 +178,7 @@ namespace Evtero.Particles.Emotion {
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomValue;
+            particle->RenderSizeX = particle->SizeX;
 
 
             //
@@ -231,6 +232,10 @@ namespace Evtero.Particles.Emotion {
                             // keyframe.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
 
                         // Also needed after a keyframe advance: the same particle is checked
                         // again, so one long frame can cross several keyframes in a single update.
@@ -279,6 +284,8 @@ namespace Evtero.Particles.Emotion {
                         // ElapsedTime keeps growing on every update, even outside the emit window.
                         // A Duration of -1 means the emitter never stops.
                         Single emitDelta = (emitterContext.ElapsedTime += deltaTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitDelta < 0) continue;
                         if (emitterParameters.Duration == -1.0f || emitDelta <= emitterParameters.Duration) {
                             // The emit window check is skipped when the window covers the whole
                             // lifetime, 0 to 1, which is the default.
@@ -507,7 +514,7 @@ namespace Evtero.Particles.Emotion {
             // At the last keyframe, Loopback restarts the cycle at keyframe 0 with elapsed time
             // reset. Otherwise the particle dies.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

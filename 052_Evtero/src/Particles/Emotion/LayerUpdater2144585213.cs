@@ -130,6 +130,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * t1;
+            particle->RenderSizeX = particle->SizeX;
 
             t1 = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * t1;
@@ -183,6 +184,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills the freed slot, so order is not
                             // kept but removal costs no shifting.
                             pParticles[i] = pParticles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            pParticles[i].ElapsedTime -= timeInSeconds;
                         }
                         // The slot is run again, because it now holds either the particle moved in
                         // from the end or the same particle at its next keyframe.
@@ -466,7 +471,7 @@ namespace Evtero.Particles.Emotion
             // the particle restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -121,6 +121,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+            particle->RenderSizeX = particle->SizeX;
 
             // KeyFrames Values
             variance = 1f - random.NextFloat() * 2f;
@@ -185,6 +186,10 @@ namespace Evtero.Particles.Emotion
                             // particles is not kept.
                             particlePtr[i] = particlePtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlePtr[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The slot is visited again. After a removal it now holds the particle
                         // moved in from the end of the list; after a keyframe advance it is the
                         // same particle, checked against its new keyframe.
@@ -231,6 +236,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)
@@ -420,7 +427,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -118,6 +118,7 @@ namespace Evtero.Particles.Emotion {
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rand;
+            particle->RenderSizeX = particle->SizeX;
             
             rand = 1F - random.NextFloat() * 2;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * rand;
@@ -153,9 +154,12 @@ namespace Evtero.Particles.Emotion {
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // After a keyframe advance the slot is re-run through ProcessLifeTime with
-                        // the same time step, so elapsed time is counted a second time for that
-                        // particle.
+                        // the same time step, which was taken back above, so elapsed time is counted
+                        // once for that particle.
                         i--;
                     }
                 }
@@ -184,6 +188,8 @@ namespace Evtero.Particles.Emotion {
                     for (int i = 0; i < layer.EmittersCount; i++) {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // Duration -1 means the emitter emits forever; otherwise emission stops
                         // once its own elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration) {
@@ -349,7 +355,7 @@ namespace Evtero.Particles.Emotion {
             // restarts at keyframe 0 with elapsed time reset, so the particle replays its whole
             // life from its current values.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

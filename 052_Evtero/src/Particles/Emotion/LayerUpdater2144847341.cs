@@ -137,6 +137,7 @@ t = 1.0f - random.NextFloat() * 2.0f;
 (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) +
                     emitterContext.Size.X * emitter.SizeInheritance;
 (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+(*particle).RenderSizeX = (*particle).SizeX;
 
 t = 1.0f - random.NextFloat() * 2.0f;
 (*particle).Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * t;
@@ -187,6 +188,10 @@ if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + process
 birthLayer.RemoveEmitter(processCount);
 layer.ParticlesCount--;
 particles[processCount] = particles[layer.ParticlesCount];
+}
+else
+{
+    particles[processCount].ElapsedTime -= deltaTime;
 }
 // processCount is not advanced. The same slot is processed again, either for the particle moved in
 // or for the one that just entered its next keyframe.
@@ -485,7 +490,7 @@ Particle14139464* particle)
 /* Loop back or stop if the last key frame has been reached. */
 if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 {
-if (!emitter.Loopback)
+if (!emitter.Loopback || keyframes.Length < 2)
 return false;
 
 (*particle).KeyFrameIndex = 0;

@@ -157,6 +157,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * intervalCoffe;
+            particle->RenderSizeX = particle->SizeX;
 
             intervalCoffe = 1.0f - random.NextFloat() * 2.0f;
 
@@ -251,6 +252,10 @@ namespace Evtero.Particles.Emotion
 
                             #endregion
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= frameTimeInSecond;
+                        }
 
                         // Slot i is revisited, either to handle the particle swapped in or to
                         // re-check this particle against its new keyframe.
@@ -301,6 +306,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float elapsedTime = (emitterContext.ElapsedTime += frameTimeInSecond);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the context emits for as long as it exists.
                         if (emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration)
@@ -512,7 +519,7 @@ namespace Evtero.Particles.Emotion
             // or dies.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

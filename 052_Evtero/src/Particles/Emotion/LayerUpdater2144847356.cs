@@ -152,6 +152,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) +
                 emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random0to1;
+            particle->RenderSizeX = particle->SizeX;
 
             random0to1 = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate +
@@ -208,6 +209,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount = (int)particlesCount;
                             particles[i] = particles[particlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
 
                         // Visits slot i again, which now holds either the swapped-in particle or
                         // the same particle aimed at its new keyframe. When i is 0 the unsigned
@@ -261,6 +266,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext2 = ref emitterContextsSpan[(int)i];
                         emitterContext2.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext2.ElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnv.Duration == -1 || emitterContext2.ElapsedTime <= emitterEnv.Duration)
                         {
@@ -481,7 +488,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

@@ -116,6 +116,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * r;
+			particle->RenderSizeX = particle->SizeX;
 
 			r = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * r;
@@ -165,6 +166,10 @@ namespace Evtero.Particles.Emotion
 
 							--layer.ParticlesCount;
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
 						}
 
 						--i;
@@ -233,6 +238,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitContext = ref emitterContexts[i];
 						float elapsedTime = emitContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0) continue;
 
 						// A Duration of -1 means emission never stops.
 						if(emitterEnvironment.Duration == -1.0f || elapsedTime <= emitterEnvironment.Duration)
@@ -448,7 +455,7 @@ namespace Evtero.Particles.Emotion
 			// expires. With loopback it restarts at keyframe 0 with elapsed time 0.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -113,6 +113,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * rnd;
+            particle->RenderSizeX = particle->SizeX;
 
             rnd = 1.0f - random.NextFloat() * 2.0f;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * rnd;
@@ -177,6 +178,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= frameTimeInSeconds;
+                    }
                     // Runs both after a removal and after a keyframe change, so this slot is
                     // processed again. It then holds either the particle moved in from the end or
                     // the same particle starting its new segment.
@@ -215,6 +220,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[index];
                         var overallElapsedTime = emitterContext.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (overallElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never stops for age.
                         if (emitterEnvironment.Duration != -1.0f && overallElapsedTime > emitterEnvironment.Duration)
                         {
@@ -390,7 +400,7 @@ namespace Evtero.Particles.Emotion
             // Loopback its time and keyframe index start over from the first keyframe.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -170,6 +170,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							ptr2[index] = ptr2[layer.ParticlesCount];
 						}
+						else
+						{
+							ptr2[index].ElapsedTime -= ptime;
+						}
 
 						index--;
 					}
@@ -210,6 +214,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[index];
 						var time = emitterContext.ElapsedTime += ptime;
+						// A context that failed its probability roll never emits over time.
+						if (time < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if (emitterEnvironment.Duration == -1f || time <= (double)emitterEnvironment.Duration)
 						{
@@ -405,7 +411,7 @@ namespace Evtero.Particles.Emotion
 			// its clock and key frames.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

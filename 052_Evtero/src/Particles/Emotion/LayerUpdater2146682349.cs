@@ -136,12 +136,14 @@ namespace Evtero.Particles.Emotion
             __p->SizeX = layer.KeyFrames[0].Size.X;
             __p->SizeX = __p->SizeX * (1f - emitter.SizeInheritance) + __emitterContext.Size.X * emitter.SizeInheritance;
             __p->SizeX += layer.KeyFrames[0].SizeVariance.X * randomFactor;
+            __p->RenderSizeX = __p->SizeX;
 
             // SizeY
             randomFactor = 1f - random.NextFloat() * 2f;
             __p->SizeY = layer.KeyFrames[0].Size.Y;
             __p->SizeY = __p->SizeY * (1f - emitter.SizeInheritance) + __emitterContext.Size.Y * emitter.SizeInheritance;
             __p->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomFactor;
+            __p->RenderSizeY = __p->SizeY;
 
             // Frame
             randomFactor = 1f - random.NextFloat() * 2f;
@@ -190,6 +192,10 @@ namespace Evtero.Particles.Emotion
                             // contexts aligned with particle indices; the two removals must stay
                             // paired.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // Revisits slot i, which holds either the swapped-in particle or the same
                         // particle after NextKeyFrame advanced it. That particle gets a fresh
@@ -291,6 +297,9 @@ namespace Evtero.Particles.Emotion
                         // The emitter's age is advanced before the Duration and percent checks, so
                         // an emitter outside its window still ages.
                         float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // -1 means no duration limit.
                         if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
@@ -566,7 +575,7 @@ namespace Evtero.Particles.Emotion
             // frame, there is no further target.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // Resetting particle

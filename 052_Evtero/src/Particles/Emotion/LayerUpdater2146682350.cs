@@ -224,6 +224,10 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							particlePtr[i] = particlePtr[layer.ParticlesCount];
 						}
+						else
+						{
+							particlePtr[i].ElapsedTime -= deltaTime;
+						}
 						// Slot i is checked again, either with its new key frame or with the
 						// particle just swapped into it.
 						--i;
@@ -269,6 +273,11 @@ namespace Evtero.Particles.Emotion
 						// The emitter's own clock advances only while the layer emits at a
 						// positive rate.
 						float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+						{
+							continue;
+						}
 						// A Duration of -1 means the emitter has no time limit.
 						if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
 						{
@@ -509,7 +518,7 @@ namespace Evtero.Particles.Emotion
 			// from frame 0 with elapsed time reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -219,6 +219,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Stepping the index back makes the same slot run again: either the
                         // particle now aims at its next keyframe, or the slot holds the particle
@@ -268,6 +272,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         float emitterTimeInSeconds = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTimeInSeconds < 0) continue;
 
                         // A Duration of -1 means the emitter emits without end.
                         if (environment.Duration == -1.0f || emitterTimeInSeconds <= environment.Duration)
@@ -525,7 +531,7 @@ namespace Evtero.Particles.Emotion
             // at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -147,11 +147,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomVariance;
+            particle->RenderSizeX = particle->SizeX;
 
             randomVariance = 1 - random.NextFloat() * 2;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomVariance;
+            particle->RenderSizeY = particle->SizeY;
 
             randomVariance = 1 - random.NextFloat() * 2;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomVariance;
@@ -201,6 +203,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(i);
                             layer.ParticlesCount--;
                             particles_ptr[i] = particles_ptr[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles_ptr[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Slot i is processed again, either holding the moved particle or the same
@@ -294,6 +300,11 @@ namespace Evtero.Particles.Emotion
 
                         // Elapsed time accumulates even for contexts skipped below.
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means emission never ends by duration.
                         if (emitterConfig.Duration != -1 && elapsedTime > emitterConfig.Duration)
                         {
@@ -536,7 +547,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -141,10 +141,12 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * randomMinusPlusOne;
+            (*particle).RenderSizeX = (*particle).SizeX;
             randomMinusPlusOne = (1.0f - random.NextFloat() * 2.0f);
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * randomMinusPlusOne;
+            (*particle).RenderSizeY = (*particle).SizeY;
             randomMinusPlusOne = (1.0f - random.NextFloat() * 2.0f);
 
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * randomMinusPlusOne;
@@ -223,6 +225,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills the freed slot, so particle
                             // order is not kept.
                             particle[particleIndex] = particle[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particle[particleIndex].ElapsedTime -= deltaTime;
                         }
 
                         // The same slot is processed again. After a removal it holds the particle
@@ -308,6 +314,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[emitterIndex];
 
                         float time = emitter.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
 
                         // A Duration of -1 means the emitter emits without a time limit.
                         if (environment.Duration == -1 || time <= environment.Duration)
@@ -557,7 +565,7 @@ namespace Evtero.Particles.Emotion
             // At or past the last keyframe, looping restarts the particle's life from keyframe 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

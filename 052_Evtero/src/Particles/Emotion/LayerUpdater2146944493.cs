@@ -132,11 +132,13 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * ran;
+			particle->RenderSizeX = particle->SizeX;
 
 			ran = 1 - random.NextFloat() * 2;
 			particle->SizeY = layer.KeyFrames[0].Size.Y;
 			particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 			particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * ran;
+			particle->RenderSizeY = particle->SizeY;
 
 			//  Rotate
 			ran = 1 - random.NextFloat() * 2;
@@ -191,6 +193,10 @@ namespace Evtero.Particles.Emotion
 							birthLayer.RemoveEmitter(i);
 							layer.ParticlesCount--;
 							_particles[i] = _particles[layer.ParticlesCount];
+						}
+						else
+						{
+							_particles[i].ElapsedTime -= timeInSeconds;
 						}
 						//  Decrement forced by removing dead particle
 						i--;
@@ -271,6 +277,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						float accumElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (accumElapsedTime < 0)
+							continue;
 
 						// A Duration of -1 means the emitter runs without a time limit.
 						if (emitter.Duration != -1.0f && accumElapsedTime > emitter.Duration)
@@ -507,7 +516,7 @@ namespace Evtero.Particles.Emotion
 			//  Kill particle and return if we have reached the end of the transition 
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -129,11 +129,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * vector;
+            particle->RenderSizeX = particle->SizeX;
 
             vector = 1 - random.NextFloat() * 2;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * vector;
+            particle->RenderSizeY = particle->SizeY;
 
             vector = 1 - random.NextFloat() * 2;
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * vector;
@@ -201,6 +203,10 @@ namespace Evtero.Particles.Emotion
                             // pass.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
+                        }
                         // Also runs when NextKeyFrame succeeded, so the same particle is checked
                         // again against its new keyframe's end time; one long frame can cross
                         // several keyframes.
@@ -250,6 +256,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitteContexts[i];
 
                         float elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Duration -1 means the emitter emits with no end.
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
@@ -486,7 +494,7 @@ namespace Evtero.Particles.Emotion
 
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -123,11 +123,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * random__;
+            particle->RenderSizeX = particle->SizeX;
 
             random__ = 1f - random.NextFloat() * 2f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * random__;
+            particle->RenderSizeY = particle->SizeY;
             #endregion
 
             #region Rotate
@@ -187,6 +189,10 @@ namespace Evtero.Particles.Emotion
                             // layer's emitter at i is removed first so that its emitter list stays
                             // index-aligned with this particle array.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaInSeconds;
                         }
                         // Also reached when the particle only moved to its next keyframe; it is
                         // processed again so the leftover time is checked against the new
@@ -268,6 +274,9 @@ namespace Evtero.Particles.Emotion
                         // while the emitter is out of its window. A Duration of -1 means no time
                         // limit.
                         float elapsedTime = emitterContext.ElapsedTime += deltaInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
                         if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
                             continue;
 
@@ -474,7 +483,7 @@ namespace Evtero.Particles.Emotion
             // keyframe 0 with zero elapsed time but keeps its current colour and size.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -137,6 +137,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * x1;
+            particle->RenderSizeX = particle->SizeX;
 
             //sizeY
 
@@ -144,6 +145,7 @@ namespace Evtero.Particles.Emotion
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1 - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * x1;
+            particle->RenderSizeY = particle->SizeY;
 
             x1 = (1 - random.NextFloat() * 2);
             particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * x1;
@@ -217,6 +219,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisit slot i. After a death it holds the particle swapped in from the
                         // end. After a key-frame advance, the same particle is checked again
                         // against its new target.
@@ -262,6 +268,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                            continue;
 
                         // A Duration of -1 means the emitter never times out.
                         if (emitterEnvironment.Duration != -1 && emitterContext.ElapsedTime > emitterEnvironment.Duration)
@@ -471,7 +480,7 @@ namespace Evtero.Particles.Emotion
             // index and age restart at zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -187,6 +187,7 @@ namespace Evtero.Particles.Emotion
                     particle->SizeX = particle->SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 
                     particle->SizeX += layer.KeyFrames[0].SizeVariance.X * randomVariance;
+                    particle->RenderSizeX = particle->SizeX;
                 }
 
                 {
@@ -197,6 +198,7 @@ namespace Evtero.Particles.Emotion
                     particle->SizeY = particle->SizeY * (1f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
 
                     particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * randomVariance;
+                    particle->RenderSizeY = particle->SizeY;
                 }
 
                 // Rotating
@@ -277,6 +279,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove. The last particle moves into slot i and the count
                             // drops, so particle order is not kept.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
 
                         // Revisits index i. That slot now holds either the particle swapped in, or
@@ -359,6 +365,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter emits without a time limit.
                         if (emitterEnvironment.Duration == -1f || emitterContext.ElapsedTime <= emitterEnvironment.Duration)
                         {
@@ -616,7 +624,7 @@ namespace Evtero.Particles.Emotion
             // restarts at keyframe 0 with its clock reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -134,6 +134,8 @@ namespace Evtero.Particles.Emotion
 						// Continuous emission stops once an emitter's elapsed time exceeds
 						// Duration; Duration -1 means no end.
 						float cur = (emitters[i].ElapsedTime += realFrameTime);
+						// A context that failed its probability roll never emits over time.
+						if (cur < 0) continue;
 						if (description.Duration == -1 || cur <= description.Duration)
 						{
 							// EmitCount carries leftover time between frames; emissionRate is the
@@ -202,7 +204,7 @@ namespace Evtero.Particles.Emotion
 				byte* lookup = (byte*)(void*)description.TurbulenceMapImage;
 				// The position inside TurbulenceArea picks one byte of a row-major map; the byte
 				// spans 0..255 and is scaled to an angle of 0..2π for the push direction.
-				lookup += (int)(normalizedPosition.X * description.TurbulenceMapImageSize.Width + normalizedPosition.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+				lookup += (int)(normalizedPosition.X * description.TurbulenceMapImageSize.Width) + (int)(normalizedPosition.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 				Evtero.Utils.MathHelper.CosSin(*lookup / 255.0f * 6.28318548f, out normalizedPosition.X, out normalizedPosition.Y);
 				Vector2D.Multiply(in normalizedPosition, description.TurbulenceForce, out normalizedPosition);
 				Vector2D.Add(in force, in normalizedPosition, out force);
@@ -238,11 +240,11 @@ namespace Evtero.Particles.Emotion
 		/// </summary>
 		protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, Layer layer, Particle5488712* particle)
 		{
-			// Needs at least two keyframes; with Loopback the particle restarts from keyframe 0
-			// with its current values, not fresh ones.
+			// Fewer than two keyframes end the particle; otherwise Loopback restarts it from
+			// keyframe 0 with its current values, not fresh ones.
 			if ((*particle).KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
 				{
 					(*particle).KeyFrameIndex = 0;
 				}

@@ -112,6 +112,8 @@ namespace Evtero.Particles.Emotion
 					for (int i = 0; i < layer.EmittersCount; i++)
 					{
 						float cur = (emitters[i].ElapsedTime += realFrameTime);
+						// A context that failed its probability roll never emits over time.
+						if (cur < 0) continue;
 						// Duration -1 emits without end; otherwise emission stops once elapsed
 						// time exceeds it.
 						if (description.Duration == -1 || cur <= description.Duration)
@@ -175,7 +177,7 @@ namespace Evtero.Particles.Emotion
 			{
 				byte* lookup = (byte*)(void*)description.TurbulenceMapImage;
 				// Reads a row-major byte map; 0..255 scales to an angle of 0..2π.
-				lookup += (int)(normalizedPosition.X * description.TurbulenceMapImageSize.Width + normalizedPosition.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+				lookup += (int)(normalizedPosition.X * description.TurbulenceMapImageSize.Width) + (int)(normalizedPosition.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 				Evtero.Utils.MathHelper.CosSin(*lookup / 255.0f * 6.28318548f, out normalizedPosition.X, out normalizedPosition.Y);
 				Vector2D.Multiply(in normalizedPosition, description.TurbulenceForce, out normalizedPosition);
 				Vector2D.Add(in force, in normalizedPosition, out force);
@@ -211,7 +213,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if ((*particle).KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
 				{
 					(*particle).KeyFrameIndex = 0;
 				}

@@ -187,6 +187,8 @@ namespace Evtero.Particles.Emotion
                     for (int i = 0; i < layer.EmittersCount; i++)
                     {
                         float elapsed = contexts[i].ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
 
                         // A Duration of -1 means emit forever.
                         if (description.Duration == -1f || elapsed <= description.Duration)
@@ -286,7 +288,7 @@ namespace Evtero.Particles.Emotion
             if (point.X >= 0f && point.Y >= 0f && point.X < 1f && point.Y < 1f)
             {
                 byte* map = (byte*)(void*)(IntPtr)description.TurbulenceMapImage +
-                    (int)(point.X * description.TurbulenceMapImageSize.Width + point.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                    (int)(point.X * description.TurbulenceMapImageSize.Width) + (int)(point.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // A byte of 0..255 maps to an angle of 0..2π, scaled by TurbulenceForce.
                 CosSin(*map / 255f * (float)Math.PI * 2, out point.X, out point.Y);
@@ -335,7 +337,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                     particle->KeyFrameIndex = 0;
                 else
                     return false;

@@ -213,6 +213,8 @@ namespace Evtero.Particles.Emotion
                     for (int i = 0; i < layer.EmittersCount; i++)
                     {
                         float elapsed = contexts[i].ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
 
                         // A Duration of -1 means emit forever. Otherwise emission stops once the
                         // emitter's elapsed time passes Duration.
@@ -325,7 +327,7 @@ namespace Evtero.Particles.Emotion
             if (point.X >= 0f && point.Y >= 0f && point.X < 1f && point.Y < 1f)
             {
                 byte* map = (byte*)(void*)(IntPtr)description.TurbulenceMapImage +
-                    (int)(point.X * description.TurbulenceMapImageSize.Width + point.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                    (int)(point.X * description.TurbulenceMapImageSize.Width) + (int)(point.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // A map byte of 0..255 becomes an angle of 0..2π. For example, 64 gives about π/2.
                 // The force has a fixed length TurbulenceForce in that direction.
@@ -381,7 +383,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping only resets the index, and the current values carry over as the start of
                 // the segment from keyframe 0 to keyframe 1.
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                     particle->KeyFrameIndex = 0;
                 else
                     return false;

@@ -187,6 +187,8 @@ namespace Evtero.Particles.Emotion
                         // ElapsedTime accumulates even when the duration has passed. Duration -1
                         // means emit forever.
                         float elapsedTime = (context[i].ElapsedTime += time);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (layer.Emitter.Duration == -1 || elapsedTime <= layer.Emitter.Duration)
                         {
                             // EmitCount carries leftover seconds between frames. EmissionRate is
@@ -276,8 +278,8 @@ namespace Evtero.Particles.Emotion
                     var image = (byte*)description.TurbulenceMapImage;
 
                     // Indexes one byte per pixel in row-major order: x times width plus y times
-                    // height times width, truncated to a whole offset.
-                    image += (int)(sample.X * description.TurbulenceMapImageSize.Width + sample.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                    // height times width, each truncated to a whole column and row.
+                    image += (int)(sample.X * description.TurbulenceMapImageSize.Width) + (int)(sample.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                     // The byte value 0..255 is turned into an angle over a full circle, giving a
                     // unit vector that TurbulenceForce then scales.
@@ -338,7 +340,7 @@ namespace Evtero.Particles.Emotion
             // are needed for any segment.
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                 }

@@ -285,7 +285,7 @@ namespace Evtero.Particles.Emotion
                 var ptr = (byte*)(IntPtr)description.TurbulenceMapImage;
 
                 // Indexes a one-byte-per-pixel map as row * Width + column.
-                ptr += (int)(turbVect.X * description.TurbulenceMapImageSize.Width + turbVect.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                ptr += (int)(turbVect.X * description.TurbulenceMapImageSize.Width) + (int)(turbVect.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // The byte is read as an angle: 0..255 maps to 0..2π, and the force has unit
                 // length before it is scaled by TurbulenceForce.
@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     // Looping restarts from keyframe 0's span. Current values are kept, so the
                     // particle eases toward keyframe 1 from wherever it is.

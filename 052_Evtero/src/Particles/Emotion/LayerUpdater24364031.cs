@@ -156,6 +156,8 @@ namespace Evtero.Particles.Emotion
                     for (var j = 0; j < layer.EmittersCount; j++)
                     {
                         var elapsedTime = emitterContexts[j].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (description.Duration == -1 || elapsedTime <= description.Duration)
                         {
                             // EmissionRate is the interval in seconds between spawns. EmitCount
@@ -228,7 +230,7 @@ namespace Evtero.Particles.Emotion
                 var turbulenceMap = (byte*) description.TurbulenceMapImage;
                 // Each map byte holds a direction angle: 0..255 is scaled to 0..2π. The map is one
                 // byte per pixel, row-major.
-                turbulenceMap += (int) (turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                turbulenceMap += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
                 MathHelper.CosSin(*turbulenceMap / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
                 Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
                 Vector2D.Add(in accel, in turbulence, out accel);
@@ -274,7 +276,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                     particle->KeyFrameIndex = 0;
                 else
                     return false;

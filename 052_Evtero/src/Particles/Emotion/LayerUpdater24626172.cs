@@ -178,6 +178,9 @@ namespace Evtero.Particles.Emotion
 					for( int i = 0;i < layer.EmittersCount;i++ )
 					{
 						float t = emitterContexts[i].ElapsedTime += timeInSeconds;					
+						// A context that failed its probability roll never emits over time.
+						if( t < 0 )
+							continue;
 							
 						// A Duration of -1 means the emitter never stops. ElapsedTime keeps
 						// counting after it stops.
@@ -328,7 +331,7 @@ namespace Evtero.Particles.Emotion
 			// Without Loopback, false means remove the particle.
 			if( particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1 )
 			{
-				if( layer.Emitter.Loopback == true )
+				if( layer.Emitter.Loopback == true && layer.Emitter.KeyFrames.Length >= 2 )
 					particle->KeyFrameIndex = 0;
 				else
 					return false;

@@ -135,6 +135,8 @@ namespace Evtero.Particles.Emotion
 						// Duration -1 means no end to emission; otherwise it stops after Duration
 						// seconds per emitter.
 						float elapsedTime = layerEmissionContexts[i].ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (description.Duration == -1f || elapsedTime <= description.Duration)
 						{
 							// Seconds carried over per emitter. With rate 0.1 and 0.25 s
@@ -205,7 +207,7 @@ namespace Evtero.Particles.Emotion
 				unsafe
 				{
 					byte* ptr = (byte*)(void*)description.TurbulenceMapImage;
-					ptr += (int)(dst.X * description.TurbulenceMapImageSize.Width + dst.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+					ptr += (int)(dst.X * description.TurbulenceMapImageSize.Width) + (int)(dst.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 					MathHelper.CosSin((*ptr / 255.0f) * 6.2831855f, out dst.X, out dst.Y);
 					Vector2D.Multiply(in dst, description.TurbulenceForce, out dst);
 					Vector2D.Add(in vector1, in dst, out vector1);
@@ -248,7 +250,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
 					particle->KeyFrameIndex = 0;
 				else
 					return false;

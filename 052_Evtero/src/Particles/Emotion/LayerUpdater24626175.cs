@@ -154,6 +154,8 @@ namespace Evtero.Particles.Emotion
 						// Duration -1 means emit without end. Otherwise emission stops once the
 						// emitter's accumulated time passes Duration.
 						float elapsedTime = layerEmissionContexts[i].ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (description.Duration == -1f || elapsedTime <= description.Duration)
 						{
 							// EmitCount carries leftover seconds between frames. Here rate is
@@ -237,7 +239,7 @@ namespace Evtero.Particles.Emotion
 				{
 					byte* ptr = (byte*)(void*)description.TurbulenceMapImage;
 					// Byte offset into a one-byte-per-pixel map laid out in rows of Width.
-					ptr += (int)(dst.X * description.TurbulenceMapImageSize.Width + dst.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+					ptr += (int)(dst.X * description.TurbulenceMapImageSize.Width) + (int)(dst.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 					// The byte value maps to an angle across a full turn, and the push has fixed
 					// TurbulenceForce magnitude in that direction.
 					MathHelper.CosSin((*ptr / 255.0f) * 6.2831855f, out dst.X, out dst.Y);
@@ -284,10 +286,10 @@ namespace Evtero.Particles.Emotion
 		/// </summary>
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle7848008* particle)
 		{
-			// Needs at least two keyframes, since the segment reads index plus one.
+			// Fewer than two keyframes end the particle, since the segment reads index plus one.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
 					particle->KeyFrameIndex = 0;
 				else
 					return false;

@@ -119,6 +119,10 @@ public class LayerUpdater269729976 : LayerUpdater
                         --layer.ParticlesCount;
                         *(particlePointer + index) = *(particlePointer + layer.ParticlesCount);
                     }
+                    else
+                    {
+                        particlePointer[index].ElapsedTime -= deltaTime;
+                    }
                     --index;
                 }
             }
@@ -230,7 +234,7 @@ public class LayerUpdater269729976 : LayerUpdater
         // After the last keyframe the particle dies, unless Loopback sends it back to keyframe 0.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;

@@ -124,6 +124,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= updateTime;
+                        }
 
                         // The same slot is processed again. After removal, it holds the moved
                         // particle, which has not been updated yet this frame. After a keyframe
@@ -156,6 +160,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
                         float emitterTime = (emitterContext.ElapsedTime += updateTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (environment.Duration == -1f || emitterTime <= environment.Duration)
                         {
@@ -267,7 +273,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -434,6 +440,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= updateTime;
+                        }
 
                         particleIndex--;
                     }
@@ -460,6 +470,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
                         float emitterTime = (emitterContext.ElapsedTime += updateTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
                         if (environment.Duration == -1f || emitterTime <= environment.Duration)
                         {
                             if (environment.StartEmitTimePercent != 0f || environment.EndEmitTimePercent != 1f)
@@ -545,7 +557,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -725,6 +737,10 @@ namespace Evtero.Particles.Emotion
                             // slot is revisited.
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= updateTime;
+                        }
 
                         particleIndex--;
                     }
@@ -750,6 +766,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
                         float emitterTime = (emitterContext.ElapsedTime += updateTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterTime < 0) continue;
                         if (environment.Duration == -1f || emitterTime <= environment.Duration)
                         {
                             if (environment.StartEmitTimePercent != 0f || environment.EndEmitTimePercent != 1f)
@@ -828,7 +846,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

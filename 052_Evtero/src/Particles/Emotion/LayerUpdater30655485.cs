@@ -206,6 +206,8 @@ namespace Evtero.Particles.Emotion
                     for (i = 0; i < layer.EmittersCount; ++i)
                     {
                         float time = (emitterContexts[i].ElapsedTime += deltaInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (time < 0) continue;
 
                         // A Duration of -1 means the emitter runs without limit. Otherwise steady
                         // emission stops once ElapsedTime passes Duration.
@@ -308,7 +310,7 @@ namespace Evtero.Particles.Emotion
 
                 // Gives a byte index into a single-channel map. For example, 0.5 and 0.25 on a
                 // 64x64 map give 32 + 0.25*64*64 = 1056.
-                turbulenceMap += (int)(turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                turbulenceMap += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                 // The byte 0..255 sets a direction angle of 0 to 2π, and TurbulenceForce sets its
                 // length.
@@ -365,7 +367,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     // Looping starts again at segment 0→1. Current values carry on, so there is no
                     // jump back to the start color.

@@ -184,6 +184,8 @@ namespace Evtero.Particles.Emotion
                     for (int i = 0; i < layer.EmittersCount; i++)
                     {
                         float elapsedTime = (context[i].ElapsedTime += time);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (layer.Emitter.Duration == -1 || elapsedTime <= layer.Emitter.Duration)
                         {
                             float emit_timestep = context[i].EmitCount + time;
@@ -258,8 +260,8 @@ namespace Evtero.Particles.Emotion
                 {
                     var image = (byte*)description.TurbulenceMapImage;
 
-                    // Row-major, one byte per pixel, with the offset truncated to a whole index.
-                    image += (int)(sample.X * description.TurbulenceMapImageSize.Width + sample.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                    // Row-major, one byte per pixel, with column and row each truncated to a whole index.
+                    image += (int)(sample.X * description.TurbulenceMapImageSize.Width) + (int)(sample.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 
                     MathHelper.CosSin((float)(image[0]) / 255.0f * 6.2831855f, out sample.X, out sample.Y);
 
@@ -309,7 +311,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                 }

@@ -165,6 +165,8 @@ namespace Evtero.Particles.Emotion
                         // ElapsedTime accumulates even after Duration has passed. A Duration of -1
                         // means emit forever.
                         var elapsedTime = emitterContexts[j].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (description.Duration == -1 || elapsedTime <= description.Duration)
                         {
                             // Despite its name, EmissionRate is the interval in seconds between
@@ -245,7 +247,7 @@ namespace Evtero.Particles.Emotion
                 var turbulenceMap = (byte*) description.TurbulenceMapImage;
                 // Each map byte holds a direction angle: 0..255 is scaled to 0..2π. The map is
                 // read as one byte per pixel, row-major.
-                turbulenceMap += (int) (turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                turbulenceMap += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
                 MathHelper.CosSin(*turbulenceMap / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
                 Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
                 Vector2D.Add(in accel, in turbulence, out accel);
@@ -296,7 +298,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts the segments from keyframe 0, but values continue from where
                 // they are; they do not jump back.
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                     particle->KeyFrameIndex = 0;
                 else
                     return false;

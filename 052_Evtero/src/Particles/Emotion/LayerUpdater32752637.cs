@@ -156,6 +156,8 @@ namespace Evtero.Particles.Emotion
                     for (var i = 0; i < layer.EmittersCount; i++)
                     {
                         var eTime = (ectxs[i].ElapsedTime += ft);
+                        // A context that failed its probability roll never emits over time.
+                        if (eTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (e.Duration != -1 && eTime > e.Duration) continue;
                         // emit gathers seconds, and each EmissionRate seconds spawns one particle.
@@ -218,7 +220,7 @@ namespace Evtero.Particles.Emotion
             if (forceT.X >= 0 && forceT.Y >= 0 && forceT.X < 1 && forceT.Y < 1)
             {
                 var v = (byte*)(IntPtr)description.TurbulenceMapImage;
-                v += (int)(forceT.X * description.TurbulenceMapImageSize.Width + forceT.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+                v += (int)(forceT.X * description.TurbulenceMapImageSize.Width) + (int)(forceT.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
                 // A byte of 0..255 maps to an angle of 0..2π for the turbulence force.
                 MathHelper.CosSin(*v / 255f * 2 * (float)Math.PI, out forceT.X, out forceT.Y);
                 Vector2D.Multiply(in forceT, description.TurbulenceForce, out forceT);
@@ -259,7 +261,7 @@ namespace Evtero.Particles.Emotion
             // Loopback restarts at key frame 0.
             if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
             {
-                if (layer.Emitter.Loopback) particle->KeyFrameIndex = 0;
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2) particle->KeyFrameIndex = 0;
                 else return false;
             }
             var kf = layer.Emitter.KeyFrames[particle->KeyFrameIndex];

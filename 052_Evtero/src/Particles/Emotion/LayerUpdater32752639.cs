@@ -149,6 +149,8 @@ namespace Evtero.Particles.Emotion
 					for (int i = 0; i < layer.EmittersCount; i++)
 					{
 						float elapsedTime = (emitterContexts[i].ElapsedTime += frameTimeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter runs forever.
 						if (description.Duration == -1 || elapsedTime <= description.Duration)
 						{
@@ -215,7 +217,7 @@ namespace Evtero.Particles.Emotion
 			if (turbulence.X >= 0 && turbulence.Y >= 0 && turbulence.X < 1 && turbulence.Y < 1)
 			{
 				byte* map = (byte*)description.TurbulenceMapImage;
-				map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+				map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 				// A map byte of 0 to 255 becomes an angle of 0 to 2π, giving a unit direction
 				// scaled by TurbulenceForce.
 				MathHelper.CosSin(*map / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
@@ -252,7 +254,7 @@ namespace Evtero.Particles.Emotion
 			// reports death by returning false.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
 					particle->KeyFrameIndex = 0;
 				else
 					return false;

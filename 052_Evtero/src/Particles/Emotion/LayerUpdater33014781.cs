@@ -222,6 +222,8 @@ namespace Evtero.Particles.Emotion
                     {
                         // ElapsedTime advances only while continuous emission is on.
                         float elapsedTime = emitterContexts[i].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (description.Duration == -1 || elapsedTime <= description.Duration)
                         {
@@ -364,7 +366,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts at segment 0 from the particle's current values, so nothing
                 // jumps.
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                 }

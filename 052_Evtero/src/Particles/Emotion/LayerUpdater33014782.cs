@@ -136,6 +136,8 @@ namespace Evtero.Particles.Emotion
 					for (int i = 0; i < layer.EmittersCount; i++)
 					{
 						float elapsedTime = (emitterContexts[i].ElapsedTime += frameTimeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if (description.Duration == -1 || elapsedTime <= description.Duration)
 						{
@@ -199,7 +201,7 @@ namespace Evtero.Particles.Emotion
 			if (turbulence.X >= 0 && turbulence.Y >= 0 && turbulence.X < 1 && turbulence.Y < 1)
 			{
 				byte* map = (byte*)description.TurbulenceMapImage;
-				map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width + turbulence.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width);
+				map += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) + (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) * description.TurbulenceMapImageSize.Width;
 				// A map byte of 0 to 255 becomes an angle over a full turn.
 				MathHelper.CosSin(*map / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
 				Vector2D.Multiply(in turbulence, description.TurbulenceForce, out turbulence);
@@ -235,7 +237,7 @@ namespace Evtero.Particles.Emotion
 			// death.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
-				if (layer.Emitter.Loopback)
+				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
 					particle->KeyFrameIndex = 0;
 				else
 					return false;

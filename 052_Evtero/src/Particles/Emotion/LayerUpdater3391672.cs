@@ -180,6 +180,10 @@ namespace Evtero.Particles.Emotion
                             // own update this frame.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Revisits index i, either to update the particle moved into this slot or
                         // to check the same particle again against its next keyframe.
@@ -211,6 +215,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[j];
 
                         float elapsedTime = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (emitterEnv.Duration == -1.0F || elapsedTime <= emitterEnv.Duration)
@@ -334,7 +340,7 @@ namespace Evtero.Particles.Emotion
             // reset. Otherwise the particle has expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -351,7 +357,6 @@ namespace Evtero.Particles.Emotion
 
             particle->KeyFrameIndex++;
 
-            // Needs at least two keyframes, or this index is out of range after a loop.
             ref KeyFrame2 keyframe = ref keyframes[particle->KeyFrameIndex];
 
             // Inverse of the time left until the target keyframe. For example, a start of 0.5 on a

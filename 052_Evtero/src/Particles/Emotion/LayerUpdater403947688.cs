@@ -131,6 +131,10 @@ public class LayerUpdater403947688 : LayerUpdater
                         --layer.ParticlesCount;
                         *(particlePointer + index) = *(particlePointer + layer.ParticlesCount);
                     }
+                    else
+                    {
+                        particlePointer[index].ElapsedTime -= deltaTime;
+                    }
                     --index;
                 }
             }
@@ -252,7 +256,7 @@ public class LayerUpdater403947688 : LayerUpdater
         // size.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback)
+            if (!emitter.Loopback || keyframes.Length < 2)
                 return false;
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;

@@ -163,7 +163,7 @@ namespace Evtero.Particles.Emotion
                     {
                         // Removal swaps the last particle into slot i, so order is not kept. The
                         // i-- recheck covers both cases. After a keyframe advance, the same
-                        // particle is re-tested with its time added again. After a swap, the moved
+                        // particle is re-tested with its frame time taken back first. After a swap, the moved
                         // particle gets its own turn. A segment that is already over can chain
                         // through several keyframes in one frame.
                         if(NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + i) == false)
@@ -171,6 +171,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
 
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                     }
@@ -196,6 +200,11 @@ namespace Evtero.Particles.Emotion
                         // The emitter's clock advances even when it is skipped below. A Duration
                         // of -1 means unlimited.
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         if (emitterEnvironment.Duration != -1.0f &&
                             emitterElapsedTime > emitterEnvironment.Duration)
                         {
@@ -342,7 +351,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -119,8 +119,12 @@ namespace Evtero.Particles.Emotion
                             // because of the i-- below.
                             particleArray[i] = particleArray[layer.ParticlesCount];
                         }
-                        // Re-running the slot calls ProcessLifeTime again and adds
-                        // deltaTimeInSeconds once more to the same particle.
+                        else
+                        {
+                            particleArray[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
+                        // Re-running the slot calls ProcessLifeTime again, which adds back the
+                        // deltaTimeInSeconds taken off above, so the particle ages once.
                         i--;
                     }
                 }
@@ -143,6 +147,9 @@ namespace Evtero.Particles.Emotion
                         ref var instance = ref contexts[em];
 
                         instance.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (instance.ElapsedTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter never stops by time.
                         if ((enenv.Duration != -1) && (instance.ElapsedTime > enenv.Duration))
                             continue;
@@ -247,7 +254,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 // With Loopback the particle restarts at key frame 0 and elapsed time 0, so its

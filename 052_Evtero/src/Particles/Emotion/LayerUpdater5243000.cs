@@ -137,9 +137,13 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             buffer[i] = buffer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            buffer[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The retry also runs after a successful NextKeyFrame. The particle is
-                        // then processed again with another full frame time, so a particle that
-                        // crosses a keyframe advances its time twice in one frame.
+                        // then processed again after its frame time is taken back, so a particle that
+                        // crosses a keyframe advances its time once in one frame.
                         i--;
                     }
                 }
@@ -168,6 +172,11 @@ namespace Evtero.Particles.Emotion
                     ref EmitterContext emitterContext = ref emitterContexts[i];
                     // Each emitter's clock advances even on frames when it does not emit.
                     float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // Check the total elapsed time
                     if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                     {
@@ -271,11 +280,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5242952* particle)
         {
-            // Keyframes are needed. An empty array makes Length - 1 negative and the index below
-            // it throws.
+            // With fewer than two keyframes, even an empty array, there is no next keyframe and
+            // the particle ends.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -77,6 +77,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         --i;
                     }
                 }
@@ -94,6 +98,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref contexts[i];
                         float et = context.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (et < 0) continue;
                         if (parameters.Duration != -1.0f && et > parameters.Duration) continue;
                         if (parameters.StartEmitTimePercent != 0.0f || parameters.EndEmitTimePercent != 1.0f)
                         {
@@ -158,7 +164,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1) 
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

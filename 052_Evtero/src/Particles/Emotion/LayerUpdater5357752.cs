@@ -117,7 +117,7 @@ namespace Evtero.Particles.Emotion
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
                     // When a segment ends, the particle moves to the next keyframe and the same
-                    // slot runs again, with its time advanced once more.
+                    // slot runs again, with this frame's time taken back first so it is added once.
                     if (ProcessLifeTime(&buffer[i], layer.KeyFrames, timeInSeconds))
                     {
                         StepParticle(layer.PhysicsEnvironment, environmentContext, &buffer[i], timeInSeconds);
@@ -130,6 +130,10 @@ namespace Evtero.Particles.Emotion
                         {
                             layer.ParticlesCount--;
                             buffer[i] = buffer[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            buffer[i].ElapsedTime -= timeInSeconds;
                         }
                         i--;
                     }
@@ -157,6 +161,11 @@ namespace Evtero.Particles.Emotion
                 {
                     ref EmitterContext emitterContext = ref emitterContexts[i];
                     float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // Check the total elapsed time
                     if (emitterEnvironment.Duration != -1.0f && elapsedTime > emitterEnvironment.Duration)
                     {
@@ -248,11 +257,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5357576* particle)
         {
-            // The last keyframe ends the particle unless Loopback is on. An empty keyframe array
-            // throws.
+            // The last keyframe ends the particle unless Loopback is on. Fewer than two keyframes
+            // end it too.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -95,6 +95,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particle[index] = particle[layer.ParticlesCount];
 						}
+						else
+						{
+							particle[index].ElapsedTime -= timeInSeconds;
+						}
 						index--;
 					}
 				}
@@ -115,6 +119,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterCtx = ref emitterContexts[eIndex];
 
 						var elapsedTime = emitterCtx.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						if (emitterEnv.Duration == -1 || elapsedTime <= emitterEnv.Duration)
 						{
 							if (emitterEnv.StartEmitTimePercent != 0 || emitterEnv.EndEmitTimePercent != 1)
@@ -189,7 +195,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -104,6 +104,10 @@ namespace Evtero.Particles.Emotion
                             --layer.ParticlesCount;
                             particle[index] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[index].ElapsedTime -= timeInSeconds;
+                        }
                         --index;
                     }
                 }
@@ -217,7 +221,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

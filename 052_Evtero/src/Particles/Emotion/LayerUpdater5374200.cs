@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= dt;
+                        }
 
                         // Same slot is processed again, because it now holds a different particle
                         // or new deltas.
@@ -159,6 +163,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[j];
 
                         float elapsedTime = emitterContext.ElapsedTime += dt;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // -1 marks an emitter that never expires.
                         if (emitterEnv.Duration != -1 && elapsedTime > emitterEnv.Duration)
@@ -281,7 +290,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= delta;
+                    }
                     // Slot i is visited again, either to process the particle that was swapped in
                     // or to re-check this one against its new keyframe.
                     --i;
@@ -155,6 +159,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         float newElapsedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (newElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter has no end.
                         if (emitter.Duration != -1 && newElapsedTime > emitter.Duration)
@@ -261,7 +270,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -141,6 +141,10 @@ namespace Evtero.Particles.Emotion
                         // in O(1), at the cost of their order.
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= timeInSeconds;
+                    }
 
                     // Because the current particle is already dead now, the index points
                     // back to this exactly point.
@@ -174,6 +178,11 @@ namespace Evtero.Particles.Emotion
                         // The emitter's clock advances even on frames where it is skipped, so the
                         // window checks see its real age.
                         float currentTime = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (currentTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means no time limit.
                         if (emitterEnvironment.Duration != -1.0F && currentTime > emitterEnvironment.Duration)
                         {
@@ -297,7 +306,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // Kills the particle.
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -139,6 +139,10 @@ public class LayerUpdater5423160 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     // Also decremented when the keyframe advanced, so the same particle is
                     // rechecked against its new segment and given this frame's step.
                     i--;
@@ -163,6 +167,11 @@ public class LayerUpdater5423160 : LayerUpdater
 
                     // Emit duration.
                     var elapsedTime = emitterSituation.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // A Duration of -1 means emission never stops by duration.
                     if (emitterEnvironment.Duration != -1.0F && elapsedTime > emitterEnvironment.Duration)
                     {
@@ -257,7 +266,7 @@ public class LayerUpdater5423160 : LayerUpdater
         // ends the particle.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (emitter.Loopback)
+            if (emitter.Loopback && keyframes.Length >= 2)
             {
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0F;

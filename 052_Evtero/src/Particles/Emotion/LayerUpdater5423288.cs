@@ -99,6 +99,10 @@ namespace Evtero.Particles.Emotion
                             // particles changes.
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= delta;
+                        }
                         --i;
                     }
                 }
@@ -120,6 +124,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         var timeInSeconds = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (timeInSeconds < 0) continue;
                         // A Duration of -1 means no end to emission.
                         if (emitter.Duration == -1 || timeInSeconds <= emitter.Duration)
                         {
@@ -210,7 +216,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

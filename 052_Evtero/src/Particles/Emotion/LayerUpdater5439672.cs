@@ -116,6 +116,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaTimeInSecond;
+                    }
 
                     i--;
                 }
@@ -139,6 +143,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         emitterContext.ElapsedTime += deltaTimeInSecond;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         if (emitterEnvironment.Duration == -1.0f ||
                             emitterContext.ElapsedTime <= emitterEnvironment.Duration)
                         {
@@ -231,7 +237,7 @@ namespace Evtero.Particles.Emotion
         {
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

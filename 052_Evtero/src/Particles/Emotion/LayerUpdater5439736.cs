@@ -113,6 +113,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= deltaTimeInSecond;
+                    }
 
                     // Also taken after a successful NextKeyFrame, so the same particle is checked
                     // again against its new keyframe; this way a long frame can cross several
@@ -139,6 +143,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         emitterContext.ElapsedTime += deltaTimeInSecond;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         // A Duration of exactly -1 means the emitter never stops on its own.
                         if (emitterEnvironment.Duration == -1.0f ||
                             emitterContext.ElapsedTime <= emitterEnvironment.Duration)
@@ -273,11 +279,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,
             Particle5439560* particle)
         {
-            // On loop the age is reset to 0, so the timing starts over from keyframe 0. The
-            // keyframe array needs at least two entries, or the lookup below reads past the end.
+            // On loop the age is reset to 0, so the timing starts over from keyframe 0. With
+            // fewer than two keyframes there is no next one to look up, so the particle ends.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

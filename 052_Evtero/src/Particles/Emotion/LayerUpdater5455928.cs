@@ -127,6 +127,10 @@ public class LayerUpdater5455928 : LayerUpdater
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     i--;
                 }
             }
@@ -148,6 +152,11 @@ public class LayerUpdater5455928 : LayerUpdater
 
                     // Emit duration.
                     var elapsedTime = emitterSituation.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0)
+                    {
+                        continue;
+                    }
                     // Duration -1 disables the duration cutoff.
                     if (emitterEnvironment.Duration != -1.0F && elapsedTime > emitterEnvironment.Duration)
                     {
@@ -225,7 +234,7 @@ public class LayerUpdater5455928 : LayerUpdater
         // The last keyframe either loops back to 0 or ends the particle.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (emitter.Loopback)
+            if (emitter.Loopback && keyframes.Length >= 2)
             {
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0F;

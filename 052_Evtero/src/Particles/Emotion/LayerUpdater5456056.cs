@@ -111,6 +111,10 @@ namespace Evtero.Particles.Emotion {
               // Removal is swap-with-last, so particle order in the buffer is not preserved.
               particles[i] = particles[layer.ParticlesCount];
             }
+            else
+            {
+                particles[i].ElapsedTime -= timeInSeconds;
+            }
             // Reprocesses the same slot: either the same particle against its new keyframe, which
             // may also already be past, or the particle swapped in from the end of the array.
             --i;
@@ -133,6 +137,8 @@ namespace Evtero.Particles.Emotion {
           for(Int32 e = 0; e < layer.EmittersCount; ++e) {
             ref EmitterContext context3 = ref emitterContexts[e];
             context3.ElapsedTime += timeInSeconds;
+            // A context that failed its probability roll never emits over time.
+            if(context3.ElapsedTime < 0) continue;
             // A Duration of -1 means the emitter never stops.
             if(environment.Duration == -1.0f || context3.ElapsedTime <= environment.Duration) {
               // Time since the last emission carries over between frames, so one particle is
@@ -215,7 +221,7 @@ namespace Evtero.Particles.Emotion {
       // Reaching the last keyframe ends the particle unless the emitter loops, in which case life
       // restarts from the first keyframe with elapsed time reset.
       if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-        if(!emitter.Loopback) return false;
+        if(!emitter.Loopback || keyframes.Length < 2) return false;
 
         particle->KeyFrameIndex   = 0;
         particle->ElapsedTime     = 0.0f;

@@ -162,6 +162,10 @@ namespace Evtero.Particles.Emotion
                         // packed at the front in O(1), but their order is not preserved.
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= timeInSeconds;
+                    }
 
                     // Because the current particle is already dead now, the index points
                     // back to this exactly point.
@@ -198,6 +202,11 @@ namespace Evtero.Particles.Emotion
                         // emit window skips it, so the window checks always see the real age of
                         // the emitter.
                         float currentTime = emitterContext.ElapsedTime = emitterContext.ElapsedTime + timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (currentTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter has no time limit.
                         if (emitterEnvironment.Duration != -1.0F && currentTime > emitterEnvironment.Duration)
                         {
@@ -326,7 +335,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // Kills the particle.
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

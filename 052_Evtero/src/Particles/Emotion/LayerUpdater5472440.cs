@@ -114,6 +114,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[particlesCount] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[particlesCount].ElapsedTime -= deltaTimeInSeconds;
+						}
 
 						// Checks this slot again in the next pass, since it now holds either the
 						// swapped-in particle or the same particle on a new keyframe.
@@ -143,6 +147,11 @@ namespace Evtero.Particles.Emotion
 						// Advances the emitter's own clock. With a Duration other than -1,
 						// emission stops once this clock passes it.
 						float elapsedTimeFull = emitterContext.ElapsedTime += deltaTimeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTimeFull < 0)
+						{
+							continue;
+						}
 
 						if (emitterEnvironment.Duration != -1 && elapsedTimeFull > emitterEnvironment.Duration)
 						{
@@ -248,7 +257,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

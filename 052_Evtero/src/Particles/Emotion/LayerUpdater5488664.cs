@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[particleIndex] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[particleIndex].ElapsedTime -= frameTimeInSeconds;
+                        }
 
                         // Processes this slot again, for the moved-in particle or for the same one
                         // on its next segment.
@@ -157,6 +161,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 
                         emitterContext.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         // -1 means no duration limit.
                         if (emitterEnvironment.Duration == -1.0f || emitterContext.ElapsedTime <= emitterEnvironment.Duration)
                         {
@@ -263,7 +269,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -118,6 +118,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         --i;
                     }
                 }
@@ -137,6 +141,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref contexts[i];
                         float et = context.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (et < 0) continue;
                         // A Duration of -1 means the emitter runs without end.
                         if (parameters.Duration != -1.0f && et > parameters.Duration) continue;
                         // The start and end window is checked only when it differs from the full
@@ -218,7 +224,7 @@ namespace Evtero.Particles.Emotion
             // restarts at keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) 
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -121,6 +121,10 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
 
                         // Slot i is processed again with its new contents or its new keyframe.
                         i--;
@@ -146,6 +150,9 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitters[emitter];
 
                         var duration = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (duration < 0)
+                            continue;
 
                         // -1 means no duration limit.
                         if (enviroment.Duration != -1f && duration > enviroment.Duration)
@@ -248,7 +255,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

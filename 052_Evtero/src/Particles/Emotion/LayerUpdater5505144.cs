@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -164,6 +168,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[es];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         if (emitterEnvironment.Duration != -1.0f &&
                             emitterElapsedTime > emitterEnvironment.Duration)
                         {
@@ -290,7 +299,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -114,6 +114,10 @@ namespace Evtero.Particles.Emotion {
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						i--;
 					}
@@ -136,6 +140,8 @@ namespace Evtero.Particles.Emotion {
 						ref EmitterContext emitterContext = ref emitterContexts[e];
 
 						float emitTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitTime < 0) continue;
 
 						// Duration -1 means no duration limit; the window check below uses
 						// fractions of the emitter LifeTime.
@@ -233,7 +239,7 @@ namespace Evtero.Particles.Emotion {
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5505032* particle)
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -112,6 +112,10 @@ namespace Evtero.Particles.Emotion {
               --layer.ParticlesCount;
               particles[i] = particles[layer.ParticlesCount];
             }
+            else
+            {
+                particles[i].ElapsedTime -= timeInSeconds;
+            }
             // Reprocesses the slot, now holding a particle on a new keyframe or the last particle
             // swapped in.
             --i;
@@ -132,6 +136,8 @@ namespace Evtero.Particles.Emotion {
           for(Int32 e = 0; e < layer.EmittersCount; ++e) {
             ref EmitterContext context3 = ref emitterContexts[e];
             context3.ElapsedTime += timeInSeconds;
+            // A context that failed its probability roll never emits over time.
+            if(context3.ElapsedTime < 0) continue;
             if(environment.Duration == -1.0f || context3.ElapsedTime <= environment.Duration) {
               Single emitCount = context3.EmitCount + timeInSeconds;
 
@@ -220,7 +226,7 @@ namespace Evtero.Particles.Emotion {
       // Past the final keyframe the particle expires, or with Loopback restarts its keyframes from
       // the beginning with elapsed time zeroed.
       if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-        if(!emitter.Loopback) return false;
+        if(!emitter.Loopback || keyframes.Length < 2) return false;
 
         particle->KeyFrameIndex   = 0;
         particle->ElapsedTime     = 0.0f;

@@ -102,6 +102,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[n] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[n].ElapsedTime -= timeInSeconds;
+						}
 							n--;
 					}
 				}
@@ -120,6 +124,8 @@ namespace Evtero.Particles.Emotion
 					{
 						 ref EmitterContext emitterContext = ref emitterContexts[n];
 						 float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						 // A context that failed its probability roll never emits over time.
+						 if (elapsedTime < 0) continue;
 						if (emitterEnv.Duration == -1f || elapsedTime <= emitterEnv.Duration)
 						{
 							// check emit time percent
@@ -191,7 +197,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
 				// check if we can loop back
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				else
 				{

@@ -91,6 +91,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             buffer[i] = buffer[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            buffer[i].ElapsedTime -= timeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -109,6 +113,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var ch = ref contexts[j];
                         ch.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (ch.ElapsedTime < 0) continue;
                         if (env.Duration == -1.0f || ch.ElapsedTime <= env.Duration)
                         {
                             if (env.StartEmitTimePercent != 0.0f || env.EndEmitTimePercent != 1.0f)
@@ -189,7 +195,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

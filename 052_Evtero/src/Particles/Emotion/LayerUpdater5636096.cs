@@ -109,6 +109,10 @@ namespace Evtero.Particles.Emotion
                             // the moved particle is handled next via i--.
                             particleArray[i] = particleArray[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particleArray[i].ElapsedTime -= deltaTimeInSeconds;
+                        }
                         i--;
                     }
                 }
@@ -130,6 +134,9 @@ namespace Evtero.Particles.Emotion
                         ref var instance = ref contexts[em];
 
                         instance.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (instance.ElapsedTime < 0)
+                            continue;
                         // Duration -1 means unlimited emission time.
                         if ((enenv.Duration != -1) && (instance.ElapsedTime > enenv.Duration))
                             continue;
@@ -222,7 +229,7 @@ namespace Evtero.Particles.Emotion
             // restarts at key frame 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -108,6 +108,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= delta;
+						}
 
 						i--;
 					}
@@ -132,6 +136,11 @@ namespace Evtero.Particles.Emotion
 						// Emitter time accrues every frame, including frames skipped by the window
 						// checks.
 						float elapsedTime = emitterContext.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if(elapsedTime < 0)
+						{
+							continue;
+						}
 
 						if(emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
 						{
@@ -224,7 +233,7 @@ namespace Evtero.Particles.Emotion
 			// 0 with zero age.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(emitter.Loopback == false) return false;
+				if(emitter.Loopback == false || keyframes.Length < 2) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

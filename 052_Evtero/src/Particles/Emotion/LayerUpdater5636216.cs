@@ -134,6 +134,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= timeInSeconds;
+						}
 
 						i--;
 					}
@@ -159,6 +163,8 @@ namespace Evtero.Particles.Emotion
 						// Each emitter's clock advances even when it ends up skipped by the emit
 						// window below.
 						float emitTime = emitterContext.ElapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (emitTime < 0) continue;
 
 						// Duration -1 means the emitter never stops on duration.
 						if (emitterEnvironment.Duration == -1.0f || emitTime <= emitterEnvironment.Duration) {
@@ -288,7 +294,7 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5636168* particle)
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -133,6 +133,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // The slot is handled again, either for the swapped-in particle or for the
                         // same particle against its new target keyframe.
                         i--;
@@ -164,6 +168,9 @@ namespace Evtero.Particles.Emotion
                     ref EmitterContext emitterContext = ref contexts[i];
 
                     float emitterTime = emitterContext.ElapsedTime += timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (emitterTime < 0)
+                        continue;
                     // A Duration of -1 means the emitter never stops. Otherwise an emitter stops
                     // spawning after its own elapsed time passes Duration.
                     if (environment.Duration != -1f && emitterTime > environment.Duration)
@@ -290,7 +297,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 // Looping restarts the particle's age at zero against keyframe 0, with no new
                 // LifeTime drawn.

@@ -136,6 +136,10 @@ namespace Evtero.Particles.Emotion
                         // again after a keyframe switch.
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= delta;
+                    }
 
                     // After a keyframe switch the same particle is checked again, so it can cross
                     // several short keyframes in one frame before moving.
@@ -160,6 +164,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter runs without a time limit.
                         if (environment.Duration != -1f && emitterContext.ElapsedTime > environment.Duration)
                         {
@@ -268,7 +277,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

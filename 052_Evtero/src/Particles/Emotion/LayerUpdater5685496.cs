@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
                             // particle order.
                             sourceParticles[ i ] = sourceParticles[ layer.ParticlesCount ];
                         }
+                        else
+                        {
+                            sourceParticles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Reprocesses slot i: either the swapped-in particle or the same particle
                         // against its new keyframe.
                         i--;
@@ -171,6 +175,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[ e ];
                         float timeElapsed = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if( timeElapsed < 0 )
+                            continue;
 
                         // A Duration of -1 means the emitter never stops on elapsed time.
                         if( emitterEnv.Duration != -1f && timeElapsed > emitterEnv.Duration )
@@ -290,7 +297,7 @@ namespace Evtero.Particles.Emotion
         {
             if( particle->KeyFrameIndex >= ( keyframes.Length - 1 ) )
             {
-                if( !emitter.Loopback )
+                if( !emitter.Loopback || keyframes.Length < 2 )
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -121,8 +121,8 @@ namespace Evtero.Particles.Emotion
 
 				// When a particle reaches its keyframe time, it either moves to the next keyframe
 				// or is removed by swapping in the last particle. Either way, i is decremented so
-				// the same slot is processed again. This reruns ProcessLifeTime on it and adds dt
-				// a second time.
+				// the same slot is processed again. This reruns ProcessLifeTime on it, after dt
+				// is taken back, so dt is added once.
 				for (var i = 0; i < layer.ParticlesCount; i++)
 				{
 					if (ProcessLifeTime(&ptr[i], layer.KeyFrames, dt))
@@ -136,6 +136,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 
 							ptr[i] = ptr[layer.ParticlesCount];
+						}
+						else
+						{
+							ptr[i].ElapsedTime -= dt;
 						}
 
 						i--;
@@ -162,6 +166,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitters[i];
 						var emitElapsedTime = emitterContext.ElapsedTime += dt;
+						// A context that failed its probability roll never emits over time.
+						if (emitElapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter never stops; otherwise emission stops
 						// once this emitter's elapsed time passes Duration.
@@ -266,7 +272,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					// No more loopback.
 					return false;

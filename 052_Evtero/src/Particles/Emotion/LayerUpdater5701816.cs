@@ -125,6 +125,8 @@ namespace Evtero.Particles.Emotion
                         // array is not preserved.
                         if (!NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[i]))
                             particles[i] = particles[--layer.ParticlesCount];
+                        else
+                            particles[i].ElapsedTime -= ft;
 
                         i--;
                     }
@@ -139,6 +141,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         emitterContext.ElapsedTime += ft;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops.
                         if ((environment.Duration == -1.0f) ||
@@ -248,7 +252,7 @@ namespace Evtero.Particles.Emotion
             // frame 0 with its elapsed time reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

@@ -146,10 +146,14 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle is copied into slot i, so order is
                             // not kept. i-- then reprocesses slot i, whether it now holds the
                             // moved particle or the same one on its new keyframe. The moved
-                            // particle gets its elapsed time added again, and a particle that just
-                            // advanced also gets a second full frame of time.
+                            // particle gets this frame's time added, and a particle that just advanced
+                            // has its frame time taken back first, so it is added once.
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= deltaTime;
                         }
 
                         i--;
@@ -180,6 +184,11 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         var elapsedTime = emitterContext.ElapsedTime += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter runs forever. Its elapsed time still
                         // grows after the duration passes, so it stays skipped.
                         if (environment.Duration != -1.0f && elapsedTime > environment.Duration)
@@ -308,7 +317,7 @@ namespace Evtero.Particles.Emotion
             // 0 with its elapsed time reset to zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

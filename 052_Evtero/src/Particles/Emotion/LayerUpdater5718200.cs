@@ -128,6 +128,10 @@ namespace Evtero.Particles.Emotion
                         // particle moved in is not skipped.
                         particles[index] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[index].ElapsedTime -= delta;
+                    }
                     index--; // recounting
                 }
                 // setup function parameters
@@ -148,6 +152,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
                         emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means no time limit.
                         if (environment.Duration != -1f && emitterContext.ElapsedTime > environment.Duration)
                         {
@@ -255,7 +264,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

@@ -122,6 +122,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							*particle = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particle->ElapsedTime -= lifeTimeInSeconds;
+						}
 
 						// Retests the same particle after a keyframe advance, so several short
 						// keyframes can be passed in one frame.
@@ -150,6 +154,9 @@ namespace Evtero.Particles.Emotion
 					{
 						ref var emitterContext = ref emitterContexts[i];
 						float elapsedTime = emitterContext.ElapsedTime += lifeTimeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0)
+							continue;
 
 						// A Duration of -1 means the emitter never stops by duration.
 						if (emitter.Duration != -1.0f && elapsedTime > emitter.Duration)
@@ -254,7 +261,7 @@ namespace Evtero.Particles.Emotion
 			// drop the particle.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
 				particle->KeyFrameIndex = 0;

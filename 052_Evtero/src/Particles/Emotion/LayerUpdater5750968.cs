@@ -129,6 +129,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount -= 1;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
+                        }
                         // Revisit slot i, either to step the same particle toward its new keyframe
                         // or to process the particle just moved in. If one frame spans several
                         // keyframes, the particle advances through them one at a time with no
@@ -153,6 +157,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[i];
                         var elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops; otherwise emission ends
                         // once its own elapsed time passes Duration.
                         if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)
@@ -263,7 +269,7 @@ namespace Evtero.Particles.Emotion
         {
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

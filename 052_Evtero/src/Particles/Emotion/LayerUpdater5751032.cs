@@ -145,6 +145,10 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].ElapsedTime -= frameTimeInSeconds;
+						}
 						// Slot i is processed again, either with the particle moved in or with the
 						// same particle in its next segment.
 						i--;
@@ -291,7 +295,7 @@ namespace Evtero.Particles.Emotion
         {
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -96,6 +96,7 @@ namespace Evtero.Particles.Emotion
 			variance = 1.0f - random.NextFloat() * 2.0f;
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * variance;
+			particle->RenderSizeX = particle->SizeX;
 
 			variance = 1.0f - random.NextFloat() * 2.0f;
 			particle->Rotate = layer.KeyFrames[0].Rotate + layer.KeyFrames[0].RotateVariance * variance;
@@ -143,6 +144,10 @@ namespace Evtero.Particles.Emotion
 							// kept but removal costs O(1).
 							layer.ParticlesCount--;
 							particles[particlesCount] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[particlesCount].ElapsedTime -= deltaTimeInSeconds;
 						}
 
 						// Step back so this same slot is checked again in the next pass. That slot
@@ -194,6 +199,11 @@ namespace Evtero.Particles.Emotion
 						// Chained assignment: the emitter's own clock is advanced and the new
 						// value is also kept for the Duration test.
 						float elapsedTimeFull = emitterContext.ElapsedTime += deltaTimeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTimeFull < 0)
+						{
+							continue;
+						}
 
 						// A Duration of -1 means unlimited; any other value stops rate emission
 						// once the emitter's clock passes it.
@@ -349,7 +359,7 @@ namespace Evtero.Particles.Emotion
 			// particle restarts from keyframe 0 with its clock reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

@@ -164,6 +164,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particle[i].ElapsedTime -= time;
+                        }
                         i--;
                     }
                 }
@@ -188,6 +192,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[j];
 
                         float elapsedTime = emitter.ElapsedTime = emitter.ElapsedTime + time;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops; otherwise emission ends
                         // once its own elapsed time passes Duration.
@@ -331,7 +337,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -128,6 +128,8 @@ namespace Evtero.Particles.Emotion {
 				if (emissionRate > 0) {
 					for (var emitter = 0; emitter < layer.EmittersCount; emitter++) {
 						var elapsedTime = emittersContext[emitter].ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// Duration of -1 means unlimited emission.
 						if (description.Duration == -1 || elapsedTime <= description.Duration) {
 							// EmitCount accumulates seconds; one particle is emitted per
@@ -226,7 +228,7 @@ namespace Evtero.Particles.Emotion {
 		/// </summary>
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle7848008 *particle) {
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1) {
-				if (!layer.Emitter.Loopback) {
+				if (!layer.Emitter.Loopback || layer.Emitter.KeyFrames.Length < 2) {
 					return false;
 				}
 

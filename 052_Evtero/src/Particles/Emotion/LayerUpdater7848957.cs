@@ -180,6 +180,9 @@ namespace Evtero.Particles.Emotion
                         // Elapsed time is accumulated before the duration check. A Duration of -1
                         // means emission never stops.
                         float elapsedTime = emitterContexts[j].ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                            continue;
 
                         // If the duration time is specified and end time then we stop update counters
                         if (description.Duration != -1.0f && elapsedTime > description.Duration)
@@ -309,7 +312,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts from keyframe 0 while keeping the current values. The deltas
                 // then run from where the particle is now toward keyframe 1.
-                if (layer.Emitter.Loopback)
+                if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)
                 {
                     particle->KeyFrameIndex = 0;
                 }

@@ -148,10 +148,14 @@ namespace Evtero.Particles.Emotion
                             // kept, and the moved particle has not yet been processed this frame.
                             pParticlesAddress[i] = pParticlesAddress[particlesCount];
                         }
+                        else
+                        {
+                            pParticlesAddress[i].ElapsedTime -= time;
+                        }
                         // Revisits slot i, which is either the particle swapped in from the end or
                         // the same particle retargeted to a later keyframe. The frame time is
-                        // applied again to it through ProcessLifeTime, so a particle can cross
-                        // several keyframes within one frame.
+                        // taken back above and applied again through ProcessLifeTime, so a particle
+                        // can cross several keyframes within one frame and still ages once.
                         i--;
                     }
                 }
@@ -182,6 +186,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter's clock advances even when the start/end window below skips
                         // emission this frame.
                         var elapsedTime = emitterContext.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission stops
                         // once its own elapsed time passes Duration.
                         if (emitterEnv.Duration == -1.0f || elapsedTime <= emitterEnv.Duration)
@@ -303,7 +309,7 @@ namespace Evtero.Particles.Emotion
             // index at 0, so the following ProcessLifeTime measures against keyframe 1 again.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -482,6 +488,10 @@ namespace Evtero.Particles.Emotion
                             particlesCount--;
                             pParticlesAddress[i] = pParticlesAddress[particlesCount];
                         }
+                        else
+                        {
+                            pParticlesAddress[i].ElapsedTime -= time;
+                        }
                         i--;
                     }
                 }
@@ -504,6 +514,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[iEmitter];
                         var elapsedTime = emitterContext.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (emitterEnv.Duration == -1.0f || elapsedTime <= emitterEnv.Duration)
                         {
                             // Start, End
@@ -593,7 +605,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -755,6 +767,10 @@ namespace Evtero.Particles.Emotion
                             particlesCount--;
                             pParticlesAddress[i] = pParticlesAddress[particlesCount];
                         }
+                        else
+                        {
+                            pParticlesAddress[i].ElapsedTime -= time;
+                        }
                         i--;
                     }
                 }
@@ -777,6 +793,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emitterContexts[iEmitter];
                         var elapsedTime = emitterContext.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (emitterEnv.Duration == -1.0f || elapsedTime <= emitterEnv.Duration)
                         {
                             // Start, End
@@ -879,7 +897,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

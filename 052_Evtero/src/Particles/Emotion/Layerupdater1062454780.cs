@@ -101,6 +101,7 @@ namespace Evtero.Particles.Emotion
 			particle->SizeX = layer.KeyFrames[0].Size.X;
 			particle->SizeX = particle->SizeX * (1.0f - emd.SizeInheritance) + emitterContext.Size.X * emd.SizeInheritance;
 			particle->SizeX += layer.KeyFrames[0].SizeVariance.X * num;
+			particle->RenderSizeX = particle->SizeX;
 			/* Frame */
 			num = 1.0F - random.NextFloat() * 2.0f;
 			particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * num;
@@ -137,6 +138,10 @@ namespace Evtero.Particles.Emotion
 						{
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= fps;
 						}
 						--i;
 					}
@@ -333,7 +338,7 @@ namespace Evtero.Particles.Emotion
 			// restarts at keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback)
+				if (!emitter.Loopback || keyframes.Length < 2)
 				{
 					return false;
 				}

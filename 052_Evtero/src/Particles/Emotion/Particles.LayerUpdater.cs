@@ -88,6 +88,7 @@ namespace Evtero.Particles.Emotion{
 			particle->SizeX=layer.KeyFrames[0].Size.X;
 			particle->SizeX=particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
 			particle->SizeX+=layer.KeyFrames[0].SizeVariance.X * randomVariance;
+			particle->RenderSizeX=particle->SizeX;
 		
 			//Particle frame
 			randomVariance=1.0f - random.NextFloat() * 2.0f;
@@ -134,6 +135,10 @@ namespace Evtero.Particles.Emotion{
 							// is removed in the same step so that emitter contexts stay
 							// index-aligned with particles.
 							particles[i]=particles[layer.ParticlesCount];
+						}
+						else
+						{
+							particles[i].ElapsedTime -= frameTimeInSeconds;
 						}
 						// Slot i is processed again, either as the swapped-in particle or as the
 						// same particle now on its next keyframe, so one particle can cross
@@ -202,6 +207,8 @@ namespace Evtero.Particles.Emotion{
 						// ElapsedTime is advanced for every emitter, even one that skips emission
 						// because it is outside the start/end percent window.
 						Single temp=(emitterContext.ElapsedTime+=frameTimeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if(temp < 0) continue;
 						// A Duration of -1 means the emitter emits without a time limit.
 						if(emitterEnvironment.Duration==(-1.0f) || temp <= emitterEnvironment.Duration){
 							// The window is checked only when it differs from the full lifetime,
@@ -338,7 +345,7 @@ namespace Evtero.Particles.Emotion{
 			// at keyframe 0 with its elapsed time reset, but its current color and size are kept
 			// as the new start values.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1){
-				if(!emitter.Loopback){
+				if(!emitter.Loopback || keyframes.Length < 2){
 					return false;
 				}
 				particle->KeyFrameIndex=0;

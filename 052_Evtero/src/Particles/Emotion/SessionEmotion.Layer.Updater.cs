@@ -86,11 +86,13 @@ namespace Evtero.Particles.Emotion
             particle->SizeX = layer.KeyFrames[0].Size.X;
             particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * normalizedValue;
+            particle->RenderSizeX = particle->SizeX;
 
             normalizedValue = 1.0f - random.NextFloat() * 2.0f;
             particle->SizeY = layer.KeyFrames[0].Size.Y;
             particle->SizeY = particle->SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * normalizedValue;
+            particle->RenderSizeY = particle->SizeY;
 
             normalizedValue = 1.0f - random.NextFloat() * 2.0f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * normalizedValue;
@@ -159,6 +161,10 @@ namespace Evtero.Particles.Emotion
                         // O(1) but particle order is not kept.
                         particles[particleIndex] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[particleIndex].ElapsedTime -= time;
+                    }
 
                     particleIndex -= 1;
                 }
@@ -199,6 +205,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext context = ref contexts[emitterIndex];
                         float contextElapsedTime = context.ElapsedTime += time;
+                        // A context that failed its probability roll never emits over time.
+                        if (contextElapsedTime < 0)
+                        {
+                            continue;
+                        }
 
                         // A Duration of -1 means the emitter never stops on time.
                         if (emitterEnvironment.Duration != -1 && contextElapsedTime > emitterEnvironment.Duration)
@@ -335,7 +346,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // Current particle has ended its life
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || keyframes.Length < 2)
                 {
                     // Looping is disabled
                     return false;

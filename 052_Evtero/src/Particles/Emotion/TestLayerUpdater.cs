@@ -119,6 +119,10 @@ namespace Evtero.Particles.Emotion
                             // move the last particle to this position
                             particles[id] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[id].ElapsedTime -= updatesTime;
+                        }
                         // Revisiting the same index is needed in both cases. After removal, the
                         // slot now holds the swapped-in, unprocessed particle. After a keyframe
                         // advance, the same particle is checked again with zero extra time, so it
@@ -250,7 +254,7 @@ namespace Evtero.Particles.Emotion
             // continues with the transition from keyframe 0 to keyframe 1.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -416,6 +420,10 @@ namespace Evtero.Particles.Emotion
                             // move the last particle to this position
                             particles[id] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[id].ElapsedTime -= updatesTime;
+                        }
                         id--;
                     }
                 }
@@ -526,7 +534,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -677,6 +685,10 @@ namespace Evtero.Particles.Emotion
                             // move the last particle to this position
                             particles[id] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[id].ElapsedTime -= updatesTime;
+                        }
                         id--;
                     }
                 }
@@ -786,7 +798,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }

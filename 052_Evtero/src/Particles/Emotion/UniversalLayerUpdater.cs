@@ -222,6 +222,8 @@ namespace Evtero.Particles.Emotion
                 }
                 particle->SizeY += layer.KeyFrames[0].SizeVariance.Y * var;
             }
+            particle->RenderSizeX = particle->SizeX;
+            particle->RenderSizeY = (_flags & ParticlesFlags.Size) == ParticlesFlags.SizeX ? particle->SizeX : particle->SizeY;
             if ((_flags & ParticlesFlags.Rotate) != 0)
             {
                 var = 1 - random.NextFloat() * 2;
@@ -246,7 +248,7 @@ namespace Evtero.Particles.Emotion
             // with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                 {
                     return false;
                 }
@@ -598,6 +600,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particleAddr[i] = particleAddr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particleAddr[i].ElapsedTime -= timeInSeconds;
+                        }
                         // This revisits index i. After a removal it holds the particle swapped in
                         // from the end, and after a keyframe advance it holds the same particle on
                         // its new segment.
@@ -672,6 +678,11 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref xEmitterContexts[i];
                         float elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0)
+                        {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration != -1 && elapsedTime > emitterEnvironment.Duration)
                         {

@@ -127,6 +127,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     // Revisits the same index. After a key frame advance, the particle is checked
                     // again against the new key frame's start time. After a removal, the
                     // swapped-in last particle has not been processed yet this frame. Either way
@@ -151,6 +155,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float curTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (curTime < 0)
+                            continue;
                         // A Duration of -1 means the emitter never stops. Otherwise emission ends
                         // once the emitter's own elapsed time passes Duration.
                         if (environment.Duration != -1 && curTime > environment.Duration)
@@ -272,7 +279,7 @@ namespace Evtero.Particles.Emotion
             // Otherwise the particle is expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -458,6 +465,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     i--;
                 }
 
@@ -474,6 +485,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float curTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (curTime < 0)
+                            continue;
                         if (environment.Duration != -1 && curTime > environment.Duration)
                             continue;
                         if (environment.StartEmitTimePercent != 0 || environment.EndEmitTimePercent != 1)
@@ -558,7 +572,7 @@ namespace Evtero.Particles.Emotion
             // Otherwise the particle is expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -736,6 +750,10 @@ namespace Evtero.Particles.Emotion
                         layer.ParticlesCount--;
                         particles[i] = particles[layer.ParticlesCount];
                     }
+                    else
+                    {
+                        particles[i].ElapsedTime -= timeInSeconds;
+                    }
                     i--;
                 }
 
@@ -752,6 +770,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitters[i];
                         float curTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (curTime < 0)
+                            continue;
                         if (environment.Duration != -1 && curTime > environment.Duration)
                             continue;
                         if (environment.StartEmitTimePercent != 0 || environment.EndEmitTimePercent != 1)
@@ -830,7 +851,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback)
+                if (!emitter.Loopback || keyframes.Length < 2)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -132,6 +132,7 @@ namespace Evtero.Particles.Emotion
                     {
                         // The same particle is checked again against its new key frame so that
                         // several short key frames can pass in one update.
+                        particles[i].ElapsedTime -= frameTimeInSeconds;
                         i--;
                     }
                 }
@@ -149,6 +150,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var context = ref contexts[i];
                         float elapsedTime = context.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // -1 means no age limit for the emitter.
                         if (settings.Duration != -1 && elapsedTime > settings.Duration) continue;
@@ -247,7 +250,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts the timeline from key frame 0, keeping the present alpha and
                 // size as start values.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
             }

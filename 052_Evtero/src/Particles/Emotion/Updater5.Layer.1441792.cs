@@ -124,6 +124,7 @@ namespace Evtero.Particles.Emotion
                     {
                         // Re-tests the same particle against its new key frame at no extra time,
                         // so key frames shorter than one update are skipped in turn.
+                        particles[i].ElapsedTime -= frameTimeInSeconds;
                         i--;
                     }
                 }
@@ -142,6 +143,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var context = ref contexts[i];
                         float elapsedTime = context.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // -1 disables the duration limit.
                         if (settings.Duration != -1 && elapsedTime > settings.Duration) continue;
@@ -234,7 +237,7 @@ namespace Evtero.Particles.Emotion
             {
                 // A looping particle restarts from key frame 0 using its present values as the new
                 // start.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
             }

@@ -134,8 +134,10 @@ namespace Evtero.Particles.Emotion
                     else
                     {
                         // After advancing to a new key frame the same particle is tested again
-                        // with zero extra time, since ProcessLifeTime has already added this
-                        // frame's time; it may skip several short key frames in one update.
+                        // with zero extra time, since this frame's time is taken back before
+                        // ProcessLifeTime adds it again; it may skip several short key frames in
+                        // one update.
+                        particles[i].ElapsedTime -= frameTimeInSeconds;
                         i--;
                     }
                 }
@@ -156,6 +158,8 @@ namespace Evtero.Particles.Emotion
                         // Emitter age advances before the duration and window checks, so an
                         // emitter keeps aging while it is skipped.
                         float elapsedTime = context.ElapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops by age.
                         if (settings.Duration != -1 && elapsedTime > settings.Duration) continue;
@@ -250,7 +254,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts the particle's own clock at key frame 0 while keeping its
                 // current size, rotation and frame as the start values.
-                if (!emitter.Loopback) return false;
+                if (!emitter.Loopback || keyframes.Length < 2) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
             }

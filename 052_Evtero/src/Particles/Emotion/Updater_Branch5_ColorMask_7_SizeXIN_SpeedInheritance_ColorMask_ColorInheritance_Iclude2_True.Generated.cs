@@ -202,6 +202,7 @@ namespace Evtero.Particles.Emotion
             (*particle).SizeX = emitter.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += emitter.KeyFrames[0].SizeVariance.X * _Variance22;
+            (*particle).RenderSizeX = (*particle).SizeX;
             _Variance22 = (
                 1f - (
                     random.NextFloat() * 2f
@@ -258,6 +259,10 @@ namespace Evtero.Particles.Emotion
                             birthLayer.RemoveEmitter(particleIndex);
                             layer.ParticlesCount--;
                             particle_[particleIndex] = particle_[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particle_[particleIndex].ElapsedTime -= frameTimeInSeconds;
                         }
                         // Revisits this slot, which now holds either the moved particle or this
                         // particle with its next keyframe.
@@ -491,7 +496,7 @@ namespace Evtero.Particles.Emotion
             // reset.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false)
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

@@ -93,11 +93,13 @@ namespace Evtero.Particles.Emotion {
             (*particle).SizeX = layer.KeyFrames[0].Size.X;
             (*particle).SizeX = (*particle).SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             (*particle).SizeX += layer.KeyFrames[0].SizeVariance.X * t;
+            (*particle).RenderSizeX = (*particle).SizeX;
 
             t = 1.0f - random.NextFloat() * 2.0f;
             (*particle).SizeY = layer.KeyFrames[0].Size.Y;
             (*particle).SizeY = (*particle).SizeY * (1.0f - emitter.SizeInheritance) + emitterContext.Size.Y * emitter.SizeInheritance;
             (*particle).SizeY += layer.KeyFrames[0].SizeVariance.Y * t;
+            (*particle).RenderSizeY = (*particle).SizeY;
 
             t = 1.0f - random.NextFloat() * 2.0f;
             (*particle).Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * t;
@@ -135,6 +137,10 @@ namespace Evtero.Particles.Emotion {
                             // keeps the live particles packed at the front of the buffer, but it
                             // changes their order.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].ElapsedTime -= timeInSeconds;
                         }
                         // Revisit this same index. It now holds either the particle with its new
                         // keyframe span, which still needs its ProcessLifeTime check, or the
@@ -179,6 +185,10 @@ namespace Evtero.Particles.Emotion {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
 
                         float t = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (t < 0) {
+                            continue;
+                        }
                         // A Duration of -1 means the emitter emits with no time limit. Otherwise
                         // emission stops once the emitter's elapsed time passes Duration.
                         if (environment.Duration != -1.0f && t > environment.Duration) {
@@ -316,7 +326,7 @@ namespace Evtero.Particles.Emotion {
             // When the last keyframe is reached with Loopback on, the particle restarts at
             // keyframe 0 with its age reset. Colour and size continue from their current values.
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1)) {
-                if (!emitter.Loopback) {
+                if (!emitter.Loopback || keyframes.Length < 2) {
                     return false;
                 }
                 (*particle).KeyFrameIndex = 0;
