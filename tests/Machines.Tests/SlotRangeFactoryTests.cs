@@ -5801,6 +5801,12 @@ namespace Machines.Tests
             {
                 configuration.Prizes[icon] = Enumerable.Range(0, columns).Select(count => prizes[Math.Min(count, 4)]).ToArray();
             }
+            if (feature == null && play == null)
+            {
+                // A plain spin's cells off its line are drawn from the strips, where three of a bonus icon (45's) or of the scatter
+                // would open a bonus or free spins that this spin does not play: it opens neither.
+                (configuration.BonusForIcons, configuration.ScattersForFreeSpins) = (int.MaxValue, int.MaxValue);
+            }
             feature?.Configure(configuration);
             if (feature?.Played != null)
                 await feature.Played(server);
