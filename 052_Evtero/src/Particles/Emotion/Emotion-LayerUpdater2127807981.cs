@@ -313,8 +313,8 @@ namespace Evtero.Particles.Emotion
                         birthEmitterContext.EmitCount = 0f;
 
                         birthEmitterContext.LifeTime = particles[layer.ParticlesCount].LifeTime;
-                        // float.MinValue pushes ElapsedTime far below any emit window, so a child
-                        // that fails the EmitProbability roll never emits by rate.
+                        // float.MinValue marks a child that fails the EmitProbability roll; the
+                        // rate loop skips a context below zero, so it never emits by rate.
                         birthEmitterContext.ElapsedTime = random.NextFloat() <= birthLayer.EmitterEnvironment.EmitProbability ? 0f : float.MinValue;
 
                         layer.ParticlesCount++;
@@ -336,6 +336,8 @@ namespace Evtero.Particles.Emotion
                         ref float elapsedTime = ref emitterContext.ElapsedTime;
 
                         float nextElapsedTime = elapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (nextElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never expires. ElapsedTime is still
                         // advanced before this test.
                         if (emitterEnvironment.Duration != -1f && nextElapsedTime > emitterEnvironment.Duration)

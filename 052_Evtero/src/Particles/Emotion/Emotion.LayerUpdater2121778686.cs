@@ -167,6 +167,8 @@ namespace Evtero.Particles.Emotion {
 						// The elapsed time is advanced even when emission is skipped. A Duration
 						// of -1 means no time limit.
 						if (((emitterContext.ElapsedTime += deltaSeconds) > emitterEnvironment.Duration) && (emitterEnvironment.Duration != -1)) continue;
+						// A context that failed its probability roll never emits over time.
+						if (emitterContext.ElapsedTime < 0) continue;
 						// The window check is skipped when the window is the full lifetime from 0
 						// to 1. In that case LifeTime on the emitter context does not matter.
 						if ((emitterEnvironment.StartEmitTimePercent != 0) || (emitterEnvironment.EndEmitTimePercent != 1)) {

@@ -149,6 +149,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[i];
 
 						var duration = emitterContext.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (duration < 0) continue;
 						if (env.Duration != -1 && duration > env.Duration)
 						{
 							//无效发射器

@@ -407,6 +407,8 @@ namespace Evtero.Particles.Emotion
 
                         float
                             egElapsedTime = (emitterContext.ElapsedTime += delta);
+                        // A context that failed its probability roll never emits over time.
+                        if (egElapsedTime < 0) continue;
 
                         const float
                             DURATION_INFINITE = -1f;

@@ -294,6 +294,8 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext vec2c = ref vec1m [eindex];
                             vec1p = (vec2c.ElapsedTime += vec1a);
+                            // A context that failed its probability roll never emits over time.
+                            if (vec1p < 0) continue;
                             vec1q = layer.EmitterEnvironment.Duration;
                             // A Duration of -1 means the emitter never stops. Otherwise emission
                             // stops once the emitter's own elapsed time passes Duration.

@@ -218,6 +218,8 @@ namespace Evtero.Particles.Emotion
                         // Emitter age is advanced only while the rate is positive; it drives both
                         // the duration check and the start/end window.
                         float elapsedTime = emitterContext.ElapsedTime += deltaInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if( elapsedTime < 0 ) continue;
 
                         // A Duration of -1 means emission never times out.
                         if( environment.Duration != -1 && elapsedTime > environment.Duration )

@@ -322,6 +322,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emittersContext[i];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         float emitterElapsedTime = emitterContext.ElapsedTime;
 
                         // A Duration of -1 means the emitter never stops.

@@ -175,8 +175,8 @@ namespace Evtero.Particles.Emotion
                         emitterContext.EmitCount = 0;
                         emitterContext.LifeTime = particles[i].LifeTime;
                         // EmitProbability decides whether the child emitter starts at time 0.
-                        // Otherwise ElapsedTime is pushed as far negative as a float allows, which
-                        // keeps it below any emit-time window.
+                        // Otherwise ElapsedTime is pushed as far negative as a float allows, and
+                        // the rate loop skips a context below zero.
                         emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0 : float.MinValue;
                         // Swap-remove: the last particle moves into slot i. Order is not
                         // preserved.
@@ -228,6 +228,8 @@ namespace Evtero.Particles.Emotion
                         {
                             continue;
                         }
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         // The window is a fraction of the emitter context's LifeTime. With the
                         // defaults 0 and 1 the check is skipped.
                         if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)

@@ -159,7 +159,7 @@ namespace Evtero.Particles.Emotion
                             emitterContext.EmitCount = 0.0f;
                             emitterContext.LifeTime = _particles[i].LifeTime;
                             // An emitter that fails the probability roll starts at float.MinValue,
-                            // which puts its elapsed time far before any emit window.
+                            // which keeps it below zero, so the rate loop skips it.
                             emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
                             layer.ParticlesCount--;
                             // Swap-remove: the last particle moves into slot i, so particle order
@@ -231,6 +231,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emitterContexts[ei];
                         ref float elapsedTime1 = ref emitterContext.ElapsedTime;
                         float emitterElapsedTime = elapsedTime1 += elapsedTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops. Its elapsed time still
                         // advances when it is skipped.
                         if (emitterEnvironment.Duration != -1.0f && emitterElapsedTime > emitterEnvironment.Duration)

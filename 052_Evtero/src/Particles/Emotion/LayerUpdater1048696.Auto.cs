@@ -118,6 +118,8 @@ namespace Evtero.Particles.Emotion
 						// The emitter's clock advances even on frames it is skipped by the time
 						// windows below.
 						float totalDt = tempDt += dt;
+						// A context that failed its probability roll never emits over time.
+						if (totalDt < 0) continue;
 						if (environment.Duration != -1.0f && totalDt > environment.Duration)
 							continue;
 						if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)

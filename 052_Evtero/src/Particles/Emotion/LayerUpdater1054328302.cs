@@ -201,8 +201,8 @@ namespace Evtero.Particles.Emotion
                             context.EmitCount = 0.0f;
                             context.LifeTime = particle->LifeTime;
                             // The emit decision is made once per death emitter. float.MinValue
-                            // keeps ElapsedTime far below any start time or duration, so a
-                            // rejected emitter never emits by rate.
+                            // stays there as frame times are added, and the rate loop skips that
+                            // value, so a rejected emitter never emits by rate.
                             context.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
                             // Swap-remove: the last live particle overwrites slot i, so particle
@@ -254,6 +254,9 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emittersContext[i];
                         accumulatedTime = (emitter.ElapsedTime += timeInSeconds);
+                        // A death emitter rejected by EmitProbability stays at float.MinValue.
+                        if (accumulatedTime == float.MinValue)
+                            continue;
                         // A Duration of -1 means emit for ever. Otherwise the emitter stops once
                         // its own elapsed time passes Duration.
                         if (emitterEnvironment.Duration != -1.0f &&

@@ -230,6 +230,8 @@ namespace Evtero.Particles.Emotion
 
                         ref float emitterElapsed = ref emitterContext.ElapsedTime;
                         emitterElapsed += deltaTime;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsed < 0) continue;
 
                         elapsedTime = emitterElapsed;
 

@@ -176,6 +176,8 @@ namespace Evtero.Particles.Emotion
 					ref EmitterContext reference3 = ref emitterContexts[k];
 					ref float elapsedTime = ref reference3.ElapsedTime;
 					float num4 = (elapsedTime += num);
+					// A context that failed its probability roll never emits over time.
+					if (num4 < 0) continue;
 					// A Duration of -1 means the emitter never stops on its own.
 					if (reference2.Duration != -1f && num4 > reference2.Duration)
 					{

@@ -196,6 +196,8 @@ public class LayerUpdater1062716924 : LayerUpdater
 
                     ref float elapsedTime = ref emitterContext.ElapsedTime;
                     float newElapsedTime = elapsedTime = elapsedTime + timeInSeconds;
+                    // A context that failed its probability roll never emits over time.
+                    if (newElapsedTime < 0) continue;
                     // A Duration of -1 means the emitter emits without a time limit.
                     if (emitterEnvironment.Duration == -1 || newElapsedTime <= emitterEnvironment.Duration)
                     {

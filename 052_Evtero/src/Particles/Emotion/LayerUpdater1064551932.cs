@@ -253,6 +253,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 						float elapsedTime
 							= emitterContext.ElapsedTime += deltaTime;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter keeps emitting with no time limit.
 						if (emitterEnv.Duration == -1.0f

@@ -260,6 +260,8 @@ namespace Evtero.Particles.Emotion
 
                         // 计算经过时间
                         float emitterElapsedTime = emitter.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter keeps emitting with no end.
                         if (emitterEnvironment.Duration != -1f &&
                             emitterElapsedTime > emitterEnvironment.Duration)

@@ -179,9 +179,8 @@ namespace Evtero.Particles.Emotion
 							emitterContext.EmitCount = 0f;
 							emitterContext.LifeTime = particles[particleIndex].LifeTime;
 							// The follow-up emitter fires only with EmitProbability; otherwise
-							// ElapsedTime starts at float.MinValue, which lies before any
-							// start-percent window, so rate emission skips it whenever the window
-							// check is active.
+							// ElapsedTime starts at float.MinValue, which is below zero, so rate
+							// emission skips it whether or not the window check is active.
 							emitterContext.ElapsedTime = (random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability) ? 0f : float.MinValue;
 
 							// Swap-with-last removal keeps the live particles packed at the front
@@ -250,6 +249,8 @@ namespace Evtero.Particles.Emotion
 						ref EmitterContext context = ref emitterContexts[itter];
 
 						float elapsedTime = context.ElapsedTime += seconds;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter runs with no time limit.
 						if (environment.Duration != -1f)

@@ -178,6 +178,8 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
                 ref EmitterContext reference2 = ref emitterContexts[k];
                 ref float elapsedTime = ref reference2.ElapsedTime;
                 float num3 = (elapsedTime += num);
+                // A context that failed its probability roll never emits over time.
+                if (num3 < 0) continue;
                 // A duration of -1 means the emitter emits forever. Otherwise emission stops once
                 // the emitter's elapsed time passes the duration.
                 if (emitterEnvironment.Duration == -1f || num3 <= emitterEnvironment.Duration)

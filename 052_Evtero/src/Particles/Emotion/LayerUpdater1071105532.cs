@@ -173,6 +173,8 @@ namespace Evtero.Particles.Emotion
                     ref EmitterContext emitterContext = ref emitterContexts[k];
                     ref float elapsedTime = ref emitterContext.ElapsedTime;
                     float emitterElapsed = (elapsedTime += deltaSeconds);
+                    // A context that failed its probability roll never emits over time.
+                    if (emitterElapsed < 0) continue;
                     // A Duration of -1 means the emitter never stops.
                     if (emitterEnvironment.Duration == -1f || emitterElapsed <= emitterEnvironment.Duration)
                     {

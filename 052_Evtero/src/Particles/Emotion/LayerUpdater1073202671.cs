@@ -218,7 +218,7 @@ namespace Evtero.Particles.Emotion
                             emitterContext2.EmitCount = 0f;
                             emitterContext2.LifeTime = particles[i].LifeTime;
                             // If the probability roll fails, ElapsedTime is set to float.MinValue
-                            // so that emitter's clock sits far below any emit window.
+                            // so that emitter's clock sits below zero and the rate loop skips it.
                             emitterContext2.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0f : float.MinValue;
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
@@ -296,6 +296,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
                         ref var elapsedTime = ref emitterContext.ElapsedTime;
                         float elapsed = elapsedTime += seconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
                         // A Duration of -1 means the emitter runs without time limit. Otherwise
                         // emission stops once its own clock passes Duration.
                         if (environment.Duration == -1.0f || elapsed <= environment.Duration)

@@ -186,6 +186,8 @@ namespace Evtero.Particles.Emotion
                         {
                             continue;
                         }
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // Skip the current emitter if its emit times are not
                         // set to the default values and it is outside of them

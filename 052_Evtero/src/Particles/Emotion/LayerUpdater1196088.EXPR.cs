@@ -170,6 +170,8 @@ namespace Evtero.Particles.Emotion
                         float elapsedTime;
 
                         elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnv.Duration != -1.0F &&

@@ -136,6 +136,8 @@ namespace Evtero.Particles.Emotion
                     float elapsedTime;
                     float num3 = elapsedTime = local2 + timeInSeconds;
                     local2 = elapsedTime;
+                    // A context that failed its probability roll never emits over time.
+                    if (num3 < 0) continue;
                     // Duration -1 means the emitter runs without end; otherwise emission stops
                     // once the emitter's own elapsed time passes Duration.
                     if ((double)emitterEnvironment.Duration == -1.0 || (double)num3 <= (double)emitterEnvironment.Duration)

@@ -159,6 +159,8 @@ namespace Evtero.Particles.Emotion
 						{
 							continue;
 						}
+						// A context that failed its probability roll never emits over time.
+						if (emitterContext.ElapsedTime < 0) continue;
 
 						// Restrict emitter start and end time
 						if (emitterEnvironment.StartEmitTimePercent != 0f || emitterEnvironment.EndEmitTimePercent != 1f)

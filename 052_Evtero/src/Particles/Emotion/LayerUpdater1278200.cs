@@ -169,6 +169,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float elapsedTimeInSeconds = (emitterContext.ElapsedTime += frameTimeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTimeInSeconds < 0) continue;
 						
 						// A Duration of -1 means the emitter never stops because of its elapsed
 						// time.

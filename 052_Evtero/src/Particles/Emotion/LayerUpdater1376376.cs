@@ -145,6 +145,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitters[l];
 
                         float elapsedTime = emitter.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         if (emitterEnvironment.Duration != -1)
                         {
                             if (elapsedTime > emitterEnvironment.Duration)

@@ -149,6 +149,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitters[l];
 
                         float elapsedTime = emitter.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration != -1)
                         {

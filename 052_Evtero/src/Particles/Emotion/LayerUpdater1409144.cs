@@ -168,6 +168,8 @@ namespace Evtero.Particles.Emotion
                         // The emitter clock advances even when it then turns out inactive for this
                         // frame.
                         float elapsedTime = emitter.ElapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never expires.
                         if (emitterEnvironment.Duration != -1)
                         {

@@ -149,6 +149,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emittersContexts[emitterIndex];
                         var elapsed = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (environment.Duration != -1f && elapsed > environment.Duration)
                         { // done

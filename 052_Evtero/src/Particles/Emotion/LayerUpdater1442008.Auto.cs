@@ -106,6 +106,8 @@ namespace Evtero.Particles.Emotion
 						ref var emitterContext = ref emitterContexts[i];
 						ref float tempDt = ref emitterContext.ElapsedTime;
 						float totalDt = tempDt += dt;
+						// A context that failed its probability roll never emits over time.
+						if (totalDt < 0) continue;
 						if (environment.Duration != -1.0f && totalDt > environment.Duration)
 							continue;
 						if (environment.StartEmitTimePercent != 0.0f || environment.EndEmitTimePercent != 1.0f)

@@ -208,6 +208,8 @@ namespace Evtero.Particles.Emotion
                         // A Duration of -1 means the emitter runs without time limit.
                         if ((emitterContext.ElapsedTime += deltaInSeconds) <= emitterEnvironment.Duration || emitterEnvironment.Duration == -1.0f)
                         {
+                            // A context that failed its probability roll never emits over time.
+                            if (emitterContext.ElapsedTime < 0) continue;
                             // The window check runs only when the percents differ from the full 0
                             // to 1 range. The window is measured against the emitter's inherited
                             // LifeTime.

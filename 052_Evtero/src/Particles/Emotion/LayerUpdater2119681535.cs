@@ -170,8 +170,8 @@ namespace Evtero.Particles.Emotion
                                     subEmitterContext.LifeTime = particles[index].LifeTime;
                                     // float.MinValue acts as a never-reached elapsed time. A
                                     // failed EmitProbability roll therefore leaves this emitter
-                                    // outside any start or end window, while still counting as a
-                                    // context.
+                                    // below zero, so the rate loop skips it, while it still
+                                    // counts as a context.
                                     subEmitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0f : float.MinValue;
                                 }
                          
@@ -263,6 +263,8 @@ namespace Evtero.Particles.Emotion
                         float nextElapsedTime;
                         ref float currentElapsedTime = ref emitterContext.ElapsedTime;
                         (currentElapsedTime, nextElapsedTime) = (nextElapsedTime = currentElapsedTime + dt, currentElapsedTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (currentElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops on its own.
                         if (emitterEnvironment.Duration == -1f || currentElapsedTime <= emitterEnvironment.Duration)
                         {

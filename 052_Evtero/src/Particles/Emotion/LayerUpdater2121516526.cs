@@ -171,8 +171,8 @@ namespace Evtero.Particles.Emotion
 							context.EmitCount = 0;
 							context.LifeTime = particle->LifeTime;
 
-							// A failed roll sets ElapsedTime to float.MinValue so the death
-							// emitter's start/end window and duration checks keep it from emitting
+							// A failed roll sets ElapsedTime to float.MinValue so the rate loop's
+							// skip of a context below zero keeps the death emitter from emitting
 							// by rate; its InitialParticleCount burst is still emitted.
 							if (random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability)
 								context.ElapsedTime = 0;
@@ -236,6 +236,8 @@ namespace Evtero.Particles.Emotion
 						{
 							ref EmitterContext context = ref emitterContexts[i];
 							context.ElapsedTime += timeInSeconds;
+							// A context that failed its probability roll never emits over time.
+							if (context.ElapsedTime < 0) continue;
 
 							// A Duration of -1 means emit for ever; ElapsedTime has already
 							// advanced, so skipped emitters still age.

@@ -232,6 +232,8 @@ namespace Evtero.Particles.Emotion
                         ref float elapsedTime = ref emitterContext.ElapsedTime;
 
                         float elapsedTimeTmp = elapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTimeTmp < 0) continue;
 
                         // A Duration of -1 means the emitter has no duration limit.
                         if (environment.Duration != -1f && elapsedTimeTmp > environment.Duration)

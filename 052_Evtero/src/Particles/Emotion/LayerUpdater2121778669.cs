@@ -231,9 +231,8 @@ namespace Evtero.Particles.Emotion
                         newEmitterContext.EmitCount = 0.0f;
                         newEmitterContext.LifeTime = particles[layer.ParticlesCount].LifeTime;
                         // An emitter that loses the EmitProbability roll starts at float.MinValue.
-                        // Adding frame times never brings it back near zero, so it stays behind
-                        // StartEmitTimePercent and never emits from the rate pass, unless both
-                        // percents are at their defaults and Duration is -1.
+                        // Adding frame times never brings it back near zero, so the rate pass
+                        // skips it as a context below zero and it never emits by rate.
                         newEmitterContext.ElapsedTime = random.NextFloat() <= birthLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
                         layer.ParticlesCount++;
@@ -258,6 +257,8 @@ namespace Evtero.Particles.Emotion
                         // Elapsed time advances even for emitters later skipped this frame, so the
                         // windows below track real time.
                         float elapsedTimeInLoop = elapsedTime += frameTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTimeInLoop < 0) continue;
 
                         // A Duration of -1 means no time limit.
                         if (emitterEnvironment.Duration != -1.0f && elapsedTimeInLoop > emitterEnvironment.Duration)

@@ -218,8 +218,7 @@ namespace Evtero.Particles.Emotion
 							context1.EmitCount = 0.0f;
 							context1.LifeTime = particles[i].LifeTime;
 							// When the probability roll fails, ElapsedTime is set to
-							// float.MinValue, so it stays far below the duration and start of the
-							// emit window.
+							// float.MinValue, so it stays below zero and the rate loop skips it.
 							context1.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
 							// Make sure we do not hit this particle again
@@ -290,6 +289,8 @@ namespace Evtero.Particles.Emotion
 						// Emitter elapsed time is advanced before the duration and window checks,
 						// so it grows even while emission is suppressed.
 						float newElapsedTime = elapsedTime += timeInSeconds;
+						// A context that failed its probability roll never emits over time.
+						if (newElapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter emits without a time limit.
 						if (emitterEnv.Duration == -1 || newElapsedTime <= emitterEnv.Duration)

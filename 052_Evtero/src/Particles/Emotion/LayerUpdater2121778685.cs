@@ -231,8 +231,8 @@ namespace Evtero.Particles.Emotion
 						emitterContext2.EmitCount = 0;
 						emitterContext2.LifeTime = particles[layer.ParticlesCount].LifeTime;
 						// An emitter that fails the probability roll gets an elapsed time of
-						// float.MinValue. That keeps it below any start time, and because adding
-						// delta to it does not change it, it stays there.
+						// float.MinValue. That keeps it below zero, where the rate loop skips it,
+						// and because adding delta to it does not change it, it stays there.
 						emitterContext2.ElapsedTime = (random.NextFloat() <= birthLayer.EmitterEnvironment.EmitProbability)
 							? 0
 							: float.MinValue;
@@ -250,6 +250,8 @@ namespace Evtero.Particles.Emotion
 
 						ref var currentContext = ref emitterContext[i];
 						var elapsedTime = currentContext.ElapsedTime += delta;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter runs without end; otherwise it stops
 						// emitting once its elapsed time passes Duration.
 						if (emitterEnvironment.Duration != -1

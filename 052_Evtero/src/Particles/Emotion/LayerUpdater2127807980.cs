@@ -219,6 +219,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitter = ref emitterContexts[emitterIndex];
                         float elapsedTime = (emitter.ElapsedTime) = (emitter.ElapsedTime) + (delta);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         if (emitterEnvironment.Duration == -1 || elapsedTime <= emitterEnvironment.Duration)
                         {

@@ -239,6 +239,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitter = ref emitters[i];
 
                         var elapsedTime = (emitter.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // A Duration of -1 means emit forever; ElapsedTime keeps growing even
                         // after emission stops.
                         if (duration != -1 && elapsedTime > duration)

@@ -221,6 +221,8 @@ namespace Evtero.Particles.Emotion
 
 					// for each emit
 					emitterContext.ElapsedTime += delta;
+					// A context that failed its probability roll never emits over time.
+					if (emitterContext.ElapsedTime < 0) continue;
 					float elapsed = emitterContext.ElapsedTime;
 
 					// skip emitters past their duration (-1 means unlimited)

@@ -276,8 +276,8 @@ namespace Evtero.Particles.Emotion
 
                             emitterContext.LifeTime = particles[i].LifeTime;
                             // If the probability roll fails, elapsed time starts at
-                            // Single.MinValue. This keeps it below any non-negative Duration, so
-                            // the rate emission skips this emitter.
+                            // Single.MinValue. This keeps it below zero, so the rate emission
+                            // skips this emitter.
                             emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0F : Single.MinValue;
 
                             // Swap-remove: the last live particle is copied into slot i, so order
@@ -343,6 +343,8 @@ namespace Evtero.Particles.Emotion
                         float elapsedTime;
 
                         elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter emits with no time limit.
                         if (environment.Duration == -1.0F || elapsedTime <= environment.Duration)

@@ -250,8 +250,8 @@ namespace Evtero.Particles.Emotion
                         newEmitterContext.EmitCount = 0.0f;
                         newEmitterContext.LifeTime = particle[layer.ParticlesCount].LifeTime;
                         // A child emitter that fails the probability roll starts at float.MinValue
-                        // elapsed time, so the later start and end percent window test never lets
-                        // it emit.
+                        // elapsed time, which is below zero, so the rate loop skips it and it
+                        // never emits by rate.
                         newEmitterContext.ElapsedTime = random.NextFloat() <= birthlayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
                         ++layer.ParticlesCount;
@@ -269,6 +269,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
 
                         var elapsedTime = emitterContext.ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
                         // Duration is compared against elapsed time in seconds.
                         if (emitterEnvironment.Duration != -1) // -1 - infinity emission
                         {

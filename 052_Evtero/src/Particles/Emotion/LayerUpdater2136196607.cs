@@ -222,6 +222,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitter = ref emitterContexts[i];
                         ref float elapsedTime = ref emitter.ElapsedTime;
                         float nextElapsedTime = elapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (nextElapsedTime < 0) continue;
                         // A Duration of -1 means emitters emit without a time limit.
                         if (emitterEnvironment.Duration == -1 || nextElapsedTime <= emitterEnvironment.Duration)
                         {

@@ -266,6 +266,8 @@ namespace Evtero.Particles.Emotion
                         if ((elapsedTime = (emitterContext.ElapsedTime += timeInSeconds)) <= emitterEnvironment.Duration ||
                             emitterEnvironment.Duration == -1)
                         {
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0) continue;
                             // When the window covers the whole lifetime, from 0 to 1, the window
                             // check is skipped. Otherwise emission happens only between those
                             // fractions of the emitter's LifeTime.

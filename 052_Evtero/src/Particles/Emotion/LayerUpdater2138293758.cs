@@ -204,8 +204,8 @@ namespace Evtero.Particles.Emotion
 							emitterContext.EmitCount = 0;
 							emitterContext.LifeTime = ptr[i].LifeTime;
 							// This roll decides once whether the new emitter takes part. On a
-							// miss, float.MinValue keeps ElapsedTime below any start time, so the
-							// timed window check never lets it emit. Adding seconds to
+							// miss, float.MinValue keeps ElapsedTime below zero, so the rate
+							// loop skips it and it never emits by rate. Adding seconds to
 							// float.MinValue leaves it unchanged.
 							emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ?
 								0f : float.MinValue;
@@ -269,6 +269,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[emitterIndex];
 						float elapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 
 						// A Duration of -1 means the emitter has no time limit.
 						if (emitterEnvironment.Duration != -1

@@ -183,7 +183,7 @@ namespace Evtero.Particles.Emotion
                             death_emitter_context.EmitCount = 0.0f;
                             death_emitter_context.LifeTime = particlesArray[n].LifeTime;
                             // Emission probability roll. On failure ElapsedTime starts at
-                            // Single.MinValue, far below any Duration or emit window.
+                            // Single.MinValue, below zero, so the rate loop skips it.
                             death_emitter_context.ElapsedTime = (random.NextFloat() <= death_layer.EmitterEnvironment.EmitProbability)
                                 ? 0.0f : global::System.Single.MinValue;
 
@@ -280,6 +280,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[n];
                         global::System.Single elapsed_time = emitterContext.ElapsedTime += floatedDelta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed_time < 0) continue;
                         global::System.Boolean start_in_frame = true;
                         // A Duration of -1 means emit for the emitter's whole life.
                         if (environment.Duration != -1.0f)

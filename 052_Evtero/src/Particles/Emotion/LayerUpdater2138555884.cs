@@ -278,6 +278,8 @@ namespace Evtero.Particles.Emotion
                         float nextElapsed;
 
                         nextElapsed = emitterContext.ElapsedTime += deltaInSecords;
+                        // A context that failed its probability roll never emits over time.
+                        if (nextElapsed < 0) continue;
 
                         // A Duration of -1 means the emitter runs forever.
                         if (emitterEnvironment.Duration == -1 || nextElapsed <= emitterEnvironment.Duration)

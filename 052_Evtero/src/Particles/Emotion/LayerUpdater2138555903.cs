@@ -267,6 +267,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[emitIndex];
 						float emitterElapsedTime = (emitterContext.ElapsedTime += deltaTime);
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops. Otherwise it emits only
 						// while its own elapsed time is within Duration.
 						if (emitterEnvironment.Duration == -1.0f || emitterElapsedTime <= emitterEnvironment.Duration)

@@ -250,8 +250,8 @@ namespace Evtero.Particles.Emotion
                         birthEmitterContext.EmitCount = 0f;
                         birthEmitterContext.LifeTime = pParticles[layer.ParticlesCount].LifeTime;
                         // Only on a successful probability roll does the child start at zero;
-                        // otherwise it starts at float.MinValue, the most negative float, which
-                        // puts it far before any start time.
+                        // otherwise it starts at float.MinValue, the most negative float, so the
+                        // rate loop skips it as a context below zero.
                         birthEmitterContext.ElapsedTime = random.NextFloat() <= pBirthLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
                         layer.ParticlesCount++;
@@ -271,6 +271,8 @@ namespace Evtero.Particles.Emotion
                         if ((emitterContext.ElapsedTime += timeInSeconds) <= emitterEnvironment.Duration 
                             || emitterEnvironment.Duration == -1f)
                         {
+                            // A context that failed its probability roll never emits over time.
+                            if (emitterContext.ElapsedTime < 0) continue;
                             // The window check is skipped for the full 0..1 range; otherwise
                             // emission runs only between the start and end fractions of the
                             // parent's LifeTime.

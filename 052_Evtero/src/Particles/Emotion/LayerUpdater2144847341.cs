@@ -267,6 +267,8 @@ ref var emitterContext = ref contexts[j];
 // A Duration of -1 means the emitter never expires.
 if (!((emitterContext.ElapsedTime += deltaTime) <= emitterEnvironment.Duration) && emitterEnvironment.Duration != -1.0f)
 continue;
+// A context that failed its probability roll never emits over time.
+if (emitterContext.ElapsedTime < 0) continue;
 
 // Emission can be limited to a window of the emitter's lifetime, given as fractions of LifeTime.
 // The default window of 0 to 1 skips the check.

@@ -133,6 +133,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var elapsedTime = ref ctx[i].ElapsedTime;
                         var totalElapsedTime = elapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalElapsedTime < 0) continue;
                         // A Duration of -1 means emit forever. Elapsed time still accumulates once
                         // the duration has passed, so emission never resumes.
                         if (description.Duration != -1.0f && totalElapsedTime > description.Duration)

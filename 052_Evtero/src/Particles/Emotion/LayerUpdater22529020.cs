@@ -159,6 +159,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref float elapsedTime = ref emitterContexts[i].ElapsedTime;
                         elapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means no end. Once past Duration, EmitCount is left
                         // frozen.

@@ -183,6 +183,8 @@ namespace Evtero.Particles.Emotion
                         // -1 means the emitter never stops.
                         ref float elapsedTime = ref emitterContexts[i].ElapsedTime;
                         elapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         if (emiiter.Duration == -1 || elapsedTime <= emiiter.Duration)
                         {

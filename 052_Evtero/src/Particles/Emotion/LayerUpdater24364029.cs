@@ -181,6 +181,8 @@ namespace Evtero.Particles.Emotion
                     {
                         float elapsedTime;
                         elapsedTime = emitterContexts[i].ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         if (description.Duration != -1f && elapsedTime > description.Duration)
                         {

@@ -189,6 +189,8 @@ namespace Evtero.Particles.Emotion
                     {
                         float elapsedTime;
                         elapsedTime = emitterContexts[i].ElapsedTime += delta;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter runs forever; ElapsedTime still grows
                         // either way.

@@ -187,6 +187,8 @@ namespace Evtero.Particles.Emotion
 						ref var elapsedTime = ref emitterContext[e].ElapsedTime;
 
 						var totalElapsedTime = elapsedTime += dT;
+						// A context that failed its probability roll never emits over time.
+						if (totalElapsedTime < 0) continue;
 						// Duration of -1 means emit forever; otherwise emission stops once the
 						// emitter's accumulated time passes Duration.
 						if ((description.Duration == -1 || totalElapsedTime <= description.Duration))

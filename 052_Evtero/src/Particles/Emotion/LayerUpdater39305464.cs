@@ -110,6 +110,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var elapsedTime = ref ctx[i].ElapsedTime;
                         var totalElapsedTime = elapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (totalElapsedTime < 0) continue;
                         // A Duration of -1 means unlimited emission. After the duration ends,
                         // elapsed time keeps growing.
                         if (description.Duration != -1.0f && totalElapsedTime > description.Duration)

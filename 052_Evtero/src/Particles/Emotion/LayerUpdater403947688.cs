@@ -154,6 +154,8 @@ public class LayerUpdater403947688 : LayerUpdater
                     ref EmitterContext emitterContext = ref emitterContexts[index];
                     float elapsedTime = emitterContext.ElapsedTime;
                     emitterContext.ElapsedTime = elapsedTime = elapsedTime + deltaTime;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0) continue;
                     // A Duration of -1 means the emitters never stop.
                     if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)
                     {

@@ -145,6 +145,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitterContexts[i];
                         float timeN;
                         emitterContext.ElapsedTime += frameSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         timeN = emitterContext.ElapsedTime;
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnvironment.Duration == -1 || timeN <= emitterEnvironment.Duration)

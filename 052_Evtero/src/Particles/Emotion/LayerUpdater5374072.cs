@@ -129,6 +129,8 @@ namespace Evtero.Particles.Emotion
                     float elapsedTime;
                     float num3 = elapsedTime = local2 + timeInSeconds;
                     local2 = elapsedTime;
+                    // A context that failed its probability roll never emits over time.
+                    if (num3 < 0) continue;
                     // Duration -1 means no end; a non-default window limits emission to those
                     // fractions of the emitter's LifeTime.
                     if ((double)emitterEnvironment.Duration == -1.0 || (double)num3 <= (double)emitterEnvironment.Duration)

@@ -140,6 +140,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         var layerElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (layerElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter runs forever.
                         if (emitterEnvironment.Duration != -1 && layerElapsedTime > emitterEnvironment.Duration)
                         {

@@ -177,6 +177,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float elapsedTime = emitterContext.ElapsedTime += fps;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if (emitterEnvironment.Duration != -1.0F && elapsedTime > emitterEnvironment.Duration)
 						{

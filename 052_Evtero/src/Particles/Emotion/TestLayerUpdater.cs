@@ -156,7 +156,9 @@ namespace Evtero.Particles.Emotion
                         {
                             continue;
                         }
-                        else if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
+                        if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
                         {
                             float startTime = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
                             float endTime = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
@@ -449,7 +451,9 @@ namespace Evtero.Particles.Emotion
                         {
                             continue;
                         }
-                        else if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
+                        if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
                         {
                             float startTime = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
                             float endTime = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
@@ -714,7 +718,9 @@ namespace Evtero.Particles.Emotion
                         {
                             continue;
                         }
-                        else if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
+                        if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
                         {
                             float startTime = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
                             float endTime = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
