@@ -162,10 +162,10 @@ namespace Evtero.Particles.Emotion
                             emitterContext.EmitParticleCount = deathLayer.EmitterEnvironment.InitialParticleCount;
                             emitterContext.EmitCount = 0;
                             emitterContext.LifeTime = particles[i].LifeTime;
-                            // ElapsedTime of float.MinValue keeps the new emitter's time far below
-                            // any emission window, so it never emits from the rate; the roll only
-                            // gates that, since its initial burst of InitialParticleCount is set
-                            // regardless.
+                            // ElapsedTime of float.MinValue stays there as frame times are added,
+                            // and the rate loop skips that value, so it never emits from the rate;
+                            // the roll only gates that, since its initial burst of
+                            // InitialParticleCount is set regardless.
                             emitterContext.ElapsedTime = (random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability) ? 0.0f : float.MinValue;
                             //Remove dead particle from current layer
                             layer.ParticlesCount--;
@@ -217,7 +217,7 @@ namespace Evtero.Particles.Emotion
                         //Update emission instance
                         lastElapsedTime = (emitterContext.ElapsedTime += frameTimeInSeconds);
                         //Allow emittance
-                        if(emitterEnvironment.Duration == -1.0f || lastElapsedTime <= emitterEnvironment.Duration)
+                        if(lastElapsedTime != float.MinValue && (emitterEnvironment.Duration == -1.0f || lastElapsedTime <= emitterEnvironment.Duration))
                         {
                             //Check emission range
                             if(emitterEnvironment.StartEmitTimePercent != 0.0f || emitterEnvironment.EndEmitTimePercent != 1.0f)
