@@ -197,8 +197,8 @@ namespace Evtero.Particles.Emotion
                             emitterContext.EmitCount = 0;
                             emitterContext.LifeTime = particles[i].LifeTime;
                             // A context that fails the probability roll starts at float.MinValue.
-                            // Adding frame times cannot lift it to zero, so it stays below any
-                            // positive start time or duration check.
+                            // Adding frame times cannot lift it to zero, so the rate loop skips it
+                            // as a context below zero.
                             emitterContext.ElapsedTime = random.NextFloat() <= death.EmitterEnvironment.EmitProbability ? 0 : float.MinValue;
 
                             layer.ParticlesCount--;
@@ -286,7 +286,7 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[u];
                         float emitterElapsedTime = emitterContext.ElapsedTime += timeInSeconds;
-                        if (velocityOnly || emitterElapsedTime <= emitterEnvironment.Duration)
+                        if (emitterElapsedTime >= 0 && (velocityOnly || emitterElapsedTime <= emitterEnvironment.Duration))
                         {
                             if (skipBurst)
                             {
