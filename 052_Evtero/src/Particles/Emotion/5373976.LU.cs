@@ -202,10 +202,10 @@ namespace Evtero.Particles.Emotion
             in Emitter emitter, KeyFrame2[] keyframes, Particle5373960* particle)
         {
             // Past the last keyframe: remove unless looping, which restarts the clock and index at
-            // 0.
+            // 0. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -269,10 +269,11 @@ namespace Evtero.Particles.Emotion
             in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
             // On the last keyframe there is no later target. Looping restarts the particle's clock
-            // and index at 0, then it moves to keyframe 1 as usual.
+            // and index at 0, then it moves to keyframe 1 as usual. A particle with no lifetime
+            // ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -254,7 +254,7 @@ namespace Evtero.Particles.Emotion
         {
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
@@ -518,7 +518,7 @@ namespace Evtero.Particles.Emotion
         {
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
@@ -788,7 +788,7 @@ namespace Evtero.Particles.Emotion
         {
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

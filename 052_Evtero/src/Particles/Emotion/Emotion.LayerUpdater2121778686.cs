@@ -272,9 +272,10 @@ namespace Evtero.Particles.Emotion {
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle) {
 			// At the last keyframe, Loopback restarts from keyframe 0 with the elapsed time reset.
-			// A looping layer therefore never releases its particles to the death layer.
+			// A looping layer therefore releases only particles with no lifetime to the death
+			// layer.
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 					return false;
 				else {
 					particle->KeyFrameIndex = 0;

@@ -462,12 +462,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5488712* particle)
         {
-            // The particle is at the last keyframe. Without Loopback it returns false and the
-            // caller removes the particle. With Loopback it restarts from keyframe 0 with elapsed
-            // time reset.
+            // The particle is at the last keyframe. Without Loopback, or with no lifetime, it
+            // returns false and the caller removes the particle. With Loopback it restarts from
+            // keyframe 0 with elapsed time reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length-1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

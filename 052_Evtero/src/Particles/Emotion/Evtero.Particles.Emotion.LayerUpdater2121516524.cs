@@ -287,10 +287,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
             // At the last key frame the particle is removed, unless the emitter loops back. A loop
-            // restarts at key frame 0 with ElapsedTime reset to 0.
+            // restarts at key frame 0 with ElapsedTime reset to 0. A particle with no lifetime is
+            // removed even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -447,11 +447,11 @@ namespace Evtero.Particles.Emotion
 		
 		protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
 		{
-			// At the last keyframe a non-looping particle reports death. A looping one restarts at
-			// keyframe 0 with elapsed time reset.
+			// At the last keyframe a non-looping particle, or one with no lifetime, reports death.
+			// A looping one restarts at keyframe 0 with elapsed time reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				
 				particle->KeyFrameIndex = 0;

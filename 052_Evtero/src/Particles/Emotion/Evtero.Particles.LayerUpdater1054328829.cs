@@ -420,11 +420,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle14139464* particle)
         {
-            // At the last keyframe there is no next target. Without Loopback the particle expires;
-            // with it, the age and keyframe index restart at 0.
+            // At the last keyframe there is no next target. Without Loopback, or with no lifetime,
+            // the particle expires; with it, the age and keyframe index restart at 0.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

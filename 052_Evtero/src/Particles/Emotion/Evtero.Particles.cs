@@ -412,9 +412,9 @@ namespace Evtero.Particles.Emotion {
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle) {
             // At the last key frame a particle dies unless Loopback restarts it from frame 0 with
-            // age reset.
+            // age reset. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if(!emitter.Loopback || keyframes.Length < 2) {
+                if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

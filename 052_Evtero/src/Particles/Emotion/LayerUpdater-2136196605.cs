@@ -535,11 +535,11 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
 		{
-			// At the last keyframe the particle dies unless Loopback is set. With Loopback, it
-			// restarts from keyframe 0 with its age reset.
+			// At the last keyframe the particle dies unless Loopback is set and it has a lifetime.
+			// With Loopback, it restarts from keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -411,9 +411,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, in Evtero.Particles.Emotion.Emitter emitter, Evtero.Particles.Emotion.KeyFrame2[] keyframes, Particle5750856* particle)
         {
             // On the last keyframe a looping particle restarts at keyframe 0 with elapsed time
-            // reset, and otherwise false signals death.
+            // reset, and otherwise false signals death. A particle with no lifetime dies even with
+            // Loopback.
             if((*particle).KeyFrameIndex >= keyframes.Length - 1) {
-                if(!emitter.Loopback || keyframes.Length < 2) return false;
+                if(!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0) return false;
 
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;

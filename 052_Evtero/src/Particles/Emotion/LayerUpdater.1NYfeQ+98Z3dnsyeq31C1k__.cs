@@ -411,10 +411,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, Emitter emitter, Particle14139464* particle)
         {
             // Stepping from the last keyframe either fails or, with Loopback, starts again at
-            // index 0 with elapsed time reset.
+            // index 0 with elapsed time reset. A particle with no lifetime ends even with
+            // Loopback.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -418,11 +418,11 @@ namespace Evtero.Particles.Emotion
         // ------------------------------------------------------------------------------------------
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008 *particle)
         {
-            // The particle is on the last keyframe. Without Loopback it dies (false), and with
-            // Loopback it restarts from keyframe 0 with its age reset.
+            // The particle is on the last keyframe. Without Loopback, or with no lifetime, it dies
+            // (false), and with Loopback it restarts from keyframe 0 with its age reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0) return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;
             }

@@ -283,12 +283,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5685256* particle)
         {
-            // At the last keyframe the particle dies unless Loopback is set; looping restarts the
-            // age at 0, so it replays from keyframe 0 toward keyframe 1 using its current values
-            // as the start.
+            // At the last keyframe the particle dies unless Loopback is set and it has a lifetime;
+            // looping restarts the age at 0, so it replays from keyframe 0 toward keyframe 1 using
+            // its current values as the start.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -630,7 +630,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -533,7 +533,7 @@ namespace Evtero.Particles.Emotion
             float vec2e;
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0.0F)
                 {
                     // Looping restarts both the keyframe index and the particle's age. The deltas
                     // below then lead toward keyframe 1 again.

@@ -568,10 +568,10 @@ namespace Evtero.Particles.Emotion
         {
             // At the last keyframe there is no further target. The particle ends unless Loopback
             // restarts it at keyframe 0 with ElapsedTime 0, which also restarts the blend in
-            // StepParticle.
+            // StepParticle. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -194,9 +194,11 @@ namespace Evtero.Particles.Emotion
                     else
                     {
                         // If another keyframe was entered, the same slot is checked again against
-                        // the new keyframe target.
+                        // the new keyframe target, with this frame's time taken back first so it is
+                        // added once.
                         if (NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &pParticles[particlesCount]))
                         {
+                            pParticles[particlesCount].ElapsedTime -= timeInSeconds;
                             particlesCount--;
                             continue;
                         }
@@ -423,7 +425,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -271,11 +271,11 @@ namespace Evtero.Particles.Emotion
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle16236616* particle)
 		{
-			// Past the last keyframe a particle is retired, unless Loopback is set. Then it
-			// restarts at keyframe 0 with its clock reset.
+			// Past the last keyframe a particle is retired, unless Loopback is set and it has a
+			// lifetime. Then it restarts at keyframe 0 with its clock reset.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0f)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;

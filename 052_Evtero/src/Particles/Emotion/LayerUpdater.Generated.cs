@@ -230,11 +230,12 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5373960* particle)
 		{
-			// On the last keyframe the particle dies unless Loopback is set. With Loopback it
-			// restarts at keyframe 0 with its age reset, and LifeTime and position are kept.
+			// On the last keyframe the particle dies unless Loopback is set and it has a lifetime.
+			// With Loopback it restarts at keyframe 0 with its age reset, and LifeTime and
+			// position are kept.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}
@@ -454,7 +455,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}
@@ -667,7 +668,7 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}

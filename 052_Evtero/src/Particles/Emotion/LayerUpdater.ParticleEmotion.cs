@@ -610,7 +610,7 @@ namespace Evtero.Particles.Emotion
 
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 // Loopback restarts both the keyframe and the particle's age.

@@ -467,7 +467,7 @@ namespace Evtero.Particles.Emotion
             // KeyFrame
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0)
                 {
                     return false;
                 }

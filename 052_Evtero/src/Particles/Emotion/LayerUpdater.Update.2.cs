@@ -380,7 +380,7 @@ namespace Evtero.Particles.Emotion
             // loopback logic
             if (particle->KeyFrameIndex >= keyframes.Length- 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -412,10 +412,10 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472 * particle)
 		{
 			// At the last keyframe the particle ends unless Loopback restarts it at keyframe 0
-			// with its elapsed time reset.
+			// with its elapsed time reset. A particle with no lifetime ends even with Loopback.
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
 				{
 					return false;
 				}

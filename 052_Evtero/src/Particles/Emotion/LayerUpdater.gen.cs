@@ -397,7 +397,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0)
                 {
                     // Looping resets the time, so life restarts from keyframe 0 while the current
                     // colour and size carry over.

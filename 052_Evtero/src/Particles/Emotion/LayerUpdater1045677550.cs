@@ -272,9 +272,10 @@ namespace Evtero.Particles.Emotion {
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle) {
             float invLifeTime, rn;
             // At the last keyframe, a looping emitter resets to keyframe 0 and zero age. A
-            // non-looping one returns false, which means the particle dies.
+            // non-looping one returns false, which means the particle dies. A particle with no
+            // lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback || keyframes.Length < 2) {
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

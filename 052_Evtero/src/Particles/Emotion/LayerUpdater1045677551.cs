@@ -427,10 +427,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
 		{
 			// At the last keyframe, Loopback restarts at keyframe 0 with elapsed time reset;
-			// otherwise the particle is finished.
+			// otherwise the particle is finished. A particle with no lifetime ends even with
+			// Loopback.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f)
 				{
 					return false;
 				}

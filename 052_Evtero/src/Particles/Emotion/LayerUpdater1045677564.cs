@@ -348,10 +348,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
             // Being on the last index means no further target exists. Looping restarts the
-            // timeline at keyframe 0, but the current attribute values are kept.
+            // timeline at keyframe 0, but the current attribute values are kept. A particle with
+            // no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -332,7 +332,7 @@ namespace Evtero.Particles.Emotion
 
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback && emitter.KeyFrames.Length >= 2)
+                if (emitter.Loopback && emitter.KeyFrames.Length >= 2 && particle->LifeTime > 0.0f)
                 {
                     // On loop the clock restarts, but current values carry over as the starting
                     // point.

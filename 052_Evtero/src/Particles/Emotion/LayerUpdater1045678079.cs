@@ -435,7 +435,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2)
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

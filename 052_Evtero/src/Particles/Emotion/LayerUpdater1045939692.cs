@@ -339,11 +339,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
-            // The last keyframe has no successor to interpolate toward. Without Loopback the
-            // particle ends here. With Loopback it restarts from keyframe 0 with its age reset.
+            // The last keyframe has no successor to interpolate toward. Without Loopback, or with
+            // no lifetime, the particle ends here. With Loopback it restarts from keyframe 0 with
+            // its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -484,10 +484,11 @@ namespace Evtero.Particles.Emotion
         {
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
             {
-                // When the last keyframe is reached, a non-looping particle returns false and its
-                // caller treats that as death. A looping particle restarts at keyframe 0 with
-                // elapsed time reset, so it lives on through the same keyframes.
-                if(!emitter.Loopback || keyframes.Length < 2) return false;
+                // When the last keyframe is reached, a non-looping particle, or one with no
+                // lifetime, returns false and its caller treats that as death. A looping particle
+                // restarts at keyframe 0 with elapsed time reset, so it lives on through the same
+                // keyframes.
+                if(!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f) return false;
 
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

@@ -374,10 +374,11 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
-            // Loopback starts again at keyframe 0 and sets the particle's age back to zero.
+            // Loopback starts again at keyframe 0 and sets the particle's age back to zero. A
+            // particle with no lifetime ends even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

@@ -409,10 +409,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
         {
             // Past the last key frame the particle dies, or restarts at key frame 0 with its time
-            // cleared when Loopback is set.
+            // cleared when Loopback is set. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 //Reset index and time

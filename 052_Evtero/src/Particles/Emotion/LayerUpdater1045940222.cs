@@ -269,10 +269,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
 		{
 			// At the last keyframe the particle either restarts from keyframe 0 with elapsed time
-			// reset, or reports false, which the caller treats as death.
+			// reset, or reports false, which the caller treats as death. A particle with no
+			// lifetime dies even with Loopback.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}

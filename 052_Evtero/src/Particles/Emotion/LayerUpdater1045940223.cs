@@ -374,10 +374,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
         {
 			// At the last keyframe a looping particle restarts its keyframe sequence and its
-			// elapsed time; otherwise it reports that it is finished.
+			// elapsed time; otherwise it reports that it is finished. A particle with no lifetime
+			// ends even with Loopback.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}

@@ -419,11 +419,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
-            // At the last key frame, the particle is removed unless Loopback is set. With
-            // Loopback, it restarts from key frame 0 with its age reset.
+            // At the last key frame, the particle is removed unless Loopback is set and it has a
+            // lifetime. With Loopback, it restarts from key frame 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     // Removes a particle from the level
                     return false;
                 particle->KeyFrameIndex = 0;

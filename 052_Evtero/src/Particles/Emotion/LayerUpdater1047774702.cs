@@ -362,12 +362,12 @@ namespace Evtero.Particles.Emotion
 
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
-            // On the last keyframe without Loopback, the method returns false and the caller
-            // removes the particle. With Loopback, the particle restarts at keyframe 0 with its
-            // elapsed time reset.
+            // On the last keyframe without Loopback or with no lifetime, the method returns false
+            // and the caller removes the particle. With Loopback, the particle restarts at
+            // keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

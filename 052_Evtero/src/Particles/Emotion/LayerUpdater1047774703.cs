@@ -443,12 +443,12 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
 		{
-			// At the last keyframe there is no next one to blend toward. Without Loopback the
-			// particle is finished and the caller removes it. With Loopback it restarts at
-			// keyframe 0 with elapsed time reset.
+			// At the last keyframe there is no next one to blend toward. Without Loopback, or with
+			// no lifetime, the particle is finished and the caller removes it. With Loopback it
+			// restarts at keyframe 0 with elapsed time reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
 				{
 					return false;
 				}

@@ -278,10 +278,10 @@ namespace Evtero.Particles.Emotion
   protected unsafe Boolean NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
   {
    // On the last keyframe the particle ends unless Loopback restarts it at keyframe 0 with its age
-   // reset.
+   // reset. A particle with no lifetime ends even with Loopback.
    if (particle->KeyFrameIndex >= keyframes.Length - 1)
    {
-    if (!emitter.Loopback || keyframes.Length < 2)
+    if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
     {
      return false;
     }

@@ -379,12 +379,12 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
-            // On the last keyframe, a particle without loopback is finished. With loopback it
-            // restarts at keyframe 0 with its age reset, keeping its current values as the
-            // starting point.
+            // On the last keyframe, a particle without loopback, or with no lifetime, is finished.
+            // With loopback it restarts at keyframe 0 with its age reset, keeping its current
+            // values as the starting point.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -337,10 +337,10 @@ namespace Evtero.Particles.Emotion{
 			Vector2D.Mix(particle->RenderPosition, physicsEnvironment.BlendPosition, multiplier, out particle->RenderPosition);
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle){
-			// The last keyframe has no successor. Without Loopback the particle dies; with it, the
-			// particle starts again from keyframe 0 at age 0.
+			// The last keyframe has no successor. Without Loopback, or with no lifetime, the
+			// particle dies; with it, the particle starts again from keyframe 0 at age 0.
 			if(particle->KeyFrameIndex >= (keyframes.Length - 1)){
-				if(!emitter.Loopback || keyframes.Length < 2){
+				if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0F){
 					return false;
 				}
 				particle->KeyFrameIndex = 0;

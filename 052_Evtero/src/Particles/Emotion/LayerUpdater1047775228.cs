@@ -275,7 +275,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
                 // Looping restarts the timeline, so ElapsedTime goes back to 0.
                 particle->KeyFrameIndex = 0;

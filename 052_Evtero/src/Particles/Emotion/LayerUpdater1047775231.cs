@@ -357,11 +357,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle7585864* particle)
         {
-            // At the last keyframe the particle dies unless Loopback is set, in which case it
-            // restarts at keyframe 0 with its age reset.
+            // At the last keyframe the particle dies unless Loopback is set and it has a lifetime,
+            // in which case it restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -478,10 +478,11 @@ public class LayerUpdater1048036845: LayerUpdater
     protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
     {
         // At the last key frame, Loopback restarts the particle's clock at key frame 0. The
-        // current values are kept and blend toward key frame 1.
+        // current values are kept and blend toward key frame 1. A particle with no lifetime ends
+        // even with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
             {
                 return false;
             }

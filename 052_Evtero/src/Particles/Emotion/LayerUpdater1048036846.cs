@@ -443,8 +443,9 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // With Loopback on, the particle restarts from keyframe 0 with elapsed time reset,
-                // and its current values carry on as the new start.
-                if (!emitter.Loopback || keyframes.Length < 2)
+                // and its current values carry on as the new start. A particle with no lifetime
+                // ends even with Loopback.
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

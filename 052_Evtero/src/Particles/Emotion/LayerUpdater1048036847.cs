@@ -421,12 +421,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
         {
-            // At the last keyframe the particle dies, unless Loopback is set. In that case its
-            // clock and keyframe index go back to 0 and it goes on from keyframe 0 without being
-            // given a new lifetime.
+            // At the last keyframe the particle dies, unless Loopback is set and it has a
+            // lifetime. In that case its clock and keyframe index go back to 0 and it goes on from
+            // keyframe 0 without being given a new lifetime.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -350,7 +350,7 @@ namespace Evtero.Particles.Emotion
             // again from the start of LifeTime.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

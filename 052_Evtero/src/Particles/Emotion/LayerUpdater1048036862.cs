@@ -420,10 +420,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
         {
             // With Loopback, the particle restarts from keyframe 0 with ElapsedTime reset. It
-            // interpolates from its current values, not from keyframe 0's values.
+            // interpolates from its current values, not from keyframe 0's values. A particle with
+            // no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

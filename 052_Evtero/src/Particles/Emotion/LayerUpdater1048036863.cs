@@ -442,10 +442,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
         {
             // A looping particle restarts at keyframe 0 with its age reset, reusing the same
-            // lifetime.
+            // lifetime. A particle with no lifetime ends even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0)
                 {
                     return false;
                 }

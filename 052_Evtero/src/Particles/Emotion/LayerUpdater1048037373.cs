@@ -302,10 +302,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle7848008* particle)
 		{
 			// On the last keyframe, a non-looping emitter reports the end of life. A looping
-			// emitter restarts the keyframes and the clock from zero.
+			// emitter restarts the keyframes and the clock from zero. A particle with no lifetime
+			// ends even with Loopback.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0f)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;

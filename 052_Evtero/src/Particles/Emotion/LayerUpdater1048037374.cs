@@ -351,10 +351,10 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle7848008* particle)
 		{
 			// On the last keyframe, looping restarts the timeline from keyframe 0 with elapsed
-			// time reset; without loopback nothing is changed.
+			// time reset; without loopback, or with no lifetime, nothing is changed.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0.0f;
 			}

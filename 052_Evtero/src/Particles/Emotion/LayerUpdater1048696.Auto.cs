@@ -210,10 +210,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1048648* particle)
 		{
 			// The last keyframe only marks an end, so a particle there either loops back to the
-			// first keyframe with its clock reset, or finishes.
+			// first keyframe with its clock reset, or finishes. A particle with no lifetime ends
+			// even with Loopback.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
 					return false;
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0.0f;

@@ -324,11 +324,12 @@ namespace Evtero.Particles.Emotion {
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle) {
-            // At the last keyframe the particle dies unless Loopback is set. With loopback, time
-            // and index restart, and the particle keeps its current values as the new start.
+            // At the last keyframe the particle dies unless Loopback is set and it has a lifetime.
+            // With loopback, time and index restart, and the particle keeps its current values as
+            // the new start.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                // Bail out if loopback disabled.
-                if (!emitter.Loopback || keyframes.Length < 2) {
+                // Bail out if loopback disabled or the particle has no lifetime.
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

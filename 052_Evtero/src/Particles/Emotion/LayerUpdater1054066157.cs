@@ -489,10 +489,11 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320 *particle)
         {
-            // With Loopback the particle restarts from keyframe 0 with its age reset.
+            // With Loopback the particle restarts from keyframe 0 with its age reset. A particle
+            // with no lifetime ends even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

@@ -301,11 +301,12 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
 		{
-			// On the last keyframe, a non-looping particle reports death; a looping one restarts
-			// its clock from keyframe 0 before interpolating toward keyframe 1.
+			// On the last keyframe, a non-looping particle, or one with no lifetime, reports
+			// death; a looping one restarts its clock from keyframe 0 before interpolating toward
+			// keyframe 1.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -343,7 +343,7 @@ namespace Evtero.Particles.Emotion
                 // current values as the new start point.
                 if (keyFrameIndex >= keyframes.Length - 1)
                 {
-                    if(!emitter.Loopback || keyframes.Length < 2)
+                    if(!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f)
                     {
                         // Done.
                         return false;

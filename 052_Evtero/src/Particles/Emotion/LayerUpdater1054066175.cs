@@ -494,11 +494,11 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
-            // At the last keyframe: without Loopback the particle dies. With Loopback, the index
-            // and time restart, and then keyframe 1 is targeted again.
+            // At the last keyframe: without Loopback, or with no lifetime, the particle dies. With
+            // Loopback, the index and time restart, and then keyframe 1 is targeted again.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

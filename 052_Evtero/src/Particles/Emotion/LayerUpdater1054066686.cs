@@ -330,10 +330,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle13877320* particle)
         {
             // The last keyframe has no successor. With loopback the particle restarts from
-            // keyframe 0 with elapsed time 0. Without it the particle is finished.
+            // keyframe 0 with elapsed time 0. Without it, or with no lifetime, the particle is
+            // finished.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0f)
                 {
                     return false;
                 }

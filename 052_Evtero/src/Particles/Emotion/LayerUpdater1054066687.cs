@@ -429,11 +429,11 @@ namespace Evtero.Particles.Emotion
 		
 		protected bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle13877320* particle)
 		{
-			// At the last key frame, loopback restarts at frame 0 with the time reset; without it
-			// the particle has no further segment.
+			// At the last key frame, loopback restarts at frame 0 with the time reset; without it,
+			// or with no lifetime, the particle has no further segment.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				
 				particle->KeyFrameIndex = 0;

@@ -359,10 +359,10 @@ public class LayerUpdater1054328300 : LayerUpdater
 	{
 		// After the last keyframe the particle either ends or, with Loopback, starts again from
 		// keyframe 0 with its clock reset. Its current values are kept and blended toward keyframe
-		// 1.
+		// 1. A particle with no lifetime ends even with Loopback.
 		if ( particle->KeyFrameIndex >= keyframes.Length - 1 )
 		{
-			if ( !emitter.Loopback || keyframes.Length < 2 )
+			if ( !emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f )
 				return false;
 
 			particle->KeyFrameIndex = 0;

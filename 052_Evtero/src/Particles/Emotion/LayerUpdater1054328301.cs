@@ -435,10 +435,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
             // On the last keyframe, looping restarts at keyframe 0 with the particle's age reset;
-            // without loopback, false tells the caller to remove the particle.
+            // without loopback or with no lifetime, false tells the caller to remove the particle.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

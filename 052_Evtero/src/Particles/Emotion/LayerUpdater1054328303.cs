@@ -451,10 +451,10 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
 		{
 			// At or past the last key frame: looping resets the particle to the start, otherwise
-			// it ends the particle's life.
+			// it ends the particle's life. A particle with no lifetime ends even with Loopback.
 			if((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(!emitter.Loopback || keyframes.Length < 2)
+				if(!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
 				{
 					return false;
 				}

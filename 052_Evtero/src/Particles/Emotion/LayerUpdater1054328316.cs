@@ -390,10 +390,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
             // On the last keyframe, a looping emitter restarts the particle from keyframe 0 with
-            // age zero. A non-looping one reports the particle as dead.
+            // age zero. A non-looping one reports the particle as dead. A particle with no
+            // lifetime dies even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
                 {
                     return false;
                 }

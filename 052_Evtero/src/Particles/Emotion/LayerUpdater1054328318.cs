@@ -411,10 +411,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
             // At the last keyframe a looping emitter restarts from keyframe 0 with elapsed time
-            // reset; otherwise false tells the caller the particle is finished.
+            // reset; otherwise false tells the caller the particle is finished. A particle with no
+            // lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

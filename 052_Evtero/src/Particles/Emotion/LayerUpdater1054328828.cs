@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion
             // one.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     // フレームアニメ終了、削除対象
                     return false;

@@ -374,10 +374,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle14139464* particle)
         {
             // At the last key frame the particle either expires or, with Loopback, restarts from
-            // frame 0 with its elapsed time reset.
+            // frame 0 with its elapsed time reset. A particle with no lifetime expires even with
+            // Loopback.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0)
                 {
                     return false;
                 }

@@ -510,12 +510,12 @@ namespace Evtero.Particles.Emotion
 			KeyFrame2[] keyframes,
 			Particle15974472* particle)
 		{
-			// At the last key frame there is no target left. Without Loopback the particle is
-			// finished. With Loopback its age restarts at zero and it interpolates from key frame
-			// 0 again.
+			// At the last key frame there is no target left. Without Loopback, or with no
+			// lifetime, the particle is finished. With Loopback its age restarts at zero and it
+			// interpolates from key frame 0 again.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 
 				particle->KeyFrameIndex = 0;

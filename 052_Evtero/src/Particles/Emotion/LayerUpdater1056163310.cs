@@ -344,7 +344,7 @@ namespace Evtero.Particles.Emotion
             // LifeTime.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback || keyframes.Length < 2)
+                if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

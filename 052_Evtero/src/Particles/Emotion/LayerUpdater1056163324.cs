@@ -417,10 +417,11 @@ namespace Evtero.Particles.Emotion
             Particle15974472* particle)
         {
             // On the last keyframe the particle either dies (false) or restarts its keyframe
-            // sequence with its age reset to zero.
+            // sequence with its age reset to zero. A particle with no lifetime dies even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0F)
                 {
                     return false;
                 }

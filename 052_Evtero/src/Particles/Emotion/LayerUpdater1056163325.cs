@@ -415,10 +415,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes , Particle15974472* particle)
         {
             // At the last keyframe the particle either dies, by returning false, or restarts from
-            // keyframe 0 with its age reset.
+            // keyframe 0 with its age reset. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -379,11 +379,11 @@ public class LayerUpdater1056163326 : LayerUpdater
 
     protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle)
     {
-        // With Loopback set, the particle restarts at key frame 0 with its age reset. Without it,
-        // false tells the caller that the particle has ended.
+        // With Loopback set, the particle restarts at key frame 0 with its age reset. Without it
+        // or with no lifetime, false tells the caller that the particle has ended.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
             {
                 return false;
             }

@@ -416,10 +416,10 @@ public class LayerUpdater1056163327 : LayerUpdater {
     }
 
     protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle ) {
-        // On the last keyframe the particle dies unless Loopback is set. With Loopback, it
-        // restarts from keyframe 0 with its elapsed time reset.
+        // On the last keyframe the particle dies unless Loopback is set and it has a lifetime.
+        // With Loopback, it restarts from keyframe 0 with its elapsed time reset.
         if ( particle->KeyFrameIndex >= keyframes.Length - 1 ) {
-            if ( !emitter.Loopback || keyframes.Length < 2 ) return false;
+            if ( !emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f ) return false;
 
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0f;

@@ -354,10 +354,10 @@ namespace Evtero.Particles.Emotion
 		unsafe protected bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle15974472* particle)
 		{
 			// On the last keyframe, the particle either ends (return false) or restarts its
-			// timeline from keyframe 0.
+			// timeline from keyframe 0. A particle with no lifetime ends even with Loopback.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

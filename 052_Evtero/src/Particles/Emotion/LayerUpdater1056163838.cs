@@ -296,7 +296,7 @@ namespace Evtero.Particles.Emotion {
         /// </summary>
         protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, Emitter emitter, Particle15974472* particle) {
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0f) {
                     return false;
                 }
                 (*particle).KeyFrameIndex = 0;

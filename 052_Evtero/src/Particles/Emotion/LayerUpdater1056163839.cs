@@ -385,9 +385,10 @@ namespace Evtero.Particles.Emotion {
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle15974472* particle) {
             // At the last keyframe, Loopback restarts the cycle from keyframe 0 with the age
-            // reset. Without it, false tells the caller the particle has ended.
+            // reset. Without it or with no lifetime, false tells the caller the particle has
+            // ended.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0) {
                     return false;
                 } else {
                     particle->KeyFrameIndex = 0;

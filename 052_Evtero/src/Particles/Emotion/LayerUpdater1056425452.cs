@@ -302,9 +302,9 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				// When the last keyframe is reached, a non-looping particle expires. A looping one
-				// restarts from keyframe 0 with its time reset.
-				if (!emitter.Loopback || keyframes.Length < 2)
+				// When the last keyframe is reached, a non-looping particle, or one with no
+				// lifetime, expires. A looping one restarts from keyframe 0 with its time reset.
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
 				{
 					return false;
 				}

@@ -452,11 +452,11 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
 		{
-			// At the last keyframe a non-looping particle ends here; a looping one restarts from
-			// keyframe 0 with its age reset.
+			// At the last keyframe a non-looping particle, or one with no lifetime, ends here; a
+			// looping one restarts from keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}

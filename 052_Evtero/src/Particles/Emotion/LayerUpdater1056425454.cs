@@ -355,10 +355,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // At the last key frame, Loopback restarts at frame 0 with elapsed time reset.
-            // Otherwise false marks the particle as dead.
+            // Otherwise false marks the particle as dead. A particle with no lifetime dies even
+            // with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime   = 0f;
             }

@@ -439,10 +439,11 @@ namespace Evtero.Particles.Emotion
         unsafe protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // On the last keyframe the particle either dies or, with Loopback, restarts at
-            // keyframe 0 with age reset to zero.
+            // keyframe 0 with age reset to zero. A particle with no lifetime dies even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

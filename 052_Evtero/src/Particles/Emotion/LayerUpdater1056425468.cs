@@ -301,11 +301,11 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
-            // At the last keyframe the particle dies unless the emitter loops, in which case it
-            // restarts from keyframe 0 with its elapsed time reset.
+            // At the last keyframe the particle dies unless the emitter loops and it has a
+            // lifetime, in which case it restarts from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;
             }

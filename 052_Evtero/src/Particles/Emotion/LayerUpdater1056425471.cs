@@ -377,11 +377,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
 		{
 			float num4;
-			// At the last keyframe, a non-looping particle dies. A looping one restarts at
-			// keyframe 0 with its elapsed time reset.
+			// At the last keyframe, a non-looping particle, or one with no lifetime, dies. A
+			// looping one restarts at keyframe 0 with its elapsed time reset.
 			if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f)
 				{
 					return false;
 				}

@@ -399,7 +399,7 @@ public class LayerUpdater1056425981 : LayerUpdater {
 	/// </summary>
 	protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle16236616* particle) {
 		if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-			if (emitter.Loopback == false || emitter.KeyFrames.Length < 2) {
+			if (emitter.Loopback == false || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0) {
 				return false;
 			}
 

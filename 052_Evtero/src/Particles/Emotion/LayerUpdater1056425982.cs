@@ -383,10 +383,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle16236616* particle)
         {
             // On the last keyframe, a particle either restarts at keyframe 0 with its age reset,
-            // or reports false so the caller removes it.
+            // or reports false so the caller removes it. A particle with no lifetime ends even
+            // with Loopback.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2)
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0)
                 {
                     return false;
                 }

@@ -446,9 +446,9 @@ namespace Evtero.Particles.Emotion {
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle16236616* particle) {
             // At the last keyframe, Loopback restarts the particle's clock and keyframes instead
-            // of ending its life.
+            // of ending its life. A particle with no lifetime ends even with Loopback.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0.0f) {
                     return false;
                 }
 

@@ -388,11 +388,12 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, 
             Particle5488712* particle)
         {
-            // On the last keyframe the particle dies unless Loopback is set, in which case it
-            // restarts from keyframe 0 with zero age and keeps its current values.
+            // On the last keyframe the particle dies unless Loopback is set and it has a lifetime,
+            // in which case it restarts from keyframe 0 with zero age and keeps its current
+            // values.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0F)
                 {
                     return false;
                 }

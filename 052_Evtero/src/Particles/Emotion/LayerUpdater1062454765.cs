@@ -339,10 +339,11 @@ particle->RenderSizeX=0;
 protected unsafe bool NextKeyFrame(XorshiftRandom random,in Emitter emitter,KeyFrame2[]keyframes,Particle5488712*particle)
 {
 // When the particle already sits on the last keyframe, it either ends its life (false, with no
-// deltas touched) or restarts at keyframe 0 with its age reset, if the emitter loops back.
+// deltas touched) or restarts at keyframe 0 with its age reset, if the emitter loops back. A
+// particle with no lifetime ends even with Loopback.
 if(particle->KeyFrameIndex>=keyframes.Length-1)
 {
-if(!emitter.Loopback||keyframes.Length<2)
+if(!emitter.Loopback||keyframes.Length<2||particle->LifeTime<=0f)
 {
 return false;
 }

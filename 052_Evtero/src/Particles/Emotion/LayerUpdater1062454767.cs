@@ -444,11 +444,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,
 			Particle5488712* particle)
 		{
-			// At the last key frame the particle ends unless the emitter loops. Looping restarts
-			// it at key frame 0 with zero age.
+			// At the last key frame the particle ends unless the emitter loops and it has a
+			// lifetime. Looping restarts it at key frame 0 with zero age.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0.0f;

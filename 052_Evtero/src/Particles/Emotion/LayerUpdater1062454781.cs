@@ -443,11 +443,11 @@ public class LayerUpdater1062454781 : LayerUpdater
 
 	protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
 	{
-		// This is the last key frame. Without loopback the particle dies. With loopback it
-		// restarts from frame 0 at age 0.
+		// This is the last key frame. Without loopback, or with no lifetime, the particle dies.
+		// With loopback it restarts from frame 0 at age 0.
 		if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 		{
-			if (!emitter.Loopback || keyframes.Length < 2)
+			if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f)
 			{
 				return false;
 			}

@@ -444,11 +444,11 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
             // At the last keyframe the particle either dies (false) or wraps to keyframe 0 with
-            // its elapsed time reset when Loopback is set. With fewer than two keyframes it dies even
-            // with Loopback, because the index is advanced below.
+            // its elapsed time reset when Loopback is set. With fewer than two keyframes, or no
+            // lifetime, it dies even with Loopback, because the index is advanced below.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -389,10 +389,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5488712* particle)
         {            
             // At the last key frame there is no segment to enter; with Loopback the particle
-            // restarts at key frame 0 with its elapsed time reset.
+            // restarts at key frame 0 with its elapsed time reset. A particle with no lifetime
+            // ends even with Loopback.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0) return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;
             }            

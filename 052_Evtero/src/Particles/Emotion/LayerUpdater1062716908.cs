@@ -422,10 +422,10 @@ namespace Evtero.Particles.Emotion
 		{
 			// At the last keyframe there is no target to move toward. With loopback the particle
 			// restarts from keyframe 0 with elapsed time reset, keeping its current values as the
-			// start.
+			// start. A particle with no lifetime ends even with Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 					return false;
 
 				particle->KeyFrameIndex = 0;

@@ -505,10 +505,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
             // At the last key frame the particle either dies (false) or restarts from frame 0 with
-            // its age reset.
+            // its age reset. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -377,10 +377,11 @@ public class LayerUpdater1062716924 : LayerUpdater
     {
         // On the last keyframe there is nothing to interpolate towards; a looping emitter restarts
         // from keyframe 0 with elapsed time reset, while the particle's current color, size and
-        // rotation carry over as the new starting values.
+        // rotation carry over as the new starting values. A particle with no lifetime ends even
+        // with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 return false;
 
             // Update Particle for next loop

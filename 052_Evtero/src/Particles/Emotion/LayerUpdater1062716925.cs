@@ -443,10 +443,10 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
             // At the last keyframe there is no next target. Loopback restarts from keyframe 0 with
-            // elapsed time reset.
+            // elapsed time reset. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -489,7 +489,7 @@ namespace Evtero.Particles.Emotion {
 			// 如果是最后一个KeyFrame
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0F)
 				{
 					return false;
 				}

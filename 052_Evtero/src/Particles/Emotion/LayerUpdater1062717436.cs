@@ -446,10 +446,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
         {
             // On the last keyframe the particle either restarts from keyframe 0 with its age
-            // reset, when Loopback is set, or reports that it has expired.
+            // reset, when Loopback is set, or reports that it has expired. A particle with no
+            // lifetime expires even with Loopback.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

@@ -456,11 +456,12 @@ namespace Evtero.Particles.Emotion
         // per key frame
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
         {
-            // At the last keyframe there is nothing left to aim for. Without Loopback the particle
-            // dies; with it, the cycle restarts at keyframe 0 with its age reset.
+            // At the last keyframe there is nothing left to aim for. Without Loopback, or with no
+            // lifetime, the particle dies; with it, the cycle restarts at keyframe 0 with its age
+            // reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -421,10 +421,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
 		{
 			// At the last key frame the particle either expires or, with Loopback set, restarts
-			// from key frame 0 with its clock reset.
+			// from key frame 0 with its clock reset. A particle with no lifetime expires even with
+			// Loopback.
 			if( particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1 )
 			{
-				if( ! emitter.Loopback || emitter.KeyFrames.Length < 2 )
+				if( ! emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f )
 				{
 					return false;
 				}

@@ -427,10 +427,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
         {
             // The particle is on the last keyframe and has nothing to blend toward. Without
-            // Loopback it dies: false tells the caller to remove it.
+            // Loopback, or with no lifetime, it dies: false tells the caller to remove it.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

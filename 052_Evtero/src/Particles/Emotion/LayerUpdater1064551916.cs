@@ -294,10 +294,10 @@ namespace Evtero.Particles.Emotion {
             }
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle) {
-            // On the last keyframe a non-looping particle expires; a looping one restarts from
-            // keyframe 0 with its age reset.
+            // On the last keyframe a non-looping particle, or one with no lifetime, expires; a
+            // looping one restarts from keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback || keyframes.Length < 2) {
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

@@ -422,11 +422,11 @@ namespace Evtero.Particles.Emotion
 		/// </summary>
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
 		{
-			// At the last keyframe the particle dies unless Loopback is set, in which case it
-			// restarts at keyframe 0 with its age reset.
+			// At the last keyframe the particle dies unless Loopback is set and it has a lifetime,
+			// in which case it restarts at keyframe 0 with its age reset.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2) { return false; }
+				if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f) { return false; }
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0f;
 			}

@@ -423,10 +423,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
             // The particle is at the last keyframe. With Loopback it restarts at keyframe 0 with
-            // its elapsed time reset, so it lives another full lifetime.
+            // its elapsed time reset, so it lives another full lifetime. A particle with no
+            // lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

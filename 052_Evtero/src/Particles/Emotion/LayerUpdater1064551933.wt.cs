@@ -347,12 +347,12 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
 		{
-			// At the last keyframe there is no next one to interpolate toward: without Loopback
-			// the particle ends (false), otherwise it restarts its keyframes and its age from
-			// zero.
+			// At the last keyframe there is no next one to interpolate toward: without Loopback,
+			// or with no lifetime, the particle ends (false), otherwise it restarts its keyframes
+			// and its age from zero.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2) return false;
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}

@@ -455,10 +455,11 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
             // At the last keyframe the particle either dies (returns false) or restarts from
-            // keyframe 0 with its age reset, when Loopback is set.
+            // keyframe 0 with its age reset, when Loopback is set. A particle with no lifetime
+            // dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

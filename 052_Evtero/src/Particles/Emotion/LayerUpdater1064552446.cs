@@ -363,11 +363,11 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle7585864* particle)
         {
-            // At the last keyframe: without Loopback the particle is finished, and with it the
-            // particle restarts from keyframe 0 and time 0.
+            // At the last keyframe: without Loopback, or with no lifetime, the particle is
+            // finished, and with it the particle restarts from keyframe 0 and time 0.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0.0f)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

@@ -443,10 +443,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, Emitter emitter, Particle7585864* particle)
 		{
 			// At the last keyframe, loopback restarts the particle's keyframe timeline from zero.
-			// Without loopback, false is returned and the particle is left unchanged.
+			// Without loopback or with no lifetime, false is returned and the particle is left
+			// unchanged.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}

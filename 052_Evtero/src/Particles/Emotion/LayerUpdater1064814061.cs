@@ -499,10 +499,11 @@ namespace Evtero.Particles.Emotion
             XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
         {
             // At the last keyframe the particle either ends (returns false) or, with Loopback,
-            // restarts at keyframe 0 with zero elapsed time.
+            // restarts at keyframe 0 with zero elapsed time. A particle with no lifetime ends even
+            // with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -457,10 +457,10 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(RandomNumberGenerator random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
 		{
 			// On the last keyframe a particle either dies (false) or, with Loopback, restarts at
-			// keyframe 0 with its age reset.
+			// keyframe 0 with its age reset. A particle with no lifetime dies even with Loopback.
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
 				{
 					return false;
 				}

@@ -651,7 +651,7 @@ namespace Evtero.Particles.Emotion
             // is out of bounds?
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

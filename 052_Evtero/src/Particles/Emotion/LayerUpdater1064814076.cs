@@ -356,11 +356,11 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
         {
-            // This branch is taken when the particle is on the last keyframe. Without Loopback the
-            // particle expires.
+            // This branch is taken when the particle is on the last keyframe. Without Loopback, or
+            // with no lifetime, the particle expires.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (false == emitter.Loopback || keyframes.Length < 2)
+                if (false == emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

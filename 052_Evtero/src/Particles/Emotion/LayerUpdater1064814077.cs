@@ -510,10 +510,10 @@ namespace Evtero.Particles.Emotion
         {
             // On the last keyframe, the particle either ends (false) or wraps to 0 with its clock
             // reset. Frame 0 then serves only as the source, because the index is incremented to 1
-            // next.
+            // next. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -443,10 +443,11 @@ namespace Evtero.Particles.Emotion
 			Particle7848008* particle)
 		{
 			// At the last keyframe the particle either dies (false) or restarts at keyframe 0 with
-			// its age reset when Loopback is set.
+			// its age reset when Loopback is set. A particle with no lifetime dies even with
+			// Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}

@@ -341,7 +341,7 @@ namespace Evtero.Particles.Emotion {
             if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
             {
                 //don't cycle around, we're done here
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -439,7 +439,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 // When looping, age restarts so the keyframe start times apply again from the

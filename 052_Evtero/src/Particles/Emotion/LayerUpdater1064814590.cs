@@ -337,10 +337,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle7848008* particle)
         {
             // At the last keyframe the particle either ends (false) or, with Loopback, starts its
-            // cycle over from keyframe 0 with its clock reset.
+            // cycle over from keyframe 0 with its clock reset. A particle with no lifetime ends
+            // even with Loopback.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -392,11 +392,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
-            // At the last keyframe the particle dies unless the emitter loops. Looping restarts it
-            // at keyframe 0 with its time reset.
+            // At the last keyframe the particle dies unless the emitter loops and it has a
+            // lifetime. Looping restarts it at keyframe 0 with its time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -400,10 +400,11 @@ namespace Evtero.Particles.Emotion
             in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
             // At the last keyframe there is no next segment; with loopback the particle restarts
-            // from keyframe 0 and its elapsed time resets.
+            // from keyframe 0 and its elapsed time resets. A particle with no lifetime ends even
+            // with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

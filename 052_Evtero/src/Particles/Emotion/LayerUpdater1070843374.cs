@@ -374,9 +374,9 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				// Returns false at the last keyframe when the emitter does not loop. Update takes
-				// this as the particle's death.
-				if (!emitter.Loopback || keyframes.Length < 2) return false;
+				// Returns false at the last keyframe when the emitter does not loop or the
+				// particle has no lifetime. Update takes this as the particle's death.
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}

@@ -418,10 +418,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
             // On the last keyframe the particle either dies (false) or loops back to keyframe 0
-            // with its age reset.
+            // with its age reset. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

@@ -476,8 +476,9 @@ namespace Evtero.Particles.Emotion
             // Если частица достигла своего предела
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                // В случае, если закольцованность кейфреймов не выключена - возвращаем её обратно
-                if (emitter.Loopback && keyframes.Length >= 2)
+                // В случае, если закольцованность кейфреймов не выключена и у частицы есть время
+                // жизни - возвращаем её обратно
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

@@ -401,10 +401,10 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle13877320* particle)
 		{
 			// On the last keyframe the particle dies unless Loopback restarts it at keyframe 0
-			// with its time reset.
+			// with its time reset. A particle with no lifetime dies even with Loopback.
 			if (particle->KeyFrameIndex >= (emitter.KeyFrames.Length - 1))
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}

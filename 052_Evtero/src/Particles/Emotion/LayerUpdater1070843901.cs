@@ -404,9 +404,9 @@ namespace Evtero.Particles.Emotion {
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle13877320* particle) {
 			// On the last key frame, looping resets to frame 0 and restarts elapsed time, so the
-			// lifetime repeats.
+			// lifetime repeats. A particle with no lifetime ends even with Loopback.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0f) {
 					return false;
 				}
 				particle->KeyFrameIndex = 0;

@@ -378,10 +378,10 @@ namespace Evtero.Particles.Emotion
             ParticlesFlags flags;
 
             // On the last keyframe the particle either dies (false) or restarts its keyframe cycle
-            // from time zero.
+            // from time zero. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

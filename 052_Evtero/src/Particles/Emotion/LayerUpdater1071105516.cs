@@ -329,10 +329,11 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
     {
         float num;
         // On the last keyframe, a looping emitter restarts at keyframe 0 with zero elapsed time. A
-        // non-looping emitter reports the particle as dead.
+        // non-looping emitter reports the particle as dead. A particle with no lifetime dies even
+        // with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
             {
                 return false;
             }

@@ -439,10 +439,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
             // At the last keyframe a particle either dies (false) or, when the emitter loops back,
-            // restarts its age and keyframe index from zero.
+            // restarts its age and keyframe index from zero. A particle with no lifetime dies even
+            // with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -386,9 +386,10 @@ namespace Evtero.Particles.Emotion {
 		}
 		protected unsafe bool NextKeyFrame( Evtero.Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle ) {
 			// On the final keyframe the particle either dies (returns false) or restarts at
-			// keyframe 0 with its time reset, if Loopback is set.
+			// keyframe 0 with its time reset, if Loopback is set. A particle with no lifetime dies
+			// even with Loopback.
 			if( particle->KeyFrameIndex >= keyframes.Length - 1 ) {
-				if( !emitter.Loopback || keyframes.Length < 2 ) {
+				if( !emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f ) {
 					return false;
 				}
 				particle->KeyFrameIndex = 0;

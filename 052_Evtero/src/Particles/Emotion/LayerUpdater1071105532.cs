@@ -337,11 +337,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
-            // On the last key frame, the particle dies unless the emitter loops. Looping restarts
-            // at frame 0 with its elapsed time reset.
+            // On the last key frame, the particle dies unless the emitter loops and it has a
+            // lifetime. Looping restarts at frame 0 with its elapsed time reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f)
                 {
                     return false;
                 }

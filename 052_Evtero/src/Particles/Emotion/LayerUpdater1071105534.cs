@@ -459,10 +459,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
             // At the last keyframe with Loopback on, the segment and elapsed time reset, and the
-            // current values then interpolate toward keyframe 1.
+            // current values then interpolate toward keyframe 1. A particle with no lifetime ends
+            // even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0f)
                 {
                     particle->KeyFrameIndex = 0; particle->ElapsedTime = 0f;
                 }

@@ -505,11 +505,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
-            // The last keyframe has no successor. Without Loopback the particle dies. With
-            // Loopback its age restarts, while LifeTime and current values carry over.
+            // The last keyframe has no successor. Without Loopback, or with no lifetime, the
+            // particle dies. With Loopback its age restarts, while LifeTime and current values
+            // carry over.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

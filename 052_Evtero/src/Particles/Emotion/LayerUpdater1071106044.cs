@@ -398,11 +398,11 @@ namespace Evtero.Particles.Emotion
 			KeyFrame2[] keyFrames = emitter.KeyFrames;
 
 			// The particle is already on the last keyframe, so there is nothing to advance to.
-			// Without Loopback the caller removes it; with Loopback it restarts from keyframe 0
-			// with its elapsed time cleared.
+			// Without Loopback, or with no lifetime, the caller removes it; with Loopback it
+			// restarts from keyframe 0 with its elapsed time cleared.
 			if (particle->KeyFrameIndex >= keyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || keyFrames.Length < 2)
+				if (!emitter.Loopback || keyFrames.Length < 2 || particle->LifeTime <= 0.0F)
 				{
 					return false;
 				}

@@ -404,10 +404,10 @@ namespace Evtero.Particles.Emotion {
 				}
 		}
 		protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, Emitter emitter, Particle14139464* particle) {
-			// At the last keyframe the particle dies unless Loopback is set; with Loopback it
-			// restarts from keyframe 0 and age 0.
+			// At the last keyframe the particle dies unless Loopback is set and it has a lifetime;
+			// with Loopback it restarts from keyframe 0 and age 0.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0f)
 					return false;
 				else {
 					particle->KeyFrameIndex = 0;

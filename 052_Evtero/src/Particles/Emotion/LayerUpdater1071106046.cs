@@ -478,7 +478,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping starts the particle's clock again, but its current colour, size and
                 // other values are kept. Rates are then worked out towards keyframe 1.
-                if (emitter.Loopback && emitter.KeyFrames.Length >= 2)
+                if (emitter.Loopback && emitter.KeyFrames.Length >= 2 && particle->LifeTime > 0.0f)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0.0f;

@@ -148,10 +148,11 @@ namespace Evtero.Particles.Emotion
         unsafe protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2 []keyframes, Particle15974472 *particle)
         {
             // On the last keyframe the particle either expires (false) or, with Loopback, restarts
-            // from keyframe 0 with its elapsed time reset.
+            // from keyframe 0 with its elapsed time reset. A particle with no lifetime expires
+            // even with Loopback.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback || keyframes.Length < 2)
+                if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -477,7 +477,7 @@ namespace Evtero.Particles.Emotion
                         // process keyframes
                         if (particle->KeyFrameIndex >= keyframes.Length - 1)
                         {
-                                if (emitter.Loopback && keyframes.Length >= 2)
+                                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0)
                                 {
                                         // On loop the particle time restarts at 0 from keyframe 0.
                                         // Its current values carry over, with no reset to keyframe

@@ -420,10 +420,10 @@ namespace Evtero.Particles.Emotion
         {
             // At the last keyframe the particle either ends (no loopback) or restarts at keyframe
             // 0 with its elapsed time reset. The lifetime itself is kept, so every loop lasts the
-            // same time.
+            // same time. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

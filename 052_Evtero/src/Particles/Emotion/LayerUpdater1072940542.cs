@@ -559,11 +559,12 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random,
             in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle)
         {
-            // At the last keyframe there is no next target. Without Loopback the particle expires;
-            // with it, the particle restarts at keyframe 0 with its age reset.
+            // At the last keyframe there is no next target. Without Loopback, or with no lifetime,
+            // the particle expires; with it, the particle restarts at keyframe 0 with its age
+            // reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
                 {
                     return false;
                 }

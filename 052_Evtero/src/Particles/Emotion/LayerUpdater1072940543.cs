@@ -569,10 +569,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472 *particle)
         {
             // At the last keyframe a looping particle restarts at keyframe 0 with its clock reset;
-            // otherwise it expires.
+            // otherwise it expires. A particle with no lifetime expires even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -289,9 +289,10 @@ namespace Evtero.Particles.Emotion {
 		}
 		protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, Emitter emitter, Particle15974472* particle) {
 			// On the last keyframe, Loopback restarts from the first with the age reset; otherwise
-			// false tells the caller to remove the particle.
+			// false tells the caller to remove the particle. A particle with no lifetime ends even
+			// with Loopback.
 			if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1) {
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2) {
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0) {
 					return false;
 				}
 				(*particle).KeyFrameIndex = 0;

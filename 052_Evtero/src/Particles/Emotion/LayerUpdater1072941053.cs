@@ -483,10 +483,11 @@ namespace Evtero.Particles.Emotion
 			Particle15974472* particle)
 		{
 			// On the last keyframe, a looping emitter restarts from keyframe 0 and resets
-			// ElapsedTime; otherwise false tells the caller to remove the particle.
+			// ElapsedTime; otherwise false tells the caller to remove the particle. A particle
+			// with no lifetime ends even with Loopback.
 			if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 			{
-				if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+				if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
 				{
 					return false;
 				}

@@ -461,12 +461,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame( XorshiftRandom random, Emitter emitter, Particle15974472* particle )
         {
-            // On the last key frame there is nothing to interpolate toward. Without Loopback the
-            // particle expires (false). With Loopback it restarts at frame 0 with elapsed time
-            // reset, and then moves at once toward frame 1.
+            // On the last key frame there is nothing to interpolate toward. Without Loopback, or
+            // with no lifetime, the particle expires (false). With Loopback it restarts at frame 0
+            // with elapsed time reset, and then moves at once toward frame 1.
             if( particle->KeyFrameIndex >= ( emitter.KeyFrames.Length - 1 ) )
             {
-                if( !emitter.Loopback || emitter.KeyFrames.Length < 2 )
+                if( !emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f )
                     return false;
 
                 particle->KeyFrameIndex = 0; // First frame won't execute.

@@ -582,10 +582,10 @@ public unsafe class LayerUpdater1072941055 : LayerUpdater
 	protected bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle15974472* particle)
 	{
 		// At the last key frame, the particle either dies (false) or restarts from key frame 0
-		// with its age reset.
+		// with its age reset. A particle with no lifetime dies even with Loopback.
 		if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
 		{
-			if (!emitter.Loopback || emitter.KeyFrames.Length < 2) return false;
+			if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0.0f) return false;
 
 			particle->KeyFrameIndex = 0;
 			particle->ElapsedTime = 0.0f;

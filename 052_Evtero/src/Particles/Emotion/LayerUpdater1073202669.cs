@@ -444,10 +444,10 @@ public class LayerUpdater1073202669 : LayerUpdater
     unsafe protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
     {
         // After the last key frame, Loopback restarts from key frame 0 and resets elapsed time, so
-        // the particle repeats its life.
+        // the particle repeats its life. A particle with no lifetime ends even with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
             {
                 return false;
             }

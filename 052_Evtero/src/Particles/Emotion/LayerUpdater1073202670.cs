@@ -448,10 +448,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // At the last key frame: either report death, or with Loopback restart from key frame
-            // 0 at elapsed time 0.
+            // 0 at elapsed time 0. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -466,10 +466,11 @@ namespace Evtero.Particles.Emotion
             KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // On the last keyframe the particle either dies or restarts at frame 0 with its
-            // elapsed time reset. Its current colour and size become the start of the new cycle.
+            // elapsed time reset. Its current colour and size become the start of the new cycle. A
+            // particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -630,11 +630,11 @@
                 Particle16236616* particle)
             {
                 // At the last keyframe, the particle either ends (false) or restarts from keyframe
-                // 0 with its clock reset when Loopback is set. A single keyframe ends it even with
-                // Loopback set, since there is no next keyframe.
+                // 0 with its clock reset when Loopback is set. A single keyframe, or no lifetime,
+                // ends it even with Loopback set, since there is no next keyframe.
                 if (particle->KeyFrameIndex >= keyframes.Length - 1)
                 {
-                    if (!emitter.Loopback || keyframes.Length < 2)
+                    if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     {
                         return false;
                     }

@@ -487,10 +487,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // At the last key frame the particle ends unless Loopback restarts it from key frame 0
-            // with its clock reset.
+            // with its clock reset. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -423,12 +423,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle16236616* particle)
         {
-            // On the last keyframe the particle expires unless the emitter loops, in which case it
-            // restarts at keyframe 0 with its age reset but keeps its current colour, size and
-            // rotation as the starting values.
+            // On the last keyframe the particle expires unless the emitter loops and it has a
+            // lifetime, in which case it restarts at keyframe 0 with its age reset but keeps its
+            // current colour, size and rotation as the starting values.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -490,11 +490,11 @@ namespace Evtero.Particles.Emotion
         {
             // The particle is at the last key frame. With Loopback set, it restarts from key frame
             // 0 with zero elapsed time, but its colour and size carry on from their current
-            // values.
+            // values. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                //reach limit, return false if we does'n need loopback
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                //reach limit, return false if we does'n need loopback or have no lifetime
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 //otherwise reinit data and elapsed time

@@ -238,10 +238,10 @@ namespace Evtero.Particles.Emotion
             ParticlesFlags flags;
 
             // After the last keyframe the particle dies unless Loopback restarts its cycle at time
-            // zero.
+            // zero. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

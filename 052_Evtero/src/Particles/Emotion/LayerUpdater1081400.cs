@@ -229,10 +229,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1081352* particle)
         {
             // Past the last keyframe the particle ends unless Loopback is on. With fewer than two
-            // keyframes it ends even with Loopback.
+            // keyframes, or no lifetime, it ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

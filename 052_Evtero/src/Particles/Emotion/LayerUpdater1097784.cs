@@ -160,7 +160,7 @@ namespace Evtero.Particles.Emotion {
 			// with its elapsed time reset.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {
 
-				if ( !emitter.Loopback || keyframes.Length < 2 ) {
+				if ( !emitter.Loopback || keyframes.Length < 2 || ( *particle ).LifeTime <= 0f ) {
 					return false;
 				}
 				( *particle ).KeyFrameIndex = 0;

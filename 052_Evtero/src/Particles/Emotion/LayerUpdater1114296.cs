@@ -187,9 +187,10 @@ namespace Evtero.Particles.Emotion {
 
     protected unsafe Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1114120 *particle) {
       // At the last keyframe the particle dies unless the emitter loops, which restarts at
-      // keyframe zero with elapsed time cleared.
+      // keyframe zero with elapsed time cleared. A particle with no lifetime dies even with
+      // Loopback.
       if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-        if(!emitter.Loopback || keyframes.Length < 2) return false;
+        if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) return false;
 
         particle->KeyFrameIndex   = 0;
         particle->ElapsedTime     = 0.0f;

@@ -301,10 +301,10 @@ namespace Evtero.Particles.Emotion
             Particle1130568 *particle)
         {
             // Returns false at the last keyframe unless loopback restarts the particle at keyframe
-            // 0 with zero elapsed time.
+            // 0 with zero elapsed time. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

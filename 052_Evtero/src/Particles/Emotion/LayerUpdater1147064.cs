@@ -241,10 +241,11 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1146888* particle)
         {
             // Past the last keyframe, the particle is removed unless Loopback sends it back to
-            // keyframe 0 with elapsed time reset.
+            // keyframe 0 with elapsed time reset. A particle with no lifetime ends even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -281,11 +281,11 @@ namespace Evtero.Particles.Emotion
         /// <returns>Is successly?</returns>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1163272* particle)
         {
-            // The last keyframe has no next one. Without Loopback the particle dies; with it, the
-            // particle restarts from keyframe 0 with its age reset.
+            // The last keyframe has no next one. Without Loopback, or with no lifetime, the
+            // particle dies; with it, the particle restarts from keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -257,10 +257,10 @@ namespace Evtero.Particles.Emotion
             var lifetime = 0f;
 
             // The last keyframe ends the particle unless Loopback sends it back to keyframe 0 with
-            // its clock reset.
+            // its clock reset. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

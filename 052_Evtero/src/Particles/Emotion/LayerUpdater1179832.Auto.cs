@@ -179,10 +179,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1179656* particle)
 		{
 			// Reaching the last keyframe either wraps to the first with the clock reset, when
-			// loopback is set, or ends the particle.
+			// loopback is set, or ends the particle. A particle with no lifetime ends even with
+			// Loopback.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
 					return false;
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0.0f;

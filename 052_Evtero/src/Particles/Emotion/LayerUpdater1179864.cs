@@ -202,7 +202,7 @@ namespace Evtero.Particles.Emotion {
 			// restarts from keyframe 0 with its age reset.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 ) {
 				
-				if ( !emitter.Loopback || keyframes.Length < 2 ) {
+				if ( !emitter.Loopback || keyframes.Length < 2 || ( *particle ).LifeTime <= 0f ) {
 					return false;
 				}
 				( *particle ).KeyFrameIndex = 0;

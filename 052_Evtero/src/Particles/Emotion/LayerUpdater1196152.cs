@@ -262,11 +262,12 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1196104* particle)
 		{
-			// True when the particle sits on the last keyframe. Without Loopback the particle
-			// dies; with it, the particle restarts at keyframe 0 and its age resets.
+			// True when the particle sits on the last keyframe. Without Loopback, or with no
+			// lifetime, the particle dies; with it, the particle restarts at keyframe 0 and its
+			// age resets.
 			if (particle->KeyFrameIndex + 1 > keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -271,9 +271,10 @@ namespace Evtero.Particles.Emotion
             Particle1196040* particle)
         {
             // Past the last keyframe the particle dies unless Loopback restarts it at keyframe 0.
+            // A particle with no lifetime dies even with Loopback.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback || keyframes.Length < 2)
+                if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -267,10 +267,11 @@ namespace Evtero.Particles.Emotion
             KeyFrame2[] keyframes,
             Particle1212424* particle)
         {
-            // Last keyframe: die unless Loopback, which restarts at keyframe 0 with age 0.
+            // Last keyframe: die unless Loopback, which restarts at keyframe 0 with age 0. A
+            // particle with no lifetime dies even with Loopback.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback || keyframes.Length < 2)
+                if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -253,11 +253,11 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1212488* particle)
 		{
-			// On the last keyframe: the particle dies unless Loopback is set, in which case index
-			// and age reset.
+			// On the last keyframe: the particle dies unless Loopback is set and it has a
+			// lifetime, in which case index and age reset.
 			if (particle->KeyFrameIndex + 1 > keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

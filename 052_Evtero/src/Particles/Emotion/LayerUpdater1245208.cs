@@ -216,10 +216,11 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1245192* particle)
 		{
-			// Last keyframe: the particle dies, or restarts at keyframe 0 when Loopback is set.
+			// Last keyframe: the particle dies, or restarts at keyframe 0 when Loopback is set. A
+			// particle with no lifetime dies even with Loopback.
 			if (particle->KeyFrameIndex + 1 > keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -256,7 +256,7 @@ namespace Evtero.Particles.Emotion
         {
             if( particle->KeyFrameIndex >= ( keyframes.Length - 1 ) )
             {
-                if( !emitter.Loopback || keyframes.Length < 2 )
+                if( !emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0 )
                     return false;
                 // Looping restarts elapsed time at zero, so the particle replays its keyframes
                 // from the start.

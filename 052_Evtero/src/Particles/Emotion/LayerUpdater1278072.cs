@@ -462,7 +462,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping resets time and index but keeps the current values as the starting
                 // point.
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f) return false;
                 // Otherwise, bounce particle back to start of the animation cycle
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0f;

@@ -255,10 +255,10 @@ namespace Evtero.Particles.Emotion
 		protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1277960* particle)
 		{
 			// Returns false past the last keyframe unless Loopback restarts at keyframe 0 with the
-			// elapsed time reset.
+			// elapsed time reset. A particle with no lifetime ends even with Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 				{
 					return false;
 				}

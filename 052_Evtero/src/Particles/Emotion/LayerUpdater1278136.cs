@@ -213,11 +213,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1277960* particle)
         {
-            // Reaching the last keyframe ends the particle unless the emitter loops, in which case
-            // its clock and index restart at zero.
+            // Reaching the last keyframe ends the particle unless the emitter loops and it has a
+            // lifetime, in which case its clock and index restart at zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -295,7 +295,7 @@ namespace Evtero.Particles.Emotion
         {
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				// Loopback restarts the particle's timeline from key frame 0 while keeping its
 				// current values.

@@ -264,10 +264,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1294408* particle )
 		{
 			// At the last keyframe the particle either dies or, when Loopback is set, restarts
-			// from keyframe 0 with its age reset.
+			// from keyframe 0 with its age reset. A particle with no lifetime dies even with
+			// Loopback.
 			if ( particle->KeyFrameIndex >= keyframes.Length - 1 )
 			{
-				if ( !emitter.Loopback || keyframes.Length < 2 )
+				if ( !emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f )
 					return false;
 
 				particle->KeyFrameIndex = 0;

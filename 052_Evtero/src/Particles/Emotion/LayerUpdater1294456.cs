@@ -306,11 +306,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,
             Particle1294408* particle)
         {
-            // With fewer than two keyframes the particle ends even with Loopback, as there is no
-            // index 1 to target.
+            // With fewer than two keyframes, or no lifetime, the particle ends even with Loopback,
+            // as there is no index 1 to target.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -290,7 +290,7 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
         // fresh lifetime.
         if (particle->KeyFrameIndex >= (keyframes.Length - 1))
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 return false;
 
             particle->KeyFrameIndex = 0;

@@ -302,8 +302,9 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // On the last key frame, a looping particle restarts at frame 0 with its age
-                // reset. A non-looping one reports that it has expired.
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                // reset. A non-looping one reports that it has expired. A particle with no
+                // lifetime expires even with Loopback.
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -325,7 +325,7 @@ namespace Evtero.Particles.Emotion
             // Check the last KeyFrame.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0)
                 {
                     particle->KeyFrameIndex = 0;
                     // On loopback, ElapsedTime restarts from zero but the current colour and size

@@ -243,9 +243,10 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1310792* particle)
 		{
 			// At the last keyframe the particle ends, unless Loopback sends it back to keyframe 0.
+			// A particle with no lifetime ends even with Loopback.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(emitter.Loopback == false || keyframes.Length < 2) return false;
+				if(emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

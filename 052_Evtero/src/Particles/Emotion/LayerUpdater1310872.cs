@@ -230,7 +230,7 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1310728* particle)
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
 					return false;
 
 				particle->KeyFrameIndex = 0;

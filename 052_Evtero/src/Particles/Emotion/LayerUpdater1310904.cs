@@ -242,10 +242,10 @@ namespace Evtero.Particles.Emotion
             var lifetime = 0f;
 
             // Reaching the last keyframe ends the particle unless Loopback restarts it at keyframe
-            // 0 with its clock reset.
+            // 0 with its clock reset. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -247,10 +247,10 @@ namespace Evtero.Particles.Emotion
             var lifetime = 0f;
 
             // The final keyframe ends the particle unless Loopback resets it to keyframe 0 and
-            // zero elapsed time.
+            // zero elapsed time. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -245,11 +245,11 @@ namespace Evtero.Particles.Emotion
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1392648* particle)
         {
-            // At the last keyframe, the particle ends unless Loopback is set. With Loopback, the
-            // index and elapsed time restart at 0.
+            // At the last keyframe, the particle ends unless Loopback is set and it has a
+            // lifetime. With Loopback, the index and elapsed time restart at 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

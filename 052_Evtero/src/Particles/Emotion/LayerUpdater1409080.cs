@@ -290,10 +290,10 @@ namespace Evtero.Particles.Emotion
             KeyFrame2[] keyframes, Particle1409032* particle)
         {
             // At the last keyframe the particle expires, unless Loopback restarts it from keyframe
-            // 0.
+            // 0. A particle with no lifetime expires even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -296,11 +296,11 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1409096* particle)
         {
-            // With fewer than two keyframes it ends even with Loopback, since the index is
-            // incremented and read.
+            // With fewer than two keyframes, or no lifetime, it ends even with Loopback, since the
+            // index is incremented and read.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0)
                     return false;
                 else
                 {

@@ -311,11 +311,12 @@ namespace Evtero.Particles.Emotion
             XorshiftRandom random, in Emitter emitter,
             KeyFrame2[] keyframes, Particle1425416* particle)
         {
-            // The particle has reached the last keyframe. Unless Loopback is set, the particle
-            // expires. With Loopback, its clock resets to the first keyframe.
+            // The particle has reached the last keyframe. Unless Loopback is set and it has a
+            // lifetime, the particle expires. With Loopback, its clock resets to the first
+            // keyframe.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

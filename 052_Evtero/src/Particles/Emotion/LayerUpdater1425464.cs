@@ -201,10 +201,10 @@ namespace Evtero.Particles.Emotion {
         /// the target keyframe value, plus variance, when that keyframe begins.
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1425416* particle) {
-            // Past the last keyframe the particle dies unless looping is on, in which case it
-            // restarts from keyframe 0 with its elapsed time reset.
+            // Past the last keyframe the particle dies unless looping is on and it has a lifetime,
+            // in which case it restarts from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback || keyframes.Length < 2) {
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

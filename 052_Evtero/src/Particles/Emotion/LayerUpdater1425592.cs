@@ -303,11 +303,11 @@ namespace Evtero.Particles.Emotion
             KeyFrame2[] keyframes,
             Particle1425416* particle)
         {
-            // The last keyframe has no successor. Without Loopback the particle dies; with it, it
-            // restarts at keyframe 0 with its age reset.
+            // The last keyframe has no successor. Without Loopback, or with no lifetime, the
+            // particle dies; with it, it restarts at keyframe 0 with its age reset.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback || keyframes.Length < 2)
+                if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -240,10 +240,11 @@ namespace Evtero.Particles.Emotion
 		/// </summary>
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1441800* particle)
 		{
-			// With Loopback, age and index reset to keyframe 0, so the lifetime begins again.
+			// With Loopback, age and index reset to keyframe 0, so the lifetime begins again. A
+			// particle with no lifetime ends even with Loopback.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(emitter.Loopback == false || keyframes.Length < 2) return false;
+				if(emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

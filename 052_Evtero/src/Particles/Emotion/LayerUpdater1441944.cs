@@ -234,10 +234,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1441800* particle)
         {
             // On the last key frame, a looping particle restarts at frame 0 with its age reset. A
-            // non-looping one expires.
+            // non-looping one expires. A particle with no lifetime expires even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -190,10 +190,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1441864* particle)
 		{
 			// The final keyframe only ends a segment; loopback restarts at the first with elapsed
-			// time reset, otherwise the particle is removed.
+			// time reset, otherwise the particle is removed. A particle with no lifetime ends even
+			// with Loopback.
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
 					return false;
 				(*particle).KeyFrameIndex = 0;
 				(*particle).ElapsedTime = 0.0f;

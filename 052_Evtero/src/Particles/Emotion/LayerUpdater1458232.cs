@@ -167,7 +167,7 @@ namespace Evtero.Particles.Emotion {
   /// </summary>
   protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1458184* particle) {
    if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-    if (!emitter.Loopback || keyframes.Length < 2) {
+    if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) {
      return false;
     }
     particle->KeyFrameIndex = 0;

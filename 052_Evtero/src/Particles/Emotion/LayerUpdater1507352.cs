@@ -227,10 +227,11 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1507336* particle)
         {
             // At the last frame, the particle ends without Loopback. With it, the particle
-            // restarts at frame 0 with zero age, if there are at least two frames.
+            // restarts at frame 0 with zero age, if there are at least two frames and it has a
+            // lifetime.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

@@ -321,10 +321,10 @@ namespace Evtero.Particles.Emotion
             KeyFrame2[] keyframes, Particle1507400* particle)
         {
             // At the last keyframe the particle expires, unless Loopback restarts it at keyframe 0
-            // with its clock reset.
+            // with its clock reset. A particle with no lifetime expires even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -248,10 +248,11 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1507336* particle)
         {
             // At the last key frame, the particle either ends or, with Loopback, restarts from
-            // frame 0 with its age reset. Looping needs at least two key frames, else it ends.
+            // frame 0 with its age reset. Looping needs at least two key frames and a lifetime,
+            // else it ends.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

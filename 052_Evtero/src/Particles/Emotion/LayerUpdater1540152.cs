@@ -441,7 +441,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping resets the particle's elapsed time but keeps its lifetime and current
                 // values, so the next segment interpolates from wherever the particle ended up.
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f) return false;
                 // Otherwise, bounce particle back to start of the animation cycle
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0f;

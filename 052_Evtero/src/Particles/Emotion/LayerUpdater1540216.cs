@@ -260,10 +260,10 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1540168* particle)
         {
             // The particle ends at the last frame unless Loopback restarts it at frame 0 with its
-            // age reset. With fewer than two frames it ends.
+            // age reset. With fewer than two frames, or no lifetime, it ends.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

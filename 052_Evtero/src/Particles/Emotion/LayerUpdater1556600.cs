@@ -302,11 +302,11 @@ namespace Evtero.Particles.Emotion
         /// <summary>Updates key frame of a particle.</summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1556552* particle)
         {
-            // At the last keyframe the particle dies unless Loopback is set. With Loopback it
-            // restarts at keyframe 0 and its elapsed time is reset.
+            // At the last keyframe the particle dies unless Loopback is set and it has a lifetime.
+            // With Loopback it restarts at keyframe 0 and its elapsed time is reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -310,11 +310,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1556488* particle)
         {
             // At the last keyframe, a looping emitter restarts the particle's age and its keyframe
-            // index. Without loopback the particle is removed.
+            // index. Without loopback, or with no lifetime, the particle is removed.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // End of frame
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

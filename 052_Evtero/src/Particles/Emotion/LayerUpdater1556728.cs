@@ -350,10 +350,10 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1556552* particle)
         {
             // From the last keyframe, a looping particle returns to keyframe 0 with its age reset.
-            // A non-looping one expires.
+            // A non-looping one expires. A particle with no lifetime expires even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

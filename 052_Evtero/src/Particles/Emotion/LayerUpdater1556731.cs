@@ -383,7 +383,7 @@ namespace Evtero.Particles.Emotion
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
 				// 是否循环
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 					return false;
 
 				// 数据初始化

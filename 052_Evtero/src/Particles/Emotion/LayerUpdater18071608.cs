@@ -248,7 +248,7 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
     {
         if (particle->KeyFrameIndex >= (keyframes.Length - 1))
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 return false;
 
             particle->KeyFrameIndex = 0;

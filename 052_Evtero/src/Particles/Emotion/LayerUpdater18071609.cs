@@ -328,11 +328,11 @@ namespace Evtero.Particles.Emotion
         /// <returns></returns>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle1294344* particle)
         {
-            // Past the last keyframe, the particle dies unless Loopback is set. Loopback restarts
-            // it from keyframe 0 with its elapsed time reset.
+            // Past the last keyframe, the particle dies unless Loopback is set and it has a
+            // lifetime. Loopback restarts it from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2) return false;
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0f) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

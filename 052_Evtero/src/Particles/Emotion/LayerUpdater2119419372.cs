@@ -347,11 +347,12 @@ public class LayerUpdater2119419372 : LayerUpdater
     }
     protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
     {
-        // At the last keyframe there is no next one to blend towards; without loopback the
-        // particle ends here, with loopback it restarts from keyframe 0 with its age reset.
+        // At the last keyframe there is no next one to blend towards; without loopback, or with no
+        // lifetime, the particle ends here, with loopback it restarts from keyframe 0 with its age
+        // reset.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
             {
                 return false;
             }

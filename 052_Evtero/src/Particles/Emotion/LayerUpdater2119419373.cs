@@ -473,10 +473,10 @@ public class LayerUpdater2119419373 : LayerUpdater {
 
     protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,
                                        Particle5488712* particle) {
-        // At the last keyframe a particle dies unless Loopback is set, in which case the sequence
-        // and its age restart at 0.
+        // At the last keyframe a particle dies unless Loopback is set and it has a lifetime, in
+        // which case the sequence and its age restart at 0.
         if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-            if (!emitter.Loopback || keyframes.Length < 2) {
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) {
                 return false;
             }
 

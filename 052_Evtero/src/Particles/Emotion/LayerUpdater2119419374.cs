@@ -432,11 +432,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random,
             in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
-            // Reaching the last keyframe ends the particle unless Loopback is set. With Loopback,
-            // it restarts at keyframe 0 with its age reset.
+            // Reaching the last keyframe ends the particle unless Loopback is set and it has a
+            // lifetime. With Loopback, it restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -241,9 +241,10 @@ namespace Evtero.Particles.Emotion {
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle) {
 			// At the last keyframe, Loopback restarts the particle at keyframe 0 with its elapsed
-			// time reset; otherwise false tells the caller to remove it.
+			// time reset; otherwise false tells the caller to remove it. A particle with no
+			// lifetime ends even with Loopback.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if(!emitter.Loopback || keyframes.Length < 2) { return false; }
+				if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) { return false; }
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;
 			}

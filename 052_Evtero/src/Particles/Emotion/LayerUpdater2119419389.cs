@@ -348,9 +348,10 @@ namespace Evtero.Particles.Emotion
 		protected unsafe Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
 		{
 			// At the last keyframe, loopback restarts from keyframe 0 with the age reset to zero.
+			// A particle with no lifetime ends even with Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -384,10 +384,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
             // With a single keyframe this branch is always taken, so such particles die at their
-            // first boundary, looping or not.
+            // first boundary, looping or not. A particle with no lifetime dies even with Loopback.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback || keyframes.Length < 2)
+                if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 { 
                     return false;
                 }

@@ -404,10 +404,11 @@ namespace Evtero.Particles.Emotion
           KeyFrame2[] keyframes, Particle5750856 *particle)
         {
             // At the last keyframe there is nothing to interpolate toward. Loopback restarts from
-            // keyframe 0 with age 0; otherwise the method returns false.
+            // keyframe 0 with age 0; otherwise the method returns false. A particle with no
+            // lifetime ends even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0.0f;

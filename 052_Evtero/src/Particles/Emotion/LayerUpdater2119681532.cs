@@ -316,11 +316,11 @@ namespace Evtero.Particles.Emotion
             in Emitter emitter,
             KeyFrame2[] keyframes, Particle5750856* particle)
         {
-            // On the last keyframe, a non-looping particle reports that it is dead. A looping
-            // particle restarts from keyframe 0 with its age reset.
+            // On the last keyframe, a non-looping particle, or one with no lifetime, reports that
+            // it is dead. A looping particle restarts from keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -402,10 +402,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
             // At or past the last key frame, a particle either dies (returns false) or, with
-            // Loopback, restarts from key frame 0 and elapsed time 0.
+            // Loopback, restarts from key frame 0 and elapsed time 0. A particle with no lifetime
+            // dies even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;

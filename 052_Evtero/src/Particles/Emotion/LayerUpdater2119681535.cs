@@ -435,10 +435,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
             // When a particle reaches the last keyframe it either wraps to keyframe 0 with its age
-            // reset to zero, or reports the end of its life.
+            // reset to zero, or reports the end of its life. A particle with no lifetime ends even
+            // with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

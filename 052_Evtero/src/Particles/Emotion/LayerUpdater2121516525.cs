@@ -413,10 +413,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
             // At the last keyframe the particle either dies or, with Loopback, restarts at
-            // keyframe 0 with its elapsed time reset.
+            // keyframe 0 with its elapsed time reset. A particle with no lifetime dies even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

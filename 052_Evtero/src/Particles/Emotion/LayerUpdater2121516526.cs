@@ -411,10 +411,11 @@ namespace Evtero.Particles.Emotion
 		{
 			// On the last keyframe the particle either dies (no Loopback) or restarts from
 			// keyframe 0 with elapsed time reset; with fewer than two keyframes there is no
-			// keyframes[1] below, so it dies either way.
+			// keyframes[1] below, so it dies either way. A particle with no lifetime dies even
+			// with Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -435,10 +435,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
             // At the last keyframe the particle either dies (return false) or restarts its
-            // keyframe cycle with its age reset to zero.
+            // keyframe cycle with its age reset to zero. A particle with no lifetime dies even
+            // with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

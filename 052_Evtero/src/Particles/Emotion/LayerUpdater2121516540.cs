@@ -325,11 +325,12 @@ namespace Evtero.Particles.Emotion
 
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
-            // On the last keyframe, a non-looping particle reports false so the caller removes it.
-            // A looping particle restarts at keyframe 0 with its time reset.
+            // On the last keyframe, a non-looping particle, or one with no lifetime, reports false
+            // so the caller removes it. A looping particle restarts at keyframe 0 with its time
+            // reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -412,11 +412,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
-            // Already at the last keyframe: without Loopback the particle is finished. With
-            // Loopback its keyframe index and age restart at 0.
+            // Already at the last keyframe: without Loopback, or with no lifetime, the particle is
+            // finished. With Loopback its keyframe index and age restart at 0.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f)
                 {
                     return false;
                 }

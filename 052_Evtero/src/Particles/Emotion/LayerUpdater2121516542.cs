@@ -424,10 +424,10 @@ namespace Evtero.Particles.Emotion
         {
             // The last keyframe has been reached. With loopback the particle restarts at keyframe
             // 0 with its elapsed time reset and keeps its current colour and size. Without
-            // loopback it returns false, which marks it expired.
+            // loopback, or with no lifetime, it returns false, which marks it expired.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

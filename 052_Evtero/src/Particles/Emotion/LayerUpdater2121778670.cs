@@ -461,10 +461,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
 		{
 			// Assume particle has life remaining, but no frames remaining
-			// We attempt looping it, or killing it depending on emitter settings
+			// We attempt looping it, or killing it depending on emitter settings. A particle with
+			// no lifetime is killed even with Loopback.
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 				{
 					// Delete particle
 					return false;

@@ -335,11 +335,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
         {
-            // At the last keyframe the particle dies unless the emitter loops. Looping restarts
-            // both the age and the index at zero.
+            // At the last keyframe the particle dies unless the emitter loops and it has a
+            // lifetime. Looping restarts both the age and the index at zero.
             if(particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if(!emitter.Loopback || keyframes.Length < 2)
+                if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -426,11 +426,11 @@ namespace Evtero.Particles.Emotion
 			KeyFrame2[] keyframes,
 			Particle7848008* particle)
 		{
-			// At the last keyframe the particle ends unless the emitter loops; looping restarts
-			// the particle's keyframe time at zero.
+			// At the last keyframe the particle ends unless the emitter loops and it has a
+			// lifetime; looping restarts the particle's keyframe time at zero.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2) return false;
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

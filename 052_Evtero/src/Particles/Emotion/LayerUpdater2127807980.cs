@@ -373,10 +373,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
             // On the last keyframe, looping restarts the particle at keyframe 0 with its elapsed
-            // time reset, so the loop lasts one full lifetime again.
+            // time reset, so the loop lasts one full lifetime again. A particle with no lifetime
+            // ends even with Loopback.
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!(emitter.Loopback) || keyframes.Length < 2)
+                if (!(emitter.Loopback) || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
                     return false;
                 
                 (*particle).KeyFrameIndex = 0;

@@ -328,10 +328,11 @@ namespace Evtero.Particles.Emotion
 			KeyFrame2[] keyframes, Particle13877320* particle)
 		{
 			// At the last keyframe: with Loopback the particle restarts at keyframe 0 and time 0,
-			// keeping its current colour and size as the start values.
+			// keeping its current colour and size as the start values. A particle with no lifetime
+			// ends even with Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -464,10 +464,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
             // With a single keyframe this is always true, so the particle dies at once, looping
-            // or not.
+            // or not. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

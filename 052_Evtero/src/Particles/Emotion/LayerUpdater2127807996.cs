@@ -309,10 +309,10 @@ namespace Evtero.Particles.Emotion {
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
 		{
 			// Loopback restarts the particle's keyframe sequence and its elapsed time rather than
-			// removing it.
+			// removing it. A particle with no lifetime ends even with Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}

@@ -445,10 +445,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
             // On the last key frame the particle either expires (false) or, with loopback,
-            // restarts at key frame 0 with its clock reset to zero.
+            // restarts at key frame 0 with its clock reset to zero. A particle with no lifetime
+            // expires even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
                 {
                     return false;
                 }

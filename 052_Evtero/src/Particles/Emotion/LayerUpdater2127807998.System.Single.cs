@@ -364,11 +364,12 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes,
             Particle13877320* particle)
         {
-            // On the last keyframe there is nothing to blend toward; without Loopback the particle
-            // expires, otherwise it restarts from keyframe zero with its age reset.
+            // On the last keyframe there is nothing to blend toward; without Loopback, or with no
+            // lifetime, the particle expires, otherwise it restarts from keyframe zero with its
+            // age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

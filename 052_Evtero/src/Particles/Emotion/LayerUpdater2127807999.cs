@@ -468,10 +468,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame( XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle )
 		{
 			// The index is at the last keyframe. With Loopback the particle restarts its timeline
-			// at keyframe 0.
+			// at keyframe 0. A particle with no lifetime ends even with Loopback.
 			if ( ( *particle ).KeyFrameIndex >= keyframes.Length - 1 )
 			{
-				if ( !emitter.Loopback || keyframes.Length < 2 )
+				if ( !emitter.Loopback || keyframes.Length < 2 || ( *particle ).LifeTime <= 0f )
 				{
 					return false;
 				}

@@ -400,12 +400,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
-            // Reaching the last keyframe ends the particle unless Loopback is set, in which case
-            // it restarts at keyframe 0 with ElapsedTime reset while keeping its current colour,
-            // size and rotation.
+            // Reaching the last keyframe ends the particle unless Loopback is set and it has a
+            // lifetime, in which case it restarts at keyframe 0 with ElapsedTime reset while
+            // keeping its current colour, size and rotation.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -491,11 +491,11 @@ namespace Evtero.Particles.Emotion
 
 		protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
 		{
-			// At the last keyframe a non-looping particle dies; a looping one restarts from
-			// keyframe 0 with its age reset.
+			// At the last keyframe a non-looping particle, or one with no lifetime, dies; a
+			// looping one restarts from keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (emitter.Loopback && keyframes.Length >= 2)
+				if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0)
 				{
 					particle->KeyFrameIndex = 0;
 					particle->ElapsedTime = 0;

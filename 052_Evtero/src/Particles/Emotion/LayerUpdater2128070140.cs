@@ -384,10 +384,10 @@ namespace Evtero.Particles.Emotion
 	 * NextKeyFrame
 	 */
 	protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle) {
-		// At the last keyframe there is no segment to blend toward. Without Loopback the particle
-		// ends. With Loopback its time restarts from keyframe 0.
+		// At the last keyframe there is no segment to blend toward. Without Loopback, or with no
+		// lifetime, the particle ends. With Loopback its time restarts from keyframe 0.
 		if ((*particle).KeyFrameIndex >= keyframes.Length - 1) {
-			if (!emitter.Loopback || keyframes.Length < 2) {
+			if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f) {
 				return false;
 			}
 

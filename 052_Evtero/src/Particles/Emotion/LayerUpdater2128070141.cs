@@ -373,11 +373,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
-            // On the last keyframe there is no target left; without Loopback the particle dies.
-            // With Loopback, age and index restart at 0, so it runs the keyframe sequence again.
+            // On the last keyframe there is no target left; without Loopback, or with no lifetime,
+            // the particle dies. With Loopback, age and index restart at 0, so it runs the
+            // keyframe sequence again.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0)
                     return false;
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0;

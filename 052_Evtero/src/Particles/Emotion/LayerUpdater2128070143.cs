@@ -427,11 +427,11 @@ namespace Evtero.Particles.Emotion
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
-            // On the last keyframe: without Loopback the particle is finished; with it, time and
-            // index restart at the first keyframe.
+            // On the last keyframe: without Loopback, or with no lifetime, the particle is
+            // finished; with it, time and index restart at the first keyframe.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

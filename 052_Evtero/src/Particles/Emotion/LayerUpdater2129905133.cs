@@ -463,10 +463,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle)
         {
             // On the last keyframe there is no next target. With Loopback the particle restarts
-            // from keyframe 0 and its age resets; without it the caller removes the particle.
+            // from keyframe 0 and its age resets; without it the caller removes the particle. A
+            // particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

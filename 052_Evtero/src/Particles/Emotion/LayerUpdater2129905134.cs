@@ -553,10 +553,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle)
         {
             // At the last keyframe the particle either restarts from keyframe 0 with its age reset
-            // (Loopback) or ends.
+            // (Loopback) or ends. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0F)
                 {
                     return false;
                 }

@@ -472,10 +472,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle)
         {
             // At the last key frame the particle dies unless Loopback restarts it from key frame 0
-            // with elapsed time reset.
+            // with elapsed time reset. A particle with no lifetime dies even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0)
                 {
                     return false;
                 }

@@ -460,12 +460,12 @@ namespace Evtero.Particles.Emotion
         Particle15974472* particle)
     {
 
-      // When the last keyframe has been reached, a non-looping particle reports expiry; a looping
-      // one restarts its timeline from keyframe 0 with its current colour and size as the starting
-      // values.
+      // When the last keyframe has been reached, a non-looping particle, or one with no lifetime,
+      // reports expiry; a looping one restarts its timeline from keyframe 0 with its current
+      // colour and size as the starting values.
       if(particle->KeyFrameIndex >= keyframes.Length - 1)
       {        
-        if(!emitter.Loopback || keyframes.Length < 2)
+        if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
         {
           return false;
         }

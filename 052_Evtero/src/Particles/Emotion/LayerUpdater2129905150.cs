@@ -494,10 +494,11 @@ namespace Evtero.Particles.Emotion
 			Particle15974472 *particle)
 		{
 			// At the last keyframe, loopback restarts the sequence at keyframe 0 with age 0;
-			// otherwise there is no next segment.
+			// otherwise there is no next segment. A particle with no lifetime ends even with
+			// Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 				{
 					return false;
 				}

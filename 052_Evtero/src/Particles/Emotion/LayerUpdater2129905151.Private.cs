@@ -109,7 +109,7 @@ partial class LayerUpdater2129905151
 	{
 		if (particle->KeyFrameIndex >= (keyframes.Length - 1))
 		{
-			if (!emitter.Loopback || keyframes.Length < 2)
+			if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 				return false;
 
 			particle->KeyFrameIndex = 0;

@@ -449,10 +449,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // On the last key frame, the particle either restarts from frame 0 with its age reset,
-            // or returns false so that the caller removes it.
+            // or returns false so that the caller removes it. A particle with no lifetime ends
+            // even with Loopback.
             if((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && (*particle).LifeTime > 0.0f)
                 {
                     (*particle).KeyFrameIndex = 0;
                     (*particle).ElapsedTime = 0.0f;

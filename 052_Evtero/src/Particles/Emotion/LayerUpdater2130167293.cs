@@ -444,10 +444,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // At the last key frame, a looping particle restarts at frame 0 with its age reset to
-            // zero. A particle that does not loop reports false so the caller can remove it.
+            // zero. A particle that does not loop reports false so the caller can remove it. A
+            // particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

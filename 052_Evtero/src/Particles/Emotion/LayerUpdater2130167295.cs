@@ -428,10 +428,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // At the last keyframe there is no next one to blend toward; with loopback the
-            // particle restarts at keyframe 0 with its clock reset.
+            // particle restarts at keyframe 0 with its clock reset. A particle with no lifetime
+            // ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -449,11 +449,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
-            // At the last keyframe the particle ends unless Loopback is set. Loopback restarts it
-            // at keyframe 0 with its age reset to 0.
+            // At the last keyframe the particle ends unless Loopback is set and it has a lifetime.
+            // Loopback restarts it at keyframe 0 with its age reset to 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -470,10 +470,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
             // At the last keyframe there is no next frame to interpolate to. Looping restarts at
-            // keyframe 0 and resets elapsed time, so the particle lives again.
+            // keyframe 0 and resets elapsed time, so the particle lives again. A particle with no
+            // lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

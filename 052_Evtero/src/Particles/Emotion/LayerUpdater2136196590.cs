@@ -495,10 +495,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
             // At the last keyframe, a looping emitter restarts the particle from keyframe 0 at age
-            // 0. A non-looping emitter reports that the particle has expired.
+            // 0. A non-looping emitter reports that the particle has expired. A particle with no
+            // lifetime expires even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false || keyframes.Length < 2) return false;
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -457,11 +457,11 @@ namespace Evtero.Particles.Emotion
 
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712 * particle)
         {
-            // At the last keyframe, a non-looping particle reports the end of its life. A looping
-            // particle restarts at keyframe 0 with its age reset.
+            // At the last keyframe, a non-looping particle, or one with no lifetime, reports the
+            // end of its life. A looping particle restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -408,10 +408,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
             // At the last keyframe there is no target left. Looping restarts the particle's clock
-            // at keyframe 0.
+            // at keyframe 0. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

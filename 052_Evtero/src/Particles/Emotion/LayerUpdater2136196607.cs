@@ -421,10 +421,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712* particle)
         {
             // On the last key frame a particle either expires or, with Loopback, restarts its key
-            // frames and its age from zero.
+            // frames and its age from zero. A particle with no lifetime expires even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -335,11 +335,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
-            // At the last keyframe, a non-looping particle reports death. A looping one restarts
-            // from keyframe 0 with its elapsed time reset.
+            // At the last keyframe, a non-looping particle, or one with no lifetime, reports
+            // death. A looping one restarts from keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -488,12 +488,12 @@ namespace Evtero.Particles.Emotion
 
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
-            // At the last keyframe, a particle without Loopback returns false, and the caller
-            // treats that as death. With Loopback, the particle restarts at keyframe 0 with its
-            // age reset.
+            // At the last keyframe, a particle without Loopback or a lifetime returns false, and
+            // the caller treats that as death. With Loopback, the particle restarts at keyframe 0
+            // with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -490,11 +490,11 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
 		{
-			// At the last key frame there is no segment to blend toward. Without Loopback this
-			// returns false, which the caller treats as death.
+			// At the last key frame there is no segment to blend toward. Without Loopback, or with
+			// no lifetime, this returns false, which the caller treats as death.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 				{
 					return false;
 				}

@@ -521,7 +521,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
                 
                 // Loopback restarts at keyframe 0 with ElapsedTime reset, so the segment timing

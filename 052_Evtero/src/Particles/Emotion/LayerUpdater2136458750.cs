@@ -397,10 +397,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
             // On the last keyframe a particle dies unless the emitter loops back, which restarts
-            // its timeline at keyframe 0 with zero elapsed time.
+            // its timeline at keyframe 0 with zero elapsed time. A particle with no lifetime dies
+            // even with Loopback.
             if ( particle->KeyFrameIndex >= keyframes.Length - 1 )
             {
-                if ( !emitter.Loopback || keyframes.Length < 2 )
+                if ( !emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0 )
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -531,11 +531,11 @@ namespace Evtero.Particles.Emotion
 		{
 			float value;
 
-			// The last keyframe has no successor. Without loopback the particle dies; with it, the
-			// particle restarts at keyframe 0 and elapsed time 0.
+			// The last keyframe has no successor. Without loopback, or with no lifetime, the
+			// particle dies; with it, the particle restarts at keyframe 0 and elapsed time 0.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 
 				particle->KeyFrameIndex = 0;

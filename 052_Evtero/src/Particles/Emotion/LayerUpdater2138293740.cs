@@ -453,9 +453,9 @@ namespace Evtero.Particles.Emotion
 
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                // Without loopback, a particle past its last keyframe reports false and is removed
-                // by Update.
-                if (!emitter.Loopback || keyframes.Length < 2)
+                // Without loopback or with no lifetime, a particle past its last keyframe reports
+                // false and is removed by Update.
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
                 {
                     return false;
                 }

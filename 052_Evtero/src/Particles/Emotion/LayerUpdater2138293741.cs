@@ -429,7 +429,7 @@ public class LayerUpdater2138293741 : LayerUpdater
     {
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
             {
                 return false;
             }

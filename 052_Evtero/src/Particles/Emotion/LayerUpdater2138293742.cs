@@ -316,9 +316,10 @@ namespace Evtero.Particles.Emotion {
 			if (particle->RenderSizeY < 0f) particle->RenderSizeY = 0f;
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle) {
-			// Past the last keyframe, a looping particle restarts its clock at keyframe 0.
+			// Past the last keyframe, a looping particle restarts its clock at keyframe 0. A
+			// particle with no lifetime ends even with Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-				if (!emitter.Loopback || keyframes.Length < 2) return false;
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f) return false;
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0f;
 			}

@@ -545,10 +545,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
             // The particle is at the last key frame. It either ends, or loops back to frame 0 with
-            // its age reset.
+            // its age reset. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -401,10 +401,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
             // On the last key frame a looping emitter restarts the particle's timeline, while a
-            // non-looping one reports that the particle has expired.
+            // non-looping one reports that the particle has expired. A particle with no lifetime
+            // expires even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0;

@@ -446,11 +446,11 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
-            // At the last key frame, a non-looping particle ends. A looping one restarts from key
-            // frame 0 with its age reset.
+            // At the last key frame, a non-looping particle, or one with no lifetime, ends. A
+            // looping one restarts from key frame 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -553,10 +553,10 @@ namespace Evtero.Particles.Emotion
 			// Is it last keyframe
 			if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 			{
-				// On the last keyframe a non-looping particle ends here and the caller moves it to
-				// the death layer. A looping particle restarts its timeline and keeps its
-				// lifetime.
-				if (!emitter.Loopback || keyframes.Length < 2)
+				// On the last keyframe a non-looping particle, or one with no lifetime, ends here
+				// and the caller moves it to the death layer. A looping particle restarts its
+				// timeline and keeps its lifetime.
+				if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
 				{
 					return false;
 				}

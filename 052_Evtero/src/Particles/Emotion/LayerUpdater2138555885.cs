@@ -520,7 +520,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts at keyframe 0 with elapsed time reset, so the particle lives
                 // again with the same lifetime.
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0f)
                 {
                     particle->KeyFrameIndex = 0;
                     particle->ElapsedTime = 0f;

@@ -446,11 +446,11 @@ namespace Evtero.Particles.Emotion
 		/// </summary>
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
 		{
-			// At the last key frame a particle dies unless Loopback is set, in which case it
-			// restarts from frame 0 with its age reset.
+			// At the last key frame a particle dies unless Loopback is set and it has a lifetime,
+			// in which case it restarts from frame 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 				{
 					return false;
 				}

@@ -559,10 +559,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
         {
             // At the last keyframe the particle either dies or, with loopback, restarts at
-            // keyframe 0 with its age reset.
+            // keyframe 0 with its age reset. A particle with no lifetime dies even with Loopback.
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f) return false;
 
                 (*particle).KeyFrameIndex = 0;
                 (*particle).ElapsedTime = 0f;

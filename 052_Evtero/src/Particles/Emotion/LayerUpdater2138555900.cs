@@ -435,8 +435,8 @@ namespace Evtero.Particles.Emotion
             // If this is end of the live
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                // And if loopback is disabled, return false
-                if (!emitter.Loopback || keyframes.Length < 2)
+                // And if loopback is disabled, or it has no lifetime, return false
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -477,10 +477,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
         {
             // On the last keyframe, a looping emitter restarts the particle's age at keyframe 0.
-            // Otherwise false tells the caller to remove the particle.
+            // Otherwise false tells the caller to remove the particle. A particle with no lifetime
+            // ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

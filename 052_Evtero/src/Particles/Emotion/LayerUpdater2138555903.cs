@@ -505,11 +505,11 @@ namespace Evtero.Particles.Emotion
 		{
 			float ri, r;
 
-			// On the last key frame, a non-looping particle reports expiry. A looping one restarts
-			// at key frame 0 with its age reset.
+			// On the last key frame, a non-looping particle, or one with no lifetime, reports
+			// expiry. A looping one restarts at key frame 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 				{
 					return false;
 				}

@@ -512,9 +512,10 @@ namespace Evtero.Particles.Emotion {
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
             // At the last keyframe, Loopback restarts the cycle at keyframe 0 with elapsed time
-            // reset. Otherwise the particle dies.
+            // reset. Otherwise the particle dies. A particle with no lifetime dies even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -469,11 +469,11 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
-            // The last keyframe has no successor: without Loopback the particle dies, and with it
-            // the particle restarts at keyframe 0 with its age reset.
+            // The last keyframe has no successor: without Loopback, or with no lifetime, the
+            // particle dies, and with it the particle restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

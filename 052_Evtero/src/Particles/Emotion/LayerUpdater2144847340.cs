@@ -351,11 +351,11 @@ namespace Evtero.Particles.Emotion {
         }
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle) {
-            // Reaching the last keyframe ends the particle unless the emitter loops; a loop
-            // restarts at keyframe 0 with elapsed time reset, so the particle replays its whole
-            // life from its current values.
+            // Reaching the last keyframe ends the particle unless the emitter loops and it has a
+            // lifetime; a loop restarts at keyframe 0 with elapsed time reset, so the particle
+            // replays its whole life from its current values.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) {
-                if (!emitter.Loopback || keyframes.Length < 2) {
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) {
                     return false;
                 }
                 particle->KeyFrameIndex = 0;

@@ -492,7 +492,7 @@ Particle14139464* particle)
 /* Loop back or stop if the last key frame has been reached. */
 if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
 {
-if (!emitter.Loopback || keyframes.Length < 2)
+if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
 return false;
 
 (*particle).KeyFrameIndex = 0;

@@ -451,11 +451,12 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
 		{
-			// This is the last keyframe, with no segment after it. Without loopback the particle
-			// expires. With loopback it restarts at keyframe 0 with elapsed time 0.
+			// This is the last keyframe, with no segment after it. Without loopback, or with no
+			// lifetime, the particle expires. With loopback it restarts at keyframe 0 with elapsed
+			// time 0.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 				{
 					return false;
 				}

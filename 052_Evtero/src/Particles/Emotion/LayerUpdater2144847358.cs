@@ -396,11 +396,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
-            // The particle is already at the last keyframe. Without Loopback it is finished. With
-            // Loopback its time and keyframe index start over from the first keyframe.
+            // The particle is already at the last keyframe. Without Loopback, or with no lifetime,
+            // it is finished. With Loopback its time and keyframe index start over from the first
+            // keyframe.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

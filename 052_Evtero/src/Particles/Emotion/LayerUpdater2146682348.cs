@@ -407,11 +407,11 @@ namespace Evtero.Particles.Emotion
 
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle15974472* particle)
 		{
-			// At the last key frame the particle dies unless the emitter loops; looping restarts
-			// its clock and key frames.
+			// At the last key frame the particle dies unless the emitter loops and it has a
+			// lifetime; looping restarts its clock and key frames.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
 				{
 					return false;
 				}

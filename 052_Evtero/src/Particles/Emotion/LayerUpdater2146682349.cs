@@ -575,7 +575,7 @@ namespace Evtero.Particles.Emotion
             // frame, there is no further target.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
 
                 // Resetting particle

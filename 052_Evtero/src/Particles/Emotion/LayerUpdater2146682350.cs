@@ -515,10 +515,11 @@ namespace Evtero.Particles.Emotion
 			KeyFrame2[] keyframes, Particle15974472* particle)
 		{
 			// At the last key frame, a particle either dies (returns false) or restarts its cycle
-			// from frame 0 with elapsed time reset.
+			// from frame 0 with elapsed time reset. A particle with no lifetime dies even with
+			// Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 				{
 					return false;
 				}

@@ -528,10 +528,11 @@ namespace Evtero.Particles.Emotion
             Particle15974472* particle)
         {
             // On the last keyframe the particle either ends or, when Loopback is set, starts again
-            // at keyframe 0 with its age reset.
+            // at keyframe 0 with its age reset. A particle with no lifetime ends even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

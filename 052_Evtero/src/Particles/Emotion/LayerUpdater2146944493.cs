@@ -516,7 +516,7 @@ namespace Evtero.Particles.Emotion
 			//  Kill particle and return if we have reached the end of the transition 
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 					return false;
 
 				particle->KeyFrameIndex = 0;

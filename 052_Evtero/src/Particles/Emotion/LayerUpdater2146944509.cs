@@ -479,11 +479,12 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
-            // At the last keyframe the particle dies unless the emitter loops; a loop resets it to
-            // keyframe 0 with zero elapsed time but keeps its current colour and size.
+            // At the last keyframe the particle dies unless the emitter loops and it has a
+            // lifetime; a loop resets it to keyframe 0 with zero elapsed time but keeps its
+            // current colour and size.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -476,11 +476,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
-            // Past the last key frame the particle dies unless Loopback is set. In that case both
-            // index and age restart at zero.
+            // Past the last key frame the particle dies unless Loopback is set and it has a
+            // lifetime. In that case both index and age restart at zero.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;
             }

@@ -621,10 +621,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // At the last keyframe the particle either dies (return false) or, with Loopback,
-            // restarts at keyframe 0 with its clock reset.
+            // restarts at keyframe 0 with its clock reset. A particle with no lifetime dies even
+            // with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -234,9 +234,10 @@ public class LayerUpdater269729976 : LayerUpdater
       Particle1294344* particle)
     {
         // After the last keyframe the particle dies, unless Loopback sends it back to keyframe 0.
+        // A particle with no lifetime dies even with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 return false;
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;

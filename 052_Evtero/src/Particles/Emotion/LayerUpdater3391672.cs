@@ -337,10 +337,11 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle3391496* particle)
         {
             // At the last keyframe, a looping particle restarts from keyframe 0 with its age
-            // reset. Otherwise the particle has expired.
+            // reset. Otherwise the particle has expired. A particle with no lifetime expires even
+            // with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -255,10 +255,10 @@ public class LayerUpdater403947688 : LayerUpdater
     {
         // When the final keyframe is reached, the particle dies unless Loopback restarts it from
         // keyframe 0 with its elapsed time reset. The segment starts from the current colour and
-        // size.
+        // size. A particle with no lifetime dies even with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 return false;
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;

@@ -238,7 +238,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // prevent timeOffset from overshooting
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -258,7 +258,7 @@ namespace Evtero.Particles.Emotion
             // the array.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -257,11 +257,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5357576* particle)
         {
-            // The last keyframe ends the particle unless Loopback is on. Fewer than two keyframes
-            // end it too.
+            // The last keyframe ends the particle unless Loopback is on and it has a lifetime.
+            // Fewer than two keyframes end it too.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -302,11 +302,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5406728* particle)
         {
             // Checks if the key frame index has reached maximum. This means the particle
-            // must restart its animation.
+            // must restart its animation. A particle with no lifetime is killed instead.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // Kills the particle.
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0F)
                 {
                     return false;
                 }

@@ -263,10 +263,10 @@ public class LayerUpdater5423160 : LayerUpdater
     protected unsafe System.Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5423112* particle)
     {
         // The last keyframe has no successor, so reaching it either restarts from keyframe 0 or
-        // ends the particle.
+        // ends the particle. A particle with no lifetime ends even with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (emitter.Loopback && keyframes.Length >= 2)
+            if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0.0F)
             {
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0F;

@@ -280,10 +280,11 @@ namespace Evtero.Particles.Emotion
             Particle5439560* particle)
         {
             // On loop the age is reset to 0, so the timing starts over from keyframe 0. With
-            // fewer than two keyframes there is no next one to look up, so the particle ends.
+            // fewer than two keyframes there is no next one to look up, so the particle ends. A
+            // particle with no lifetime ends even with Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f)
                 {
                     return false;
                 }

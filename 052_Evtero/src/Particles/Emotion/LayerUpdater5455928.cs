@@ -231,10 +231,11 @@ public class LayerUpdater5455928 : LayerUpdater
     }
     protected unsafe System.Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5455880* particle)
     {
-        // The last keyframe either loops back to 0 or ends the particle.
+        // The last keyframe either loops back to 0 or ends the particle. A particle with no
+        // lifetime ends even with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (emitter.Loopback && keyframes.Length >= 2)
+            if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0.0F)
             {
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0F;

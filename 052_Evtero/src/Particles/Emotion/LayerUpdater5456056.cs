@@ -218,10 +218,10 @@ namespace Evtero.Particles.Emotion {
     }
 
     protected unsafe Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5455880 *particle) {
-      // Reaching the last keyframe ends the particle unless the emitter loops, in which case life
-      // restarts from the first keyframe with elapsed time reset.
+      // Reaching the last keyframe ends the particle unless the emitter loops and it has a
+      // lifetime, in which case life restarts from the first keyframe with elapsed time reset.
       if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-        if(!emitter.Loopback || keyframes.Length < 2) return false;
+        if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) return false;
 
         particle->KeyFrameIndex   = 0;
         particle->ElapsedTime     = 0.0f;

@@ -323,10 +323,10 @@ namespace Evtero.Particles.Emotion
             )
         {
             // When the last keyframe has been reached, either stop or loop back to keyframe 0 with
-            // the clock reset.
+            // the clock reset. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0F)
                 {
                     return false;
                 }

@@ -220,11 +220,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488648* particle)
         {
-            // At the last keyframe the particle dies unless Loopback is set, in which case it
-            // restarts at keyframe 0 with its elapsed time reset.
+            // At the last keyframe the particle dies unless Loopback is set and it has a lifetime,
+            // in which case it restarts at keyframe 0 with its elapsed time reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1) 
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -224,9 +224,10 @@ namespace Evtero.Particles.Emotion {
 
     protected unsafe Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5587016 *particle) {
       // Past the final keyframe the particle expires, or with Loopback restarts its keyframes from
-      // the beginning with elapsed time zeroed.
+      // the beginning with elapsed time zeroed. A particle with no lifetime expires even with
+      // Loopback.
       if(particle->KeyFrameIndex >= keyframes.Length - 1) {
-        if(!emitter.Loopback || keyframes.Length < 2) return false;
+        if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) return false;
 
         particle->KeyFrameIndex   = 0;
         particle->ElapsedTime     = 0.0f;

@@ -225,11 +225,11 @@ namespace Evtero.Particles.Emotion
         [SuppressMessage("Style", "IDE0060")]
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5636096* particle)
         {
-            // On the last key frame, without Loopback, false removes the particle; with it, life
-            // restarts at key frame 0.
+            // On the last key frame, without Loopback or with no lifetime, false removes the
+            // particle; with it, life restarts at key frame 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

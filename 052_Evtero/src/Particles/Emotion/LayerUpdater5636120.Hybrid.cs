@@ -230,10 +230,10 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5636104* particle)
 		{
 			// Reaching the last keyframe ends the particle unless Loopback restarts it at keyframe
-			// 0 with zero age.
+			// 0 with zero age. A particle with no lifetime ends even with Loopback.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if(emitter.Loopback == false || keyframes.Length < 2) return false;
+				if(emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0) return false;
 
 				particle->KeyFrameIndex = 0;
 				particle->ElapsedTime = 0;

@@ -282,7 +282,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
                     return false;
                 // Looping restarts the particle's age at zero against keyframe 0, with no new
                 // LifeTime drawn.

@@ -210,10 +210,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5636104* particle)
         {
             // At the final keyframe the particle dies unless the emitter loops back to keyframe
-            // zero with its clock reset.
+            // zero with its clock reset. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -249,10 +249,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5701640* particle)
         {
             // Past the last key frame, a particle either dies, or with Loopback restarts at key
-            // frame 0 with its elapsed time reset.
+            // frame 0 with its elapsed time reset. A particle with no lifetime dies even with
+            // Loopback.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

@@ -314,10 +314,11 @@ namespace Evtero.Particles.Emotion
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5718088* particle)
         {
             // At the last keyframe, a particle either dies or, with Loopback, restarts at keyframe
-            // 0 with its elapsed time reset to zero.
+            // 0 with its elapsed time reset to zero. A particle with no lifetime dies even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

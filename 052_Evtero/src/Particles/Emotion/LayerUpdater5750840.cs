@@ -257,11 +257,11 @@ namespace Evtero.Particles.Emotion
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter,
 			KeyFrame2[] keyframes, Particle5750792* particle)
 		{
-			// Returns false at the last keyframe unless the emitter loops; false makes the caller
-			// drop the particle.
+			// Returns false at the last keyframe unless the emitter loops and it has a lifetime;
+			// false makes the caller drop the particle.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
 				particle->KeyFrameIndex = 0;

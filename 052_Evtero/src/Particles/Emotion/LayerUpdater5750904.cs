@@ -231,7 +231,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

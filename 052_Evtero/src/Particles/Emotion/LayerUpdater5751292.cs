@@ -356,10 +356,11 @@ namespace Evtero.Particles.Emotion
 			Particle5750856 *particle)
 		{
 			// On the last keyframe there is no next one to blend toward. With Loopback on, the
-			// particle restarts from keyframe 0 with its clock reset.
+			// particle restarts from keyframe 0 with its clock reset. A particle with no lifetime
+			// ends even with Loopback.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
 				{
 					return false;
 				}

@@ -306,10 +306,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5636104* particle)
         {
             // The particle is already targeting the last keyframe. Looping restarts both age and
-            // index at 0, so the following ProcessLifeTime measures against keyframe 1 again.
+            // index at 0, so the following ProcessLifeTime measures against keyframe 1 again. A
+            // particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -605,7 +606,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -897,7 +898,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -336,11 +336,11 @@ namespace Evtero.Particles.Emotion
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712 * particle)
 		{
-			// On the last keyframe the particle dies unless the emitter loops, in which case it
-			// restarts at keyframe 0 with its age reset.
+			// On the last keyframe the particle dies unless the emitter loops and it has a
+			// lifetime, in which case it restarts at keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0F)
 				{
 					return false;
 				}

@@ -341,11 +341,11 @@ namespace Evtero.Particles.Emotion{
 			Vector2D.Mix(particle->RenderPosition,physicsEnvironment.BlendPosition,mix,out particle->RenderPosition);
 		}
 		protected unsafe Boolean NextKeyFrame(XorshiftRandom random,in Emitter emitter,KeyFrame2[] keyframes,Particle5488712* particle){
-			// On the last keyframe, a particle without Loopback expires. With Loopback it restarts
-			// at keyframe 0 with its elapsed time reset, but its current color and size are kept
-			// as the new start values.
+			// On the last keyframe, a particle without Loopback or a lifetime expires. With
+			// Loopback it restarts at keyframe 0 with its elapsed time reset, but its current
+			// color and size are kept as the new start values.
 			if(particle->KeyFrameIndex >= keyframes.Length - 1){
-				if(!emitter.Loopback || keyframes.Length < 2){
+				if(!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f){
 					return false;
 				}
 				particle->KeyFrameIndex=0;

@@ -341,12 +341,12 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
-            // At the last keyframe, a non-looping particle reports the end of its life. A looping
-            // one restarts from keyframe 0 with its age reset.
+            // At the last keyframe, a non-looping particle, or one with no lifetime, reports the
+            // end of its life. A looping one restarts from keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // Current particle has ended its life
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     // Looping is disabled
                     return false;

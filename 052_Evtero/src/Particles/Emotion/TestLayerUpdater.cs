@@ -251,12 +251,12 @@ namespace Evtero.Particles.Emotion
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1179656* particle)
         {
-            // At the last keyframe there is nowhere to interpolate to. Without Loopback the
-            // particle dies. With Loopback the age and index restart at 0, and the code then
-            // continues with the transition from keyframe 0 to keyframe 1.
+            // At the last keyframe there is nowhere to interpolate to. Without Loopback, or with
+            // no lifetime, the particle dies. With Loopback the age and index restart at 0, and
+            // the code then continues with the transition from keyframe 0 to keyframe 1.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }
@@ -538,7 +538,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }
@@ -804,7 +804,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -276,10 +276,11 @@ namespace Evtero.Particles.Emotion
             in Emitter emitter, KeyFrame2[] keyframes, Particle5357576* particle)
         {
             // At the final key frame, looping restarts the particle's timeline from zero.
-            // Otherwise the particle is expired.
+            // Otherwise the particle is expired. A particle with no lifetime expires even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -569,10 +570,11 @@ namespace Evtero.Particles.Emotion
             in Emitter emitter, KeyFrame2[] keyframes, Particle5636104* particle)
         {
             // At the final key frame, looping restarts the particle's timeline from zero.
-            // Otherwise the particle is expired.
+            // Otherwise the particle is expired. A particle with no lifetime expires even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;
@@ -851,7 +853,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 particle->KeyFrameIndex = 0;

@@ -250,7 +250,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts the timeline from key frame 0, keeping the present alpha and
                 // size as start values.
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
             }

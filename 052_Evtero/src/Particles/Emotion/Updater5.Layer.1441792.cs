@@ -236,8 +236,8 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // A looping particle restarts from key frame 0 using its present values as the new
-                // start.
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                // start. A particle with no lifetime ends even with Loopback.
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
             }

@@ -254,7 +254,7 @@ namespace Evtero.Particles.Emotion
             {
                 // Looping restarts the particle's own clock at key frame 0 while keeping its
                 // current size, rotation and frame as the start values.
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f) return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;
             }

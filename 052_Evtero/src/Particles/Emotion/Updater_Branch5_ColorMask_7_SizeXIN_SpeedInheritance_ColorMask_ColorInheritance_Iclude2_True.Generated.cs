@@ -493,10 +493,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Evtero.Utils.XorshiftRandom random, Emitter emitter, Particle13877320* particle)
         {
             // At the last keyframe, a looping emitter restarts from keyframe 0 with its time
-            // reset.
+            // reset. A particle with no lifetime ends even with Loopback.
             if ((*particle).KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2)
+                if (emitter.Loopback == false || emitter.KeyFrames.Length < 2 || (*particle).LifeTime <= 0)
                     return false;
 
                 (*particle).KeyFrameIndex = 0;

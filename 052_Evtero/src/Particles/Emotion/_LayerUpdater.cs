@@ -324,9 +324,10 @@ namespace Evtero.Particles.Emotion {
 
         protected unsafe bool NextKeyFrame (XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle) {
             // When the last keyframe is reached with Loopback on, the particle restarts at
-            // keyframe 0 with its age reset. Colour and size continue from their current values.
+            // keyframe 0 with its age reset. Colour and size continue from their current values. A
+            // particle with no lifetime ends even with Loopback.
             if ((*particle).KeyFrameIndex >= (keyframes.Length - 1)) {
-                if (!emitter.Loopback || keyframes.Length < 2) {
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0.0f) {
                     return false;
                 }
                 (*particle).KeyFrameIndex = 0;
