@@ -234,9 +234,9 @@ namespace Evtero.Particles.Emotion
                             newEmitterContext.EmitParticleCount = deathLayer.EmitterEnvironment.InitialParticleCount;
                             newEmitterContext.EmitCount = 0;
                             newEmitterContext.LifeTime = particles[i].LifeTime;
-                            // float.MinValue pushes ElapsedTime so far back that the new emitter
-                            // never reaches its emit window, which is how the emit probability is
-                            // applied.
+                            // float.MinValue keeps the new emitter's ElapsedTime below zero, and
+                            // the rate loop skips a context below zero, which is how the emit
+                            // probability is applied.
                             newEmitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
                             layer.ParticlesCount--;
@@ -336,8 +336,8 @@ namespace Evtero.Particles.Emotion
                         
                         // A Duration of -1 means the emitter never stops; the assignment advances
                         // the emitter clock even when the window test fails.
-                        if ((elapsedTime = emitterContext.ElapsedTime += deltaTime) <= emitterEnvironment.Duration ||
-                            emitterEnvironment.Duration == -1)
+                        if ((elapsedTime = emitterContext.ElapsedTime += deltaTime) >= 0.0f &&
+                            (elapsedTime <= emitterEnvironment.Duration || emitterEnvironment.Duration == -1))
                         {
                             // Skips the window check for the default range 0..1; otherwise emits
                             // only between the two fractions of the emitter's lifetime.
