@@ -189,9 +189,8 @@ namespace Evtero.Particles.Emotion
                             emitterContext.EmitCount = 0;
                             emitterContext.LifeTime = particles[i].LifeTime;
                             // A death emitter whose roll fails gets ElapsedTime float.MinValue.
-                            // Adding dt never brings it back within Duration or the start/end
-                            // window, so it never emits by rate; it can still emit its
-                            // InitialParticleCount burst.
+                            // The rate loop skips a context below zero, so it never emits by rate;
+                            // it can still emit its InitialParticleCount burst.
                             emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? default : float.MinValue;
 
                             // move the last particle into this slot
@@ -257,6 +256,8 @@ namespace Evtero.Particles.Emotion
                         ref var emitterContext = ref emitters[li];
 
                         float newElapsedTime = (emitterContext.ElapsedTime += dt);
+                        // A context that failed its probability roll never emits over time.
+                        if (newElapsedTime < 0) continue;
                         // Duration -1 means no time limit. Otherwise the emitter stops emitting
                         // once its elapsed time passes Duration. The start/end window below is
                         // checked only when it is not the full 0..1 range.
