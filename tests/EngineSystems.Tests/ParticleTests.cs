@@ -123,6 +123,24 @@ namespace EngineSystems.Tests
 		}
 
 		[Fact]
+		public void ALoopingBurstParticleWithNoLifeTimeEndsInsteadOfHangingTheUpdate()
+		{
+			// LayerUpdater1048036844 spawns its burst without a lifetime check.
+			var emitter = new EmitterResource { Duration = -1.0f, LifeTime = 0.0f, ParticleLimit = 8, InitialParticleCount = 3, EmitProbability = 1.0f, EndEmitTimePercent = 1.0f, Loopback = true };
+			var system = new EmotionParticleSystem(5)
+			{
+				RootLayer = ParticleLayerBuilder.BuildLayers(new EmotionParticle(new[] { new EmotionParticleLayer(emitter, KeyFrames(), null, null, null, (ParticlesFlags)1048036844, 8, -1, -1) }), 1)
+			};
+			system.Begin();
+			Assert.IsType<LayerUpdater1048036844>(system.RootLayer.Updater);
+			Run(system, 1);
+			Assert.Equal(3, system.RootLayer.ParticlesCount);
+
+			Assert.True(global::System.Threading.Tasks.Task.Run(() => Run(system, 1)).Wait(10000), "the update returned");
+			Assert.Equal(0, system.RootLayer.ParticlesCount);
+		}
+
+		[Fact]
 		public void GeneratedUpdatersAreRegisteredUnderTheFlagsTheyAreNamedAfter()
 		{
 			Assert.NotEmpty(EmotionParticlesFactory.Updaters);
