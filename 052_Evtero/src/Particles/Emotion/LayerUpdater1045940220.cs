@@ -159,17 +159,18 @@ namespace Evtero.Particles.Emotion
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
                     // False means the particle has reached the start of its current target key
-                    // frame. The particle is not moved this frame in that case.
+                    // frame. This branch does not move it; the revisit below may.
                     if (ProcessLifeTime(&particles[i], emitter.KeyFrames, timeInSeconds))
                     {
                         StepParticle(emitter, &particles[i], timeInSeconds);
                     }
                     else
                     {
-                        // On a key frame change, i-- repeats this index. The particle is then
-                        // stepped by 0 seconds, or, if it was removed, the particle swapped in
-                        // from the end gets processed. Removal is swap-with-last, so particle
-                        // order is not kept.
+                        // On a key frame change, i-- repeats this index. A kept particle has this
+                        // frame's time taken back, so the revisit adds it once and, if the particle
+                        // is then before its next key frame, steps it once by the full frame time;
+                        // if it was removed, the particle swapped in from the end gets processed.
+                        // Removal is swap-with-last, so particle order is not kept.
                         if (!NextKeyFrame(random, emitter, &particles[i]))
                         {
                             layer.ParticlesCount--;

@@ -180,8 +180,10 @@ namespace Evtero.Particles.Emotion
                         {
                             particles[i].ElapsedTime -= timeInSeconds;
                         }
-                        // i-- reprocesses the particle moved into slot i, or steps a particle that
-                        // changed key frame by 0 seconds.
+                        // i-- reprocesses the particle moved into slot i, or revisits one that
+                        // changed key frame: the time taken back above is re-added, so it counts
+                        // once, and if the particle is before its next key frame it is stepped
+                        // once by the full frame time.
                         i--;
                     }
                 }

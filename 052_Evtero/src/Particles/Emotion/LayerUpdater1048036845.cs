@@ -241,8 +241,8 @@ public class LayerUpdater1048036845: LayerUpdater
                     birthItem.EmitCount = 0.0f;
                     birthItem.LifeTime = particles[layer.ParticlesCount].LifeTime;
                     // When the EmitProbability roll fails, ElapsedTime is set to float.MinValue.
-                    // That keeps the child out of its Duration and emit-window checks because its
-                    // clock never climbs back to a positive value.
+                    // Its clock never climbs back to zero, so the rate loop's skip of a negative
+                    // ElapsedTime stops it emitting by rate, whether or not the window check runs.
                     birthItem.ElapsedTime = random.NextFloat() <= birthLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
 

@@ -211,7 +211,7 @@ namespace Evtero.Particles.Emotion
                             emitterContextDead.EmitCount = 0.0f;
                             emitterContextDead.LifeTime = pParticles[i].LifeTime;
                             // Death emitters roll once against EmitProbability. Losers get
-                            // float.MinValue so they never emit.
+                            // float.MinValue so they emit nothing by rate; their burst still fires.
                             emitterContextDead.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
                             // Remove this particle.

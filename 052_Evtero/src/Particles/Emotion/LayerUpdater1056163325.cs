@@ -65,8 +65,8 @@ namespace Evtero.Particles.Emotion
             particle->Direction.Y += emitterContext.Direction.Y * __emitter.SpeedInheritance;
 
             int __p, __q;
-            // This maps [0,1) onto pixel indices 0..Width-1 and 0..Height-1 of a row-major 32-bit
-            // ARGB image.
+            // Scaling by size minus 1 keeps the index inside the row-major 32-bit ARGB image even
+            // when NextFloat returns 1, the only value that reaches the last column or row.
             __p = (int)(__x * (__emitter.ColorMaskImageSize.Width - 1));
             __q = (int)(__y * (__emitter.ColorMaskImageSize.Height - 1));
             uint* __position = (uint*)(System.IntPtr)__emitter.ColorMaskImage;

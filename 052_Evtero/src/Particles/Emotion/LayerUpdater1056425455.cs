@@ -184,9 +184,10 @@ namespace Evtero.Particles.Emotion
                             deathEmitterContext.EmitParticleCount = deathLayer.EmitterEnvironment.InitialParticleCount;
                             deathEmitterContext.EmitCount = 0;
                             deathEmitterContext.LifeTime = particles[i].LifeTime;
-                            // float.MinValue as elapsed time keeps the child emitter outside any
-                            // duration or emit window, so it never emits; EmitProbability of 1
-                            // always passes since NextFloat is compared with <=.
+                            // float.MinValue as elapsed time stays below zero, so the rate loop
+                            // skips the child and it emits nothing by rate, though its initial
+                            // burst still fires; EmitProbability of 1 always passes since
+                            // NextFloat is compared with <=.
                             deathEmitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0 : float.MinValue;
                             // Swap-remove: the last particle overwrites slot i, so order is not
                             // preserved, and the loop revisits slot i through i-- below.

@@ -92,8 +92,8 @@ namespace Evtero.Particles.Emotion {
                 context->ElapsedTime = layer.ElapsedTime;
                 TransformPhysicsParameters(layer.PhysicsEnvironment, scale, context);
                 // Each particle's elapsed time is advanced, and on a keyframe boundary the same
-                // slot is retried via i-- so the leftover time is spent against the next
-                // keyframe's deltas in this same frame; when no keyframe follows, the last
+                // slot is retried via i-- so the frame time, taken back and re-added, is spent on
+                // the next keyframe's deltas in this same frame; when none follows, the last
                 // particle is swapped into slot i, so order is not kept and the moved particle is
                 // also processed.
                 for (int i = 0; i < layer.ParticlesCount; i++) {
@@ -110,8 +110,8 @@ namespace Evtero.Particles.Emotion {
                         }
                         // Paired with the swap-remove above: it re-examines slot i, either the
                         // same particle on its new keyframe or the particle moved in from the end.
-                        // If a keyframe segment can be zero length, this repeats until the time
-                        // passes it.
+                        // A zero-length segment fails the check again, so NextKeyFrame advances the
+                        // keyframe index and the repeats end.
                         i--;
                     }
                 }

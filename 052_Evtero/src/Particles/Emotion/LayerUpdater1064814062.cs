@@ -178,7 +178,7 @@ namespace Evtero.Particles.Emotion
 							emitterContext.EmitParticleCount = deathLayer.EmitterEnvironment.InitialParticleCount;
 							emitterContext.EmitCount = 0f;
 							emitterContext.LifeTime = particles[particleIndex].LifeTime;
-							// The follow-up emitter fires only with EmitProbability; otherwise
+							// The follow-up emitter's rate output needs EmitProbability; otherwise
 							// ElapsedTime starts at float.MinValue, which is below zero, so rate
 							// emission skips it whether or not the window check is active.
 							emitterContext.ElapsedTime = (random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability) ? 0f : float.MinValue;

@@ -159,8 +159,8 @@ namespace Evtero.Particles.Emotion {
 							particle[i].ElapsedTime -= frameTimeInSeconds;
 						}
 						// Re-run slot i. It now holds either the same particle moved to its next
-						// key frame (time already charged, so the check repeats with zero
-						// remaining) or the swapped-in last particle, which has not been processed
+						// key frame (the time taken back above is charged again, so it counts
+						// once) or the swapped-in last particle, which has not been processed
 						// yet this frame.
 						i--;
 						continue;
@@ -205,8 +205,9 @@ namespace Evtero.Particles.Emotion {
 						birthEmitterContext.EmitParticleCount = birthLayer.Emitter.InitialParticleCount;
 						birthEmitterContext.EmitCount = 0f;
 						birthEmitterContext.LifeTime = particle[layer.ParticlesCount].LifeTime;
-						// float.MinValue as elapsed time keeps the child emitter below its start
-						// time, so the child never emits unless the EmitProbability roll passed.
+						// float.MinValue as elapsed time keeps the child emitter below zero, so it
+						// emits by rate only if the EmitProbability roll passed; its initial
+						// burst still fires.
 						birthEmitterContext.ElapsedTime = random.NextFloat() <= birthLayer.Emitter.EmitProbability ? 0f : float.MinValue;
 
 						layer.ParticlesCount++;

@@ -148,7 +148,7 @@ namespace Evtero.Particles.Emotion
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
                     // Particles still inside their current keyframe segment are integrated. The
-                    // rest move to the next segment or die without being stepped this frame.
+                    // rest move to the next segment or die; kept ones are stepped on the revisit.
                     if (ProcessLifeTime(&particles[i], layer.KeyFrames, timeInSeconds))
                     {
                         StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[i], timeInSeconds);
@@ -190,9 +190,9 @@ namespace Evtero.Particles.Emotion
                         }
 
                         // Stepping back one index re-runs the same slot: it either holds the
-                        // particle just given its next keyframe, which is then aged again with
-                        // zero extra time, or, after a removal, the particle moved in from the end
-                        // of the array.
+                        // particle just given its next keyframe, which is then aged again by the
+                        // frame time taken back above, so that time counts once, or, after a
+                        // removal, the particle moved in from the end of the array.
                         i--;
                     }
                 }

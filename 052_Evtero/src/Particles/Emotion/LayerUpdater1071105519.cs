@@ -127,7 +127,7 @@ namespace Evtero.Particles.Emotion {
 				float emitRate;
 				for( int i = 0; i < layer.ParticlesCount; i++ ) {
 					// ProcessLifeTime adds timeStep before testing, so a particle that crosses a
-					// keyframe boundary is not stepped by physics in that frame.
+					// keyframe boundary is stepped by physics only on the revisit below.
 					if( ProcessLifeTime( &particles[ i ], layer.KeyFrames, timeStep ) ) {
 						StepParticle( layer.PhysicsEnvironment, context, &particles[ i ], timeStep );
 					} else {
@@ -145,9 +145,9 @@ namespace Evtero.Particles.Emotion {
 							emitterContext.EmitParticleCount = deathLayer.EmitterEnvironment.InitialParticleCount;
 							emitterContext.EmitCount = 0.0f;
 							emitterContext.LifeTime = particles[ i ].LifeTime;
-							// float.MinValue as ElapsedTime keeps this context from ever reaching
-							// the emit window or Duration in practice, so a failed probability
-							// roll silences the emitter.
+							// float.MinValue as ElapsedTime stays below zero, so the rate loop's
+							// skip of negative ElapsedTime stops a failed probability roll from
+							// emitting by rate; the initial burst set above still fires.
 							emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 							layer.ParticlesCount--;
 							// The last particle moves into slot i and the loop then steps back, so
@@ -161,9 +161,9 @@ namespace Evtero.Particles.Emotion {
 							particles[i].ElapsedTime -= timeStep;
 						}
 						// The same index is revisited. After a keyframe advance, ProcessLifeTime
-						// runs again with the particle's time already added, and adding zero time
-						// is not guaranteed. After a removal, the swapped-in particle is
-						// processed.
+						// adds back the frame time taken off above, so it counts once, and a
+						// particle before its next keyframe is stepped by the full frame time.
+						// After a removal, the swapped-in particle is processed.
 						i--;
 						continue;
 					}

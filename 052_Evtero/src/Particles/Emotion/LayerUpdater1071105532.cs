@@ -134,8 +134,9 @@ namespace Evtero.Particles.Emotion
                         particles[i].ElapsedTime -= deltaSeconds;
                     }
                     // Runs for both outcomes. After a key frame advance the same particle is
-                    // processed again with zero added time, so one frame can cross several short
-                    // key frames. After a removal the swapped-in particle gets its turn.
+                    // processed again and the time taken back above is re-added, so it counts
+                    // once and one frame can cross several short key frames. After a removal the
+                    // swapped-in particle gets its turn.
                     i--;
                 }
                 layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);

@@ -196,8 +196,9 @@ namespace Evtero.Particles.Emotion
                                                 }
                                                 // Runs for both the keyframe advance and the kill.
                                                 // After an advance the same particle is checked
-                                                // again with no extra time, so it can pass several
-                                                // keyframes in one frame. After a kill the
+                                                // again with the time taken back above re-added,
+                                                // so it counts once and the particle can pass
+                                                // several keyframes in one frame. After a kill the
                                                 // swapped-in particle gets its turn.
                                                 i--;
                                         }
