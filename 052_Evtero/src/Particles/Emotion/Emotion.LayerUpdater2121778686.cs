@@ -167,6 +167,8 @@ namespace Evtero.Particles.Emotion {
 						// The elapsed time is advanced even when emission is skipped. A Duration
 						// of -1 means no time limit.
 						if (((emitterContext.ElapsedTime += deltaSeconds) > emitterEnvironment.Duration) && (emitterEnvironment.Duration != -1)) continue;
+						// A context that failed its probability roll never emits over time.
+						if (emitterContext.ElapsedTime < 0) continue;
 						// The window check is skipped when the window is the full lifetime from 0
 						// to 1. In that case LifeTime on the emitter context does not matter.
 						if ((emitterEnvironment.StartEmitTimePercent != 0) || (emitterEnvironment.EndEmitTimePercent != 1)) {
@@ -270,9 +272,10 @@ namespace Evtero.Particles.Emotion {
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle) {
 			// At the last keyframe, Loopback restarts from keyframe 0 with the elapsed time reset.
-			// A looping layer therefore never releases its particles to the death layer.
+			// A looping layer therefore releases only particles with no lifetime to the death
+			// layer.
 			if (particle->KeyFrameIndex >= (keyframes.Length - 1))
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
 					return false;
 				else {
 					particle->KeyFrameIndex = 0;

@@ -407,6 +407,8 @@ namespace Evtero.Particles.Emotion
 
                         float
                             egElapsedTime = (emitterContext.ElapsedTime += delta);
+                        // A context that failed its probability roll never emits over time.
+                        if (egElapsedTime < 0) continue;
 
                         const float
                             DURATION_INFINITE = -1f;
@@ -726,7 +728,7 @@ namespace Evtero.Particles.Emotion
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
                 // loopback
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

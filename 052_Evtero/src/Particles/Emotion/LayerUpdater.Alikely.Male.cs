@@ -294,6 +294,8 @@ namespace Evtero.Particles.Emotion
                         {
                             ref EmitterContext vec2c = ref vec1m [eindex];
                             vec1p = (vec2c.ElapsedTime += vec1a);
+                            // A context that failed its probability roll never emits over time.
+                            if (vec1p < 0) continue;
                             vec1q = layer.EmitterEnvironment.Duration;
                             // A Duration of -1 means the emitter never stops. Otherwise emission
                             // stops once the emitter's own elapsed time passes Duration.
@@ -531,7 +533,7 @@ namespace Evtero.Particles.Emotion
             float vec2e;
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback && keyframes.Length >= 2)
+                if (emitter.Loopback && keyframes.Length >= 2 && particle->LifeTime > 0.0F)
                 {
                     // Looping restarts both the keyframe index and the particle's age. The deltas
                     // below then lead toward keyframe 1 again.

@@ -322,6 +322,8 @@ namespace Evtero.Particles.Emotion
                         ref EmitterContext emitterContext = ref emittersContext[i];
 
                         emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
                         float emitterElapsedTime = emitterContext.ElapsedTime;
 
                         // A Duration of -1 means the emitter never stops.
@@ -608,7 +610,7 @@ namespace Evtero.Particles.Emotion
 
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 // Loopback restarts both the keyframe and the particle's age.

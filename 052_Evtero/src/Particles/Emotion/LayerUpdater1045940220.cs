@@ -159,17 +159,18 @@ namespace Evtero.Particles.Emotion
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
                     // False means the particle has reached the start of its current target key
-                    // frame. The particle is not moved this frame in that case.
+                    // frame. This branch does not move it; the revisit below may.
                     if (ProcessLifeTime(&particles[i], emitter.KeyFrames, timeInSeconds))
                     {
                         StepParticle(emitter, &particles[i], timeInSeconds);
                     }
                     else
                     {
-                        // On a key frame change, i-- repeats this index. The particle is then
-                        // stepped by 0 seconds, or, if it was removed, the particle swapped in
-                        // from the end gets processed. Removal is swap-with-last, so particle
-                        // order is not kept.
+                        // On a key frame change, i-- repeats this index. A kept particle has this
+                        // frame's time taken back, so the revisit adds it once and, if the particle
+                        // is then before its next key frame, steps it once by the full frame time;
+                        // if it was removed, the particle swapped in from the end gets processed.
+                        // Removal is swap-with-last, so particle order is not kept.
                         if (!NextKeyFrame(random, emitter, &particles[i]))
                         {
                             layer.ParticlesCount--;
@@ -378,10 +379,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
         {
             // At or after the last key frame the particle either dies, returning false, or
-            // restarts at key frame 0 with its elapsed time cleared when Loopback is set.
+            // restarts at key frame 0 with its elapsed time cleared when Loopback is set. A
+            // particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 //Reset index and time

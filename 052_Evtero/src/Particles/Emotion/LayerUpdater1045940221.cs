@@ -180,8 +180,10 @@ namespace Evtero.Particles.Emotion
                         {
                             particles[i].ElapsedTime -= timeInSeconds;
                         }
-                        // i-- reprocesses the particle moved into slot i, or steps a particle that
-                        // changed key frame by 0 seconds.
+                        // i-- reprocesses the particle moved into slot i, or revisits one that
+                        // changed key frame: the time taken back above is re-added, so it counts
+                        // once, and if the particle is before its next key frame it is stepped
+                        // once by the full frame time.
                         i--;
                     }
                 }
@@ -409,10 +411,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, Emitter emitter, Particle5750856* particle)
         {
             // Past the last key frame the particle dies, or restarts at key frame 0 with its time
-            // cleared when Loopback is set.
+            // cleared when Loopback is set. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= emitter.KeyFrames.Length - 1)
             {
-                if (!emitter.Loopback || emitter.KeyFrames.Length < 2)
+                if (!emitter.Loopback || emitter.KeyFrames.Length < 2 || particle->LifeTime <= 0)
                     return false;
 
                 //Reset index and time

@@ -241,8 +241,8 @@ public class LayerUpdater1048036845: LayerUpdater
                     birthItem.EmitCount = 0.0f;
                     birthItem.LifeTime = particles[layer.ParticlesCount].LifeTime;
                     // When the EmitProbability roll fails, ElapsedTime is set to float.MinValue.
-                    // That keeps the child out of its Duration and emit-window checks because its
-                    // clock never climbs back to a positive value.
+                    // Its clock never climbs back to zero, so the rate loop's skip of a negative
+                    // ElapsedTime stops it emitting by rate, whether or not the window check runs.
                     birthItem.ElapsedTime = random.NextFloat() <= birthLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
 
@@ -478,10 +478,11 @@ public class LayerUpdater1048036845: LayerUpdater
     protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
     {
         // At the last key frame, Loopback restarts the particle's clock at key frame 0. The
-        // current values are kept and blend toward key frame 1.
+        // current values are kept and blend toward key frame 1. A particle with no lifetime ends
+        // even with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
             {
                 return false;
             }

@@ -65,8 +65,8 @@ namespace Evtero.Particles.Emotion
             particle->Direction.Y += emitterContext.Direction.Y * __emitter.SpeedInheritance;
 
             int __p, __q;
-            // This maps [0,1) onto pixel indices 0..Width-1 and 0..Height-1 of a row-major 32-bit
-            // ARGB image.
+            // Scaling by size minus 1 keeps the index inside the row-major 32-bit ARGB image even
+            // when NextFloat returns 1, the only value that reaches the last column or row.
             __p = (int)(__x * (__emitter.ColorMaskImageSize.Width - 1));
             __q = (int)(__y * (__emitter.ColorMaskImageSize.Height - 1));
             uint* __position = (uint*)(System.IntPtr)__emitter.ColorMaskImage;
@@ -415,10 +415,10 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(Utils.XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes , Particle15974472* particle)
         {
             // At the last keyframe the particle either dies, by returning false, or restarts from
-            // keyframe 0 with its age reset.
+            // keyframe 0 with its age reset. A particle with no lifetime dies even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (emitter.Loopback == false || keyframes.Length < 2)
+                if (emitter.Loopback == false || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
 
                 particle->KeyFrameIndex = 0;

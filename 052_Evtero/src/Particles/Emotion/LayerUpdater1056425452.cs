@@ -176,6 +176,8 @@ namespace Evtero.Particles.Emotion
 					ref EmitterContext reference3 = ref emitterContexts[k];
 					ref float elapsedTime = ref reference3.ElapsedTime;
 					float num4 = (elapsedTime += num);
+					// A context that failed its probability roll never emits over time.
+					if (num4 < 0) continue;
 					// A Duration of -1 means the emitter never stops on its own.
 					if (reference2.Duration != -1f && num4 > reference2.Duration)
 					{
@@ -300,9 +302,9 @@ namespace Evtero.Particles.Emotion
 		{
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				// When the last keyframe is reached, a non-looping particle expires. A looping one
-				// restarts from keyframe 0 with its time reset.
-				if (!emitter.Loopback || keyframes.Length < 2)
+				// When the last keyframe is reached, a non-looping particle, or one with no
+				// lifetime, expires. A looping one restarts from keyframe 0 with its time reset.
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
 				{
 					return false;
 				}

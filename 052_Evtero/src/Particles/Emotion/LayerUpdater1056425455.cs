@@ -184,9 +184,10 @@ namespace Evtero.Particles.Emotion
                             deathEmitterContext.EmitParticleCount = deathLayer.EmitterEnvironment.InitialParticleCount;
                             deathEmitterContext.EmitCount = 0;
                             deathEmitterContext.LifeTime = particles[i].LifeTime;
-                            // float.MinValue as elapsed time keeps the child emitter outside any
-                            // duration or emit window, so it never emits; EmitProbability of 1
-                            // always passes since NextFloat is compared with <=.
+                            // float.MinValue as elapsed time stays below zero, so the rate loop
+                            // skips the child and it emits nothing by rate, though its initial
+                            // burst still fires; EmitProbability of 1 always passes since
+                            // NextFloat is compared with <=.
                             deathEmitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0 : float.MinValue;
                             // Swap-remove: the last particle overwrites slot i, so order is not
                             // preserved, and the loop revisits slot i through i-- below.
@@ -439,10 +440,11 @@ namespace Evtero.Particles.Emotion
         unsafe protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle16236616* particle)
         {
             // On the last keyframe the particle either dies or, with Loopback, restarts at
-            // keyframe 0 with age reset to zero.
+            // keyframe 0 with age reset to zero. A particle with no lifetime dies even with
+            // Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

@@ -178,6 +178,8 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
                 ref EmitterContext reference2 = ref emitterContexts[k];
                 ref float elapsedTime = ref reference2.ElapsedTime;
                 float num3 = (elapsedTime += num);
+                // A context that failed its probability roll never emits over time.
+                if (num3 < 0) continue;
                 // A duration of -1 means the emitter emits forever. Otherwise emission stops once
                 // the emitter's elapsed time passes the duration.
                 if (emitterEnvironment.Duration == -1f || num3 <= emitterEnvironment.Duration)
@@ -327,10 +329,11 @@ public unsafe class LayerUpdater1071105516 : LayerUpdater
     {
         float num;
         // On the last keyframe, a looping emitter restarts at keyframe 0 with zero elapsed time. A
-        // non-looping emitter reports the particle as dead.
+        // non-looping emitter reports the particle as dead. A particle with no lifetime dies even
+        // with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f)
             {
                 return false;
             }

@@ -134,8 +134,9 @@ namespace Evtero.Particles.Emotion
                         particles[i].ElapsedTime -= deltaSeconds;
                     }
                     // Runs for both outcomes. After a key frame advance the same particle is
-                    // processed again with zero added time, so one frame can cross several short
-                    // key frames. After a removal the swapped-in particle gets its turn.
+                    // processed again and the time taken back above is re-added, so it counts
+                    // once and one frame can cross several short key frames. After a removal the
+                    // swapped-in particle gets its turn.
                     i--;
                 }
                 layer.EmitterFunction.Prepare(in layer.EmitterFunctionParameters);
@@ -173,6 +174,8 @@ namespace Evtero.Particles.Emotion
                     ref EmitterContext emitterContext = ref emitterContexts[k];
                     ref float elapsedTime = ref emitterContext.ElapsedTime;
                     float emitterElapsed = (elapsedTime += deltaSeconds);
+                    // A context that failed its probability roll never emits over time.
+                    if (emitterElapsed < 0) continue;
                     // A Duration of -1 means the emitter never stops.
                     if (emitterEnvironment.Duration == -1f || emitterElapsed <= emitterEnvironment.Duration)
                     {
@@ -335,11 +338,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle)
         {
-            // On the last key frame, the particle dies unless the emitter loops. Looping restarts
-            // at frame 0 with its elapsed time reset.
+            // On the last key frame, the particle dies unless the emitter loops and it has a
+            // lifetime. Looping restarts at frame 0 with its elapsed time reset.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f)
                 {
                     return false;
                 }

@@ -136,6 +136,8 @@ namespace Evtero.Particles.Emotion
                     float elapsedTime;
                     float num3 = elapsedTime = local2 + timeInSeconds;
                     local2 = elapsedTime;
+                    // A context that failed its probability roll never emits over time.
+                    if (num3 < 0) continue;
                     // Duration -1 means the emitter runs without end; otherwise emission stops
                     // once the emitter's own elapsed time passes Duration.
                     if ((double)emitterEnvironment.Duration == -1.0 || (double)num3 <= (double)emitterEnvironment.Duration)
@@ -222,7 +224,7 @@ namespace Evtero.Particles.Emotion
             // Looping back restarts both the keyframe index and the particle's age.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0.0f;

@@ -169,6 +169,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float elapsedTimeInSeconds = (emitterContext.ElapsedTime += frameTimeInSeconds);
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTimeInSeconds < 0) continue;
 						
 						// A Duration of -1 means the emitter never stops because of its elapsed
 						// time.
@@ -293,7 +295,7 @@ namespace Evtero.Particles.Emotion
         {
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 					return false;
 				// Loopback restarts the particle's timeline from key frame 0 while keeping its
 				// current values.

@@ -144,6 +144,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref var emitterContext = ref emittersContexts[emitterIndex];
                         var elapsed = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsed < 0) continue;
                         // A Duration of -1 means the emitter never stops.
                         if (environment.Duration != -1f && elapsed > environment.Duration)
                         { // done
@@ -228,11 +230,11 @@ namespace Evtero.Particles.Emotion
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1376264* particle)
         {
-            // At the last keyframe, the particle ends unless Loopback is set. With Loopback, the
-            // index and elapsed time restart at 0.
+            // At the last keyframe, the particle ends unless Loopback is set and it has a
+            // lifetime. With Loopback, the index and elapsed time restart at 0.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                     return false;
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0;

@@ -170,8 +170,8 @@ namespace Evtero.Particles.Emotion
                                     subEmitterContext.LifeTime = particles[index].LifeTime;
                                     // float.MinValue acts as a never-reached elapsed time. A
                                     // failed EmitProbability roll therefore leaves this emitter
-                                    // outside any start or end window, while still counting as a
-                                    // context.
+                                    // below zero, so the rate loop skips it, while it still
+                                    // counts as a context.
                                     subEmitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0f : float.MinValue;
                                 }
                          
@@ -263,6 +263,8 @@ namespace Evtero.Particles.Emotion
                         float nextElapsedTime;
                         ref float currentElapsedTime = ref emitterContext.ElapsedTime;
                         (currentElapsedTime, nextElapsedTime) = (nextElapsedTime = currentElapsedTime + dt, currentElapsedTime);
+                        // A context that failed its probability roll never emits over time.
+                        if (currentElapsedTime < 0) continue;
                         // A Duration of -1 means the emitter never stops on its own.
                         if (emitterEnvironment.Duration == -1f || currentElapsedTime <= emitterEnvironment.Duration)
                         {
@@ -433,10 +435,11 @@ namespace Evtero.Particles.Emotion
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
             // When a particle reaches the last keyframe it either wraps to keyframe 0 with its age
-            // reset to zero, or reports the end of its life.
+            // reset to zero, or reports the end of its life. A particle with no lifetime ends even
+            // with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

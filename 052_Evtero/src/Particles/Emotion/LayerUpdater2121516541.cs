@@ -232,6 +232,8 @@ namespace Evtero.Particles.Emotion
                         ref float elapsedTime = ref emitterContext.ElapsedTime;
 
                         float elapsedTimeTmp = elapsedTime += deltaTimeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTimeTmp < 0) continue;
 
                         // A Duration of -1 means the emitter has no duration limit.
                         if (environment.Duration != -1f && elapsedTimeTmp > environment.Duration)
@@ -410,11 +412,11 @@ namespace Evtero.Particles.Emotion
 
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7585864* particle)
         {
-            // Already at the last keyframe: without Loopback the particle is finished. With
-            // Loopback its keyframe index and age restart at 0.
+            // Already at the last keyframe: without Loopback, or with no lifetime, the particle is
+            // finished. With Loopback its keyframe index and age restart at 0.
             if ((*particle).KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f)
                 {
                     return false;
                 }

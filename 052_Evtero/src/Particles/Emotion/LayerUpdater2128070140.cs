@@ -221,6 +221,8 @@ namespace Evtero.Particles.Emotion
 
 					// for each emit
 					emitterContext.ElapsedTime += delta;
+					// A context that failed its probability roll never emits over time.
+					if (emitterContext.ElapsedTime < 0) continue;
 					float elapsed = emitterContext.ElapsedTime;
 
 					// skip emitters past their duration (-1 means unlimited)
@@ -382,10 +384,10 @@ namespace Evtero.Particles.Emotion
 	 * NextKeyFrame
 	 */
 	protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle14139464* particle) {
-		// At the last keyframe there is no segment to blend toward. Without Loopback the particle
-		// ends. With Loopback its time restarts from keyframe 0.
+		// At the last keyframe there is no segment to blend toward. Without Loopback, or with no
+		// lifetime, the particle ends. With Loopback its time restarts from keyframe 0.
 		if ((*particle).KeyFrameIndex >= keyframes.Length - 1) {
-			if (!emitter.Loopback || keyframes.Length < 2) {
+			if (!emitter.Loopback || keyframes.Length < 2 || (*particle).LifeTime <= 0f) {
 				return false;
 			}
 

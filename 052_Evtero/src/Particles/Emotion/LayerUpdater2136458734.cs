@@ -266,6 +266,8 @@ namespace Evtero.Particles.Emotion
                         if ((elapsedTime = (emitterContext.ElapsedTime += timeInSeconds)) <= emitterEnvironment.Duration ||
                             emitterEnvironment.Duration == -1)
                         {
+                            // A context that failed its probability roll never emits over time.
+                            if (elapsedTime < 0) continue;
                             // When the window covers the whole lifetime, from 0 to 1, the window
                             // check is skipped. Otherwise emission happens only between those
                             // fractions of the emitter's LifeTime.
@@ -486,12 +488,12 @@ namespace Evtero.Particles.Emotion
 
         protected bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5750856* particle)
         {
-            // At the last keyframe, a particle without Loopback returns false, and the caller
-            // treats that as death. With Loopback, the particle restarts at keyframe 0 with its
-            // age reset.
+            // At the last keyframe, a particle without Loopback or a lifetime returns false, and
+            // the caller treats that as death. With Loopback, the particle restarts at keyframe 0
+            // with its age reset.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }

@@ -267,6 +267,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[emitIndex];
 						float emitterElapsedTime = (emitterContext.ElapsedTime += deltaTime);
+						// A context that failed its probability roll never emits over time.
+						if (emitterElapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops. Otherwise it emits only
 						// while its own elapsed time is within Duration.
 						if (emitterEnvironment.Duration == -1.0f || emitterElapsedTime <= emitterEnvironment.Duration)
@@ -503,11 +505,11 @@ namespace Evtero.Particles.Emotion
 		{
 			float ri, r;
 
-			// On the last key frame, a non-looping particle reports expiry. A looping one restarts
-			// at key frame 0 with its age reset.
+			// On the last key frame, a non-looping particle, or one with no lifetime, reports
+			// expiry. A looping one restarts at key frame 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
 				{
 					return false;
 				}

@@ -250,8 +250,8 @@ namespace Evtero.Particles.Emotion
                         birthEmitterContext.EmitCount = 0f;
                         birthEmitterContext.LifeTime = pParticles[layer.ParticlesCount].LifeTime;
                         // Only on a successful probability roll does the child start at zero;
-                        // otherwise it starts at float.MinValue, the most negative float, which
-                        // puts it far before any start time.
+                        // otherwise it starts at float.MinValue, the most negative float, so the
+                        // rate loop skips it as a context below zero.
                         birthEmitterContext.ElapsedTime = random.NextFloat() <= pBirthLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
                         layer.ParticlesCount++;
@@ -271,6 +271,8 @@ namespace Evtero.Particles.Emotion
                         if ((emitterContext.ElapsedTime += timeInSeconds) <= emitterEnvironment.Duration 
                             || emitterEnvironment.Duration == -1f)
                         {
+                            // A context that failed its probability roll never emits over time.
+                            if (emitterContext.ElapsedTime < 0) continue;
                             // The window check is skipped for the full 0..1 range; otherwise
                             // emission runs only between the start and end fractions of the
                             // parent's LifeTime.
@@ -467,11 +469,11 @@ namespace Evtero.Particles.Emotion
         }
         protected unsafe Boolean NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle13877320* particle)
         {
-            // The last keyframe has no successor: without Loopback the particle dies, and with it
-            // the particle restarts at keyframe 0 with its age reset.
+            // The last keyframe has no successor: without Loopback, or with no lifetime, the
+            // particle dies, and with it the particle restarts at keyframe 0 with its age reset.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0)
                 {
                     return false;
                 }

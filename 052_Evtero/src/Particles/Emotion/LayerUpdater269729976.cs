@@ -141,6 +141,8 @@ public class LayerUpdater269729976 : LayerUpdater
                     ref EmitterContext emitterContext = ref emitterContexts[index];
                     float elapsedTime = emitterContext.ElapsedTime;
                     emitterContext.ElapsedTime = elapsedTime = elapsedTime + deltaTime;
+                    // A context that failed its probability roll never emits over time.
+                    if (elapsedTime < 0) continue;
                     // A Duration of -1 means unlimited emission time.
                     if (emitterEnvironment.Duration == -1f || elapsedTime <= emitterEnvironment.Duration)
                     {
@@ -232,9 +234,10 @@ public class LayerUpdater269729976 : LayerUpdater
       Particle1294344* particle)
     {
         // After the last keyframe the particle dies, unless Loopback sends it back to keyframe 0.
+        // A particle with no lifetime dies even with Loopback.
         if (particle->KeyFrameIndex >= keyframes.Length - 1)
         {
-            if (!emitter.Loopback || keyframes.Length < 2)
+            if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 return false;
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;

@@ -189,6 +189,8 @@ namespace Evtero.Particles.Emotion
                         float elapsedTime;
 
                         elapsedTime = emitterContext.ElapsedTime += timeInSeconds;
+                        // A context that failed its probability roll never emits over time.
+                        if (elapsedTime < 0) continue;
 
                         // A Duration of -1 means the emitter never stops.
                         if (emitterEnv.Duration != -1.0F &&
@@ -321,10 +323,10 @@ namespace Evtero.Particles.Emotion
             )
         {
             // When the last keyframe has been reached, either stop or loop back to keyframe 0 with
-            // the clock reset.
+            // the clock reset. A particle with no lifetime ends even with Loopback.
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0F)
                 {
                     return false;
                 }

@@ -135,6 +135,8 @@ namespace Evtero.Particles.Emotion
                     {
                         ref EmitterContext emitterContext = ref emitterContexts[i];
                         var layerElapsedTime = (emitterContext.ElapsedTime += timeInSeconds);
+                        // A context that failed its probability roll never emits over time.
+                        if (layerElapsedTime < 0) continue;
                         // Duration -1 keeps the emitter alive forever.
                         if (emitterEnvironment.Duration != -1 && layerElapsedTime > emitterEnvironment.Duration)
                         {
@@ -229,7 +231,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= keyframes.Length - 1)
             {
-                if (!emitter.Loopback || keyframes.Length < 2) return false;
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0f) return false;
 
                 particle->KeyFrameIndex = 0;
                 particle->ElapsedTime = 0f;

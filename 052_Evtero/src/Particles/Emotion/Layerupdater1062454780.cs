@@ -177,6 +177,8 @@ namespace Evtero.Particles.Emotion
 					{
 						ref EmitterContext emitterContext = ref emitterContexts[i];
 						float elapsedTime = emitterContext.ElapsedTime += fps;
+						// A context that failed its probability roll never emits over time.
+						if (elapsedTime < 0) continue;
 						// A Duration of -1 means the emitter never stops.
 						if (emitterEnvironment.Duration != -1.0F && elapsedTime > emitterEnvironment.Duration)
 						{
@@ -334,11 +336,11 @@ namespace Evtero.Particles.Emotion
 		}
 		protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5488712 * particle)
 		{
-			// On the last keyframe the particle dies unless the emitter loops, in which case it
-			// restarts at keyframe 0 with its age reset.
+			// On the last keyframe the particle dies unless the emitter loops and it has a
+			// lifetime, in which case it restarts at keyframe 0 with its age reset.
 			if (particle->KeyFrameIndex >= keyframes.Length - 1)
 			{
-				if (!emitter.Loopback || keyframes.Length < 2)
+				if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0F)
 				{
 					return false;
 				}

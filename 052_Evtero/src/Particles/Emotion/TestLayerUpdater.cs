@@ -156,7 +156,9 @@ namespace Evtero.Particles.Emotion
                         {
                             continue;
                         }
-                        else if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
+                        if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
                         {
                             float startTime = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
                             float endTime = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
@@ -249,12 +251,12 @@ namespace Evtero.Particles.Emotion
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle1179656* particle)
         {
-            // At the last keyframe there is nowhere to interpolate to. Without Loopback the
-            // particle dies. With Loopback the age and index restart at 0, and the code then
-            // continues with the transition from keyframe 0 to keyframe 1.
+            // At the last keyframe there is nowhere to interpolate to. Without Loopback, or with
+            // no lifetime, the particle dies. With Loopback the age and index restart at 0, and
+            // the code then continues with the transition from keyframe 0 to keyframe 1.
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }
@@ -449,7 +451,9 @@ namespace Evtero.Particles.Emotion
                         {
                             continue;
                         }
-                        else if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
+                        if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
                         {
                             float startTime = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
                             float endTime = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
@@ -534,7 +538,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }
@@ -714,7 +718,9 @@ namespace Evtero.Particles.Emotion
                         {
                             continue;
                         }
-                        else if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
+                        // A context that failed its probability roll never emits over time.
+                        if (emitterContext.ElapsedTime < 0) continue;
+                        if (emitterEnvironment.StartEmitTimePercent != 0 || emitterEnvironment.EndEmitTimePercent != 1)
                         {
                             float startTime = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
                             float endTime = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
@@ -798,7 +804,7 @@ namespace Evtero.Particles.Emotion
         {
             if (particle->KeyFrameIndex >= (keyframes.Length - 1))
             {
-                if (!emitter.Loopback || keyframes.Length < 2)
+                if (!emitter.Loopback || keyframes.Length < 2 || particle->LifeTime <= 0.0f)
                 {
                     return false;
                 }
