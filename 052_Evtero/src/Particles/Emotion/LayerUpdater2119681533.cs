@@ -212,8 +212,8 @@ namespace Evtero.Particles.Emotion
                         emit.EmitCount = 0.0f;
                         emit.LifeTime = particles[layer.ParticlesCount].LifeTime;
                         // If the probability test fails, ElapsedTime is set to float.MinValue. The
-                        // time then stays far below any start point, so this child emitter never
-                        // emits.
+                        // time then stays at that value and the emission loop skips it, so this
+                        // child emitter never emits by rate; its initial burst still fires.
                         emit.ElapsedTime = random.NextFloat() <= birthLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
                         layer.ParticlesCount++;
                         emitter.EmitParticleCount--;
