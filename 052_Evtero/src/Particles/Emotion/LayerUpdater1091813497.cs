@@ -261,8 +261,8 @@ namespace Evtero.Particles.Emotion
                             childContext.EmitCount = remainingTime - delta;
                             childContext.LifeTime = particles[layer.ParticlesCount].LifeTime;
                             // When the probability roll fails, a float.MinValue start time keeps
-                            // this child's elapsed time below any start window, which blocks its
-                            // emission whenever a window is set.
+                            // this child's elapsed time below zero, so the rate loop skips it and
+                            // it emits nothing by rate.
                             childContext.ElapsedTime = random.NextFloat() <= birthlayer.EmitterEnvironment.EmitProbability ? 0 : float.MinValue;
 
                             layer.ParticlesCount++;

@@ -224,9 +224,9 @@ namespace Evtero.Particles.Emotion
                             newContext.EmitParticleCount = birthLayer.EmitterEnvironment.InitialParticleCount;
                             newContext.EmitCount = 0;
                             newContext.LifeTime = particles[layer.ParticlesCount].LifeTime;
-                            // float.MinValue parks the child emitter so far back in time that it
-                            // never reaches its start window. Failing the probability roll
-                            // therefore silences it for good.
+                            // float.MinValue keeps the child emitter's time below zero, so the
+                            // rate loop skips it. Failing the probability roll therefore silences
+                            // its rate emission; its initial burst still fires.
                             newContext.ElapsedTime = random.NextFloat() <= birthLayer.EmitterEnvironment.EmitProbability ? 0 : float.MinValue;
 
                             layer.ParticlesCount++;

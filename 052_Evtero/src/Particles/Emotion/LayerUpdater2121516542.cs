@@ -187,10 +187,9 @@ namespace Evtero.Particles.Emotion
                             emitterKey.EmitParticleCount = deathLayer.EmitterEnvironment.InitialParticleCount;
                             emitterKey.EmitCount = 0;
                             emitterKey.LifeTime = particles[i].LifeTime;
-                            // float.MinValue pushes the emitter's elapsed time so far negative
-                            // that its start window is not reached, so the follow-on emitter stays
-                            // silent when the probability roll fails. Its initial burst still
-                            // runs.
+                            // float.MinValue keeps the emitter's elapsed time below zero, so the
+                            // rate loop skips it and the follow-on emitter emits nothing by rate
+                            // when the probability roll fails. Its initial burst still runs.
                             emitterKey.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0 : float.MinValue;
                             layer.ParticlesCount--;
                             // Removal swaps the last live particle into this slot, so order is not

@@ -165,7 +165,7 @@ namespace Evtero.Particles.Emotion
 							emitterContext.EmitCount = 0f;
 							emitterContext.LifeTime = particles[i].LifeTime;
 							// A failed probability roll sets ElapsedTime to float.MinValue, so the
-							// Duration check and any start/end emit window reject this emitter and
+							// rate loop's skip of a context below zero rejects this emitter and
 							// it never emits on rate.
 							emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0f : float.MinValue;
 

@@ -210,8 +210,8 @@ namespace Evtero.Particles.Emotion
                             t.EmitParticleCount = src.EmitterEnvironment.InitialParticleCount;
                             t.EmitCount = 0.0f;
                             t.LifeTime = particles[layer.ParticlesCount].LifeTime;
-                            // float.MinValue keeps ElapsedTime far below any Duration or emit
-                            // window, so a child that fails the probability roll never emits. Roll
+                            // float.MinValue keeps ElapsedTime below zero, so the rate loop skips a
+                            // child that fails the probability roll and it never emits by rate. Roll
                             // 0.3 against probability 0.5 lets it emit.
                             t.ElapsedTime = (random.NextFloat() <= src.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue);
                         }

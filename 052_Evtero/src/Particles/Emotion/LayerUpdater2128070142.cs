@@ -201,8 +201,8 @@ namespace Evtero.Particles.Emotion
                                 emitterContext.EmitCount = 0;
                                 emitterContext.LifeTime = particles[i].LifeTime;
                                 // Emitters that fail the probability roll start at float.MinValue
-                                // elapsed time. For any Duration other than -1 they never pass the
-                                // duration check and never rate-emit. Their initial burst count is
+                                // elapsed time. For any Duration the rate loop skips them below
+                                // zero and they never rate-emit. Their initial burst count is
                                 // still emitted.
                                 emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ?
                                         0f : float.MinValue;

@@ -179,8 +179,8 @@ namespace Evtero.Particles.Emotion
                             emitterContext.EmitCount = 0f;
                             emitterContext.LifeTime = particles[i].LifeTime;
                             // A death emitter fails the EmitProbability roll by starting at
-                            // float.MinValue, so it only fires if its layer's Duration is -1 and
-                            // no start/end window applies.
+                            // float.MinValue, so the rate loop skips it below zero and it never
+                            // fires by rate; its initial burst still fires.
                             emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0f : float.MinValue;
 
                             // Swap-remove: the last live particle moves into slot i, so particle

@@ -224,7 +224,7 @@ namespace Evtero.Particles.Emotion
                         newEmitterContext.EmitCount = 0;
                         newEmitterContext.LifeTime = particles[layer.ParticlesCount].LifeTime;
                         // A failed probability roll sets elapsed time to float.MinValue. That
-                        // keeps the emitter before any start time and never past Duration, so it
+                        // keeps the emitter below zero, which the rate loop skips, so it
                         // never emits at a rate.
                         newEmitterContext.ElapsedTime = (random.NextFloat() <= newLayer.EmitterEnvironment.EmitProbability)
                             ? 0
