@@ -150,12 +150,14 @@ namespace Evtero.Particles.Emotion
 			particle-> SizeX = (layer.KeyFrames [ 0 ]. Size.X);
 			particle-> SizeX = particle-> SizeX * (1f - emitter. SizeInheritance) + emitterContext. Size.X * emitter. SizeInheritance;
 			particle-> SizeX += ((layer.KeyFrames [ 0 ]. SizeVariance.X) * variance);
+			particle-> RenderSizeX = particle-> SizeX;
 
 			variance = 1f - ((random. NextFloat () * 2f));
 
 			particle-> SizeY = (layer.KeyFrames [ 0 ]. Size.Y);
 			particle-> SizeY = particle-> SizeY * (1f - emitter. SizeInheritance) + emitterContext. Size.Y * emitter. SizeInheritance;
 			particle-> SizeY += ((layer.KeyFrames [ 0 ]. SizeVariance.Y) * variance);
+			particle-> RenderSizeY = particle-> SizeY;
 
 			// set frame
 
