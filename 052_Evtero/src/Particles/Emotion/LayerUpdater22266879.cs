@@ -123,6 +123,12 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							beginParticle[i] = beginParticle[layer.ParticlesCount];
 						}
+						else
+						{
+							// The frame time is given back, so the revisit takes it once, from the new
+							// key frame's lifetime, and steps the particle once.
+							beginParticle[i].LifeTime += timeInSeconds;
+						}
 						// The loop revisits index i, which now holds the swapped-in last particle
 						// or this particle with a new key frame.
 						--i;
@@ -261,9 +267,9 @@ namespace Evtero.Particles.Emotion
 				// Interpolate all image pixels in the interval from 0 to 255 to 0 to 2PI.
 				var data = (byte *)description.TurbulenceMapImage;
 				// Index = column + row * Width of an 8-bit single-channel map.
-				data += (int)(uv.X * description.TurbulenceMapImageSize.Width +
-							  uv.Y * description.TurbulenceMapImageSize.Height *
-							  description.TurbulenceMapImageSize.Width);
+				data += (int)(uv.X * description.TurbulenceMapImageSize.Width) +
+						(int)(uv.Y * description.TurbulenceMapImageSize.Height) *
+						description.TurbulenceMapImageSize.Width;
 
 				CosSin(*data / 255f * 6.2831855f, out uv.X, out uv.Y);
 				Vector2D.Multiply(in uv, description.TurbulenceForce, out uv);
