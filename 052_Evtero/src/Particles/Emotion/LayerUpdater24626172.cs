@@ -277,9 +277,9 @@ namespace Evtero.Particles.Emotion
 			if( t.X >= 0 && t.Y >= 0 && t.X < 1.0f && t.Y < 1.0f )
 			{
 				byte* address = ( byte* )description.TurbulenceMapImage;
-				// This is the byte offset of pixel (t.X*W, t.Y*H*W) with one byte per pixel. For
-				// example, W=64, H=32, t=(0.5,0.25) gives 544.
-				address += ( int )( t.X * description.TurbulenceMapImageSize.Width + t.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width );
+				// This is the byte offset of the pixel in column t.X*W and row t.Y*H, each truncated,
+				// with one byte per pixel. For example, W=64, H=32, t=(0.5,0.25) gives 32 + 8*64 = 544.
+				address += ( int )( t.X * description.TurbulenceMapImageSize.Width ) + ( int )( t.Y * description.TurbulenceMapImageSize.Height ) * description.TurbulenceMapImageSize.Width;
 				// The byte value 0..255 is mapped to a direction of 0..2π.
 				MathHelper.CosSin( *address / 255.0f * MathHelper.PI2 , out t.X , out t.Y );
 				Vector2D.Multiply( in t , description.TurbulenceForce , out t );
