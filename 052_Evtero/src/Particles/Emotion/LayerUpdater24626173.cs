@@ -153,9 +153,12 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}	
+						else
+							particles[i].LifeTime += timeInSeconds;
 						
 						// Slot i is processed again. After a removal it holds the moved particle;
-						// after a keyframe advance it gets the new lifetime and is stepped.
+						// after a keyframe advance it gets the new lifetime, given back the frame
+						// time above so the revisit takes it once, and is stepped once.
 						i--;
 						continue;
 					}
@@ -305,9 +308,9 @@ namespace Evtero.Particles.Emotion
 			if( t.X >= 0 && t.Y >= 0 && t.X < 1.0f && t.Y < 1.0f )
 			{
 				byte* address = ( byte* )description.TurbulenceMapImage;
-				// This is the byte offset of the pixel (t.X*W, t.Y*H*W) with one byte per pixel.
-				// For example, W=64, H=32, t=(0.5,0.25) gives 32 + 512 = 544.
-				address += ( int )( t.X * description.TurbulenceMapImageSize.Width + t.Y * description.TurbulenceMapImageSize.Height * description.TurbulenceMapImageSize.Width );
+				// This is the byte offset of the pixel in column t.X*W and row t.Y*H, each truncated,
+				// with one byte per pixel. For example, W=64, H=32, t=(0.5,0.25) gives 32 + 8*64 = 544.
+				address += ( int )( t.X * description.TurbulenceMapImageSize.Width ) + ( int )( t.Y * description.TurbulenceMapImageSize.Height ) * description.TurbulenceMapImageSize.Width;
 				// The byte value 0..255 maps to an angle of 0..2π, which sets the direction of the
 				// turbulence force.
 				MathHelper.CosSin( *address / 255.0f * MathHelper.PI2 , out t.X , out t.Y );
