@@ -275,9 +275,9 @@ namespace Evtero.Particles.Emotion
 				var data = (byte *)description.TurbulenceMapImage;
 				// Index = column + row * Width of an 8-bit single-channel map; uv (0.5, 0.25) on a
 				// 64x64 map gives roughly 32 + 16*64 = 1056.
-				data += (int)(uv.X * description.TurbulenceMapImageSize.Width +
-							  uv.Y * description.TurbulenceMapImageSize.Height *
-							  description.TurbulenceMapImageSize.Width);
+				data += (int)(uv.X * description.TurbulenceMapImageSize.Width) +
+							  (int)(uv.Y * description.TurbulenceMapImageSize.Height) *
+							  description.TurbulenceMapImageSize.Width;
 
 				// A byte of 0 points along +X; a byte of 128 points roughly along -X.
 				CosSin(*data / 255f * 6.2831855f, out uv.X, out uv.Y);
