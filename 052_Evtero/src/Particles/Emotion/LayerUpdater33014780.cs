@@ -279,9 +279,9 @@ namespace Evtero.Particles.Emotion
             if (turbulence.X >= 0 && turbulence.Y >= 0 && turbulence.X < 1 && turbulence.Y < 1)
             {
                 byte* ptr = (byte*)description.TurbulenceMapImage;
-                ptr += (int)(turbulence.X * description.TurbulenceMapImageSize.Width +
-                    turbulence.Y * description.TurbulenceMapImageSize.Height *
-                    description.TurbulenceMapImageSize.Width);
+                ptr += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) +
+                    (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) *
+                    description.TurbulenceMapImageSize.Width;
 
                 // 简单的情况
                 MathHelper.CosSin(*ptr / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
