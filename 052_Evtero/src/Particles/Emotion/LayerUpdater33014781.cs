@@ -309,9 +309,9 @@ namespace Evtero.Particles.Emotion
             {
                 byte* ptr = (byte*)description.TurbulenceMapImage;
                 // Row-major byte index into the turbulence map.
-                ptr += (int)(turbulence.X * description.TurbulenceMapImageSize.Width +
-                    turbulence.Y * description.TurbulenceMapImageSize.Height *
-                    description.TurbulenceMapImageSize.Width);
+                ptr += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) +
+                    (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) *
+                    description.TurbulenceMapImageSize.Width;
 
                 // 简单的情况
                 MathHelper.CosSin(*ptr / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);
