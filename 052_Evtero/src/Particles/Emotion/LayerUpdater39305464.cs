@@ -77,19 +77,41 @@ namespace Evtero.Particles.Emotion
             {
                 var particles = (Particle5750856*)data;
                 var description = layer.Emitter;
+                float time = timeInSeconds;
+                int stalls = 0;
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
-                    if(ProcessLifeTime(&particles[i], timeInSeconds))
+                    if(ProcessLifeTime(&particles[i], time))
                     {
-                        StepParticle(description, &particles[i], timeInSeconds);
+                        StepParticle(description, &particles[i], time);
+                        time = timeInSeconds;
+                        stalls = 0;
                     }
                     else
                     {
-                        if(!NextKeyFrame(random, layer, &particles[i]))
+                        // The ended keyframe covers part of the time, and the rest is carried
+                        // over to the next keyframe.
+                        float leftover = -particles[i].LifeTime;
+                        if(leftover < time)
+                        {
+                            StepParticle(description, &particles[i], time - leftover);
+                            stalls = 0;
+                        }
+                        else
+                        {
+                            stalls++;
+                        }
+                        if(stalls > description.KeyFrames.Length || !NextKeyFrame(random, layer, &particles[i]))
                         {
                             // Swap-remove with the last particle, so order is not stable.
                             layer.ParticlesCount -= 1;
                             particles[i] = particles[layer.ParticlesCount];
+                            time = timeInSeconds;
+                            stalls = 0;
+                        }
+                        else
+                        {
+                            time = leftover;
                         }
                         // The slot is revisited so its new keyframe lifetime or the moved-in
                         // particle is checked within this same frame.
