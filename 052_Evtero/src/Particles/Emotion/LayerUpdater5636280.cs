@@ -152,7 +152,18 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                                 // Leftover time ages the new particle; it is only counted if it is
                                 // still alive.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, count))
+                                bool alive = true;
+                                float age = count;
+                                while (!ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, age))
+                                {
+                                    age = 0.0f;
+                                    if (!NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    {
+                                        alive = false;
+                                        break;
+                                    }
+                                }
+                                if (alive)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], count);
                                     layer.ParticlesCount++;
