@@ -384,7 +384,12 @@ namespace Evtero.Particles.Emotion
                         +nextKeyFrame->FrameVariance*rn)-particle->Frame)
                         *invLifeTime;
                 }
-                else particle->FrameSpeed=layer.Emitter.FrameSpeed;
+                else
+                {
+                    var rn=1-random.NextFloat()*2;
+                    particle->FrameSpeed=layer.Emitter.FrameSpeed
+                        +layer.Emitter.FrameSpeedVariance*rn;
+                }
             }
 
             return true;
