@@ -70,7 +70,7 @@ namespace Evtero.Renderers
             renderContext.DeviceContext.SetRenderTarget(RenderTarget);
             // In other modes only the first frame, or a frame after a mode change, is cleared, so
             // earlier contents build up.
-            if (_clearMode == ClearMode.ClearAfterRender || ClearFrame)
+            if (_clearMode == ClearMode.EveryFrame || ClearFrame)
             {
                 renderContext.DeviceContext.Clear(ClearPlane, ClearColor);
                 ClearFrame = false;
