@@ -28,14 +28,14 @@ namespace Evtero.Renderers
                 var glyphLineProvider = new GlyphLineProvider();
                 _glyphLineProviders[i] = glyphLineProvider;
                 _renderGlyphLineProviders[i] = new RenderGlyphLineProvider(glyphLineProvider);
-                // One handler is added per layer. VisualTextChanged is therefore raised once for
-                // every layer on each change.
+                // One handler is added per layer to update its glyph provider text.
                 _textLine.VisualTextChanged += t =>
                 {
                     glyphLineProvider.Text = t;
-                    VisualTextChanged?.Invoke(t);
                 };
             }
+
+            _textLine.VisualTextChanged += t => VisualTextChanged?.Invoke(t);
         }
 
         public event Action<string> TextChanged;
