@@ -44,10 +44,10 @@ namespace Evtero.Renderers
         public LightMapRenderer(RenderSupport renderSupport) : base(renderSupport)
         {
             var blendDesc = BlendDescription.AlphaBlend;
-            // Max blending lets overlapping scan-line fragments keep the largest value per pixel
-            // rather than summing or overwriting.
-            blendDesc.BlendFunction = BlendFunction.Max;
-            blendDesc.BlendAlphaFunction = BlendFunction.Max;
+            // Min blending lets overlapping scan-line fragments keep the smallest value per pixel
+            // rather than summing or overwriting: the nearest occluder of each ray.
+            blendDesc.BlendFunction = BlendFunction.Min;
+            blendDesc.BlendAlphaFunction = BlendFunction.Min;
             _blendState = RenderSupport.BlendStatesManager.GetResource(ref blendDesc);
 
             _occlusionEffect = new Occlusion(renderSupport);
@@ -139,8 +139,10 @@ namespace Evtero.Renderers
             _occlusionMap = RenderSupport.GraphicsDevice.CreateRenderTarget<RenderTarget2D>(
                 DepthStencilFormat, geometry.TotalRaysCount, geometry.RayLength);
 
+            // The scan lines are one unit high, so each covers the whole height of the distance
+            // map, which the light map samples at its middle.
             _distanceProjection = new ProjectionState(ProjectionDescription.Orthogonal(
-                0, 0, geometry.TotalRaysCount, 16));
+                0, 0, geometry.TotalRaysCount, 1));
 
             _distanceMap = RenderSupport.GraphicsDevice.CreateRenderTarget<RenderTarget2D>(
                 DepthStencilFormat, geometry.TotalRaysCount, 16);
@@ -201,7 +203,7 @@ namespace Evtero.Renderers
 
             //Push distance map
             renderContext.DeviceContext.SetRenderTarget(_distanceMap);
-            // Clearing to white before max-blending lets the scan line results write into a known
+            // Clearing to white before min-blending lets the scan line results write into a known
             // starting value.
             renderContext.DeviceContext.Clear(ClearPlane.Color | ClearPlane.Depth | ClearPlane.Stencil,
                 Color.White, 0, 0);
