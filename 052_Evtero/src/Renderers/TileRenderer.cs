@@ -356,11 +356,11 @@ namespace Evtero.Renderers
                 // Inner tiles are whole, so the frame's own RenderQuad and UVs are used as is.
                 if (tileLeftCount > 0 && tileTopCount > 0)
                 {
-                    localOrigin.Y = origin.Y - (trimTopHeight + frame.RenderQuad.Y1);
+                    localOrigin.Y = origin.Y - trimTopHeight;
 
                     for (int i = 0; i < tileTopCount; i++)
                     {
-                        localOrigin.X = origin.X - (trimLeftWidth + frame.RenderQuad.X1);
+                        localOrigin.X = origin.X - trimLeftWidth;
 
                         for (int j = 0; j < tileLeftCount; j++)
                         {
