@@ -22,7 +22,8 @@ namespace Evtero.Content.V1
             using (var doc = Evtero.Xml.Xml.Load(st))
             {
 				// Each element is looked up by its exact name under the root and its attributes
-				// are read straight away.
+				// are read straight away. The finish size variance is also taken under the
+				// capitalised name that the machines' stored emitters use.
 				description.Texture = ReadTextureElement(doc.Root.Element("texture"));
 
 				description.SourcePosition = ReadVectorElement(doc.Root.Element("sourcePosition"));
@@ -53,7 +54,7 @@ namespace Evtero.Content.V1
 				description.StartParticleSize = ReadFloatElement(doc.Root.Element("startParticleSize"));
 				description.StartParticleSizeVariance = ReadFloatElement(doc.Root.Element("startParticleSizeVariance"));
 				description.FinishParticleSize = ReadFloatElement(doc.Root.Element("finishParticleSize"));
-				description.FinishParticleSizeVariance = ReadFloatElement(doc.Root.Element("FinishParticleSizeVariance"));
+				description.FinishParticleSizeVariance = ReadFloatElement(doc.Root.Element("finishParticleSizeVariance") ?? doc.Root.Element("FinishParticleSizeVariance"));
 				description.Duration = ReadFloatElement(doc.Root.Element("duration"));
 
 				description.BlendFuncSource = ReadIntElement(doc.Root.Element("blendFuncSource"));
