@@ -34,7 +34,7 @@ namespace Evtero.Content.V1
                 string path = System.IO.Path.GetDirectoryName(context.ResourceInfo.Name);
                 var cm = new ContentManagerWraper(context.Support.ContentManager , path);
                 var builder = new SceneBuilder();
-                result = builder.BuildScene(context.Support.Game, context.Support.ContentManager, sceneResource);
+                result = builder.BuildScene(context.Support.Game, cm, sceneResource);
                 
                 // Caching is turned off for this resource, so every load builds a new scene object
                 // instead of sharing one instance.
