@@ -155,7 +155,7 @@ namespace Evtero.Scene.V1.Builders.V1
                     act.EndValue = trans2.value;
                     act.DurationInSeconds = trans2.Time - trans1.Time;
                     act.ValueChange += valueChangeFunc;
-                    if (interpolationDesc.InterpolationType == InterpolationType.Cubic)
+                    if (interpolationDesc.InterpolationType == InterpolationType.Cubic && interpolationFunc.Item2 != null)
                     {
                         var func = interpolationFunc.Item2;
                         // The cubic form needs the control points of the segment's starting frame,
