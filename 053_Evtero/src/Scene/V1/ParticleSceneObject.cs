@@ -126,12 +126,12 @@ namespace Evtero.Scene.V1
 			}
 		}
 		/// <summary>
-		/// Draws nothing until a frame sheet is loaded; the blend state is pushed around the draw
-		/// and popped after it.
+		/// Draws nothing until a frame sheet and a particle system are loaded; the blend state is
+		/// pushed around the draw and popped after it.
 		/// </summary>
 		protected override void DrawSelf(RenderContext renderContext)
 		{
-			if (_frameSheet != null)
+			if (_frameSheet != null && _particleSystem != null)
 			{
 				renderContext.BatchStateManager.PushStates(_blendState, null, null, null, null, null);
 				_renderer.Render(TransformModel.WorldTransform.Position, Color.White, ParticleSystem, _frameSheet, renderContext.BatchStateManager);
