@@ -86,11 +86,16 @@ namespace Evtero.Scene.V1
 		{
 			get { return _videoPlayer; }
 			// Any assigned player, including null, is treated as not owned, so it is never
-			// disposed here.
+			// disposed here; an owned player that it replaces is stopped and disposed.
 			set
 			{
 				if (value != _videoPlayer)
 				{
+					if (_ownPlayer && _videoPlayer != null)
+					{
+						_videoPlayer.Stop();
+						_videoPlayer.Dispose();
+					}
 					_ownPlayer = false;
 					_videoPlayer = value;
 					if (_videoPlayer != null)
@@ -105,18 +110,29 @@ namespace Evtero.Scene.V1
 		protected override void OnInitialize()
 		{
 			base.OnInitialize();
-			// A player is created only when owned and named; a missing stream or unsupported
-			// format leaves it null.
+			// An owned player left from an earlier initialize was disposed at deinitialize, so it
+			// is dropped here. A player is created only when owned and named; a missing stream or
+			// unsupported format leaves it null.
+			if (_ownPlayer)
+				_videoPlayer = null;
 			if (!string.IsNullOrEmpty(VideoName) && _ownPlayer)
 			{
 				System.IO.Stream fs = _contentManager.OpenStream(VideoName);
 				if (fs != null)
                 {
-                    IVideoDecoder decoder = Game.MediaProviders.GetProvider<IVideoDecoderProvider>().GetVideoDecoder(fs);
-                    if (decoder != null)
-                        _videoPlayer = new VideoPlayer(Game.Platform, FramePulse, decoder);
-                    else
+                    try
+                    {
+                        IVideoDecoder decoder = Game.MediaProviders.GetProvider<IVideoDecoderProvider>().GetVideoDecoder(fs);
+                        if (decoder != null)
+                            _videoPlayer = new VideoPlayer(Game.Platform, FramePulse, decoder);
+                        else
+                            fs.Dispose();
+                    }
+                    catch
+                    {
                         fs.Dispose();
+                        throw;
+                    }
                 }
             }
 			if (_videoPlayer != null)
@@ -142,6 +158,8 @@ namespace Evtero.Scene.V1
 			{
 				// Drops the frame texture reference so it is not kept past the player.
 				_textureRenderer.Texture = null;
+				// The disposed player stays reachable through VideoPlayer until the next initialize:
+				// the video slots' wilds stop it after their objects have left the scene.
 				if (_ownPlayer && _videoPlayer != null)
 				{
 					_videoPlayer.Stop();
