@@ -62,7 +62,17 @@ namespace Evtero.Scene.V1.Widgets
             StateIdPair _pair = stateIdList.Find(v => v.State == state);
             stateIdList.Remove(_pair);
             stateIdList.Add(new StateIdPair(componentId, state));
+            if (state == currentState && currentComponent != null)
+            {
+                currentComponent.Visible = false;
+            }
             componentDictionary.Remove(state);
+            // A null or empty actionId clears any action bound to this state earlier.
+            actionDictionary.Remove(state);
+            if (!string.IsNullOrEmpty(actionId))
+            {
+                actionDictionary.Add(state, actionId);
+            }
             // If the child is not found yet, the pair stays in stateIdList so that
             // OnComponentAdded can bind it on arrival.
             SceneObject c = component.FindById<SceneObject>(componentId);
@@ -79,12 +89,6 @@ namespace Evtero.Scene.V1.Widgets
                     // UpdateState shows it later.
                     c.Visible = false;
                 }
-            }
-            // A null or empty actionId clears any action bound to this state earlier.
-            actionDictionary.Remove(state);
-            if (!string.IsNullOrEmpty(actionId))
-            {
-                actionDictionary.Add(state, actionId);
             }
         }
 
