@@ -85,6 +85,7 @@ namespace Evtero.Scene.V1.Widgets.Styles
             if (_tileRenderer.SpriteFrameSheet.FrameCount > 5)
             {
                 _tileRenderer.Frame = 1;
+                _tileRenderer.Size = new Size(CurrentFrame.Width, CurrentFrame.Height);
                 if (!CurrentFrameIsEmpty)
                 {
                     _tileRenderer.Draw(
@@ -101,6 +102,7 @@ namespace Evtero.Scene.V1.Widgets.Styles
                 // moves drawing right.
                 Vector2D offset = new Vector2D(-_tileRenderer.SpriteFrameSheet.FrameArray[1].Width + model.Origin.X, model.Origin.Y);
                 _tileRenderer.Frame = 0;
+                _tileRenderer.Size = new Size(num2, CurrentFrame.Height);
                 if (!CurrentFrameIsEmpty)
                 {
                     _tileRenderer.Draw(
@@ -114,6 +116,7 @@ namespace Evtero.Scene.V1.Widgets.Styles
                 // own width.
                 offset.X = -_tileRenderer.SpriteFrameSheet.FrameArray[1].Width - num2 + model.Origin.X;
                 _tileRenderer.Frame = 2;
+                _tileRenderer.Size = new Size(CurrentFrame.Width, CurrentFrame.Height);
                 if (!CurrentFrameIsEmpty)
                 {
                     _tileRenderer.Draw(
