@@ -93,14 +93,14 @@ namespace EngineSystems.Tests
 			Assert.Equal(9, shown[shown.Count - 1]);
 			Assert.Equal(1, loops);
 
-			// Paused, time stands still; then the clip wraps round to its first frame.
+			// Paused, time stands still; then the clip wraps round to its first frame, the same loop.
 			player.Pause = true;
 			Play(pulse, ref frameId, 5, 101.0f);
 			Assert.Equal(9, shown[shown.Count - 1]);
 			player.Pause = false;
 			Play(pulse, ref frameId, 1, 101.0f);
 			Assert.Equal(0, shown[shown.Count - 1]);
-			Assert.Equal(2, loops);
+			Assert.Equal(1, loops);
 			Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 0 }, decoder.Decoded);
 		}
 

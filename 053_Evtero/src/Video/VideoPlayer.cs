@@ -269,7 +269,7 @@ namespace Evtero.Video
 				{
 					// The end is detected either on the last frame or when the wrap moved the
 					// frame backwards because a long pulse skipped the last frame.
-					if (frame == _totalFrames - 1 || frame < _currentFrameNumber)
+					if (frame == _totalFrames - 1 || (frame < _currentFrameNumber && _currentFrameNumber != _totalFrames - 1))
 					{
 						Action action = null;
 
