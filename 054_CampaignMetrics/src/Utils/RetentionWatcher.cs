@@ -38,7 +38,13 @@ namespace CampaignMetrics.Utils
             // A missing or unparseable install date counts as a first run: the current time
             // becomes the install date and nothing is logged, so day 1 is only logged on a later
             // run.
-            if (!TryRead(secureStorage, InstallationDateKey, out var installationDateTicks))
+            // A storage read failure logs nothing and keeps any stored install date.
+            if (!TryGet(secureStorage, InstallationDateKey, out var storedInstallationDate))
+            {
+                return;
+            }
+
+            if (!long.TryParse(storedInstallationDate, out var installationDateTicks))
             {
                 TrySave(secureStorage, InstallationDateKey, currentTime.Ticks);
                 return;
@@ -78,6 +84,21 @@ namespace CampaignMetrics.Utils
             {
                 // Storage failures are logged and treated as absent, so retention tracking never
                 // throws to the caller.
+                _logger.Warn($"Reading key: '{key}' from secureStorage failed", exc);
+                return false;
+            }
+        }
+
+        private static bool TryGet(ISecureStorage secureStorage, string key, out string value)
+        {
+            value = null;
+            try
+            {
+                value = secureStorage.Get(key);
+                return true;
+            }
+            catch (System.Exception exc)
+            {
                 _logger.Warn($"Reading key: '{key}' from secureStorage failed", exc);
                 return false;
             }
