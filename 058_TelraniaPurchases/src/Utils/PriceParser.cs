@@ -41,7 +41,8 @@ namespace Telrania.Purchases.Utils
             if (regions == null)
             {
                 regions = CultureInfo.GetCultures(CultureTypes.SpecificCultures)
-                                    .Select(c => new RegionInfo(c.Name))
+                                    .Select(c => { try { return new RegionInfo(c.Name); } catch (ArgumentException) { return null; } })
+                                    .Where(r => r != null)
                                     .ToArray();
                 _regionsInfoCache = regions;
             }
