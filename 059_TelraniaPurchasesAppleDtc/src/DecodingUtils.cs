@@ -68,7 +68,10 @@ namespace Telrania.Purchases.AppleDtc
                 }
                 else
                 {
-                    WriteCharBytes(bytes, ch, e);
+                    foreach (var b in e.GetBytes(new[] { ch }))
+                    {
+                        bytes.Add(b);
+                    }
                 }
             }
 
