@@ -211,6 +211,10 @@ namespace Melretix.Missions
         private MissionServiceException BuildError(HttpResponseWithStringContent response)
         {
             var error = TryDeserialize<ServerErrorInfo>(response);
+            if (error == null)
+            {
+                throw new InvalidApiResponseException(response, "Failed to parse result.", null);
+            }
 
             return new MissionServiceException(error.code, error.message, response);
         }
