@@ -101,9 +101,9 @@ namespace UserService.API.Registration.ElleZo
         /// </summary>
         public async Task<ConnectEvaluationResponse> EvaluateConnectAsync(string oneAccessToken, CancellationToken cancellationToken)
         {
-            // The token travels in the query string unescaped, so it reaches the URL exactly as
-            // given.
-            var url = CompleteUrl($"/{ServiceName}/v2/connect/evaluation?oneAccessToken={oneAccessToken}");
+            // The token travels in the query string escaped, so reserved characters reach the
+            // server intact.
+            var url = CompleteUrl($"/{ServiceName}/v2/connect/evaluation?oneAccessToken={Uri.EscapeDataString(oneAccessToken)}");
             ConnectEvaluationResponse getConnectEvaluationResponse;
             try
             {
