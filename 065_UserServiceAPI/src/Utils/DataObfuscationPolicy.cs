@@ -206,7 +206,7 @@ namespace UserService.API.Utils
                     var currentChar = value[i];
 
                     var finishIndex = -1;
-                    if (currentChar == '=')
+                    if (currentChar == '=' && keyValueBorderIndex == -1)
                     {
                         // A value starts right after '='. A key with no '=' never sets this index,
                         // so it is left unmasked.
