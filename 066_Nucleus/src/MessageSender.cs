@@ -191,8 +191,8 @@ namespace Nucleus
 
         public async Task SendPassThrough(IConnection<Message<TPayload>> connection, Message<TPayload> message, CancellationToken cancellationToken)
         {
-            // This path skips the queue and the suspended flag. It completes only when the
-            // connection reports delivery of this message's assigned id.
+            // This path skips the queue and the suspended flag. It completes when the connection
+            // reports delivery of this message's assigned id, or ends when the token is cancelled.
             var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
             var serial = PreparePassThroughMessage(message);
@@ -201,12 +201,20 @@ namespace Nucleus
             // not missed.
             connection.MessageDelivered += handler;
 
-            await connection.Send(message, cancellationToken).ConfigureAwait(false);
+            try
+            {
+                using (cancellationToken.Register(() => tcs.TrySetCanceled()))
+                {
+                    await connection.Send(message, cancellationToken).ConfigureAwait(false);
 
-            await tcs.Task.ConfigureAwait(false);
-
-            // The handler is removed only after the matching delivery has arrived.
-            connection.MessageDelivered -= handler;
+                    await tcs.Task.ConfigureAwait(false);
+                }
+            }
+            finally
+            {
+                // The handler is removed once the send ends, whether delivered, failed or cancelled.
+                connection.MessageDelivered -= handler;
+            }
         }
 
 
@@ -388,7 +396,7 @@ namespace Nucleus
                     return false;
                 }
 
-                if (_connectionChangedCts.IsCancellationRequested)
+                if (cancellationToken.IsCancellationRequested)
                 {
                     Log.Info(_logContext, "Message [id='" + msg.Id + "] send cancelled because of network connection loss");
 
