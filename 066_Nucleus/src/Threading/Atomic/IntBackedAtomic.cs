@@ -22,9 +22,9 @@ namespace Nucleus.Threading.Atomic
 
         public T GetValue()
         {
-            // A plain read with no memory barrier, so it may not see the newest value written on
+            // A volatile read, so it observes the newest value written on
             // another thread.
-            return _toValueConverter(_backedValue);
+            return _toValueConverter(Volatile.Read(ref _backedValue));
         }
 
         public T Exchange(T newValue)
