@@ -535,7 +535,12 @@ namespace Nucleus.Transports
             {
                 // This exception is thrown by desktop platforms if no internet connection is available.
                 Log.Error(_logContext, $"ConnectionId {_connectionId}: Send loop failed");
-                throw new TransportConnectException(TransportType.HttpLongPolling, $"Connection failed on send loop", e);
+                var connectException = new TransportConnectException(TransportType.HttpLongPolling, $"Connection failed on send loop", e);
+                foreach (var message in currentMessages)
+                {
+                    message.TryFail(connectException);
+                }
+                throw connectException;
             }
             catch (Exception ex)
             {
