@@ -98,11 +98,9 @@ namespace Nucleus.Transports
 
                     // TryComplete succeeds only if no one has completed the writer yet. When the
                     // receive loop has already completed it from a close frame, that close reason
-                    // stands and Stopped is not raised a second time here.
-                    if (_channel.Writer.TryComplete())
-                    {
-                        InvokeStopped(transportException);
-                    }
+                    // stands and Stopped is still raised here with the fault.
+                    _channel.Writer.TryComplete();
+                    InvokeStopped(transportException);
                 }
                 else
                 {
