@@ -24,9 +24,10 @@ namespace Nucleus.Utils
             }
             catch (Exception)
             {
-                // If cancelling the old source throws, the new one is disposed before rethrowing,
-                // yet it is already stored in location.
-                newCts.Dispose();
+                // If cancelling the old source throws, the old source is put back in location and
+                // the new one is disposed before rethrowing.
+                if (Interlocked.CompareExchange(ref location, prevCts, newCts) == newCts)
+                    newCts.Dispose();
                 throw;
             }
 
