@@ -44,7 +44,21 @@ namespace Nucleus.WebSockets.Connectors.Standard {
                 if (secure) {
                     try {
                         var sslStream = new SslStream(stream);
-                        await sslStream.AuthenticateAsClientAsync(uri.Host, options.ClientCertificates, AllowedSecurityProtocols, checkCertificateRevocation: false).ConfigureAwait(false);
+                        using (var sslTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken)) {
+                            sslTimeout.CancelAfter(_handshakeTimeout);
+                            using (sslTimeout.Token.Register(s => ((Stream)s).Dispose(), sslStream)) {
+                                try {
+                                    await sslStream.AuthenticateAsClientAsync(uri.Host, options.ClientCertificates, AllowedSecurityProtocols, checkCertificateRevocation: false).ConfigureAwait(false);
+                                } catch (Exception ex) when (sslTimeout.IsCancellationRequested) {
+                                    // The disposed stream fails the handshake; the failure is reported as the
+                                    // cancellation or the timeout that disposed it.
+                                    if (cancellationToken.IsCancellationRequested) {
+                                        throw new OperationCanceledException("Operation canceled", ex, cancellationToken);
+                                    }
+                                    throw new WebSocketConnectTimeoutException(string.Format("Failed to establish SSL connection in {0} seconds", _handshakeTimeout.TotalSeconds), ex);
+                                }
+                            }
+                        }
                         stream = sslStream;
                     } catch (Exception ex) {
                         _observer.Error(WebSocketConnectError.EstablishSslConnectionError, uri.ToString(), ex);
@@ -106,6 +120,7 @@ namespace Nucleus.WebSockets.Connectors.Standard {
                     cancellationToken.ThrowIfCancellationRequested();
                     return socket;
                 } catch (OperationCanceledException) {
+                    socket.Dispose();
                     throw;
                 } catch (Exception ex) {
                     _observer.Error(WebSocketConnectError.TcpConnectError, String.Format("{0}:{1}", address, port), ex);
