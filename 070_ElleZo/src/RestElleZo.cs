@@ -99,13 +99,10 @@ namespace ElleZo
             return id;
         }
 
-        /// <summary>
-        /// The payload is percent-escaped here because UrlBuilder appends values verbatim.
-        /// </summary>
         public Task<ElleZoId> OpenCustomPage(string pageId, string payload)
         {
             Log.Info("Open custom page " + pageId + ".");
-            return AuthenticateInternal(_uriResolver.GetCustomPageWithQuery(pageId, Uri.EscapeDataString(payload)));
+            return AuthenticateInternal(_uriResolver.GetCustomPageWithQuery(pageId, payload));
         }
 
         /// <summary>

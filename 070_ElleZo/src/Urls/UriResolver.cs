@@ -3,8 +3,7 @@ namespace ElleZo.Urls
     using System;
 
     /// <summary>
-    /// Builds widget, custom page and refresh URLs from settings; values are inserted without
-    /// escaping.
+    /// Builds widget, custom page and refresh URLs from settings; UrlBuilder escapes each value.
     /// </summary>
     internal class UriResolver
     {

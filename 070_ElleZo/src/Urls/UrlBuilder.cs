@@ -1,11 +1,12 @@
 namespace ElleZo.Urls
 {
+    using System;
     using System.Collections.Generic;
     using System.Text;
 
     /// <summary>
-    /// Joins key=value pairs onto a base URL in insertion order; it neither escapes nor removes
-    /// duplicates.
+    /// Joins key=value pairs onto a base URL in insertion order, escaping each key and value; it does
+    /// not remove duplicates.
     /// </summary>
     internal class UrlBuilder
     {
@@ -20,7 +21,7 @@ namespace ElleZo.Urls
 
         public UrlBuilder WithParam(string key, string value)
         {
-            _params.Add($"{key}={value}");
+            _params.Add($"{Uri.EscapeDataString(key ?? string.Empty)}={Uri.EscapeDataString(value ?? string.Empty)}");
             return this;
         }
 
