@@ -30,7 +30,18 @@ namespace Telrania.Http
                 try
                 {
                     var response = await client.SendAsync(requestMessage, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwaitSafe(false);
-                    return new MessageHandlerContentResponse(response, request, CopyHeaders(response));
+                    IDictionary<string, ICollection<string>> headers;
+                    try
+                    {
+                        headers = CopyHeaders(response);
+                    }
+                    catch
+                    {
+                        response.Dispose();
+                        throw;
+                    }
+
+                    return new MessageHandlerContentResponse(response, request, headers);
                 }
                 catch (OperationCanceledException e)
                 {
@@ -81,14 +92,20 @@ namespace Telrania.Http
 
             // in .net standard we can have content encoding header added to request headers
             var contentEncodingHeader = request.Headers.FirstOrDefault(k => k.Key.ToLowerInvariant() == "content-encoding");
+            var skipContentEncoding = false;
             if (contentEncodingHeader.Value != null && contentEncodingHeader.Value.Any())
             {
                 requestMessage.Content.Headers.ContentEncoding.Add(contentEncodingHeader.Value.First());
-                request.Headers.Remove(contentEncodingHeader);
+                skipContentEncoding = true;
             }
 
             foreach (var header in request.Headers)
             {
+                if (skipContentEncoding && header.Key == contentEncodingHeader.Key)
+                {
+                    continue;
+                }
+
                 requestMessage.Headers.Add(header.Key, header.Value);
             }
             
