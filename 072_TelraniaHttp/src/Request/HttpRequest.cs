@@ -71,8 +71,7 @@ namespace Telrania.Http.Request
             }
             else
             {
-                // Appends into the stored collection itself, which after SetHeader(name,
-                // collection) is the caller's collection.
+                // Appends into the stored collection itself.
                 httpRequest.Headers[headerName].Add(headerValue);
             }
             return httpRequest;
@@ -98,14 +97,14 @@ namespace Telrania.Http.Request
         }
 
         /// <summary>
-        /// For an existing header, the given collection itself replaces all values. For a new
-        /// header, the values are copied instead.
+        /// For an existing header, a copy of the given collection replaces all values. For a new
+        /// header, the values are copied as well.
         /// </summary>
         public static HttpRequest SetHeader(this HttpRequest httpRequest, string headerName, ICollection<string> headerValue)
         {
             if (ContainsHeader(httpRequest, headerName))
             {
-                httpRequest.Headers[headerName] = headerValue;
+                httpRequest.Headers[headerName] = new List<string>(headerValue);
             }
             else
             {
