@@ -45,7 +45,10 @@ namespace Telrania.Http.Request
 
         public static byte[] ComputeContentMd5HashInBytes(this RequestContent requestContent)
         {
-            return Md5.ComputeHash(requestContent.Content);
+            lock (Lock)
+            {
+                return Md5.ComputeHash(requestContent.Content);
+            }
         }
 
         /// <summary>
