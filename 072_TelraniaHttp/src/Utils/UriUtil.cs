@@ -25,9 +25,12 @@ namespace Telrania.Http.Utils
             var sb = new System.Text.StringBuilder();
 
             // break up the data in to chunks and encode each one separately
-            for (var i = 0; i < data.Length; i += UriMaxLength)
+            for (var i = 0; i < data.Length; )
             {
-                var chunk = data.Substring(i, Math.Min(UriMaxLength, data.Length - i));
+                var length = Math.Min(UriMaxLength, data.Length - i);
+                if (length < data.Length - i && char.IsHighSurrogate(data[i + length - 1])) length--;
+                var chunk = data.Substring(i, length);
+                i += length;
                 sb.Append(isFormData
                     ? Uri.EscapeDataString(chunk).Replace("%20", "+")
                     : Uri.EscapeDataString(chunk));
@@ -53,7 +56,7 @@ namespace Telrania.Http.Utils
 
             var qsPairs = queryString
                 .Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(p => p.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries))
+                .Select(p => p.Split(new char[] { '=' }, 2, StringSplitOptions.None))
                 .Where(kv => kv.Length == 2 && !string.IsNullOrEmpty(kv[0]) && !string.IsNullOrEmpty(kv[1]))
                 .Select(kv => new KeyValuePair<string, string>(Decode(kv[0], isFormData).ToLowerInvariant(), Decode(kv[1], isFormData)));
 
