@@ -125,9 +125,9 @@ namespace Telrania.Http.Android
             var originalResponse = chain.Proceed(chain.Request());
             if (originalResponse.Headers("Content-Encoding").Contains("deflate"))
             {
-                var innerContentLength = originalResponse.Body().ContentLength();
+                var innerContentLength = -1L;
                 var decompressedSource = new InflaterSource(originalResponse.Body().Source(), new Java.Util.Zip.Inflater(true));
-                var headers = originalResponse.Headers().NewBuilder().RemoveAll("Content-Encoding").Build();
+                var headers = originalResponse.Headers().NewBuilder().RemoveAll("Content-Encoding").RemoveAll("Content-Length").Build();
                 originalResponse = originalResponse.NewBuilder()
                     .Headers(headers)
                     .Body(ResponseBody.Create(OkIO.Buffer(decompressedSource), originalResponse.Body().ContentType(), innerContentLength))
