@@ -148,11 +148,13 @@ namespace Evtero.Particles.Emotion
                                 // deltas keep whatever the slot held before.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames,
                                     &particles[layer.ParticlesCount]);
-                                // A particle whose catch-up step passes its first keyframe is not
-                                // counted, and its slot is reused.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount],
-                                    layer.KeyFrames,
-                                    emitTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironment,
                                         &particles[layer.ParticlesCount], emitTime);

@@ -187,12 +187,13 @@ namespace Evtero.Particles.Emotion
                                 // looping the deltas stay unset.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames,
                                     &particles[layer.ParticlesCount]);
-                                // The catch-up step may already pass the first keyframe boundary.
-                                // Then ParticlesCount is not advanced and the slot is overwritten
-                                // by the next spawn.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount],
-                                    layer.KeyFrames,
-                                    emitTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironment,
                                         &particles[layer.ParticlesCount], emitTime);

@@ -172,10 +172,13 @@ namespace Evtero.Particles.Emotion
                             // single keyframe this returns false without setting deltas.
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // Ages the new particle by its birth offset. It is only counted if it
-                            // is still inside its first segment; otherwise the slot is reused by
-                            // the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // Ages the new particle by its birth offset. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], emitCount);
                                 layer.ParticlesCount++;
@@ -456,7 +459,10 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], emitCount);
                                 layer.ParticlesCount++;
@@ -727,7 +733,10 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], emitCount);
                                 layer.ParticlesCount++;

@@ -373,10 +373,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, numParticles * fixedUpdateTimeMultiplier);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                             // This ages the new particle by the leftover time, so it is not drawn
-                            // at its spawn point. A particle that already outlived its first
-                            // keyframe in that time is not added. Its slot is reused on the next
-                            // loop pass.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, numParticles))
+                            // at its spawn point. If that time passes a keyframe, the particle
+                            // moves on to its next keyframe as a live particle does, and it is not
+                            // counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, numParticles);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
                                 // PrevPosition is captured before stepping. The child's first

@@ -188,10 +188,14 @@ namespace Evtero.Particles.Emotion {
 							InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emitCount * deltaMilliseconds);
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 							// The new particle is advanced by the time left after its spawn, so
-							// particles spawned earlier in the frame have moved further. It is
-							// only kept if it has not already reached its next keyframe. Otherwise
-							// the slot is reused by the next spawn.
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount)) {
+							// particles spawned earlier in the frame have moved further. If that
+							// time passes a keyframe, the particle moves on to its next keyframe as
+							// a live particle does, and it is not counted only when NextKeyFrame
+							// ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept) {
 								StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], emitCount);
 								layer.ParticlesCount++;
 							}

@@ -194,10 +194,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext7585864, origin, transform, &particles7585864[layer.ParticlesCount], total7585864 * dtInv7585864);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles7585864[layer.ParticlesCount]);
                             // Ages the new particle by its leftover time so particles spawned
-                            // within one frame are spread out. If that time already passes the
-                            // first key frame it is not counted. Its slot is then reused on the
-                            // next pass.
-                            if (ProcessLifeTime(&particles7585864[layer.ParticlesCount], layer.KeyFrames, total7585864))
+                            // within one frame are spread out. If that time passes a keyframe, the
+                            // particle moves on to its next keyframe as a live particle does, and
+                            // it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles7585864[layer.ParticlesCount], layer.KeyFrames, total7585864);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles7585864[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles7585864[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context7585864, &particles7585864[layer.ParticlesCount], total7585864);
                                 layer.ParticlesCount++;

@@ -270,10 +270,13 @@ namespace Evtero.Particles.Emotion
 							// Adjust initial key frame
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
 
-							// A particle whose leftover sub-frame time already passes its first
-							// keyframe is not counted. Its slot is overwritten by the next emit or
-							// left past ParticlesCount.
-							if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitElapsedTime))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitElapsedTime);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								// Add child emitter
 								ref var __emitterContext__ = ref birthLayer.AddEmitter();

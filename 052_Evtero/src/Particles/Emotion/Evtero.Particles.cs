@@ -249,10 +249,13 @@ namespace Evtero.Particles.Emotion {
 
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                        // The particle is advanced by its own age within the frame; if that age
-                        // already reaches its first key-frame boundary it is not kept, because
-                        // ParticlesCount is not incremented and the slot is overwritten next.
-                        if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitFactor)) {
+                        // The new particle is aged by its leftover time. If that passes a keyframe,
+                        // it moves on to its next keyframe as a live particle does, and it is not
+                        // counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitFactor);
+                        while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if (kept) {
                             ref var particleEmitterContext = ref birthLayer.AddEmitter();
 
                             // PrevPosition is taken before the sub-frame step, so the child

@@ -173,10 +173,14 @@ namespace Evtero.Particles.Emotion
                                 // This moves a new particle from keyframe 0 to 1 and sets its
                                 // per-second deltas toward keyframe 1.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle);
-                                // The particle is aged by its leftover time so it matches
-                                // particles born earlier. If it has already passed its next
-                                // keyframe, the count is not raised and the slot is reused.
-                                if (ProcessLifeTime(particle, layer.KeyFrames, rate))
+                                // The particle is aged by its leftover time so it matches particles
+                                // born earlier. If that time passes a keyframe, the particle moves
+                                // on to its next keyframe as a live particle does, and it is not
+                                // counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particle, layer.KeyFrames, rate);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+                                    kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in physicsEnvironment, physics, particle, rate);
                                     layer.ParticlesCount++;
@@ -418,9 +422,13 @@ namespace Evtero.Particles.Emotion
                                 // the emit point along the emitter's path.
                                 InitParticle(random, layer, ref emitter, in origin, in transform, particle, rate * dt);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle);
-                                // A particle already past its first target keyframe is not
-                                // counted, and its slot is written over next time.
-                                if (ProcessLifeTime(particle, layer.KeyFrames, rate))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particle, layer.KeyFrames, rate);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+                                    kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in physicsEnvironment, physics, particle, rate);
                                     layer.ParticlesCount++;
@@ -626,7 +634,10 @@ namespace Evtero.Particles.Emotion
                                 // at Position.
                                 InitParticle(random, layer, ref emitter, in origin, in transform, particle, rate * dt);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle);
-                                if (ProcessLifeTime(particle, layer.KeyFrames, rate))
+                                bool kept = ProcessLifeTime(particle, layer.KeyFrames, rate);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+                                    kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in physicsEnvironment, physics, particle, rate);
                                     layer.ParticlesCount++;

@@ -272,9 +272,13 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref emitterContext, origin, transform, dataptr + layer.ParticlesCount, prevElapsed * frameTimeRev);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, dataptr + layer.ParticlesCount);
 
-								// If the catch-up time already passes the first keyframe's start,
-								// the particle is not counted and its slot is reused.
-								if (ProcessLifeTime(dataptr + layer.ParticlesCount, layer.KeyFrames, prevElapsed))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(dataptr + layer.ParticlesCount, layer.KeyFrames, prevElapsed);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, dataptr + layer.ParticlesCount))
+									kept = ProcessLifeTime(dataptr + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
 

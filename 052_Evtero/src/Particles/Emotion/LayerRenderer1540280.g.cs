@@ -177,7 +177,10 @@ namespace Evtero.Particles.Emotion
 							InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], elapsedDeltaTime * inverseDelta);
 
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedDeltaTime))
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedDeltaTime);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], elapsedDeltaTime);
 								layer.ParticlesCount++;

@@ -348,9 +348,13 @@ namespace Evtero.Particles.Emotion
 							InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, rateCount * invTimeInSeconds);
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-							// A particle whose whole first segment is shorter than its pre-age is
-							// dropped and its slot reused; ParticlesCount does not advance.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, rateCount))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, rateCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								ref EmitterContext info = ref birth.AddEmitter();
 

@@ -261,9 +261,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emit_time_next * framerate);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // A particle whose keyframe span already ended within the leftover
-                            // time is never counted, and its slot is reused.
-                            if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emit_time_next)) {
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emit_time_next);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if(kept) {
                                 StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emit_time_next);
                                 layer.ParticlesCount++;
                             }

@@ -282,10 +282,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particlesData + layer.ParticlesCount);
                                 
                                 // The new particle is aged by the leftover time, as if it had been
-                                // born during the frame. The count only goes up when it is still
-                                // inside its first keyframe segment. Otherwise the slot is not
-                                // counted and the next spawn overwrites it.
-                                if (ProcessLifeTime(particlesData + layer.ParticlesCount, layer.KeyFrames, emitCounter))
+                                // born during the frame. If that time passes a keyframe, the
+                                // particle moves on to its next keyframe as a live particle does,
+                                // and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particlesData + layer.ParticlesCount, layer.KeyFrames, emitCounter);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particlesData + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particlesData + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     // adding birth emitter context
                                     ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();

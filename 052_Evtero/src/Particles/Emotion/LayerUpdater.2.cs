@@ -215,11 +215,14 @@ namespace Evtero.Particles.Emotion
                                     // so a layer with a single keyframe and no loopback leaves
                                     // those deltas unset.
                                     NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                    // The particle is stepped only for the time remaining after
-                                    // its birth within this frame; it is counted only if it is
-                                    // still inside its first keyframe span, otherwise the slot is
-                                    // reused by the next emission.
-                                    if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, time))
+                                    // The new particle is aged by its leftover time. If that passes
+                                    // a keyframe, it moves on to its next keyframe as a live
+                                    // particle does, and it is not counted only when NextKeyFrame
+                                    // ends it.
+                                    bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, time);
+                                    while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                        kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                    if (kept)
                                     {
                                         StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], time);
                                         layer.ParticlesCount++;
@@ -539,7 +542,10 @@ namespace Evtero.Particles.Emotion
                                     InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], time * inverseSeconds);
 
                                     NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                    if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, time))
+                                    bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, time);
+                                    while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                        kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                    if (kept)
                                     {
                                         StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], time);
                                         layer.ParticlesCount++;

@@ -452,10 +452,13 @@ namespace Evtero.Particles.Emotion
 
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                                // A particle whose first key-frame span is already over after
-                                // pre-stepping is not counted, and its slot is reused by the next
-                                // iteration.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     // stepping
                                     StepParticle(

@@ -334,9 +334,14 @@ namespace Evtero.Particles.Emotion
                                     vec1q2 = vec1r * vec1b;
                                     InitParticle(random, layer, ref vec2c, in origin, in transform, &buffer [layer.ParticlesCount], vec1q2);
                                     NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &buffer [layer.ParticlesCount]);
-                                    // A newborn particle that already outlived its first segment
-                                    // is not counted. Its slot is overwritten by the next spawn.
-                                    if (ProcessLifeTime(&buffer [layer.ParticlesCount], layer.KeyFrames, vec1r))
+                                    // The new particle is aged by its leftover time. If that passes
+                                    // a keyframe, it moves on to its next keyframe as a live
+                                    // particle does, and it is not counted only when NextKeyFrame
+                                    // ends it.
+                                    bool kept = ProcessLifeTime(&buffer [layer.ParticlesCount], layer.KeyFrames, vec1r);
+                                    while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &buffer [layer.ParticlesCount]))
+                                        kept = ProcessLifeTime(&buffer [layer.ParticlesCount], layer.KeyFrames, 0);
+                                    if (kept)
                                     {
                                         ref EmitterContext vec2d = ref birthplace.AddEmitter ();
                                         vec2d.PrevPosition = buffer [layer.ParticlesCount].RenderPosition;

@@ -220,9 +220,13 @@ namespace Evtero.Particles.Emotion
                                 // clump together.
                                 InitParticle(random, layer, ref reference2, in origin, in transform, &ptr2[layer.ParticlesCount], num6 * delta);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr2[layer.ParticlesCount]);
-                                // A particle whose first keyframe time is already used up by num6
-                                // is not counted, so its slot is overwritten by the next spawn.
-                                if (ProcessLifeTime(&ptr2[layer.ParticlesCount], layer.KeyFrames, num6))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&ptr2[layer.ParticlesCount], layer.KeyFrames, num6);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr2[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&ptr2[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, ptr3, &ptr2[layer.ParticlesCount], num6);
                                     layer.ParticlesCount++;

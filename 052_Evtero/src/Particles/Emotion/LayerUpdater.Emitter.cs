@@ -259,10 +259,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle( random, layer, ref emitterContext, in origin, in transform, &particlesPtr[ layer.ParticlesCount ], totalDelta * deltaInv );
                             NextKeyFrame( random, in layer.Emitter, layer.KeyFrames, &particlesPtr[ layer.ParticlesCount ] );
 
-                            // A particle that already reaches its first keyframe within its
-                            // catch-up time is not committed; its slot is overwritten by the next
-                            // emission.
-                            if( ProcessLifeTime( &particlesPtr[ layer.ParticlesCount ], layer.KeyFrames, totalDelta ) )
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particlesPtr[ layer.ParticlesCount ], layer.KeyFrames, totalDelta);
+                            while (!kept && NextKeyFrame( random, in layer.Emitter, layer.KeyFrames, &particlesPtr[ layer.ParticlesCount ] ))
+                                kept = ProcessLifeTime(&particlesPtr[ layer.ParticlesCount ], layer.KeyFrames, 0);
+                            if( kept )
                             {
                                 StepParticle( in layer.PhysicsEnvironment, envContext, &particlesPtr[ layer.ParticlesCount ], totalDelta );
                                 layer.ParticlesCount++;

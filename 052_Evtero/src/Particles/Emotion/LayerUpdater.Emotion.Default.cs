@@ -300,9 +300,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &pParticles[layer.ParticlesCount], startRate * invTimeInSeconds);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]);
 
-                                // A particle that already outlived its first keyframe span is not
-                                // counted, and its slot is reused by the next spawn.
-                                if (ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, startRate))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, startRate);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironment, &pParticles[layer.ParticlesCount], startRate);
                                     layer.ParticlesCount++;

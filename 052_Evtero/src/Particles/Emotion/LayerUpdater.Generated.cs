@@ -169,10 +169,13 @@ namespace Evtero.Particles.Emotion
 							// they are.
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, & particles[layer.ParticlesCount]);
 							// The particle is aged by the leftover time only, as if it had been
-							// emitted that long ago. If that already reaches its first keyframe
-							// boundary, the slot is not committed and the next loop pass
-							// overwrites it.
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newEmitCount))
+							// emitted that long ago. If that time passes a keyframe, the particle
+							// moves on to its next keyframe as a live particle does, and it is not
+							// counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newEmitCount);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, & particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, context, & particles[layer.ParticlesCount], newEmitCount);
 								++layer.ParticlesCount;
@@ -410,7 +413,10 @@ namespace Evtero.Particles.Emotion
 							newEmitCount -= emissionRate;
 							InitParticle(random, layer, ref emitterContext, in origin, in transform, & particles[layer.ParticlesCount], newEmitCount * invTimeInSeconds);
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, & particles[layer.ParticlesCount]);
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newEmitCount))
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newEmitCount);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, & particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, context, & particles[layer.ParticlesCount], newEmitCount);
 								++layer.ParticlesCount;
@@ -623,7 +629,10 @@ namespace Evtero.Particles.Emotion
 							newEmitCount -= emissionRate;
 							InitParticle(random, layer, ref emitterContext, in origin, in transform, & particles[layer.ParticlesCount], newEmitCount * invTimeInSeconds);
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, & particles[layer.ParticlesCount]);
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newEmitCount))
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newEmitCount);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, & particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, context, & particles[layer.ParticlesCount], newEmitCount);
 								++layer.ParticlesCount;

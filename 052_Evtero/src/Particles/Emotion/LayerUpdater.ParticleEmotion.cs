@@ -362,9 +362,13 @@ namespace Evtero.Particles.Emotion
 
                             #region 'ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeAccumulator)'
                             // The new particle is aged by the time it has existed during this
-                            // frame. If that already passes its first segment, it is not counted
-                            // and its slot is reused.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeAccumulator))
+                            // frame. If that time passes a keyframe, the particle moves on to its
+                            // next keyframe as a live particle does, and it is not counted only
+                            // when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeAccumulator);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             #endregion
                             {
                                 ref EmitterContext childEmitterContext = ref parent.AddEmitter();

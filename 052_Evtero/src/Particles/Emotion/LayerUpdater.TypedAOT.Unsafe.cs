@@ -286,10 +286,13 @@ namespace Evtero.Particles.Emotion
                                 tempTime * inverseFrameTime);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // The new particle is stepped by the time it has already existed; if
-                            // it would already reach its next keyframe, the count is not advanced
-                            // and the slot is reused by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, tempTime))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, tempTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsContext,
                                     &particles[layer.ParticlesCount], tempTime);

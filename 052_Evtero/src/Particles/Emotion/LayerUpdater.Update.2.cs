@@ -255,10 +255,14 @@ namespace Evtero.Particles.Emotion
                                 // 0.016 = 0.375.
                                 InitParticle(random, layer, ref emitter, origin, transform, &particles[layer.ParticlesCount], extraTime * deltaTimeInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                // The new particle is aged by its leftover time. If that already
-                                // passes the first keyframe, it is not counted and its slot is
-                                // reused on the next pass.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, extraTime))
+                                // The new particle is aged by its leftover time. If that time
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, extraTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext nextEmitter = ref nextLayer.AddEmitter();
                                     // PrevPosition is taken before the sub-frame step, so the

@@ -207,9 +207,13 @@ namespace Evtero.Particles.Emotion
 
 								NextKeyFrame (random, in layer. Emitter, layer. KeyFrames, &particles [ layer. ParticlesCount ]);
 
-								// A particle whose catch-up time already passes its first keyframe
-								// is not counted, so its slot is reused by the next iteration.
-								if ( ProcessLifeTime(&particles [ layer. ParticlesCount ], layer. KeyFrames, emitCount) )
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles [ layer. ParticlesCount ], layer. KeyFrames, emitCount);
+								while (!kept && NextKeyFrame (random, in layer. Emitter, layer. KeyFrames, &particles [ layer. ParticlesCount ]))
+									kept = ProcessLifeTime(&particles [ layer. ParticlesCount ], layer. KeyFrames, 0);
+								if ( kept )
 								{
 									ref EmitterContext context = ref birthLayer. AddEmitter();
 

@@ -139,10 +139,13 @@ namespace Evtero.Particles.Emotion
 
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                                // Only counted if it is still inside its first keyframe span after
-                                // catching up; otherwise the slot is written over by the next
-                                // spawn.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeStep))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeStep);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, timeStep);
 

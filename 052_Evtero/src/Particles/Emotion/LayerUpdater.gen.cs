@@ -253,9 +253,13 @@ namespace Evtero.Particles.Emotion
                             // along the path and the catch-up step below.
                             InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, elapsedTime * fixedFrameRateRatio);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            // A particle that would already have passed its first keyframe is not
-                            // counted, so its slot is reused.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTime))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, elapsedTime);
                                 layer.ParticlesCount++;

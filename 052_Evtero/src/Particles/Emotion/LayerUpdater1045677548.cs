@@ -226,10 +226,13 @@ namespace Evtero.Particles.Emotion
                             // emitter's path.
                             InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, local * invDeltaTime);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            // The new particle catches up by local seconds. It is counted only if
-                            // it is still before its next keyframe; otherwise its slot is
-                            // overwritten by the next one.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, local))
+                            // The new particle catches up by local seconds. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, local);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, local);
                                 layer.ParticlesCount++;

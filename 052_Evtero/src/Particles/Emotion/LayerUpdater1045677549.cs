@@ -270,10 +270,14 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref ec, in origin, in transform, &particle[layer.ParticlesCount], timeToEmitDelta * div);
 
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
-								// The new particle is aged by the leftover time. It is only
-								// counted if it is still before its next keyframe; otherwise
-								// ParticlesCount is not raised and the slot is reused.
-								if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, timeToEmitDelta))
+								// The new particle is aged by the leftover time. If that time
+								// passes a keyframe, the particle moves on to its next keyframe as
+								// a live particle does, and it is not counted only when
+								// NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, timeToEmitDelta);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext emitter = ref bl.AddEmitter();
 									emitter.PrevPosition = particle[layer.ParticlesCount].RenderPosition;

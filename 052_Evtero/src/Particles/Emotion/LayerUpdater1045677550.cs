@@ -191,10 +191,14 @@ namespace Evtero.Particles.Emotion {
                                 // 0.25.
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &pCur[layer.ParticlesCount], elapsedEmitTime * ooT);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &pCur[layer.ParticlesCount]);
-                                // The new particle is advanced by the time left in the frame. It
-                                // is kept only if it is still alive afterwards. Otherwise its slot
-                                // is overwritten by the next spawn.
-                                if (ProcessLifeTime(&pCur[layer.ParticlesCount], layer.KeyFrames, elapsedEmitTime)) {
+                                // The new particle is advanced by the time left in the frame. If
+                                // that time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&pCur[layer.ParticlesCount], layer.KeyFrames, elapsedEmitTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &pCur[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&pCur[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept) {
                                     StepParticle(in layer.PhysicsEnvironment, context, &pCur[layer.ParticlesCount], elapsedEmitTime);
                                     layer.ParticlesCount++;
                                 }

@@ -299,8 +299,10 @@ namespace Evtero.Particles.Emotion
 
 								// Process lifetime.
 								bool lifetimeIsLeft = ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, emitCount);
-								// A particle that has already outlived its first keyframe segment
-								// is not counted, so its slot is overwritten by the next spawn.
+								while (!lifetimeIsLeft && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particlesPtr[layer.ParticlesCount]))
+									lifetimeIsLeft = ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, 0);
+								// A particle that has already outlived its last keyframe is not
+								// counted, so its slot is overwritten by the next spawn.
 								if (lifetimeIsLeft)
 								{
 									// Add birth emitter data.

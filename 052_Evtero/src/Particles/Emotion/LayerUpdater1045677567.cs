@@ -248,11 +248,13 @@ namespace Evtero.Particles.Emotion {
                                 // between its previous and current positions.
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], startEmitCount * frameTimeInv);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // The new particle is aged by the leftover time at once; if that
-                                // already reaches its first key frame boundary it is not counted
-                                // and its slot is overwritten by the next spawn, and no birth
-                                // emitter is added for it.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, startEmitCount)) {
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, startEmitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept) {
                                     ref var emitterInit = ref birthLayer.AddEmitter();
                                     emitterInit.PrevPosition = particles[layer.ParticlesCount].RenderPosition;
 

@@ -235,9 +235,13 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount);
 
                             // The new particle is pre-aged by the time it has existed inside this
-                            // frame. If it has already reached its next keyframe it is not
-                            // counted, and the slot is reused by the next spawn.
-                            if (ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, rateDelta))
+                            // frame. If that time passes a keyframe, the particle moves on to its
+                            // next keyframe as a live particle does, and it is not counted only
+                            // when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, rateDelta);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsContext, particle + layer.ParticlesCount, rateDelta);
                                 layer.ParticlesCount++;

@@ -233,10 +233,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, emitCount * deltaMs);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                                 // The new particle is aged by its leftover time so that it starts
-                                // partly advanced. If that time already reaches its first
-                                // keyframe, it is dropped without counting it, and its slot is
-                                // reused.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // partly advanced. If that time passes a keyframe, the particle
+                                // moves on to its next keyframe as a live particle does, and it is
+                                // not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext newContext = ref birthLayer.AddEmitter();
                                     newContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -273,10 +273,14 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                            // Each new particle is advanced by the time left in this frame. If it
-                            // already ran past its first keyframe, the count is not increased and
-                            // the slot is overwritten by the next spawn.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTimeInSeconds))
+                            // Each new particle is advanced by the time left in this frame. If that
+                            // time passes a keyframe, the particle moves on to its next keyframe as
+                            // a live particle does, and it is not counted only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTimeInSeconds);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, pec, particles + layer.ParticlesCount, elapsedTimeInSeconds);
                                 layer.ParticlesCount++;

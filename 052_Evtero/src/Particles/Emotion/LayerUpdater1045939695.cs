@@ -315,10 +315,14 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref ctx, origin, transform, &pParticles[ layer.ParticlesCount ], emitCount * delta );
                                 NextKeyFrame( random, in layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount] );
                                 // The new particle is aged by the leftover time so it matches
-                                // particles emitted earlier in the frame. If that already crosses
-                                // its first keyframe, no birth emitter is added and ParticlesCount
-                                // is not advanced, so the slot is reused.
-                                if ( ProcessLifeTime( &pParticles[layer.ParticlesCount], layer.KeyFrames, emitCount ) )
+                                // particles emitted earlier in the frame. If that time passes a
+                                // keyframe, the particle moves on to its next keyframe as a live
+                                // particle does, and it is not counted only when NextKeyFrame ends
+                                // it.
+                                bool kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame( random, in layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount] ))
+                                    kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if ( kept )
                                 {
                                     ref EmitterContext birthCtx = ref birthLayer.AddEmitter();
                                     // PrevPosition is taken before the step and Position after it,

@@ -243,10 +243,14 @@ namespace Evtero.Particles.Emotion
 									// PrevPosition.
 									InitParticle(random, layer,ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, emitCount*invFrameTimeSeconds);
 									NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-									// The new particle is aged by its leftover time. If that
-									// already carries it past its first segment, ParticlesCount is
-									// not advanced, so the slot is reused by the next emission.
-									if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+									// The new particle is aged by its leftover time. If that time
+									// passes a keyframe, the particle moves on to its next keyframe
+									// as a live particle does, and it is not counted only when
+									// NextKeyFrame ends it.
+									bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+									while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+										kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+									if (kept)
 									{
 										ref EmitterContext subEmitterContext = ref BirthLayer.AddEmitter();
 										// PrevPosition is taken before the step, so the child

@@ -206,10 +206,13 @@ namespace Evtero.Particles.Emotion
 								// out inside one frame.
 								InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, timeInSecondsRest * timeInSecondsInverse);
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-								// A particle that would already pass its first keyframe inside the
-								// leftover time is not counted. Its slot is reused by the next
-								// spawn.
-								if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeInSecondsRest))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeInSecondsRest);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, timeInSecondsRest);
 									layer.ParticlesCount++;

@@ -257,9 +257,13 @@ namespace Evtero.Particles.Emotion
                             // already lived within the frame.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &_particles[layer.ParticlesCount], emitCount * delta);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &_particles[layer.ParticlesCount]);
-                            // A particle that would already have reached its next keyframe is not
-                            // counted, and its slot is overwritten by the next spawn.
-                            if (ProcessLifeTime(&_particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&_particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &_particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&_particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
                                 // PrevPosition is taken before the catch-up step, so the birth

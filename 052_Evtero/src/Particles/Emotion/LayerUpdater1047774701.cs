@@ -274,9 +274,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particleData[layer.ParticlesCount], emitTimeElapsed * delta);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particleData[layer.ParticlesCount]);
                                 // The new particle is aged by the time since its birth. If that
-                                // already carries it past its first segment, ParticlesCount is not
-                                // advanced, and the slot is reused by the next spawn.
-                                if (ProcessLifeTime(&particleData[layer.ParticlesCount], layer.KeyFrames, emitTimeElapsed))
+                                // time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particleData[layer.ParticlesCount], layer.KeyFrames, emitTimeElapsed);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particleData[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particleData[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     // Add emitter to birth level
                                     ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();

@@ -319,7 +319,10 @@ namespace Evtero.Particles.Emotion
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesDataTyped[layer.ParticlesCount]);
 
 								// HACK: Fixes appearing to pop into existance
-								if (ProcessLifeTime(&particlesDataTyped[layer.ParticlesCount], layer.KeyFrames, frameEmitTime))
+								bool kept = ProcessLifeTime(&particlesDataTyped[layer.ParticlesCount], layer.KeyFrames, frameEmitTime);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesDataTyped[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particlesDataTyped[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext emitterContextBirth = ref layerBirth.AddEmitter();
 									emitterContextBirth.PrevPosition = particlesDataTyped[layer.ParticlesCount].RenderPosition;

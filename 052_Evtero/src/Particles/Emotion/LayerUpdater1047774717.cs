@@ -254,10 +254,14 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], emitCount * invDelta);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // The new particle is aged by its leftover time. If that already
-                                // takes it past its first keyframe, its slot is not counted, and
-                                // the next iteration overwrites the same slot.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that time
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
                                     // PrevPosition is captured before the catch-up step, so the

@@ -229,10 +229,13 @@ namespace Evtero.Particles.Emotion{
 								InitParticle(random, layer, ref currentEmitterContext, in origin, in transform, &particles[layer.ParticlesCount], emitCount * frameTimeDesiredInverted);
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 								// The particle is aged and moved by the time since it was due, as
-								// if it had been emitted mid-frame. If that time already reaches
-								// its next keyframe, ParticlesCount is not advanced and the slot
-								// is overwritten by the next spawn.
-								if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount)){
+								// if it had been emitted mid-frame. If that time passes a keyframe,
+								// the particle moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if(kept){
 									ref EmitterContext emitterContext = ref birthLayer.AddEmitter();
 									// PrevPosition is taken before the step, so the birth layer
 									// can place its particles between the spawn point and where

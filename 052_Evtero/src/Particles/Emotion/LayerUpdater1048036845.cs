@@ -317,7 +317,10 @@ public class LayerUpdater1048036845: LayerUpdater
 
                         // The new particle is aged and stepped by its leftover time so particles
                         // spawned in the same frame spread out and do not bunch up.
-                        if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, progressId))
+                        bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, progressId);
+                        while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                            kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                        if (kept)
                         {
                             ref EmitterContext birthItem = ref birthLayer.AddEmitter();
 

@@ -298,10 +298,14 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                             // A new particle is pre-aged and moved by its leftover time so
-                            // particles emitted within one frame do not clump together. If it has
-                            // already passed its first keyframe, it is not counted, and the slot
-                            // is reused by the next emission.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeInSecondsLocal))
+                            // particles emitted within one frame do not clump together. If that
+                            // time passes a keyframe, the particle moves on to its next keyframe as
+                            // a live particle does, and it is not counted only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeInSecondsLocal);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext,
                                     &particles[layer.ParticlesCount], timeInSecondsLocal);

@@ -288,10 +288,13 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // The new particle is aged by its time since birth. If that already
-                            // reaches its next keyframe, the slot is not kept and the next loop
-                            // pass writes over it.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, inprogress))
+                            // The new particle is aged by its time since birth. If that time passes
+                            // a keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, inprogress);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref var birthContext = ref birthLayer.AddEmitter();
                                 // PrevPosition is taken before the catch-up step and Position

@@ -232,10 +232,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref context, in origin, in transform, pParticles + layer.ParticlesCount, emitCount * invDelta);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, pParticles + layer.ParticlesCount);
 
-                                // The new particle is aged by that leftover time, so particles
-                                // spawned earlier in the frame start further along; one whose
-                                // first keyframe is already due is dropped without being counted.
-                                if (ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, pParticles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, environmentContext, pParticles + layer.ParticlesCount, emitCount);
                                     layer.ParticlesCount++;

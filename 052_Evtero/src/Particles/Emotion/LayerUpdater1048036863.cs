@@ -306,10 +306,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], currentEmitCount * invFrameTimeInSec);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // Ages the new particle by its leftover time; if that already reaches
-                            // the next keyframe the particle is dropped by not incrementing
-                            // ParticlesCount, so the slot is reused.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, currentEmitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, currentEmitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref var currentEmitterContext = ref birthLayer.AddEmitter();
                                 // PrevPosition is the birth point and Position the point after the

@@ -165,9 +165,13 @@ namespace Evtero.Particles.Emotion
                             // Moves the new particle to key frame 1 and sets its size rate.
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particleArray[layer.ParticlesCount]);
 
-                            // Ages the particle by its leftover time; if it already finished its
-                            // first segment, the slot is not counted and is reused.
-                            if (ProcessLifeTime(&particleArray[layer.ParticlesCount], layer.KeyFrames, contexts[em].EmitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particleArray[layer.ParticlesCount], layer.KeyFrames, contexts[em].EmitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particleArray[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particleArray[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, pec, &particleArray[layer.ParticlesCount], contexts[em].EmitCount);
                                 layer.ParticlesCount += 1;

@@ -141,10 +141,13 @@ namespace Evtero.Particles.Emotion
 							// positions it back along the emitter's path.
 							InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emit * dtInv);
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-							// Steps the new particle by the time it has already lived this frame;
-							// if that time already ends its first segment, the slot is not counted
-							// and the next spawn overwrites it.
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emit))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emit);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, environments, &particles[layer.ParticlesCount], emit);
 								layer.ParticlesCount++;

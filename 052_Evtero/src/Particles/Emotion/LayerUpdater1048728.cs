@@ -173,9 +173,13 @@ namespace Evtero.Particles.Emotion
                             // Sets the deltas toward keyframe 1 before the first step, since
                             // InitParticle only fills in the starting values.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]);
-                            // A particle whose whole life already ran out within its leftover time
-                            // is not kept; its slot gets overwritten by the next one.
-                            if (ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, count) == true)
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, count);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept == true)
                             {
                                 StepParticle(layer.PhysicsEnvironment, pEnvContext, &pParticles[layer.ParticlesCount], count);
                                 layer.ParticlesCount++;

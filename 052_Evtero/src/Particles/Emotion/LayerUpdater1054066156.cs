@@ -228,10 +228,13 @@ namespace Evtero.Particles.Emotion {
                             InitParticle(random, layer, ref ctx, origin, transform, &particles[layer.ParticlesCount], emitCount * timeDivider);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                             // The new particle is aged by the leftover time so particles spawned
-                            // within one frame do not bunch together. If that age already passes
-                            // its first keyframe it is not counted, and its slot is overwritten by
-                            // the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount)) {
+                            // within one frame do not bunch together. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept) {
                                 StepParticle(layer.PhysicsEnvironment, physicsEnvContext, &particles[layer.ParticlesCount], emitCount);
                                 layer.ParticlesCount++;
                             }

@@ -341,10 +341,13 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // The particle is aged by that leftover time right away; it is kept
-                            // only if it is still inside its first keyframe, and otherwise its
-                            // slot is overwritten on the next iteration.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 int newEmitter = layer.ParticlesCount;
 

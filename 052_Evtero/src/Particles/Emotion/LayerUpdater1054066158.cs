@@ -219,10 +219,13 @@ namespace Evtero.Particles.Emotion
 							// stacking them.
 							InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], emitCount * invDeltaTime);
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-							// The new particle is stepped forward by its leftover time; if that
-							// alone ends its first keyframe segment, it is not counted and its
-							// slot is reused.
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitCount);
 								layer.ParticlesCount++;

@@ -342,10 +342,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particlesPtr[layer.ParticlesCount], emitCount * frameDuration);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesPtr[layer.ParticlesCount]);
 
-                            // Ages the new particle by its time since birth. If it has already
-                            // passed its first keyframe, it is not counted, and the slot is
-                            // overwritten by the next spawn.
-                            if (ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // Ages the new particle by its time since birth. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesPtr[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext emitterContext1 = ref birthLayer.AddEmitter();
                                 // PrevPosition is taken before the catch-up step, so the child

@@ -190,9 +190,13 @@ namespace Evtero.Particles.Emotion
         // toward PrevPosition.
         InitParticle(random, layer, ref emitterContext, in origin, in transform, &particlePointer[layer.ParticlesCount], emitCount * invTimeInSeconds);
         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlePointer[layer.ParticlesCount]);
-        // The particle counts only if its leftover time does not already pass its first keyframe
-        // target.
-        if (ProcessLifeTime(&particlePointer[layer.ParticlesCount], layer.KeyFrames, emitCount))
+        // The new particle is aged by its leftover time. If that passes a keyframe, it moves on to
+        // its next keyframe as a live particle does, and it is not counted only when NextKeyFrame
+        // ends it.
+        bool kept = ProcessLifeTime(&particlePointer[layer.ParticlesCount], layer.KeyFrames, emitCount);
+        while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlePointer[layer.ParticlesCount]))
+            kept = ProcessLifeTime(&particlePointer[layer.ParticlesCount], layer.KeyFrames, 0);
+        if (kept)
         {
          StepParticle(in layer.PhysicsEnvironment, physicsContextPointer, &particlePointer[layer.ParticlesCount], emitCount);
          ++layer.ParticlesCount;

@@ -300,11 +300,15 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particlesLocal[layer.ParticlesCount]);
 
-                            // The new particle is aged by the time since its birth. If that
-                            // already passes its first keyframe span, it is not counted and the
-                            // slot is reused. In that case no child emitter is added, so the
-                            // pairing stays intact.
-                            if (ProcessLifeTime(&particlesLocal[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // The new particle is aged by the time since its birth. If that time
+                            // passes a keyframe, the particle moves on to its next keyframe as a
+                            // live particle does, and it is not counted only when NextKeyFrame ends
+                            // it. One that is not counted gets no child emitter, so the pairing
+                            // stays intact.
+                            bool kept = ProcessLifeTime(&particlesLocal[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particlesLocal[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particlesLocal[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext birthEmitter = ref birthLayer.AddEmitter();
                                 // PrevPosition is taken before the catch-up step, so the child

@@ -344,7 +344,10 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]);
 
                                 // Check expiration.
-                                if (ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, deltaMaximum))
+                                bool kept = ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, deltaMaximum);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     // Setup last emitter context position.
                                     ref EmitterContext emitterContextParticle = ref birtLayer.AddEmitter();

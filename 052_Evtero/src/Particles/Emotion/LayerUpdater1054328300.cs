@@ -251,10 +251,13 @@ public class LayerUpdater1054328300 : LayerUpdater
 					NextKeyFrame( random, in layer.Emitter, layer.KeyFrames, &(particles[ layer.ParticlesCount ]) );
 
 					// The new particle is stepped by its own leftover time so particles emitted
-					// within one frame do not bunch together. ParticlesCount is only advanced when
-					// it is still inside its first keyframe, so otherwise the slot is reused by
-					// the next spawn.
-					if ( ProcessLifeTime( &(particles[ layer.ParticlesCount ]), layer.KeyFrames, emitCounter ) )
+					// within one frame do not bunch together. If that time passes a keyframe, the
+					// particle moves on to its next keyframe as a live particle does, and it is not
+					// counted only when NextKeyFrame ends it.
+					bool kept = ProcessLifeTime(&(particles[ layer.ParticlesCount ]), layer.KeyFrames, emitCounter);
+					while (!kept && NextKeyFrame( random, in layer.Emitter, layer.KeyFrames, &(particles[ layer.ParticlesCount ]) ))
+						kept = ProcessLifeTime(&(particles[ layer.ParticlesCount ]), layer.KeyFrames, 0);
+					if ( kept )
 					{
 						StepParticle( in layer.PhysicsEnvironment, &environmentContext, &(particles[ layer.ParticlesCount ]), emitCounter );
 

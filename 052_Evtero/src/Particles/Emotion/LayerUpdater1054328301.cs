@@ -306,10 +306,13 @@ namespace Evtero.Particles.Emotion
 
                                 // The new particle is aged by the time left in the frame and
                                 // stepped once, so particles released earlier in the frame have
-                                // moved further. One that already passed its first keyframe gets
-                                // no child emitter and is not counted, and its slot is overwritten
-                                // on the next pass.
-                                if (ProcessLifeTime(&base_particle[layer.ParticlesCount], layer.KeyFrames, timeUntilNextParticle))
+                                // moved further. If that time passes a keyframe, the particle moves
+                                // on to its next keyframe as a live particle does, and it is not
+                                // counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&base_particle[layer.ParticlesCount], layer.KeyFrames, timeUntilNextParticle);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &base_particle[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&base_particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
 

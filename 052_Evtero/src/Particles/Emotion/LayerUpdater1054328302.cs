@@ -288,9 +288,13 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames,
                                 particles + layer.ParticlesCount);
                             // Ages the new particle by the time that has passed since its spawn
-                            // moment. A particle that has already reached its next keyframe is not
-                            // counted, and its slot is reused.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            // moment. If that time passes a keyframe, the particle moves on to its
+                            // next keyframe as a live particle does, and it is not counted only
+                            // when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, 
                                     particles + layer.ParticlesCount, emitCount);

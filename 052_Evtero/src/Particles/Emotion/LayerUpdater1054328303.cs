@@ -316,7 +316,10 @@ namespace Evtero.Particles.Emotion
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, (parts + layer.ParticlesCount));
 								
 								// Process Life Time
-								if(ProcessLifeTime(parts + layer.ParticlesCount, layer.KeyFrames, emitTime))
+								bool kept = ProcessLifeTime(parts + layer.ParticlesCount, layer.KeyFrames, emitTime);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, (parts + layer.ParticlesCount)))
+									kept = ProcessLifeTime(parts + layer.ParticlesCount, layer.KeyFrames, 0);
+								if(kept)
 								{
 									// Update Emitter Position
 									ref var emitterContext1 = ref birthLayer.AddEmitter();

@@ -272,10 +272,14 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
                                 // The new particle is aged by the leftover time so that particles
-                                // emitted earlier in the frame are already further along. It is
-                                // counted only if it is still inside its first keyframe span.
-                                // Otherwise its slot is reused by the next spawn.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitDelta))
+                                // emitted earlier in the frame are already further along. If that
+                                // time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitDelta);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physics, particles + layer.ParticlesCount, emitDelta);
                                     layer.ParticlesCount++;

@@ -290,10 +290,13 @@ namespace Evtero.Particles.Emotion
                                 // So, there will be 0 elapsed time if we just emitted, but we emitted in current frame and thus we have time remaining from this frame
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emitAvailable * deltaInverse);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // A particle whose remaining time already passes its first
-                                // keyframe is not counted, so its slot is overwritten by the next
-                                // emission.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitAvailable))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitAvailable);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     // Step the particle position in case it did not expire
                                     StepParticle(in layer.PhysicsEnvironment, environmentContext, &particles[layer.ParticlesCount], emitAvailable);

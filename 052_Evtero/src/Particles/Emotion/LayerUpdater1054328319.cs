@@ -377,9 +377,13 @@ namespace Evtero.Particles.Emotion
                             // even trail.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &pParticles[layer.ParticlesCount], emitCount * inverse);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]);
-                            // Ages the new particle by the leftover time. If that already passes
-                            // its first keyframe it is not counted and the slot is reused.
-                            if (ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // Ages the new particle by the leftover time. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext newBirthEmitterContext = ref birthLayer.AddEmitter();
                                 // PrevPosition is taken before stepping, so the birth emitter's

@@ -363,13 +363,13 @@ namespace Evtero.Particles.Emotion
 								layer.KeyFrames,
 								particles + layer.ParticlesCount);
 
-							// A particle already older than its first key-frame span is dropped
-							// here. The count is not increased, so the next emission reuses its
-							// slot.
-							if (ProcessLifeTime(
-								particles + layer.ParticlesCount,
-								layer.KeyFrames,
-								rate))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, rate);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(
 									in layer.PhysicsEnvironment,

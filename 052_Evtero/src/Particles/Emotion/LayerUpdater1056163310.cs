@@ -241,11 +241,14 @@ namespace Evtero.Particles.Emotion
                                     particles + layer.ParticlesCount, emitCount * oneDivFrameTimeInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                                 // Ages the new particle by the time left after its birth so
-                                // particles born in one frame are spread along their paths. If
-                                // that time already passes its first keyframe end, the slot is not
-                                // kept and is overwritten by the next spawn.
-                                if(ProcessLifeTime(particles + layer.ParticlesCount,
-                                    layer.KeyFrames, emitCount))
+                                // particles born in one frame are spread along their paths. If that
+                                // time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if(kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentData,
                                         particles + layer.ParticlesCount, emitCount);

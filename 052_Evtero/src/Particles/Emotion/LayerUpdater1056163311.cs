@@ -299,10 +299,14 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
                                 // Ages the new particle by its leftover time and steps it once, so
-                                // particles born within one frame do not bunch together. A
-                                // particle that already reached its first keyframe is not counted,
-                                // and its slot is reused.
-                                if(ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // particles born within one frame do not bunch together. If that
+                                // time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if(kept)
                                 {
                                     ref EmitterContext emitterContext2 = ref birthLayer.AddEmitter();
                                     // PrevPosition is taken before the step, so the child emitter

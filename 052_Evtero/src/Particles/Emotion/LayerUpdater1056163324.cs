@@ -292,7 +292,10 @@ namespace Evtero.Particles.Emotion
 
                             // The newborn particle is advanced by the time it has already existed,
                             // so spawns within a frame stay evenly spaced.
-                            if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newParticleAge))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newParticleAge);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if(kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], newParticleAge);
 

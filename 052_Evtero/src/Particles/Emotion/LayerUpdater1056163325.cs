@@ -288,11 +288,13 @@ namespace Evtero.Particles.Emotion
                                     __jumpTime * __invTimeInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &__an_Particles[layer.ParticlesCount]);
 
-                                // If the particle already reaches its next keyframe within the
-                                // time left, it is not committed. ParticlesCount stays the same,
-                                // so the slot is reused by the next spawn, and no child emitter is
-                                // added.
-                                if (ProcessLifeTime(&__an_Particles[layer.ParticlesCount], layer.KeyFrames, __jumpTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&__an_Particles[layer.ParticlesCount], layer.KeyFrames, __jumpTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &__an_Particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&__an_Particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext __childEmitter = ref __birthLayer.AddEmitter();
                                     __childEmitter.PrevPosition = __an_Particles[layer.ParticlesCount].RenderPosition;

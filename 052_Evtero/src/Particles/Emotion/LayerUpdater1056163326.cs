@@ -272,10 +272,13 @@ public class LayerUpdater1056163326 : LayerUpdater
                             InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], particleTime);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // A particle only counts when it is still inside its first key-frame
-                            // segment after being aged by the leftover time. Otherwise its slot is
-                            // reused by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, time))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, time);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], time);
                                 layer.ParticlesCount++;

@@ -296,10 +296,13 @@ public class LayerUpdater1056163327 : LayerUpdater {
                         NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &layerParticlesData[layer.ParticlesCount] );
 
                         // The new particle is aged by the leftover time so that particles born
-                        // earlier in the frame are already further along. A particle whose
-                        // leftover time already reaches its next keyframe is not counted. Its slot
-                        // is overwritten by the next spawn.
-                        if ( ProcessLifeTime( &layerParticlesData[layer.ParticlesCount], layer.KeyFrames, emitCount ) ) {
+                        // earlier in the frame are already further along. If that time passes a
+                        // keyframe, the particle moves on to its next keyframe as a live particle
+                        // does, and it is not counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&layerParticlesData[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                        while (!kept && NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &layerParticlesData[layer.ParticlesCount] ))
+                            kept = ProcessLifeTime(&layerParticlesData[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if ( kept ) {
                             ref var newEmitterContext = ref layerBirthLayer.AddEmitter();
                             // PrevPosition is taken before the sub-step so that this child
                             // emitter's own interpolation covers the distance the particle moved

@@ -206,10 +206,13 @@ namespace Evtero.Particles.Emotion
 						// Position towards PrevPosition.
 						InitParticle(random, layer, ref reference3, in origin, in transform, ptr2 + layer.ParticlesCount, emitCount * num2);
 						NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, ptr2 + layer.ParticlesCount);
-						// The new particle is aged by the time it was overdue. It is kept only if
-						// it is still before its next keyframe; otherwise the slot is overwritten
-						// by the next spawn.
-						if (ProcessLifeTime(ptr2 + layer.ParticlesCount, layer.KeyFrames, emitCount))
+						// The new particle is aged by the time it was overdue. If that time passes
+						// a keyframe, the particle moves on to its next keyframe as a live particle
+						// does, and it is not counted only when NextKeyFrame ends it.
+						bool kept = ProcessLifeTime(ptr2 + layer.ParticlesCount, layer.KeyFrames, emitCount);
+						while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, ptr2 + layer.ParticlesCount))
+							kept = ProcessLifeTime(ptr2 + layer.ParticlesCount, layer.KeyFrames, 0);
+						if (kept)
 						{
 							StepParticle(in layer.PhysicsEnvironment, context, ptr2 + layer.ParticlesCount, emitCount);
 							layer.ParticlesCount++;

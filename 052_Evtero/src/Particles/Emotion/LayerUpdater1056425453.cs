@@ -309,10 +309,13 @@ namespace Evtero.Particles.Emotion
 
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-							// Particles spawned mid-frame are aged and stepped by the time left so
-							// late spawns do not bunch at one spot; one that has already finished
-							// its first keyframe is not committed, its slot being reused.
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, remained))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, remained);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								ref var birthEmitterContext = ref birthLayer.AddEmitter();
 								birthEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -246,10 +246,14 @@ namespace Evtero.Particles.Emotion
                             // 0.6875, 0.375 and 0.0625 along the emitter's path.
                             InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, currentEmitCount * frames);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            // The new particle is aged by its leftover time at once. If that
-                            // already carries it past its first key frame, the count is not raised
-                            // and the slot is reused by the next spawn.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, currentEmitCount))
+                            // The new particle is aged by its leftover time at once. If that time
+                            // passes a keyframe, the particle moves on to its next keyframe as a
+                            // live particle does, and it is not counted only when NextKeyFrame ends
+                            // it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, currentEmitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsContext, particles + layer.ParticlesCount, currentEmitCount);
                                 layer.ParticlesCount++;

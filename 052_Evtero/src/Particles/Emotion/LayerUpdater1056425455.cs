@@ -310,10 +310,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, delta * frameOverDelta);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                             // The new particle is aged by the remaining time so particles born
-                            // early in the frame are already advanced. A particle whose first
-                            // segment is shorter than that time is not counted and its slot is
-                            // reused.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, delta))
+                            // early in the frame are already advanced. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, delta);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
 

@@ -342,9 +342,13 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
 
-                            // A particle whose remaining time already carries it past its next key
-                            // frame is not counted. Its slot is reused by the next iteration.
-                            if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, timeEmit))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, timeEmit);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsContext, &particle[layer.ParticlesCount], timeEmit);
                                 layer.ParticlesCount++;

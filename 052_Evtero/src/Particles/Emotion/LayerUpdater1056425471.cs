@@ -267,9 +267,14 @@ namespace Evtero.Particles.Emotion
 								this.InitParticle(random, layer, ref local6, in origin, in transform, &particlePtr[layer.ParticlesCount], num5 * num2);
 								this.NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlePtr[layer.ParticlesCount]);
 								// The new particle is advanced by its leftover time so spawns
-								// within one frame don't bunch together. It is kept only if it
-								// hasn't already passed its first keyframe.
-								if (this.ProcessLifeTime(&particlePtr[(int)layer.ParticlesCount], layer.KeyFrames, num5))
+								// within one frame don't bunch together. If that time passes a
+								// keyframe, the particle moves on to its next keyframe as a live
+								// particle does, and it is not counted only when NextKeyFrame ends
+								// it.
+								bool kept = this.ProcessLifeTime(&particlePtr[(int)layer.ParticlesCount], layer.KeyFrames, num5);
+								while (!kept && this.NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlePtr[layer.ParticlesCount]))
+									kept = this.ProcessLifeTime(&particlePtr[(int)layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext local7 = ref birthLayer.AddEmitter();
 									local7.PrevPosition = particlePtr[layer.ParticlesCount].RenderPosition;

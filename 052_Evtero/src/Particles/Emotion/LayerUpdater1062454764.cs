@@ -225,10 +225,14 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, emitCount * invertedDeltaSeconds);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                                 // The new particle is pre-aged by the leftover time so it matches
-                                // where it would be had it been emitted mid-frame. If that age
-                                // already passes its first keyframe time, the slot is not counted
-                                // and is overwritten by the next emission.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // where it would be had it been emitted mid-frame. If that time
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, &physicsEnvironmentContext, particles + layer.ParticlesCount, emitCount);
                                     ++layer.ParticlesCount;

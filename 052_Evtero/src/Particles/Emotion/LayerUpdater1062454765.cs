@@ -204,9 +204,13 @@ currentTimeInSeconds-=emissionRate;
 // PrevPosition.
 InitParticle(random,layer,ref emitterContext,in origin,in transform,&particles[layer.ParticlesCount],currentTimeInSeconds*rateOfFrameTime);
 NextKeyFrame(random,in layer.Emitter,layer.KeyFrames,&particles[layer.ParticlesCount]);
-// A newly spawned particle is aged and stepped by the time left over since its birth. It only gets
-// an emitter context if it is still inside its first keyframe span.
-if(ProcessLifeTime(&particles[layer.ParticlesCount],layer.KeyFrames,currentTimeInSeconds))
+// A newly spawned particle is aged and stepped by the time left over since its birth. If that time
+// passes a keyframe, the particle moves on to its next keyframe as a live particle does, and it is
+// not counted only when NextKeyFrame ends it.
+bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, currentTimeInSeconds);
+while (!kept && NextKeyFrame(random,in layer.Emitter,layer.KeyFrames,&particles[layer.ParticlesCount]))
+    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+if(kept)
 {
 ref EmitterContext newEmitterContext=ref prevLayer.AddEmitter();
 newEmitterContext.PrevPosition=particles[layer.ParticlesCount].RenderPosition;

@@ -258,7 +258,10 @@ namespace Evtero.Particles.Emotion
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                         // Step particle
-                        if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime))
+                        bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime);
+                        while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if (kept)
                         {
                             StepParticle(in layer.PhysicsEnvironment, &physicsEnvironmentContext, &particles[layer.ParticlesCount], emitTime);
                             layer.ParticlesCount++;

@@ -273,9 +273,14 @@ namespace Evtero.Particles.Emotion
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesBuffer[layer.ParticlesCount]);
 
 								// The new particle is aged by its leftover time k so particles
-								// emitted within one frame don't bunch. If k already reaches its
-								// next key frame start, it is not counted and the slot is reused.
-								if (ProcessLifeTime(&particlesBuffer[layer.ParticlesCount], layer.KeyFrames, k))
+								// emitted within one frame don't bunch. If that time passes a
+								// keyframe, the particle moves on to its next keyframe as a live
+								// particle does, and it is not counted only when NextKeyFrame ends
+								// it.
+								bool kept = ProcessLifeTime(&particlesBuffer[layer.ParticlesCount], layer.KeyFrames, k);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesBuffer[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particlesBuffer[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									// emit to birth
 									ref EmitterContext bemitter = ref birthLayer.AddEmitter();

@@ -263,7 +263,10 @@ public class LayerUpdater1062454781 : LayerUpdater
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
 							//Emit *************************************************************/
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								ref EmitterContext birthEmitter = ref birthLayer.AddEmitter();
 

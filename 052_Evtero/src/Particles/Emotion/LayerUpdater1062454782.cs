@@ -235,10 +235,12 @@ namespace Evtero.Particles.Emotion {
                                 InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, emitTime * invTimeInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                                // The new particle is advanced by only the time left after its
-                                // birth; if that already reaches its first keyframe end it is not
-                                // counted and its slot is reused by the next birth.
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
                                 var processLifeTime = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime);
+                                while (!processLifeTime && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    processLifeTime = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
 
                                 if (processLifeTime) {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, emitTime);

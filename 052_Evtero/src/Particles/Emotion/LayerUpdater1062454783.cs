@@ -262,10 +262,14 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                                 // Ages the new particle by the leftover time so particles born in
-                                // the same frame do not all start at the same age. The slot is
-                                // only kept (ParticlesCount++) when it is still inside its first
-                                // keyframe; otherwise it is overwritten on the next iteration.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, tmp.EmitCount))
+                                // the same frame do not all start at the same age. If that time
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, tmp.EmitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     //Create emitter
                                     ref EmitterContext childEmitter = ref birthLayer.AddEmitter();

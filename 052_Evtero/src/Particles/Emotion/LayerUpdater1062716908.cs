@@ -243,11 +243,13 @@ namespace Evtero.Particles.Emotion
 
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-							// It is expected that dt must be lesser than timeInSeconds, so
-							// created particles update wont be skipped.
-							// If ProcessLifetime will return False, current particle is not incremented,
-							// so new particle will be initialised instead of broken in same frame none.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, dt))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, dt);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, dt);
 								layer.ParticlesCount++;

@@ -301,10 +301,14 @@ namespace Evtero.Particles.Emotion
                             // emitter's previous position.
                             InitParticle(random, layer, ref emitter, in origin, in transform, particles + layer.ParticlesCount, emitCount * timeFactor);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            // The new particle is aged only by the part of the frame it existed.
-                            // If it has already passed its first key frame it is not counted, and
-                            // its slot is overwritten by the next one.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            // The new particle is aged only by the part of the frame it existed. If
+                            // that time passes a keyframe, the particle moves on to its next
+                            // keyframe as a live particle does, and it is not counted only when
+                            // NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext newEmitter = ref birthLayer.AddEmitter();
                                 // PrevPosition is captured before stepping, so birth-layer

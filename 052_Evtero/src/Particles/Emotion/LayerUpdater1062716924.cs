@@ -222,9 +222,13 @@ public class LayerUpdater1062716924 : LayerUpdater
                             // places it along the emitter path, and it is then aged by that time.
                             InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], newParticleTimer * reversedtTimeInSeconds);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            // A particle that would already have passed its first keyframe within
-                            // that time is not counted, and its slot is reused by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newParticleTimer))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, newParticleTimer);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], newParticleTimer);
                                 layer.ParticlesCount++;

@@ -279,10 +279,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterInstance, in origin, in transform, particles + layer.ParticlesCount, time * deltaInverse);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                            // The new particle is aged by its leftover time. If that already
-                            // passes its first keyframe, it is not counted, and the next one
-                            // written overwrites the same slot.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, time) == true)
+                            // The new particle is aged by its leftover time. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, time);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept == true)
                             {
                                 ref EmitterContext emitterContext1 = ref birthLayer.AddEmitter();
 

@@ -251,10 +251,14 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, origin, transform, &particleData[layer.ParticlesCount], emitCount * tmp);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particleData[layer.ParticlesCount]);
 
-                                // The new particle is aged by the leftover time. If that already
-                                // takes it past its first keyframe, ParticlesCount is not advanced
-                                // and the slot is overwritten by the next emission.
-                                if (ProcessLifeTime(&particleData[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by the leftover time. If that time
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particleData[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particleData[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particleData[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, &physicsContext, &particleData[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

@@ -283,10 +283,14 @@ namespace Evtero.Particles.Emotion {
 								InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, emitTime * frameTimeRecip);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-								// The new particle is aged by its leftover time. It is kept and
-								// counted only if it is still inside its first keyframe segment;
-								// otherwise its slot is reused by the next one.
-								if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime))
+								// The new particle is aged by its leftover time. If that time
+								// passes a keyframe, the particle moves on to its next keyframe as
+								// a live particle does, and it is not counted only when
+								// NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext emitterContext1 = ref birthLayer.AddEmitter();
 

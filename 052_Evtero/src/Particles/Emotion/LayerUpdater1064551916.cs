@@ -168,10 +168,13 @@ namespace Evtero.Particles.Emotion {
                                 // point.
                                 InitParticle(random, layer, ref emitter, origin, transform, particles + layer.ParticlesCount, deltaTime * invTimeInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                // The new particle is aged by its remaining slice of the frame; if
-                                // that already reaches its first keyframe end it is not counted,
-                                // so the slot is reused by the next spawn.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, deltaTime)) {
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, deltaTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept) {
                                     StepParticle(layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, deltaTime);
                                     layer.ParticlesCount++;
                                 }

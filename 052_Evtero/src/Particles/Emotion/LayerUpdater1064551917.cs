@@ -271,7 +271,10 @@ namespace Evtero.Particles.Emotion
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
 
 								// Determines if must live yet
-								if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, timeOffset))
+								bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, timeOffset);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext birthEmitter = ref birthLayer.AddEmitter();
 									// PrevPosition is taken before the catch-up step, so the child

@@ -263,10 +263,13 @@ namespace Evtero.Particles.Emotion
                             // along the emitter's path.
                             InitParticle(random, layer, ref emitter_context, origin, transform, particles + layer.ParticlesCount, rateDT * frame_time_in_seconds_reverse);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            // The new particle is aged by rateDT. It is counted only if it is
-                            // still inside its first keyframe segment. Otherwise its slot is
-                            // reused by the next spawn.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, rateDT))
+                            // The new particle is aged by rateDT. If that time passes a keyframe,
+                            // the particle moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, rateDT);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, environment, particles + layer.ParticlesCount, rateDT);
                                 layer.ParticlesCount++;

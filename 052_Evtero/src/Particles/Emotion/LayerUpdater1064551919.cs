@@ -315,10 +315,14 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
                                 // The new particle is aged and stepped by its leftover time, so it
-                                // lines up with particles spawned earlier. If that time already
-                                // reaches its next keyframe, ParticlesCount is not increased and
-                                // the slot is reused.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTime))
+                                // lines up with particles spawned earlier. If that time passes a
+                                // keyframe, the particle moves on to its next keyframe as a live
+                                // particle does, and it is not counted only when NextKeyFrame ends
+                                // it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext birthEmitterContext = ref birth.AddEmitter();
                                     birthEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -299,10 +299,13 @@ namespace Evtero.Particles.Emotion
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames,
 									particles + layer.ParticlesCount);
 
-								// A particle is kept only if it has not already passed its first
-								// segment. Otherwise its slot is overwritten by the next one.
-								if (ProcessLifeTime(layer.ParticlesCount + particles,
-									layer.KeyFrames, leftDeltaTime))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(layer.ParticlesCount + particles, layer.KeyFrames, leftDeltaTime);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(layer.ParticlesCount + particles, layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext,
 										layer.ParticlesCount + particles, leftDeltaTime);

@@ -214,10 +214,14 @@ namespace Evtero.Particles.Emotion
 								// Position toward PrevPosition.
 								InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emitCount * deltaMilliseconds);
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-								// The newly emitted particle is aged by its leftover time. If this
-								// already reaches its first target keyframe, it is not counted and
-								// its slot is reused; the loop continues with less time left.
-								if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+								// The newly emitted particle is aged by its leftover time. If that
+								// time passes a keyframe, the particle moves on to its next
+								// keyframe as a live particle does, and it is not counted only when
+								// NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext birthdate = ref birthdatePlacement.AddEmitter();
 									birthdate.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

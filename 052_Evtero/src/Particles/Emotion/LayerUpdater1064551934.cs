@@ -253,10 +253,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform,
                                     &particles[layer.ParticlesCount], incEmitCount * fps60TimeAtSeconds);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // A particle whose back-dated age already passes its first
-                                // keyframe is not counted, and its slot is reused by the next
-                                // spawn.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, incEmitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, incEmitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], incEmitCount);
                                     layer.ParticlesCount++;

@@ -271,9 +271,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], tempTime * invDelta);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // A particle already past its first keyframe span is dropped by
-                                // not incrementing the count. The slot is then reused.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, tempTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, tempTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref var context = ref birthLayer.AddEmitter();
                                     context.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -301,9 +301,13 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                             // Each backfilled particle is aged by the leftover time, so spawns
-                            // spread evenly within the frame. A particle that would already have
-                            // left its first segment is not counted.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emissionRateAccumulation))
+                            // spread evenly within the frame. If that time passes a keyframe, the
+                            // particle moves on to its next keyframe as a live particle does, and
+                            // it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emissionRateAccumulation);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 // 更新粒子状态
                                 StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emissionRateAccumulation);

@@ -295,11 +295,13 @@ namespace Evtero.Particles.Emotion
 							InitParticle(random, layer, ref context, origin, transform, particles + layer.ParticlesCount, count * delta);
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-							// The new particle is aged by the leftover time so it lands where it
-							// would be had it been emitted at its exact moment; if that leftover
-							// already passes its first keyframe it is not counted and the slot is
-							// reused.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, count))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, count);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(layer.PhysicsEnvironment, physicsContext, particles + layer.ParticlesCount, count);
 

@@ -297,10 +297,14 @@ namespace Evtero.Particles.Emotion
                                 // the current position.
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, pParticles + layer.ParticlesCount, emitCount * inverseTime);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, pParticles + layer.ParticlesCount);
-                                // Ages the new particle by its leftover time. If that already
-                                // reaches its first keyframe, ParticlesCount is not advanced, so
-                                // the next emission overwrites the slot.
-                                if (ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // Ages the new particle by its leftover time. If that time passes a
+                                // keyframe, the particle moves on to its next keyframe as a live
+                                // particle does, and it is not counted only when NextKeyFrame ends
+                                // it.
+                                bool kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, pParticles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     // 发射需要考虑 emitCount，来模拟平滑发射
                                     // 循环中最后一个 dt 会让平滑发射不够平滑，所以不要考虑 delta

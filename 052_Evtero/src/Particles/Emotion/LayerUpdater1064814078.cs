@@ -277,10 +277,13 @@ namespace Evtero.Particles.Emotion
 									layer.KeyFrames,
 									&particles[layer.ParticlesCount]);
 
-								// The new particle is aged by the leftover time it has already
-								// existed; if that alone ends its first keyframe, the slot is not
-								// kept and will be overwritten by the next spawn.
-								if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, near))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, near);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], near);
 									layer.ParticlesCount++;

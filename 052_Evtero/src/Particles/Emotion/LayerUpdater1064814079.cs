@@ -268,7 +268,10 @@ namespace Evtero.Particles.Emotion
                                 // The new particle is aged by the leftover time before it is
                                 // stepped. That puts it where it would be if it had spawned at the
                                 // exact emission moment inside the frame.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitElapsedTime))
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitElapsedTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
                                     // PrevPosition is taken before StepParticle and Position after

@@ -248,9 +248,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, elapsedTime * invDeltaInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                                 // Each new particle is advanced by the time since its own spawn
-                                // moment. If that time already reaches its first keyframe, the
-                                // count is not raised and the slot is reused.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTime))
+                                // moment. If that time passes a keyframe, the particle moves on to
+                                // its next keyframe as a live particle does, and it is not counted
+                                // only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, helper, particles + layer.ParticlesCount, elapsedTime);
                                     layer.ParticlesCount++;

@@ -254,11 +254,13 @@ namespace Evtero.Particles.Emotion
                                 // emitter leaves an even trail instead of clumps.
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], (emitCount * invTimeInSeconds));
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // The particle is advanced by the leftover time so it is not drawn
-                                // at the spawn point; if that time already exceeds its first
-                                // keyframe it is not counted, and the slot is reused by the next
-                                // attempt.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref var birthEmitterContext = ref birthLayer.AddEmitter();
                                     birthEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -243,9 +243,13 @@ namespace Evtero.Particles.Emotion
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 								
 								// The new particle is aged by the leftover time to match its spawn
-								// moment. If that age already reaches its first keyframe boundary,
-								// the count is not incremented, so the slot is reused.
-								if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+								// moment. If that time passes a keyframe, the particle moves on to
+								// its next keyframe as a live particle does, and it is not counted
+								// only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(in layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], emitCount);
 									layer.ParticlesCount++;

@@ -265,9 +265,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, emitCounter * timeInFrames);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                                // A particle that would already be past its first keyframe is
-                                // dropped by not advancing ParticlesCount, so its slot is reused.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCounter))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCounter);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext newEmitterContext = ref birthLayer.AddEmitter();
                                     newEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

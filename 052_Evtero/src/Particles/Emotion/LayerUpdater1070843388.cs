@@ -293,7 +293,10 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &data[layer.ParticlesCount]);
 
                             // Обновляем время жизни
-                            if (ProcessLifeTime(&data[layer.ParticlesCount], layer.KeyFrames, deltaTime))
+                            bool kept = ProcessLifeTime(&data[layer.ParticlesCount], layer.KeyFrames, deltaTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &data[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&data[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 // Шагаем по частице
                                 StepParticle(layer.PhysicsEnvironment, context, &data[layer.ParticlesCount], deltaTime);

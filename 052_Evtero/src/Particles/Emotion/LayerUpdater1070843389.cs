@@ -298,11 +298,13 @@ namespace Evtero.Particles.Emotion
                                 &particles[layer.ParticlesCount], emitCount * rcpTime);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // A freshly spawned particle that already outlives its first keyframe
-                            // within the leftover time gets no child context and is not counted.
-                            // Its slot is overwritten by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames,
-                                emitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref var birthEmitterContext = ref birth.AddEmitter();
                                 birthEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

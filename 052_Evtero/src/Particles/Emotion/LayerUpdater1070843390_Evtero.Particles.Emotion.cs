@@ -238,10 +238,14 @@ namespace Evtero.Particles.Emotion
                                 // from Position toward PrevPosition.
                                 InitParticle(random, layer, ref ctx, in origin, in transform, &particles[layer.ParticlesCount], emitCount * invTimeSeconds);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // The particle is advanced by its leftover time. It is only kept
-                                // if it is still alive; otherwise the slot is reused by the next
-                                // spawn.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The particle is advanced by its leftover time. If that time
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

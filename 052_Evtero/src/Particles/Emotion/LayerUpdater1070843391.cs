@@ -256,11 +256,14 @@ namespace Evtero.Particles.Emotion
                                 // quarter of the way back from Position toward PrevPosition.
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emitCount * inverseDelta);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // The new particle is aged by the leftover time. If that already
-                                // carries it past its first keyframe boundary, it is not
-                                // committed. ParticlesCount is not increased, so the slot is
-                                // overwritten by the next spawn.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by the leftover time. If that time
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext newEmitterContext = ref birthLayer.AddEmitter();
                                     // PrevPosition is taken before stepping so the linked emitter

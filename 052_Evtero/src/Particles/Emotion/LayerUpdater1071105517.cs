@@ -306,10 +306,13 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, pParticles + layer.ParticlesCount);
 
-                            // Advances the new particle by its leftover time so particles emitted
-                            // earlier in the frame are already moved; a particle whose first key
-                            // frame already ended is not counted and its slot is reused.
-                            if (ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, pParticles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref var birthEmitterContext = ref birthLayer.AddEmitter();
                                 // PrevPosition is taken before the step so the child emitter sees

@@ -247,9 +247,13 @@ namespace Evtero.Particles.Emotion {
 								NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &particles[ layer.ParticlesCount ] );
 								// The new particle is aged by the leftover time, so particles
 								// emitted in one frame are spread out rather than bunched. If that
-								// time already reaches its first keyframe end, the particle is not
-								// counted and its slot is overwritten by the next emission.
-								if( ProcessLifeTime( &particles[ layer.ParticlesCount ], layer.KeyFrames, emitCount ) ) {
+								// time passes a keyframe, the particle moves on to its next
+								// keyframe as a live particle does, and it is not counted only when
+								// NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles[ layer.ParticlesCount ], layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &particles[ layer.ParticlesCount ] ))
+									kept = ProcessLifeTime(&particles[ layer.ParticlesCount ], layer.KeyFrames, 0);
+								if( kept ) {
 									ref var birthEmitterContext = ref birthLayer.AddEmitter();
 									birthEmitterContext.PrevPosition = particles[ layer.ParticlesCount ].RenderPosition;
 									StepParticle( layer.PhysicsEnvironment, context, &particles[ layer.ParticlesCount ], emitCount );

@@ -204,11 +204,14 @@ namespace Evtero.Particles.Emotion
                             // 0.25, a quarter of the way from Position back toward PrevPosition.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emitTime * delta);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            // Catches up the time this particle would have lived since its
-                            // emission moment inside the frame. If that time already ends the
-                            // first segment, the slot is not counted and the next emission
-                            // overwrites it.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime))
+                            // Catches up the time this particle would have lived since its emission
+                            // moment inside the frame. If that time passes a keyframe, the particle
+                            // moves on to its next keyframe as a live particle does, and it is not
+                            // counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], emitTime);
                                 layer.ParticlesCount++;

@@ -289,10 +289,13 @@ namespace Evtero.Particles.Emotion
                                 // particle is then advanced by dt below.
                                 InitParticle(random, layer, ref emitterContext, origin, transform, &ptr[layer.ParticlesCount], dt * inverseTime);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]);
-                                // A particle whose first segment already ended within dt is not
-                                // counted. Its slot is reused by the next spawn, so it is silently
-                                // discarded.
-                                if (ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, dt))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, dt);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsContext, &ptr[layer.ParticlesCount], dt);
                                     layer.ParticlesCount++;

@@ -335,10 +335,13 @@ namespace Evtero.Particles.Emotion
                             // path, and it is then aged by the same leftover.
                             InitParticle(random, layer, ref emitterContext, origin, transform, particlesArray + layer.ParticlesCount, targetEmitCount * frequency);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particlesArray + layer.ParticlesCount);
-                            // A particle that already passed its first keyframe time within the
-                            // leftover is not committed. Its slot gets overwritten by the next
-                            // spawn.
-                            if (ProcessLifeTime(particlesArray + layer.ParticlesCount, layer.KeyFrames, targetEmitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particlesArray + layer.ParticlesCount, layer.KeyFrames, targetEmitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particlesArray + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particlesArray + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext newEmitterContext = ref layerA.AddEmitter();
                                 // PrevPosition is taken before the catch-up step, so the child

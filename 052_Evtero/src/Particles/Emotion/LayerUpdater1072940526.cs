@@ -405,9 +405,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, deltaTimeInSeconds * timeRate);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                            // A particle whose first keyframe has already passed within that
-                            // leftover time is never counted and is overwritten by the next spawn.
-                            if(ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, deltaTimeInSeconds))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, deltaTimeInSeconds);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if(kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physenveCtx, particles + layer.ParticlesCount, deltaTimeInSeconds);
                                 layer.ParticlesCount++;

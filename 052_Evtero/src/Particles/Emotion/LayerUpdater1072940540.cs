@@ -281,12 +281,18 @@ namespace Evtero.Particles.Emotion
                                                                 // and previous emitter positions.
                                                                 InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, particleTime * invDelta);
                                                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                                                // The new particle is aged by particleTime so that a
-                                                                // stream looks even at low frame rates. It is only
-                                                                // counted, by the increment, if it is still inside
-                                                                // its first segment. Otherwise the slot is simply
-                                                                // overwritten on the next pass.
-                                                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, particleTime))
+                                                                // The new particle is aged by
+                                                                // particleTime so that a stream
+                                                                // looks even at low frame rates. If
+                                                                // that time passes a keyframe, the
+                                                                // particle moves on to its next
+                                                                // keyframe as a live particle does,
+                                                                // and it is not counted only when
+                                                                // NextKeyFrame ends it.
+                                                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, particleTime);
+                                                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                                                if (kept)
                                                                 {
                                                                         StepParticle(layer.PhysicsEnvironment, physics, particles + layer.ParticlesCount, particleTime);
                                                                         layer.ParticlesCount++;

@@ -253,10 +253,14 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                                 // The leftover time is how long ago within this frame the particle
                                 // was born. Stepping it by that much puts particles spawned in one
-                                // frame at staggered points along their paths. A particle whose
-                                // first keyframe already ends within that time is not kept; its
-                                // slot is overwritten by the next spawn.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, count))
+                                // frame at staggered points along their paths. If that time passes
+                                // a keyframe, the particle moves on to its next keyframe as a live
+                                // particle does, and it is not counted only when NextKeyFrame ends
+                                // it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, count);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext emitterContext1 = ref emitterLayer.AddEmitter();
                                     // PrevPosition is recorded before the sub-frame step, so the

@@ -352,9 +352,13 @@ namespace Evtero.Particles.Emotion
 
                             // The new particle is advanced by the time left after its emission
                             // moment, so particles emitted in one frame spread out instead of
-                            // stacking. It is kept only if it is still inside its first keyframe
-                            // window; otherwise its slot is reused by the next loop pass.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // stacking. If that time passes a keyframe, the particle moves on to
+                            // its next keyframe as a live particle does, and it is not counted only
+                            // when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 // updates color based on the linear color parameters
                                 // updates Size based on the linear size parameters

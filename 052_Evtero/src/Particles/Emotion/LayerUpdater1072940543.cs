@@ -366,10 +366,13 @@ namespace Evtero.Particles.Emotion
 
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // Ages the new particle by the leftover time so particles spawned
-                                // earlier in the frame have moved further; one that would already
-                                // be past its keyframe is not counted and its slot is reused.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 { 
                                     ref EmitterContext newEmitterContext = ref birthLayer.AddEmitter();
 

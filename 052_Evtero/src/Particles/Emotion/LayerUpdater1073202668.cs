@@ -286,10 +286,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitCtx, in origin, in transform, particles + layer.ParticlesCount, timeToEmit * inverseTimeInSeconds);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                                // If the particle already reaches its first keyframe boundary
-                                // within that catch-up time it is not kept: ParticlesCount is not
-                                // advanced, so the next spawn overwrites the slot.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeToEmit))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeToEmit);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsContext, particles + layer.ParticlesCount, timeToEmit);
                                     layer.ParticlesCount++;

@@ -282,9 +282,13 @@ public class LayerUpdater1073202669 : LayerUpdater
                         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pData[layer.ParticlesCount]);
 
                         // The new particle is aged by that remaining time at once, so particles
-                        // emitted early in the frame are already moved. If that age reaches its
-                        // first key frame, the particle is not counted and its slot is reused.
-                        if (ProcessLifeTime(&pData[layer.ParticlesCount], layer.KeyFrames, timecEmit))
+                        // emitted early in the frame are already moved. If that time passes a
+                        // keyframe, the particle moves on to its next keyframe as a live particle
+                        // does, and it is not counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&pData[layer.ParticlesCount], layer.KeyFrames, timecEmit);
+                        while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pData[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&pData[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if (kept)
                         {
                             ref EmitterContext newEmiCtx = ref birthLayer.AddEmitter();
                             newEmiCtx.PrevPosition = pData[layer.ParticlesCount].RenderPosition;

@@ -288,10 +288,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], EmitCount * idt);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                             // The new particle is aged by its leftover time so particles emitted
-                            // earlier in the frame are already further along. One that would
-                            // already have reached its first key frame boundary is not counted;
-                            // its slot is overwritten by the next emission.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, EmitCount))
+                            // earlier in the frame are already further along. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, EmitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], EmitCount);
                                 layer.ParticlesCount++;

@@ -328,10 +328,14 @@ namespace Evtero.Particles.Emotion
                                 // the path and how far it is advanced now.
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, emitCount * inverseSeconds);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                // The new particle is advanced by the time it has already lived.
-                                // It is kept and counted only if that time did not already end its
-                                // first segment. Otherwise the slot is reused by the next spawn.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // The new particle is advanced by the time it has already lived. If
+                                // that time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref var birthContext = ref birthLayer.AddEmitter();
                                     // PrevPosition is captured before the catch-up step so the

@@ -290,10 +290,13 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames,
                                 &particles[layer.ParticlesCount]);
 
-                            // A particle whose first keyframe span is already over after aging is
-                            // not counted. Its slot is reused by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount],
-                                layer.KeyFrames, emitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment,
                                     physicsEnvironmentContext, &particles[layer.ParticlesCount],

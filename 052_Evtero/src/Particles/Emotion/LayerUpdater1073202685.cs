@@ -228,10 +228,14 @@ namespace Evtero.Particles.Emotion
 								// leftovers 0.15 and 0.05. The first is placed further back.
 								InitParticle(random, layer, ref emitterContext, in origin, in transform, &particlesPtr[layer.ParticlesCount], emitCount * inverseTimeInSeconds);
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesPtr[layer.ParticlesCount]);
-								// The particle is aged by its leftover time. Physics is stepped
-								// only if it has not already reached its next keyframe in that
-								// span.
-								if (ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, emitCount))
+								// The particle is aged by its leftover time. If that time passes a
+								// keyframe, the particle moves on to its next keyframe as a live
+								// particle does, and it is not counted only when NextKeyFrame ends
+								// it.
+								bool kept = ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesPtr[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
 									// PrevPosition is captured before the step, so the child

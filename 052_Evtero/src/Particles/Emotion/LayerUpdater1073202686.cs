@@ -407,13 +407,13 @@
                                     layer.KeyFrames,
                                     particlesPtr + layer.ParticlesCount);
 
-                                // A particle that would already reach its next keyframe within its
-                                // catch-up time is not counted. Its slot is reused by the next
-                                // spawn.
-                                if (ProcessLifeTime(
-                                    particlesPtr + layer.ParticlesCount,
-                                    layer.KeyFrames,
-                                    emitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particlesPtr + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particlesPtr + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particlesPtr + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(
                                         layer.PhysicsEnvironment,

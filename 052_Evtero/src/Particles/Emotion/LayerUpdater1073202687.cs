@@ -306,10 +306,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                                 // The new particle is caught up by the time it has already lived.
-                                // It is only committed (count incremented) if it is still before
-                                // its next key frame. Otherwise the slot is reused by the next
-                                // iteration.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // If that time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref var birthLayerEmitterContext = ref birthLayer.AddEmitter();
                                     birthLayerEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

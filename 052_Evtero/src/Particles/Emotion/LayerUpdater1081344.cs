@@ -156,9 +156,13 @@ namespace Evtero.Particles.Emotion
                                 // remove 0 frame if it is inactive or empty
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // The particle is counted only if it is still alive after its
-                                // partial-frame step.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeLeft))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeLeft);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, environmentContext, &particles[layer.ParticlesCount], timeLeft);
                                     layer.ParticlesCount++;

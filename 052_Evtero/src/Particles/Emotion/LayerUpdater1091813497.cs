@@ -232,9 +232,13 @@ namespace Evtero.Particles.Emotion
                         // time left in the frame, so it appears as if born mid-frame.
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                        // A particle whose first segment already ends within the leftover time is
-                        // not counted, and its slot gets overwritten by the next emission.
-                        if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, remainingTime) == true)
+                        // The new particle is aged by its leftover time. If that passes a keyframe,
+                        // it moves on to its next keyframe as a live particle does, and it is not
+                        // counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, remainingTime);
+                        while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if (kept == true)
                         {
                             // A birth emitter is added only when the particle is kept, so the two
                             // counts stay equal.

@@ -117,9 +117,13 @@ namespace Evtero.Particles.Emotion {
 							emitCount -= emitPeriod;
 							InitParticle( random, layer, ref emitterCtx, origin, transform, &particles[layer.ParticlesCount], emitCount * invDt );
 							NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount] );
-							// The particle count grows only when the particle outlives its
-							// catch-up time, so a dead slot is overwritten.
-							if ( ProcessLifeTime( &particles[layer.ParticlesCount], layer.KeyFrames, emitCount ) ) {
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount] ))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if ( kept ) {
 								StepParticle( layer.PhysicsEnvironment, physicsCtx, &particles[layer.ParticlesCount], emitCount );
 								layer.ParticlesCount++;
 							}

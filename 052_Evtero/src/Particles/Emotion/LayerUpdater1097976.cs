@@ -164,9 +164,13 @@ public class LayerUpdater1097976 : LayerUpdater
                         deltaEmitTime -= emissionRate;
                         InitParticle(random, layer, ref emitterSituation, in origin, in transform, particles + layer.ParticlesCount, deltaEmitTime * timeInSecondsReciprocal);
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                        // A particle whose catch-up age already passes its first keyframe is not
-                        // counted.
-                        if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, deltaEmitTime))
+                        // The new particle is aged by its leftover time. If that passes a keyframe,
+                        // it moves on to its next keyframe as a live particle does, and it is not
+                        // counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, deltaEmitTime);
+                        while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                            kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                        if (kept)
                         {
                             StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, deltaEmitTime);
                             layer.ParticlesCount++;

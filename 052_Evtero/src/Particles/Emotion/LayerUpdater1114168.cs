@@ -219,10 +219,13 @@ namespace Evtero.Particles.Emotion
                         // ignored, which assumes there are at least two keyframes.
                         NextKeyFrame(random, layer.Emitter, keyFrames, &particles[layer.ParticlesCount]);
 
-                        // Ages the new particle by the leftover time. If it already outlives its
-                        // first segment it is never counted, and its slot is reused by the next
-                        // spawn.
-                        if (ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, emitCount) == true)
+                        // Ages the new particle by the leftover time. If that time passes a
+                        // keyframe, the particle moves on to its next keyframe as a live particle
+                        // does, and it is not counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, emitCount);
+                        while (!kept && NextKeyFrame(random, layer.Emitter, keyFrames, &particles[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, 0);
+                        if (kept == true)
                         {
                             // first-time physics
                             StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], emitCount);

@@ -137,9 +137,13 @@ namespace Evtero.Particles.Emotion {
                 InitParticle(random, layer, ref context3, in origin, in transform, &particles[layer.ParticlesCount], emitCount * delta);
                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                // Particles whose catch-up time already ends their first segment are dropped by
-                // not advancing the count.
-                if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount)) {
+                // The new particle is aged by its leftover time. If that passes a keyframe, it
+                // moves on to its next keyframe as a live particle does, and it is not counted only
+                // when NextKeyFrame ends it.
+                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                if(kept) {
                   StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitCount);
                   ++layer.ParticlesCount;
                 }

@@ -231,10 +231,12 @@ namespace Evtero.Particles.Emotion
 
                             // This sets up the deltas toward keyframe 1 and returns false when
                             // there are fewer than two keyframes. A new particle already past its
-                            // first keyframe is not counted, but it used up its place in the
-                            // timing.
+                            // last keyframe is not counted, but it used up its place in the timing.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle);
-                            if (ProcessLifeTime(particle, layer.KeyFrames, elapsedTime))
+                            bool kept = ProcessLifeTime(particle, layer.KeyFrames, elapsedTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle))
+                                kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context, particle, elapsedTime);
                                 layer.ParticlesCount++;

@@ -212,10 +212,14 @@ namespace Evtero.Particles.Emotion
                                     count * rateOverDelta);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                                // The new particle is aged by the leftover time. The slot is
-                                // claimed only if the particle is still before its next keyframe;
-                                // otherwise it is overwritten by the next emit.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, count))
+                                // The new particle is aged by the leftover time. If that time
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, count);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physics, particles + layer.ParticlesCount,
                                         count);

@@ -145,9 +145,13 @@ namespace Evtero.Particles.Emotion
                                 // to interpolate the emit position.
                                 InitParticle(random, layer, ref context, in origin, in transform, particle, lastLoopTime * period);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle);
-                                // If the particle already passes its first keyframe, the slot is
-                                // not committed and will be reused.
-                                if (ProcessLifeTime(particle, layer.KeyFrames, lastLoopTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particle, layer.KeyFrames, lastLoopTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+                                    kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsContext, particle, lastLoopTime);
                                     layer.ParticlesCount++;

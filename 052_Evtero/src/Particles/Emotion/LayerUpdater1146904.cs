@@ -214,10 +214,13 @@ namespace Evtero.Particles.Emotion
                             Particle1146888* particle = &particles[layer.ParticlesCount];
                             InitParticle(random, layer, ref emitterContext, origin, transform, particle, elapsedTime * invTime);
 
-                            // A new particle already past its first keyframe is dropped but still
+                            // A new particle already past its last keyframe is dropped but still
                             // uses up its emission slot.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle);
-                            if (ProcessLifeTime(particle, layer.KeyFrames, elapsedTime))
+                            bool kept = ProcessLifeTime(particle, layer.KeyFrames, elapsedTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle))
+                                kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context, particle, elapsedTime);
                                 layer.ParticlesCount++;

@@ -178,7 +178,10 @@ namespace Evtero.Particles.Emotion
                             // The deltas have to exist before the catch-up step below uses them.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, adjustedEmitCount))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, adjustedEmitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, &context, &particles[layer.ParticlesCount], adjustedEmitCount);
 

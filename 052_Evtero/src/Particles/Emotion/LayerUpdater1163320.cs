@@ -198,10 +198,14 @@ namespace Evtero.Particles.Emotion
                                     // a fraction of the frame.
                                     InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, v * invDeltaTime);
                                     NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                    // A new particle is counted only while still inside its first
-                                    // keyframe span; otherwise its slot is reused by the next
-                                    // emission.
-                                    if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, v))
+                                    // The new particle is aged by its leftover time. If that passes
+                                    // a keyframe, it moves on to its next keyframe as a live
+                                    // particle does, and it is not counted only when NextKeyFrame
+                                    // ends it.
+                                    bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, v);
+                                    while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                        kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                    if (kept)
                                     {
                                         StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, v);
                                         layer.ParticlesCount++;

@@ -186,12 +186,14 @@ public class LayerUpdater1163448 : LayerUpdater
                             // The particle is advanced from keyframe 0 toward keyframe 1, and then
                             // aged by the time it already existed this frame.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCounter))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCounter);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], emitCounter);
-                                // The count is raised only if the particle is still inside its
-                                // first segment. Otherwise the slot is reused on the next loop
-                                // pass.
+                                // The count is raised only if the particle is still alive.
+                                // Otherwise the slot is reused on the next loop pass.
                                 layer.ParticlesCount++;
                             }
                         }

@@ -175,9 +175,13 @@ namespace Evtero.Particles.Emotion
                                 // pre-aged.
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particlesData[layer.ParticlesCount], emitCount * invdt);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesData[layer.ParticlesCount]);
-                                // A particle whose pre-age crosses its first boundary is not
-                                // counted, and its slot is overwritten by the next spawn.
-                                if (ProcessLifeTime(&particlesData[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particlesData[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesData[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particlesData[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, context, &particlesData[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

@@ -139,9 +139,13 @@ namespace Evtero.Particles.Emotion {
 							// * invDt gives how far back in the frame it was born.
 							InitParticle( random, layer, ref emitterCtx, origin, transform, &particles[layer.ParticlesCount], emitCount * invDt );
 							NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount] );
-							// The slot is committed only if the particle survives its catch-up
-							// step; otherwise the next spawn reuses it.
-							if ( ProcessLifeTime( &particles[layer.ParticlesCount], layer.KeyFrames, emitCount ) ) {
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount] ))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if ( kept ) {
 								StepParticle( layer.PhysicsEnvironment, physicsCtx, &particles[layer.ParticlesCount], emitCount );
 								layer.ParticlesCount++;
 							}

@@ -204,10 +204,14 @@ namespace Evtero.Particles.Emotion
                                     // A new particle starts at keyframe 0. This call sets up the
                                     // rates toward keyframe 1 before the first step.
                                     NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                    // The particle is first aged by its time since birth. It is
-                                    // counted only while still inside its first span; otherwise
-                                    // its slot is overwritten by the next emission.
-                                    if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, v))
+                                    // The particle is first aged by its time since birth. If that
+                                    // time passes a keyframe, the particle moves on to its next
+                                    // keyframe as a live particle does, and it is not counted only
+                                    // when NextKeyFrame ends it.
+                                    bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, v);
+                                    while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                        kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                    if (kept)
                                     {
                                         StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, v);
                                         layer.ParticlesCount++;

@@ -185,10 +185,13 @@ namespace Evtero.Particles.Emotion
 							// layer with a single keyframe is assumed never to reach this point.
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, currentParticle + layer.ParticlesCount);
 
-							// Ages the new particle by its leftover time. If that already passes
-							// its first keyframe, the count is not incremented, so the slot is
-							// reused.
-							if (ProcessLifeTime(currentParticle + layer.ParticlesCount, layer.KeyFrames, blend))
+							// Ages the new particle by its leftover time. If that time passes a
+							// keyframe, the particle moves on to its next keyframe as a live
+							// particle does, and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(currentParticle + layer.ParticlesCount, layer.KeyFrames, blend);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, currentParticle + layer.ParticlesCount))
+								kept = ProcessLifeTime(currentParticle + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, physicsContext, currentParticle + layer.ParticlesCount, blend);
 

@@ -188,9 +188,13 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // A spawn that passes its keyframe during its first partial step is
-                            // not counted, so the next spawn overwrites it.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTimeInSeconds))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTimeInSeconds);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(
                                     layer.PhysicsEnvironment, pPhysicsEnvironmentContext,

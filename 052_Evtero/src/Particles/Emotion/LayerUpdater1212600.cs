@@ -188,12 +188,13 @@ namespace Evtero.Particles.Emotion
                                 layer.KeyFrames,
                                 particlesPointer + layer.ParticlesCount);
 
-                            // Not committed if the spawn offset already reaches its first target
-                            // keyframe.
-                            if(ProcessLifeTime(
-                                particlesPointer + layer.ParticlesCount,
-                                layer.KeyFrames,
-                                remainingTime))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particlesPointer + layer.ParticlesCount, layer.KeyFrames, remainingTime);
+                            while (!kept && this.NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particlesPointer + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particlesPointer + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if(kept)
                             {
                                 this.StepParticle(
                                     layer.PhysicsEnvironment,

@@ -215,7 +215,10 @@ namespace Evtero.Particles.Emotion
                             // The return is ignored. With a single keyframe the deltas are not
                             // reset.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, emitCount);
                                 layer.ParticlesCount++;

@@ -191,9 +191,12 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform,
                                     &particles[layer.ParticlesCount], ec * tsecI);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // A particle whose first span already ran out inside the leftover
-                                // time is not counted, and its slot is reused.
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
                                 bool validParticle = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, ec);
+                                while (!validParticle && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    validParticle = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
                                 if (validParticle)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, environmentContext,

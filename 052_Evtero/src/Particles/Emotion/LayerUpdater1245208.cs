@@ -160,9 +160,13 @@ namespace Evtero.Particles.Emotion
 							// keyframes are assumed.
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, currentParticle + layer.ParticlesCount);
 
-							// Not counted if it passes its first keyframe within the leftover
-							// time, so the slot is reused.
-							if (ProcessLifeTime(currentParticle + layer.ParticlesCount, layer.KeyFrames, blend))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(currentParticle + layer.ParticlesCount, layer.KeyFrames, blend);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, currentParticle + layer.ParticlesCount))
+								kept = ProcessLifeTime(currentParticle + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, physicsContext, currentParticle + layer.ParticlesCount, blend);
 

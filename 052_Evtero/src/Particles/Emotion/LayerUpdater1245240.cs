@@ -174,7 +174,10 @@ namespace Evtero.Particles.Emotion
                             // The deltas are set before the catch-up step that uses them.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, adjustedEmitCount))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, adjustedEmitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, &context, &particles[layer.ParticlesCount], adjustedEmitCount);
 

@@ -210,9 +210,13 @@ namespace Evtero.Particles.Emotion
                                     &particles[layer.ParticlesCount], substractedFrameTime * timeInSecondsReV);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // Only particles still inside their first keyframe span are kept.
-                                // Otherwise the slot is reused by the next emit.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, substractedFrameTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, substractedFrameTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], substractedFrameTime);
 

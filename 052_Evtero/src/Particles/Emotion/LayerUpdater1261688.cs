@@ -190,10 +190,14 @@ namespace Evtero.Particles.Emotion
 								// toward keyframe 1, so a layer needs at least two keyframes.
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount);
 
-								// The new particle is aged by its leftover time. It is counted
-								// only if it has not already reached its first target; otherwise
-								// its slot gets overwritten.
-								if (ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, emitStep))
+								// The new particle is aged by its leftover time. If that time
+								// passes a keyframe, the particle moves on to its next keyframe as
+								// a live particle does, and it is not counted only when
+								// NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, emitStep);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount))
+									kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(in layer.PhysicsEnvironment, physics, particle + layer.ParticlesCount, emitStep);
 									layer.ParticlesCount++;

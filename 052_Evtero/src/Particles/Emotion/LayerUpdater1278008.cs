@@ -164,9 +164,13 @@ namespace Evtero.Particles.Emotion
                             // The first segment's deltas must be set before the particle is aged
                             // by its leftover time.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
-                            // A particle already past its first keyframe is not counted, so its
-                            // slot is reused by the next emission.
-                            if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, deltaTime))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, deltaTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContextPtr, &particle[layer.ParticlesCount], deltaTime);
                                 ++layer.ParticlesCount;

@@ -156,7 +156,10 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                                 // The leftover time ages the new particle, so one that would
                                 // already be expired is never counted.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, count))
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, count);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], count);
                                     layer.ParticlesCount++;

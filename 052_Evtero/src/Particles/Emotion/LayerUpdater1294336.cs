@@ -148,7 +148,10 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref emitterContext, origin, transform,
 									particles + layer.ParticlesCount, emitCount * invTimeInSeconds);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-								if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+								bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, Context, particles + layer.ParticlesCount, emitCount);
 									layer.ParticlesCount++;

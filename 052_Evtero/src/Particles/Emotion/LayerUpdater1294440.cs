@@ -191,9 +191,13 @@ namespace Evtero.Particles.Emotion
 							NextKeyFrame( random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount );
 
 							// The new particle is aged by the time left over after its emission
-							// moment. If that already ends its first segment, it is discarded and
-							// its slot is reused.
-							if ( ProcessLifeTime( particles + layer.ParticlesCount, layer.KeyFrames, emitTime ) )
+							// moment. If that time passes a keyframe, the particle moves on to its
+							// next keyframe as a live particle does, and it is not counted only
+							// when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime);
+							while (!kept && NextKeyFrame( random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount ))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if ( kept )
 							{
 								StepParticle( layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, emitTime );
 								layer.ParticlesCount++;

@@ -210,9 +210,12 @@ namespace Evtero.Particles.Emotion
                                 // This moves the new particle from keyframe 0 toward keyframe 1
                                 // and sets its per-second deltas before its first step.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // A particle whose first keyframe span already ran out inside the
-                                // leftover time is not counted, and its slot is reused.
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
                                 bool validParticle = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, ec);
+                                while (!validParticle && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    validParticle = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
                                 if (validParticle)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, environmentContext,

@@ -171,11 +171,14 @@ public class LayerUpdater1294488 : LayerUpdater
                             // particle's spawn lags the end of the frame.
                             InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], emitCounter * div);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCounter))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCounter);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], emitCounter);
-                                // The count is raised only if the particle is still inside its
-                                // first segment. Otherwise the slot is reused.
+                                // The count is raised only if the particle is still alive.
+                                // Otherwise the slot is reused.
                                 layer.ParticlesCount++;
                             }
                         }

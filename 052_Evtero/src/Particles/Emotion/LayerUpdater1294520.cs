@@ -178,10 +178,14 @@ namespace Evtero.Particles.Emotion
                                 // Moves from keyframe 0 to keyframe 1 and sets the per-second
                                 // colour and size deltas before the first step.
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                // Catches the particle up by the time since it spawned. If it
-                                // already outlived its first segment, the slot is reused and not
-                                // counted.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // Catches the particle up by the time since it spawned. If that
+                                // time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, psContext, particles + layer.ParticlesCount, emitCount);
                                     layer.ParticlesCount++;

@@ -198,9 +198,13 @@ public unsafe class LayerUpdater1294523 : LayerUpdater
                     // with one keyframe gets no deltas.
                     NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles1294344[layer.ParticlesCount]);
 
-                    // The new particle is aged by the leftover time dt; if that already passes its
-                    // first keyframe it is dropped and the count does not grow.
-                    if (ProcessLifeTime(&particles1294344[layer.ParticlesCount], layer.KeyFrames, dt))
+                    // The new particle is aged by its leftover time. If that passes a keyframe, it
+                    // moves on to its next keyframe as a live particle does, and it is not counted
+                    // only when NextKeyFrame ends it.
+                    bool kept = ProcessLifeTime(&particles1294344[layer.ParticlesCount], layer.KeyFrames, dt);
+                    while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles1294344[layer.ParticlesCount]))
+                        kept = ProcessLifeTime(&particles1294344[layer.ParticlesCount], layer.KeyFrames, 0);
+                    if (kept)
                     {
                         ref var birthEmitter = ref birthLayer.AddEmitter();
                         birthEmitter.PrevPosition = particles1294344[layer.ParticlesCount].RenderPosition;

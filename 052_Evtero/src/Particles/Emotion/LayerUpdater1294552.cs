@@ -213,10 +213,13 @@ namespace Evtero.Particles.Emotion
                                 // by its in-frame remainder.
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // The count is incremented only if the particle is still alive
-                                // after catch-up aging. Otherwise the slot is overwritten by the
-                                // next spawn.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTimeRemainder))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTimeRemainder);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsCtx, &particles[layer.ParticlesCount], elapsedTimeRemainder);
                                     layer.ParticlesCount += 1;

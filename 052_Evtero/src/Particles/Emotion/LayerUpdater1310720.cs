@@ -159,9 +159,13 @@ namespace Evtero.Particles.Emotion
 
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-							// The slot is counted only if the particle survives its catch-up time;
-							// otherwise the next spawn overwrites it.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, currentEmitCount))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, currentEmitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, currentEmitCount);
 								layer.ParticlesCount++;

@@ -174,9 +174,13 @@ namespace Evtero.Particles.Emotion
 
                         InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], timeCursor * timeInSecondsRevert);
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                        // A particle whose age already reaches its first keyframe is not counted.
-                        // Its slot is reused by the next spawn.
-                        if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeCursor))
+                        // The new particle is aged by its leftover time. If that passes a keyframe,
+                        // it moves on to its next keyframe as a live particle does, and it is not
+                        // counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeCursor);
+                        while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if (kept)
                         {
                             StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], timeCursor);
 

@@ -178,10 +178,13 @@ namespace Evtero.Particles.Emotion
                                 // Deltas for the first keyframe segment must be set before the
                                 // pre-age step applies them.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesData[layer.ParticlesCount]);
-                                // A particle whose pre-age already passes its first keyframe
-                                // boundary is left out of the count, so its slot is reused by the
-                                // next spawn.
-                                if (ProcessLifeTime(&particlesData[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particlesData[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesData[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particlesData[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, context, &particlesData[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

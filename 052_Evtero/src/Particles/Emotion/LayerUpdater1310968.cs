@@ -168,9 +168,13 @@ namespace Evtero.Particles.Emotion
                                 // path and pre-ages it by the same amount.
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particlesData[layer.ParticlesCount], emitCount * invdt);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesData[layer.ParticlesCount]);
-                                // Particles whose pre-age passes their first boundary are not
-                                // counted and their slot is reused.
-                                if (ProcessLifeTime(&particlesData[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particlesData[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlesData[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particlesData[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, context, &particlesData[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

@@ -175,9 +175,13 @@ namespace Evtero.Particles.Emotion
                             dt -= emissionRate;
                             InitParticle(random, layer, ref emitter, origin, transform, &particlesPtr[layer.ParticlesCount], dt * invDeltaTime);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particlesPtr[layer.ParticlesCount]);
-                            // A particle whose first keyframe has already passed is not counted,
-                            // so its slot is reused.
-                            if (ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, dt))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, dt);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particlesPtr[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particlesPtr[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context1, &particlesPtr[layer.ParticlesCount], dt);
                                 layer.ParticlesCount++;

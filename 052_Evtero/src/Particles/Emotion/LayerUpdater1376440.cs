@@ -174,10 +174,14 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, origin, transform, pSource + layer.ParticlesCount, eDelta);
                             // Sets the deltas toward keyframe 1. The return value is ignored.
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, pSource + layer.ParticlesCount);
-                            // Ages the new particle by the time since its emission. It is counted
-                            // only if it is still before its keyframe; otherwise the slot is
-                            // reused.
-                            if (ProcessLifeTime(pSource + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            // Ages the new particle by the time since its emission. If that time
+                            // passes a keyframe, the particle moves on to its next keyframe as a
+                            // live particle does, and it is not counted only when NextKeyFrame ends
+                            // it.
+                            bool kept = ProcessLifeTime(pSource + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, pSource + layer.ParticlesCount))
+                                kept = ProcessLifeTime(pSource + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsContext, pSource + layer.ParticlesCount, emitCount);
                                 layer.ParticlesCount++;

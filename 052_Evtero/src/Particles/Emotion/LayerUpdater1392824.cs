@@ -186,9 +186,13 @@ namespace Evtero.Particles.Emotion
                             // is not used.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, pSource + layer.ParticlesCount);
                             // Ages the new particle by the time since it was emitted within this
-                            // frame. It is counted only if it is still before its keyframe;
-                            // otherwise the slot is overwritten by the next emission.
-                            if (ProcessLifeTime(pSource + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            // frame. If that time passes a keyframe, the particle moves on to its
+                            // next keyframe as a live particle does, and it is not counted only
+                            // when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(pSource + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, pSource + layer.ParticlesCount))
+                                kept = ProcessLifeTime(pSource + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsContext, pSource + layer.ParticlesCount, emitCount);
                                 layer.ParticlesCount++;

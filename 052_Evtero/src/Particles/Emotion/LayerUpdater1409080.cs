@@ -194,10 +194,13 @@ namespace Evtero.Particles.Emotion
                                     &particles[layer.ParticlesCount], emitSeconds * frameTimeRate);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // Particles that are already past their first segment are never
-                                // counted.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount],
-                                    layer.KeyFrames, emitSeconds))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitSeconds);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext,
                                         &particles[layer.ParticlesCount], emitSeconds);

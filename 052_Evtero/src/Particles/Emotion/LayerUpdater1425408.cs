@@ -160,9 +160,13 @@ namespace Evtero.Particles.Emotion
 								// Sets up the deltas from keyframe 0 to keyframe 1 before the
 								// particle is aged.
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-								// A particle that would already be past its first segment is not
-								// counted, and its slot is reused by the next spawn.
-								if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, Context, particles + layer.ParticlesCount, emitCount);
 									layer.ParticlesCount++;

@@ -214,11 +214,13 @@ namespace Evtero.Particles.Emotion
                                 // particle is aged.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // A particle that is already past its first segment is dropped by
-                                // not incrementing the count, and its slot is overwritten next
-                                // time.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount],
-                                    layer.KeyFrames, emitSeconds))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitSeconds);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext,
                                         &particles[layer.ParticlesCount], emitSeconds);

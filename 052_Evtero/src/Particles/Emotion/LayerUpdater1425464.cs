@@ -148,10 +148,13 @@ namespace Evtero.Particles.Emotion {
                                 // the emitter path and stepped for longer.
                                 InitParticle(random, layer, ref emitterContext, origin, transform, &pParticle[layer.ParticlesCount], emitCount * invDelta);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticle[layer.ParticlesCount]);
-                                // A particle whose first keyframe span already ends within its
-                                // leftover time is not counted, so its slot is reused by the next
-                                // spawn.
-                                if (ProcessLifeTime(&pParticle[layer.ParticlesCount], layer.KeyFrames, emitCount)) {
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&pParticle[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticle[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&pParticle[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept) {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &pParticle[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;
                                 }

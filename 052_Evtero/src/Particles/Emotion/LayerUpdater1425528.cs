@@ -175,10 +175,13 @@ namespace Evtero.Particles.Emotion
                                 // Moves KeyFrameIndex to 1 before ProcessLifeTime, so the lifetime
                                 // check tests the end of the first segment.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // A particle whose leftover time already passes its first segment
-                                // is not counted, and its slot is overwritten by the next
-                                // emission.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physContextPtr, &particles[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

@@ -217,13 +217,14 @@ namespace Evtero.Particles.Emotion
                                 layer.KeyFrames,
                                 particlesPointer + layer.ParticlesCount);
 
-                            // The new particle is aged by its spawn offset at once. If that offset
-                            // already reaches its first target keyframe, it is not counted and its
-                            // slot is reused by the next emission.
-                            if(ProcessLifeTime(
-                                particlesPointer + layer.ParticlesCount,
-                                layer.KeyFrames,
-                                remainingTime))
+                            // The new particle is aged by its spawn offset at once. If that time
+                            // passes a keyframe, the particle moves on to its next keyframe as a
+                            // live particle does, and it is not counted only when NextKeyFrame ends
+                            // it.
+                            bool kept = ProcessLifeTime(particlesPointer + layer.ParticlesCount, layer.KeyFrames, remainingTime);
+                            while (!kept && this.NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particlesPointer + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particlesPointer + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if(kept)
                             {
                                 this.StepParticle(
                                     layer.PhysicsEnvironment,

@@ -179,11 +179,13 @@ namespace Evtero.Particles.Emotion
 							// them.
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-							// The particle is aged by the time left in the frame, so particles
-							// born earlier in the frame are already further along; if that age
-							// already passes its first keyframe, the slot is not kept and is
-							// reused by the next spawn.
-							if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount) == true)
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if(kept == true)
 							{
 								StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], emitCount);
 

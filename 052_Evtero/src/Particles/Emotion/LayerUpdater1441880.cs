@@ -174,9 +174,13 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref emitterContext, origin, transform, &ptr[layer.ParticlesCount], emitCount * odt);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]);
 
-								// The particle is stepped by its leftover time and only kept if it
-								// has not already passed its next keyframe.
-								if (ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, emitCount))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, physicsContext, &ptr[layer.ParticlesCount], emitCount);
 									layer.ParticlesCount++;

@@ -178,9 +178,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterCtx, origin, transform, &particles[layer.ParticlesCount], elapsedTimeRemainder * invTimeStepMs);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // The particle is kept only if it survives catch-up aging.
-                                // Otherwise the slot is reused.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTimeRemainder))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTimeRemainder);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsCtx, &particles[layer.ParticlesCount], elapsedTimeRemainder);
                                     layer.ParticlesCount += 1;

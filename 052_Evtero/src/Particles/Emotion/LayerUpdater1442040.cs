@@ -152,9 +152,13 @@ namespace Evtero.Particles.Emotion
                                 // previous one.
                                 InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], count * deltaTime);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // A newborn particle is aged by the leftover time and only kept if
-                                // still alive.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, count))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, count);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], count);
                                     layer.ParticlesCount++;

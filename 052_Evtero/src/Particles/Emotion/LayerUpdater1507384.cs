@@ -156,10 +156,13 @@ namespace Evtero.Particles.Emotion
                             // path.
                             InitParticle(random, layer, ref local1, origin, transform, &particle[layer.ParticlesCount], deltaTime * num1);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
-                            // Deltas for the first segment are set before ageing; a particle
-                            // already past its first keyframe is not counted and its slot is
-                            // reused.
-                            if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, deltaTime))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, deltaTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContextPtr, &particle[layer.ParticlesCount], deltaTime);
                                 ++layer.ParticlesCount;

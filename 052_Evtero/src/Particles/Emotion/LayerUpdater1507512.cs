@@ -184,9 +184,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], emit_count * delta_r);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // A new particle is aged by its leftover time and only counted if it
-                            // is still inside its first keyframe span.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emit_count))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emit_count);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, environmentContext, particles + layer.ParticlesCount, emit_count);
                                 layer.ParticlesCount++;

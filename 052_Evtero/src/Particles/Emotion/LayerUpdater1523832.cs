@@ -197,9 +197,13 @@ namespace Evtero.Particles.Emotion
                             // The initial deltas toward keyframe 1 must be set before stepping.
                             // The return value is ignored.
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            // The particle is aged by the leftover time. It is kept only if it is
-                            // still inside its first keyframe span.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitDelta))
+                            // The particle is aged by the leftover time. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitDelta);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, pContext, &particles[layer.ParticlesCount], emitDelta);
                                 layer.ParticlesCount++;

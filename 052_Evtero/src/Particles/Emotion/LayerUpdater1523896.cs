@@ -228,7 +228,10 @@ namespace Evtero.Particles.Emotion
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
 							// 判断时间，在物理模拟之前执行。
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								// 执行物理模拟，粒子生命周期过程中的运动。
 								StepParticle(layer.PhysicsEnvironment, varEnvironment, particles + layer.ParticlesCount, emitCount);

@@ -197,9 +197,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, origin, transform, &pParticles[layer.ParticlesCount], delta);
                             // Sets the deltas toward keyframe 1 before the particle's first step.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]);
-                            // A particle already past its first target is not counted, so the next
-                            // emission overwrites it.
-                            if (ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, count) == true)
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, count);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept == true)
                             {
                                 StepParticle(layer.PhysicsEnvironment, pEnvContext, &pParticles[layer.ParticlesCount], count);
                                 layer.ParticlesCount++;

@@ -181,9 +181,13 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames,
                                 particles + layer.ParticlesCount);
 
-                            // Particle is counted only if its leftover catch-up time leaves it
-                            // before its first keyframe end.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeToEmit))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeToEmit);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsContext,
                                     particles + layer.ParticlesCount, timeToEmit);

@@ -321,10 +321,14 @@ namespace Evtero.Particles.Emotion
                                 // keyframe array must therefore hold at least two entries.
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // The particle is aged by the part of the frame it has existed. It
-                                // is kept only if it is still within its first segment; otherwise
-                                // the slot is reused by the next spawn.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, particleDelta))
+                                // The particle is aged by the part of the frame it has existed. If
+                                // that time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, particleDelta);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], particleDelta);
 

@@ -178,9 +178,13 @@ namespace Evtero.Particles.Emotion
                                 // particles.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
 
-                                // A particle that ends within its own first partial step is
-                                // dropped, and its slot is reused.
-                                if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCnt))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCnt);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, context, &particle[layer.ParticlesCount], emitCnt);
 

@@ -208,9 +208,13 @@ namespace Evtero.Particles.Emotion
                                     count * rateOverDelta);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                                // The slot is claimed only if the new particle is still before its
-                                // next keyframe after being aged by the leftover time.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, count))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, count);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physics, particles + layer.ParticlesCount,
                                         count);

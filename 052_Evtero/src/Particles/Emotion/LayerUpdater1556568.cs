@@ -160,10 +160,13 @@ namespace Evtero.Particles.Emotion
                                 // Index 0 is advanced to 1 here, so the first segment's per-second
                                 // deltas are set before the particle is aged.
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                // The particle is only counted if it is still inside its first
-                                // segment after catching up by currentTime. Otherwise its slot is
-                                // overwritten by the next emission.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, currentTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, currentTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], currentTime);
                                     ++layer.ParticlesCount;

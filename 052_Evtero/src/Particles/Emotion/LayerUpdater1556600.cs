@@ -216,10 +216,13 @@ namespace Evtero.Particles.Emotion
                             // ignored here.
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                             // The particle is aged by the leftover time only, so particles emitted
-                            // earlier in the frame have moved further. It is counted only if it is
-                            // still inside its first keyframe span. Otherwise its slot is reused
-                            // by the next emission.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitDelta))
+                            // earlier in the frame have moved further. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitDelta);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, pContext, &particles[layer.ParticlesCount], emitDelta);
                                 layer.ParticlesCount++;

@@ -248,10 +248,14 @@ namespace Evtero.Particles.Emotion
                                 // aging below.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // Ages the particle by its own leftover time. If that passes the
-                                // next keyframe start, the particle is not counted and its slot is
-                                // reused.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // Ages the particle by its own leftover time. If that time passes a
+                                // keyframe, the particle moves on to its next keyframe as a live
+                                // particle does, and it is not counted only when NextKeyFrame ends
+                                // it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentCtxPtr, &particles[layer.ParticlesCount], emitCount);
 

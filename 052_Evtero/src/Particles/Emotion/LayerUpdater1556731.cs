@@ -259,7 +259,10 @@ namespace Evtero.Particles.Emotion
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
 							// 判断时间，在物理模拟之前执行。
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								// 将粒子首次位置传送给出生层
 								ref EmitterContext birthEmitter = ref layerBirth.AddEmitter();

@@ -146,9 +146,13 @@ public unsafe class LayerUpdater18071608 : LayerUpdater
                     InitParticle(random, layer, ref emitter, in origin, in transform, &particles1294344[layer.ParticlesCount], dt * deltaTime);
                     NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles1294344[layer.ParticlesCount]);
 
-                    // Particles whose leftover time already passes the first keyframe are not
-                    // kept.
-                    if (ProcessLifeTime(&particles1294344[layer.ParticlesCount], layer.KeyFrames, dt))
+                    // The new particle is aged by its leftover time. If that passes a keyframe, it
+                    // moves on to its next keyframe as a live particle does, and it is not counted
+                    // only when NextKeyFrame ends it.
+                    bool kept = ProcessLifeTime(&particles1294344[layer.ParticlesCount], layer.KeyFrames, dt);
+                    while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles1294344[layer.ParticlesCount]))
+                        kept = ProcessLifeTime(&particles1294344[layer.ParticlesCount], layer.KeyFrames, 0);
+                    if (kept)
                     {
                         StepParticle(in layer.PhysicsEnvironment, psContext, &particles1294344[layer.ParticlesCount], dt);
                         ++layer.ParticlesCount;

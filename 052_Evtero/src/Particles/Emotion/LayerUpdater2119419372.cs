@@ -225,10 +225,13 @@ public class LayerUpdater2119419372 : LayerUpdater
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emitTime * invDeltaTime);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // Age the new particle by its birth offset so particles emitted in one
-                            // frame do not bunch up; it is only kept if it has not already
-                            // outlived its first segment.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], emitTime);
                                 layer.ParticlesCount++;

@@ -304,10 +304,13 @@ public class LayerUpdater2119419373 : LayerUpdater {
                                      emitCount * invDelta);
                         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                        // The particle is aged and stepped by the time it has already lived this
-                        // frame; if that passes its first keyframe it is not counted and the slot
-                        // is reused by the next spawn.
-                        if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount)) {
+                        // The new particle is aged by its leftover time. If that passes a keyframe,
+                        // it moves on to its next keyframe as a live particle does, and it is not
+                        // counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                        while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if (kept) {
                             // Create birth emitter
 
                             ref EmitterContext birthEmitter = ref birthLayer.AddEmitter();

@@ -269,11 +269,13 @@ namespace Evtero.Particles.Emotion
                             // slots leaving 0.007 and 0.002, so deltas 0.35 and 0.1.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, emitCount * invElapsedTime);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            // The new particle is advanced by the part of the frame it has lived
-                            // (emitCount), so particles born early in the frame are further along;
-                            // a particle whose first keyframe already ends within that time is not
-                            // counted and its slot is reused.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref var emitterContext2 = ref birthLayer.AddEmitter();
                                 // PrevPosition is taken before the partial step so the child

@@ -156,11 +156,13 @@ namespace Evtero.Particles.Emotion {
 							// PrevPosition.
 							InitParticle(random, layer, ref e, origin, transform, &particles[layer.ParticlesCount], time * frameTimeInv);
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-							// The new particle is pre-advanced by its leftover time so particles
-							// emitted within one frame are spread out; it is kept only if that
-							// time does not already carry it past its first keyframe, otherwise
-							// the slot is reused.
-							if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, time)) {
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, time);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if(kept) {
 								StepParticle(layer.PhysicsEnvironment, psEnXformed, &particles[layer.ParticlesCount], time);
 								layer.ParticlesCount++;
 							}

@@ -232,10 +232,13 @@ namespace Evtero.Particles.Emotion
 							// that far back toward PrevPosition.
 							InitParticle(random, layer, ref emitter, origin, transform, &particles[layer.ParticlesCount], startUpdateTime * frameRateInverse);
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-							// Ages the new particle by its own leftover time. When that already
-							// passes its first keyframe start, the slot is not counted and is
-							// written over by the next spawn.
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, startUpdateTime))
+							// Ages the new particle by its own leftover time. If that time passes a
+							// keyframe, the particle moves on to its next keyframe as a live
+							// particle does, and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, startUpdateTime);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								ref EmitterContext p = ref birthLayer.AddEmitter();
 

@@ -241,9 +241,13 @@ namespace Evtero.Particles.Emotion
 
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                                // If that catch-up time already ends its first segment, the count
-                                // is not raised. The slot is then reused by the next particle.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitDeltaInSeconds))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitDeltaInSeconds);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, emitDeltaInSeconds);
                                     layer.ParticlesCount++;

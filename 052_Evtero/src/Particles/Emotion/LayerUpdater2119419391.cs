@@ -267,10 +267,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], emitCounter * oneOverFrameTimeInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // A particle whose first keyframe already ends within the catch-up
-                                // time is never kept, because the count is not increased and its
-                                // slot is reused.
-                                if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCounter))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCounter);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if(kept)
                                 {
                                     ref var emitterContext1 = ref birthLayer.AddEmitter();
                                     emitterContext1.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

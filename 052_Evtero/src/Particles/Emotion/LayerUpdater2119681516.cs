@@ -262,7 +262,10 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]);
 
                                 //Add particle to particle list, if born time is not over.
-                                if (ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                bool kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, &physicsEnvContext, &pParticles[layer.ParticlesCount], emitCount);
 

@@ -259,11 +259,13 @@ namespace Evtero.Particles.Emotion
                                 this.InitParticle(random, layer, ref context, in origin, in transform,
                                   &particles[layer.ParticlesCount], emitTime * inverseDelta);
                                 this.NextKeyFrame(random, in emitter, keyFrames, &particles[layer.ParticlesCount]);
-                                // The particle is kept only if it is still inside its first
-                                // segment after ageing by emitTime. Otherwise ParticlesCount is
-                                // not incremented and the slot is reused, but emitTime has still
-                                // been consumed.
-                                if (this.ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, emitTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = this.ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, emitTime);
+                                while (!kept && this.NextKeyFrame(random, in emitter, keyFrames, &particles[layer.ParticlesCount]))
+                                    kept = this.ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext birthContext = ref birthLayer.AddEmitter();
                                     // PrevPosition is taken before the catch-up step and Position

@@ -276,9 +276,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitter, origin, transform, particles + layer.ParticlesCount, tmp * timeInSeconds__1);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                            // A particle whose first keyframe span is already over is not counted,
-                            // so its slot is reused by the next spawn.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, tmp))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, tmp);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, tmp);
                                 layer.ParticlesCount++;

@@ -209,10 +209,14 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, emitTime * reciprocalTimeInSeconds);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                                 // The new particle is aged by emitTime so that particles born
-                                // earlier in the frame have already moved. It is counted only if
-                                // it has not yet reached its next keyframe. Otherwise the slot is
-                                // reused by the next emission.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime))
+                                // earlier in the frame have already moved. If that time passes a
+                                // keyframe, the particle moves on to its next keyframe as a live
+                                // particle does, and it is not counted only when NextKeyFrame ends
+                                // it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, environmentContext, particles + layer.ParticlesCount, emitTime);
                                     layer.ParticlesCount++;

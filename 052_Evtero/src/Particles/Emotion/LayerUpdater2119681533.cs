@@ -267,10 +267,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
                                 // The new particle is aged by rateTime and stepped by the same
-                                // amount. If it would already pass its first keyframe, the slot is
-                                // not committed, because the count is not incremented, and the
-                                // next spawn overwrites it.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, rateTime)) 
+                                // amount. If that time passes a keyframe, the particle moves on to
+                                // its next keyframe as a live particle does, and it is not counted
+                                // only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, rateTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref var emit = ref birthLayer.AddEmitter();
 

@@ -289,10 +289,13 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                            // The new particle is aged by its leftover time and kept only if it is
-                            // still inside its first key-frame span. If not, the count is not
-                            // raised and the slot is overwritten on the next pass.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedEmitTime))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedEmitTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, elapsedEmitTime);
                                 ++layer.ParticlesCount;

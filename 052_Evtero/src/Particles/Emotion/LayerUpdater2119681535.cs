@@ -298,9 +298,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                                 // The new particle is aged by the time it has already existed this
-                                // frame. If that already passes its first keyframe, the particle
-                                // is not counted, and the next iteration overwrites the same slot.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTime))
+                                // frame. If that time passes a keyframe, the particle moves on to
+                                // its next keyframe as a live particle does, and it is not counted
+                                // only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref var subEmitterContext = ref birthLayer.AddEmitter();
 

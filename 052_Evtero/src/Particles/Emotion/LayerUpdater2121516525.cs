@@ -275,7 +275,10 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
                                 // Step directly
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTimeForEmit))
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedTimeForEmit);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext newContext = ref birthLayer.AddEmitter();
                                     newContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

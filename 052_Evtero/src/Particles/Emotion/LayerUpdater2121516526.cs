@@ -272,10 +272,13 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref context, in origin, in transform, particle, emitCount * deltaInv);
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle);
 
-								// The fresh particle is aged by the leftover time so particles
-								// emitted in one frame are spread out; it is only kept (count
-								// incremented) if still alive, otherwise its slot is reused.
-								if (ProcessLifeTime(particle, layer.KeyFrames, emitCount))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(particle, layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+									kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(in layer.PhysicsEnvironment, environmentContext, particle, emitCount);
 									++layer.ParticlesCount;

@@ -292,10 +292,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterPtr, in origin, in transform, &particles[layer.ParticlesCount], emitCount * inverseElapsed);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // The particle only counts if it is still inside its first segment
-                                // after aging by its leftover time. Otherwise ParticlesCount is
-                                // not raised, and the slot is overwritten by the next spawn.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     //Adds to the Birth Layer
                                     ref EmitterContext particleEmit = ref birthLayer.AddEmitter();

@@ -211,7 +211,10 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref context, in origin, in transform, &particles[layer.ParticlesCount], frameTimeInTemp * rdeltaTimeInSeconds);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                                 //process life for new particle too
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, frameTimeInTemp))
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, frameTimeInTemp);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], frameTimeInTemp);
                                     layer.ParticlesCount++;

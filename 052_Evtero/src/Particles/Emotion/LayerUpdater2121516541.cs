@@ -267,10 +267,13 @@ namespace Evtero.Particles.Emotion
                                 elapsedTimeOffset * invDelta);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // If the first keyframe span is already over within the leftover time,
-                            // the particle is not counted. ParticlesCount stays put and the slot
-                            // is overwritten by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTimeOffset))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTimeOffset);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext newEmitterContext = ref birthLayer.AddEmitter();
                                 newEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

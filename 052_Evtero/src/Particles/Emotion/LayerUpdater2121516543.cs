@@ -251,10 +251,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref ctx3, origin, transform, &particles[layer.ParticlesCount], dt * invStepTime);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                             // The particle is aged and stepped by the time left in the frame. If
-                            // that already passes its first keyframe boundary, it is not
-                            // committed: ParticlesCount stays the same, so the next spawn
-                            // overwrites the slot and no birth emitter is added.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, dt))
+                            // that time passes a keyframe, the particle moves on to its next
+                            // keyframe as a live particle does, and it is not counted only when
+                            // NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, dt);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext emitterContext2 = ref birthLayer.AddEmitter();
                                 emitterContext2.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

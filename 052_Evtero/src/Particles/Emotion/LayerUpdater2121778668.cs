@@ -191,10 +191,14 @@ namespace Evtero.Particles.Emotion
 							cRCounter -= cRate;
 							InitParticle(random, layer, ref cEmitterContext, in origin, in transform, particles + layer.ParticlesCount, cRCounter * cRTimeInSeconds);
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-							// The new particle is aged by the time since its spawn. If that
-							// already passes its first keyframe, the count is not increased and
-							// the slot is reused.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, cRCounter))
+							// The new particle is aged by the time since its spawn. If that time
+							// passes a keyframe, the particle moves on to its next keyframe as a
+							// live particle does, and it is not counted only when NextKeyFrame ends
+							// it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, cRCounter);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, vPhysicsEnvironmentContext, particles + layer.ParticlesCount, cRCounter);
 								layer.ParticlesCount++;

@@ -298,10 +298,12 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                             // The new particle is aged and stepped by its own leftover time. If
-                            // that already passes its first keyframe, ParticlesCount is not
-                            // increased, so the slot is overwritten by the next spawn and no child
-                            // emitter is added.
+                            // that time passes a keyframe, the particle moves on to its next
+                            // keyframe as a live particle does, and it is not counted only when
+                            // NextKeyFrame ends it.
                             bool visible = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, currentEmitTime);
+                            while (!visible && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                visible = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
                             if (visible)
                             {
                                 ref EmitterContext newEmitterContext = ref birthLayer.AddEmitter();

@@ -324,7 +324,10 @@ namespace Evtero.Particles.Emotion
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
 								// This is an attempt to "predict" how far the particle should progress, if it is constructed in the middle of the frame
-								if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitDelta))
+								bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitDelta);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitDelta);
 									layer.ParticlesCount++;

@@ -313,10 +313,13 @@ namespace Evtero.Particles.Emotion
 								// earlier particles in the frame have already travelled further.
 								InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], deltaTime * multiplier);
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-								// A particle whose first keyframe span is shorter than its
-								// leftover time is left unstored; the slot is reused because
-								// ParticlesCount does not grow.
-								if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, deltaTime))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, deltaTime);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref var birthEmitterContext = ref birthLayer.AddEmitter();
 

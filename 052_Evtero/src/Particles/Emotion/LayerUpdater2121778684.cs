@@ -232,9 +232,13 @@ namespace Evtero.Particles.Emotion
                                 // emitter's path instead of clumping at one point.
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], timeLeft * delta);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // A particle whose lifetime is already used up by its backdated
-                                // age is not counted. Its slot is overwritten on the next pass.
-                                if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeLeft))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeLeft);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if(kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironment, &particles[layer.ParticlesCount], timeLeft);
                                     layer.ParticlesCount++;

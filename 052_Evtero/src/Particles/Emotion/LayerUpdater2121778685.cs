@@ -285,9 +285,13 @@ namespace Evtero.Particles.Emotion
 							NextKeyFrame(random, in layer.Emitter,
 								layer.KeyFrames, particles + layer.ParticlesCount);
 							// The new particle is advanced by the leftover dt so that particles
-							// from one frame do not bunch up. A child emitter is created only if
-							// it has not already reached the end of its first keyframe.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, dt))
+							// from one frame do not bunch up. If that time passes a keyframe, the
+							// particle moves on to its next keyframe as a live particle does, and
+							// it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, dt);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								ref var emitterContext2 = ref birthLayer.AddEmitter();
 								emitterContext2.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -250,10 +250,13 @@ namespace Evtero.Particles.Emotion
                                 
                                 // The new particle is advanced by its own age v so that particles
                                 // spawned within one frame are staggered rather than bunched
-                                // together. If that age already passes its first keyframe, the
-                                // count is not incremented, so the slot is reused by the next
-                                // spawn.
-                                if (ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, v))
+                                // together. If that time passes a keyframe, the particle moves on
+                                // to its next keyframe as a live particle does, and it is not
+                                // counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, v);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&pParticles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, context, &pParticles[layer.ParticlesCount], v);
                                     layer.ParticlesCount++;

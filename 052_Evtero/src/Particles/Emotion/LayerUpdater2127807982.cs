@@ -226,10 +226,13 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref emitterContext, origin, transform, 
 									&particles[layer.ParticlesCount], etime * idtime);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-								// A particle is only kept if it is still inside its first keyframe
-								// span after the catch-up step; otherwise the slot is not counted
-								// and is overwritten by the next spawn.
-								if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, etime))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, etime);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], etime);
 									layer.ParticlesCount++;

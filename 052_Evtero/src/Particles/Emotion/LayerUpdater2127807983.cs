@@ -323,10 +323,14 @@ namespace Evtero.Particles.Emotion
                             // instead of a clump.
                             InitParticle(random, layer, ref context, origin, transform, &particles[layer.ParticlesCount], localDeltaTime * frequency);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            // The new particle is aged by its share of the frame. If that share
-                            // already passes its first keyframe, ParticlesCount is not incremented
-                            // and the slot is reused by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, localDeltaTime))
+                            // The new particle is aged by its share of the frame. If that time
+                            // passes a keyframe, the particle moves on to its next keyframe as a
+                            // live particle does, and it is not counted only when NextKeyFrame ends
+                            // it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, localDeltaTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext emitterContext = ref birthLayer.AddEmitter();
                                 // PrevPosition is taken before the step, so the child context sees

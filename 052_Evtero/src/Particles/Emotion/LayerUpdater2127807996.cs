@@ -206,10 +206,13 @@ namespace Evtero.Particles.Emotion {
 							// point between PrevPosition and Position.
 							InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, timeToEmit * multiplicativeTime);
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-							// The new particle is aged by the part of the frame it already existed
-							// for; if that already exceeds its first keyframe it is not counted
-							// and its slot is reused.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeToEmit))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeToEmit);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, timeToEmit);
 								layer.ParticlesCount++;

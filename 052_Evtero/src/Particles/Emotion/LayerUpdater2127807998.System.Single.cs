@@ -245,11 +245,15 @@ namespace Evtero.Particles.Emotion
                                     particle + layer.ParticlesCount, emitCount * ifps);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount);
 
-                                // The new particle is aged and stepped by that same remaining
-                                // time, so particles spawned earlier in the frame are already
-                                // further along. If it already expires within that time it is
-                                // dropped by not incrementing the count.
-                                if (ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // The new particle is aged and stepped by that same remaining time,
+                                // so particles spawned earlier in the frame are already further
+                                // along. If that time passes a keyframe, the particle moves on to
+                                // its next keyframe as a live particle does, and it is not counted
+                                // only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, context,
                                         particle + layer.ParticlesCount, emitCount);

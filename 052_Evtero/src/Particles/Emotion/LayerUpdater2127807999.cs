@@ -317,10 +317,13 @@ namespace Evtero.Particles.Emotion
 							InitParticle( random, layer, ref emitterContext, origin, transform, &pParticles[ layer.ParticlesCount ], elapsedTime * timeDamper );
 							NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &pParticles[ layer.ParticlesCount ] );
 
-							// If the newborn already reaches its next keyframe within that time,
-							// ParticlesCount is not incremented, so the slot is overwritten by the
-							// next spawn.
-							if ( ProcessLifeTime( &pParticles[ layer.ParticlesCount ], layer.KeyFrames, elapsedTime ) )
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&pParticles[ layer.ParticlesCount ], layer.KeyFrames, elapsedTime);
+							while (!kept && NextKeyFrame( random, layer.Emitter, layer.KeyFrames, &pParticles[ layer.ParticlesCount ] ))
+								kept = ProcessLifeTime(&pParticles[ layer.ParticlesCount ], layer.KeyFrames, 0);
+							if ( kept )
 							{
 								ref EmitterContext emitterContextBirthLayer = ref birthLayer.AddEmitter();
 								emitterContextBirthLayer.PrevPosition = pParticles[ layer.ParticlesCount ].RenderPosition;

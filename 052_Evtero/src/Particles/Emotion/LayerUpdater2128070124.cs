@@ -276,10 +276,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitter, origin, transform, &particles[layer.ParticlesCount], rateEmitCount * invfTimeS);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // A particle whose catch-up time already passes its first keyframe
-                            // boundary is not counted; its slot is overwritten by the next
-                            // emission.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, rateEmitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, rateEmitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 // Each emitted particle is advanced by the time left after its
                                 // emission moment, so particles spawned in one frame are spread

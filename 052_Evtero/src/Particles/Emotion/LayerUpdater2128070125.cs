@@ -332,10 +332,13 @@ namespace Evtero.Particles.Emotion
 
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-								// A particle whose lifetime ends within its own sub-frame age is
-								// not counted; its slot is simply overwritten by the next spawn.
-								if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames,
-									local_deltaFrame))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, local_deltaFrame);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext newEmitterContext = ref layerBirth.AddEmitter();
 									newEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

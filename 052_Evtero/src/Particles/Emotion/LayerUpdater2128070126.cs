@@ -238,10 +238,13 @@ namespace Evtero.Particles.Emotion
 								// 0.016 s frame gives 0.5, halfway.
 								InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emitCount * seconds);
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-								// A particle whose birth offset already reaches its first keyframe
-								// boundary is not counted, and its slot is overwritten by the next
-								// one.
-								if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount) == true) {
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept == true) {
 									StepParticle(in layer.PhysicsEnvironment, systemContext, &particles[layer.ParticlesCount], emitCount);
 									layer.ParticlesCount++;
 								}

@@ -334,7 +334,10 @@ namespace Evtero.Particles.Emotion
 								// The new particle is aged by the leftover delay so that particles
 								// spawned earlier in the frame start further along, which spreads
 								// them out instead of bunching them at the emitter.
-								if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitDelay))
+								bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitDelay);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext emitter = ref birthLayer.AddEmitter();
 

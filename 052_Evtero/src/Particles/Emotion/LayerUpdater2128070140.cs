@@ -255,7 +255,10 @@ namespace Evtero.Particles.Emotion
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
 							// Continue using lifetime properties
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime)) {
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTime);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept) {
 								StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitTime);
 								layer.ParticlesCount++;
 							}

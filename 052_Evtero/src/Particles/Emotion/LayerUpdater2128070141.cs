@@ -254,10 +254,13 @@ namespace Evtero.Particles.Emotion
                             // 0.016 frame puts it a quarter of the way back.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, totalEmitCount * invDelta);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            // The new particle is aged by the leftover time. If that already
-                            // passes the first keyframe, it is not counted and its slot is reused
-                            // by the next emission.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, totalEmitCount))
+                            // The new particle is aged by the leftover time. If that time passes a
+                            // keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, totalEmitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext t = ref src.AddEmitter();
                                 // PrevPosition is taken before the first step, so the child's path

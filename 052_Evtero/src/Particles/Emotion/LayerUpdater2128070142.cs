@@ -295,10 +295,13 @@ namespace Evtero.Particles.Emotion
                                 // interval. This avoids clumping when the emitter moves fast.
                                 InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, interval * invTimeInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                // A particle whose first keyframe span already ended within
-                                // interval is dropped. ParticlesCount is not advanced, so the next
-                                // spawn reuses the slot.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, interval))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, interval);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext,
                                              particles + layer.ParticlesCount, interval);

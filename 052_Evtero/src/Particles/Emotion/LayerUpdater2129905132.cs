@@ -271,9 +271,13 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref emitterContext, origin, transform, &active_particles[layer.ParticlesCount], src_deltaTimer * inv_timeIsSeconds);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &active_particles[layer.ParticlesCount]);
 
-								// A particle whose age already passes its next keyframe is not
-								// counted, so its slot is overwritten by the next spawn.
-								if (ProcessLifeTime(&active_particles[layer.ParticlesCount], layer.KeyFrames, src_deltaTimer))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&active_particles[layer.ParticlesCount], layer.KeyFrames, src_deltaTimer);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &active_particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&active_particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, phyContext, &active_particles[layer.ParticlesCount], src_deltaTimer);
 									layer.ParticlesCount++;

@@ -317,10 +317,14 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                                 // Give the new particle its partial-frame age at once so particles
-                                // born at different moments in one frame do not bunch together.
-                                // One that would already be past its first target keyframe is not
-                                // counted and is overwritten by the next spawn.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emit_count))
+                                // born at different moments in one frame do not bunch together. If
+                                // that time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emit_count);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext ec = ref birth_layer.AddEmitter();
 

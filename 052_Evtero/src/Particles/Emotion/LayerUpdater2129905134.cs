@@ -381,10 +381,14 @@ namespace Evtero.Particles.Emotion
 
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-                                // The new particle is aged by its leftover time. If it already
-                                // passed its first keyframe window, the count is not increased, so
-                                // the slot is reused by the next emission.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // The new particle is aged by its leftover time. If that time
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, environmentContext, particles + layer.ParticlesCount, emitCount);
 

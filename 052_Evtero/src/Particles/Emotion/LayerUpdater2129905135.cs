@@ -324,11 +324,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], timeRemainder * delta);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // The new particle is stepped forward by its own leftover time so
-                                // particles spawned in one frame do not bunch at one spot; if that
-                                // time already passes its first key frame it is not counted and
-                                // its slot is reused.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeRemainder))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeRemainder);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
                                     birthEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

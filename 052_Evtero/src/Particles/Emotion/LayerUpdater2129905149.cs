@@ -297,10 +297,13 @@ namespace Evtero.Particles.Emotion
               InitParticle(random, layer, ref e, in origin, in transform, &particles[layer.ParticlesCount], currentEmitCount * inverseTime);
               NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-              // The new particle is aged by the leftover time so it is already as far along as if
-              // it had spawned mid-frame; one that would already be past its first keyframe is not
-              // kept, since ParticlesCount is not advanced.
-              if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, currentEmitCount))
+              // The new particle is aged by its leftover time. If that passes a keyframe, it moves
+              // on to its next keyframe as a live particle does, and it is not counted only when
+              // NextKeyFrame ends it.
+              bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, currentEmitCount);
+              while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                  kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+              if(kept)
               {
                 ref EmitterContext birthEmitter = ref renderLayer.AddEmitter();                
                 birthEmitter.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -338,9 +338,14 @@ namespace Evtero.Particles.Emotion
 									NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 									
 									// The new particle is aged by the leftover time, so it has
-									// already moved as if it had spawned that long ago. It is kept
-									// only if that age has not reached its next keyframe.
-									if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emission))
+									// already moved as if it had spawned that long ago. If that
+									// time passes a keyframe, the particle moves on to its next
+									// keyframe as a live particle does, and it is not counted only
+									// when NextKeyFrame ends it.
+									bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emission);
+									while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+										kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+									if (kept)
 									{
 										StepParticle(layer.PhysicsEnvironment, physicsContext, particles + layer.ParticlesCount, emission);
 										

@@ -303,9 +303,13 @@ public partial class LayerUpdater2129905151 : LayerUpdater
 							InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, emitTime * deltaMilliseconds);
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-							// A particle whose first span is already over within the leftover time
-							// is not counted. Its slot is reused by the next spawn.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitTime);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								ref EmitterContext na = ref birthLayer.AddEmitter();
 								na.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -319,10 +319,14 @@ namespace Evtero.Particles.Emotion
                                     InitParticle(random, layer, ref emitterContext, in origin, in transform, (particles + layer.ParticlesCount), timeInterpolationValue);
                                     NextKeyFrame(random, layer.Emitter, layer.KeyFrames, (particles + layer.ParticlesCount));
 
-                                    // A particle whose first key frame ends within its catch-up
-                                    // time is not counted. Its slot is overwritten by the next
-                                    // spawn.
-                                    if(ProcessLifeTime((particles + layer.ParticlesCount), layer.KeyFrames, supportTime))
+                                    // The new particle is aged by its leftover time. If that passes
+                                    // a keyframe, it moves on to its next keyframe as a live
+                                    // particle does, and it is not counted only when NextKeyFrame
+                                    // ends it.
+                                    bool kept = ProcessLifeTime((particles + layer.ParticlesCount), layer.KeyFrames, supportTime);
+                                    while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, (particles + layer.ParticlesCount)))
+                                        kept = ProcessLifeTime((particles + layer.ParticlesCount), layer.KeyFrames, 0);
+                                    if(kept)
                                     {
                                         StepParticle(layer.PhysicsEnvironment, physicsContext, (particles + layer.ParticlesCount), supportTime);
                                         layer.ParticlesCount++;

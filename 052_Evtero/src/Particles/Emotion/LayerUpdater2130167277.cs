@@ -290,10 +290,14 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
 
                                 // The new particle is aged by the time left over, so particles
-                                // spawned earlier in the frame have already moved further. If its
-                                // first keyframe ends inside that leftover time, it is not
-                                // counted, and the same slot is taken by the next spawn.
-                                if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // spawned earlier in the frame have already moved further. If that
+                                // time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext dstEmitterContext = ref birthLayer.AddEmitter();
 

@@ -349,6 +349,8 @@ namespace Evtero.Particles.Emotion
 
                                 //  Process life time, if particle dead in this frame, these can't see
                                 bool isLifeTimeOut = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, toEmitCountInSec);
+                                while (!isLifeTimeOut && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    isLifeTimeOut = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
                                 // The name is inverted relative to its meaning: ProcessLifeTime
                                 // returns true while the particle is still alive, and only then is
                                 // the particle kept. Otherwise the slot is left unclaimed, because

@@ -305,7 +305,10 @@ namespace Evtero.Particles.Emotion
                             // emitCount is the leftover time after this particle's emission point,
                             // so the particle is aged by that much so that particles spawned in
                             // one frame are spread along the path instead of bunched together.
-                            if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref var newEmitterContext = ref birthlayer.AddEmitter();
                                 // PrevPosition is taken before the catch-up step, so the child's

@@ -290,10 +290,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                                 // The new particle is aged by the time it has existed this frame.
-                                // If that already takes it past its first keyframe window, the
-                                // count is not advanced, so the next iteration overwrites the
-                                // slot.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, particleNeeded))
+                                // If that time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, particleNeeded);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], particleNeeded);
                                     layer.ParticlesCount = layer.ParticlesCount + 1;

@@ -298,11 +298,13 @@ namespace Evtero.Particles.Emotion
                                 // path between its previous and current position.
                                 InitParticle(random, layer, ref emitter, in origin,in transform, particles + layer.ParticlesCount, localTime * invTimeInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                // The new particle is advanced by its own leftover time so
-                                // particles spawned at different moments within a frame are spread
-                                // out; if that already crosses a keyframe boundary, it is not
-                                // counted or given a follower.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, localTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, localTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref var emitterEx = ref birthLayer.AddEmitter();
                                     emitterEx.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -262,10 +262,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
                                 // A rate-spawned particle is first aged by the time since its
-                                // birth. It is kept only if it is still inside its first keyframe
-                                // span. Otherwise ParticlesCount is not advanced, and the slot is
-                                // reused by the next spawn.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, ema))
+                                // birth. If that time passes a keyframe, the particle moves on to
+                                // its next keyframe as a live particle does, and it is not counted
+                                // only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, ema);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsContext, particles + layer.ParticlesCount, ema);
                                     layer.ParticlesCount++;

@@ -286,10 +286,13 @@ namespace Evtero.Particles.Emotion
                                     particles + layer.ParticlesCount);
 
                                 // The particle is pre-aged by its leftover time, so it starts
-                                // partway into its motion. It is kept only if it has not already
-                                // passed its first keyframe. If it has, ParticlesCount is not
-                                // raised and the slot is reused.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // partway into its motion. If that time passes a keyframe, the
+                                // particle moves on to its next keyframe as a live particle does,
+                                // and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext newEmitterContext = ref newLayer.AddEmitter();
                                     newEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -291,10 +291,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emit, origin, transform, &at[layer.ParticlesCount], len * invDelta);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &at[layer.ParticlesCount]);
 
-                            // Pre-ages the new particle by its remaining time. If that already
-                            // reaches its next keyframe, ParticlesCount is not increased, so the
-                            // slot is reused by the next iteration.
-                            if (ProcessLifeTime(&at[layer.ParticlesCount], layer.KeyFrames, len))
+                            // Pre-ages the new particle by its remaining time. If that time passes
+                            // a keyframe, the particle moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&at[layer.ParticlesCount], layer.KeyFrames, len);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &at[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&at[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, environment, &at[layer.ParticlesCount], len);
                                 layer.ParticlesCount++;

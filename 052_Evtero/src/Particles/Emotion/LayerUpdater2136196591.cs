@@ -288,7 +288,10 @@ namespace Evtero.Particles.Emotion
                                 // Some of the particles initially positioned by 0 - will be rendered multiple times.
                                 // Just skip the process to avoid particles stacks
                                 //
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timer))
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timer);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref var newContext = ref birthLayer.AddEmitter();
                                     // PrevPosition is taken before the step, so the child emitter

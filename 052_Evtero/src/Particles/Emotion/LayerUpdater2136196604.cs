@@ -224,10 +224,14 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], emitterElapsedTime * invTimeInSeconds);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // Pre-advances the particle by the time since its spawn moment. If
-                            // that already passes its first boundary, the count is not increased,
-                            // so the slot is reused.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitterElapsedTime))
+                            // Pre-advances the particle by the time since its spawn moment. If that
+                            // time passes a keyframe, the particle moves on to its next keyframe as
+                            // a live particle does, and it is not counted only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitterElapsedTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitterElapsedTime);
                                 layer.ParticlesCount++;

@@ -254,10 +254,13 @@ namespace Evtero.Particles.Emotion
                                 remainingTime -= emissionRate;
                                 InitParticle(random, layer, ref emitter, origin, transform, &particles[layer.ParticlesCount], remainingTime * invTimeInSeconds);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // A particle whose first key frame is already over within its
-                                // sub-frame time is not counted and gets no emitter, so the same
-                                // slot is reused on the next pass.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, remainingTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, remainingTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext nextEmitter = ref currentEmitterLayer.AddEmitter();
                                     // PrevPosition is taken before the sub-frame step and Position

@@ -300,10 +300,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount],
                                     pendingEmits * timeInSecondsFraction);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // If the particle's back-dated age already passes its next
-                                // keyframe start, it isn't counted. Its slot gets overwritten by
-                                // the next emission.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, pendingEmits))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, pendingEmits);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], pendingEmits);
                                     layer.ParticlesCount++;

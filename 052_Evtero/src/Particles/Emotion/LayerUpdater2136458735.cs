@@ -302,9 +302,13 @@ namespace Evtero.Particles.Emotion
 
 							// The new particle is aged and moved by its own leftover time, so
 							// particles spawned earlier in the frame are further along. If that
-							// time already passes its first key frame, the count is not increased
-							// and the slot is reused by the next spawn.
-							if (ProcessLifeTime(&floatParticles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+							// time passes a keyframe, the particle moves on to its next keyframe as
+							// a live particle does, and it is not counted only when NextKeyFrame
+							// ends it.
+							bool kept = ProcessLifeTime(&floatParticles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &floatParticles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&floatParticles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								ref var birthContext = ref birthLayer.AddEmitter();
 

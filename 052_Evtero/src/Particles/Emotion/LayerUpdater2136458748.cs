@@ -292,9 +292,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref ecump, origin, transform, _pdata + layer.ParticlesCount, elapsed * fpsFactor);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, _pdata + layer.ParticlesCount);
 
-                            // A particle whose whole life fits in that leftover time is not
-                            // counted, and its slot is overwritten by the next spawn.
-                            if (ProcessLifeTime(_pdata + layer.ParticlesCount, layer.KeyFrames, elapsed))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(_pdata + layer.ParticlesCount, layer.KeyFrames, elapsed);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, _pdata + layer.ParticlesCount))
+                                kept = ProcessLifeTime(_pdata + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsContext, _pdata + layer.ParticlesCount, elapsed);
 

@@ -244,10 +244,13 @@ namespace Evtero.Particles.Emotion
                                 // current emitter positions.
                                 InitParticle( random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, time * fpsDelta );
                                 NextKeyFrame( random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount );
-                                // A particle whose first segment is shorter than its backdated age
-                                // is not committed: the count stays the same and the next spawn
-                                // overwrites the slot.
-                                if ( ProcessLifeTime( particles + layer.ParticlesCount, layer.KeyFrames, time ) )
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, time);
+                                while (!kept && NextKeyFrame( random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount ))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if ( kept )
                                 {
                                     StepParticle( layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, time );
                                     ++layer.ParticlesCount;

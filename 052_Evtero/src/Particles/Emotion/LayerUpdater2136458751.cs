@@ -318,10 +318,14 @@ namespace Evtero.Particles.Emotion
 
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-							// The particle is advanced by the time left over after its spawn. It
-							// gets a birth emitter only while it is still inside its first
-							// keyframe span.
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+							// The particle is advanced by the time left over after its spawn. If
+							// that time passes a keyframe, the particle moves on to its next
+							// keyframe as a live particle does, and it is not counted only when
+							// NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								ref EmitterContext context = ref birthLayer.AddEmitter();
 								context.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -264,10 +264,14 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, 
                                 &particles[layer.ParticlesCount]);
 
-                            // The new particle is aged by the time left after its emission. If
-                            // that already passes its first keyframe, the count is not raised and
-                            // the slot is reused.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, frameEmitTime))
+                            // The new particle is aged by the time left after its emission. If that
+                            // time passes a keyframe, the particle moves on to its next keyframe as
+                            // a live particle does, and it is not counted only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, frameEmitTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context, 
                                     &particles[layer.ParticlesCount], frameEmitTime);

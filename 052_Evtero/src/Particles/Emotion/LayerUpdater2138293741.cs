@@ -256,10 +256,13 @@ public class LayerUpdater2138293741 : LayerUpdater
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                             // The particle is aged and stepped by the time it already should have
-                            // existed. If its first keyframe already lies in the past,
-                            // ParticlesCount is not incremented: the slot is reused and this birth
-                            // is dropped.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // existed. If that time passes a keyframe, the particle moves on to its
+                            // next keyframe as a live particle does, and it is not counted only
+                            // when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref var nextEmitter = ref nextLayer.AddEmitter();
                                 nextEmitter.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -190,11 +190,13 @@ namespace Evtero.Particles.Emotion {
 							// gives 0.005 * 50 = 0.25.
 							InitParticle(random, layer, ref emitterContext, origin, transform, particlesPointer + layer.ParticlesCount, emitCount * frameRateMaxInterval);
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particlesPointer + layer.ParticlesCount);
-							// A new particle is aged by the time left over after its slot, so
-							// particles emitted in the same frame spread out instead of bunching.
-							// It is kept only if that age is still inside its first keyframe
-							// window; otherwise the slot is simply reused.
-							if (ProcessLifeTime(particlesPointer + layer.ParticlesCount, layer.KeyFrames, emitCount)) {
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particlesPointer + layer.ParticlesCount, layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particlesPointer + layer.ParticlesCount))
+								kept = ProcessLifeTime(particlesPointer + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept) {
 								StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContextPointer, particlesPointer + layer.ParticlesCount, emitCount);
 								layer.ParticlesCount += 1;
 							}

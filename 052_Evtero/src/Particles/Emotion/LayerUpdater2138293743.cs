@@ -337,8 +337,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], localElapsedTime * inverseTimeInSeconds);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                                // If the survival time of a new particle is zero, or it does not survive the first key frame, the initialized particle will be discarded and the next initialization operation will be performed.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, localElapsedTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, localElapsedTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     // emit a new emitter to the birthLayer, which will spawn new particles
                                     ref EmitterContext emitterContext1 = ref birthLayer.AddEmitter();

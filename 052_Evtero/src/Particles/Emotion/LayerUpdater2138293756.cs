@@ -226,9 +226,13 @@ namespace Evtero.Particles.Emotion
                             // emit point between Position and PrevPosition.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &cache[layer.ParticlesCount], leftDelta * bufferDelta);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &cache[layer.ParticlesCount]);
-                            // A particle whose first key frame already ends within its leftover
-                            // time is not counted, so its slot is overwritten by the next spawn.
-                            if (ProcessLifeTime(&cache[layer.ParticlesCount], layer.KeyFrames, leftDelta))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&cache[layer.ParticlesCount], layer.KeyFrames, leftDelta);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &cache[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&cache[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &cache[layer.ParticlesCount], leftDelta);
                                 layer.ParticlesCount++;

@@ -315,12 +315,13 @@ namespace Evtero.Particles.Emotion
 
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]);
 
-							// The new particle is aged by its leftover time. If that already ends
-							// its keyframe, ParticlesCount is not advanced, so the slot is
-							// overwritten by the next particle.
-							if (!ProcessLifeTime(&ptr[layer.ParticlesCount], 
-								layer.KeyFrames, 
-								emitCount))
+							// The new particle is aged by its leftover time. If that time passes a
+							// keyframe, the particle moves on to its next keyframe as a live
+							// particle does, and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, emitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (!kept)
 							{
 								continue;
 							}

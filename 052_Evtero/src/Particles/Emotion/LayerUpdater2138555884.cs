@@ -313,9 +313,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, particle, newParticles * invertDeltaTime);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle);
 
-                                // A particle whose whole first keyframe span has already passed is
-                                // not counted, so its slot is reused by the next spawn.
-                                if (ProcessLifeTime(particle, layer.KeyFrames, newParticles))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particle, layer.KeyFrames, newParticles);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+                                    kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsContext, particle, newParticles);
                                     layer.ParticlesCount++;

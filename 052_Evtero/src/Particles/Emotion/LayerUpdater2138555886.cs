@@ -267,10 +267,13 @@ namespace Evtero.Particles.Emotion
 							InitParticle(random, layer, ref context, in origin, in transform, particles + layer.ParticlesCount, delay * invDelta);
 
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-							// The new particle is aged by its leftover delay. If that already ends
-							// its first segment, it is not kept, because the count is not
-							// incremented.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, delay))
+							// The new particle is aged by its leftover delay. If that time passes a
+							// keyframe, the particle moves on to its next keyframe as a live
+							// particle does, and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, delay);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, physicsContext, particles + layer.ParticlesCount, delay);
 

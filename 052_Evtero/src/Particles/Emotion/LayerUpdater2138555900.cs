@@ -259,10 +259,13 @@ namespace Evtero.Particles.Emotion
                             // instead of stacking at one point.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particle[layer.ParticlesCount], emitCount * reversDeltaTimeInSeconds);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
-                            // The new particle is aged by its leftover time; if that already ends
-                            // its first key frame it is not counted (ParticlesCount is not
-                            // advanced), so the slot is overwritten by the next emit.
-                            if (!ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (!kept)
                                 continue;
 
                             StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particle[layer.ParticlesCount], emitCount);

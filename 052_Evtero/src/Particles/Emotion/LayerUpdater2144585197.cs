@@ -320,11 +320,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterInfo, origin, transform, &particles[layer.ParticlesCount], emitCount * deltaTimeInSeconds);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // The new particle is aged by the time already passed, so particles
-                            // due earlier in the frame are already further along. If it has
-                            // already outlived its first segment, ParticlesCount is not advanced
-                            // and the slot is reused.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref var emitterInfo2 = ref birthLayer.AddEmitter();
 

@@ -271,9 +271,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlePtr[layer.ParticlesCount]);
 
                                 // The new particle is aged by the time it has existed within this
-                                // frame. It is only counted if it is still before its next
-                                // keyframe; otherwise the slot is reused.
-                                if (ProcessLifeTime(&particlePtr[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // frame. If that time passes a keyframe, the particle moves on to
+                                // its next keyframe as a live particle does, and it is not counted
+                                // only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particlePtr[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particlePtr[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particlePtr[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, (PhysicsEnvironmentContext*)environmentContext, &particlePtr[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

@@ -295,10 +295,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames,
                                     &particles[particlesCount]);
                                 // The new particle is aged by the time since it was emitted inside
-                                // this frame. It is counted only if it is still inside its first
-                                // keyframe. Otherwise its slot is overwritten by the next
-                                // emission.
-                                if (ProcessLifeTime(&particles[particlesCount], layer.KeyFrames, newDelta))
+                                // this frame. If that time passes a keyframe, the particle moves on
+                                // to its next keyframe as a live particle does, and it is not
+                                // counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[particlesCount], layer.KeyFrames, newDelta);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[particlesCount]))
+                                    kept = ProcessLifeTime(&particles[particlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext,
                                         &particles[particlesCount], newDelta);

@@ -260,10 +260,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], elapsedTimeInSeconds * invFrameTimeInSeconds);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                             // The new particle is advanced by the time it has already existed
-                            // within this frame. If that already reaches its first keyframe
-                            // boundary, ParticlesCount is not increased, and the next emission
-                            // reuses the slot.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTimeInSeconds))
+                            // within this frame. If that time passes a keyframe, the particle moves
+                            // on to its next keyframe as a live particle does, and it is not
+                            // counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, elapsedTimeInSeconds);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], elapsedTimeInSeconds);
                                 layer.ParticlesCount++;

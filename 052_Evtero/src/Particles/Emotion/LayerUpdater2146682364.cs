@@ -315,9 +315,13 @@ namespace Evtero.Particles.Emotion
 
                                 // The particle is aged and moved by the time that has passed since
                                 // it was due, so particles emitted in one frame spread out instead
-                                // of bunching together. It is counted only if it is still in its
-                                // first keyframe segment after that.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, particlesCountF))
+                                // of bunching together. If that time passes a keyframe, the
+                                // particle moves on to its next keyframe as a live particle does,
+                                // and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, particlesCountF);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, particlesCountF);
                                     layer.ParticlesCount++;

@@ -350,10 +350,14 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitter, in origin, in transform, &particle[layer.ParticlesCount], emitCount * invDeltaTime);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
 
-                                // The particle is aged by the leftover time. If that already
-                                // carries it past its first keyframe, the count is not increased
-                                // and the slot is reused.
-                                if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The particle is aged by the leftover time. If that time passes a
+                                // keyframe, the particle moves on to its next keyframe as a live
+                                // particle does, and it is not counted only when NextKeyFrame ends
+                                // it.
+                                bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext newEmitter = ref birthLayer.AddEmitter();
 

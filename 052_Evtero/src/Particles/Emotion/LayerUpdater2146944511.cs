@@ -396,10 +396,14 @@ namespace Evtero.Particles.Emotion
                                 this.NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                                 // Ages and steps the new particle by its leftover time, so
-                                // particles emitted in one frame are staggered rather than
-                                // bunched. If that time already passes its first keyframe, the
-                                // particle is not counted and its slot is reused.
-                                if (this.ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // particles emitted in one frame are staggered rather than bunched.
+                                // If that time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = this.ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && this.NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = this.ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
                                     // PrevPosition is taken before the step, so the child

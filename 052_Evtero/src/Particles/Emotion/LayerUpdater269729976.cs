@@ -165,9 +165,13 @@ public class LayerUpdater269729976 : LayerUpdater
                             // along the emitter's movement.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, particlePointer + layer.ParticlesCount, timeInSeconds * inverseDeltaTime);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particlePointer + layer.ParticlesCount);
-                            // A particle whose first segment ends within its remaining time is
-                            // dropped, because the slot is not counted.
-                            if (ProcessLifeTime(particlePointer + layer.ParticlesCount, layer.KeyFrames, timeInSeconds))
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particlePointer + layer.ParticlesCount, layer.KeyFrames, timeInSeconds);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particlePointer + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particlePointer + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, context, particlePointer + layer.ParticlesCount, timeInSeconds);
                                 ++layer.ParticlesCount;

@@ -186,9 +186,13 @@ namespace Evtero.Particles.Emotion
                         // Result is ignored, which assumes there are at least two keyframes.
                         NextKeyFrame(random, layer.Emitter, keyFrames, &particles[layer.ParticlesCount]);
 
-                        // A particle that outlives its first segment at once is not counted, and
-                        // its slot is reused.
-                        if (ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, emitCount) == true)
+                        // The new particle is aged by its leftover time. If that passes a keyframe,
+                        // it moves on to its next keyframe as a live particle does, and it is not
+                        // counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, emitCount);
+                        while (!kept && NextKeyFrame(random, layer.Emitter, keyFrames, &particles[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&particles[layer.ParticlesCount], keyFrames, 0);
+                        if (kept == true)
                         {
                             // first-time physics
                             StepParticle(layer.PhysicsEnvironment, physicsContext, &particles[layer.ParticlesCount], emitCount);

@@ -120,7 +120,10 @@ namespace Evtero.Particles.Emotion {
         emitCount -= emissionRate;
         InitParticle(random, layer, ref emitterContext, origin, transform, &pParticle[layer.ParticlesCount], emitCount * invDelta);
         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticle[layer.ParticlesCount]);
-        if (ProcessLifeTime(&pParticle[layer.ParticlesCount], layer.KeyFrames, emitCount)) {
+        bool kept = ProcessLifeTime(&pParticle[layer.ParticlesCount], layer.KeyFrames, emitCount);
+        while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticle[layer.ParticlesCount]))
+            kept = ProcessLifeTime(&pParticle[layer.ParticlesCount], layer.KeyFrames, 0);
+        if (kept) {
          StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &pParticle[layer.ParticlesCount], emitCount);
          layer.ParticlesCount++;
         }

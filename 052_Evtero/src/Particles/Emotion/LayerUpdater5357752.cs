@@ -193,9 +193,13 @@ namespace Evtero.Particles.Emotion
                         // Init a new particle
                         InitParticle(random, layer, ref emitterContext, origin, transform, &buffer[layer.ParticlesCount], countOfEmits * invtimeInSeconds);
                         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &buffer[layer.ParticlesCount]);
-                        // A particle whose first segment already ended is dropped by not
-                        // increasing the count. Its slot gets reused.
-                        if (ProcessLifeTime(&buffer[layer.ParticlesCount], layer.KeyFrames, countOfEmits))
+                        // The new particle is aged by its leftover time. If that passes a keyframe,
+                        // it moves on to its next keyframe as a live particle does, and it is not
+                        // counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&buffer[layer.ParticlesCount], layer.KeyFrames, countOfEmits);
+                        while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &buffer[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&buffer[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if (kept)
                         {
                             // Step the partiicle
                             StepParticle(layer.PhysicsEnvironment, environmentContext, &buffer[layer.ParticlesCount], countOfEmits);

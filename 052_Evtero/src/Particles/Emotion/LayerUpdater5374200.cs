@@ -199,9 +199,14 @@ namespace Evtero.Particles.Emotion
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames,
                                 particles + layer.ParticlesCount);
 
-                            // Catch-up step for the time since the particle's spawn point. The
-                            // particle is committed only if it is still within its first segment.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeToEmit))
+                            // Catch-up step for the time since the particle's spawn point. If that
+                            // time passes a keyframe, the particle moves on to its next keyframe as
+                            // a live particle does, and it is not counted only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeToEmit);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, physicsContext,
                                     particles + layer.ParticlesCount, timeToEmit);

@@ -201,10 +201,13 @@ public class LayerUpdater5423160 : LayerUpdater
                         InitParticle(random, layer, ref emitterSituation, in origin, in transform, particles + layer.ParticlesCount, deltaEmitTime * timeInSecondsReciprocal);
                         // Sets up the first keyframe segment deltas before the catch-up step.
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                        // The new particle is aged by the time left after its emission; if that
-                        // already passes its first keyframe it is not counted, and the slot is
-                        // reused by the next emission.
-                        if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, deltaEmitTime))
+                        // The new particle is aged by its leftover time. If that passes a keyframe,
+                        // it moves on to its next keyframe as a live particle does, and it is not
+                        // counted only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, deltaEmitTime);
+                        while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                            kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                        if (kept)
                         {
                             StepParticle(in layer.PhysicsEnvironment, context, particles + layer.ParticlesCount, deltaEmitTime);
                             layer.ParticlesCount++;

@@ -151,9 +151,13 @@ namespace Evtero.Particles.Emotion
                                 // emitter's path and the catch-up step.
                                 InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, currentTime * deltaR);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                                // A newborn particle already past its first segment is not
-                                // counted, and its slot is reused.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, currentTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, currentTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], currentTime);
                                     ++layer.ParticlesCount;

@@ -169,7 +169,10 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, origin, transform, particle,
                                     emitTime * invDeltaTimeInSecond);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle);
-                                if (ProcessLifeTime(particle, layer.KeyFrames, emitTime))
+                                bool kept = ProcessLifeTime(particle, layer.KeyFrames, emitTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle))
+                                    kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, particle,
                                         emitTime);

@@ -185,10 +185,13 @@ namespace Evtero.Particles.Emotion
                                 // KeyFrameIndex from 0 to 1 and sets the deltas toward keyframe 1,
                                 // which ProcessLifeTime compares against.
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle);
-                                // A particle that would already reach its next keyframe within
-                                // emitTime is not counted, so its slot is reused by the next
-                                // spawn.
-                                if (ProcessLifeTime(particle, layer.KeyFrames, emitTime))
+                                // The new particle is aged by its leftover time. If that passes a
+                                // keyframe, it moves on to its next keyframe as a live particle
+                                // does, and it is not counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particle, layer.KeyFrames, emitTime);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particle))
+                                    kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, particle,
                                         emitTime);

@@ -165,10 +165,13 @@ namespace Evtero.Particles.Emotion {
                 InitParticle(random, layer, ref context3, in origin, in transform, &particles[layer.ParticlesCount], emitCount * delta);
                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                // The new particle is aged by its late-birth time; if that already reaches its
-                // first keyframe boundary the slot is not counted and is overwritten by the next
-                // spawn.
-                if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount)) {
+                // The new particle is aged by its leftover time. If that passes a keyframe, it
+                // moves on to its next keyframe as a live particle does, and it is not counted only
+                // when NextKeyFrame ends it.
+                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                if(kept) {
                   StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitCount);
                   ++layer.ParticlesCount;
                 }

@@ -192,8 +192,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                                 // Only particles still alive after their partial-frame step are
-                                // kept. A dead one's slot is reused.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeLeft))
+                                // kept. If that time passes a keyframe, the particle moves on to
+                                // its next keyframe as a live particle does, and it is not counted
+                                // only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeLeft);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, environmentContext, &particles[layer.ParticlesCount], timeLeft);
                                     layer.ParticlesCount++;

@@ -145,9 +145,13 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref emitterContext, origin, transform,
 									particles + layer.ParticlesCount, emitCount * invTimeInSeconds);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-								// A spawn already past its first segment is discarded and its slot
-								// is reused.
-								if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+								// The new particle is aged by its leftover time. If that passes a
+								// keyframe, it moves on to its next keyframe as a live particle
+								// does, and it is not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, Context, particles + layer.ParticlesCount, emitCount);
 									layer.ParticlesCount++;

@@ -131,7 +131,10 @@ namespace Evtero.Particles.Emotion
                                 emitCount -= emissionRate;
                                 InitParticle(random, layer, ref ch, origin, transform, &buffer[layer.ParticlesCount], emitCount * inv_frame_time);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &buffer[layer.ParticlesCount]);
-                                if (ProcessLifeTime(&buffer[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                bool kept = ProcessLifeTime(&buffer[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &buffer[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&buffer[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, context, &buffer[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

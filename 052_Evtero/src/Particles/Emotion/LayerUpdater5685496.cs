@@ -207,9 +207,13 @@ namespace Evtero.Particles.Emotion
                             InitParticle( random, layer, ref emitterContext, in origin, transform, particle, rate * frameRate );
                             NextKeyFrame( random, in emitter, layer.KeyFrames, particle );
 
-                            // A particle that already outlived its first keyframe span is not
-                            // counted, so its slot is reused.
-                            if( ProcessLifeTime( particle, layer.KeyFrames, rate ) )
+                            // The new particle is aged by its leftover time. If that passes a
+                            // keyframe, it moves on to its next keyframe as a live particle does,
+                            // and it is not counted only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particle, layer.KeyFrames, rate);
+                            while (!kept && NextKeyFrame( random, in emitter, layer.KeyFrames, particle ))
+                                kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                            if( kept )
                             {
                                 StepParticle( in layer.PhysicsEnvironment, environmentCtx, particle, rate );
                                 layer.ParticlesCount++;

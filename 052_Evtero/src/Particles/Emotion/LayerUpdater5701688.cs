@@ -203,10 +203,14 @@ namespace Evtero.Particles.Emotion
 								// its per-second deltas before it is stepped.
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]);
 
-								// The particle is stepped by its leftover time. It is only kept if
-								// it has not already reached its next keyframe; otherwise the slot
-								// is overwritten on the next pass.
-								if (ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, emitCount))
+								// The particle is stepped by its leftover time. If that time passes
+								// a keyframe, the particle moves on to its next keyframe as a live
+								// particle does, and it is not counted only when NextKeyFrame ends
+								// it.
+								bool kept = ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&ptr[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, physicsContext, &ptr[layer.ParticlesCount], emitCount);
 									layer.ParticlesCount++;

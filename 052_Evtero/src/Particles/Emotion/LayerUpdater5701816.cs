@@ -183,9 +183,13 @@ namespace Evtero.Particles.Emotion
                                 // would compare against the first key frame's start time.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                                 // The new particle is advanced by its leftover time. If that time
-                                // already passes its first key frame, it is not counted and the
-                                // slot is reused by the next emission.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // passes a keyframe, the particle moves on to its next keyframe as
+                                // a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physContextPtr, &particles[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

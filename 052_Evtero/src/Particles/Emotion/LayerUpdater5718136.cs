@@ -231,12 +231,15 @@ namespace Evtero.Particles.Emotion
                             // particle through the time it has already existed in this frame.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, adjustedEmitCount))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, adjustedEmitCount);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, &context, &particles[layer.ParticlesCount], adjustedEmitCount);
 
-                                // The particle is committed only if it hasn't already crossed its
-                                // first keyframe. Otherwise the slot is reused on the next loop
+                                // The particle is committed only if it hasn't already passed its
+                                // last keyframe. Otherwise the slot is reused on the next loop
                                 // pass.
                                 layer.ParticlesCount++;
                             }

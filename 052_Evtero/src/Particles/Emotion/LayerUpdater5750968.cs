@@ -189,10 +189,14 @@ namespace Evtero.Particles.Emotion
                                 // a layer with a single keyframe and no loopback reads past the
                                 // array here.
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                                // The particle is aged and stepped by its time since birth. If
-                                // that already passes its first target keyframe, it is not counted
-                                // and the slot is reused by the next emission.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // The particle is aged and stepped by its time since birth. If that
+                                // time passes a keyframe, the particle moves on to its next
+                                // keyframe as a live particle does, and it is not counted only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

@@ -214,9 +214,13 @@ namespace Evtero.Particles.Emotion
 							InitParticle(random, layer, ref emitterContext, in origin, in transform, particle, t * invFrameTimeInSeconds);
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle);
 
-							// A particle that has already passed its first segment is not counted,
-							// so its slot is reused.
-							if (ProcessLifeTime(particle, layer.KeyFrames, t))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particle, layer.KeyFrames, t);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+								kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+							if (kept)
 							{
                                 StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, particle, t);
 								layer.ParticlesCount++;

@@ -246,11 +246,14 @@ namespace Evtero.Particles.Emotion
 
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-							// The new particle is advanced by its own age inside the frame. It is
-							// only kept (count incremented) if it has not already reached its
-							// first keyframe boundary; otherwise the next emission overwrites its
-							// slot.
-							if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeCount))
+							// The new particle is advanced by its own age inside the frame. If that
+							// time passes a keyframe, the particle moves on to its next keyframe as
+							// a live particle does, and it is not counted only when NextKeyFrame
+							// ends it.
+							bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext,
 									&particles[layer.ParticlesCount], timeCount);

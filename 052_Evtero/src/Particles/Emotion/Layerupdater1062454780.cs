@@ -209,10 +209,13 @@ namespace Evtero.Particles.Emotion
 							// earlier spawns sit further along.
 							InitParticle(random, layer, ref emitterContext, origin, transform, particles + layer.ParticlesCount, lastLife * fpi);
 							NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-							// The slot is only kept when the new particle is still inside its
-							// first keyframe after aging; otherwise ParticlesCount is not advanced
-							// and the next spawn overwrites it.
-							if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, lastLife))
+							// The new particle is aged by its leftover time. If that passes a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and it is not counted only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, lastLife);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+								kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(layer.PhysicsEnvironment, physicsContext, particles + layer.ParticlesCount, lastLife);
 								layer.ParticlesCount++;

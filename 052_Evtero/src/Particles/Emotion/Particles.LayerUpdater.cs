@@ -234,7 +234,10 @@ namespace Evtero.Particles.Emotion{
 								// The new particle is advanced by the time left over since its
 								// emission, so particles emitted within one frame do not bunch up
 								// at one point.
-								if(this.ProcessLifeTime(&particles[layer.ParticlesCount],layer.KeyFrames,emissionTime)){
+								bool kept = this.ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emissionTime);
+								while (!kept && this.NextKeyFrame(random,layer.Emitter,layer.KeyFrames,&particles[layer.ParticlesCount]))
+									kept = this.ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if(kept){
 									ref EmitterContext birthEmitterContext=ref birthLayer.AddEmitter();
 									birthEmitterContext.PrevPosition=particles[layer.ParticlesCount].RenderPosition;
 

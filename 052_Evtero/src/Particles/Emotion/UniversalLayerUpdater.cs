@@ -713,10 +713,14 @@ namespace Evtero.Particles.Emotion
                             // position.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, particleAddr + layer.ParticlesCount, deltaTime * recipTimeInSeconds);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particleAddr + layer.ParticlesCount);
-                            // The newborn is aged by the part of the frame it has already lived.
-                            // It is only kept, by incrementing the count, if it is still inside
-                            // its first segment. Otherwise the slot is reused by the next spawn.
-                            if (ProcessLifeTime(particleAddr + layer.ParticlesCount, layer.KeyFrames, deltaTime))
+                            // The newborn is aged by the part of the frame it has already lived. If
+                            // that time passes a keyframe, the particle moves on to its next
+                            // keyframe as a live particle does, and it is not counted only when
+                            // NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(particleAddr + layer.ParticlesCount, layer.KeyFrames, deltaTime);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particleAddr + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particleAddr + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 if (birthLayer != null)
                                 {
