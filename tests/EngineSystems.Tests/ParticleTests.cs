@@ -123,6 +123,26 @@ namespace EngineSystems.Tests
 		}
 
 		[Fact]
+		public void AParticleBornPastItsFirstKeyFrameMovesOnInsteadOfBeingLost()
+		{
+			// The first keyframe ends 5 ms into the half-second life, sooner than the leftover time
+			// that most spawns of a frame are aged by.
+			var frames = new KeyFrame2[3];
+			frames[1].StartTimePercent = 0.01f;
+			frames[2].StartTimePercent = 1.0f;
+			var emitter = new EmitterResource { EmissionRate = 0.01f, Duration = -1.0f, LifeTime = 0.5f, ParticleLimit = 100, EmitProbability = 1.0f, EndEmitTimePercent = 1.0f };
+			var system = new EmotionParticleSystem(7)
+			{
+				RootLayer = ParticleLayerBuilder.BuildLayers(new EmotionParticle(new[] { new EmotionParticleLayer(emitter, frames, null, null, null, (ParticlesFlags)5636280, 100, -1, -1) }), 1)
+			};
+			system.Begin();
+			Assert.IsType<LayerUpdater5636280>(system.RootLayer.Updater);
+
+			Run(system, 15);
+			Assert.Equal(25, system.RootLayer.ParticlesCount);
+		}
+
+		[Fact]
 		public void ALoopingBurstParticleWithNoLifeTimeEndsInsteadOfHangingTheUpdate()
 		{
 			// LayerUpdater1048036844 spawns its burst without a lifetime check.
