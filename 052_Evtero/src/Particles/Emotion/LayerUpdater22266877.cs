@@ -90,9 +90,13 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
-						// After a keyframe change the same particle gets ProcessLifeTime again
-						// with the full frame time, so it is aged once more this frame; after a
-						// removal, slot i now holds the former last particle.
+						else
+						{
+							particles[i].LifeTime += realFrameTime;
+						}
+						// After a keyframe change ProcessLifeTime takes again the frame time given
+						// back above, so the particle ages once this frame; after a removal, slot i
+						// now holds the former last particle.
 						i--;
 						continue;
 					}
