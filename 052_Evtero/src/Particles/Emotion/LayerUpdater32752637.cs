@@ -117,9 +117,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills slot j. Order does not matter.
                             ptr[j] = ptr[layer.ParticlesCount];
                         }
+                        else ptr[j].LifeTime += ft;
                         // Revisits slot j, either for the swapped-in particle or for the same
-                        // particle with ft taken from its new key frame. The position update is
-                        // skipped until then.
+                        // particle with ft, given back above, taken once from its new key frame.
+                        // The position update is skipped until then.
                         j--;
                         continue;
                     }
