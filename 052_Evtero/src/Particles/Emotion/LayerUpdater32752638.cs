@@ -119,10 +119,11 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills slot j. Order does not matter.
                             ptr[j] = ptr[layer.ParticlesCount];
                         }
+                        else ptr[j].LifeTime += ft;
 
                         // Revisits slot j. This processes either the particle that was swapped in,
-                        // or the same particle again with ft taken from its new key frame's
-                        // lifetime.
+                        // or the same particle again with ft, given back above, taken once from
+                        // its new key frame's lifetime.
                         j--;
                     }
                 }
