@@ -158,8 +158,8 @@ namespace Evtero.Particles.Emotion
                     {
                         InitParticle(random, layer, emitterContexts[i].Position, origin, transform, particles + layer.ParticlesCount);
 
-                        // The return value is ignored; a single keyframe without Loopback leaves
-                        // LifeTime at 0.
+                        // The return value is ignored; a single keyframe, with or without Loopback,
+                        // leaves LifeTime at 0.
                         NextKeyFrame(random, layer, particles + layer.ParticlesCount);
 
 

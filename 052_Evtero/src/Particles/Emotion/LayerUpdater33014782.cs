@@ -233,8 +233,8 @@ namespace Evtero.Particles.Emotion
 		}
 		protected bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle16236616* particle)
 		{
-			// Past the last keyframe, Loopback restarts at keyframe 0; otherwise false signals
-			// death.
+			// Past the last keyframe, Loopback restarts at keyframe 0 when there are two or more;
+			// otherwise false signals death.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
 				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)

@@ -269,8 +269,9 @@ namespace Evtero.Particles.Emotion
         }
 
         /// <summary>
-        /// Returns false only when the last keyframe is reached and Loopback is off; looping resets
-        /// age and index to 0 but keeps the current color, size and rotation as the start.
+        /// Returns false when the last keyframe is reached, unless Loopback is on, there are two or
+        /// more keyframes and the particle has a lifetime; looping resets age and index to 0 but
+        /// keeps the current color, size and rotation as the start.
         /// </summary>
         protected unsafe bool NextKeyFrame(
             XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5685256* particle)

@@ -256,8 +256,9 @@ namespace Evtero.Particles.Emotion
         }
 
         /// <summary>
-        /// False only at the last keyframe without Loopback; looping restarts from the particle's
-        /// current values, not keyframe 0's values.
+        /// False at the last keyframe unless Loopback is on, there are two or more keyframes and the
+        /// particle has a lifetime; looping restarts from the particle's current values, not
+        /// keyframe 0's values.
         /// </summary>
         protected unsafe bool NextKeyFrame(
             XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5718024* particle)

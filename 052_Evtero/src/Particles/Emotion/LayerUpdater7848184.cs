@@ -331,7 +331,8 @@ namespace Evtero.Particles.Emotion
         /// <summary>
         /// Moves the particle to its next keyframe and sets per-second deltas that reach that
         /// keyframe's values at its start time. It returns false at the last keyframe unless
-        /// Loopback resets the particle to keyframe 0 with its age cleared.
+        /// Loopback resets the particle to keyframe 0 with its age cleared, which needs two or more
+        /// keyframes and a lifetime.
         /// </summary>
         protected unsafe bool NextKeyFrame(XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle7848008* particle)
         {
