@@ -200,9 +200,8 @@ namespace Nucleus.Transports
             Task pollTask = PollLoop(request.GetUri());
 
             // Once both loops have finished, the handlers are disposed, with a shared handler
-            // disposed only once, and the channel writer is completed once; TryComplete makes sure
-            // the Stopped event fires at most once, even if a Close frame already completed the
-            // writer.
+            // disposed only once, the channel writer is completed unless a Close frame already
+            // completed it, and the Stopped event is raised.
             Running = Task.WhenAll(sendTask, pollTask).ContinueWith(t =>
             {
                 _pollHandler.Dispose();
@@ -223,18 +222,14 @@ namespace Nucleus.Transports
                         ? (TransportException)ex
                         : new TransportException("Communication failed", ex);
                     Log.Error(_logContext, $"ConnectionId {_connectionId}: Transport stopped.", ex);
-                    if (_channel.Writer.TryComplete())
-                    {
-                        InvokeStopped(transportException);
-                    }
+                    _channel.Writer.TryComplete();
+                    InvokeStopped(transportException);
                 }
                 else
                 {
                     Log.Debug(_logContext, $"ConnectionId {_connectionId}: Transport stopped.");
-                    if (_channel.Writer.TryComplete())
-                    {
-                        InvokeStopped();
-                    }
+                    _channel.Writer.TryComplete();
+                    InvokeStopped();
                 }
                 return t;
             }).Unwrap().WithAvoidUnobserved(_logContext);
