@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -22,6 +23,41 @@ namespace Messaging.Tests
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
         private readonly LogContext _logContext = new LogContext("test");
 
+        /// <summary>
+        /// Answers the first poll with the given body, holds the later polls until they are
+        /// cancelled and fails every send as the platform does when the device has no network.
+        /// </summary>
+        private sealed class OfflineSendHandler : HttpClientHandler
+        {
+            private readonly byte[] _firstPoll;
+            private int _polls;
+
+            public OfflineSendHandler(byte[] firstPoll)
+            {
+                _firstPoll = firstPoll;
+            }
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                if (request.Method == HttpMethod.Post)
+                {
+                    throw new HttpRequestException("No network", new InvalidOperationException("No network"));
+                }
+                if (Interlocked.Increment(ref _polls) > 1)
+                {
+                    await Task.Delay(Timeout.Infinite, cancellationToken);
+                }
+                return new HttpResponseMessage(HttpStatusCode.OK) {Content = new ByteArrayContent(_firstPoll)};
+            }
+        }
+
+        private Task StartAsync(LongPollingTransport transport, Nucleus.Channels.Channel<Job<byte[]>> jobs)
+        {
+            var endpoint = new DefaultConnectionEndpoint("http://127.0.0.1:1", null, "session-1", "/queue/updates", "/auth");
+            var request = new TransportRequest(endpoint, new CompressionSettings(false)).WithTransportType(TransportType.LongPolling);
+            return transport.Start(request, ChannelConnection.Create(jobs, Nucleus.Channels.Channel.CreateUnbounded<byte[]>()), TransferMode.Binary, "connection-1", CancellationToken.None).WaitAsync(Wait);
+        }
+
         [Fact]
         public async Task The_connector_gives_up_a_tls_handshake_that_the_server_never_answers()
         {
@@ -41,6 +77,20 @@ namespace Messaging.Tests
             {
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public async Task A_long_polling_send_without_network_fails_the_sent_message()
+        {
+            var jobs = Nucleus.Channels.Channel.CreateUnbounded<Job<byte[]>>();
+            var transport = new LongPollingTransport(new NucleusContext(), _logContext, new OfflineSendHandler(new byte[0]));
+            await StartAsync(transport, jobs);
+
+            var job = new Job<byte[]>(new byte[] {1, 2, 3}, CancellationToken.None);
+            Assert.True(jobs.Writer.TryWrite(job));
+
+            await Assert.ThrowsAsync<TransportConnectException>(() => job.Completion.WaitAsync(Wait));
+            await transport.Stop(graceful: false).WaitAsync(Wait);
         }
     }
 }
