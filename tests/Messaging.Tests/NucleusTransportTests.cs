@@ -92,5 +92,23 @@ namespace Messaging.Tests
             await Assert.ThrowsAsync<TransportConnectException>(() => job.Completion.WaitAsync(Wait));
             await transport.Stop(graceful: false).WaitAsync(Wait);
         }
+
+        [Fact]
+        public async Task A_long_polling_close_from_the_server_stops_the_transport()
+        {
+            // One Close frame: type 0 and the reason's length, both as 4-byte big-endian numbers.
+            var reason = System.Text.Encoding.UTF8.GetBytes("Session expired");
+            var close = new byte[8 + reason.Length];
+            close[7] = (byte) reason.Length;
+            reason.CopyTo(close, 8);
+            var stopped = new TaskCompletionSource<TransportException>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var jobs = Nucleus.Channels.Channel.CreateUnbounded<Job<byte[]>>();
+            var transport = new LongPollingTransport(new NucleusContext(), _logContext, new OfflineSendHandler(close));
+            transport.Stopped += e => stopped.TrySetResult(e);
+
+            await StartAsync(transport, jobs);
+
+            await stopped.Task.WaitAsync(Wait);
+        }
     }
 }
