@@ -245,7 +245,7 @@ namespace ElleZo
                     var msg = await response.Content.ReadAsStringAsync();
                     Log.Debug($"Post {logUrl} {response.StatusCode}{Environment.NewLine}{msg}");
                     var dto = _dtoFormatter.Deserialize<ErrorDto>(msg);
-                    if (dto.error == "account_banned")
+                    if (dto?.error == "account_banned")
                     {
                         throw new ElleZoExitCodeException("ACCOUNT_BANNED", msg);
                     }
