@@ -32,9 +32,13 @@ namespace Core.Http
             try
             {
                 // For example, 70000 characters are escaped as chunks of 32766, 32766 and 2468.
-                for (int i = 0; i < data.Length; i += UriMaxLength)
+                int length;
+                for (int i = 0; i < data.Length; i += length)
                 {
-                    string encoded = Uri.EscapeDataString(data.Substring(i, Math.Min(UriMaxLength, data.Length - i)));
+                    length = Math.Min(UriMaxLength, data.Length - i);
+                    if (length < data.Length - i && char.IsHighSurrogate(data[i + length - 1]))
+                        length--;
+                    string encoded = Uri.EscapeDataString(data.Substring(i, length));
                     if (isFormData)
                         encoded = encoded.Replace("%20", "+"); // according to http://www.ietf.org/rfc/rfc2396.txt "+" escaping to replace with spaces
                     sb.Append(encoded);
