@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -45,6 +46,21 @@ namespace Http.Tests
             status = 499;
             await Assert.ThrowsAsync<ApiResponseException>(() => api.GetAsync("items"));
             Assert.Equal(4, server.Requests.Count);
+        }
+
+        [Fact]
+        public async Task A_retried_request_still_carries_its_content_encoding()
+        {
+            var calls = 0;
+            using var server = new TestServer(r => Interlocked.Increment(ref calls) == 1
+                ? TestServer.Reply(503, "")
+                : TestServer.Reply(200, "{}"));
+            var service = ItemsApi.Build(b => b.RetryOn500(new ServerErrorsRetryPolicy(1, 1)));
+            var request = new HttpRequest(HttpMethod.Post, server.Url).WithTextContent("abc").AddHeader("Content-Encoding", "identity");
+
+            await service.GetStringResponseAsync(request, CancellationToken.None);
+
+            Assert.Equal(new[] { "identity", "identity" }, server.Requests.Select(r => r.Headers.GetValueOrDefault("Content-Encoding")));
         }
 
         [Fact]
