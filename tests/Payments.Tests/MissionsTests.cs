@@ -83,6 +83,14 @@ namespace Payments.Tests
         }
 
         [Fact]
+        public async Task An_error_answer_with_an_empty_body_ends_in_InvalidApiResponseException()
+        {
+            _answer = TestServer.Reply(500, "");
+
+            await Assert.ThrowsAsync<InvalidApiResponseException>(() => _missions.CollectRewardAsync("f1", "m1", "r1", CancellationToken.None));
+        }
+
+        [Fact]
         public async Task Blank_ids_and_a_missing_activation_are_refused_before_any_request()
         {
             await Assert.ThrowsAsync<ArgumentException>(() => _missions.CreateMissionPreviewAsync("f1", " ", CancellationToken.None));
