@@ -42,6 +42,20 @@ namespace SignIn.Tests
         }
 
         [Fact]
+        public async Task ARefreshTokenWithReservedCharactersReachesTheServerEscaped()
+        {
+            using var server = new TestServer(r => r.Path.StartsWith("/widget?")
+                ? WidgetResult("AUTHENTICATION_SUCCESS", "{\"access_token\":\"access-1\",\"refresh_token\":\"r+1/2&x=\",\"expires_in\":3600}")
+                : Reply(200, "{\"access_token\":\"access-2\",\"expires_in\":\"3600\",\"refresh_token\":\"refresh-2\"}"));
+            var folder = NewFolder();
+            await new ElleZoHost(server.Url, folder).ElleZo.Authenticate();
+
+            await new ElleZoHost(server.Url, folder, refreshOnEachSilentAuthentication: true).ElleZo.Authenticate();
+
+            Assert.Equal("/token?grant_type=refresh_token&client_id=client-1&refresh_token=r%2B1%2F2%26x%3D", server.Requests.Last().Path);
+        }
+
+        [Fact]
         public async Task RefreshOutageKeepsTheSessionAndABanRemovesIt()
         {
             var refreshReply = Reply(503, "");
