@@ -102,11 +102,15 @@ namespace Evtero.Particles.Emotion
                         // When a keyframe segment runs out, the particle either moves to the next
                         // segment or is removed. Removal swaps the last particle into this slot,
                         // so order is not kept. In both cases the index is stepped back so this
-                        // slot is processed again. The fresh lifetime then has this frame's time
-                        // taken off it, or the swapped-in particle gets its own update.
+                        // slot is processed again. The fresh lifetime, given back this frame's
+                        // time, then has it taken off once, or the swapped-in particle gets its
+                        // own update.
                         if (!NextKeyFrame(random, layer, &particleArray[particleIndex])) {
                             layer.ParticlesCount--;
                             particleArray[particleIndex] = particleArray[layer.ParticlesCount];
+                        }
+                        else {
+                            particleArray[particleIndex].LifeTime += timeInSeconds;
                         }
 
                         particleIndex--;

@@ -130,6 +130,9 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particleArray[particleIndex] = particleArray[layer.ParticlesCount];
                         }
+                        else {
+                            particleArray[particleIndex].LifeTime += timeInSeconds;
+                        }
 
                         particleIndex--;
                     }

@@ -83,8 +83,9 @@ namespace Evtero.Particles.Emotion
                 var description = layer.Emitter;
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
-                    // A particle still alive steps by the full frame. An expired one is not
-                    // stepped this frame; it either advances to the next keyframe or is removed.
+                    // A particle still alive steps by the full frame. An expired one either
+                    // advances to the next keyframe, and is stepped on the revisit below, or is
+                    // removed.
                     if (ProcessLifeTime(&particles[i], timeInSeconds))
                     {
                         StepParticle(description, &particles[i], timeInSeconds);
@@ -98,9 +99,14 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount -= 1;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].LifeTime += timeInSeconds;
+                        }
                         // Slot i is processed again, either the same particle with its new
-                        // keyframe lifetime or the one moved in from the end. A keyframe whose
-                        // lifetime is not positive can keep this loop on one slot.
+                        // keyframe lifetime, given back the frame time so the revisit takes it
+                        // once, or the one moved in from the end. A keyframe whose lifetime is
+                        // negative can keep this loop on one slot.
                         i--;
                     }
                 }

@@ -79,9 +79,13 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].LifeTime += realFrameTime;
+						}
 						// Revisits slot i: either the same particle on its new keyframe, which is
-						// aged by the full frame time again, or the particle swapped in from the
-						// end.
+						// given back the frame time above so it ages by it once, or the particle
+						// swapped in from the end.
 						i--;
 					}
 					else

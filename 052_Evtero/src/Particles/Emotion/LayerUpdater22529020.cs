@@ -129,6 +129,10 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].LifeTime += timeInSeconds;
+                        }
 
                         // Index i is run again for the moved particle or the new key frame. There
                         // is no continue, but nothing follows in the loop body.

@@ -147,10 +147,15 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particles[i] = particles[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particles[i].LifeTime += timeInSeconds;
+                        }
 
                         // Re-runs index i, which now holds either the moved last particle or the
-                        // same particle with a fresh key frame. The fresh key frame loses the
-                        // leftover time of this frame.
+                        // same particle with a fresh key frame, given back this frame's time
+                        // above so it is charged once. The fresh key frame loses the leftover
+                        // time of this frame.
                         i--;
                         continue;
                     }

@@ -144,9 +144,12 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills slot i, and order is not kept.
                             particles[i] = particles[(int)layer.ParticlesCount];
                         }
+                        else
+                            particles[i].LifeTime += frameTimeInSeconds;
 
                         // Slot i is visited again. This is either the swapped-in particle, or the
-                        // same particle charged this frame's time against its new segment.
+                        // same particle charged this frame's time, given back above, once against
+                        // its new segment.
                         --i;
                     }
                 }

@@ -156,10 +156,12 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove: the last particle fills slot i, and order is not kept.
                             particles[i] = particles[(int)layer.ParticlesCount];
                         }
+                        else
+                            particles[i].LifeTime += frameTimeInSeconds;
 
                         // Slot i is visited again. This is either the particle swapped in, or the
                         // same particle with its new segment's lifetime, which is then charged
-                        // this frame's time.
+                        // this frame's time, given back above, once.
                         --i;
                         continue;
                     }

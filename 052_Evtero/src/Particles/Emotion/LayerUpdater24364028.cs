@@ -147,10 +147,11 @@ namespace Evtero.Particles.Emotion
                     }
                     else
                     {
-                        // After a keyframe advance the same slot is revisited, so the new LifeTime
-                        // immediately absorbs this frame's time again. A segment lifetime of zero
-                        // or less would make this repeat until keyframes run out or, with
-                        // Loopback, without end.
+                        // After a keyframe advance the same slot is revisited. This frame's time
+                        // is given back first, so the new LifeTime absorbs it once and the
+                        // particle is stepped once. A negative segment lifetime would make this
+                        // repeat until keyframes run out or, with Loopback, without end.
+                        particlesPtr[i].LifeTime += time;
                         i--;
                     }
                 }

@@ -125,8 +125,13 @@ namespace Evtero.Particles.Emotion
 
                             particles[i] = particles[layer.ParticlesCount];
                         }
-                        // The slot is revisited next, so a particle entering a new keyframe span
-                        // is stepped and has its emitter moved this frame.
+                        else
+                        {
+                            particles[i].LifeTime += delta;
+                        }
+                        // The slot is revisited next, so a particle entering a new keyframe span,
+                        // given back the frame time above, is charged and stepped once and has its
+                        // emitter moved this frame.
                         i--;
                         continue;
                     }

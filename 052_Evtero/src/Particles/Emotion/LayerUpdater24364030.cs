@@ -120,9 +120,10 @@ namespace Evtero.Particles.Emotion
                 #region Update
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
-                    // Particles whose keyframe span has run out are not stepped this frame. The
-                    // same slot is revisited after i-- either with its next keyframe or with the
-                    // swapped-in last particle.
+                    // Particles whose keyframe span has run out are not stepped here. The same
+                    // slot is revisited after i-- either with its next keyframe, given back the
+                    // frame time so it is charged and stepped once, or with the swapped-in last
+                    // particle.
                     if (ProcessLifeTime(&particles[i], delta))
                     {
                         StepParticle(description, &particles[i], delta);
@@ -140,6 +141,10 @@ namespace Evtero.Particles.Emotion
                             // Swap-remove keeps the array packed, so order is not preserved; when
                             // i is the last slot this copies the particle onto itself.
                             particles[i] = particles[layer.ParticlesCount];
+                        }
+                        else
+                        {
+                            particles[i].LifeTime += delta;
                         }
                         i--;
                     }

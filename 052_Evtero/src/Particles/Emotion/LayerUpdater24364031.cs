@@ -120,6 +120,8 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                            particle[i].LifeTime += timeInSeconds;
 
                         i--;
                         // The loop skips the position sync below. Slot i is revisited, and it

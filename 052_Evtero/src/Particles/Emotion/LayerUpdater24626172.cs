@@ -136,9 +136,12 @@ namespace Evtero.Particles.Emotion
 							// is not kept.
 							particles[i] = particles[layer.ParticlesCount];
 						}	
+						else
+							particles[i].LifeTime += timeInSeconds;
 						
 						// Slot i is processed again. It now holds either the moved particle or the
-						// same particle with a fresh keyframe lifetime.
+						// same particle with a fresh keyframe lifetime, given back the frame time
+						// above so the revisit takes it once.
 						i--;
 						continue;
 					}

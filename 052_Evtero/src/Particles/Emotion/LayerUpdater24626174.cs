@@ -101,6 +101,8 @@ namespace Evtero.Particles.Emotion
 							layerDeathInv.AddEmitter(particles[index].EmitPosition + particles[index].Position);
 							particles[index] = particles[--layer.ParticlesCount];
 						}
+						else
+							particles[index].LifeTime += timeInSeconds;
 						// The same slot is visited again, holding either the swapped-in particle
 						// or the same particle in its new segment. There is no continue here
 						// because none is needed.

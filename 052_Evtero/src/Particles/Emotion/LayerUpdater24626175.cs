@@ -111,9 +111,11 @@ namespace Evtero.Particles.Emotion
 							layerDeathInv.AddEmitter(particles[index].EmitPosition + particles[index].Position);
 							particles[index] = particles[--layer.ParticlesCount];
 						}
+						else
+							particles[index].LifeTime += timeInSeconds;
 						// Undoes the loop increment so the same slot runs again. For a particle
-						// that just moved keyframe, this also spends this frame's time against its
-						// new lifetime.
+						// that just moved keyframe, this spends this frame's time, given back
+						// above, once against its new lifetime.
 						index--;
 						continue;
 					}

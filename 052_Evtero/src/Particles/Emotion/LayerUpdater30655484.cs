@@ -140,8 +140,13 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							beginParticle[i] = beginParticle[layer.ParticlesCount];
 						}
+						else
+						{
+							beginParticle[i].LifeTime += timeInSeconds;
+						}
 						// The loop revisits index i. That slot now holds either the swapped-in
-						// last particle or the same particle with a fresh LifeTime.
+						// last particle or the same particle with a fresh LifeTime, given back
+						// the frame time above so the revisit takes it once.
 						--i;
 					}
 				}

@@ -160,10 +160,14 @@ namespace Evtero.Particles.Emotion
                             // not kept.
                             particlesData[i] = particlesData[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlesData[i].LifeTime += deltaInSeconds;
+                        }
 
                         // Slot i is run again. It now holds either the swapped-in particle or the
-                        // same particle with a new keyframe lifetime, which is then charged this
-                        // frame's time too.
+                        // same particle with a new keyframe lifetime, which takes this frame's
+                        // time, given back above, once.
                         i--;
                         continue;
                     }

@@ -132,8 +132,13 @@ namespace Evtero.Particles.Emotion
 							// not preserved.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].LifeTime += dT;
+						}
 						// Revisits slot i either for the swapped-in particle or for the same
-						// particle on its new key frame.
+						// particle on its new key frame, which takes the frame time given back
+						// above once.
 						i--;
 					}
 				}

@@ -141,9 +141,13 @@ namespace Evtero.Particles.Emotion
 							layer.ParticlesCount--;
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+						{
+							particles[i].LifeTime += dT;
+						}
 						// Revisits slot i either for the particle swapped in or for the same
-						// particle on its new key frame; continue skips the position sync until
-						// the slot is settled.
+						// particle on its new key frame, which takes the frame time given back
+						// above once; continue skips the position sync until the slot is settled.
 						i--;
 						continue;
 					}

@@ -150,8 +150,9 @@ namespace Evtero.Particles.Emotion
                     else
                     {
                         // The slot is revisited so the new segment's LifeTime absorbs this frame's
-                        // time; a segment lifetime of zero or less would repeat this without end
-                        // under Loopback.
+                        // time, given back here, once; a negative segment lifetime would repeat
+                        // this without end under Loopback.
+                        particlesPtr[i].LifeTime += time;
                         i--;
                     }
                 }

@@ -116,8 +116,9 @@ namespace Evtero.Particles.Emotion
 
                 for (var i = 0; i < layer.ParticlesCount; i++)
                 {
-                    // A particle whose keyframe time ran out is not moved this frame. It either
-                    // advances to the next keyframe segment or is removed.
+                    // A particle whose keyframe time ran out is not moved here. It either
+                    // advances to the next keyframe segment, and is moved on the revisit below, or
+                    // is removed.
                     if (ProcessLifeTime(&particle[i], timeInSeconds))
                     {
                         StepParticle(description, &particle[i], timeInSeconds);
@@ -131,10 +132,12 @@ namespace Evtero.Particles.Emotion
                             layer.ParticlesCount--;
                             particle[i] = particle[layer.ParticlesCount];
                         }
+                        else
+                            particle[i].LifeTime += timeInSeconds;
 
                         // Slot i is revisited. After a removal it holds the particle moved in from
-                        // the end. After a keyframe advance the same particle is aged again by the
-                        // full frame time, which repeats until it has life left or dies.
+                        // the end. After a keyframe advance the same particle is given back the
+                        // frame time above, so the revisit ages it by the frame once.
                         i--;
                     }
                 }

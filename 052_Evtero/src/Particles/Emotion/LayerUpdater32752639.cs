@@ -118,6 +118,8 @@ namespace Evtero.Particles.Emotion
 							// next at index i.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+							particles[i].LifeTime += frameTimeInSeconds;
 						i--;
 						continue;
 					}

@@ -162,6 +162,10 @@ namespace Evtero.Particles.Emotion
                             // frame.
                             particlePtr[i] = particlePtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlePtr[i].LifeTime += timeInSeconds;
+                        }
 
                         // 继续处理粒子。
                         i--;

@@ -170,12 +170,16 @@ namespace Evtero.Particles.Emotion
                             // it processed this frame too.
                             particlePtr[i] = particlePtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlePtr[i].LifeTime += timeInSeconds;
+                        }
 
                         // 继续处理粒子。
                         i--;
                         // Also reached when a keyframe advanced. The particle is then re-run with
-                        // its new lifetime, so this frame's time is subtracted again. continue
-                        // skips the emitter position update for this pass.
+                        // its new lifetime, and this frame's time, given back above, is subtracted
+                        // once. continue skips the emitter position update for this pass.
                         continue;
                     }
 

@@ -110,6 +110,8 @@ namespace Evtero.Particles.Emotion
 							// The last particle moves into slot i, so order is not kept.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+							particles[i].LifeTime += frameTimeInSeconds;
 						i--;
 					}
 				}
