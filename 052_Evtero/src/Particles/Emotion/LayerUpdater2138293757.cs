@@ -270,10 +270,13 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, emitCount * fps);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                                 // The particle is advanced by its leftover time so staggered
-                                // spawns do not bunch up. It is kept only if it is still inside
-                                // its first segment. Otherwise ParticlesCount is not incremented,
-                                // and the next spawn overwrites the slot.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                                // spawns do not bunch up. If that passes a keyframe, it moves on
+                                // to its next keyframe as a live particle does, and it is not
+                                // counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     // AddEmitter 可能会改变 layer.EmitterContexts，所以希望写回的话要重新取数组。
                                     ref EmitterContext newContext = ref birthLayer.AddEmitter();

@@ -307,10 +307,14 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], deltaEmitTime * frameRatio);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // The new particle is aged by its backdated time right away; it is
-                            // only kept, and its slot counted, if it is still inside its first
-                            // keyframe span.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, deltaEmitTime))
+                            // The new particle is aged by its backdated time right away. If
+                            // that passes a keyframe, it moves on to its next keyframe as a
+                            // live particle does, and it is not counted only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, deltaEmitTime);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext currentEmitterContext = ref birthLayer.AddEmitter();
                                 currentEmitterContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

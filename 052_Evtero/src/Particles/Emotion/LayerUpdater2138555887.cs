@@ -349,10 +349,14 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, &particlePtr[layer.ParticlesCount], remainTimeInSeconds);
                                 NextKeyFrame(random, in layer.Emitter, keyFrames, &particlePtr[layer.ParticlesCount]);
 
-                                // The new particle is pre-aged by the remaining time; if that
-                                // already ends its first segment, the slot is not counted and the
-                                // next particle overwrites it.
-                                if (ProcessLifeTime(&particlePtr[layer.ParticlesCount], keyFrames, remainTime))
+                                // The new particle is pre-aged by the remaining time. If that
+                                // passes a keyframe, it moves on to its next keyframe as a live
+                                // particle does, and it is not counted only when NextKeyFrame
+                                // ends it.
+                                bool kept = ProcessLifeTime(&particlePtr[layer.ParticlesCount], keyFrames, remainTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, keyFrames, &particlePtr[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particlePtr[layer.ParticlesCount], keyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext emitterContext0 = ref birthLayer.AddEmitter();
                                     emitterContext0.PrevPosition = particlePtr[layer.ParticlesCount].RenderPosition;

@@ -280,9 +280,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount);
 
                                 // The new particle is advanced by the leftover time it has existed
-                                // within this frame. If that already crosses its first keyframe,
-                                // it is not added and its slot is reused.
-                                if (ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, rate))
+                                // within this frame. If that crosses a keyframe, it moves on to
+                                // its next keyframe as a live particle does, and it is not added
+                                // only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, rate);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext birthEmitterContext = ref birthLayer.AddEmitter();
                                     // PrevPosition is taken before stepping and Position after, so

@@ -220,10 +220,14 @@ namespace Evtero.Particles.Emotion
                             // toward PrevPosition.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, particlesPtr + layer.ParticlesCount, diff * invTimeInSeconds);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particlesPtr + layer.ParticlesCount);
-                            // The new particle is advanced by its leftover time. Its count is
-                            // increased only if it is still inside its first keyframe span;
-                            // otherwise the slot is reused by the next emission.
-                            if (ProcessLifeTime(particlesPtr + layer.ParticlesCount, layer.KeyFrames, diff))
+                            // The new particle is advanced by its leftover time. If that
+                            // passes a keyframe, it moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(particlesPtr + layer.ParticlesCount, layer.KeyFrames, diff);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particlesPtr + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particlesPtr + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, contextPtr, particlesPtr + layer.ParticlesCount, diff);
                                 ++layer.ParticlesCount;

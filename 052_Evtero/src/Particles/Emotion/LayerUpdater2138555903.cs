@@ -297,11 +297,14 @@ namespace Evtero.Particles.Emotion
 								// 0.016, the first particle gets 0.006 * 62.5 = 0.375.
 								InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], unusedTime * deltaBirthTime);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-								// The new particle is aged by the time remaining in the frame. It
-								// only becomes live, with its birth context added and the count
-								// advanced, if it has not already reached its next key frame.
-								// Otherwise its slot is reused by the next spawn.
-								if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, unusedTime))
+								// The new particle is aged by the time remaining in the frame. If
+								// that reaches a key frame, it moves on to its next key frame as
+								// a live particle does. It becomes live, with its birth context
+								// added and the count advanced, unless NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, unusedTime);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref EmitterContext context = ref birthLayer.AddEmitter();
 									context.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

@@ -288,9 +288,13 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref context, origin, transform, pParticle + layer.ParticlesCount, emitCount * step);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, pParticle + layer.ParticlesCount);
 
-								// Counted only if it outlives that catch-up time; otherwise its
-								// slot is overwritten by the next spawn.
-								if (ProcessLifeTime(pParticle + layer.ParticlesCount, layer.KeyFrames, emitCount))
+								// If that catch-up time passes a keyframe, it moves on to its
+								// next keyframe as a live particle does, and it is not counted
+								// only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(pParticle + layer.ParticlesCount, layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, pParticle + layer.ParticlesCount))
+									kept = ProcessLifeTime(pParticle + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, physicsContext, pParticle + layer.ParticlesCount, emitCount);
 									++layer.ParticlesCount;

@@ -301,7 +301,10 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, pParticles + layer.ParticlesCount);
 
                                 // phase shifting
-                                if (ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, elapsedTime))
+                                bool kept = ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, elapsedTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, pParticles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(pParticles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     ref EmitterContext birthEmitterContext = ref pBirthLayer.AddEmitter();
                                     birthEmitterContext.PrevPosition = pParticles[layer.ParticlesCount].RenderPosition;
@@ -322,8 +325,8 @@ namespace Evtero.Particles.Emotion
                                     birthEmitterContext.LifeTime = pParticles[layer.ParticlesCount].LifeTime;
                                     birthEmitterContext.ElapsedTime = random.NextFloat() <= pBirthLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 
-                                    // A particle whose first keyframe span already ended is not
-                                    // counted, so its slot is reused by the next emission.
+                                    // A particle that NextKeyFrame ended above is not counted, so
+                                    // its slot is reused by the next emission.
                                     layer.ParticlesCount++;
                                 }
                             }

@@ -214,9 +214,13 @@ namespace Evtero.Particles.Emotion {
                                 InitParticle(random, layer, ref emitterContext, in origin, in transform, particles + layer.ParticlesCount, timeFromLastEmit * invFrameTime);
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
                                 // The new particle is advanced by the time since it notionally
-                                // spawned; it is counted only if it hasn't already reached its
-                                // first keyframe, otherwise its slot is reused.
-                                if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeFromLastEmit)) {
+                                // spawned. If that reaches a keyframe, it moves on to its next
+                                // keyframe as a live particle does, and it is not counted only
+                                // when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, timeFromLastEmit);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                                if (kept) {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, timeFromLastEmit);
                                     layer.ParticlesCount++;
                                 }

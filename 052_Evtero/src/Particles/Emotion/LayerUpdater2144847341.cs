@@ -296,9 +296,13 @@ particles + layer.ParticlesCount, nonEmitTime * frameRate);
 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames,
 particles + layer.ParticlesCount);
 
-// A particle that reaches its next keyframe within its own leftover time is dropped.
-// ParticlesCount is not advanced, so the next emission overwrites the same slot.
-if (!ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, nonEmitTime))
+// A particle that reaches a keyframe within its own leftover time moves on to its
+// next keyframe as a live particle does. Only when NextKeyFrame ends it is
+// ParticlesCount not advanced, so the next emission overwrites the same slot.
+bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, nonEmitTime);
+while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+    kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+if (!kept)
 continue; /* Particle died too fast. */
 
 ref var context = ref birthLayer.AddEmitter();

@@ -269,9 +269,13 @@ namespace Evtero.Particles.Emotion
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
 								// The new particle is aged and stepped by the leftover time, as if
-								// born that long ago in this frame. If that already ends its first
-								// keyframe segment it is not counted, and its slot is reused.
-								if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedEmissionTime))
+								// born that long ago in this frame. If that passes a keyframe, it
+								// moves on to its next keyframe as a live particle does, and it is
+								// not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, elapsedEmissionTime);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									ref var particleContext = ref parentLayer.AddEmitter();
 									particleContext.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

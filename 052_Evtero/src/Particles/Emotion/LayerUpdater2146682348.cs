@@ -243,10 +243,14 @@ namespace Evtero.Particles.Emotion
 								InitParticle(random, layer, ref emitterContext, in origin, transform, &ptr2[layer.ParticlesCount], emitCount * num2);
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr2[layer.ParticlesCount]);
 								
-								// The new particle is aged by the leftover time at once; it is
-								// only kept (count incremented) if it is still within its first
-								// key frame, otherwise the slot is overwritten by the next spawn.
-								if (ProcessLifeTime(&ptr2[layer.ParticlesCount], layer.KeyFrames, emitCount))
+								// The new particle is aged by the leftover time at once. If that
+								// passes a key frame, it moves on to its next key frame as a live
+								// particle does, and it is not kept (count incremented) only when
+								// NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(&ptr2[layer.ParticlesCount], layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &ptr2[layer.ParticlesCount]))
+									kept = ProcessLifeTime(&ptr2[layer.ParticlesCount], layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(layer.PhysicsEnvironment, physics, &ptr2[layer.ParticlesCount], emitCount);
 									layer.ParticlesCount++;

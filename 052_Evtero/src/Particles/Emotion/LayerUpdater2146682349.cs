@@ -333,10 +333,14 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], counter * invTimeInSeconds);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // If the particle would already pass its first key frame within the
-                            // leftover time, it is not committed: ParticlesCount is not advanced,
-                            // so the slot is overwritten by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, counter))
+                            // If the particle passes a key frame within the leftover time, it
+                            // moves on to its next key frame as a live particle does. It is not
+                            // committed only when NextKeyFrame ends it: ParticlesCount is not
+                            // advanced, so the slot is overwritten by the next spawn.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, counter);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 // AddEmitter is only called when the particle is committed, which
                                 // keeps the birth layer's contexts one-to-one with particles.

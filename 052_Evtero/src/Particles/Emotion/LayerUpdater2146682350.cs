@@ -311,9 +311,13 @@ namespace Evtero.Particles.Emotion
 							NextKeyFrame(random, in layer.Emitter,
 								layer.KeyFrames, particlePtr + layer.ParticlesCount);
 							// The new particle is advanced by the time it has already lived in
-							// this frame. If that already ends its first segment, the count is not
-							// increased and the slot is reused.
-							if (ProcessLifeTime(particlePtr + layer.ParticlesCount, layer.KeyFrames, passEmitTime))
+							// this frame. If that passes a keyframe, it moves on to its next
+							// keyframe as a live particle does, and the count is not increased
+							// only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(particlePtr + layer.ParticlesCount, layer.KeyFrames, passEmitTime);
+							while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particlePtr + layer.ParticlesCount))
+								kept = ProcessLifeTime(particlePtr + layer.ParticlesCount, layer.KeyFrames, 0);
+							if (kept)
 							{
 								StepParticle(in layer.PhysicsEnvironment, pec, particlePtr + layer.ParticlesCount, passEmitTime);
 								++layer.ParticlesCount;

@@ -339,7 +339,10 @@ namespace Evtero.Particles.Emotion
 
                             // The particle is aged and stepped by that leftover time, so particles
                             // due early in the frame have already moved by frame end.
-                            if (ProcessLifeTime(particles_ptr + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            bool kept = ProcessLifeTime(particles_ptr + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles_ptr + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles_ptr + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref var birthEmitter = ref birthLayer.AddEmitter();
 

@@ -310,10 +310,13 @@ namespace Evtero.Particles.Emotion
 							NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &_particles[layer.ParticlesCount]);
 
 							// The new particle is aged and stepped by its leftover time, as if it
-							// had been emitted partway through the frame. If that time already
-							// reaches its next keyframe, ParticlesCount is not advanced and the
-							// slot is reused.
-							if (ProcessLifeTime(&_particles[layer.ParticlesCount], layer.KeyFrames, accumEmitCount))
+							// had been emitted partway through the frame. If that time reaches a
+							// keyframe, it moves on to its next keyframe as a live particle does,
+							// and ParticlesCount is not advanced only when NextKeyFrame ends it.
+							bool kept = ProcessLifeTime(&_particles[layer.ParticlesCount], layer.KeyFrames, accumEmitCount);
+							while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &_particles[layer.ParticlesCount]))
+								kept = ProcessLifeTime(&_particles[layer.ParticlesCount], layer.KeyFrames, 0);
+							if (kept)
 							{
 								//  Create new emitter
 								ref var nextEmitterContext = ref birthLayer.AddEmitter();

@@ -294,9 +294,13 @@ namespace Evtero.Particles.Emotion
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
                                 // The new particle is aged by t, the time it would have lived
-                                // since spawning within this frame. If that already ends its first
-                                // keyframe, ParticlesCount is not raised and the slot is reused.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, t))
+                                // since spawning within this frame. If that passes a keyframe, it
+                                // moves on to its next keyframe as a live particle does, and
+                                // ParticlesCount is not raised only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, t);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], t);
                                     layer.ParticlesCount++;

@@ -300,10 +300,14 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform,
                                 particles + layer.ParticlesCount, emitCount * (reverseDeltaInSeconds));
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            // The new particle is aged by the leftover time. If that already
-                            // passes its first keyframe it is not counted, and its slot is
-                            // overwritten by the next spawn.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            // The new particle is aged by the leftover time. If that passes
+                            // a keyframe, it moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext emitterContextB = ref birthLayer.AddEmitter();
                                 emitterContextB.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

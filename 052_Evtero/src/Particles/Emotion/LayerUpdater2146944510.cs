@@ -305,7 +305,10 @@ namespace Evtero.Particles.Emotion
 
                             //插帧
 
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCounter))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCounter);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, pec, &particles[layer.ParticlesCount], emitCounter);
                                 layer.ParticlesCount++;

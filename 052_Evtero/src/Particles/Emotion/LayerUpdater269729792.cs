@@ -184,9 +184,13 @@ namespace Evtero.Particles.Emotion
 
                         NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                        // A particle whose first segment ends within the leftover time is not
-                        // counted, and the slot is reused.
-                        if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, remainingTime) == true)
+                        // A particle whose segment ends within the leftover time moves on to
+                        // its next keyframe as a live particle does, and it is not counted
+                        // only when NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, remainingTime);
+                        while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if (kept == true)
                         {
                             StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], remainingTime);
 

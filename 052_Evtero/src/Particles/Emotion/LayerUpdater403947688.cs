@@ -183,9 +183,14 @@ public class LayerUpdater403947688 : LayerUpdater
                             // This sets the first keyframe deltas before the particle is advanced
                             // by its remaining share of the frame.
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particlePointer + layer.ParticlesCount);
-                            // A particle that has already passed its first keyframe is left in the
-                            // unused slot and is not counted, so the next emission overwrites it.
-                            if (ProcessLifeTime(particlePointer + layer.ParticlesCount, layer.KeyFrames, timeInSeconds))
+                            // A particle that has already passed a keyframe moves on to its next
+                            // keyframe as a live particle does. Only when NextKeyFrame ends it is
+                            // it left in the unused slot and not counted, so the next emission
+                            // overwrites it.
+                            bool kept = ProcessLifeTime(particlePointer + layer.ParticlesCount, layer.KeyFrames, timeInSeconds);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particlePointer + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particlePointer + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, context, particlePointer + layer.ParticlesCount, timeInSeconds);
                                 ++layer.ParticlesCount;

@@ -184,10 +184,14 @@ namespace Evtero.Particles.Emotion
                             // per-second deltas before it is aged by its leftover time.
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particleArray[layer.ParticlesCount]);
 
-                            // The particle is aged by the time left after its emission moment; if
-                            // that already ends its first segment, the slot is not counted and is
-                            // overwritten by the next emission.
-                            if (ProcessLifeTime(&particleArray[layer.ParticlesCount], layer.KeyFrames, contexts[em].EmitCount))
+                            // The particle is aged by the time left after its emission moment. If
+                            // that passes a keyframe, it moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame ends
+                            // it.
+                            bool kept = ProcessLifeTime(&particleArray[layer.ParticlesCount], layer.KeyFrames, contexts[em].EmitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particleArray[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particleArray[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, pec, &particleArray[layer.ParticlesCount], contexts[em].EmitCount);
                                 layer.ParticlesCount += 1;

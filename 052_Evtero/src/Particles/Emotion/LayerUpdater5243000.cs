@@ -207,9 +207,13 @@ namespace Evtero.Particles.Emotion
                         // loopback still starts the particle, which fails ProcessLifeTime on its
                         // next update.
                         NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &buffer[layer.ParticlesCount]);
-                        // A particle that would already be past its first segment is not counted
-                        // and gets overwritten by the next emit.
-                        if (ProcessLifeTime(&buffer[layer.ParticlesCount], layer.KeyFrames, countOfEmits))
+                        // A particle that would already be past a keyframe moves on to its next
+                        // keyframe as a live particle does, and it is not counted only when
+                        // NextKeyFrame ends it.
+                        bool kept = ProcessLifeTime(&buffer[layer.ParticlesCount], layer.KeyFrames, countOfEmits);
+                        while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &buffer[layer.ParticlesCount]))
+                            kept = ProcessLifeTime(&buffer[layer.ParticlesCount], layer.KeyFrames, 0);
+                        if (kept)
                         {
                             // Step the partiicle
                             StepParticle(layer.PhysicsEnvironment, environmentContext, &buffer[layer.ParticlesCount], countOfEmits);

@@ -140,7 +140,10 @@ namespace Evtero.Particles.Emotion
 
 								NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount);
 
-								if (ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, emitStep))
+								bool kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, emitStep);
+								while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle + layer.ParticlesCount))
+									kept = ProcessLifeTime(particle + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept)
 								{
 									StepParticle(in layer.PhysicsEnvironment, physics, particle + layer.ParticlesCount, emitStep);
 									layer.ParticlesCount++;

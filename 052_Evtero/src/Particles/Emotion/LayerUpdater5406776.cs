@@ -229,7 +229,10 @@ namespace Evtero.Particles.Emotion
                             // This is necessary since the particle has already performed
                             // and update and must be in the same simulated time state as
                             // the other particles.
-                            if (ProcessLifeTime(particle, layer.KeyFrames, emitCount))
+                            bool kept = ProcessLifeTime(particle, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+                                kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, environmentContext, particle, emitCount);
                                 layer.ParticlesCount++;

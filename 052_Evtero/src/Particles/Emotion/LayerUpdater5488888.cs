@@ -216,7 +216,10 @@ namespace Evtero.Particles.Emotion
 
                                 // A particle that expires during catch-up is not counted, so its
                                 // slot is reused by the next emission.
-                                if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, temp))
+                                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, temp);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsEnvironmentContext, &particles[layer.ParticlesCount], temp);
                                     layer.ParticlesCount++;

@@ -180,10 +180,14 @@ namespace Evtero.Particles.Emotion
                                 // to interpolate the emit position.
                                 InitParticle(random, layer, ref context, in origin, in transform, particle, lastLoopTime * period);
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle);
-                                // The particle is advanced by its age within the frame; if that
-                                // already passes its first keyframe, the slot is not committed and
-                                // will be overwritten.
-                                if (ProcessLifeTime(particle, layer.KeyFrames, lastLoopTime))
+                                // The particle is advanced by its age within the frame. If that
+                                // passes a keyframe, it moves on to its next keyframe as a live
+                                // particle does, and the slot is not committed only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(particle, layer.KeyFrames, lastLoopTime);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+                                    kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, physicsContext, particle, lastLoopTime);
                                     layer.ParticlesCount++;

@@ -157,7 +157,10 @@ namespace Evtero.Particles.Emotion {
                 InitParticle(random, layer, ref context3, in origin, in transform, &particles[layer.ParticlesCount], emitCount * delta);
                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                if(ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount)) {
+                bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                  kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                if(kept) {
                   StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitCount);
                   ++layer.ParticlesCount;
                 }

@@ -197,10 +197,13 @@ namespace Evtero.Particles.Emotion
 								// here.
 								NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
 
-								// A particle whose first keyframe already ended within the
-								// leftover time is not counted, and its slot is reused by the next
-								// spawn.
-								if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount)) {
+								// A particle whose keyframe already ended within the leftover time
+								// moves on to its next keyframe as a live particle does, and it is
+								// not counted only when NextKeyFrame ends it.
+								bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+								while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+									kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+								if (kept) {
 									StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, particles + layer.ParticlesCount, emitCount);
 									layer.ParticlesCount++;
 								}

@@ -184,7 +184,10 @@ namespace Evtero.Particles.Emotion
                             // then discards the slot.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                             // step new particle
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, deltaEmit))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, deltaEmit);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], deltaEmit);
                                 layer.ParticlesCount++;

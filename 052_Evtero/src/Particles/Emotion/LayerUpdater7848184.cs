@@ -230,9 +230,13 @@ namespace Evtero.Particles.Emotion
                                 // single-keyframe layer with no loopback still spawns particles.
                                 NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]);
 
-                                // A particle whose age already passes its first keyframe end is
-                                // not counted, so its slot is overwritten by the next spawn.
-                                if (ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCnt))
+                                // A particle whose age already passes a keyframe end moves on
+                                // to its next keyframe as a live particle does, and it is not
+                                // counted only when NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, emitCnt);
+                                while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particle[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&particle[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(in layer.PhysicsEnvironment, context, &particle[layer.ParticlesCount], emitCnt);
 

@@ -220,9 +220,13 @@ namespace Evtero.Particles.Emotion
                                 // advanced by its partial frame time.
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticlesAddress[layer.ParticlesCount]);
                                 // Ages the new particle by the time since its birth. If that
-                                // already passes its first keyframe boundary, the slot is not kept
-                                // and the next iteration overwrites it.
-                                if (ProcessLifeTime(&pParticlesAddress[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                // passes a keyframe boundary, it moves on to its next keyframe as
+                                // a live particle does, and the slot is not kept only when
+                                // NextKeyFrame ends it.
+                                bool kept = ProcessLifeTime(&pParticlesAddress[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticlesAddress[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&pParticlesAddress[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &pParticlesAddress[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;
@@ -536,7 +540,10 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, origin, transform, &pParticlesAddress[layer.ParticlesCount], (emitCount * invTime));
 
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticlesAddress[layer.ParticlesCount]);
-                                if (ProcessLifeTime(&pParticlesAddress[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                bool kept = ProcessLifeTime(&pParticlesAddress[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticlesAddress[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&pParticlesAddress[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &pParticlesAddress[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;
@@ -815,7 +822,10 @@ namespace Evtero.Particles.Emotion
                                 InitParticle(random, layer, ref emitterContext, origin, transform, &pParticlesAddress[layer.ParticlesCount], (emitCount * invTime));
 
                                 NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticlesAddress[layer.ParticlesCount]);
-                                if (ProcessLifeTime(&pParticlesAddress[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                                bool kept = ProcessLifeTime(&pParticlesAddress[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                                while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &pParticlesAddress[layer.ParticlesCount]))
+                                    kept = ProcessLifeTime(&pParticlesAddress[layer.ParticlesCount], layer.KeyFrames, 0);
+                                if (kept)
                                 {
                                     StepParticle(layer.PhysicsEnvironment, physicsEnvironmentContext, &pParticlesAddress[layer.ParticlesCount], emitCount);
                                     layer.ParticlesCount++;

@@ -191,10 +191,13 @@ namespace Evtero.Particles.Emotion
                             // Without it, the new particle would step with stale deltas left in
                             // the reused slot.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            // The particle is committed only if it is still inside its first
-                            // segment after ageing by its sub-frame age. Otherwise the slot is
-                            // overwritten by the next spawn and the particle never appears.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTimeInSeconds))
+                            // The particle is aged by its sub-frame age. If that passes a key
+                            // frame, it moves on to its next key frame as a live particle
+                            // does, and it is not committed only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTimeInSeconds);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitTimeInSeconds);
                                 layer.ParticlesCount++;
@@ -506,7 +509,10 @@ namespace Evtero.Particles.Emotion
                                 &particles[layer.ParticlesCount],
                                 emitTimeInSeconds * invTimeInSeconds);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTimeInSeconds))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTimeInSeconds);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitTimeInSeconds);
                                 layer.ParticlesCount++;
@@ -792,7 +798,10 @@ namespace Evtero.Particles.Emotion
                                 &particles[layer.ParticlesCount],
                                 emitTimeInSeconds * invTimeInSeconds);
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTimeInSeconds))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitTimeInSeconds);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], emitTimeInSeconds);
                                 layer.ParticlesCount++;

@@ -180,9 +180,13 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // Advances the new particle by its age within the frame; it is kept
-                            // only if it is still before key frame 1.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // Advances the new particle by its age within the frame. If that
+                            // passes a key frame, it moves on to its next key frame as a live
+                            // particle does, and it is not kept only when NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsCtx, &particles[layer.ParticlesCount], emitCount);
                                 ++layer.ParticlesCount;

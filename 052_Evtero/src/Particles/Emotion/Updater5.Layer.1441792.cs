@@ -173,10 +173,14 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // Catches the particle up by its age within this frame; if it has
-                            // already reached key frame 1 it is dropped, and the slot is
-                            // overwritten by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // Catches the particle up by its age within this frame. If that
+                            // reaches a key frame, it moves on to its next key frame as a
+                            // live particle does, and it is dropped only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsCtx, &particles[layer.ParticlesCount], emitCount);
                                 ++layer.ParticlesCount;

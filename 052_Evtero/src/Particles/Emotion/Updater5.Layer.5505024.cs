@@ -189,10 +189,14 @@ namespace Evtero.Particles.Emotion
 
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
-                            // The particle is advanced by the time since it spawned; a particle
-                            // that already outlived its first key frame is left uncounted, and its
-                            // slot is reused.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount))
+                            // The particle is advanced by the time since it spawned. If that
+                            // passes a key frame, it moves on to its next key frame as a live
+                            // particle does, and it is left uncounted only when NextKeyFrame ends
+                            // it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(layer.PhysicsEnvironment, physicsCtx, &particles[layer.ParticlesCount], emitCount);
                                 ++layer.ParticlesCount;

@@ -218,9 +218,13 @@ namespace Evtero.Particles.Emotion {
                             // particle is then pre-aged by the same leftover time.
                             InitParticle(random, layer, ref emitterContext, in origin, in transform, &particles[layer.ParticlesCount], timeStep * frameTimeMultiplier);
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
-                            // A particle that would already be past its first span is not counted,
-                            // and its slot is reused by the next spawn.
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeStep)) {
+                            // A particle that would already be past a span moves on to its next
+                            // keyframe as a live particle does, and it is not counted only when
+                            // NextKeyFrame ends it.
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, timeStep);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept) {
                                 StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], timeStep);
                                 layer.ParticlesCount++;
                             }
