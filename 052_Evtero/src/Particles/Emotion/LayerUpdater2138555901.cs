@@ -149,9 +149,9 @@ namespace Evtero.Particles.Emotion
 
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
-                    // ProcessLifeTime adds the frame time even when it returns false. The time
-                    // spent past a keyframe boundary therefore stays counted, and the particle is
-                    // not stepped this frame.
+                    // ProcessLifeTime adds the frame time even when it returns false. On a keyframe
+                    // advance the time is taken back below, added once on the revisit, and the
+                    // particle is stepped by the full frame.
                     if (ProcessLifeTime(particle + i, layer.KeyFrames, timeInSeconds))
                         StepParticle(in layer.PhysicsEnvironment, physicsContext, particle + i, timeInSeconds);
                     else
@@ -173,8 +173,7 @@ namespace Evtero.Particles.Emotion
 
                         // Slot i is processed again. After a removal it holds the moved particle.
                         // After a keyframe advance it re-checks the same particle against its new
-                        // keyframe, applying a zero-length time step because the time was already
-                        // added.
+                        // keyframe, adding again the frame time taken back above.
                         i -= 1;
                         continue;
                     }

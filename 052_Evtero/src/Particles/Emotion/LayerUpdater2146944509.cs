@@ -173,8 +173,8 @@ namespace Evtero.Particles.Emotion
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
                     // ProcessLifeTime adds the frame's time before testing, so a particle that
-                    // crosses a keyframe boundary does not step this frame; NextKeyFrame runs and
-                    // the same index is retried with zero added time.
+                    // crosses a keyframe boundary has it taken back below; NextKeyFrame runs and
+                    // the retry of the same index adds it once and steps by the full frame.
                     if (ProcessLifeTime(particles + i, layer.KeyFrames, deltaInSeconds))
                     StepParticle(in layer.PhysicsEnvironment, physicsContext, particles + i, deltaInSeconds);
                     else
@@ -195,7 +195,7 @@ namespace Evtero.Particles.Emotion
                             particles[i].ElapsedTime -= deltaInSeconds;
                         }
                         // Also reached when the particle only moved to its next keyframe; it is
-                        // processed again so the leftover time is checked against the new
+                        // processed again so the frame time is checked against the new
                         // keyframe's start before it steps.
                         i--;
                         continue;

@@ -146,8 +146,9 @@ namespace Evtero.Particles.Emotion
                         particles[index].ElapsedTime -= timeInSeconds;
                     }
 
-                    // Because the current particle is already dead now, the index points
-                    // back to this exactly point.
+                    // The index points back to this exactly point: a dead particle's slot now
+                    // holds the last particle, and a particle on a new key frame gets the frame
+                    // time taken back above once more and is stepped by the full frame.
                     index--;
                 }
 
