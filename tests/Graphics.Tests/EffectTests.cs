@@ -196,5 +196,31 @@ namespace Graphics.Tests
             Assert.Equal(new byte[] { 0, 255, 0, 255 }, platform.View.ReadPixel(8, 12));
             Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(24, 24));
         }
+
+        [Fact]
+        public void LightMapShadowsWhatLiesBehindAnOccluder()
+        {
+            using var platform = new GlTestPlatform(32, 32);
+            using var game = new Game(platform);
+            // An opaque bar at x 22 to 25, right of the light at the centre.
+            var occluder = CreateTexture(game.RenderSupport.GraphicsDevice, 32, 32, (x, y) => x >= 22 && x < 26 ? 0xFFFFFFFFu : 0u);
+            var renderer = new LightMapRenderer(game.RenderSupport)
+            {
+                Size = new Size(32, 32),
+                RaysCount = 132,
+                RayDepth = 32,
+                OcclusionTexture = occluder,
+                Edge = 0.5f,
+                Center = new Vector2D(0.5f, 0.5f)
+            };
+            renderer.Initialize();
+            game.RenderTargetPass.Add(renderer);
+            game.AddChild(new TextureComponent(game, renderer.TargetTexture));
+
+            game.RunOneFrame();
+
+            Assert.Equal(new byte[] { 255, 255, 255, 255 }, platform.View.ReadPixel(10, 16));
+            Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(28, 16));
+        }
     }
 }
