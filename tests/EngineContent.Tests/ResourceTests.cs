@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Evtero;
 using Evtero.Json;
@@ -257,6 +258,27 @@ namespace EngineContent.Tests
             Assert.Equal("sheet.png", fromBinary.TextureName);
             Assert.Equal(new Rectangle(1, 2, 3, 4), fromBinary.Frames[0].SourceRectangle);
             Assert.Equal(new Size(7, 8), fromBinary.Frames[0].Dimension);
+        }
+
+        [Fact]
+        public void ParticleEmitterFileNamesItsElementsWithALowerCaseInitial()
+        {
+            Evtero.Internal.NativeBindings.NativeInitializer.Initialize();
+            var names = new[]
+            {
+                "speed", "speedVariance", "particleLifeSpan", "particleLifespanVariance", "angle", "angleVariance", "radialAcceleration",
+                "tangentialAcceleration", "radialAccelVariance", "tangentialAccelVariance", "maxParticles", "startParticleSize",
+                "startParticleSizeVariance", "finishParticleSize", "finishParticleSizeVariance", "duration", "blendFuncSource",
+                "blendFuncDestination", "rotationStart", "rotationStartVariance", "rotationEnd", "rotationEndVariance"
+            };
+            var text = "<particleEmitterConfig><texture name=\"spark.png\"/>"
+                + string.Concat(new[] { "sourcePosition", "sourcePositionVariance", "gravity" }.Select(name => $"<{name} x=\"0\" y=\"0\"/>"))
+                + string.Concat(new[] { "startColor", "startColorVariance", "finishColor", "finishColorVariance" }.Select(name => $"<{name} red=\"1\" green=\"1\" blue=\"1\" alpha=\"1\"/>"))
+                + string.Concat(names.Select(name => $"<{name} value=\"{(name == "finishParticleSizeVariance" ? 3 : 1)}\"/>")) + "</particleEmitterConfig>";
+
+            var resource = new Evtero.Content.V1.PexParticleProvider(new MemoryStream(Encoding.UTF8.GetBytes(text))).GetParticleResource();
+
+            Assert.Equal(3f, resource.FinishParticleSizeVariance);
         }
 
         [Fact]
