@@ -93,6 +93,31 @@ namespace EngineCore.Tests
 		}
 
 		[Fact]
+		public void ACubicColourAnimationPlaysBetweenItsTwoKeyframes()
+		{
+			using var game = NewGame();
+			var target = new SceneObject(game);
+			var animation = new Evtero.Resource.Scene.V1.Animation { Iterations = 1 };
+			animation.Animations["Color"] = new Evtero.Resource.Scene.V1.Interpolation<Color>
+			{
+				TransformationType = Evtero.Resource.Scene.V1.TransformationType.Absolute,
+				InterpolationType = Evtero.Resource.Scene.V1.InterpolationType.Cubic,
+				Iterations = 1,
+				Frames = new[]
+				{
+					new Evtero.Resource.Scene.V1.Transformation<Color> { Time = 0, value = new Color(0, 0, 0, 255) },
+					new Evtero.Resource.Scene.V1.Transformation<Color> { Time = 1, value = new Color(200, 200, 200, 255) }
+				}
+			};
+			var action = new Evtero.Scene.V1.Builders.V1.ActionBuilder().BuildAction(target, animation);
+
+			action.Begin();
+			action.Step(500);
+
+			Assert.Equal(100, target.TransformModel.Color.R);
+		}
+
+		[Fact]
 		public void ARenderTargetEnteringTheLoopOnAReadyDeviceRendersOffscreen()
 		{
 			using var game = NewGame();
