@@ -67,7 +67,19 @@ namespace Evtero.Scene.V1
 				System.IO.Stream fs = _manager.OpenStream(VideoName);
 				if (fs != null)
                 {
-                    IVideoDecoder decoder = Game.MediaProviders.GetProvider<IVideoDecoderProvider>().GetVideoDecoder(fs);
+                    IVideoDecoder decoder;
+                    try
+                    {
+                        decoder = Game.MediaProviders.GetProvider<IVideoDecoderProvider>().GetVideoDecoder(fs);
+                    }
+                    catch
+                    {
+                        fs.Dispose();
+                        throw;
+                    }
+                    // No decoder takes the stream over, so it is closed here.
+                    if (decoder == null)
+                        fs.Dispose();
                     Initialize(decoder);
                     SetRenderParameters(decoder);
                 }
