@@ -99,13 +99,10 @@ namespace ElleZo
             return id;
         }
 
-        /// <summary>
-        /// The payload is percent-escaped here because UrlBuilder appends values verbatim.
-        /// </summary>
         public Task<ElleZoId> OpenCustomPage(string pageId, string payload)
         {
             Log.Info("Open custom page " + pageId + ".");
-            return AuthenticateInternal(_uriResolver.GetCustomPageWithQuery(pageId, Uri.EscapeDataString(payload)));
+            return AuthenticateInternal(_uriResolver.GetCustomPageWithQuery(pageId, payload));
         }
 
         /// <summary>
@@ -248,7 +245,7 @@ namespace ElleZo
                     var msg = await response.Content.ReadAsStringAsync();
                     Log.Debug($"Post {logUrl} {response.StatusCode}{Environment.NewLine}{msg}");
                     var dto = _dtoFormatter.Deserialize<ErrorDto>(msg);
-                    if (dto.error == "account_banned")
+                    if (dto?.error == "account_banned")
                     {
                         throw new ElleZoExitCodeException("ACCOUNT_BANNED", msg);
                     }

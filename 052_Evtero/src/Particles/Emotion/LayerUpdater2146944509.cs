@@ -173,8 +173,8 @@ namespace Evtero.Particles.Emotion
                 for (int i = 0; i < layer.ParticlesCount; i++)
                 {
                     // ProcessLifeTime adds the frame's time before testing, so a particle that
-                    // crosses a keyframe boundary does not step this frame; NextKeyFrame runs and
-                    // the same index is retried with zero added time.
+                    // crosses a keyframe boundary has it taken back below; NextKeyFrame runs and
+                    // the retry of the same index adds it once and steps by the full frame.
                     if (ProcessLifeTime(particles + i, layer.KeyFrames, deltaInSeconds))
                     StepParticle(in layer.PhysicsEnvironment, physicsContext, particles + i, deltaInSeconds);
                     else
@@ -195,7 +195,7 @@ namespace Evtero.Particles.Emotion
                             particles[i].ElapsedTime -= deltaInSeconds;
                         }
                         // Also reached when the particle only moved to its next keyframe; it is
-                        // processed again so the leftover time is checked against the new
+                        // processed again so the frame time is checked against the new
                         // keyframe's start before it steps.
                         i--;
                         continue;
@@ -300,10 +300,14 @@ namespace Evtero.Particles.Emotion
                             InitParticle(random, layer, ref emitterContext, in origin, in transform,
                                 particles + layer.ParticlesCount, emitCount * (reverseDeltaInSeconds));
                             NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount);
-                            // The new particle is aged by the leftover time. If that already
-                            // passes its first keyframe it is not counted, and its slot is
-                            // overwritten by the next spawn.
-                            if (ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount))
+                            // The new particle is aged by the leftover time. If that passes
+                            // a keyframe, it moves on to its next keyframe as a live
+                            // particle does, and it is not counted only when NextKeyFrame
+                            // ends it.
+                            bool kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particles + layer.ParticlesCount))
+                                kept = ProcessLifeTime(particles + layer.ParticlesCount, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 ref EmitterContext emitterContextB = ref birthLayer.AddEmitter();
                                 emitterContextB.PrevPosition = particles[layer.ParticlesCount].RenderPosition;

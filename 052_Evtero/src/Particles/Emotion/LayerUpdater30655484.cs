@@ -140,8 +140,13 @@ namespace Evtero.Particles.Emotion
 							--layer.ParticlesCount;
 							beginParticle[i] = beginParticle[layer.ParticlesCount];
 						}
+						else
+						{
+							beginParticle[i].LifeTime += timeInSeconds;
+						}
 						// The loop revisits index i. That slot now holds either the swapped-in
-						// last particle or the same particle with a fresh LifeTime.
+						// last particle or the same particle with a fresh LifeTime, given back
+						// the frame time above so the revisit takes it once.
 						--i;
 					}
 				}
@@ -275,9 +280,9 @@ namespace Evtero.Particles.Emotion
 				var data = (byte *)description.TurbulenceMapImage;
 				// Index = column + row * Width of an 8-bit single-channel map; uv (0.5, 0.25) on a
 				// 64x64 map gives roughly 32 + 16*64 = 1056.
-				data += (int)(uv.X * description.TurbulenceMapImageSize.Width +
-							  uv.Y * description.TurbulenceMapImageSize.Height *
-							  description.TurbulenceMapImageSize.Width);
+				data += (int)(uv.X * description.TurbulenceMapImageSize.Width) +
+							  (int)(uv.Y * description.TurbulenceMapImageSize.Height) *
+							  description.TurbulenceMapImageSize.Width;
 
 				// A byte of 0 points along +X; a byte of 128 points roughly along -X.
 				CosSin(*data / 255f * 6.2831855f, out uv.X, out uv.Y);

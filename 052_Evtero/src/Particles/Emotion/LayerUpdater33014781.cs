@@ -170,12 +170,16 @@ namespace Evtero.Particles.Emotion
                             // it processed this frame too.
                             particlePtr[i] = particlePtr[layer.ParticlesCount];
                         }
+                        else
+                        {
+                            particlePtr[i].LifeTime += timeInSeconds;
+                        }
 
                         // 继续处理粒子。
                         i--;
                         // Also reached when a keyframe advanced. The particle is then re-run with
-                        // its new lifetime, so this frame's time is subtracted again. continue
-                        // skips the emitter position update for this pass.
+                        // its new lifetime, and this frame's time, given back above, is subtracted
+                        // once. continue skips the emitter position update for this pass.
                         continue;
                     }
 
@@ -309,9 +313,9 @@ namespace Evtero.Particles.Emotion
             {
                 byte* ptr = (byte*)description.TurbulenceMapImage;
                 // Row-major byte index into the turbulence map.
-                ptr += (int)(turbulence.X * description.TurbulenceMapImageSize.Width +
-                    turbulence.Y * description.TurbulenceMapImageSize.Height *
-                    description.TurbulenceMapImageSize.Width);
+                ptr += (int)(turbulence.X * description.TurbulenceMapImageSize.Width) +
+                    (int)(turbulence.Y * description.TurbulenceMapImageSize.Height) *
+                    description.TurbulenceMapImageSize.Width;
 
                 // 简单的情况
                 MathHelper.CosSin(*ptr / 255f * 6.2831855f, out turbulence.X, out turbulence.Y);

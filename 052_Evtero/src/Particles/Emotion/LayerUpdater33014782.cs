@@ -110,6 +110,8 @@ namespace Evtero.Particles.Emotion
 							// The last particle moves into slot i, so order is not kept.
 							particles[i] = particles[layer.ParticlesCount];
 						}
+						else
+							particles[i].LifeTime += frameTimeInSeconds;
 						i--;
 					}
 				}
@@ -233,8 +235,8 @@ namespace Evtero.Particles.Emotion
 		}
 		protected bool NextKeyFrame(XorshiftRandom random, Layer layer, Particle16236616* particle)
 		{
-			// Past the last keyframe, Loopback restarts at keyframe 0; otherwise false signals
-			// death.
+			// Past the last keyframe, Loopback restarts at keyframe 0 when there are two or more;
+			// otherwise false signals death.
 			if (particle->KeyFrameIndex >= layer.Emitter.KeyFrames.Length - 1)
 			{
 				if (layer.Emitter.Loopback && layer.Emitter.KeyFrames.Length >= 2)

@@ -146,8 +146,9 @@ namespace Evtero.Particles.Emotion
                         particles[index].ElapsedTime -= timeInSeconds;
                     }
 
-                    // Because the current particle is already dead now, the index points
-                    // back to this exactly point.
+                    // The index points back to this exactly point: a dead particle's slot now
+                    // holds the last particle, and a particle on a new key frame gets the frame
+                    // time taken back above once more and is stepped by the full frame.
                     index--;
                 }
 
@@ -229,7 +230,10 @@ namespace Evtero.Particles.Emotion
                             // This is necessary since the particle has already performed
                             // and update and must be in the same simulated time state as
                             // the other particles.
-                            if (ProcessLifeTime(particle, layer.KeyFrames, emitCount))
+                            bool kept = ProcessLifeTime(particle, layer.KeyFrames, emitCount);
+                            while (!kept && NextKeyFrame(random, in layer.Emitter, layer.KeyFrames, particle))
+                                kept = ProcessLifeTime(particle, layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, environmentContext, particle, emitCount);
                                 layer.ParticlesCount++;

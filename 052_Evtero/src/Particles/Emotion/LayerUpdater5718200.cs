@@ -184,7 +184,10 @@ namespace Evtero.Particles.Emotion
                             // then discards the slot.
                             NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
                             // step new particle
-                            if (ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, deltaEmit))
+                            bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, deltaEmit);
+                            while (!kept && NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]))
+                                kept = ProcessLifeTime(&particles[layer.ParticlesCount], layer.KeyFrames, 0);
+                            if (kept)
                             {
                                 StepParticle(in layer.PhysicsEnvironment, context, &particles[layer.ParticlesCount], deltaEmit);
                                 layer.ParticlesCount++;
@@ -256,8 +259,9 @@ namespace Evtero.Particles.Emotion
         }
 
         /// <summary>
-        /// False only at the last keyframe without Loopback; looping restarts from the particle's
-        /// current values, not keyframe 0's values.
+        /// False at the last keyframe unless Loopback is on, there are two or more keyframes and the
+        /// particle has a lifetime; looping restarts from the particle's current values, not
+        /// keyframe 0's values.
         /// </summary>
         protected unsafe bool NextKeyFrame(
             XorshiftRandom random, in Emitter emitter, KeyFrame2[] keyframes, Particle5718024* particle)
