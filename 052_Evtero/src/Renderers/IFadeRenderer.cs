@@ -10,8 +10,7 @@ namespace Evtero.Renderers;
 public enum ClearMode
 {
     EveryFrame,
-    OneFrame,
-    ClearAfterRender = EveryFrame
+    OneFrame
 }
 /// <summary>
 /// Progress and status together describe where the fade stands when drawing.

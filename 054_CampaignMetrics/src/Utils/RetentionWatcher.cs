@@ -74,19 +74,8 @@ namespace CampaignMetrics.Utils
         private static bool TryRead(ISecureStorage secureStorage, string key, out long value)
         {
             value = 0;
-            try
-            {
-                var valueFromStorage = secureStorage.Get(key);
-                // A missing key or non-numeric text yields false rather than throwing.
-                return long.TryParse(valueFromStorage, out value);
-            }
-            catch (System.Exception exc)
-            {
-                // Storage failures are logged and treated as absent, so retention tracking never
-                // throws to the caller.
-                _logger.Warn($"Reading key: '{key}' from secureStorage failed", exc);
-                return false;
-            }
+            // A missing key or non-numeric text yields false rather than throwing.
+            return TryGet(secureStorage, key, out var valueFromStorage) && long.TryParse(valueFromStorage, out value);
         }
 
         private static bool TryGet(ISecureStorage secureStorage, string key, out string value)
@@ -99,6 +88,8 @@ namespace CampaignMetrics.Utils
             }
             catch (System.Exception exc)
             {
+                // Storage failures are logged and give false, so retention tracking never
+                // throws to the caller.
                 _logger.Warn($"Reading key: '{key}' from secureStorage failed", exc);
                 return false;
             }
