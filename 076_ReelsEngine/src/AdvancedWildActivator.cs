@@ -244,7 +244,7 @@ namespace ReelsEngine
 
                     if (wildArray != null)
                     {
-                        var child = wildArray[0].FindById<GameComponent>(_nameConvention.GetIconName(iconIndex));
+                        var child = wildArray[0] != null ? wildArray[0].FindById<GameComponent>(_nameConvention.GetIconName(iconIndex)) : null;
 						if (child == null) 
 						{
 							// Without a named child, the wild object's own state machine is
