@@ -221,7 +221,7 @@ namespace ReelsEngine.BaseGame
                 }
             };
 
-            GameLogic.AutoSpinsToMakeRequest.Action = new LazyAction(() => _behaviorProvider.FreeSpinBehavior.StartSpin());
+            GameLogic.AutoSpinsToMakeRequest.Action = new LazyAction(() => _behaviorProvider.AutoSpinBehavior.StartSpin());
         }
 
         /// <summary>
