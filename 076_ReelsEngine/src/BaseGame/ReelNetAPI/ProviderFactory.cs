@@ -44,9 +44,9 @@ namespace ReelsEngine.BaseGame.ReelNetAPI
 
         protected ulong MakeHash(Type inType, Type outType)
         {
-            // Input hash fills the high 32 bits, output the low; a negative output hash
-            // sign-extends and overwrites the high bits, so such keys can collide.
-            return ((ulong) inType.GetHashCode()) << 32 | ((ulong) outType.GetHashCode());
+            // Input hash fills the high 32 bits, output the low; the output hash is taken
+            // as unsigned so it stays within the low 32 bits.
+            return ((ulong) inType.GetHashCode()) << 32 | ((ulong) (uint) outType.GetHashCode());
         }
     }
 }
