@@ -56,8 +56,7 @@ namespace ReelsEngine.Lines
 						isVerticalCrossing.Add(intersec, secondLineData.Points[j].Point.X == secondLineData.Points[j + 1].Point.X);
 					}
 				}
-				// Orders crossings by X and then Y; the comparer truncates to int, so points less
-				// than 1 apart compare equal.
+				// Orders crossings by X and then Y.
 				intersections.Sort(comparer);
 				var muttedPolyline = new List<PolylinePoint>(firstLineData.Points);
 				for (int z = 0; z < intersections.Count; z++)
@@ -120,9 +119,9 @@ namespace ReelsEngine.Lines
 			public int Compare(Vector2D one, Vector2D another)
 			{
 				if (one.X != another.X)
-					return (int)(one.X - another.X);
+					return one.X.CompareTo(another.X);
 				else
-					return (int)(one.Y - another.Y);
+					return one.Y.CompareTo(another.Y);
 			}
 		}
 		private class PointerQualityComparer : IEqualityComparer<Vector2D>
