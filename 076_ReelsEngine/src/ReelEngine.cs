@@ -176,9 +176,8 @@ namespace ReelsEngine
 
 		public virtual void StartEntity( int reel, int line, Vector2D velocity, float time )
 		{
-			// Time is passed through unchanged here, unlike Start and ChangeVelocity, which
-			// convert it to frames.
-			CommandSystem.StartEntity( reel, line, ToVectorInFrames( velocity ), time );
+			// Duration is turned from milliseconds into frames, as in Start and ChangeVelocity.
+			CommandSystem.StartEntity( reel, line, ToVectorInFrames( velocity ), time / FrameLength );
 		}
 
 		public virtual void StopEntity( int reel, int line, int winIndex )
