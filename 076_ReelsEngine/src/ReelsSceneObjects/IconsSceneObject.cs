@@ -24,8 +24,8 @@ namespace ReelsEngine.ReelsSceneObjects
 			imageModel = new ColorCorrectionModel();
 			imageModel.CalculateWorldParams();
 			DrawableIcons = new List<IconsInfo>();
-			// Always installs IconComparer; the comparer argument passed in is not applied.
-			IconDrawOrderComparer = new IconComparer();
+			// Uses the comparer passed in, or IconComparer when none is given.
+			IconDrawOrderComparer = iconDrawOrderComparer ?? new IconComparer();
 		}
 		public List<IconsInfo> DrawableIcons { get; set; }
 		public IComparer<IconsInfo> IconDrawOrderComparer { get; set; }
