@@ -352,7 +352,7 @@ namespace ReelsEngine
 
                         height++;
                     }
-                    while (lineIndex + height < _lineCount && _winTapes[reelIndex][lineIndex + height] == symbol.Index);
+                    while (lineIndex + height < _lineCount && Enumerable.Range(reelIndex, width).All(r => _winTapes[r][lineIndex + height] == symbol.Index));
 
                     // A positive value means fewer rows are visible than the symbol's height, so
                     // the remainder lies off-screen. A negative value means the run is taller than
