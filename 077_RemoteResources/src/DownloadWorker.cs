@@ -109,6 +109,12 @@ namespace RemoteResources
                         // the body.
                         token.ThrowIfCancellationRequested();
                         response.EnsureSuccessStatusCode();
+                        if (startOffset != 0 && response.StatusCode != System.Net.HttpStatusCode.PartialContent)
+                        {
+                            source.Offset = 0;
+                            targetStream.SetLength(0);
+                            targetStream.Seek(0, SeekOrigin.Begin);
+                        }
                         await ReadContentAsync(source, response.Content, targetStream, progressReporter, buffer, token);
 
                         // Range ends are inclusive, so a complete chunk leaves Offset exactly one
@@ -141,6 +147,12 @@ namespace RemoteResources
                     {
                         token.ThrowIfCancellationRequested();
                         response.EnsureSuccessStatusCode();
+                        if (source.Offset != 0 && response.StatusCode != System.Net.HttpStatusCode.PartialContent)
+                        {
+                            source.Offset = 0;
+                            targetStream.SetLength(0);
+                            targetStream.Seek(0, SeekOrigin.Begin);
+                        }
 
                         // Size is taken from the response only when nothing better is known. Zero
                         // results if the header is absent.
