@@ -145,14 +145,14 @@ namespace RemoteResources
 
         public void EnqueueNonPriority(TBundleId bundleId)
         {
-            // Only bundles already allowed in limited mode join the queue here; all others go
-            // through DelayOrCancel, and the current mode is not consulted.
+            // In unlimited mode, and for bundles already allowed in limited mode, the bundle joins
+            // the queue here; all others go through DelayOrCancel.
             var priority = _minPriority--;
             Log.Debug($"Bundle[Id = {bundleId}, Priority = {priority}] enqueuing non priority");
 
             var item = new Prioritizable<TBundleId> {Id = bundleId, Priority = priority};
 
-            if (_allowedInLimitedModeBundleIds.Contains(bundleId))
+            if (_downloadMode == DownloadMode.Unlimited || _allowedInLimitedModeBundleIds.Contains(bundleId))
             {
                 Log.Debug($"Bundle[Id = {bundleId}, Priority = {priority}] enqueuing as allowed in current mode");
                 _downloadQueue.Enqueue(item);
@@ -352,6 +352,9 @@ namespace RemoteResources
             {
                 if (_queueSettings.FailDownloadOnError)
                 {
+                    if (result.IsForciblyCanceled)
+                        return;
+
                     Log.Debug($"Bundle[Id = {item.Id}, Priority = {item.Priority}] removing from download queue");
                     // With FailDownloadOnError the retry entry just added is taken out again, so
                     // the bundle ends here with a single event instead of being retried.
