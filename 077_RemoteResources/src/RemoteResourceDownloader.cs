@@ -134,7 +134,7 @@ namespace RemoteResources
                     Error = exception
                 };
             }
-            catch (WebException)
+            catch (WebException) when (token.IsCancellationRequested)
             {
                 return new DownloadResult
                 {
@@ -166,8 +166,8 @@ namespace RemoteResources
             }
             finally
             {
-                // Cleared on every exit path, including returns from the catch blocks.
-                _activeJob = null;
+                // Cleared on every exit path, including returns from the catch blocks, when it still holds this job.
+                Interlocked.CompareExchange(ref _activeJob, null, job);
             }
             
             // Finishing without an exception is not enough. The result is a success only when
