@@ -66,7 +66,7 @@ namespace RemoteResources
 
         private async Task<string> GetStringAsync(string url)
         {
-            // Stays empty if no attempt gets a response, and _transform then receives the empty
+            // Stays empty if no attempt gets a successful response, and _transform then receives the empty
             // string.
             var responseString = string.Empty;
             var httpClient = _getClient();
@@ -95,7 +95,7 @@ namespace RemoteResources
                     }
                 } while ((retry) && (tries-- > 0));
 
-                if (response != null)
+                if (response != null && response.IsSuccessStatusCode)
                 {
                     responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 }
