@@ -174,7 +174,7 @@ namespace Slots.Android.Common
             if (disposing)
             {
                 UnregisterTracker();
-                _eventAggregator.RemoveListener(this);
+                _eventAggregator?.RemoveListener(this);
             }
             
             base.Dispose(disposing);
