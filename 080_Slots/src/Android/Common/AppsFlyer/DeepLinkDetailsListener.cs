@@ -32,6 +32,8 @@ public class DeepLinkDetailsListener : Java.Lang.Object, IDeepLinkListener
             if (result.GetStatus() == DeepLinkResult.Status.Found)
             {
                 var deepLinkData = result.DeepLink;
+                // Fields of an earlier link are dropped, so the event carries this link's only.
+                Data.Clear();
 
                 // Fixed list of keys and values read from the link. Key spellings are the names
                 // that appear in the logs and in the event.
@@ -90,7 +92,7 @@ public class DeepLinkDetailsListener : Java.Lang.Object, IDeepLinkListener
     private readonly IFeaturesErrorsEventStream _errorLogger;
 
     /// <summary>
-    /// Instance field, shared across calls to this listener and never cleared here.
+    /// Instance field, cleared at each found link.
     /// </summary>
     private IDictionary<string, string> Data = new Dictionary<string, string>();
 }
