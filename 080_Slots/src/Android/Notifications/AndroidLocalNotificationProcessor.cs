@@ -61,8 +61,8 @@ namespace Slots.Android.Notifications
 				// minutes ahead adds 300000 ms to the current time.
 				var currentTicks = notification.StartTime - DateTime.Now;
 				
-				calendar.Add(CalendarField.Millisecond,
-					currentTicks.Ticks > 0 ? (int)currentTicks.TotalMilliseconds : 10000);
+				calendar.TimeInMillis +=
+					currentTicks.Ticks > 0 ? (long)currentTicks.TotalMilliseconds : 10000L;
 				
 				// UpdateCurrent replaces the extras of an alarm already set in the same slot, so
 				// rescheduling overwrites it rather than adding another.
