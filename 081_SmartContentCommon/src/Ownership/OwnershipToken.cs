@@ -21,9 +21,8 @@ namespace SmartContent.Common.Ownership
         
         public Task DisposeAsync()
         {
-            // Returns null, not a completed task, when nothing is subscribed; awaiting that result
-            // throws.
-            return Subscribe?.Invoke();
+            // Returns a completed task when nothing is subscribed.
+            return Subscribe?.Invoke() ?? Task.CompletedTask;
         }
     }
 }
