@@ -8,8 +8,8 @@ namespace UserService.Authorization
 {
     /// <summary>
     /// Holds one authorization context in memory, mirrored to persistent storage. Writes through
-    /// CreateContext, TryUpdateContext and the remove methods are serialized by _locker; the getter
-    /// and ResetSessionToken take no lock.
+    /// CreateContext, TryUpdateContext and the remove methods are serialized by _locker, as is the
+    /// getter's load from storage; ResetSessionToken takes no lock.
     /// </summary>
     public class AuthorizationContextProvider : IAuthorizationContextProvider
     {
@@ -37,43 +37,48 @@ namespace UserService.Authorization
                 // again.
                 if (_authorizationContext != default)
                     return _authorizationContext;
-                try
+                lock (_locker)
                 {
-                    _persistentStorage.RestoreData(_userServiceConfig.AuthorizationContextStorageKey,
-                        out _authorizationContext);
-                }
-                catch (DtoFormatterException)
-                {
+                    if (_authorizationContext != default)
+                        return _authorizationContext;
                     try
                     {
-                        MapObsoleteAuthorizationContextToAuthorizationContext();
+                        _persistentStorage.RestoreData(_userServiceConfig.AuthorizationContextStorageKey,
+                            out _authorizationContext);
+                    }
+                    catch (DtoFormatterException)
+                    {
+                        try
+                        {
+                            MapObsoleteAuthorizationContextToAuthorizationContext();
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.Log(LogLevel.Warn,
+                                $"IPersistentStorage.RestoreData() failed trying to restore data from file '{_userServiceConfig.AuthorizationContextStorageKey}'. Error: {ex.Message}");
+                        }
                     }
                     catch (Exception ex)
                     {
                         _logger.Log(LogLevel.Warn,
                             $"IPersistentStorage.RestoreData() failed trying to restore data from file '{_userServiceConfig.AuthorizationContextStorageKey}'. Error: {ex.Message}");
                     }
-                }
-                catch (Exception ex)
-                {
-                    _logger.Log(LogLevel.Warn,
-                        $"IPersistentStorage.RestoreData() failed trying to restore data from file '{_userServiceConfig.AuthorizationContextStorageKey}'. Error: {ex.Message}");
-                }
 
-                // Never returns null: a failed or empty restore yields a blank context, for which
-                // IsLoggedIn reports false.
-                if (_authorizationContext == default)
-                {
-                    _authorizationContext = new AuthorizationContext();
-                }
-                else
-                {
-                    // A restored session token is always dropped, so the first request after start
-                    // refreshes it through the refresh token.
-                    _authorizationContext.SessionToken = default; // Always renew SessionToken on client init
-                }
+                    // Never returns null: a failed or empty restore yields a blank context, for which
+                    // IsLoggedIn reports false.
+                    if (_authorizationContext == default)
+                    {
+                        _authorizationContext = new AuthorizationContext();
+                    }
+                    else
+                    {
+                        // A restored session token is always dropped, so the first request after start
+                        // refreshes it through the refresh token.
+                        _authorizationContext.SessionToken = default; // Always renew SessionToken on client init
+                    }
 
-                return _authorizationContext;
+                    return _authorizationContext;
+                }
             }
             private set
             {
