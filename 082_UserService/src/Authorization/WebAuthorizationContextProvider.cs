@@ -68,7 +68,8 @@ namespace UserService.Authorization
         {
             // Web client is unable to analyze SessionToken
             // Backend performs SessionToken analyzing process and store session token in httponly cookies
-            return !string.IsNullOrEmpty(_authorizationContext?.ClientType) && _authorizationContext.AuthenticatorHash != default;
+            var context = AuthorizationContext;
+            return !string.IsNullOrEmpty(context.ClientType) && context.AuthenticatorHash != default;
         }
 
         public bool IsLoggedIn(IAuthenticator authenticator, bool validateSessionToken = false)
@@ -117,8 +118,10 @@ namespace UserService.Authorization
 
         public void ResetSessionToken()
         {
-            // Throws NullReferenceException when no context is cached.
-            _authorizationContext.SessionToken = default;
+            // Loads the context when it is not cached yet, and stores the change.
+            var context = (AuthorizationContext)AuthorizationContext;
+            context.SessionToken = default;
+            AuthorizationContext = context;
         }
 
         public bool TryRemoveContext(IAuthorizationContext comparand)
