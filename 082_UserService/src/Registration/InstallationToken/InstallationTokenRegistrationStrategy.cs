@@ -15,10 +15,6 @@ namespace UserService.Registration.InstallationToken
     {
         private readonly IInstallationTokenUserRegistrationServiceApi _installationIdUserRegistrationService;
         private readonly IInstallationTokenProvider _installationTokenProvider;
-        /// <summary>
-        /// The last response is kept on the instance, so concurrent calls on one instance share it.
-        /// </summary>
-        private RegistrationResponse _registrationResponse;
 
         public InstallationTokenRegistrationStrategy(IInstallationTokenUserRegistrationServiceApi installationIdUserRegistrationService, 
             IInstallationTokenProvider installationTokenProvider)
@@ -30,19 +26,20 @@ namespace UserService.Registration.InstallationToken
         public async Task<RegistrationResult> RegisterAsync(IAuthenticator authenticator, CancellationToken cancellationToken)
         {
             var installationId = await _installationTokenProvider.GetInstallationToken().ConfigureAwait(false);
+            RegistrationResponse registrationResponse;
             // Null and empty both mean no token, so either leads to a new registration.
             if (string.IsNullOrEmpty(installationId))
             {
-                _registrationResponse = await _installationIdUserRegistrationService.RegisterAsync(cancellationToken).ConfigureAwait(false);
+                registrationResponse = await _installationIdUserRegistrationService.RegisterAsync(cancellationToken).ConfigureAwait(false);
             }
             else
             {
-                _registrationResponse = await _installationIdUserRegistrationService.RefreshInstallationTokenAsync(installationId, cancellationToken).ConfigureAwait(false);
+                registrationResponse = await _installationIdUserRegistrationService.RefreshInstallationTokenAsync(installationId, cancellationToken).ConfigureAwait(false);
             }
 
             // The stored token is replaced by the returned one on both branches.
-            await _installationTokenProvider.StoreInstallationToken(_registrationResponse.installationToken);
-            return new RegistrationResult(_registrationResponse.loginToken, _registrationResponse.firstRegistration);
+            await _installationTokenProvider.StoreInstallationToken(registrationResponse.installationToken);
+            return new RegistrationResult(registrationResponse.loginToken, registrationResponse.firstRegistration);
         }
     }
 }
