@@ -40,7 +40,7 @@ namespace WebSockets
         private readonly FrameWriter _frameWriter = new FrameWriter {IsClient = true};
         private readonly SemaphoreSlim _readSemaphore = new SemaphoreSlim(initialCount: 1, maxCount: 1);
         private readonly SemaphoreSlim _writeSemaphore = new SemaphoreSlim(initialCount: 1, maxCount: 1);
-        private readonly CancellationTokenSource _closeCancellationTokenSource = new CancellationTokenSource();
+        private CancellationTokenSource _closeCancellationTokenSource = new CancellationTokenSource();
         private WebSocketHandshakeResponseInfo _responseInfo;
         private Uri _uri;
         /// <summary>
@@ -129,10 +129,19 @@ namespace WebSockets
                 throw new ArgumentNullException("uri");
             }
 
-            // Only None moves atomically to Connecting; a Closed socket is not switched here, so
-            // reconnecting from Closed handshakes while state stays Closed and the later
-            // Connecting-to-Open exchange fails.
+            // None or Closed moves atomically to Connecting, so the later Connecting-to-Open
+            // exchange succeeds after the handshake. Close cancelled the close token, so a
+            // reconnect from Closed takes a fresh one.
             var previousState = Interlocked.CompareExchange(ref _state, StateConnecting, StateNone);
+            if (previousState == StateClosed)
+            {
+                previousState = Interlocked.CompareExchange(ref _state, StateConnecting, StateClosed);
+                if (previousState == StateClosed)
+                {
+                    _closeCancellationTokenSource.Dispose();
+                    _closeCancellationTokenSource = new CancellationTokenSource();
+                }
+            }
             additionalHeaders = additionalHeaders ?? EmptyAdditionalHeaders;
             Log.Info("Connecting to " + uri);
 
@@ -409,6 +418,7 @@ namespace WebSockets
                     VerifyUnderlyingSocket(response.Socket);
                     responseInfo = new WebSocketHandshakeResponseInfo(response, _sha1Hash);
                     responseInfo.ValidateHandshakeResponse(request);
+                    _responseInfo?.Dispose();
                     _responseInfo = responseInfo;
 
                     // Fails if Dispose changed the state during the handshake; the catch below
@@ -486,22 +496,23 @@ namespace WebSockets
         {
             // Linking with the close token lets Close abort a disconnect still waiting for the
             // write lock.
-            var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _closeCancellationTokenSource.Token);
-
-            Log.Debug("SendFrameWithDisposeCancellationInternal: Taking write semaphore");
-            using (await _writeSemaphore.LockAsync(linkedTokenSource.Token))
+            using (var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _closeCancellationTokenSource.Token))
             {
-                Log.Debug("SendFrameWithDisposeCancellationInternal: Took write semaphore");
-                // The send itself uses only the caller's token, so once the lock is held Close
-                // does not abort writing the close frame.
-                await SendFrameInternalAsync(frame, first: true, cancellationToken: cancellationToken);
+                Log.Debug("SendFrameWithDisposeCancellationInternal: Taking write semaphore");
+                using (await _writeSemaphore.LockAsync(linkedTokenSource.Token))
+                {
+                    Log.Debug("SendFrameWithDisposeCancellationInternal: Took write semaphore");
+                    // The send itself uses only the caller's token, so once the lock is held Close
+                    // does not abort writing the close frame.
+                    await SendFrameInternalAsync(frame, first: true, cancellationToken: cancellationToken);
+                }
             }
         }
 
         private void Close(bool fail)
         {
-            // Non-atomic check then set: racing callers may both cancel and write state;
-            // CancelSafe lets the cancel run more than once.
+            // Early check, then an atomic set that never leaves Disposed or Closed: racing callers
+            // may both cancel; CancelSafe lets the cancel run more than once.
             if (IsDisposed || IsClosed)
             {
                 return;
@@ -511,7 +522,16 @@ namespace WebSockets
             _closeCancellationTokenSource.CancelSafe();
             // Failed is distinct from Closed, so Close after a failure still passes the guard and
             // overwrites Failed with Closed.
-            _state = fail ? StateFailed : StateClosed;
+            var state = _state;
+            while (state != StateDisposed && state != StateClosed)
+            {
+                var previous = Interlocked.CompareExchange(ref _state, fail ? StateFailed : StateClosed, state);
+                if (previous == state)
+                {
+                    break;
+                }
+                state = previous;
+            }
             Log.Trace("Closed");
         }
 
