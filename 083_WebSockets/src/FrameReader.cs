@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using WebSockets.Sockets;
 
 namespace WebSockets {
     internal sealed class FrameReader {
@@ -122,6 +123,8 @@ namespace WebSockets {
             var bytesLeft = count;
             while (bytesLeft > 0) {
                 var bytesRead = await stream.ReadAsync(buffer, offset, bytesLeft, cancellationToken);
+                if (bytesRead == 0)
+                    throw new CustomSocketException("Connection closed by the remote host", SocketError.ConnectionReset);
                 offset += bytesRead;
                 bytesLeft -= bytesRead;
             }
