@@ -289,6 +289,8 @@ namespace WebSockets
                     {
                         case FrameOpCode.Continuation:
                             HandleContinuationFrame(frame, frames);
+                            if (frame.Fin)
+                                recievingFragmented = false;
                             break;
                         case FrameOpCode.Text:
                             HandleTextFrame(frame, frames, ref recievingFragmented);
@@ -918,11 +920,12 @@ namespace WebSockets
             timeoutMessage = timeoutMessage ?? String.Empty;
 
             // The close token is not linked here, so a disconnect handshake can still run while
-            // the socket is being closed. This timeout source is never disposed.
+            // the socket is being closed. The timeout source is disposed together with the linked source.
             var timeoutTokenSource = GetTimeoutTokenSource(timeout);
             CancellationToken timeoutToken = timeoutTokenSource.Token;
             CancellationToken closeCancellationToken = _closeCancellationTokenSource.Token;
 
+            using (timeoutTokenSource)
             using (var linkedSource = CancellationTokenSource.CreateLinkedTokenSource(timeoutToken, cancellationToken))
             {
                 try
