@@ -22,10 +22,9 @@ namespace WebSockets
         private WebSocketMessageClientOutgoingMessage(Frame frame, TimeSpan? timeout,
             TaskCompletionSource<bool> taskCompletionSource, CancellationToken cancellationToken = default(CancellationToken))
         {
-            // Ids come from a static counter read and then bumped without synchronisation; each
+            // Ids come from a static counter bumped atomically; each
             // instance keeps the value current at construction, starting at 0.
-            _messageId = _currentMessageId;
-            _currentMessageId++;
+            _messageId = Interlocked.Increment(ref _currentMessageId) - 1;
             Frame = frame;
             Frames = null;
             Timeout = timeout;
