@@ -303,7 +303,7 @@ namespace RemoteResources
                 }
                 throw;
             }
-            catch (WebException e)
+            catch (WebException e) when (token.IsCancellationRequested)
             {
                 Log.Info($"It was WebException. Status = {e.Status}. Description = {e.Message}");
                 Log.Info($"Bundle[Id = {remoteResource.BundleId}] download canceled.", e);
