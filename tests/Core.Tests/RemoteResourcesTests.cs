@@ -51,6 +51,7 @@ namespace Core.Tests
 
         public async Task InitializeAsync()
         {
+            Directory.CreateDirectory(_dir);
             _server = await TestServer.Start(async c =>
             {
                 var name = c.Request.Path.Value.TrimStart('/');
@@ -66,6 +67,7 @@ namespace Core.Tests
                 else if (name == "missing.zip" || name == "flaky.zip" && hit == 1)
                 {
                     c.Response.StatusCode = name == "missing.zip" ? 404 : 500;
+                    await c.Response.WriteAsync("Not found");
                 }
                 else
                 {
@@ -188,6 +190,41 @@ namespace Core.Tests
             Assert.True(queue.IsDelayed(1));
             queue.SwitchDownloadMode(DownloadMode.Unlimited);
             Assert.Equal(new[] { "downloaded 1" }, await Events(1));
+        }
+
+        [Fact]
+        public async Task ABackgroundBundleIsDownloadedInUnlimitedMode()
+        {
+            var queue = await Queue(new RemoteResourceDownloadQueueSettings());
+
+            queue.EnqueueNonPriority(1);
+
+            Assert.Equal(new[] { "downloaded 1" }, await Events(1));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task AResumedDownloadFromAServerThatIgnoresRangesStartsOver(bool chunked)
+        {
+            var source = new RemoteResource<int> { Url = _server.Url + "/bad.zip", Size = 3, Offset = 2 };
+            var target = new MemoryStream();
+            target.Write(new byte[] { 1, 2 });
+
+            await new DownloadWorker(() => new HttpClient(), new DownloadWorkerSettings { ChunkedDownload = chunked })
+                .Download(source, target, null, CancellationToken.None);
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, target.ToArray());
+        }
+
+        [Fact]
+        public async Task AnErrorPageIsNotTakenForTheBundleList()
+        {
+            var provider = new Provider(_server.Url + "/missing.zip");
+
+            await provider.Initialize();
+
+            Assert.False(provider.Initialized);
         }
     }
 }
