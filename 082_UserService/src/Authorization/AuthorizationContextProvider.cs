@@ -179,8 +179,8 @@ namespace UserService.Authorization
 
         public void ResetSessionToken()
         {
-            // Throws NullReferenceException if no context has been loaded or it was removed.
-            _authorizationContext.SessionToken = default;
+            // Loads the context when it is not cached yet.
+            ((AuthorizationContext)AuthorizationContext).SessionToken = default;
         }
 
         public void RemoveContext()
