@@ -4,17 +4,21 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ClientLibraries.Common.Logger;
+using ClientLibraries.Common.PersistentStorage;
 using Http.Tests;
 using Melretix.Api.Exceptions;
 using Melretix.Api.Http;
 using Telrania.Http;
 using Telrania.Serialization.NewtonsoftJson;
+using UserService;
 using UserService.API;
 using UserService.API.Exceptions;
 using UserService.API.Exceptions.Token;
 using UserService.API.Registration.Facebook;
 using UserService.API.Registration.Facebook.Exceptions;
 using UserService.Authenticators;
+using UserService.Authorization;
 using UserService.Registration.Facebook;
 using UserService.Registration.Facebook.AccessToken;
 using static SignIn.Tests.UserServiceHost;
@@ -179,6 +183,18 @@ namespace SignIn.Tests
             var host = new UserServiceHost(TestServer.ClosedPortUrl(), NewFolder());
 
             await Assert.ThrowsAsync<InvalidOperationException>(() => host.Facade.GetUserInfoAsync(None));
+        }
+
+        [Fact]
+        public void RestartedWebClientIsLoggedInWithItsStoredContext()
+        {
+            var folder = NewFolder();
+            Directory.CreateDirectory(folder);
+            var storage = new NetFrameworkPersistentStorage(folder, new JsonDtoFormatter());
+            var config = new UserServiceConfig("authorization", "device-guid", "sessionToken");
+            new WebAuthorizationContextProvider(storage, config, new XLogAdapter()).CreateContext(7, "web", null, null);
+
+            Assert.True(new WebAuthorizationContextProvider(storage, config, new XLogAdapter()).IsLoggedIn());
         }
 
         [Fact]
