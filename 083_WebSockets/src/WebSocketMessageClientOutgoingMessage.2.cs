@@ -11,8 +11,7 @@ namespace WebSockets
         private WebSocketMessageClientOutgoingMessage(IEnumerable<Frame> frames, TimeSpan? timeout,
             TaskCompletionSource<bool> taskCompletionSource, CancellationToken cancellationToken = default(CancellationToken))
         {
-            _messageId = _currentMessageId;
-            _currentMessageId++;
+            _messageId = Interlocked.Increment(ref _currentMessageId) - 1;
             Frame = null;
             Frames = new Lazy<Frame[]>(() => frames.ToArray());
             Timeout = timeout;
