@@ -118,6 +118,22 @@ namespace Messaging.Tests
         }
 
         [Fact]
+        public async Task A_one_frame_message_after_a_fragmented_one_is_received()
+        {
+            var (client, server, _) = await ConnectAsync();
+            var received = new List<string>();
+            var two = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            client.MessageReceived += e => { received.Add(e.Message.Text); if (received.Count == 2) two.TrySetResult(true); };
+
+            await server.SendTextAsync("first ", endOfMessage: false);
+            await server.SendTextAsync("second");
+            await server.SendTextAsync("third");
+            await two.Task.WaitAsync(Wait);
+            Assert.Equal(new[] {"first second", "third"}, received);
+            ((IDisposable) client).Dispose();
+        }
+
+        [Fact]
         public async Task A_close_from_the_server_is_answered_and_reported()
         {
             var (client, server, _) = await ConnectAsync();
