@@ -34,9 +34,9 @@ namespace Messaging.Tests
 
         private Uri ServerUri => new Uri($"ws://127.0.0.1:{_server.Port}/socket");
 
-        private async Task<(WebSocketMessageClient Client, WebSocket Server, TestServer.Exchange Exchange)> ConnectAsync()
+        private async Task<(WebSocketMessageClient Client, WebSocket Server, TestServer.Exchange Exchange)> ConnectAsync(WebSocketMessageClient client = null)
         {
-            var client = CreateClient();
+            client ??= CreateClient();
             var accepted = _server.AcceptAsync();
             var connecting = client.ConnectAsync(ServerUri, new Dictionary<string, string> {["X-Test"] = "1"});
             var exchange = await accepted;
@@ -130,6 +130,23 @@ namespace Messaging.Tests
             await server.SendTextAsync("third");
             await two.Task.WaitAsync(Wait);
             Assert.Equal(new[] {"first second", "third"}, received);
+            ((IDisposable) client).Dispose();
+        }
+
+        [Fact]
+        public async Task A_client_whose_handshake_failed_connects_again_and_disconnects()
+        {
+            var client = CreateClient();
+            var accepted = _server.AcceptAsync();
+            var connecting = client.ConnectAsync(ServerUri);
+            (await accepted).Dispose();
+            await Assert.ThrowsAsync<WebSocketException>(() => connecting.WaitAsync(Wait));
+
+            var (_, server, _) = await ConnectAsync(client);
+            var answering = server.AnswerCloseAsync();
+            await client.DisconnectAsync(WebSocketCloseStatus.Normal).WaitAsync(Wait);
+            await answering;
+            Assert.False(client.IsConnected);
             ((IDisposable) client).Dispose();
         }
 
