@@ -34,9 +34,9 @@ namespace Messaging.Tests
 
         private Uri ServerUri => new Uri($"ws://127.0.0.1:{_server.Port}/socket");
 
-        private async Task<(WebSocketMessageClient Client, WebSocket Server, TestServer.Exchange Exchange)> ConnectAsync()
+        private async Task<(WebSocketMessageClient Client, WebSocket Server, TestServer.Exchange Exchange)> ConnectAsync(WebSocketMessageClient client = null)
         {
-            var client = CreateClient();
+            client ??= CreateClient();
             var accepted = _server.AcceptAsync();
             var connecting = client.ConnectAsync(ServerUri, new Dictionary<string, string> {["X-Test"] = "1"});
             var exchange = await accepted;
@@ -114,6 +114,39 @@ namespace Messaging.Tests
 
             await client.SendTextMessageAsync("abcdefghij", chunkSize: 3).WaitAsync(Wait);
             Assert.Equal("abcdefghij", Encoding.UTF8.GetString((await server.ReceiveMessageAsync()).Bytes));
+            ((IDisposable) client).Dispose();
+        }
+
+        [Fact]
+        public async Task A_one_frame_message_after_a_fragmented_one_is_received()
+        {
+            var (client, server, _) = await ConnectAsync();
+            var received = new List<string>();
+            var two = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            client.MessageReceived += e => { received.Add(e.Message.Text); if (received.Count == 2) two.TrySetResult(true); };
+
+            await server.SendTextAsync("first ", endOfMessage: false);
+            await server.SendTextAsync("second");
+            await server.SendTextAsync("third");
+            await two.Task.WaitAsync(Wait);
+            Assert.Equal(new[] {"first second", "third"}, received);
+            ((IDisposable) client).Dispose();
+        }
+
+        [Fact]
+        public async Task A_client_whose_handshake_failed_connects_again_and_disconnects()
+        {
+            var client = CreateClient();
+            var accepted = _server.AcceptAsync();
+            var connecting = client.ConnectAsync(ServerUri);
+            (await accepted).Dispose();
+            await Assert.ThrowsAsync<WebSocketException>(() => connecting.WaitAsync(Wait));
+
+            var (_, server, _) = await ConnectAsync(client);
+            var answering = server.AnswerCloseAsync();
+            await client.DisconnectAsync(WebSocketCloseStatus.Normal).WaitAsync(Wait);
+            await answering;
+            Assert.False(client.IsConnected);
             ((IDisposable) client).Dispose();
         }
 
