@@ -1,6 +1,6 @@
 // Stand-in for the Soomla Traceback SDK, an ad-analytics service that is not rebuilt: it watches
 // the ads that the ad networks show and tells its listener when one is displayed or closed. No ad
-// network shows ads on this host (see stubs/LorvoDorMediation), so the listener is kept but never
+// network shows ads on this host (see stubs/IronSourceMediation), so the listener is kept but never
 // told; the SDK sends nothing.
 using Android.App;
 using Android.Runtime;

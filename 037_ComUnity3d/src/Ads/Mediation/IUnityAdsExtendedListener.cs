@@ -18,14 +18,14 @@ namespace Com.Unity3d.Ads.Mediation {
 		/// must match the handler's exact name in the invoker, or native registration of this
 		/// callback fails.
 		/// </summary>
-		[global::Android.Runtime.Register ("onUnityAdsClick", "(Ljava/lang/String;)V", "GetOnUnityAdsClick_Ljava_lang_String_Handler:Com.Unity3d.Ads.Mediation.IUnityAdsExtendedListenerInvoker, LorvoDorUnityAdsAdapter-Android_v4.1.3")]
+		[global::Android.Runtime.Register ("onUnityAdsClick", "(Ljava/lang/String;)V", "GetOnUnityAdsClick_Ljava_lang_String_Handler:Com.Unity3d.Ads.Mediation.IUnityAdsExtendedListenerInvoker, IronSourceUnityAdsAdapter-Android_v4.1.3")]
 		void OnUnityAdsClick (string p0);
 
 		/// <summary>
 		/// The JNI signature must match the Java method exactly, including the nested-class "$"
 		/// form for PlacementState.
 		/// </summary>
-		[global::Android.Runtime.Register ("onUnityAdsPlacementStateChanged", "(Ljava/lang/String;Lcom/unity3d/ads/UnityAds$PlacementState;Lcom/unity3d/ads/UnityAds$PlacementState;)V", "GetOnUnityAdsPlacementStateChanged_Ljava_lang_String_Lcom_unity3d_ads_UnityAds_PlacementState_Lcom_unity3d_ads_UnityAds_PlacementState_Handler:Com.Unity3d.Ads.Mediation.IUnityAdsExtendedListenerInvoker, LorvoDorUnityAdsAdapter-Android_v4.1.3")]
+		[global::Android.Runtime.Register ("onUnityAdsPlacementStateChanged", "(Ljava/lang/String;Lcom/unity3d/ads/UnityAds$PlacementState;Lcom/unity3d/ads/UnityAds$PlacementState;)V", "GetOnUnityAdsPlacementStateChanged_Ljava_lang_String_Lcom_unity3d_ads_UnityAds_PlacementState_Lcom_unity3d_ads_UnityAds_PlacementState_Handler:Com.Unity3d.Ads.Mediation.IUnityAdsExtendedListenerInvoker, IronSourceUnityAdsAdapter-Android_v4.1.3")]
 		void OnUnityAdsPlacementStateChanged (string p0, global::Com.Unity3d.Ads.UnityAds.PlacementState p1, global::Com.Unity3d.Ads.UnityAds.PlacementState p2);
 
 	}

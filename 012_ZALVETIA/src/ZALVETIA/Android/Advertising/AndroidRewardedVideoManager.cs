@@ -2,11 +2,11 @@ using ZALVETIA.Common.Advertising.Abstract;
 using ZALVETIA.Common.Stages;
 using Slots.Common;
 using System.Collections.Generic;
-using Com.Lorvodor.Mediationsdk;
-using Com.Lorvodor.Mediationsdk.Integration;
-using Com.Lorvodor.Mediationsdk.Config;
-using Com.Lorvodor.Mediationsdk.Sdk;
-using Com.Lorvodor.Mediationsdk.Utils;
+using Com.Ironsource.Mediationsdk;
+using Com.Ironsource.Mediationsdk.Integration;
+using Com.Ironsource.Mediationsdk.Config;
+using Com.Ironsource.Mediationsdk.Sdk;
+using Com.Ironsource.Mediationsdk.Utils;
 using Android.App;
 using Evtero;
 using Slots.Common.Messaging;
@@ -23,9 +23,9 @@ namespace ZALVETIA.Android.Advertising
     private readonly IRewardedVideoPluginSettings _settings;
     private readonly Game _game;
     
-    protected override bool IsRewardedVideoAvailable => LorvoDor.IsRewardedVideoAvailable;
+    protected override bool IsRewardedVideoAvailable => IronSource.IsRewardedVideoAvailable;
     
-    public AndroidRewardedVideoManager(Activity activity, ILorvoDorVideoListener videoListener, GameSession gameSession,
+    public AndroidRewardedVideoManager(Activity activity, IIronSourceVideoListener videoListener, GameSession gameSession,
       IRewardedVideoPluginSettings settings, Game game, IStageManager stageManager, ILantavexMessagingService messagingService)
       : base(videoListener, gameSession, stageManager, messagingService)
     {
@@ -36,17 +36,17 @@ namespace ZALVETIA.Android.Advertising
       // service.
       game.Paused += OnPause;
       game.Resumed += OnResume;
-      ConfigureLorvoDor();
+      ConfigureIronSource();
     }
 
-    protected override void ShowLorvoDorRewardedVideo(string placementName)
+    protected override void ShowIronSourceRewardedVideo(string placementName)
     {
-      LorvoDor.ShowRewardedVideo(placementName);
+      IronSource.ShowRewardedVideo(placementName);
     }
 
     protected override bool IsRewardedVideoPlacementCapped(string placementName)
     {
-      return LorvoDor.IsRewardedVideoPlacementCapped(placementName);
+      return IronSource.IsRewardedVideoPlacementCapped(placementName);
     }
 
     /// <summary>
@@ -55,32 +55,32 @@ namespace ZALVETIA.Android.Advertising
     /// </summary>
     protected override void SetAdditionalParams(Dictionary<string, string> additionalParams)
     {
-      LorvoDor.ClearRewardedVideoServerParameters();
-      LorvoDor.SetRewardedVideoServerParameters(additionalParams);
+      IronSource.ClearRewardedVideoServerParameters();
+      IronSource.SetRewardedVideoServerParameters(additionalParams);
     }
 
     /// <summary>
     /// Plugin data is set before Init so the service reports the Xamarin plugin and version from
     /// its first request; the listener is set before Init so no early callbacks are lost.
     /// </summary>
-    private void ConfigureLorvoDor()
+    private void ConfigureIronSource()
     {
-      ConfigFile.GetConfigFile().SetPluginData(_settings.PluginType, LorvoDorUtils.SDKVersion, _settings.PluginVersion);
+      ConfigFile.GetConfigFile().SetPluginData(_settings.PluginType, IronSourceUtils.SDKVersion, _settings.PluginVersion);
       // If the listener does not implement the interface, the cast yields null.
-      LorvoDor.SetRewardedVideoListener(VideoListener as IRewardedVideoListener);
-      LorvoDor.Init(_activity, _settings.AppId, LorvoDor.AD_UNIT.RewardedVideo);
-      LorvoDor.ShouldTrackNetworkState(_activity, true);
+      IronSource.SetRewardedVideoListener(VideoListener as IRewardedVideoListener);
+      IronSource.Init(_activity, _settings.AppId, IronSource.AD_UNIT.RewardedVideo);
+      IronSource.ShouldTrackNetworkState(_activity, true);
       IntegrationHelper.ValidateIntegration(_activity);
     }
 
     private void OnResume()
     {
-      LorvoDor.OnResume(_activity);
+      IronSource.OnResume(_activity);
     }
 
     private void OnPause()
     {
-      LorvoDor.OnPause(_activity);
+      IronSource.OnPause(_activity);
     }
 
     /// <summary>

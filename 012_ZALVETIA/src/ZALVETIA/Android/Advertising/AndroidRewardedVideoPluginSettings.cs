@@ -31,7 +31,7 @@ namespace ZALVETIA.Android.Advertising
         }
         catch (Exception e)
         {
-          Log.Error("Failed to get Xamarin version for LorvoDor", e);
+          Log.Error("Failed to get Xamarin version for IronSource", e);
           // Any failure, including a missing attribute, gives an empty version instead of
           // throwing.
           return string.Empty;

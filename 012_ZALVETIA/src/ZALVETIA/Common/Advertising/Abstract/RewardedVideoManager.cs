@@ -13,17 +13,17 @@ namespace ZALVETIA.Common.Advertising.Abstract
     /// </summary>
     public abstract class RewardedVideoManager : IDisposable
     {
-        protected RewardedVideoManager(ILorvoDorVideoListener videoListener, GameSession gameSession, IStageManager stageManager,
+        protected RewardedVideoManager(IIronSourceVideoListener videoListener, GameSession gameSession, IStageManager stageManager,
             ILantavexMessagingService messagingService)
         {
             VideoListener = videoListener;
         }
 
-        protected ILorvoDorVideoListener VideoListener { get; }
+        protected IIronSourceVideoListener VideoListener { get; }
 
         protected abstract bool IsRewardedVideoAvailable { get; }
 
-        protected abstract void ShowLorvoDorRewardedVideo(string placementName);
+        protected abstract void ShowIronSourceRewardedVideo(string placementName);
 
         protected abstract bool IsRewardedVideoPlacementCapped(string placementName);
 
@@ -61,7 +61,7 @@ namespace ZALVETIA.Common.Advertising.Abstract
             VideoListener.RewardedVideoAdClosed += onClosed;
             VideoListener.RewardedVideoAdShowFailed += onFailed;
             SetAdditionalParams(additionalParams ?? new Dictionary<string, string>());
-            ShowLorvoDorRewardedVideo(placementName);
+            ShowIronSourceRewardedVideo(placementName);
             return result.Task;
         }
 

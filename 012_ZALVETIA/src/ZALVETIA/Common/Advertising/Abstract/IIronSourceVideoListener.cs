@@ -5,7 +5,7 @@ namespace ZALVETIA.Common.Advertising.Abstract
     /// <summary>
     /// Hears from the ad mediation service, on the game's thread, of its rewarded videos.
     /// </summary>
-    public interface ILorvoDorVideoListener
+    public interface IIronSourceVideoListener
     {
         event Action RewardedVideoAdClosed;
 

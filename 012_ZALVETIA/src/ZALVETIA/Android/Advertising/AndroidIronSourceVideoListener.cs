@@ -1,8 +1,8 @@
 using System;
 using ZALVETIA.Common.Advertising.Abstract;
-using Com.Lorvodor.Mediationsdk.Logger;
-using Com.Lorvodor.Mediationsdk.Model;
-using Com.Lorvodor.Mediationsdk.Sdk;
+using Com.Ironsource.Mediationsdk.Logger;
+using Com.Ironsource.Mediationsdk.Model;
+using Com.Ironsource.Mediationsdk.Sdk;
 using Slots.Common;
 using Slots.Common.Screen;
 
@@ -11,7 +11,7 @@ namespace ZALVETIA.Android.Advertising
   /// <summary>
   /// Bridges the ad mediation service's rewarded video callbacks onto the game thread as C# events.
   /// </summary>
-  public class AndroidLorvoDorVideoListener : Java.Lang.Object, ILorvoDorVideoListener, IRewardedVideoListener
+  public class AndroidIronSourceVideoListener : Java.Lang.Object, IIronSourceVideoListener, IRewardedVideoListener
   {
     #region Events
 
@@ -27,12 +27,12 @@ namespace ZALVETIA.Android.Advertising
 
     private readonly IDispatcher _dispatcher;
 
-    public AndroidLorvoDorVideoListener(IDispatcher dispatcher)
+    public AndroidIronSourceVideoListener(IDispatcher dispatcher)
     {
       _dispatcher = dispatcher;
     }
 
-    #region ILorvoDorVideoListener
+    #region IIronSourceVideoListener
 
     /// <summary>
     /// The callbacks arrive from the ad service, and handlers are marshalled to the game thread
@@ -72,7 +72,7 @@ namespace ZALVETIA.Android.Advertising
     /// <summary>
     /// Only the error message text reaches subscribers; the error object is not passed on.
     /// </summary>
-    public void OnRewardedVideoAdShowFailed(LorvoDorError error)
+    public void OnRewardedVideoAdShowFailed(IronSourceError error)
     {
       if (RewardedVideoAdShowFailed != null)
       {

@@ -1,4 +1,4 @@
-// Stand-in for the LorvoDor mediation SDK's rewarded videos, an ad network that is not rebuilt:
+// Stand-in for the IronSource mediation SDK's rewarded videos, an ad network that is not rebuilt:
 // no ad network is reachable from this host, so once it is initialized the listener hears that no
 // rewarded video is available, and showing one fails with a "no ads to show" error; as the SDK
 // calls back, the listener is called on the main looper. A placement is never capped.
@@ -7,13 +7,13 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Com.Lorvodor.Mediationsdk.Logger;
-using Com.Lorvodor.Mediationsdk.Model;
-using Com.Lorvodor.Mediationsdk.Sdk;
+using Com.Ironsource.Mediationsdk.Logger;
+using Com.Ironsource.Mediationsdk.Model;
+using Com.Ironsource.Mediationsdk.Sdk;
 
-namespace Com.Lorvodor.Mediationsdk
+namespace Com.Ironsource.Mediationsdk
 {
-    public static class LorvoDor
+    public static class IronSource
     {
         public enum AD_UNIT { RewardedVideo, Interstitial, Offerwall, Banner }
 
@@ -36,7 +36,7 @@ namespace Com.Lorvodor.Mediationsdk
         {
             var told = listener;
             if (told != null)
-                new Handler(Looper.MainLooper).Post(() => told.OnRewardedVideoAdShowFailed(new LorvoDorError(NoAdsToShow, "No ads to show")));
+                new Handler(Looper.MainLooper).Post(() => told.OnRewardedVideoAdShowFailed(new IronSourceError(NoAdsToShow, "No ads to show")));
         }
 
         /// <summary>Server parameters go with an ad request; the stand-in makes none.</summary>
@@ -49,9 +49,9 @@ namespace Com.Lorvodor.Mediationsdk
     }
 }
 
-namespace Com.Lorvodor.Mediationsdk.Sdk
+namespace Com.Ironsource.Mediationsdk.Sdk
 {
-    [Register("com/lorvodor/mediationsdk/sdk/RewardedVideoListener", DoNotGenerateAcw = true)]
+    [Register("com/ironsource/mediationsdk/sdk/RewardedVideoListener", DoNotGenerateAcw = true)]
     public interface IRewardedVideoListener : IJavaObject
     {
         void OnRewardedVideoAdOpened();
@@ -60,17 +60,17 @@ namespace Com.Lorvodor.Mediationsdk.Sdk
         void OnRewardedVideoAdStarted();
         void OnRewardedVideoAdEnded();
         void OnRewardedVideoAdRewarded(Placement placement);
-        void OnRewardedVideoAdShowFailed(LorvoDorError error);
+        void OnRewardedVideoAdShowFailed(IronSourceError error);
         void OnRewardedVideoAdClicked(Placement placement);
     }
 }
 
-namespace Com.Lorvodor.Mediationsdk.Logger
+namespace Com.Ironsource.Mediationsdk.Logger
 {
-    [Register("com/lorvodor/mediationsdk/logger/LorvoDorError", DoNotGenerateAcw = true)]
-    public class LorvoDorError : Java.Lang.Object
+    [Register("com/ironsource/mediationsdk/logger/IronSourceError", DoNotGenerateAcw = true)]
+    public class IronSourceError : Java.Lang.Object
     {
-        public LorvoDorError(int errorCode, string errorMessage)
+        public IronSourceError(int errorCode, string errorMessage)
         {
             ErrorCode = errorCode;
             ErrorMessage = errorMessage;
@@ -81,18 +81,18 @@ namespace Com.Lorvodor.Mediationsdk.Logger
     }
 }
 
-namespace Com.Lorvodor.Mediationsdk.Model
+namespace Com.Ironsource.Mediationsdk.Model
 {
-    [Register("com/lorvodor/mediationsdk/model/Placement", DoNotGenerateAcw = true)]
+    [Register("com/ironsource/mediationsdk/model/Placement", DoNotGenerateAcw = true)]
     public class Placement : Java.Lang.Object
     {
     }
 }
 
-namespace Com.Lorvodor.Mediationsdk.Config
+namespace Com.Ironsource.Mediationsdk.Config
 {
     /// <summary>The plugin that the SDK reports itself through (its type and version).</summary>
-    [Register("com/lorvodor/mediationsdk/config/ConfigFile", DoNotGenerateAcw = true)]
+    [Register("com/ironsource/mediationsdk/config/ConfigFile", DoNotGenerateAcw = true)]
     public class ConfigFile : Java.Lang.Object
     {
         static readonly ConfigFile file = new ConfigFile();
@@ -112,7 +112,7 @@ namespace Com.Lorvodor.Mediationsdk.Config
     }
 }
 
-namespace Com.Lorvodor.Mediationsdk.Integration
+namespace Com.Ironsource.Mediationsdk.Integration
 {
     /// <summary>Checks the app's ad-network adapters: the stand-in has none to check.</summary>
     public static class IntegrationHelper
@@ -121,9 +121,9 @@ namespace Com.Lorvodor.Mediationsdk.Integration
     }
 }
 
-namespace Com.Lorvodor.Mediationsdk.Utils
+namespace Com.Ironsource.Mediationsdk.Utils
 {
-    public static class LorvoDorUtils
+    public static class IronSourceUtils
     {
         public const string SDKVersion = "stand-in";
     }
