@@ -1,37 +1,38 @@
-using Evtero.Utils;
+using System.Runtime.InteropServices;
 
 namespace Evtero.Particles.Emotion
 {
     /// <summary>
-    /// All four colour channels, both accelerations, size, rotation and sprite frame, with a single
-    /// size axis. foreach gives read-only copies, so modify elements by index or ref.
+    /// Packed sequential layout so the struct can be overlaid on the raw bytes of the layer
+    /// particle buffer. ParticleSize reports this struct's size, so adding or reordering fields
+    /// changes the buffer stride.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct Particle5750856
     {
         public Vector2D EmitPosition;
         public Vector2D Position;
         public Vector2D RenderPosition;
-        public float LifeTime;
-        public float ElapsedTime;
         public Vector2D Direction;
-        public float RadialAccel;
-        public float TangentialAccel;
+        public float ElapsedTime;
+        public float LifeTime;
         public float ColorR;
-        public float DeltaColorR;
         public float ColorG;
-        public float DeltaColorG;
         public float ColorB;
-        public float DeltaColorB;
         public float ColorA;
-        public float DeltaColorA;
         public float SizeX;
         public float RenderSizeX;
-        public float DeltaSizeX;
         public float Rotate;
-        public float DeltaRotate;
         public float Frame;
-        public float FrameSpeed;
         public int KeyFrameIndex;
-
+        public float RadialAccel;
+        public float TangentialAccel;
+        public float DeltaColorR;
+        public float DeltaColorG;
+        public float DeltaColorB;
+        public float DeltaColorA;
+        public float DeltaSizeX;
+        public float DeltaRotate;
+        public float FrameSpeed;
     }
 }
