@@ -1,41 +1,32 @@
-using Evtero.Components;
 using Evtero.Graphics;
 using Evtero.Renderers;
-using Evtero.Scene.V2;
 
 namespace Evtero.Scene.V3
 {
     /// <summary>
-    /// Mesh node that owns a MeshInterpolatorRenderer and draws it with the node's world transform
-    /// and color.
+    /// Draws an interpolated textured 2D mesh with ushort indices, using the node's world position,
+    /// origin, transform and colour.
     /// </summary>
-    public class MeshRendererNode<TIndex, TVertex, TPosInterpolator, TUvInterpolator, TRenderer> : BaseMeshRendererNode<TIndex, TVertex, TPosInterpolator, TUvInterpolator, TRenderer>
-        where TIndex: unmanaged
-        where TVertex: unmanaged
-        where TPosInterpolator: struct, IVertexInterpolator<TVertex>
-        where TUvInterpolator: struct, IVertexInterpolator<TVertex>
-        where TRenderer: struct, IMeshRenderer<TIndex, TVertex>
+    public class MeshRendererNode : BaseMeshRendererNode<ushort, VertexPosition2DTexture, PosInterpolator, UvInterpolator, PosTextureMeshRenderer>
     {
-        public MeshRendererNode(Game game) 
-            : base(
-                game, 
-                new MeshInterpolatorRenderer<TIndex, TVertex, TPosInterpolator, TUvInterpolator, TRenderer>())
+        public MeshRendererNode(Game game)
+            : base(game, new MeshInterpolatorRenderer<ushort, VertexPosition2DTexture, PosInterpolator, UvInterpolator, PosTextureMeshRenderer>())
         {
         }
 
         /// <summary>
-        /// The renderer is cast through object because MeshRenderer is typed more generally; it
-        /// only succeeds because the constructor always supplies this renderer type.
+        /// Fields are passed by ref so the world transform is handed over without copying it per
+        /// draw.
         /// </summary>
         public override void Draw(RenderContext renderContext)
         {
-            ((MeshInterpolatorRenderer<TIndex, TVertex, TPosInterpolator, TUvInterpolator, TRenderer>)(object)MeshRenderer).Draw(
-                ref TransformModel.WorldTransform.Position,
-                ref TransformModel.WorldTransform.Origin,
-                ref TransformModel.WorldTransform.Transform,
-                ref TransformModel.WorldColor,
-                renderContext.MeshBatch
-            );
+            // Draw the shape
+            MeshRenderer.Draw(
+                ref this.TransformModel.WorldTransform.Position,
+                ref this.TransformModel.WorldTransform.Origin,
+                ref this.TransformModel.WorldTransform.Transform,
+                ref this.TransformModel.WorldColor,
+                renderContext.MeshBatch);
         }
     }
 }

@@ -5,97 +5,89 @@ using Evtero.Renderers;
 
 namespace Evtero.Scene.V3
 {
-    /// <summary>
-    /// Copies each bone's world transform into BoneTransforms before a derived renderer draws the
-    /// mesh.
-    /// </summary>
-    public abstract class AbstractSkinnedMeshRendererNode : AbstractNode
+    public class SkinnedMeshRendererNode : AbstractNode
     {
-        private TransformModel[] _boneModels;
-        protected TransformOrigin2D[] BoneTransforms;
-        public readonly AbstractMeshRenderer Renderer;
-        
-        protected AbstractSkinnedMeshRendererNode(Game game, AbstractMeshRenderer renderer) : base(game)
-        {
-            // Empty until BoneModels is set, so Draw loops zero times on a fresh node.
-            BoneTransforms = Evtero.Utils.EmptyArray<TransformOrigin2D>.Instance;
-            Renderer = renderer;
-        }
 
-        public TransformModel[] BoneModels
-        {
-            get => _boneModels;
-            // Reallocates the transform buffer to match; setting null throws on value.Length. Both
-            // arrays keep equal length only as long as this setter is used.
-            set
-            {
-                _boneModels = value;
-                BoneTransforms = new TransformOrigin2D[value.Length];
-            }
-        }
-
-        public override void Draw(RenderContext renderContext)
-        {
-            // Bound by BoneTransforms, which the setter sizes to _boneModels, so each index is
-            // valid in both arrays.
-            for (var i = 0; i < BoneTransforms.Length; i++)
-            {
-                // ref readonly avoids an extra copy before the single copy into the array.
-                ref readonly var model = ref _boneModels[i].WorldTransform;
-                BoneTransforms[i] = model;
-            }
-        }
-    }
-
-    public class SkinnedMeshRendererNode<TPosInterpolator, TUvInterpolator> : AbstractSkinnedMeshRendererNode
-        where TPosInterpolator : struct, ISkinnedVertexInterpolator
-        where TUvInterpolator : struct, ISkinnedVertexInterpolator
-    {
+        /// <summary>
+        /// Built once per type, so every instance shares the same property map.
+        /// </summary>
         public static readonly PropertyMap PropertyMap = RegisterProperties(new PropertyMap());
-        public readonly SkinnedMeshRenderer<TPosInterpolator, TUvInterpolator> SkinnedMeshRenderer;
 
-        public override PropertyMap GetPropertyMap() => PropertyMap;
+        private TransformModel[] _boneModels;
+        private TransformOrigin2D[] _boneTransforms;
 
-        protected static new PropertyMap RegisterProperties(PropertyMap map)
+        public readonly SkinnedMeshRenderer SkinnedMeshRenderer;
+
+        public override PropertyMap GetPropertyMap()
         {
-            // Each property forwards to the interpolator, so the node keeps no copy of these
-            // values.
-            map.Register<SkinnedMeshRendererNode<TPosInterpolator, TUvInterpolator>, int>("StartPosition",
-                    (o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.StartPosition = v,
-                    o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.StartPosition)
-                .Register<SkinnedMeshRendererNode<TPosInterpolator, TUvInterpolator>, int>("EndPosition",
-                    (o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.EndPosition = v,
-                    o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.EndPosition)
-                .Register<SkinnedMeshRendererNode<TPosInterpolator, TUvInterpolator>, float>("AmountPosition",
-                    (o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.AmountPosition = v,
-                    o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.AmountPosition)
-                .Register<SkinnedMeshRendererNode<TPosInterpolator, TUvInterpolator>, int>("StartUv",
-                    (o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.StartUv = v,
-                    o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.StartUv)
-                .Register<SkinnedMeshRendererNode<TPosInterpolator, TUvInterpolator>, int>("EndUv",
-                    (o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.EndUv = v,
-                    o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.EndUv)
-                .Register<SkinnedMeshRendererNode<TPosInterpolator, TUvInterpolator>, float>("AmountUv",
-                    (o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.AmountUv = v,
-                    o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.AmountUv);
-            // Chains to AbstractNode, skipping properties of AbstractSkinnedMeshRendererNode,
-            // which registers none.
+            return PropertyMap;
+        }
+
+        /// <summary>
+        /// Exposes the skinned mesh interpolator's start, end and amount settings for position and
+        /// UV as animatable properties, each defaulting to zero, then adds the base node
+        /// properties.
+        /// </summary>
+        protected static PropertyMap RegisterProperties(PropertyMap map)
+        {
+            map.Register<SkinnedMeshRendererNode, int>("StartPosition", ((o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.StartPosition = v), (o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.StartPosition), 0);
+            map.Register<SkinnedMeshRendererNode, int>("EndPosition", ((o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.EndPosition = v), (o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.EndPosition), 0);
+            map.Register<SkinnedMeshRendererNode, float>("AmountPosition", ((o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.AmountPosition = v), (o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.AmountPosition), 0f);
+            map.Register<SkinnedMeshRendererNode, int>("StartUv", ((o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.StartUv = v), (o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.StartUv), 0);
+            map.Register<SkinnedMeshRendererNode, int>("EndUv", ((o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.EndUv = v), (o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.EndUv), 0);
+            map.Register<SkinnedMeshRendererNode, float>("AmountUv", ((o, v) => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.AmountUv = v), (o => o.SkinnedMeshRenderer.SkinnedMeshInterpolator.AmountUv), 0f);
             return AbstractNode.RegisterProperties(map);
         }
 
-        public SkinnedMeshRendererNode(Game game) : base(game, new SkinnedMeshRenderer<TPosInterpolator, TUvInterpolator>())
+        public SkinnedMeshRendererNode(Game game)
+            : base(game)
         {
-            // Safe cast: the base was just given this exact renderer type.
-            SkinnedMeshRenderer = (SkinnedMeshRenderer<TPosInterpolator, TUvInterpolator>) Renderer;
+            this.SkinnedMeshRenderer = new SkinnedMeshRenderer();
         }
 
+        /// <summary>
+        /// Setting this reallocates the bone transform array to the same length, so both arrays
+        /// stay index-aligned. A null value throws here.
+        /// </summary>
+        public TransformModel[] BoneModels
+        {
+            get
+            {
+                return _boneModels;
+            }
+            set
+            {
+                _boneModels = value;
+                _boneTransforms = new TransformOrigin2D[value.Length];
+            }
+        }
+
+        /// <summary>
+        /// Copies every bone's world transform into the array, so Draw sees the values from the
+        /// last update. Update must run once after BoneModels is set, and BoneModels must be set
+        /// before Update runs.
+        /// </summary>
+        public override void Update(GameTime time, TransformModel transformModel, AbstractModel[] customModels)
+        {
+            base.Update(time, transformModel, customModels);
+
+            for (int i = 0; i < _boneTransforms.Length; i++)
+            {
+                // Update the bone transforms
+                _boneTransforms[i] = _boneModels[i].WorldTransform;
+            }
+        }
+
+        /// <summary>
+        /// Uses the bone transforms gathered in the last update, not the live bone models.
+        /// </summary>
         public override void Draw(RenderContext renderContext)
         {
-            // Must run first so BoneTransforms holds this frame's bone transforms before the mesh
-            // draws.
-            base.Draw(renderContext);
-
-            SkinnedMeshRenderer.Draw(BoneTransforms, TransformModel.WorldColor, renderContext.MeshBatch);
+            SkinnedMeshRenderer.Draw(
+                _boneTransforms,
+                this.TransformModel.WorldColor,
+                renderContext.MeshBatch);
         }
+
     }
 }
