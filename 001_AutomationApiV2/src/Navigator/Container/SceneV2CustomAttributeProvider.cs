@@ -46,10 +46,10 @@ namespace AutomationApi.V2.Navigator.Container
             };
         }
 
-        public string GetValue(IGameComponentContainer obj, string attribute)
+        public string GetValue(IGameComponentContainer container, string attribute)
         {
             // An unknown attribute throws KeyNotFoundException; call IsCustomAttribute first.
-            return _attributesProvider[attribute].Invoke(obj);
+            return _attributesProvider[attribute].Invoke(container);
         }
 
         public bool IsCustomAttribute(string attribute)

@@ -7,6 +7,6 @@ namespace AutomationApi.Navigator.Container.CustomAttributes
     {
         bool IsCustomAttribute(string attribute);
 
-        string GetValue(IGameComponentContainer obj, string attribute);
+        string GetValue(IGameComponentContainer container, string attribute);
     }
 }
