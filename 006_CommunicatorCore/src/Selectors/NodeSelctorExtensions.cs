@@ -25,21 +25,21 @@ namespace Communicator.Core.Selectors
                     p.CheckBaseTypes = value;
                     return true;
                 case NodePredicateConjunction c:
-                    var result = false;
-                    foreach (var p1 in c.Predicates.OfType<NodePredicateByType>())
+                    var conjunctionChanged = false;
+                    foreach (var byTypePredicate in c.Predicates.OfType<NodePredicateByType>())
                     {
-                        result = true;
-                        p1.CheckBaseTypes = value;
+                        conjunctionChanged = true;
+                        byTypePredicate.CheckBaseTypes = value;
                     }
-                    return result;
+                    return conjunctionChanged;
                 case NodePredicateDisjunction d:
-                    var result2 = false;
-                    foreach (var p2 in d.Predicates.OfType<NodePredicateByType>())
+                    var disjunctionChanged = false;
+                    foreach (var byTypePredicate in d.Predicates.OfType<NodePredicateByType>())
                     {
-                        result2 = true;
-                        p2.CheckBaseTypes = value;
+                        disjunctionChanged = true;
+                        byTypePredicate.CheckBaseTypes = value;
                     }
-                    return result2;
+                    return disjunctionChanged;
                 default:
                     return false;
             }
