@@ -261,27 +261,27 @@ namespace Communicator.Listener
         [CommandHandler(typeof(SendStateMachineEventCommand))]
         protected Task<object> HandleCommand(SendStateMachineEventCommand cmd)
         {
-            var item = CommunicatorHelper.GetObject(_game, cmd.Selector);
-            var m = item.GetMethodMap().GetMethodHolder<string>("SendSMEvent");
+            var component = CommunicatorHelper.GetObject(_game, cmd.Selector);
+            var m = component.GetMethodMap().GetMethodHolder<string>("SendSMEvent");
             if (m == null)
             {
                 return TaskFromAckResponse(-1, "The found compoment does not support state");
             }
 
-            m.Invoke(item, new object[] { cmd.EventName });
+            m.Invoke(component, new object[] { cmd.EventName });
             return TaskFromAckResponse();
         }
 
         [CommandHandler(typeof(GetObjectCommand))]
         protected Task<object> HandleCommand(GetObjectCommand cmd)
         {
-            var obj = CommunicatorHelper.GetObject(_game, cmd.Selector);
-            if (obj == null)
+            var component = CommunicatorHelper.GetObject(_game, cmd.Selector);
+            if (component == null)
             {
                 return Task.FromResult<object>(null);
             }
 
-            var node = CommunicatorHelper.ParseElement(obj, CommunicatorHelper.GetPath(obj), cmd.State);
+            var node = CommunicatorHelper.ParseElement(component, CommunicatorHelper.GetPath(component), cmd.State);
             return Task.FromResult<object>(node);
         }
 
@@ -351,7 +351,7 @@ namespace Communicator.Listener
                 root.Children.Add(CommunicatorHelper.ParseElement(child, root.Path.WithStep(i), ObjectState.Hierarchy));
             }
 
-            var injections = _injections.Where(t => t.Scenes.All(s => s.TryGetTarget(out var temp))).Select(i => i.Entity).ToArray();
+            var injections = _injections.Where(t => t.Scenes.All(s => s.TryGetTarget(out _))).Select(i => i.Entity).ToArray();
 
             return Task.FromResult<object>(new SceneHierarchy { Root = root, Injections = injections });
         }
