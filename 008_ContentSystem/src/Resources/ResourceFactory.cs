@@ -23,17 +23,17 @@ namespace ContentSystem.Resources
 		public T Load<T>(string path)
 		{
 			var contentNode = GetContentNode(path);
-			object obj;
+			object loaded;
 			try
 			{
-				obj = contentNode.ContentManager.Load(typeof(T), Path.GetFileName(path));
+				loaded = contentNode.ContentManager.Load(typeof(T), Path.GetFileName(path));
 			}
 			finally
 			{
 				// Released whether or not Load throws.
 				contentNode.Free();
 			}
-			return (T) obj;
+			return (T) loaded;
 		}
 
 		public T Load<T>(string path, IDisposableOwner owner)

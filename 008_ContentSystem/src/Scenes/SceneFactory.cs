@@ -12,8 +12,8 @@ namespace ContentSystem.Scenes
 			_resourceFactory = resourceFactory;
 		}
 
-		public bool TryCreateAndInitialize<T>(string path, out T obj)
-			where T : GameComponent => TryCreate(path, true, out obj);
+		public bool TryCreateAndInitialize<T>(string path, out T scene)
+			where T : GameComponent => TryCreate(path, true, out scene);
 
 		public T CreateAndInitialize<T>(string path) 
 			where T : GameComponent => Create<T>(path, true);
