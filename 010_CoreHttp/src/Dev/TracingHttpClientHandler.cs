@@ -103,9 +103,9 @@ namespace Core.Http.Dev
 
                 Log.Trace($"{Environment.NewLine}{sb}{Environment.NewLine}");
             }
-            catch (Exception ex2)
+            catch (Exception traceException)
             {
-                Log.Warn($"Unable to trace request {request.RequestUri}", ex2);
+                Log.Warn($"Unable to trace request {request.RequestUri}", traceException);
             }
         }
     }
