@@ -67,21 +67,21 @@ namespace BrivaRix.Android.Common
 
         private void HandleAppboy(Intent intent)
         {
-            string str = string.Empty;
+            string link = string.Empty;
             LinkType linkType = GetLinkType();
             // A data URI containing the app scheme takes precedence over a "uri" extra.
             if (!string.IsNullOrEmpty(intent.DataString) && intent.DataString.Contains("brivarix://"))
             {
-                str = intent.DataString;
+                link = intent.DataString;
             }
             else if (intent.Extras != null && intent.Extras.ContainsKey("uri"))
             {
-                str = intent.Extras.GetString("uri");
+                link = intent.Extras.GetString("uri");
             }
 
-            if (!string.IsNullOrEmpty(str))
+            if (!string.IsNullOrEmpty(link))
             {
-                HandleLink(new DeepLinkData(str, DeepLinkSources.AppBoy, linkType));
+                HandleLink(new DeepLinkData(link, DeepLinkSources.AppBoy, linkType));
             }
         }
     }
