@@ -3,7 +3,7 @@ namespace ZALVETIA.Machines
     /// <summary>
     /// The player's experience as the machines feed it (the game session's experience controller):
     /// each spin adds its bet times the experience multiplier that the machine's answer reports, and
-    /// the new count is told through <see cref="ExperienceChanged"/>. The first commit holds no
+    /// the new count is told through <see cref="ExperienceChanged"/>. The program holds no
     /// experience bar (only its info tooltip), so no indicator is animated.
     /// </summary>
     public class ExperienceController : IExperienceController

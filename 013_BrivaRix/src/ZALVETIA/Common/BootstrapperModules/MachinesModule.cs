@@ -188,7 +188,7 @@ namespace ZALVETIA.Common.BootstrapperModules
                 plugin.Pause(true);
                 game.Platform.GameThreadEnvironment.MarshalAsync(() => plugin.Pause(false));
             };
-            // A level up (a spin's answer with rewards) pauses the plug-in until its host releases the awaiter: the first commit
+            // A level up (a spin's answer with rewards) pauses the plug-in until its host releases the awaiter: the program
             // holds no level-up presentation, so the host lets it go on at once, as a slot game lets one go that none hears.
             plugin.LevelChanged += (awaiter, args) => awaiter.Release();
             // A spin the player's coins can't pay asks the host for the coins' store: the lobby opens none (no store is in the
