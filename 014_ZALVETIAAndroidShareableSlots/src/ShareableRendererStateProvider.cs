@@ -95,9 +95,9 @@ namespace ZALVETIA.Android.ShareableSlots
 
         private int GetGlInt(OpenTK.Graphics.ES20.GetPName pName)
         {
-            int val;
-            OpenTK.Graphics.ES20.GL.GetInteger(pName, out val);
-            return val;
+            int value;
+            OpenTK.Graphics.ES20.GL.GetInteger(pName, out value);
+            return value;
         }
     }
 }
