@@ -186,9 +186,9 @@ namespace ZALVETIA.Common.UI.UserInterface.LobbyCustomization {
       }
     }
 
-    private void OnSpotlightScrollHandler(Vector2D obj) => OnScroll?.Invoke(GetScrollAreaHolderId(_centerPanelSpotlightScrollArea), obj);
-    private void OnAllSlotsScrollHandler(Vector2D obj) => OnScroll?.Invoke(GetScrollAreaHolderId(_centerPanelAllSlotsScrollArea), obj);
-    private void OnHighRollerScrollHandler(Vector2D obj) => OnScroll?.Invoke(GetScrollAreaHolderId(_centerPanelHighRollerScrollArea), obj);
+    private void OnSpotlightScrollHandler(Vector2D offset) => OnScroll?.Invoke(GetScrollAreaHolderId(_centerPanelSpotlightScrollArea), offset);
+    private void OnAllSlotsScrollHandler(Vector2D offset) => OnScroll?.Invoke(GetScrollAreaHolderId(_centerPanelAllSlotsScrollArea), offset);
+    private void OnHighRollerScrollHandler(Vector2D offset) => OnScroll?.Invoke(GetScrollAreaHolderId(_centerPanelHighRollerScrollArea), offset);
 
     private string GetScrollAreaHolderId(LobbyCenterScrollArea scrollArea) => scrollArea.Children[0]?.Children[0]?.Id;
 

@@ -97,7 +97,7 @@ namespace ZALVETIA.Common.UserInterface.Popups.AgeGate
             ConfirmPressed?.Invoke(_reelScroll.SelectedName);
         }
         
-        private void ReelScrollOnScroll(Vector2D obj)
+        private void ReelScrollOnScroll(Vector2D offset)
         {
             // The "AGE" placeholder at index 0 is not a real age, so confirm is enabled only once
             // the reel rests on a number.

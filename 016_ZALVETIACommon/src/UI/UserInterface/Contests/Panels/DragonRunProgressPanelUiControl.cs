@@ -304,7 +304,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Contests.Panels
             Game.Platform.TouchPanel.Down += OnTouchAnywhere;
         }
 
-        private void OnTouchAnywhere(Touch arg1)
+        private void OnTouchAnywhere(Touch touch)
         {
             OnInfoTooltipTimerElapsed();
         }

@@ -184,7 +184,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Contests.Panels.ColumbusStrike
             Game.Platform.TouchPanel.Down += OnTouchAnywhere;
         }
 
-        private void OnTouchAnywhere(Touch obj)
+        private void OnTouchAnywhere(Touch touch)
         {
             OnTooltipTimerElapsed();
         }
@@ -485,7 +485,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Contests.Panels.ColumbusStrike
             TooltipDoubleBombs_Hide();
         }
 
-        private void OnDoubleBombTooltipTouchAnywhere(Touch obj)
+        private void OnDoubleBombTooltipTouchAnywhere(Touch touch)
         {
             OnDoubleBombTooltipTimerElapsed();
         }
