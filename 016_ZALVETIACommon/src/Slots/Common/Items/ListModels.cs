@@ -29,7 +29,7 @@ namespace Slots.Common.Items
 
         public override object Data(Index index)
         {
-            return index.Row >= 0 && index.Row < _items.Count ? (object)_items[index.Row] : null;
+            return index.Row >= 0 && index.Row < _items.Count ? _items[index.Row] : null;
         }
 
         /// <summary>
