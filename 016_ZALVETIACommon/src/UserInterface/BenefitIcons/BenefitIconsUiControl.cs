@@ -4,7 +4,7 @@ using Slots.Common.Screen;
 namespace ZALVETIA.Common.UserInterface.BenefitIcons
 {
     /// <summary>
-    /// A row of benefit icons that a payment page takes in; nothing in the first commit calls a member of it.
+    /// A row of benefit icons that a payment page takes in; nothing calls a member of it.
     /// </summary>
     public class BenefitIconsUiControl : UiControl
     {

@@ -1,7 +1,7 @@
 namespace ZALVETIA.Common.UserInterface.UserCenter.UserProfile
 {
     /// <summary>
-    /// A popup of the user's profile (its edit popup extends it); nothing in the first commit calls a member of it.
+    /// A popup of the user's profile (its edit popup extends it); nothing calls a member of it.
     /// </summary>
     public interface IUserProfilePopup
     {

@@ -6,7 +6,7 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.UserProfile
 {
     /// <summary>
     /// The profile's legacy medal: its progress bar, value texts, medals' holder and the captions' states for a first
-    /// or a next medal. Nothing in the first commit calls it beyond its making.
+    /// or a next medal. Nothing calls it beyond its making.
     /// </summary>
     public class UserLegacyMedalView
     {

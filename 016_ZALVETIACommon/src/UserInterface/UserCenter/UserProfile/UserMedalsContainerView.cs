@@ -6,7 +6,7 @@ namespace ZALVETIA.Common.UserInterface.UserCenter.UserProfile
 {
     /// <summary>
     /// The profile's medals and badges area: the legacy medal, the badges' strip, their holders and the area's states
-    /// (loading, content, no communication) and coins reward. Nothing in the first commit calls it beyond its making.
+    /// (loading, content, no communication) and coins reward. Nothing calls it beyond its making.
     /// </summary>
     public class UserMedalsContainerView
     {

@@ -1,8 +1,8 @@
 namespace ZALVETIA.Common.UI.UserInterface.ColumbusStrike.PaymentPage
 {
     /// <summary>
-    /// How the booster payment page closed: closed (the default, a close without buying) or bought. Nothing in the
-    /// first commit reads it; its values are invented.
+    /// How the booster payment page closed: closed (the default, a close without buying) or bought. Nothing
+    /// reads it; its values are invented.
     /// </summary>
     public enum BuyBoosterResult
     {

@@ -1,7 +1,7 @@
 namespace Slots.Common.API.Model.Collectibles
 {
     /// <summary>
-    /// A chest that the duplicate page offers for the user's stars; nothing in the first commit reads a member of it.
+    /// A chest that the duplicate page offers for the user's stars; nothing reads a member of it.
     /// </summary>
     public class ChestInfoOption
     {
