@@ -40,7 +40,7 @@ public abstract class RepostResponseTransition<TResponse> : RepostTransition, IR
         void OnDone()
         {
             entering.Done -= OnDone;
-            if (target.Status == StateStatus.Entered && System.Linq.Enumerable.Contains(((BaseState)target.ParentState).GetActiveStates(), target))
+            if (target.Status == StateStatus.Entered && System.Linq.Enumerable.Contains(target.ParentState.GetActiveStates(), target))
                 Post();
         }
         entering.Done += OnDone;
