@@ -51,7 +51,7 @@ namespace ZALVETIA.Machines
                     progressObject.TransformModel.Scale = new Vector2D(m_progress.Progress, progressObject.TransformModel.Scale.Y);
                 }
             };
-            ((GameComponent)m_scene).Initialize();
+            m_scene.Initialize();
             m_game.FramePulse.FramePulsate += m_updateLoadingProgressDelegate;
         }
 
@@ -68,7 +68,7 @@ namespace ZALVETIA.Machines
         public void Dispose()
         {
             m_game.FramePulse.FramePulsate -= m_updateLoadingProgressDelegate;
-            ((GameComponent)m_scene).Dispose();
+            m_scene.Dispose();
             m_contentManager.Dispose();
         }
     }

@@ -52,7 +52,7 @@ namespace ZALVETIA.Machines.Shared
         public static GameComponent Load(this IResourceFactory resourceFactory, string path, SceneVersion sceneVersion)
         {
             return sceneVersion == SceneVersion.V3
-                ? (GameComponent)resourceFactory.Load<AbstractNode>(path)
+                ? resourceFactory.Load<AbstractNode>(path)
                 : resourceFactory.Load<SceneObject>(path);
         }
 
@@ -60,7 +60,7 @@ namespace ZALVETIA.Machines.Shared
         public static GameComponent Load(IResourceFactory resourceFactory, string path, object owner, SceneVersion sceneVersion)
         {
             return sceneVersion == SceneVersion.V3
-                ? (GameComponent)resourceFactory.Load<AbstractNode>(path, owner)
+                ? resourceFactory.Load<AbstractNode>(path, owner)
                 : resourceFactory.Load<SceneObject>(path, owner);
         }
 
@@ -70,7 +70,7 @@ namespace ZALVETIA.Machines.Shared
         {
             return sceneVersion == SceneVersion.V3
                 ? new MoveToObjectV3((AbstractNode)source, (AbstractNode)target)
-                : (Evtero.Actions.Interval.InterpolateIntervalAction<Vector2D>)new Evtero.Ext.MoveToObject((SceneObject)source, (SceneObject)target);
+                : new Evtero.Ext.MoveToObject((SceneObject)source, (SceneObject)target);
         }
 
         public static void SetVisibility(this GameComponent component, bool visible)

@@ -123,10 +123,10 @@ namespace ZALVETIA.Machines.Minigame.Fluent
             var s = ScenesDefiner.Eval(sceneName);
             var res = contentManager.Load<SceneResource>(s);
 
-            var obj = builder.BuildSceneObject<Evtero.Scene.V2.SceneObject>("root", res);
-            obj.Initialize();
+            var scene = builder.BuildSceneObject<Evtero.Scene.V2.SceneObject>("root", res);
+            scene.Initialize();
 
-            preloadedSceneObjects.Add(s,obj);
+            preloadedSceneObjects.Add(s,scene);
 
         }
 

@@ -152,11 +152,11 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
             }
         }
 
-        private AbstractState SetStateStartPopup(SceneObject obj)
+        private AbstractState SetStateStartPopup(SceneObject stateContainer)
         {
-            if (obj != null && obj.StateMachine != null)
+            if (stateContainer != null && stateContainer.StateMachine != null)
             {
-                return ((AbstractState)obj.StateMachine).FindStateById<AbstractState>(m_configReader.IntroSceneDescription.IntroAnimation);
+                return ((AbstractState)stateContainer.StateMachine).FindStateById<AbstractState>(m_configReader.IntroSceneDescription.IntroAnimation);
             }
             return null;
         }

@@ -561,25 +561,25 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
         /// </summary>
         /// <param name="obj">Объект для удаления.</param>
         /// <param name="dispose">Нужно ли заодно убить компонент.</param>
-        protected void RemoveFromMainScene(GameComponent obj, bool dispose = true)
+        protected void RemoveFromMainScene(GameComponent component, bool dispose = true)
         {
             // Does nothing after the round is destroyed or when given null.
-            if (IsDestroyed || obj == null)
+            if (IsDestroyed || component == null)
                 return;
 
             // A parentless object is removed from the root scene instead.
-            if (obj.GetParent() != null)
+            if (component.GetParent() != null)
             {
-                obj.GetParent().RemoveChild(obj, ComponentRemoveMode.Remove);
+                component.GetParent().RemoveChild(component, ComponentRemoveMode.Remove);
             }
             else
             {
-                Scene.RemoveChild(obj, ComponentRemoveMode.Remove);
+                Scene.RemoveChild(component, ComponentRemoveMode.Remove);
             }
 
             if (dispose)
             {
-                obj.Dispose();
+                component.Dispose();
             }
             
         }

@@ -131,7 +131,7 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 
             for (int i = 0; i < m_configReader.ItemsCount; i++)
             {
-                long val = winArray[i];
+                long itemValue = winArray[i];
                 // Picked items keep what they show, and only the unpicked ones are revealed.
                 if (m_selectedItemIndexes.Contains(i)) continue;
 
@@ -143,11 +143,11 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
                     wasWinStateSet = true;
                 }
 
-                m_items[i].NumberText = val;
+                m_items[i].NumberText = itemValue;
 
                 string state;
 
-                if (val > 0)
+                if (itemValue > 0)
                 {
                     state = m_configReader.WinStates.Count > 1 ?
                         m_configReader.WinStates[1].StateKey : "result_win_dim";
@@ -159,10 +159,10 @@ namespace ZALVETIA.Machines.Minigame.SmartMiniGameV2
 
                     // A negative value is extra picks. The picks item is placed over the revealed
                     // item and drawn above everything, since DrawOrder is int.MaxValue.
-                    if (val < 0)
+                    if (itemValue < 0)
                     {
                         var picksItem = GetPicksItem();
-                        picksItem.NumberText = val;
+                        picksItem.NumberText = itemValue;
                         picksItem.Container.GetTransformModel().Position = m_items[i].Container.GetTransformModel().Position;
                         picksItem.Container.DrawOrder = int.MaxValue;
                         m_scene.AddChild(picksItem.Container);

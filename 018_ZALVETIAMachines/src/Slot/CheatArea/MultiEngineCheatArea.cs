@@ -47,10 +47,10 @@ namespace ZALVETIA.Machines.Slot.CheatArea
             private readonly int _index;
             private readonly SceneObject _object;
 
-            public IndexedTouchWrapper(int index, SceneObject obj)
+            public IndexedTouchWrapper(int index, SceneObject sceneObject)
             {
                 _index = index;
-                _object = obj;
+                _object = sceneObject;
                 _object.TouchEvent += ObjectOnTouchEvent;
             }
 
@@ -144,8 +144,8 @@ namespace ZALVETIA.Machines.Slot.CheatArea
                 return;
             }
 
-            Node2SceneObject node2 = new Node2SceneObject(cheat.Game, cheat);
-            holder.AddChild(node2);
+            Node2SceneObject cheatWrapper = new Node2SceneObject(cheat.Game, cheat);
+            holder.AddChild(cheatWrapper);
         }
 
         private void WrapperOnTouch(int engine, AbstractTouchEvent e)
