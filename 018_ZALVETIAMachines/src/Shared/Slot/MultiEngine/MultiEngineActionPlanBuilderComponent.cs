@@ -84,7 +84,7 @@ namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
                 return new ParallelInterval(base.BuildStartSpinPlan(config, sounds, anticipatorConfig), Engines.CreateAllEnginesParallelAction(i =>
                     Engines[i] == engine
                         ? new EmptyIntervalAction(0)
-                        : ActionPlans.Spin.SpinStart(Engines[i], config.SpinStartDelay, new Vector2D(0, (float)config.SpinSpeed), config.AccelerationDuration)));
+                        : ActionPlans.Spin.SpinStart(Engines[i], config.SpinStartDelay, new Vector2D(0, config.SpinSpeed), config.AccelerationDuration)));
             }
 
             public override AbstractIntervalAction CheckAnticipationsBehavior(List<List<int>> viewReels, IAnticipationConfig anticipationConfig,

@@ -143,7 +143,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines
         protected static AbstractIntervalAction Sound(ISoundPlayerWrapper sound, bool play)
         {
             return sound == null ? new EmptyIntervalAction(0) :
-                play ? new PlaySoundAction(sound) : (AbstractIntervalAction)new StopSoundAction(sound);
+                play ? new PlaySoundAction(sound) : new StopSoundAction(sound);
         }
     }
 }

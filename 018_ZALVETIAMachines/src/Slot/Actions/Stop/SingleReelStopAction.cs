@@ -50,7 +50,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Stop
             if (_accelerateReel)
             {
                 actions.Add(new PlaySoundAction(_sounds.GetReelAccelerationSound()));
-                actions.Add(CreateAccelerationAction(new Vector2D(0, (float)_config.AnticipatedSpinSpeed)));
+                actions.Add(CreateAccelerationAction(new Vector2D(0, _config.AnticipatedSpinSpeed)));
             }
             actions.Add(new DelayAction(_stopDelay));
             actions.Add(new ReelStopAction(_engine, _reelId, _iconsOnReel));

@@ -31,7 +31,7 @@ namespace ZALVETIA.Machines.Slot.Common.LineModel
         protected int GetLineWidth(GameComponent scene, string lineWidthName)
         {
             var node = scene?.FindById<GameComponent>(lineWidthName) as SceneObject;
-            return node != null && node.BoundingRect.Height > 0 ? (int)node.BoundingRect.Height : DEFAULT_LINE_WIDTH;
+            return node != null && node.BoundingRect.Height > 0 ? node.BoundingRect.Height : DEFAULT_LINE_WIDTH;
         }
 
         /// <summary>The line model a line config file describes; none where the slot has no such file.</summary>

@@ -93,7 +93,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines.Animations
             // off: started, it would never stop); the others beside it.
             return new ParallelInterval(MachineEnvironment.ReelEngine.Active ? start : new EmptyIntervalAction(0), _reelEngines.CreateAllEnginesParallelAction(i => _reelEngines[i] == MachineEnvironment.ReelEngine
                 ? new EmptyIntervalAction(0)
-                : ActionPlans.Spin.SpinStart(_reelEngines[i], spinConfig.SpinStartDelay, new Vector2D(0, (float)spinConfig.SpinSpeed),
+                : ActionPlans.Spin.SpinStart(_reelEngines[i], spinConfig.SpinStartDelay, new Vector2D(0, spinConfig.SpinSpeed),
                     spinConfig.AccelerationDuration)));
         }
 
