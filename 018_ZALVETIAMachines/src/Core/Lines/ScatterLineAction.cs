@@ -15,7 +15,7 @@ namespace ZALVETIA.Machines.Core.Lines
 {
     /// <summary>
     /// A scatter win on the machines' own engine, line model and renderer (the 4xx machines' form of the framework's
-    /// scatter line, written from 417's subclass): the spin sound stops when only scatters pay, the paying lines are
+    /// scatter line): the spin sound stops when only scatters pay, the paying lines are
     /// drawn for the spin config's blink with the win sound, then the scatter line's icons play on their own.
     /// </summary>
     public class ScatterLineAction : BaseAction

@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Core.Lines
 {
     /// <summary>
     /// One win line shown on its own on the machines' own engine, line model and renderer (the 4xx machines' form of
-    /// the framework's single line, written from 442's and 414's subclasses): its sound around the line's action, the
+    /// the framework's single line): its sound around the line's action, the
     /// silent action given or else the line's icons (but the wilds) played with the single animation while the line is
     /// drawn for the spin config's blink.
     /// </summary>
@@ -105,7 +105,7 @@ namespace ZALVETIA.Machines.Core.Lines
 
     /// <summary>
     /// One win line shown on its own without sound, as <see cref="SingleLineSoundBlinkAction"/> shows it, no wild set
-    /// apart (the 4xx machines' silent single line, written from 442's and 414's subclasses).
+    /// apart (the 4xx machines' silent single line).
     /// </summary>
     public class SingleLineBlinkAction : SingleLineSoundBlinkAction
     {

@@ -5,7 +5,7 @@ using Evtero.Scene.V3;
 
 namespace ZALVETIA.Machines.Shared.Actions
 {
-    /// <summary>The machines' helpers for building actions (written from 442's sticky icons' callers).</summary>
+    /// <summary>The machines' helpers for building actions.</summary>
     public static class ActionExtensions
     {
         /// <summary>The list itself, with an empty action added when it holds none, so a sequence of it can run.</summary>

@@ -5,7 +5,7 @@ using Slots.Common.Scene.Resources;
 namespace ZALVETIA.Machines.Slot.Footer
 {
     /// <summary>
-    /// A footer whose free spins' mode its subclass sets (written from Slot414's footer): the mode is what the subclass
+    /// A footer whose free spins' mode its subclass sets: the mode is what the subclass
     /// keeps in <see cref="_isInFreeSpin"/>, its win told with the free spins' amount as a whole number, its free spins'
     /// texts shown or hidden with the mode and the free spins' total shown in the win text.
     /// </summary>

@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.MultiEngine
 {
     /// <summary>
-    /// The reels' sounds of a multi-engine slot whose engines share one set of sounds (written from 107's builder, which
+    /// The reels' sounds of a multi-engine slot whose engines share one set of sounds (107's builder
     /// gives it its count of regular sounds): a reel's anticipation plays the anticipation sound of its reel among the
     /// count the scene holds (the last of them past it), whichever engine the reel is on; the rest as
     /// <see cref="SpinSoundModelsComponent"/> finds them.

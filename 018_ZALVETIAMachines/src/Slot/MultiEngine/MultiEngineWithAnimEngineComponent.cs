@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Shared.Slot.MultiEngine;
 namespace ZALVETIA.Machines.Slot.MultiEngine
 {
     /// <summary>
-    /// The reel engines of a multi-engine slot with one engine kept to animate over the others (written from 107's
+    /// The reel engines of a multi-engine slot with one engine kept to animate over the others (as in 107's
     /// builder and spin animations, whose rotation engines leave it out): that engine rests (it neither spins nor stops
     /// with the others; the machine's component gives it the spin's view and shows it around a win), the first of the
     /// others stays the slot's engine.

@@ -5,7 +5,7 @@ namespace ZALVETIA.Machines.Slot.Preloader
 {
     /// <summary>
     /// The loading scene of a slot laid out upright (153's, 162's builders make it): the machine's own portrait loading
-    /// scene, its progress shown as the landscape one's (written from those builders, its only callers).
+    /// scene, its progress shown as the landscape one's (those builders are its only callers).
     /// </summary>
     public class PortraitPreloaderControl : PreloaderControl
     {

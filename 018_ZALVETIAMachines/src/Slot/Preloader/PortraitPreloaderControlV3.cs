@@ -5,7 +5,7 @@ namespace ZALVETIA.Machines.Slot.Preloader
 {
     /// <summary>
     /// The upright loading scene of a slot whose scenes are of the newer form (174's builder makes it): its progress shown
-    /// as the other loading scenes' (written from that builder, its only caller).
+    /// as the other loading scenes' (that builder is its only caller).
     /// </summary>
     public class PortraitPreloaderControlV3 : PreloaderControl
     {

@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.Components;
 namespace ZALVETIA.Machines.Slot.RespinsSlot
 {
     /// <summary>
-    /// The panel that counts a machine's re-spins left (written from its callers: 212's builder and re-spin feature
+    /// The panel that counts a machine's re-spins left (its callers: 212's builder and re-spin feature
     /// handler, 137's counter panel): the panel and its count text are looked up by the machine's name convention; the
     /// panel is shown and hidden by its states and the text shows the count.
     /// </summary>

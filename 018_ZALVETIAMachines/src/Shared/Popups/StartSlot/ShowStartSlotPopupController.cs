@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 namespace ZALVETIA.Machines.Shared.Popups.StartSlot
 {
     /// <summary>
-    /// The start popup of a slot (written from the machines' modules, which register a form of it and its validator):
+    /// The start popup of a slot (the machines' modules register a form of it and its validator):
     /// as the slot starts, where the machine registers a validator and it holds, the popup's scene plays its start animation over the slot and
     /// closes when it is done (or, where it may close, on back).
     /// </summary>

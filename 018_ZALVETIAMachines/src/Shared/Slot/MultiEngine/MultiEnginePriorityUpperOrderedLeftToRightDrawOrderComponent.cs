@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
 {
     /// <summary>
-    /// The draw order of a slot of several reel engines with priority icons (written from 442's module): on each
+    /// The draw order of a slot of several reel engines with priority icons: on each
     /// engine's renderers the priority icons draw above all others, a later one of the list above an earlier one; the
     /// upper icons (the machine's regular icons) above the rest; icons of the same rank from left to right, then in the
     /// engine's order.

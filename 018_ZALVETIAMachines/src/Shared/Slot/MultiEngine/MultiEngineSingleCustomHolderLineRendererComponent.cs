@@ -3,8 +3,8 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 namespace ZALVETIA.Machines.Shared.Slot.MultiEngine
 {
     /// <summary>
-    /// The win lines' layer of a multi-engine slot in one holder of the scene named by the machine (written from 417's
-    /// module, "lines_holder_0"): every engine's lines are drawn on it.
+    /// The win lines' layer of a multi-engine slot in one holder of the scene named by the machine (417's
+    /// module names "lines_holder_0"): every engine's lines are drawn on it.
     /// </summary>
     public class MultiEngineSingleCustomHolderLineRendererComponent : LineRendererComponent
     {

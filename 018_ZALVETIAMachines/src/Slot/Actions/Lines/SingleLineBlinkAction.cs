@@ -11,7 +11,7 @@ namespace ZALVETIA.Machines.Slot.Actions.Lines
 {
     /// <summary>
     /// One win line shown on its own as <see cref="SingleLineSoundBlinkAction"/> shows it, no wild set apart, with the
-    /// sound given (none by default): the silent single line of 177's and 122's regular spins, written from them.
+    /// sound given (none by default): the silent single line of 177's and 122's regular spins.
     /// </summary>
     public class SingleLineBlinkAction : SingleLineSoundBlinkAction
     {

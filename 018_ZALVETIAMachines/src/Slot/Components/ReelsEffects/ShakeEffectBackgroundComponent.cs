@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Slot.Components.ReelsEffects
     /// <summary>
     /// Shakes the slot's scene (or the node of the id given) while an effect plays: every
     /// <c>frequency</c> ms for <c>duration</c> ms it is moved off its place by up to <c>maxOffset</c> in each
-    /// direction, then put back (written from 146's builder: its frequency, the hippo's time and its maximum shake
+    /// direction, then put back (146's builder gives its frequency, the hippo's time and its maximum shake
     /// offset; the node's id, null there, is a reading of its last argument).
     /// </summary>
     public class ShakeEffectBackgroundComponent : SlotComponent, IReelsEffect

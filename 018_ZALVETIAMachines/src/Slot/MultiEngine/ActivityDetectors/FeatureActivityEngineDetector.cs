@@ -5,7 +5,7 @@ using SpinResponse = ReelsEngine.BaseGame.ReelNetAPI.SpinResponse;
 namespace ZALVETIA.Machines.Slot.MultiEngine.ActivityDetectors
 {
     /// <summary>
-    /// Active while the responses carry the feature of a trigger type (written from 190's detector and 212's builder):
+    /// Active while the responses carry the feature of a trigger type:
     /// on the spin that starts it only where asked, still on the one after its last; without a previous response
     /// (recovery) the current one decides. viewReels are ignored.
     /// </summary>

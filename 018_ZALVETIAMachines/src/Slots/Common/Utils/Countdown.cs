@@ -4,7 +4,7 @@ namespace Slots.Common.Utils
 {
     /// <summary>
     /// A countdown its owner updates each frame (152's puzzle popup, 164's domino panel and map popup): it reports the
-    /// time left while there is some, and its end once, when the time left reaches zero (written from those callers).
+    /// time left while there is some, and its end once, when the time left reaches zero.
     /// </summary>
     public class Countdown
     {

@@ -9,7 +9,7 @@ namespace ZALVETIA.Machines.Shared.Popups.Jackpot.Modules
     /// <summary>
     /// One jackpot popup type (mini, major...) on the shared popup: its factory and its show controller, which opens
     /// it by JackpotPopupControllerAutoCloseWithButton (made by the popup manager, externally owned). The machines
-    /// name how their popups close; the one structure a file of the first commit holds is the auto close with its
+    /// name how their popups close; the one structure the program holds is the auto close with its
     /// button, and every structure closes so here (a reading).
     /// </summary>
     public class JackpotPopupModule : Module

@@ -4,7 +4,7 @@ using System.Linq;
 namespace ZALVETIA.Machines.Shared.Slot.Anticipation.Calculator
 {
     /// <summary>
-    /// Anticipation by count with one chance (written from 417's module): only the first reel that anticipates by the
+    /// Anticipation by count with one chance: only the first reel that anticipates by the
     /// config's ranges does.
     /// </summary>
     public class OneChanceCalculator : ByCountCalculator, IAnticipatorCalculator

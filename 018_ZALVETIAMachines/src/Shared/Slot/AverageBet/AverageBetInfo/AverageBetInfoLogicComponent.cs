@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Components;
 namespace ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo
 {
     /// <summary>
-    /// Shows the average bet the server told in the footer's bet (written from 442's builder and module): as free
+    /// Shows the average bet the server told in the footer's bet: as free
     /// spins that a spin with the average bet's info began are applied, and as the slot is initialized on a start that tells one.
     /// </summary>
     public class AverageBetInfoLogicComponent : SlotComponent

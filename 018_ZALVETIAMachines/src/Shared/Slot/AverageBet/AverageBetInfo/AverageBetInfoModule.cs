@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
 namespace ZALVETIA.Machines.Shared.Slot.AverageBet.AverageBetInfo
 {
     /// <summary>
-    /// The average bet a MAAS machine's server tells (written from 442's module and builder): the machine's bet
+    /// The average bet a MAAS machine's server tells: the machine's bet
     /// manager on it, as the other MAAS modules register it, the component that shows it and the worker that applies it
     /// ("ApplyAverageBetWorker", as the machines' workers resolve it) and the one that gives the player's bet back ("ClearAverageBetWorker").
     /// </summary>

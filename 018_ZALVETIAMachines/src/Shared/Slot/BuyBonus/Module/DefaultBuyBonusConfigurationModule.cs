@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Shared.Slot.BuyBonus.Button;
 namespace ZALVETIA.Machines.Shared.Slot.BuyBonus.Module
 {
     /// <summary>
-    /// The buy bonus' default configuration, which the MAAS machines' modules register (424, 451; written from them):
+    /// The buy bonus' default configuration, which the MAAS machines' modules register (424, 451):
     /// the holder of the machine's buy bonus feature, which its builder's buy bonus components set, and the button's
     /// visibility, which its listeners and 376's progress hide and show.
     /// </summary>

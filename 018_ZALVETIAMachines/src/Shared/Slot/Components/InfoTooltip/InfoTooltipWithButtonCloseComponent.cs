@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Shared.Slot.Components.InfoTooltip
 {
     /// <summary>
-    /// The slot's info button and its tooltip (written from the MAAS machines' modules and builders, 417, 442, 450),
+    /// The slot's info button and its tooltip (used by the MAAS machines' modules and builders, 417, 442, 450),
     /// whose tooltip has a close button of its own (the id they hand in): its press closes the tooltip. The info button
     /// is the one 421's module names ("btn_info").
     /// </summary>

@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 namespace ZALVETIA.Machines.Shared.Slot.Components.MiniGame
 {
     /// <summary>
-    /// The mini game's state (written from 451's mini game module, which binds its workers to Stop -> MiniGame and
+    /// The mini game's state (451's mini game module binds its workers to Stop -> MiniGame and
     /// InitGame -> MiniGame): entered after a stop whose answer leads to the mini game ("IsBonusGame") or on a start
     /// that resumes one ("IsBonusGameRecovery"); its workers push the mini game's answer, and the flow goes on from it
     /// along the paths that lead out of Stop (as the jackpot's state does), its free spins through their begin.

@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.Scene;
 namespace ZALVETIA.Machines.Shared.Slot.Components.MovableIcons
 {
     /// <summary>
-    /// The icons moved over the reels' area of a multi-engine slot whose cells are engines of one cell (written from
+    /// The icons moved over the reels' area of a multi-engine slot whose cells are engines of one cell (as in
     /// 442's re-spins module): placed as on the reels' area, the icon under a cell read and set on the cell's engine.
     /// </summary>
     public class MultiEngineReelsAreaIconMovementController : ReelsAreaIconMovementController

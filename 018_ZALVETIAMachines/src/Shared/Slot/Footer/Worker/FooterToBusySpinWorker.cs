@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Footer;
 
 namespace ZALVETIA.Machines.Shared.Slot.Footer.Worker
 {
-    /// <summary>Puts the footer in its busy spin state (written from its callers, Slot414's and Slot361's modules).</summary>
+    /// <summary>Puts the footer in its busy spin state (its callers: Slot414's and Slot361's modules).</summary>
     public class FooterToBusySpinWorker : IWorker
     {
         private readonly ISpinStopFooter _footer;

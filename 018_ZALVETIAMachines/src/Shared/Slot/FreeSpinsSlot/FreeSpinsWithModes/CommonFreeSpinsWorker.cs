@@ -17,7 +17,7 @@ namespace ZALVETIA.Machines.Shared.Slot.FreeSpinsSlot.FreeSpinsWithModes
     }
 
     /// <summary>
-    /// A step of free spins of several kinds (written from 451's free spins modules, which register one processor per kind
+    /// A step of free spins of several kinds (451's free spins modules register one processor per kind
     /// and step): runs the step's processor of the kind the current answer plays (its free spins' mode id); none when no
     /// processor serves it.
     /// </summary>

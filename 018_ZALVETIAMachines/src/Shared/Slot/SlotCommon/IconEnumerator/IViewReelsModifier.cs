@@ -107,7 +107,7 @@ namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator
         }
     }
 
-    /// <summary>The view's lists in reverse order (written from 417's module: its start's rows as its engines take them).</summary>
+    /// <summary>The view's lists in reverse order (as 417's module uses it: its start's rows as its engines take them).</summary>
     public class ReverseViewReelsModifier : IViewReelsModifier
     {
         public void Modify(List<List<int>> viewReels)

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.MultiEngine;
 namespace ZALVETIA.Machines.Shared.Slot.SlotCommon.IconEnumerator
 {
     /// <summary>
-    /// The icon enumerators of a multi-engine slot (written from 417's module) that each start on their part of the
+    /// The icon enumerators of a multi-engine slot that each start on their part of the
     /// start's view: the start's view (row by row, as the server gives it) goes through the modifiers in their order,
     /// then each engine's enumerator takes the cells of its place.
     /// </summary>

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 namespace ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers
 {
-    /// <summary>A worker whose work is a call on a part it is given (written from 442's module: its meter's reset).</summary>
+    /// <summary>A worker whose work is a call on a part it is given (as 442's module resets its meter).</summary>
     public class FuncWorker<T> : IWorker
     {
         private readonly T _target;

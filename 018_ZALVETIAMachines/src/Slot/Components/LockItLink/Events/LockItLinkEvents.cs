@@ -4,7 +4,7 @@ using ReelsEngine.EventArgs;
 namespace ZALVETIA.Machines.Slot.Components.LockItLink.Events
 {
     /// <summary>
-    /// A lock-it-link bonus's events (written from 190's event sender and in-game bonus factory): each holds its
+    /// A lock-it-link bonus's events: each holds its
     /// sender's awaiter until its listeners let it go.
     /// </summary>
     public static class LockItLinkEvents

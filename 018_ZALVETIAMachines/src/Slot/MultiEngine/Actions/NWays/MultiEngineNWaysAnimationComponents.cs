@@ -12,7 +12,7 @@ namespace ZALVETIA.Machines.Slot.MultiEngine.Actions.NWays
     /// The spin animations of a multi-engine slot that pays ways (162's builder makes them, its own regular and bonus
     /// spins build on them): as the lines' ones, but each engine that plays frames its ways' icons in their colours
     /// (its ways' plan, 49's <see cref="NWaysActionPlanBuilder"/>, on its frames' line model) instead of drawing lines
-    /// (written from 162's builder and components, their only callers).
+    /// (162's builder and components are their only callers).
     /// </summary>
     internal static class MultiEngineNWaysPlans
     {

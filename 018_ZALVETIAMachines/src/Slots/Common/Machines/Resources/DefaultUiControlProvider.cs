@@ -8,7 +8,7 @@ namespace Slots.Common.Machines.Resources
 {
     /// <summary>
     /// Makes a slot's control through the slot's control factory (the names fill its resource's placeholders) and puts it
-    /// at the place given; written from 442's feature controllers, which add it to their holders.
+    /// at the place given; 442's feature controllers add it to their holders.
     /// </summary>
     public class DefaultUiControlProvider<T> where T : UiControl
     {

@@ -15,7 +15,7 @@ namespace ZALVETIA.Machines.Shared.Popups.ReSpins.Structures.SingleStructure
 {
     /// <summary>
     /// The re-spins' start popup of the single structure where the machine gives no form of its own (its scene
-    /// `start_respins`, as the first commit's start popup names it): shown, then closed by its start button (where
+    /// `start_respins`, as the start popup names it): shown, then closed by its start button (where
     /// its closing structure has one, or by its idle's end, whichever is first) or by its idle's end, then hidden.
     /// </summary>
     public class SingleStructureReSpinsStartPopupController : SingleStructureReSpinsStartPopupControllerBase<StartReSpinsPopup>

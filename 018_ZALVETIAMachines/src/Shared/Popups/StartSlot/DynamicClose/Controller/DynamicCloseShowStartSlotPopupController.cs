@@ -9,8 +9,8 @@ using ZALVETIA.Machines.Shared.Popups.StartSlot.DynamicClose.Data;
 namespace ZALVETIA.Machines.Shared.Popups.StartSlot.DynamicClose.Controller
 {
     /// <summary>
-    /// The start popup as DynamicCloseStartSlotPopupModule registers it (written from that module and the machines' modules that
-    /// load it), closed by the structure the machine chooses: with InfinityTransitions at its transitions' end; with the slot's
+    /// The start popup as DynamicCloseStartSlotPopupModule registers it and the machines' modules
+    /// load it, closed by the structure the machine chooses: with InfinityTransitions at its transitions' end; with the slot's
     /// sounds and the game's essential data, which are in by the slot's start, at its animation's end or on the time out.
     /// A machine that registers no validator shows none.
     /// </summary>

@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.Components;
 namespace ZALVETIA.Machines.Shared.Slot.Components.AnimMultiReelEngine.Maas
 {
     /// <summary>
-    /// A MAAS slot's animation engine (written from 417's module, which hands it the engine's index): as the slot's
+    /// A MAAS slot's animation engine (417's module hands it the engine's index): as the slot's
     /// runners run after a stop, the engine shows its part of the response (as the multi-engine spin requestor split
     /// it), else the whole response's view.
     /// </summary>
