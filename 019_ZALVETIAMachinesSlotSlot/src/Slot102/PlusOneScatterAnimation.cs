@@ -167,15 +167,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot102
                 {
                     var point = _references[i];
                     
-                    var obj = _origin;
-                    if (obj != null)
+                    var origin = _origin;
+                    if (origin != null)
                     {
                         // Positions are world coordinates, so the parent's world position is
                         // subtracted to get a local offset.
-                        obj.TransformModel.Position = point - Parent.TransformModel.WorldTransform.Position;
-                        obj.Update(GameTime.Zero);
-                        obj.Draw(renderContext);
-                        anyInterrupted |= obj.IsInterruptBatch;
+                        origin.TransformModel.Position = point - Parent.TransformModel.WorldTransform.Position;
+                        origin.Update(GameTime.Zero);
+                        origin.Draw(renderContext);
+                        anyInterrupted |= origin.IsInterruptBatch;
                     }
                 }
             }

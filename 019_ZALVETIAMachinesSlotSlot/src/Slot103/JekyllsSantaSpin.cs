@@ -113,10 +113,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot103
 						else
 							intervals.Add(Spin.WaitForStopReel(engine, closureReel));
 
-						var num = anticipatorNum;
+						var closureAnticipatorNum = anticipatorNum;
 						intervals.Add(new FuncIntervalAction(() =>
 						{
-							anticipatorActivators[num].Start(closureReel, closureAnticipator,
+							anticipatorActivators[closureAnticipatorNum].Start(closureReel, closureAnticipator,
 								config.AnticipationIcons[closureAnticipator],
 								config.AnticipationIcons[closureAnticipator]);
                             var snd = sounds.GetAnticipatorSound(closureReel, closureAnticipator);
@@ -138,7 +138,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot103
 								intervals.Add(Spin.WaitForStopReel(engine, closureReel));
 								intervals.Add(Sounds.Stop(sounds.GetReelAccelerationSound()));
 
-								var num = anticipatorNum;
+								var closureAnticipatorNum = anticipatorNum;
 								var isLose = anticipatorsIconCount[anticipatorNum] < config.MinIconsForWin[0];
 								intervals.Add(new FuncIntervalAction(() =>
 								{
@@ -146,7 +146,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot103
 									{
 										if (isLose)
 										{
-											anticipatorActivators[num].Stop(
+											anticipatorActivators[closureAnticipatorNum].Stop(
 												config.AnticipationReels[closureAnticipator][i],
 												closureAnticipator,
 												config.AnticipationIcons[closureAnticipator],

@@ -155,7 +155,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot110
 
 			// Replays the reel-stop sound on each direction change, restarting it if it is still
 			// playing.
-			Action<int> playstop = obj =>
+			Action<int> playstop = reel =>
 			{
 				var sound = sounds.GetStopReelSound();
 				if (sound != null)

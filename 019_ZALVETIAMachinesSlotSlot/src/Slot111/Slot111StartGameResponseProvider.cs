@@ -15,13 +15,13 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot111
 		/// </summary>
 		public override ReelsEngine.BaseGame.ReelNetAPI.StartGameResponse ConvertObject(Slots.Common.API.Model.Machine.StartGameResponse gameResponse)
 		{
-			var obj = base.ConvertObject(gameResponse);
+			var startGameResponse = base.ConvertObject(gameResponse);
 
-			TransformIcons(obj.SpinResponse.ViewReels);
-			TransformIcons(obj.SpinedReels);
-			TransformIcons(obj.InitialReels);
+			TransformIcons(startGameResponse.SpinResponse.ViewReels);
+			TransformIcons(startGameResponse.SpinedReels);
+			TransformIcons(startGameResponse.InitialReels);
 
-			return obj;
+			return startGameResponse;
 		}
 
 		/// <summary>

@@ -48,7 +48,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot114
 			var hasSolution = new bool[config.AnticipationIcons.Length];
 			var actions = new List<AbstractIntervalAction>();
 			Vector2D velocity = new Vector2D(0, config.AnticipatedSpinSpeed);
-			System.Action<int> playstop = obj => {
+			System.Action<int> playstop = reel => {
 				var stopReelSound = sounds.GetStopReelSound(); 
                 if (stopReelSound != null )
                 {

@@ -35,7 +35,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot144
         public override void Initialize()
         {
             base.Initialize();
-            _activator = new ActionActivator(((GameEnvironment)MachineEnvironment).Game.FramePulse);
+            _activator = new ActionActivator(MachineEnvironment.Game.FramePulse);
         }
 
         public override void Subscribe()

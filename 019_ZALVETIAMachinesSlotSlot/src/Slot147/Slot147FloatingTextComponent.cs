@@ -57,7 +57,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot147
                 return;
             }
 
-            _floatingText.BfSearch<GameComponent>(TextId)?.ChangeText(((long)current.WinAmount).ToCommaSeparatedString());
+            _floatingText.BfSearch<GameComponent>(TextId)?.ChangeText(current.WinAmount.ToCommaSeparatedString());
             _floatingText.PostStateMachineEvent("show");
         }
 

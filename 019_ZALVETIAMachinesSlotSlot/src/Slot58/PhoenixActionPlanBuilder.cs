@@ -60,14 +60,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot58
 						int count = viewReels[i].Count;
 						// Length of the run of this wild starting at row j. For a column [5,2,2,7]
 						// with wild 2 and j=1 the run is 2, and for j=0 it is 0.
-						int num = (from x in viewReels[i].GetRange(lineDataIndex, count - lineDataIndex).TakeWhile( p => p == wild ) select x).ToList().Count;
+						int wildRunLength = (from x in viewReels[i].GetRange(lineDataIndex, count - lineDataIndex).TakeWhile( p => p == wild ) select x).ToList().Count;
 						// Only the top cell of a wild run qualifies, because the cell above must
 						// hold a different icon. So a run of wilds starts its animation once, not
 						// once per row.
 						if(lineDataIndex != -1 && old != locationDependentIconId && old == wildIcon.IconIndex && wildActivator != null)
 						{
 							int closureReel = i;
-							int wildPosition = WildEnumerator.GetIconPosition(j, num);
+							int wildPosition = WildEnumerator.GetIconPosition(j, wildRunLength);
 							int wildIndex = WildEnumerator.GetIconIndex(wildIcon.IconIndex, i, viewReels);
 
 							// single means the wild covers the whole column height. Only then is

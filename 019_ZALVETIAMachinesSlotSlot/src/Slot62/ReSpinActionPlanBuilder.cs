@@ -154,7 +154,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot62
 
             // Subscribed at the head of the sequence and removed at its tail, so the stop sound
             // plays on direction changes only while this plan runs.
-            Action<int> playstop = obj =>
+            Action<int> playstop = reel =>
             {
                 var soundPlayer = sounds.GetStopReelSound();
                 if (soundPlayer != null) soundPlayer.Play();

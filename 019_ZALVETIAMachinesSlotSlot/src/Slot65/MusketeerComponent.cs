@@ -103,12 +103,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot65
 			// Only Aramis also loads the curtain feature into the curtain holder.
 			if (id == MusketeerType.Aramis)
 			{
-				var sceneObject1 = _resourceFactory.Load<AbstractNode>("slot/feature.object");
-				if (sceneObject1 != null && _curtainHolder != null)
+				var featureObject = _resourceFactory.Load<AbstractNode>("slot/feature.object");
+				if (featureObject != null && _curtainHolder != null)
 				{
-					GameComponentExtensions.AddChild(_curtainHolder, sceneObject1);
+					GameComponentExtensions.AddChild(_curtainHolder, featureObject);
 
-					var curtain = sceneObject1.FindById<AbstractNode>(MusketeerHelper.CONTAINER_NAME);
+					var curtain = featureObject.FindById<AbstractNode>(MusketeerHelper.CONTAINER_NAME);
 					if (curtain != null)
 					{
 						curtain.PostStateMachineEventAsync(MusketeerHelper.SHOW_STATE_NAME);

@@ -222,10 +222,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot67
 						iconData.Id = viewReels[reelIndex][lineIndex];
 						iconData.Reel = lineIndex;
 						iconData.Size = 1;
-						var flag = false;
+						var runEnded = false;
 						for (int j = reelIndex; j < reelsCount; j++)
 						{
-							if (!flag)
+							if (!runEnded)
 							{
 								for (int k = lineIndex + 1; k < linesCount; k++)
 								{
@@ -235,7 +235,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot67
 									}
 									else
 									{
-										flag = true;
+										runEnded = true;
 										iconData.Line = j;
 
 										break;

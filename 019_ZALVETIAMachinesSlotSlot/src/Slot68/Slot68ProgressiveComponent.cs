@@ -537,8 +537,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot68
 
             for (var i = _enableProgressItems; i < progressPosition; i++)
             {
-                var obj = _gameScene.FindById<SceneObject>(String.Format(LadderPattern, i));
-                obj?.PostStateMachineEventAsync(EnableLadderState);
+                var ladderItem = _gameScene.FindById<SceneObject>(String.Format(LadderPattern, i));
+                ladderItem?.PostStateMachineEventAsync(EnableLadderState);
             }
             _enableProgressItems = progressPosition;
 

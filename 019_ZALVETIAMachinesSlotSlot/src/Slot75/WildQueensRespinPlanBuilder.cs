@@ -132,22 +132,22 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot75
                 {
                     continue;
                 }
-                var temp = bonusIconsOnReels[i];
+                var bonusIcon = bonusIconsOnReels[i];
                 // Only positions on the given bonus reels are animated.
-                if (!reels.Contains(temp.Item1))
+                if (!reels.Contains(bonusIcon.Item1))
                 {
                     continue;
                 }
-                actions.Add(ActionPlans.Line.StartAnimationOnIcon(_engine, temp.Item1, temp.Item2, string.Empty));
+                actions.Add(ActionPlans.Line.StartAnimationOnIcon(_engine, bonusIcon.Item1, bonusIcon.Item2, string.Empty));
                 // Copies the loop index so each closure positions its own glow.
                 var index = i;
                 actions.Add(new FuncIntervalAction(() =>
                                                            {
-                                                               var o = _scene.FindById<SceneObject>(string.Format(GlowTemplate, index));
+                                                               var glow = _scene.FindById<SceneObject>(string.Format(GlowTemplate, index));
                                                                // Item3 is relative to icons_holder, so the holder
                                                                // offset is added.
-                                                               o.TransformModel.Position = temp.Item3 + holder.TransformModel.Position;
-                                                               o.PostStateMachineEvent("show");
+                                                               glow.TransformModel.Position = bonusIcon.Item3 + holder.TransformModel.Position;
+                                                               glow.PostStateMachineEvent("show");
                                                            }, true));
             }
             return new ParallelInterval(actions);

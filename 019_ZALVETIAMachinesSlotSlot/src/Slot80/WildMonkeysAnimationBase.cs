@@ -97,12 +97,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot80
             Utils.CenterSceneFullPosition(videoScene);
         }
 
-        public Task StartActionAsync(GameComponent obj, AbstractAction abstractAction)
+        public Task StartActionAsync(GameComponent component, AbstractAction abstractAction)
         {
             var taskSource = new TaskCompletionSource<object>();
             // Only one activator is kept, so starting a second action before the first finishes
             // loses the reference to the first.
-            _actionActivator = new ActionActivator(obj.GetFramePulse(), abstractAction);
+            _actionActivator = new ActionActivator(component.GetFramePulse(), abstractAction);
             // ReSharper disable once ConvertToLocalFunction
                 Action action = null;
                 // Removes itself from Done so a reused action does not complete a task that has

@@ -25,14 +25,14 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot86
         {
         }
 
-        public void SetLongIconRenderObject(IReelsIconsObject obj)
+        public void SetLongIconRenderObject(IReelsIconsObject renderObject)
         {
-            _longIconRenderObject = obj;
+            _longIconRenderObject = renderObject;
         }
 
-        public void SetLongAnimIconRenderObject(IReelsIconsObject obj)
+        public void SetLongAnimIconRenderObject(IReelsIconsObject renderObject)
         {
-            _longAnimIconRenderObject = obj;
+            _longAnimIconRenderObject = renderObject;
         }
 
         public override void Update(GameTime time)

@@ -101,10 +101,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot88
                   };
                 spinPlan.Insert(forvardsActionPlansId, new SequenceInterval(line));
 
-                var num = anticipatorNum;
+                var closureAnticipatorNum = anticipatorNum;
                 spinPlan.Add(new FuncIntervalAction(() =>
                 {
-                  anticipatorActivators[num].Start(closureReel,
+                  anticipatorActivators[closureAnticipatorNum].Start(closureReel,
                         closureAnticipator, -1,
                         config.
                         AnticipationIcons[closureAnticipator]);
@@ -145,7 +145,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot88
               {
                 spinPlan.Add(ReelsEngine.BaseGame.ActionPlans.Spin.WaitForStopReel(engine, closureReel));
                 spinPlan.Add(ReelsEngine.BaseGame.ActionPlans.Sounds.Stop(sounds.GetReelAccelerationSound()));
-                var num = anticipatorNum;
+                var closureAnticipatorNum = anticipatorNum;
                 // The loss is decided now, while the plan is built, so anticipator animations are
                 // only stopped on a loss.
                 var isLose = anticipatorMissesSum[anticipatorNum] <
@@ -157,7 +157,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot88
                ++i)
                   {
                     if (isLose)
-                      anticipatorActivators[num].Stop(
+                      anticipatorActivators[closureAnticipatorNum].Stop(
                      config.AnticipationReels[closureAnticipator][i],
                      closureAnticipator, -1,
                      closureAnticipator);

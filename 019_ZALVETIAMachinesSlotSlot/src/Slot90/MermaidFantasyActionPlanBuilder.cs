@@ -93,24 +93,24 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot90
                 {
                     // Scatter icon indexes are row-major over reelCount; with 5 reels, index 7
                     // gives reel 2, row 1.
-                    var i1 = i % reelCount;
+                    var reel = i % reelCount;
                     var j = i / reelCount;
 
 
-                    var iconIndex = viewReels[i1][j];
+                    var iconIndex = viewReels[reel][j];
 
 
                     // On the top or bottom row the index j + 1 is read, and if that cell is not
                     // icon 1, j is moved up one row.
                     if (j == 4 || j == 0)
                     {
-                        if (viewReels[i1][j + 1] != 1)
+                        if (viewReels[reel][j + 1] != 1)
                         {
                             j--;
                         }
                     }
 
-                    wildsData.IconsBatch.Add(new IconIndex(i1, j, iconIndex, true));
+                    wildsData.IconsBatch.Add(new IconIndex(reel, j, iconIndex, true));
                 }
             }
 

@@ -30,7 +30,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot90
 
             // Each direction change restarts the stop sound; the handler is attached at the start
             // and detached at the end of the plan.
-            Action<int> playstop = obj =>
+            Action<int> playstop = reel =>
             {
                 var soundPlayerWrapper = sounds.GetStopReelSound();
                 if (soundPlayerWrapper != null)

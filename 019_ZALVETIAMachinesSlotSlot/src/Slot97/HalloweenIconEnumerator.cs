@@ -120,12 +120,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
                 }
             }
 
-            private static int GetRepeatingCount(int[] array, int index, int value)
+            private static int GetRepeatingCount(int[] tape, int index, int value)
             {
                 int i = 0;
-                for (int j = index; j < array.Length; ++j)
+                for (int j = index; j < tape.Length; ++j)
                 {
-                    if (array[j] != value)
+                    if (tape[j] != value)
                     {
                         break;
                     }
@@ -138,9 +138,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
             /// Marks a tall symbol in place. When it starts at row 0 shorter than its height, the
             /// hidden top is returned and the visible cells take the lower part's negative offsets.
             /// </summary>
-            private static int[] MapSymbol(int[] array, int index, Symbol icon, bool resize = false)
+            private static int[] MapSymbol(int[] tape, int index, Symbol icon, bool resize = false)
             {
-                var repeating = GetRepeatingCount(array, index, icon.Index);
+                var repeating = GetRepeatingCount(tape, index, icon.Index);
                 if (index == 0 && icon.Height > repeating)
                 {
                     int[] result = new int[icon.Height - repeating];
@@ -152,7 +152,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
 
                     for (int i = 0; i < repeating; ++i)
                     {
-                        array[i] = -(icon.Height - repeating + i);
+                        tape[i] = -(icon.Height - repeating + i);
                     }
                     return result;
                 }
@@ -160,15 +160,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot97
                 {
                     // Resize never runs through the callers shown, since they use the default
                     // false; the array is local, so a resize would not reach the caller.
-                    if (index + icon.Height > array.Length && resize)
+                    if (index + icon.Height > tape.Length && resize)
                     {
-                        Array.Resize(ref array, index + icon.Height);
+                        Array.Resize(ref tape, index + icon.Height);
                     }
 
-                    array[index] = icon.ComplexIndex;
-                    for (int i = 1; i < icon.Height && (index + i) < array.Length; ++i)
+                    tape[index] = icon.ComplexIndex;
+                    for (int i = 1; i < icon.Height && (index + i) < tape.Length; ++i)
                     {
-                        array[index + i] = -i;
+                        tape[index + i] = -i;
                     }
                 }
 

@@ -29,7 +29,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot101.MysteryWilds
         public override void Initialize()
         {
             base.Initialize();
-            _reelEngine = ((GameEnvironment)MachineEnvironment).ReelEngine;
+            _reelEngine = MachineEnvironment.ReelEngine;
             _reelEngine.SlotsStoped += OnSlotsStopped;
         }
 

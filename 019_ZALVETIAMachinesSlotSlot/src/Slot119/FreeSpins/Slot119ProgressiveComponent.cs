@@ -103,9 +103,9 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot119.FreeSpins
         /// <summary>The flight of one coin from its icon (the icon fly delay times the coins before it) and its icon's substitution.</summary>
         protected abstract AbstractIntervalAction GetFlyAndSubstituteAction(IconIndex icon, int reelEngineIndex, GameComponent flyObject, Slot119FlyTarget flyTarget, Vector2D holderPosition, int delay);
 
-        protected abstract void OnCoinFlyStarted(GameComponent obj, Slot119FlyTarget target);
+        protected abstract void OnCoinFlyStarted(GameComponent flyObject, Slot119FlyTarget target);
 
-        protected abstract void OnCoinFlyEnded(GameComponent obj, Slot119FlyTarget target);
+        protected abstract void OnCoinFlyEnded(GameComponent flyObject, Slot119FlyTarget target);
 
         protected abstract void OnCoinsFlyStarted();
 

@@ -291,7 +291,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot153.FreeSpins
       // "default".
       _buffalos.PostStateMachineEvent("default");
     }
-    protected override void OnCoinFlyStarted(GameComponent obj, Slot119FlyTarget target)
+    protected override void OnCoinFlyStarted(GameComponent flyObject, Slot119FlyTarget target)
     {
       // The response is read here but not used afterwards.
       SpinResponse response = GameStateMachine.Stop.CurrentResponse;
@@ -303,10 +303,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot153.FreeSpins
       _freeSpinFeaturePanelTxt.PostStateMachineEvent("anim");
     }
 
-    protected override void OnCoinFlyEnded(GameComponent obj, Slot119FlyTarget target)
+    protected override void OnCoinFlyEnded(GameComponent flyObject, Slot119FlyTarget target)
     {
       // The flying object goes back to the provider's pool so it can be reused for the next coin.
-      _flyObjectProvider.Push(obj);
+      _flyObjectProvider.Push(flyObject);
     }
 
     protected override void OnCoinsFlyStarted()

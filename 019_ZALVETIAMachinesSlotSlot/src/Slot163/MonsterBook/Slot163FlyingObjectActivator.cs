@@ -46,16 +46,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot163.MonsterBook
         /// Moves the object by the world-space gap to the card bounds, then by half the card size;
         /// a 200 by 300 card adds 100 and 150.
         /// </summary>
-        private void SetWinTextAndPosition(GameComponent obj, GameComponent cardBounds, double winAmount)
+        private void SetWinTextAndPosition(GameComponent flyObject, GameComponent cardBounds, double winAmount)
         {
-            obj.FindById("card_number").GetFormattedTextLine().Text = winAmount.ToCommaSeparatedString();
+            flyObject.FindById("card_number").GetFormattedTextLine().Text = winAmount.ToCommaSeparatedString();
             var cardBoundsPosition = cardBounds.GetTransformModel().WorldTransform.Position;
-            var objWorldPosition = obj.CalculateTransformModel().WorldTransform.Position;
-            var sizePosition = cardBoundsPosition - objWorldPosition;
-            var obj3Position = obj.GetTransformModel().Position + sizePosition;
-            obj3Position.X += cardBounds.GetSize().Width / 2;
-            obj3Position.Y += cardBounds.GetSize().Height / 2;
-            obj.GetTransformModel().Position = obj3Position;
+            var flyObjectWorldPosition = flyObject.CalculateTransformModel().WorldTransform.Position;
+            var sizePosition = cardBoundsPosition - flyObjectWorldPosition;
+            var flyObjectPosition = flyObject.GetTransformModel().Position + sizePosition;
+            flyObjectPosition.X += cardBounds.GetSize().Width / 2;
+            flyObjectPosition.Y += cardBounds.GetSize().Height / 2;
+            flyObject.GetTransformModel().Position = flyObjectPosition;
         }
 
         /// <summary>

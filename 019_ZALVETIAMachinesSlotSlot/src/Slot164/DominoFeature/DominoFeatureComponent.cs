@@ -167,7 +167,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
             // shifts the countdown.
             _featureCountdown = new Countdown(() => timerManager.StartDateTime - DateTime.Now, delegate(TimeSpan timeSpan)
             {
-                string[] array = timeSpan.ToTimeWithTotalHoursString().Split(':');
+                string[] timeParts = timeSpan.ToTimeWithTotalHoursString().Split(':');
 
                 // Re-enables the panel on every tick, so it stays shown for as long as the
                 // countdown runs.
@@ -176,8 +176,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot164.DominoFeature
                 // Hours are taken from TotalHours so durations over a day are not wrapped; minutes
                 // and seconds come from the split string.
                 _timerHourts.TextRenderer.Text = $"{(int)timeSpan.TotalHours:00}";
-                _timerMinutes.TextRenderer.Text = array[1];
-                _timerSeconds.TextRenderer.Text = array[2];
+                _timerMinutes.TextRenderer.Text = timeParts[1];
+                _timerSeconds.TextRenderer.Text = timeParts[2];
             }, delegate
             {
                 // On expiry the timer is ended and the panel is torn down.

@@ -178,16 +178,16 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.RandomWild
             for (int i = 0; i < _stickyIcons.Count; i++)
             {
                 var iconIndex = _stickyIcons[i];
-                var obj = _wildObjects[i];
+                var wildObject = _wildObjects[i];
 
                 // The lambda captures per-iteration locals, so each coin gets its own icon
                 // position.
                 var appearAction = new FuncIntervalAction(() =>
                 {
-                    obj.Hidden = false;
-                    obj.PostStateMachineEvent("default");
-                    obj.PostStateMachineEvent("show");
-                    obj.TransformModel.Position = GetPositionInReel(iconIndex.Reel, iconIndex.Line);
+                    wildObject.Hidden = false;
+                    wildObject.PostStateMachineEvent("default");
+                    wildObject.PostStateMachineEvent("show");
+                    wildObject.TransformModel.Position = GetPositionInReel(iconIndex.Reel, iconIndex.Line);
                     Utils.PlaySound(_stickSound);
                 }, true);
 

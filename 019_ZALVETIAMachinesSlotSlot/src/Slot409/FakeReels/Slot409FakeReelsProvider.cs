@@ -80,19 +80,19 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot409.FakeReels
         /// <summary>
         /// Replaces values in place; jagged rows of different lengths are handled.
         /// </summary>
-        private static void ReplaceValues(int[][] array, int oldValue, int newValue)
+        private static void ReplaceValues(int[][] reels, int oldValue, int newValue)
         {
-            var iLength = array.Length;
+            var iLength = reels.Length;
 
             for (int i = 0; i < iLength; i++)
             {
-                var jLength = array[i].Length;
+                var jLength = reels[i].Length;
 
                 for (int j = 0; j < jLength; j++)
                 {
-                    if (array[i][j] == oldValue)
+                    if (reels[i][j] == oldValue)
                     {
-                        array[i][j] = newValue;
+                        reels[i][j] = newValue;
                     }
                 }
             }

@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.Model;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins.Popups
 {
     /// <summary>
-    /// The end of re-spins popup's data (written from its module, as 424's): the re-spins' accumulated win the answer
+    /// The end of re-spins popup's data (as 424's): the re-spins' accumulated win the answer
     /// holds (the spin's win where it holds none) and its win type.
     /// </summary>
     public class Slot451EndReSpinsPopupDataProvider : IEndReSpinsPopupDataProvider
@@ -21,7 +21,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins.Popups
         public EndReSpinPopupDto GetPopupData()
         {
             var current = _responseProvider.Current;
-            return new EndReSpinPopupDto((double) (current.ReSpinAccumulatedWin?.Value ?? current.WinAmount), 0, current.WinType.String());
+            return new EndReSpinPopupDto(current.ReSpinAccumulatedWin?.Value ?? current.WinAmount, 0, current.WinType.String());
         }
     }
 }
