@@ -62,7 +62,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot122.Actions
                 stops.AddRange(CreateSlotStoppedActions());
             }
 
-            return new SeriesAction((IList<AbstractIntervalAction>)stops);
+            return new SeriesAction(stops);
         }
 
         /// <summary>The icons the reels before this one hold, on this engine and the engines stopped before it.</summary>

@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.ScatterGameSelector;
 namespace ZALVETIA.Machines.Slot.Slot.Slot178.Scatter
 {
     /// <summary>
-    /// Machine 178's scatter pick (written from its two popups and its anim reel engine): a select-scatter mini game (one
+    /// Machine 178's scatter pick: a select-scatter mini game (one
     /// of the ids given) opens the feature selection, any other scatter mini game the popup that reveals each button's
     /// re-spins; both go on to the re-spins. The scenes' paths, button count and names are invented.
     /// </summary>
@@ -35,7 +35,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot178.Scatter
             var sceneVersion = MachineEnvironment.SlotParams.SceneVersion;
             return isSelectFeature
                 ? new Slot178SelectFeatureScatterPopupV2(_scatterGameRequest, _resourceFactory, totalBet, dto, sceneVersion)
-                : (IScatterPopup)new Slot178ScatterPopupV2(_scatterGameRequest, _resourceFactory, totalBet, dto, sceneVersion);
+                : new Slot178ScatterPopupV2(_scatterGameRequest, _resourceFactory, totalBet, dto, sceneVersion);
         }
     }
 }

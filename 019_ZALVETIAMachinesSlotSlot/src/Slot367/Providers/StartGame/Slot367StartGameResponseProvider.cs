@@ -61,7 +61,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Providers.StartGame
             var jackpots = new JackpotMessage { Jackpots = new List<JackpotItemMessage>() };
             foreach (var jackpot in source.Jackpots?.JackpotsInfo ?? Enumerable.Empty<Slot336.Api.Dto.StartGame.Slot336MaasJackpotInfo>())
             {
-                jackpots.Jackpots.Add(new JackpotItemMessage { Id = jackpot.JackpotId, Value = (long)jackpot.Multiplier });
+                jackpots.Jackpots.Add(new JackpotItemMessage { Id = jackpot.JackpotId, Value = jackpot.Multiplier });
             }
 
             spinInfo.features.Add(new FeatureMessage { TriggerType = "JACKPOTS", Values = new List<object> { jackpots } });

@@ -74,7 +74,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot369.Api.Providers
             target.reelsToSpin = source.ViewReels;
             var jackpots = new JackpotMessage
             {
-                Jackpots = (source.Jackpots?.JackpotsInfo ?? new()).Select(j => new JackpotItemMessage { Id = j.JackpotId, Value = (long)j.Multiplier }).ToList()
+                Jackpots = (source.Jackpots?.JackpotsInfo ?? new()).Select(j => new JackpotItemMessage { Id = j.JackpotId, Value = j.Multiplier }).ToList()
             };
             target.lastSpinResult = new SpinResult
             {

@@ -57,7 +57,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot376.Features.WildProgressByBet
 
         public Task RunAnimationAsync(string animation, CancellationToken token)
         {
-            var actions = _wilds.Select(wild => (AbstractIntervalAction)wild.PostStateMachineEventAndWait(animation)).ToList();
+            var actions = _wilds.Select(wild => wild.PostStateMachineEventAndWait(animation)).ToList();
             return _framePulse.StartActionAsync(new ParallelInterval(actions), token);
         }
 
