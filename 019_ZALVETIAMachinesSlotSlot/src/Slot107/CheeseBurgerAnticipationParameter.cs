@@ -5,7 +5,7 @@ using ReelsEngine;
 namespace ZALVETIA.Machines.Slot.Slot.Slot107
 {
     /// <summary>
-    /// The anticipation that 107's engines share as they stop one after another (written from its stop action and
+    /// The anticipation that 107's engines share as they stop one after another (used by its stop action and
     /// helper): the success attempts counted so far by each anticipation icon, each engine's anticipators of its last
     /// success (all disabled once an icon is locked), and the icons locked by a reel that lacked them.
     /// </summary>

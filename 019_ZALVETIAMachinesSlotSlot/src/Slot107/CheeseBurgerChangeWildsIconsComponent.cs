@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.MultiEngine;
 namespace ZALVETIA.Machines.Slot.Slot.Slot107
 {
     /// <summary>
-    /// 107's wilds change as they land (written from its builder, after its free spins' icon stop component, which
+    /// 107's wilds change as they land (its builder adds it after its free spins' icon stop component, which
     /// listens to the engines' reels the same way): when a reel of an engine stops, each wild icon on it plays its
     /// "change" animation (the name is invented: no file gives it).
     /// </summary>

@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot115
 {
     /// <summary>
-    /// 115's bush, which its builder puts before the game logic (written from it): as the reels stop on a winning
+    /// 115's bush, which its builder puts before the game logic: as the reels stop on a winning
     /// spin, the slot scene's bush plays (the node "bush" and its state "anim" are invented: no file names them).
     /// </summary>
     internal class Slot115BushAnimComponent : SlotComponent, IRunnerComponent

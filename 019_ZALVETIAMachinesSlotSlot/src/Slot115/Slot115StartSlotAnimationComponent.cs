@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot115
 {
     /// <summary>
-    /// 115's start animation (written from its builder, which names its state): the slot's start animation played in
+    /// 115's start animation (its builder names its state): the slot's start animation played in
     /// that state of the "start_slot" nodes, then freed.
     /// </summary>
     internal class Slot115StartSlotAnimationComponent : StartSlotAnimationComponent

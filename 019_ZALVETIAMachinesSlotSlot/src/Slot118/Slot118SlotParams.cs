@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot118
 {
     /// <summary>
-    /// Machine 118's engines (written from its builder and game zone manager): the regular zone's engine while no free
+    /// Machine 118's engines: the regular zone's engine while no free
     /// spins play and the free spins zone's engine while they do, each over the whole view of five reels by three rows with
     /// its 30 lines. The sizes, lines and scatter icon are invented.
     /// </summary>

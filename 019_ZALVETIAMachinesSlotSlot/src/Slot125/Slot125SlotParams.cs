@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot125
 {
     /// <summary>
-    /// Machine 125's engine (written from its builder, in the form of 142's, its family's): one engine of five reels by
+    /// Machine 125's engine (as 142's, its family's): one engine of five reels by
     /// three rows over the whole view with 30 lines, its scatter, bonus and flying wild icons (the icons are invented).
     /// </summary>
     internal class Slot125SlotParams : MultiEngineSlotParams

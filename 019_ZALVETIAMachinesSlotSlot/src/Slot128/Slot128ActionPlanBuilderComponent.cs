@@ -12,8 +12,8 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot128
 {
     /// <summary>
-    /// 128's action plan builder in the environment (written from its builder, which hands it 115's random voice, and
-    /// from its fast cash line animator, which nothing else makes): the jackpot machines' plans, its fast cash lines
+    /// 128's action plan builder in the environment (its builder hands it 115's random voice;
+    /// nothing else makes its fast cash line animator): the jackpot machines' plans, its fast cash lines
     /// shown first by its own animator, and the random voice before the win lines, as 98's plans play it.
     /// </summary>
     internal class Slot128ActionPlanBuilderComponent : BaseActionPlanBuilderComponent

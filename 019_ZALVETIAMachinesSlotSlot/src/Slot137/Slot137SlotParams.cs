@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot137
 {
     /// <summary>
-    /// Machine 137's engines (written from its builder, anim reel engine and slot switcher): the regular 5x3 slot (engine 0,
+    /// Machine 137's engines: the regular 5x3 slot (engine 0,
     /// its lines), the re-spins' slot of one 5x1 engine a row (engines 1-3, active on re-spins, as 212's), and the
     /// animation engine over the whole view (engine 4) that the anim reel engine shows for a win. The scatter icon is invented.
     /// </summary>

@@ -10,8 +10,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot152
     /// <summary>
     /// The timer of machine 152's progress feature (152's puzzle popup, 164's domino panel and map popup count down to
     /// it): the moment the feature's time runs out, read from the responses' timer feature (its seconds left; trigger
-    /// type invented: no file names it) as the timer is made and on each response a request brings, until it ends
-    /// (written from those callers).
+    /// type invented: no file names it) as the timer is made and on each response a request brings, until it ends.
     /// </summary>
     public class Slot152ProgressFeatureTimer
     {

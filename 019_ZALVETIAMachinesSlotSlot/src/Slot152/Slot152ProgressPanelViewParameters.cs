@@ -4,8 +4,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot152
 {
     /// <summary>
     /// What a view of machine 152's progress panel is made with (164's domino panel and map popup make it with their
-    /// machine's environment, the feature's timer and the feature's engine): its callers read its timer (written from
-    /// them).
+    /// machine's environment, the feature's timer and the feature's engine): its callers read its timer.
     /// </summary>
     public class Slot152ProgressPanelViewParameters
     {

@@ -13,7 +13,7 @@ using ZALVETIA.Machines.Slot.SlotCommon.Slot49;
 namespace ZALVETIA.Machines.Slot.Slot.Slot162
 {
     /// <summary>
-    /// Machine 162's parameters (written from its builder and constants): an upright ways slot of two engines on one
+    /// Machine 162's parameters: an upright ways slot of two engines on one
     /// view of five reels, its regular spins' engine (<see cref="Slot162Constants.RegularEngineIndex"/>) of
     /// <see cref="Slot162Constants.RegularLineCount"/> rows while no free spins play, its free spins' engine of
     /// <see cref="Slot162Constants.FreeSpinLineCount"/> rows while they do (the regular rows at the view's top:

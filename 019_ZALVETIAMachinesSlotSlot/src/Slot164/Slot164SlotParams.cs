@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot164
 {
     /// <summary>
-    /// Machine 164's parameters (written from its builder and its wheel): five engines of five reels by three rows on one
+    /// Machine 164's parameters: five engines of five reels by three rows on one
     /// view, the regular spins' one (engine 0) while no free spins play, the four free spins' slots (engines 1 to 4, two by
     /// two; the wheel opens two to four of them) while they do, each with its scatter (icon 1, the builder's anticipated
     /// icon). It fills the wild reels' table the builder shares with the reel engine and the wheel: the wild reels each of

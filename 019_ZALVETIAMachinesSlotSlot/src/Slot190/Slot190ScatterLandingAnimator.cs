@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 namespace ZALVETIA.Machines.Slot.Slot.Slot190
 {
     /// <summary>
-    /// Machine 190's scatters' landing (written from 212's builder, which lands 190's scatter so): a scatter plays its
+    /// Machine 190's scatters' landing (212's builder lands 190's scatter so): a scatter plays its
     /// landing while the scatters landed so far and those the reels still to stop can bring may still win (the
     /// conditional landing, one scatter a reel).
     /// </summary>

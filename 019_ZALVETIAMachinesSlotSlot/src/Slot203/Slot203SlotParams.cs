@@ -7,7 +7,7 @@ using ReelsEngine;
 namespace ZALVETIA.Machines.Slot.Slot.Slot203
 {
     /// <summary>
-    /// Machine 203's reels (written from its builder's components, in the form of 213's): one engine of 5 reels by 3 rows on
+    /// Machine 203's reels (as 213's): one engine of 5 reels by 3 rows on
     /// the newer scenes (V3) its jackpot tooltip reads, 189's too; 30 lines and the scatter 1 are invented (no file names them).
     /// </summary>
     internal class Slot203SlotParams : MultiEngineSlotParams

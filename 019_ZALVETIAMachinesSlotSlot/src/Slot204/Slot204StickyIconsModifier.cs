@@ -4,8 +4,8 @@ using ZALVETIA.Machines.Shared.Slot.ReponseModifiers;
 namespace ZALVETIA.Machines.Slot.Slot.Slot204
 {
     /// <summary>
-    /// Machine 204's answers as its game state machine's component takes them (written from it and its re-spins'
-    /// detectors, which count the sticky cells): a re-spin's view keeps the icons of the cells the answer before it held
+    /// Machine 204's answers as its game state machine's component takes them (its re-spins'
+    /// detectors count the sticky cells): a re-spin's view keeps the icons of the cells the answer before it held
     /// sticky (an invented reading: no file tells what 204's modifier rewrites).
     /// </summary>
     internal class Slot204StickyIconsModifier : IResponseModifier<SpinResponse>

@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot214
 {
     /// <summary>
-    /// Machine 214's engines (written from its builder and the cells its walking wilds and progress panels read): two slots of
+    /// Machine 214's engines: two slots of
     /// 5 reels by 3 rows side by side over a view of 10 reels (a cell's position is its row times 10 plus its reel), each
     /// with its own 20 lines; its characters' icons (2 and 15) are its wilds. Line counts and the scatter are invented.
     /// </summary>

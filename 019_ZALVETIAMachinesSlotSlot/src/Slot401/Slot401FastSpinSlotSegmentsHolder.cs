@@ -4,7 +4,7 @@ using Slots.Common.FeatureChecker;
 namespace ZALVETIA.Machines.Slot.Slot.Slot401
 {
     /// <summary>
-    /// The segment that turns fast spin on for each machine of 401's family (written from its builder, which asks it for
+    /// The segment that turns fast spin on for each machine of 401's family (its builder asks it for
     /// the current slot's): the one given for the slot, else the general fast spin segment (no file names another for
     /// 401 or 418).
     /// </summary>

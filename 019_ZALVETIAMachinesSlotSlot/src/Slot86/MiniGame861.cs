@@ -12,7 +12,7 @@ using Slots.Common.Utils;
 namespace ZALVETIA.Machines.Slot.Slot.Slot86
 {
     /// <summary>
-    /// Machine 86's progressive pick game (written from its variant MiniGame863 and the pick games beside it, 115's
+    /// Machine 86's progressive pick game (as its variant MiniGame863 and the pick games beside it, 115's
     /// first): the player opens items with the keys the bonus gives (bonusMaxLevel), each pick's prize is added to the
     /// win shown, and the last pick reveals the items left and ends on the final round with the bonus's total win.
     /// The variants change the items, settings file, keys shown, values' form and finish message.

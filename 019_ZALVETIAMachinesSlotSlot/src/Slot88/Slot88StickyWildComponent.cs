@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot88
 {
     /// <summary>
-    /// Machine 88's sticky wilds, which 115's builder gives its own sticky wild icon (written from it): the framework's
+    /// Machine 88's sticky wilds, which 115's builder gives its own sticky wild icon: the framework's
     /// sticky wild component over that icon (the cells an answer keeps that show it are covered until an answer keeps none).
     /// </summary>
     internal class Slot88StickyWildComponent : StickyWildComponent

@@ -8,7 +8,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot107
 {
     /// <summary>
     /// 107's footer: its free spins left and their total win also show in the two texts of the game's scene that its
-    /// footer component hands it (written from it, as the overlay panel's footer shows them).
+    /// footer component hands it (as the overlay panel's footer shows them).
     /// </summary>
     internal class CheeseBurgerFooter : SpinStopFooter
     {

@@ -5,7 +5,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot125.FreeSpins
 {
     /// <summary>
     /// The free spins of machine 125's family (162 builds on it): the machine's hooks as the free spins won in regular
-    /// play begin and end, told by the slot's state (written from 162's free spins component, its only user).
+    /// play begin and end, told by the slot's state (162's free spins component is its only user).
     /// </summary>
     internal class Slot125FreeSpinsComponent : SlotComponent
     {

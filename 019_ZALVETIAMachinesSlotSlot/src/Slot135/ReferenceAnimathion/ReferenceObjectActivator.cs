@@ -14,7 +14,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot135.ReferenceAnimathion
     /// Flies one scene object as many times at once as it is started: the object is put in a reference model
     /// under its own parent, and each flight draws that model from its start to its end (both less the offset
     /// given) on the movable renderer. The first flight plays the object's start state, the last one stopped its
-    /// stop state (written from 146's activator and the fly component that drives it, as 122's activators do).
+    /// stop state (as 146's activator, driven by its fly component, and 122's activators do).
     /// </summary>
     internal class ReferenceObjectActivator : IReferenceObjectActivator
     {

@@ -9,7 +9,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot137.Jackpot
 {
     /// <summary>
     /// The info tooltip of a newer-version scene that closes itself after a delay, as
-    /// <see cref="Slot137JackpotTooltip"/> does for the older scenes (written from Slot179's tooltip component).
+    /// <see cref="Slot137JackpotTooltip"/> does for the older scenes.
     /// </summary>
     internal class Slot137InfoTooltip : InfoTooltip
     {

@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.RespinsSlot;
 namespace ZALVETIA.Machines.Slot.Slot.Slot137.Respins
 {
     /// <summary>
-    /// 137's re-spins' counter panel (written from 137's free spins' animation and 280's panels, which pass it their
+    /// 137's re-spins' counter panel (137's free spins' animation and 280's panels pass it their
     /// name convention and update delay): the shared counter panel, driven by actions. An animated update plays the
     /// panel's update state and sets the count after the update delay.
     /// </summary>

@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot134.Jackpot;
 namespace ZALVETIA.Machines.Slot.Slot.Slot141.Jackpot
 {
     /// <summary>
-    /// Machine 141's jackpot panel's helper (written from its multi-engine panel and builder): four jackpots, played for
+    /// Machine 141's jackpot panel's helper: four jackpots, played for
     /// out of free spins, won by its doubloons, icons 12 and 13 (the count and the icons are invented: no file gives them).
     /// </summary>
     internal class Slot141JackpotPanelHelper : BaseJackpotPanelHelper, IMultiIconsJackpotPanelHelper

@@ -5,7 +5,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot162.Jackpot
 {
     /// <summary>
     /// Machine 162's jackpot panel: 125's panel of the progressives 1 to the count, shifted and counted as its custom
-    /// config tells (written from its builder, which hands it the count, 5, and that config).
+    /// config tells (its builder hands it the count, 5, and that config).
     /// </summary>
     internal class Slot162JackpotComponent : Slot125JackpotComponent
     {

@@ -7,7 +7,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot174.Animations
 {
     /// <summary>
     /// Free spins of every engine as 142's (each reel waiting for its icons' landing), whose last spin's win is followed by
-    /// the jackpot panel's final animation of the jackpot the collected wilds reached (written from its builder, which
+    /// the jackpot panel's final animation of the jackpot the collected wilds reached (its builder
     /// hands it the panel).
     /// </summary>
     internal class Slot174FreeSpinsAnimationComponent : Slot142FreeSpinsAnimationComponent

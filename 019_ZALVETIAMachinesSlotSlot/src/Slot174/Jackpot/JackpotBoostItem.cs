@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace ZALVETIA.Machines.Slot.Slot.Slot174.Jackpot
 {
     /// <summary>
-    /// The value of a response's JACKPOT_BOOST feature (written from the jackpot panel, its reader): the jackpot the
+    /// The value of a response's JACKPOT_BOOST feature (the jackpot panel is its reader): the jackpot the
     /// collected wilds reached, the boost level the server holds and, a group a level, the jackpots' bet multipliers.
     /// </summary>
     public class JackpotBoostItem

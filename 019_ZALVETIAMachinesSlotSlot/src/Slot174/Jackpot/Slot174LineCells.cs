@@ -9,7 +9,7 @@ using Slots.Common.ShiftedCounter;
 namespace ZALVETIA.Machines.Slot.Slot.Slot174.Jackpot
 {
     /// <summary>
-    /// A jackpot's counter in two fonts (written from the jackpot panel, its caller): the base game's texts and the free
+    /// A jackpot's counter in two fonts (the jackpot panel is its caller): the base game's texts and the free
     /// spins' ones, each a line of cells on the same holder; a value shows on the line of the mode set, the other hidden.
     /// </summary>
     internal class Slot174LineCells : LineCells

@@ -5,7 +5,7 @@ using Evtero.Ext;
 namespace ZALVETIA.Machines.Slot.Slot.Slot213.Controllers
 {
     /// <summary>
-    /// The rocks' bag (written from its component): it shows its size as its node's state "size_N" (an invented name),
+    /// The rocks' bag: it shows its size as its node's state "size_N" (an invented name),
     /// set at once where the size changes or is restored, and after the node's "collect" state (invented) where the
     /// removed rocks reach it; a missing node shows nothing.
     /// </summary>

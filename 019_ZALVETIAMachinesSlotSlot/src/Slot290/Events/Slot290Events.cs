@@ -1,6 +1,6 @@
 namespace ZALVETIA.Machines.Slot.Slot.Slot290
 {
-    /// <summary>The family's messages (written from Slot414's begin re-spins worker, which sends it).</summary>
+    /// <summary>The family's messages (Slot414's begin re-spins worker sends it).</summary>
     public static class Slot290Events
     {
         /// <summary>The re-spins begin: the background shows the re-spins'.</summary>

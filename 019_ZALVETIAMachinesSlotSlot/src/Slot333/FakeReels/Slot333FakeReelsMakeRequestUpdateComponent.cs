@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.Components;
 namespace ZALVETIA.Machines.Slot.Slot.Slot333.FakeReels
 {
     /// <summary>
-    /// Machine 333's part that 421 names (no file holds 333's folder; written from 421's builder and 311's updates beside
+    /// Machine 333's part that 421 names (no file holds 333's folder; as 311's updates beside
     /// it): the fake reels made again each time a spin is asked for (the game state machine's MakeRequest), so that a
     /// spin shows the strips of the mode it is played in.
     /// </summary>

@@ -13,7 +13,7 @@ using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 namespace ZALVETIA.Machines.Slot.Slot.Slot354.WinLines
 {
     /// <summary>
-    /// The scatter line on the machines' own engine (written from Slot414's subclass): the core's scatter line, whose
+    /// The scatter line on the machines' own engine: the core's scatter line, whose
     /// icons are played and stopped one by one with its animation.
     /// </summary>
     internal class Slot354ScatterNoWinLineAction : ScatterLineAction

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.StartGame;
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Api
 {
     /// <summary>
-    /// The machine's server calls (written from its request configuration, as 424's): the start, the paid spin, and the
+    /// The machine's server calls (as 424's): the start, the paid spin, and the
     /// free spins and re-spins, which send the request's guid alone.
     /// </summary>
     public interface ISlot367MaasApi

@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
 {
-    /// <summary>A side's boost step of a re-spin (written from Slot414's boost flow): each boosted cell with its new value.</summary>
+    /// <summary>A side's boost step of a re-spin: each boosted cell with its new value.</summary>
     public class Slot367StickyIconsUpgradeStepModel
     {
         public Slot367ScatPrizeSide Side { get; set; }

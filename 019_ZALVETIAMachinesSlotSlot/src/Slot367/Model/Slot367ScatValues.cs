@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Model
 {
-    /// <summary>The coins on the re-spins' board, each with its prizes by the lions' sides (written from their readers).</summary>
+    /// <summary>The coins on the re-spins' board, each with its prizes by the lions' sides.</summary>
     public class Slot367ScatValues
     {
         public Slot367ScatValues(List<Slot367ScatValue> scatIconsValues)

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot414.Module;
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Module
 {
     /// <summary>
-    /// Slot367's game module (written from its builder): machine 414 is built on this machine's parts (its icons',
+    /// Slot367's game module: machine 414 is built on this machine's parts (its icons',
     /// params' and progression configs, re-spins' modes, sticky icons, routes and answers) and its builder adds the same
     /// components, so the module is 414's, with this machine's social jackpot and background. No file holds this
     /// machine's own config, params, conditions or workers: it takes 414's, which read 367's config sections.

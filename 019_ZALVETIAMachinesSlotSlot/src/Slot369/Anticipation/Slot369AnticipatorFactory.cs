@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Shared.Slot.Anticipation.ReelAnticipator;
 namespace ZALVETIA.Machines.Slot.Slot.Slot369.Anticipation
 {
     /// <summary>
-    /// The anticipation its builder's AnticipationComponent plays (written for its module, as 408's without its sound): the
+    /// The anticipation its builder's AnticipationComponent plays (for its module, as 408's without its sound): the
     /// anticipated reel of its one engine spins on at the anticipation's speed where the result anticipates one of its
     /// icons; nothing otherwise.
     /// </summary>

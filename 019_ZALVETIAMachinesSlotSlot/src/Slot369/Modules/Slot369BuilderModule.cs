@@ -36,7 +36,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot369.StateMachine;
 namespace ZALVETIA.Machines.Slot.Slot.Slot369.Modules
 {
     /// <summary>
-    /// The machine's module (written from its builder, its modules and 405's module, which swaps its footer, free spins'
+    /// The machine's module (405's module swaps its footer, free spins'
     /// and wheel modules): the game state machine's set with the MAAS common module, its API's and jackpots' modules, its
     /// config, routes' requests and converters, its own components, then its footer, free spins and wheel.
     /// </summary>

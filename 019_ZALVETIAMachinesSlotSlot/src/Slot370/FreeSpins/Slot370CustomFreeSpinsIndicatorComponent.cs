@@ -3,8 +3,8 @@ using ZALVETIA.Machines.Shared.Slot.Components.CustomFreeSpinsIndicator;
 namespace ZALVETIA.Machines.Slot.Slot.Slot370.FreeSpins
 {
     /// <summary>
-    /// Machine 370's free spins counter, which 421 takes for its own (no file holds 370's folder; written from 421's
-    /// free spins module): the counter's nodes and states in the slot's scene (invented names: no file gives them),
+    /// Machine 370's free spins counter, which 421 takes for its own (no file holds 370's folder; 421's
+    /// free spins module uses it): the counter's nodes and states in the slot's scene (invented names: no file gives them),
     /// hidden as the game starts.
     /// </summary>
     public class Slot370CustomFreeSpinsIndicatorComponent : CustomFreeSpinsIndicatorComponent

@@ -33,7 +33,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Providers;
 namespace ZALVETIA.Machines.Slot.Slot.Slot376.Module
 {
     /// <summary>
-    /// Slot376's game module (written from its builder and its own modules and features): no file holds this machine's
+    /// Slot376's game module: no file holds this machine's
     /// config, params, state machine or workers, so the module is 424's (as 311's, 384's and 401's are), with 376's
     /// fake reels (their free spins' condition on answered spins only, 384's registrar, as 311's), its answers (424's
     /// API and converters, the start read with the bets' progress under way, a spin sent with the progress bar's length

@@ -25,7 +25,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot417.Module;
 namespace ZALVETIA.Machines.Slot.Slot.Slot377.Module
 {
     /// <summary>
-    /// Slot377's game module (written from its builder and 411's module): machine 417 is built on this machine's parts
+    /// Slot377's game module: machine 417 is built on this machine's parts
     /// (its win lines' no-win action is 377's) and its module gives what 377's builder takes beyond the shared set (the
     /// multi-engine MAAS game, its routes, fake reels and mystery icons, cash icons, free spins' indicator, landed
     /// icons), so the module is 417's, with this machine's components, its social jackpot's panel, its regular spin's start

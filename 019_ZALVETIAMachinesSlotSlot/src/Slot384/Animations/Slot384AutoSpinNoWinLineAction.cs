@@ -19,8 +19,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot384.Animations
     /// Auto-spin and free-spin win lines of the MAAS machines (417-455 build on it, 421's scatter line plays it):
     /// with no win it only waits the shorter of the no-win and the auto-spins' small delay; with a win the win sound
     /// plays around each winning icon's animation (but the free spin icon's), run beside the line blink, which
-    /// colours no line. On the machines' own engine, line model and renderer; written from its callers and from
-    /// Slot421AutoSpinNoWinLineAction, which does the same on its machine.
+    /// colours no line. On the machines' own engine, line model and renderer;
+    /// Slot421AutoSpinNoWinLineAction does the same on its machine.
     /// </summary>
     internal class Slot384AutoSpinNoWinLineAction : BaseAction
     {

@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.StartGame;
 namespace ZALVETIA.Machines.Slot.Slot.Slot384.Api
 {
     /// <summary>
-    /// Slot384's server calls (written from its answers' route providers): the start (424's answer), a spin at a bet
+    /// Slot384's server calls: the start (424's answer), a spin at a bet
     /// token, a free spin and the choice of a free spins' mode.
     /// </summary>
     public interface ISlot384MaasApi

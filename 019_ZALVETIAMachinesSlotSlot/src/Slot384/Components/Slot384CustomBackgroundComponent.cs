@@ -7,7 +7,7 @@ using ReelsEngine.V2ToV3Migration;
 namespace ZALVETIA.Machines.Slot.Slot.Slot384.Components
 {
     /// <summary>
-    /// Slot384's background (written from its builder and its free spins' mode provider, whose mode is the
+    /// Slot384's background (its free spins' mode provider's mode is the
     /// background's index): the reels' background control shows the state of the mode its provider tells as a game
     /// starts or a spin is asked for, and the base game's again as free spins end. The node and the states' names
     /// are invented (424's node; no file names them).

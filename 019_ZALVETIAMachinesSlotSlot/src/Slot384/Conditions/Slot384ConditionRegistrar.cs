@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 namespace ZALVETIA.Machines.Slot.Slot.Slot384.Conditions
 {
     /// <summary>
-    /// Slot384's free spins' conditions, as its free spins' mode provider reads them (written from it): the core's
+    /// Slot384's free spins' conditions, as its free spins' mode provider reads them: the core's
     /// free spins and their end on the game's responses; its fake reels ask for the mode as the game loads, before any
     /// spin is answered, when neither holds. Registered after 424's registrar, whose conditions of the same names these
     /// replace.

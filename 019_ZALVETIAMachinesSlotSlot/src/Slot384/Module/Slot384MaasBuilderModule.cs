@@ -19,7 +19,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Module;
 namespace ZALVETIA.Machines.Slot.Slot.Slot384.Module
 {
     /// <summary>
-    /// Slot384's game module (written from its builder and its own modules and providers): its builder adds 424's
+    /// Slot384's game module: its builder adds 424's
     /// components (as 401's, whose module is 424's), so the module is 424's, with 384's server API and answers, its
     /// fake reels' and free spins' modules, its free spins' mode and the mode the player chose, its background and
     /// fast spin segments, its social jackpot and the components its builder adds beside 424's. No file holds this machine's own config sections, params,

@@ -19,7 +19,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Model;
 namespace ZALVETIA.Machines.Slot.Slot.Slot384.Module
 {
     /// <summary>
-    /// Slot384's server API (424's MAAS module's form, written from its route providers): its API, service, routes,
+    /// Slot384's server API (424's MAAS module's form): its API, service, routes,
     /// requests' data and answers' converters, and its models kept one of each, read also as 424's (whose
     /// conditions and workers its builder module takes).
     /// </summary>

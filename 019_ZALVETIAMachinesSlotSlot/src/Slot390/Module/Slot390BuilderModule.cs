@@ -20,7 +20,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot409.Module;
 namespace ZALVETIA.Machines.Slot.Slot.Slot390.Module
 {
     /// <summary>
-    /// Slot390's game module (no file holds it: written from its builder and 430's module). Machine 409 is of 390's
+    /// Slot390's game module. Machine 409 is of 390's
     /// family (it registers 390's fast spin configuration and its answers carry 390's re-spins' mode), and no file holds
     /// 390's own config, params, routes, conditions or workers, so the module is 409's, with what 390's builder adds:
     /// its free spins' counter, sounds and reels at rest, the start popup, 377's total win, the cash icons (409's

@@ -14,7 +14,7 @@ using Workers = ZALVETIA.Machines.Slot.Slot.Slot409.Module.Slot409ReSpinsCommonM
 namespace ZALVETIA.Machines.Slot.Slot.Slot390.Module
 {
     /// <summary>
-    /// The re-spins of a machine of 390's family (no file holds it: written from 430's, which overrides its hooks): 409's
+    /// The re-spins of a machine of 390's family (430's overrides its hooks): 409's
     /// common re-spins' workers (each step runs the processor of the answer's kind) on the machine's state machine, and
     /// 409's regular re-spins (kind "0"), with the machine's own begin and recovery processors of that kind, its re-spin's
     /// start (on leaving Respins for MakeRequest) and its stop ("RespinCompositeStop", run on MakeRequest to Stop). Its

@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Slot.Components;
 namespace ZALVETIA.Machines.Slot.Slot.Slot401.Components
 {
     /// <summary>
-    /// The machine's background (written from its builder, as 367's and 424's of the same name): the reels' background
+    /// The machine's background (as 367's and 424's of the same name): the reels' background
     /// control shows the base game's, the free spins' or the re-spins' state as each spin asks. The node and its states
     /// are 424's (no file names this machine's).
     /// </summary>

@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot455.Footer;
 namespace ZALVETIA.Machines.Slot.Slot.Slot401.Footer
 {
     /// <summary>
-    /// Machine 401's footer, which 417's module names (written from it): the total win in free spins, the win box's text
+    /// Machine 401's footer, which 417's module names: the total win in free spins, the win box's text
     /// while nothing is won, as 455's footer of the same form shows them.
     /// </summary>
     public class Slot401DefaultFooterWithTotalWinWithoutLinesWithText : Slot455DefaultFooterWithTotalWinWithoutLinesWithText

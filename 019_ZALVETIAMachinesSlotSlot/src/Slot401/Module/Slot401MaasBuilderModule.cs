@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Module;
 namespace ZALVETIA.Machines.Slot.Slot.Slot401.Module
 {
     /// <summary>
-    /// Slot401's game module (written from its builder and 418's module): its builder adds 424's components (the
+    /// Slot401's game module: its builder adds 424's components (the
     /// multi-engine game, fake reels' recovery, mystery icons, mode switcher, free spins' indicator, the social
     /// jackpot) and 424's module holds the jackpot dependency id 418's overrides, so the module is 424's, with this
     /// machine's social jackpot, background, sticky icons' draw order and fast spin segments and 355's mystery icons' update before a spin. No file holds this

@@ -77,7 +77,7 @@ using Evtero;
 namespace ZALVETIA.Machines.Slot.Slot.Slot408.Module
 {
     /// <summary>
-    /// Slot408's game module (no file holds it: written from Slot408Builder and the machine's classes, in the style of
+    /// Slot408's game module (in the style of
     /// the multi-engine MAAS machines' modules): the shared multi-engine and MAAS registrations, then its routes (its own
     /// start, spin and free spin), its configs and conditions, its spin's start, stop and win line action providers on
     /// the state machine's transitions, its anticipation, nudged wilds, jackpot landing, social jackpot panel, fake

@@ -9,7 +9,7 @@ using Evtero.Actions.Interval;
 namespace ZALVETIA.Machines.Slot.Slot.Slot408.NudgeIcons
 {
     /// <summary>
-    /// The machine's expanding wilds (written from its callers): the wild of a mystery reel nudges over every row of
+    /// The machine's expanding wilds: the wild of a mystery reel nudges over every row of
     /// its reel once the reels have stopped, and the expanded wilds of the field shown are laid again as the game
     /// initialises.
     /// </summary>

@@ -13,7 +13,7 @@ using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 namespace ZALVETIA.Machines.Slot.Slot.Slot408.WinLines
 {
     /// <summary>
-    /// The auto spins' and free spins' win of the machine (written from its provider): the wilds of the mystery reels
+    /// The auto spins' and free spins' win of the machine: the wilds of the mystery reels
     /// spread over their reels first (in free spins on every spin, else on a winning one), then the win plays as the
     /// MAAS machines' auto spins' win, the scatter (the free spins' icon) left out of the icons' animation.
     /// </summary>

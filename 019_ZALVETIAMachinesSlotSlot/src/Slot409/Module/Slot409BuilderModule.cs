@@ -69,7 +69,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Slot.Slot409.Module
 {
     /// <summary>
-    /// Slot409's game module, written from its builder and its own modules in the style of the multi-engine MAAS
+    /// Slot409's game module, in the style of the multi-engine MAAS
     /// machines' builder modules: the shared multi-engine registrations, then the machine's modules (MAAS, state
     /// machine, fake reels, free spins, re-spins of each kind, jackpot, fast spin) and what its builder's components
     /// and its routes take. Its condition registrar gets the single and double re-spins' sticky grids by their names.

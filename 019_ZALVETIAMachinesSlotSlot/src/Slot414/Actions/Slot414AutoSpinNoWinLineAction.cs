@@ -11,7 +11,7 @@ using Line = ReelsEngine.BaseGame.ReelNetAPI.Line;
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Actions
 {
     /// <summary>
-    /// An auto spin's wins (written from the regular spin's provider): the 4xx machines' auto spin line on the main
+    /// An auto spin's wins: the 4xx machines' auto spin line on the main
     /// engine, which the multi-engine is handed beside.
     /// </summary>
     internal class Slot414AutoSpinNoWinLineAction : Slot384AutoSpinNoWinLineAction

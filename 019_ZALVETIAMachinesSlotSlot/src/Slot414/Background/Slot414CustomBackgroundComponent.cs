@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Slot.Components;
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Background
 {
     /// <summary>
-    /// The machine's background (written from its builder, as 450's of the same name): the slot's background control
+    /// The machine's background (as 450's of the same name): the slot's background control
     /// shows the base game's, the free spins' or the re-spins' state as each spin asks. The node and its states are
     /// invented (no file names them).
     /// </summary>

@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Model;
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Conditions
 {
     /// <summary>
-    /// The machine's named conditions (written from their readers: the slot's params, workers, footers, flows and
+    /// The machine's named conditions (their readers: the slot's params, workers, footers, flows and
     /// processors). A spin's reels go to the base game's engine, the free spins' or the re-spins' cells (those of the
     /// extended grid in re-spins begun by a free spin, as the re-spins' recovery tells the grids apart); the re-spins'
     /// mode tells which lions play.

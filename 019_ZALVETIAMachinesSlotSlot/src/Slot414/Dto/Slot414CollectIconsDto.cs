@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Dto
 {
-    /// <summary>The collectors of a re-spin as the server tells them (written from the collect icons' provider).</summary>
+    /// <summary>The collectors of a re-spin as the server tells them.</summary>
     public class Slot414CollectIconsDto
     {
         public List<Slot414CollectIconDto> Icons { get; set; }

@@ -84,7 +84,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot414.ReSpins.Providers;
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Module
 {
     /// <summary>
-    /// Slot414's game module (written from its builder and its own modules, in the style of 409's, 417's and 442's
+    /// Slot414's game module (in the style of 409's, 417's and 442's
     /// builder modules): the shared multi-engine and MAAS registrations, its free spins', re-spins' and jackpot modules,
     /// its configs and params, machine 367's routes (API, service, answers' models and converters) that its parts read,
     /// its conditions, spin requestor, action providers, workers, footer, icons' replacers, anticipation and what its

@@ -13,7 +13,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot417.Configs;
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Landing
 {
     /// <summary>
-    /// 417's landing of its coins and scatters (written from its module) on its cell engines: the parametric landing,
+    /// 417's landing of its coins and scatters on its cell engines: the parametric landing,
     /// only on the cells the spin's award zone holds (a coin on its active coins' cells, a scatter on its scatters'),
     /// as its landing controller dims those landed out of them.
     /// </summary>

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Components.LandingAnimator;
 namespace ZALVETIA.Machines.Slot.Slot.Slot417.Landing
 {
     /// <summary>
-    /// 417's parametric landing on one of its cell engines (written from its module): the engine's one reel lands where
+    /// 417's parametric landing on one of its cell engines: the engine's one reel lands where
     /// the spin's view holds one of the icons in the engine's cell (the cells' engines are the view's cells row by row)
     /// and the view's reel of that cell lands by the parametric rule (its minimum to win, each view reel's cap); where a
     /// rule for the cells is given, only on the cells it lets land.

@@ -11,7 +11,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot455.Footer;
 namespace ZALVETIA.Machines.Slot.Slot.Slot424.Footer
 {
     /// <summary>
-    /// The machine's footer (written from its module): the game state machine's footer with the win box's texts whose
+    /// The machine's footer: the game state machine's footer with the win box's texts whose
     /// bet shown again waits for Idle, as 455's (417's and 442's are the same one).
     /// </summary>
     public class Slot424DefaultFooterWithGameStateMachineWithText<TFooter> : Slot455DefaultFooterWithGameStateMachineWithText<TFooter>

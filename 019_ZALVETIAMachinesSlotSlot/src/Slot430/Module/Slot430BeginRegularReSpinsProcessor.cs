@@ -21,8 +21,8 @@ using Slots.Common.Helpers;
 namespace ZALVETIA.Machines.Slot.Slot.Slot430.Module
 {
     /// <summary>
-    /// Slot430's regular re-spins begun by a spin (no file holds it: written from its re-spins module, which hands it only
-    /// its kind, and 409's regular begin): the footer shows the free spins' win so far, the mystery icons' replacement reverted, the start popup, then the re-spins'
+    /// Slot430's regular re-spins begun by a spin (its re-spins module hands it only
+    /// its kind; as 409's regular begin): the footer shows the free spins' win so far, the mystery icons' replacement reverted, the start popup, then the re-spins'
     /// grid, jackpot panel, bowl, counter and panel, and the spin's sticky icons stuck. 409's chests' flow is not handed
     /// to it, so it plays none.
     /// </summary>

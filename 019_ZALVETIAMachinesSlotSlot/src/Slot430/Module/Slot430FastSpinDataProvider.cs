@@ -8,7 +8,7 @@ using Slots.Common.FeatureChecker;
 namespace ZALVETIA.Machines.Slot.Slot.Slot430.Module
 {
     /// <summary>
-    /// Slot430's fast spin data (no file holds it: written from its builder module): the player's choice while the
+    /// Slot430's fast spin data: the player's choice while the
     /// shared fast spin feature is on, as 409's, while its builder shows the fast spin's button on its own feature.
     /// </summary>
     public class Slot430FastSpinDataProvider : FastSpinDataProvider

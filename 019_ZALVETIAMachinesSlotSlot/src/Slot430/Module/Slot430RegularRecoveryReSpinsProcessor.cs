@@ -15,7 +15,7 @@ using Slots.Common;
 namespace ZALVETIA.Machines.Slot.Slot.Slot430.Module
 {
     /// <summary>
-    /// Slot430's regular re-spins resumed as the game starts (no file holds it: written from its re-spins module, which
+    /// Slot430's regular re-spins resumed as the game starts (its re-spins module
     /// hands it only its kind): 409's regular recovery, on the start's answer alone (its re-spins' grid, panel, counter
     /// and sticky icons).
     /// </summary>

@@ -11,7 +11,7 @@ using Evtero.Actions.Interval;
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.ActionProviders
 {
     /// <summary>
-    /// Stops a re-spin (written from the module's registration and its start, <see cref="Slot442ReSpinSlotStartActionProvider"/>):
+    /// Stops a re-spin (after its start, <see cref="Slot442ReSpinSlotStartActionProvider"/>):
     /// the engines the start spun (the re-spin mode's engines with no sticky icon) land on their cells of the answer,
     /// one after another, each waited for.
     /// </summary>

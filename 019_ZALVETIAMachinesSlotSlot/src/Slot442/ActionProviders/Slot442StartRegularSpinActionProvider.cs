@@ -11,7 +11,7 @@ using Evtero.Actions;
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.ActionProviders
 {
     /// <summary>
-    /// Starts a regular spin (written from the module's registration, as the MAAS machines' start beside it): every
+    /// Starts a regular spin (as the MAAS machines' start beside it): every
     /// engine's icon animations stopped, the start sound looped, the lines cleared, then the regular engine's reels
     /// started one after another with the regular spin config.
     /// </summary>

@@ -10,7 +10,7 @@ using Evtero.Actions.Interval;
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.ActionProviders
 {
     /// <summary>
-    /// Stops a regular (or free) spin (written from the module's registration, as the MAAS machines' stop beside it):
+    /// Stops a regular (or free) spin (as the MAAS machines' stop beside it):
     /// the regular engine's reels land one after another on the answer's view reels, after the spin config's stop
     /// delay, then the slot's stop is waited for; a manual spin fades the stop sound.
     /// </summary>

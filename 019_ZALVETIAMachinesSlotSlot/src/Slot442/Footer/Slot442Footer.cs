@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot455.Footer;
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Footer
 {
     /// <summary>
-    /// The machine's own footer (written from its module): the total win in free spins, the win box's text while
+    /// The machine's own footer: the total win in free spins, the win box's text while
     /// nothing is won, as 455's footer of the same form shows them.
     /// </summary>
     public class Slot442DefaultFooterWithTotalWinWithoutLinesWithText : Slot455DefaultFooterWithTotalWinWithoutLinesWithText

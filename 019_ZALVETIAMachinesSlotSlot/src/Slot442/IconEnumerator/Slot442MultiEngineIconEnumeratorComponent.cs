@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.IconEnumerator
 {
     /// <summary>
-    /// The machine's icon enumerators, one an engine (written from its module): the regular engine's as the slot's
+    /// The machine's icon enumerators, one an engine: the regular engine's as the slot's
     /// parameters lay it out; the re-spins' cell engines fill a cell with one of the regular icons, picked at random.
     /// </summary>
     public class Slot442MultiEngineIconEnumeratorComponent : MultiEngineIconEnumeratorComponent

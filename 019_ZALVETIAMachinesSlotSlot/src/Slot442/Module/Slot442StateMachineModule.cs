@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.StateMachine;
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Module
 {
     /// <summary>
-    /// The machine's game state machine's behaviours (written from its module and its re-spins' module, as the other
+    /// The machine's game state machine's behaviours (as the other
     /// MAAS machines' state machine modules register theirs): the free spins' recovery, the resume after free spins,
     /// the re-spins' states its re-spins' workers lead through, the extra win's state (Stop to ExtraWin before the
     /// re-spins) and the machine's own (the end of free spins into the extra win).

@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot450.Services;
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Module
 {
     /// <summary>
-    /// The machine's MAAS parts (written from its API, service and request configuration, as 424's and 409's modules of
+    /// The machine's MAAS parts (as 424's and 409's modules of
     /// the same name): its routes' API and service and the stores of its start's and spins'
     /// models that its parts read.
     /// </summary>

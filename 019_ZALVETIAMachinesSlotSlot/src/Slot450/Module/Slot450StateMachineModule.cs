@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot450.StateMachine;
 namespace ZALVETIA.Machines.Slot.Slot.Slot450.Module
 {
     /// <summary>
-    /// The machine's state machine behaviours (written from its builder module, as 455's without re-spins): the extra win's (its own takes out the stop's way to it), free spins'
+    /// The machine's state machine behaviours (as 455's without re-spins): the extra win's (its own takes out the stop's way to it), free spins'
     /// recovery, the end of free spins' resume and its own (its scatter, bonus and bonus recovery states).
     /// </summary>
     public class Slot450StateMachineModule : Autofac.Module

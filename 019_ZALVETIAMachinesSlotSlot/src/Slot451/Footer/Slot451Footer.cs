@@ -12,7 +12,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot455.Footer;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Footer
 {
     /// <summary>
-    /// The machine's footer (written from its module): the game state machine's footer with the win box's texts whose
+    /// The machine's footer: the game state machine's footer with the win box's texts whose
     /// bet shown again waits for Idle, as 455's (450's, 424's, 417's and 442's are the same one).
     /// </summary>
     public class Slot451DefaultFooterWithGameStateMachineWithText<TFooter> : Slot455DefaultFooterWithGameStateMachineWithText<TFooter>
@@ -43,7 +43,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Footer
     }
 
     /// <summary>
-    /// The footer's events of the machine's spins (written from its module): the reels' acceleration, deceleration and
+    /// The footer's events of the machine's spins: the reels' acceleration, deceleration and
     /// stop as the footer's sender tells them; the win not, as its update footer worker tells the footer the spin's win
     /// (or the free spins' total) and credits the balance with it.
     /// </summary>

@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.ScatLogic;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module
 {
     /// <summary>
-    /// The scatters' flight into the bowls (written from the builder module and the classes that take them, as 424's
+    /// The scatters' flight into the bowls (as 424's
     /// scatter module): the spin's scatter icons (the scatter config's), the engines they fly from, their flight and its
     /// execution with the free spins' multiplier, and the fly worker the regular spin's way to Idle runs.
     /// </summary>

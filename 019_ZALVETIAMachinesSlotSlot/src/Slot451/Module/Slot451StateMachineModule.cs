@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.StateMachine;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module
 {
     /// <summary>
-    /// The machine's game state machine's behaviours (written from its builder module, as 455's): the free spins'
+    /// The machine's game state machine's behaviours (as 455's): the free spins'
     /// recovery, the resume after free spins, the re-spins' states (its re-spins' module's workers lead through them),
     /// the extra win's way into them and the machine's own (its scatter and free spins' states, the extra win after a
     /// re-spin on the last free spin).

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.Wheel;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module
 {
     /// <summary>
-    /// The jackpot wheel of the Red free spins (written from the builder module and the classes that take them): its
+    /// The jackpot wheel of the Red free spins: its
     /// sectors' config, the answers' jackpot icons, the wheel's processor and the jackpots it shows, and the wheel's
     /// popup controller, which the open popup manager makes with the win for each wheel (so the container owns none).
     /// </summary>

@@ -3,7 +3,7 @@ using ZALVETIA.Machines.Slot.MultiEngine;
 namespace ZALVETIA.Machines.Slot.Slot.Slot355.Features.ReelEngine
 {
     /// <summary>
-    /// The 355 family's reel engines (written from 417's module): every engine, one a cell and the animation engine,
+    /// The 355 family's reel engines: every engine, one a cell and the animation engine,
     /// a <see cref="Slot355ReelEngine"/> made from its parts as the multi-engine component makes its engines.
     /// </summary>
     public class Slot355ReelEngineComponent : ZALVETIA.Machines.Shared.Slot.MultiEngine.MultiEngineReelEngineComponent

@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins
 {
-    /// <summary>The sticky icons' boost of a lion's side (written from Slot414's flow controller, which implements it).</summary>
+    /// <summary>The sticky icons' boost of a lion's side (Slot414's flow controller implements it).</summary>
     public interface ISlot367StickyIconBoostFlowController
     {
         Task BoostIconsAsync(Slot367ScatPrizeSide side, CancellationToken token);

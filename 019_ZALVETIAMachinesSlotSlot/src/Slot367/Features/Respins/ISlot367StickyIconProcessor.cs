@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins
 {
     /// <summary>
-    /// The re-spins' sticky icons (written from Slot367StickyIconProcessor, which implements it, and Slot414's workers):
+    /// The re-spins' sticky icons (Slot367StickyIconProcessor implements it; Slot414's workers use it):
     /// those a spin lands made sticky, revealed and shown by the lions' sides, and all taken off as the re-spins end.
     /// </summary>
     public interface ISlot367StickyIconProcessor

@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Shared.Slot.Components.Jackpot.Modular.JackpotModule.Con
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Popups.Jackpots
 {
     /// <summary>
-    /// The family's won jackpots (written from Slot414's re-spins' flows, in the form of 450's controller): a
+    /// The family's won jackpots (as 450's controller; Slot414's re-spins' flows use it): a
     /// jackpot's value as its panel shows it, and its popup queued and shown for a jackpot's id.
     /// </summary>
     public class Slot367JackpotPopupController

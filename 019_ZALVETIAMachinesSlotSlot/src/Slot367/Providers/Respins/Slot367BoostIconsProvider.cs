@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Model;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Providers.Respins
 {
-    /// <summary>Whether a coin's side was boosted by the last re-spin (written from the sticky icons' processors).</summary>
+    /// <summary>Whether a coin's side was boosted by the last re-spin (read by the sticky icons' processors).</summary>
     public interface ISlot367BoostIconsProvider
     {
         bool HasBoost(Point position, Slot367ScatPrizeSide side);

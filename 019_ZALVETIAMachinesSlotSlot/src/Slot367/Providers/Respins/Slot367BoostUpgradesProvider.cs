@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Model;
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Providers.Respins
 {
     /// <summary>
-    /// The coins' values before a re-spin's boosts (written from Slot414's provider, which gives the machine's own
+    /// The coins' values before a re-spin's boosts (as Slot414's provider, which gives the machine's own
     /// rule): the boosts' sides are keyed "left" and "right" and their cells "reel_X_Y" (the keys invented, the cells'
     /// form as the collectors' answers give theirs).
     /// </summary>

@@ -12,7 +12,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Features.Enums;
 namespace ZALVETIA.Machines.Slot.Slot.Slot414.Features.Lions
 {
     /// <summary>
-    /// The two lions beside the bowls (written from their callers: the re-spins' workers and flows, the pots): each a
+    /// The two lions beside the bowls (their callers: the re-spins' workers and flows, the pots): each a
     /// scene node named by its bowl's key that plays its states, the re-spins' form of a state where the callers ask
     /// for it. The nodes' and states' names are invented (no file gives them); a lion the scene lacks plays nothing.
     /// </summary>

@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Core.ReelNetAPI;
 
 /// <summary>
 /// Stop to Scatter for a free spin that begins re-spins (the scatter's stop shows its lines before the re-spins
-/// begin; a reading of its name, as its callers give no more).
+/// begin).
 /// </summary>
 public class StopFreeSpinToScatterAndRespins<TResponse> : ResponseTransition<TResponse> where TResponse : SpinResponse
 {

@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Model;
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins
 {
     /// <summary>
-    /// The close of the re-spins before their end popup (written from the end worker and the module, which take it as
+    /// The close of the re-spins before their end popup (the end worker and the module take it as
     /// 414's end flow): the re-spins' win, the answer's, shown in the footer's win.
     /// </summary>
     public class Slot442ReSpinEndFlowController : ISlot414ReSpinEndFlowController

@@ -8,7 +8,7 @@ using Evtero.Ext.Utils;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins;
 
 /// <summary>
-/// The reels' state around a re-spins round (written from its module and the re-spins' workers, as 455's): the machine's
+/// The reels' state around a re-spins round (as 455's): the machine's
 /// re-spins mode names no engines of its own, so its rounds play on the regular engine, which goes back on random regular
 /// icons as the round ends or a restored one starts over the last answer.
 /// </summary>

@@ -16,7 +16,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.Wheel;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.BlueYellow;
 
 /// <summary>
-/// Ends Blue-Yellow free spins (written from its module, as Yellow's end with Blue's multiplier): the double grid's
+/// Ends Blue-Yellow free spins (as Yellow's end with Blue's multiplier): the double grid's
 /// wheel, the total and the end popup, then the regular layout back and the multiplier at its default.
 /// </summary>
 public class Slot451BlueYellowEndFreeSpinsProcessor : IEndFreeSpinsProcessor

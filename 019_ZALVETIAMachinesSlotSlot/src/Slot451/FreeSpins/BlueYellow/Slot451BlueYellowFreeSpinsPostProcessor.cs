@@ -11,7 +11,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.ScatLogic;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.BlueYellow;
 
 /// <summary>
-/// After each Blue-Yellow free spin (written from its module, as Yellow's with Blue's multiplier): the double grid's
+/// After each Blue-Yellow free spin (as Yellow's with Blue's multiplier): the double grid's
 /// scatters fly with the multiplier, then the accumulated win is shown.
 /// </summary>
 public class Slot451BlueYellowFreeSpinsPostProcessor : IFreeSpinsPostProcessor

@@ -12,7 +12,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.ScatLogic;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.BlueYellow;
 
 /// <summary>
-/// A Blue-Yellow free spin that gives more of them (written from its module, as Yellow's with Blue's multiplier): the
+/// A Blue-Yellow free spin that gives more of them (as Yellow's with Blue's multiplier): the
 /// double grid's scatters fly with the multiplier, the accumulated win is shown, then the start popup.
 /// </summary>
 public class Slot451BlueYellowFreeSpinsReTriggerProcessor : IFreeSpinsReTriggerProcessor

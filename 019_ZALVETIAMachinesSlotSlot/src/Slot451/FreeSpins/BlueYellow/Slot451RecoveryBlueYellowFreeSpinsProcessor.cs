@@ -11,7 +11,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.Multiplier;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.BlueYellow;
 
 /// <summary>
-/// Restores Blue-Yellow free spins (written from its module and the Blue and Yellow recoveries it joins): the double
+/// Restores Blue-Yellow free spins (joining the Blue and Yellow recoveries): the double
 /// grid's background, icons, indicator and mode as Yellow's recovery sets them, the multiplier from the start as Blue's.
 /// </summary>
 public class Slot451RecoveryBlueYellowFreeSpinsProcessor : IRecoveryFreeSpinsProcessor

@@ -10,8 +10,8 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.Common;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module.FreeSpins
 {
     /// <summary>
-    /// Blue free spins (mode 0, the free spins config's BlueFreeSpinsModeId; written from the builder module, which loads it
-    /// first of the kinds, and the Blue processors): the single grid with the multiplier, as the Red module registers the
+    /// Blue free spins (mode 0, the free spins config's BlueFreeSpinsModeId; the builder module loads it
+    /// first of the kinds): the single grid with the multiplier, as the Red module registers the
     /// single grid's steps. It loads the common free spins module, whose workers run the processors that each kind's
     /// module registers (no other module loads it).
     /// </summary>

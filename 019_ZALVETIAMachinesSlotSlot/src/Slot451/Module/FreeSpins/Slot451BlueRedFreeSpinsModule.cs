@@ -11,7 +11,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.Red;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module.FreeSpins
 {
     /// <summary>
-    /// Blue-Red free spins (mode 4; written from the builder module and the kinds' processors, no file holds processors of
+    /// Blue-Red free spins (mode 4; it has no processors of
     /// its own): the single grid, begun and restored with Blue's multiplier, each spin and re-trigger with Red's wheel; the
     /// single grid's end plays the multiplied scatters and the wheel.
     /// </summary>

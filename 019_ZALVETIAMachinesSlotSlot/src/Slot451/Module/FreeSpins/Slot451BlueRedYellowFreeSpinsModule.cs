@@ -10,7 +10,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.FreeSpins.YellowRed;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module.FreeSpins
 {
     /// <summary>
-    /// Blue-Red-Yellow free spins (mode 6; written from the builder module and the kinds' processors, no file holds
+    /// Blue-Red-Yellow free spins (mode 6; it has no
     /// processors of its own): the double grid, begun, restored and ended with Blue-Yellow's multiplier, each spin and
     /// re-trigger with Yellow-Red's wheel.
     /// </summary>

@@ -12,7 +12,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot414.Dto;
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.Spin
 {
     /// <summary>
-    /// The answer of a spin, a free spin and a re-spin (written from the spin model's readers, in the MAAS machines'
+    /// The answer of a spin, a free spin and a re-spin (in the MAAS machines'
     /// answers' form): the field, the wins, the route, the balance, the free spins, the re-spins' counter and mode, and
     /// the re-spins' coins, boosts and collectors, each absent where the spin gave none.
     /// </summary>

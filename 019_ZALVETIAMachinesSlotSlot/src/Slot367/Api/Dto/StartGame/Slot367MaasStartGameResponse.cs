@@ -11,7 +11,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot424.Api.Dto.StartGame;
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.StartGame
 {
     /// <summary>
-    /// The start's answer (written from the start model's readers, in the MAAS machines' answers' form): the field, the
+    /// The start's answer (in the MAAS machines' answers' form): the field, the
     /// route, the bets, the balance, the scatters' paytable, the jackpots, the free spins and the re-spins left going.
     /// </summary>
     public class Slot367MaasStartGameResponse

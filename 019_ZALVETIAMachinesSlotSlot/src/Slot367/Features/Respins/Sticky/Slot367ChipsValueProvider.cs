@@ -6,7 +6,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Providers.Respins;
 
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins.Sticky
 {
-    /// <summary>The coin on a cell of the re-spins' board (written from the sticky icons' processor and Slot414's flows).</summary>
+    /// <summary>The coin on a cell of the re-spins' board (read by the sticky icons' processor and Slot414's flows).</summary>
     public interface ISlot367ChipsValueProvider
     {
         /// <param name="fromCurrentSpin">Only the last spin's answer's coins; else the board as last told (the start's

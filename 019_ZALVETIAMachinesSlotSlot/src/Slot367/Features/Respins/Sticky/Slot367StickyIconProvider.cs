@@ -9,7 +9,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot367.Model;
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins.Sticky
 {
     /// <summary>
-    /// The coins held on the re-spins' board as the answers tell them (written from its callers): those of the last
+    /// The coins held on the re-spins' board as the answers tell them: those of the last
     /// spin's answer (or else the start's), and the new ones, which the answer before did not hold.
     /// </summary>
     public class Slot367StickyIconProvider : ISlot367StickyIconProvider

@@ -17,8 +17,8 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot367.Features.Respins.Sticky
 	using Slots.Common.Utils;
 
 	/// <summary>
-	/// A coin held on the re-spins' board (written from its callers, Slot367's sticky icon processor and Slot414's
-	/// flows, in the form of the 4xx machines' sticky icons): a prize for each lion's side, a jackpot's name where
+	/// A coin held on the re-spins' board (its callers: Slot367's sticky icon processor and Slot414's
+	/// flows; as the 4xx machines' sticky icons): a prize for each lion's side, a jackpot's name where
 	/// the prize is a jackpot's id, and the coin's looks played as its scene's states. The scene, its text nodes and its
 	/// states' names are invented (no file gives them): "{side}_{state}" with the side "left" or "right".
 	/// </summary>

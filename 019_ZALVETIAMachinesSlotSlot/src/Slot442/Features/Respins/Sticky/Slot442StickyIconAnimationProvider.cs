@@ -11,7 +11,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot442.Configs;
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.Respins.Sticky
 {
     /// <summary>
-    /// The sticky icons' looks (written from the processor's calls and the icon control's states): an upgrade icon is
+    /// The sticky icons' looks: an upgrade icon is
     /// gold, a re-spins plus icon a plus, the others plain; a linked icon keeps its linked look, and each upgrade plays
     /// the state of the icon's look.
     /// </summary>

@@ -8,8 +8,8 @@ using Slots.Common.Screen;
 namespace ZALVETIA.Machines.Slot.Slot.Slot442.Features.StickyTallWild.Ui;
 
 /// <summary>
-/// The tall wild that covers a reel of the full reel wilds feature, one a reel (at most five); written from its
-/// controller. Its resource's name and its state event ("show_" and the row of the wild it grows from) are
+/// The tall wild that covers a reel of the full reel wilds feature, one a reel (at most five), as its
+/// controller makes them. Its resource's name and its state event ("show_" and the row of the wild it grows from) are
 /// invented, as the scattered wilds' control beside it names its own.
 /// </summary>
 [NotUniquePerMoment(5)]

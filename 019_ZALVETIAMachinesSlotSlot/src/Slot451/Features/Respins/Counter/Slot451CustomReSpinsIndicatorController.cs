@@ -11,7 +11,7 @@ using Evtero.Scene.V3;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins.Counter;
 
 /// <summary>
-/// The re-spins' counter (written from its module and the re-spins' start provider, which counts it down as each re-spin
+/// The re-spins' counter (the re-spins' start provider counts it down as each re-spin
 /// starts), as 455's: its panel shown with the answer's re-spins left, its text updated, its win state played. The
 /// machine's config names no panel, so its node ids and states are invented.
 /// </summary>

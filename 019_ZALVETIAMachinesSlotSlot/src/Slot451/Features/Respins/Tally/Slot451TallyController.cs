@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.Api.Dto.ReSpin;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins.Tally
 {
     /// <summary>
-    /// The tally of a re-spins round (written from its module, one per scope, and the re-spins' workers that keep it): the
+    /// The tally of a re-spins round (one per scope, kept by the re-spins' workers): the
     /// re-spins won by each mode (the answers' RespinsWon rewards) added up as the round begins and goes on, cleared as it
     /// ends.
     /// </summary>

@@ -13,7 +13,7 @@ using Slots.Common;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins.Workers
 {
     /// <summary>
-    /// Begins a re-spins round (written from its module, as 455's without a mode switch: the machine's re-spins play on its
+    /// Begins a re-spins round (as 455's without a mode switch: the machine's re-spins play on its
     /// grid): the footer in re-spins mode with its win cleared, the fake reels updated, the re-spins won tallied, the
     /// counter shown, then the round's start told.
     /// </summary>

@@ -11,7 +11,7 @@ using Slots.Common;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins.Workers
 {
     /// <summary>
-    /// Ends a re-spins round (written from its module, as 455's without a mode switch): the footer busy, the reels' stop
+    /// Ends a re-spins round (as 455's without a mode switch): the footer busy, the reels' stop
     /// and the round's end told, the counter hidden, the regular engine back on random regular icons, the tally cleared,
     /// the footer out of re-spins mode and idle.
     /// </summary>

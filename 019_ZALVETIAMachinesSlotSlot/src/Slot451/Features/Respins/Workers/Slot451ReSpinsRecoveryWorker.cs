@@ -10,7 +10,7 @@ using Slots.Common;
 namespace ZALVETIA.Machines.Slot.Slot.Slot451.Features.Respins.Workers
 {
     /// <summary>
-    /// Restores an interrupted re-spins round (written from its module, as 455's without a mode switch): the footer busy
+    /// Restores an interrupted re-spins round (as 455's without a mode switch): the footer busy
     /// and in re-spins mode, the fake reels updated, the counter shown, then the round's start told.
     /// </summary>
     public class Slot451ReSpinsRecoveryWorker : IWorker

@@ -14,7 +14,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.BootstrapperModules
 {
     /// <summary>
-    /// Wiring for machine 290 (no file holds it: written in the form of 222's) over the shared multi-engine registrations:
+    /// Wiring for machine 290 (in the form of 222's) over the shared multi-engine registrations:
     /// its slot, its custom config (its switcher's modes), its own slot switcher and its spins' answers split over its
     /// engines. Its re-spin feature's module stays out (its re-spins' folder stands in no file).
     /// </summary>

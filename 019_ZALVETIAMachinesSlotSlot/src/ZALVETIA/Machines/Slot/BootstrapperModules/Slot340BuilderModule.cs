@@ -12,7 +12,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.BootstrapperModules
 {
     /// <summary>
-    /// Wiring for machine 340 (no file holds it: written in the form of 222's) over the shared multi-engine registrations:
+    /// Wiring for machine 340 (in the form of 222's) over the shared multi-engine registrations:
     /// its slot, its custom config (its mystery icons' replacements), its fake reels' module and its spins' answers split
     /// over its engines. Its free spins' module stays out (its free spins' folder stands in no file).
     /// </summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace ZALVETIA.Machines.Slot.Slot.Slot367.Api.Dto.ReSpin.Boost
 {
     /// <summary>
-    /// The boosts a re-spin gave the coins (written from the boost upgrades' provider): by the coin's cell, each
+    /// The boosts a re-spin gave the coins (read by the boost upgrades' provider): by the coin's cell, each
     /// side's upgrade.
     /// </summary>
     public class Slot367IconBoostUpgradesDto

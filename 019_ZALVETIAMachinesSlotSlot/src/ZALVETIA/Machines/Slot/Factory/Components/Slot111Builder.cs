@@ -10,7 +10,7 @@ using ReelsEngine;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builder for machine 111 (registered by the builders' module, written from its folder): its footer and spin
+    /// Builder for machine 111 (registered by the builders' module): its footer and spin
     /// listener, its expanding wilds (the footer held busy until a wild has expanded), its action plan with a random
     /// voice before the win lines, and its start answer's provider.
     /// </summary>

@@ -11,7 +11,7 @@ using ZALVETIA.Machines.Slot.SlotEventSenders;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 112 (written from its own classes, in the form of 137's builder): its re-spins' state machine with
+    /// Builds machine 112 (in the form of 137's builder): its re-spins' state machine with
     /// the silent re-spin, over 137's engines (the regular engine, three re-spins' rows and the animation engine, 4, that
     /// 112's state machine component names); its scatter plays its progress bonus, the mini game the answer names, and
     /// an answer whose evaluation goes on asks the next spin silently.

@@ -8,7 +8,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 118 (written from its own classes, in the form of 132's builder, which stands on them): one game zone
+    /// Builds machine 118 (in the form of 132's builder, which stands on its classes): one game zone
     /// manager shared by its state machine's component, its reels' sounds and the components, its regular and free spins
     /// zones' engines, its config's landing icons and anticipation groups' sounds.
     /// </summary>

@@ -12,7 +12,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 125 (written from its own classes, in the form of 142's builder, its family's; 224's builds on it, with no arguments):
+    /// Builds machine 125 (in the form of 142's builder, its family's; 224's builds on it, with no arguments):
     /// one engine, its start popup, its flying wilds' landing, its jackpot panel of four progressives (the count is
     /// 142's), its denomination panel and jackpot tooltip, and its free spins.
     /// </summary>

@@ -15,7 +15,7 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 137 (written from its own classes, in the form of 107's and 212's builders): a regular engine, three
+    /// Builds machine 137 (in the form of 107's and 212's builders): a regular engine, three
     /// re-spins' row engines and an animation engine that its anim reel engine shows for a win; its free spins' animation
     /// drives the re-spins through its slot switcher, counter panel and sounds.
     /// </summary>

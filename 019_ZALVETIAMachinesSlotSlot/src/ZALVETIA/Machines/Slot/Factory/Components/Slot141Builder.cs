@@ -22,7 +22,7 @@ using Evtero;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 141 (written from its own classes, in the form of 164's and 193's builders, which load its config):
+    /// Builds machine 141 (in the form of 164's and 193's builders, which load its config):
     /// the regular engine and the free spins' slots that its double wheel of fortune opens (164's, on one shared data
     /// storage), with its jackpot panel over every engine, the engine helper that maps the answer's reels to the engines,
     /// and its jackpot's tooltip; its scatter's stop is the multi-engine slots' (164's reads the older scenes' sounds, and

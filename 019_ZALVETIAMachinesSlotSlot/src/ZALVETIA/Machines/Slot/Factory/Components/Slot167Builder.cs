@@ -4,7 +4,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot167.Jackpot;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 167 (written from its own classes, in the form of 184's builder): one slot with the framework's parts
+    /// Builds machine 167 (in the form of 184's builder): one slot with the framework's parts
     /// and its jackpot button's tooltip (137's, with no denomination), which takes the reels' touch area and is held
     /// disabled while 167's slot is locked.
     /// </summary>

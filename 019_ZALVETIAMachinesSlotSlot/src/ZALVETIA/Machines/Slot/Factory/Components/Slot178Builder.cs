@@ -9,7 +9,7 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 178 (written from its own classes, on 137's builder, whose anim reel engine its own extends): 137's
+    /// Builds machine 178 (on 137's builder, whose anim reel engine its own extends): 137's
     /// engines and re-spins on its re-spins' state machine (a scatter goes on to the re-spins), its anim reel engine, its
     /// scatter pick's popups, its free spins' background and its big and mega wins, skipped on a scatter.
     /// </summary>

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot179;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 179 (written from its own classes, in the form of 184's builder): one slot with the framework's parts
+    /// Builds machine 179 (in the form of 184's builder): one slot with the framework's parts
     /// and its jackpot button's tooltip (137's self-closing one), shown as the slot starts outside free spins and bonus, with the
     /// reels' touch area, its button enabled with the footer's big buttons.
     /// </summary>

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 184 (written from its own classes, in the form of 147's and 177's builders): one slot whose four
+    /// Builds machine 184 (in the form of 147's and 177's builders): one slot whose four
     /// progressive jackpots' panel and good fortune read its custom config (loaded before the components are built).
     /// </summary>
     public class Slot184Builder : DynamicGameStateMachineBuilder

@@ -5,7 +5,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 189 (written from its own classes, in the form of 203's builder): 203's one engine, whose wins scale its
+    /// Builds machine 189 (in the form of 203's builder): 203's one engine, whose wins scale its
     /// icons, and its reels' touch area, whose cheat area sits on the first engine's icon holder.
     /// </summary>
     public class Slot189Builder : MultiEngineScaleComponentsBuilder

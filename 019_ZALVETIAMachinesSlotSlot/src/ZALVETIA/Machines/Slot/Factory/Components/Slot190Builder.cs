@@ -13,7 +13,7 @@ using ZALVETIA.Machines.Slot.SlotEventSenders;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 190 (written from its own classes, in the form of 212's builder, which builds on 190's re-spins): the
+    /// Builds machine 190 (in the form of 212's builder, which builds on 190's re-spins): the
     /// regular 5x3 engine and the three re-spins' row engines that 212's parameters lay out, the re-spin engines active
     /// while its detector sees the lock-it-link feature; its event sender tells the lock-it-link's and the re-spins' starts
     /// and ends, its scatters land as 212's do and its engines stop in turn with their landings. Its lock-it-link bonus

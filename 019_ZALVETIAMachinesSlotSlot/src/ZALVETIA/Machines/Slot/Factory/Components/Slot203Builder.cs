@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 203 (written from its own classes, in the form of 147's and 213's builders): one engine whose wins
+    /// Builds machine 203 (in the form of 147's and 213's builders): one engine whose wins
     /// scale its icons, its free spins' anticipated stops (on every engine at once, no landing animator given) and its
     /// jackpot button's tooltip.
     /// </summary>

@@ -12,7 +12,7 @@ using ZALVETIA.Machines.Slot.SlotCommon;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds machine 214 (written from its own classes, in the form of 137's and 153's builders): its two slots side by side
+    /// Builds machine 214 (in the form of 137's and 153's builders): its two slots side by side
     /// on the re-spins' state machine, its walking wilds over both (walking on re-spins), its wild features' conditions and,
     /// for each slot, its info panel and progress panels. Its scene's and panels' ids, progressives, modes and icons are
     /// invented, as no file gives them.

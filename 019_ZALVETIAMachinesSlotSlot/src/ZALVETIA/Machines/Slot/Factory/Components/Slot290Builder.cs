@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.EnvironmentComponents;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds Slot290 from its module (no file holds it: written in the form of 222's and 451's builders): the
+    /// Builds Slot290 from its module (in the form of 222's and 451's builders): the
     /// multi-engine game state machine's set without the common wild activator, its default reel engine first, and its
     /// slot switcher's modes made once the slot stands.
     /// </summary>

@@ -7,7 +7,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot311.FakeReels.Component;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builds Slot340 from its module (no file holds it: written in the form of 222's and 451's builders): the
+    /// Builds Slot340 from its module (in the form of 222's and 451's builders): the
     /// multi-engine game state machine's set without the common wild activator, its default reel engine first, and its
     /// fake reels updated as the game starts (their free spins' recovery update stands on the generic state machine that
     /// its free spins take, which no file of 340 registers).

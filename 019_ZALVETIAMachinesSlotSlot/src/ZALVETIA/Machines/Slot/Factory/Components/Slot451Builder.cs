@@ -22,7 +22,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot451.Module;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builder for Slot451 (no file of the first commit holds it: written in Slot450Builder's and Slot424Builder's style
+    /// Builder for Slot451 (in Slot450Builder's and Slot424Builder's style,
     /// from its factory and the components its modules register), on the multi-engine game state machine base: the common
     /// wild activator, anticipators' activator and start bonus dropped; its regular reels engine, out-of-coins, paytable,
     /// background, cash icons, total win, free spins' counter, sounds, landed icons, fake reels and mystery icons, mode

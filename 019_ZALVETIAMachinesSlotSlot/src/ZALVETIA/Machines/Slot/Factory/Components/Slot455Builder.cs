@@ -15,7 +15,7 @@ using ZALVETIA.Machines.Slot.Slot.Slot455.Module;
 namespace ZALVETIA.Machines.Slot.Factory.Components
 {
     /// <summary>
-    /// Builder for Slot455 (no file of the first commit holds it: written in Slot450Builder's style from the
+    /// Builder for Slot455 (in Slot450Builder's style, from the
     /// components its module registers), on the multi-engine game state machine base: the common wild activator,
     /// anticipators' activator and start bonus dropped; its regular reels engine, out-of-coins, paytable, total win,
     /// sounds, landed icons, fake reels, anticipation and the MAAS components added.
