@@ -131,11 +131,11 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                     if (s != "")
                     {
                         string[] objsDesc = s.Split(';');
-                        foreach (string obj in objsDesc)
+                        foreach (string objectDesc in objsDesc)
                         {
-                            if (obj != "")
+                            if (objectDesc != "")
                             {
-                                string[] desc = obj.Split(',');
+                                string[] desc = objectDesc.Split(',');
                                 // Unlike the placeholders above, this id must resolve in the
                                 // scene, because AddChild is called on it unchecked.
                                 SceneObject so = scene.FindById<SceneObject>(desc[0]);
@@ -184,8 +184,8 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             value = configuration.GetValue(ConfigurationSectionType.Mechanics, "winAnticipationIndexes_"+anticipationKey);
             if (value != null)
             {
-                string[] array = value.Split(',');
-                foreach (string item in array)
+                string[] indexTexts = value.Split(',');
+                foreach (string item in indexTexts)
                 {
                     AnticipationIndexes.Add(Int32.Parse(item));
                 }
@@ -298,9 +298,9 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 {
                     m_anticipationSprites[m_anticipationSprites.Count > itemIndex ? itemIndex : reelIndex].SetVisibility(true);
                     if (m_additionlObjects != null)
-                        foreach (var obj in m_additionlObjects[m_anticipationSprites.Count > itemIndex ? itemIndex : reelIndex])
+                        foreach (var additionalObject in m_additionlObjects[m_anticipationSprites.Count > itemIndex ? itemIndex : reelIndex])
                         {
-                            obj.SetVisibility(true);
+                            additionalObject.SetVisibility(true);
                         }
                 }
             }
@@ -444,9 +444,9 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 {
                     foreach (var objects in m_additionlObjects)
                     {
-                        foreach (var obj in objects)
+                        foreach (var additionalObject in objects)
                         {
-                            obj.SetVisibility(false);
+                            additionalObject.SetVisibility(false);
                         }
                     }
                 }

@@ -961,7 +961,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 // scatter at 51 ranks below every bonus line. A paying scatter at 61 ranks at or
                 // above every bonus line. List.Sort is not stable, so lines of equal rank may come
                 // out in any order.
-                winLines.Sort((obj1, obj2) => CalcLineCost(obj2, wildAmount, scatterAmount, bonusAmount) - CalcLineCost(obj1, wildAmount, scatterAmount, bonusAmount));
+                winLines.Sort((firstLine, secondLine) => CalcLineCost(secondLine, wildAmount, scatterAmount, bonusAmount) - CalcLineCost(firstLine, wildAmount, scatterAmount, bonusAmount));
 
                 AbstractIntervalAction paralel = null;
 

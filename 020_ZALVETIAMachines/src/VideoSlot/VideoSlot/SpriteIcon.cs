@@ -37,7 +37,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 return;
             }
             var dim = sprite.SpriteFrameSheet.FrameArray[sprite.Frame].Dimension;
-            var origin = new Vector2D((int)(dim.Width / 2), (int)(dim.Height / 2));
+            var origin = new Vector2D(dim.Width / 2, dim.Height / 2);
             sprite.Draw(_position, origin, transform, Color.White, renderContext.QuadBatch);
         }
     }

@@ -106,9 +106,9 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             // Set first so video callbacks firing during teardown bail out and RemoveFromMainScene
             // stops touching the scene.
             m_disposed = true;
-            foreach (SceneObject obj in m_scatterObjectsToHide)
+            foreach (SceneObject scatterObject in m_scatterObjectsToHide)
             {
-                obj.Dispose();
+                scatterObject.Dispose();
             }
             m_scatterObjectsToHide.Clear();
 
@@ -162,10 +162,10 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                         // row first. With 5 reels, icon 7 (column 2, row 1) sorts before icon 2
                         // (column 2, row 0). The selection defaults to the icon's position in this
                         // list, so this order decides which possibleWins entry each symbol shows.
-                        result.icons.Sort((int obj1, int obj2) =>
+                        result.icons.Sort((int firstIcon, int secondIcon) =>
                             {
-                                int aIndex = obj1;
-                                int bIndex = obj2;
+                                int aIndex = firstIcon;
+                                int bIndex = secondIcon;
                                 int ax = aIndex % ReelsCount;
                                 int ay = aIndex / ReelsCount;
                                 int bx = bIndex % ReelsCount;
@@ -191,9 +191,9 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
             {
                 // The cast requires every entry to be a VideoSceneObject, which holds while only
                 // this method's videos have been added since the list was last cleared.
-                foreach (SceneObject obj in m_scatterObjectsToHide)
+                foreach (SceneObject scatterObject in m_scatterObjectsToHide)
                 {
-                    ((VideoSceneObject)obj).VideoPlayer.Start();
+                    ((VideoSceneObject)scatterObject).VideoPlayer.Start();
                 }
             }
         }
@@ -491,7 +491,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                                 OnChooseAnimationStarted(this, EventArgs.Empty);
                         };
 
-                        var tmp = chooseVideo;
+                        var closureChooseVideo = chooseVideo;
 
                         winVideoAction.Done += () =>
                         {
@@ -508,9 +508,9 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                             
                             // The win video is removed only once the final video has started, so
                             // the two overlap instead of leaving a gap.
-                            if (tmp != null)
+                            if (closureChooseVideo != null)
                             {
-                                tmp.VideoPlayer.Started += () =>
+                                closureChooseVideo.VideoPlayer.Started += () =>
                                 {
                                     m_scatterObjectsToHide.Remove(winVideo);
                                     RemoveFromMainScene(winVideo);
@@ -518,7 +518,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 
                                 if (IsNeedStartFinalVideo())
                                 {
-                                    tmp.VideoPlayer.Start();
+                                    closureChooseVideo.VideoPlayer.Start();
                                 }
                             }
 
@@ -682,7 +682,7 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 return;
 
             // шустро все очищаем
-            List<SceneObject> tmp = m_scatterObjectsToHide;
+            List<SceneObject> scatterObjects = m_scatterObjectsToHide;
             foreach (ReelSceneObject reelSceneObject in ReelsSceneObjects)
             {
                 for (int i = 0; i < IconsCount; i++)
@@ -698,11 +698,11 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
                 m_scatterAction.SetIconsVisible(true);
             }
             
-            foreach (SceneObject obj in tmp)
+            foreach (SceneObject scatterObject in scatterObjects)
             {
-                RemoveFromMainScene(obj);
+                RemoveFromMainScene(scatterObject);
             }
-            tmp.Clear();
+            scatterObjects.Clear();
 
             if (OnScatterFinished != null)
                 OnScatterFinished(this, new ScatterFinishedEventArgs(wonBonusGame, totalWin, response));
@@ -735,24 +735,24 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
         /// Objects without a parent are removed from the scene root. This does nothing after
         /// Dispose, which disposes the listed objects itself.
         /// </summary>
-        private void RemoveFromMainScene(SceneObject obj, bool dispose = true)
+        private void RemoveFromMainScene(SceneObject sceneObject, bool dispose = true)
         {
             if (m_disposed)
                 return;
             
-            if (obj != null)
+            if (sceneObject != null)
             {
-                if (obj.Parent != null)
+                if (sceneObject.Parent != null)
                 {
-                    obj.Parent.RemoveChild(obj, ComponentRemoveMode.Remove);
+                    sceneObject.Parent.RemoveChild(sceneObject, ComponentRemoveMode.Remove);
                 }
                 else
                 {
-                    Scene.RemoveChild(obj, ComponentRemoveMode.Remove);
+                    Scene.RemoveChild(sceneObject, ComponentRemoveMode.Remove);
                 }
 
                 if (dispose)
-                    obj.Dispose();
+                    sceneObject.Dispose();
             }
         }
         

@@ -332,20 +332,20 @@ namespace ZALVETIA.Machines.VideoSlot.VideoSlot
 			NeedFixPosition = needFixPosition;
 		}
 
-		private void AddToDeletionQueue(IDisposable obj)
+		private void AddToDeletionQueue(IDisposable disposable)
 		{
-			if (obj == null)
+			if (disposable == null)
 				return;
 
-			_deletionQueue.Enqueue(obj);
+			_deletionQueue.Enqueue(disposable);
 		}
 
 		private void ClearDeletionQueue()
 		{
 			while (_deletionQueue.Count > 0)
 			{
-				var obj = _deletionQueue.Dequeue();
-				obj.Dispose();
+				var disposable = _deletionQueue.Dequeue();
+				disposable.Dispose();
 			}
 		}
 

@@ -147,12 +147,12 @@ namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
             // DRAWORDER_VIDEO ms, so the videos play one after another.
             AbstractIntervalAction emptyAnimation = new EmptyIntervalAction();
             emptyAnimation.DurationInMilliseconds = m_countVideos * DRAWORDER_VIDEO;
-            var action1 = emptyAnimation;
-            var action2 = new VideoAction(video.VideoPlayer);
-            var action3 = new SequenceInterval(action1, action2);
+            var delayAction = emptyAnimation;
+            var videoAction = new VideoAction(video.VideoPlayer);
+            var videoSequence = new SequenceInterval(delayAction, videoAction);
             // The win amount appears only after this icon's video has finished.
-            action3.Done += () => winText.Visible = true;
-            m_seqAnimation.Add(action3);
+            videoSequence.Done += () => winText.Visible = true;
+            m_seqAnimation.Add(videoSequence);
 
             m_countVideos++;
         }
