@@ -12,7 +12,7 @@ using ZALVETIA.Machines.VideoSlot.VideoSlot;
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
     /// <summary>
-    /// Video slot 3's slot (in no file; written from VideoSlot3, its only user): the common slot with its respins'
+    /// Video slot 3's slot (VideoSlot3 is its only user): the common slot with its respins'
     /// background (the slot scene's respin.sprite, named as the free spins' machinefree.sprite: an invented id) and
     /// its scatter bonus's show. From the scatter's start the slot has the scatter's own sounds (its package's
     /// slot/scatter sounds, an invented path) until the plug-in closes the bonus's popup; once the server has named

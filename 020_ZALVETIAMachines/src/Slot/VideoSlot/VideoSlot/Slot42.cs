@@ -7,7 +7,7 @@ using Slots.Common.Screen;
 namespace ZALVETIA.Machines.Slot.VideoSlot.VideoSlot
 {
     /// <summary>
-    /// Video slot 42's slot (written from VideoSlot42, its only user, which plays it as VideoSlot29 plays Slot29):
+    /// Video slot 42's slot (VideoSlot42 is its only user and plays it as VideoSlot29 plays Slot29):
     /// slot 29's stacked icons' big video (its stack video, the events as it starts and ends), and whether the win
     /// lines' sound waits for that video: it does from the spin whose stack video is made, until the plug-in says no.
     /// </summary>
