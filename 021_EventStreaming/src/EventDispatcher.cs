@@ -151,14 +151,14 @@ namespace EventStreaming
         /// </summary>
         internal void SendEvent(ESEventBase e, EventInfo eventInfo, EventsConfig cfg, Func<EventInfo, bool> cond)
         {
-            Queue<ESEventBase> tmp;
+            Queue<ESEventBase> collectedEvents;
             lock (_eventsCollection)
             {
-                tmp = new Queue<ESEventBase>(_eventsCollection);
+                collectedEvents = new Queue<ESEventBase>(_eventsCollection);
                 _eventsCollection.Clear();
             }
 
-            var events = tmp
+            var events = collectedEvents
                 .Select(t =>
                 {
                     var ei = cfg.Get(t);
@@ -234,7 +234,7 @@ namespace EventStreaming
                 return;
             }
 
-            var dictionary = new Dictionary<string, Queue<EventModel>>();
+            var eventsByUrl = new Dictionary<string, Queue<EventModel>>();
             // Failed events go first, so retries keep their original order within each URL.
             foreach (var model in eventsFailedToSend.Concat(events))
             {
@@ -251,28 +251,28 @@ namespace EventStreaming
                     continue;
                 }
 
-                if (dictionary.ContainsKey(url))
+                if (eventsByUrl.ContainsKey(url))
                 {
-                    dictionary[url].Enqueue(model);
+                    eventsByUrl[url].Enqueue(model);
                 }
                 else
                 {
                     var q = new Queue<EventModel>();
                     q.Enqueue(model);
-                    dictionary[url] = q;
+                    eventsByUrl[url] = q;
                 }
             }
 
-            foreach (var item in dictionary)
+            foreach (var urlEvents in eventsByUrl)
             {
                 try
                 {
-                    await EventSender.SendEvents(item.Key, item.Value);
+                    await EventSender.SendEvents(urlEvents.Key, urlEvents.Value);
                 }
                 catch
                 {
                     // Each URL fails on its own; the other groups are still sent.
-                    OnSendFailed(item.Value);
+                    OnSendFailed(urlEvents.Value);
                 }
             }
 
