@@ -31,21 +31,21 @@ namespace Evtero.Json
             };
         }
 
-        public static T Deserialize<T>(object obj)
+        public static T Deserialize<T>(object value)
         {
-            return (T)Deserialize(typeof(T), obj);
+            return (T)Deserialize(typeof(T), value);
         }
 
-        public static object Deserialize(Type type, object obj)
+        public static object Deserialize(Type type, object value)
         {
-            // Values of the exact type, or a target of object, pass through unchanged. A null obj
+            // Values of the exact type, or a target of object, pass through unchanged. A null value
             // passes through as null.
-            if (obj == null || type == typeof(object) || obj.GetType() == type)
+            if (value == null || type == typeof(object) || value.GetType() == type)
             {
-                return obj;
+                return value;
             }
 
-            var created = CreateType(type, obj);
+            var created = CreateType(type, value);
             // Input of the wrong shape gives null with only a warning, and the null is then
             // assigned to the member.
             if (created == null)
@@ -56,25 +56,25 @@ namespace Evtero.Json
             return created;
         }
 
-        private static object CreatePrimitiveType(TypeInformation typeInfo, object obj)
+        private static object CreatePrimitiveType(TypeInformation typeInfo, object value)
         {
             // Invariant number format, so "1.5" parses the same under any culture.
-            return Convert.ChangeType(obj, typeInfo.Type, CultureInfo.InvariantCulture.NumberFormat);
+            return Convert.ChangeType(value, typeInfo.Type, CultureInfo.InvariantCulture.NumberFormat);
         }
 
-        private static object CreateEnumType(TypeInformation typeInfo, object obj)
+        private static object CreateEnumType(TypeInformation typeInfo, object value)
         {
             // Expects the enum name as a string and is case-sensitive. A numeric JSON value fails
             // the cast.
-            return Enum.Parse(typeInfo.Type, (string)obj);
+            return Enum.Parse(typeInfo.Type, (string)value);
         }
 
-        private static object CreateArrayType(TypeInformation typeInfo, object obj)
+        private static object CreateArrayType(TypeInformation typeInfo, object value)
         {
             object resultObject = null;
             var elementType = typeInfo.Type.GetElementType();
 
-            var objectArray = obj as object[];
+            var objectArray = value as object[];
             if (objectArray != null)
             {
                 var resultArray = (Array)typeInfo.CreateInstance(new object[] { objectArray.Length });
@@ -88,7 +88,7 @@ namespace Evtero.Json
             {
                 // A JSON object is also accepted: its values fill the array in the dictionary's
                 // enumeration order, and the keys are ignored.
-                var dictionary = obj as Dictionary<string, object>;
+                var dictionary = value as Dictionary<string, object>;
                 if (dictionary != null)
                 {
                     var resultArray = (Array)typeInfo.CreateInstance(new object[] { dictionary.Keys.Count });
@@ -105,13 +105,13 @@ namespace Evtero.Json
             return resultObject;
         }
 
-        private static object CreateListType(TypeInformation typeInfo, object obj)
+        private static object CreateListType(TypeInformation typeInfo, object value)
         {
             object resultObject = null;
             // Only the first generic argument is used, so non-generic IList types throw here.
             var listArgumentType = typeInfo.Type.GenericTypeArguments[0];
 
-            var objArray = obj as object[];
+            var objArray = value as object[];
             if (objArray != null)
             {
                 var resultList = (IList)typeInfo.CreateInstance(new object[] { objArray.Length });
@@ -124,7 +124,7 @@ namespace Evtero.Json
             else
             {
                 // As with arrays, an object's values are appended and its keys are dropped.
-                var dictionary = obj as Dictionary<string, object>;
+                var dictionary = value as Dictionary<string, object>;
                 if (dictionary != null)
                 {
                     var resultList = (IList)typeInfo.CreateInstance(new object[] { dictionary.Keys.Count });
@@ -139,10 +139,10 @@ namespace Evtero.Json
             return resultObject;
         }
 
-        private static object CreateDictionaryType(TypeInformation typeInfo, object obj)
+        private static object CreateDictionaryType(TypeInformation typeInfo, object value)
         {
             IDictionary resultDictionary = null;
-            var dictionary = obj as IDictionary;
+            var dictionary = value as IDictionary;
             if (dictionary != null)
             {
                 var genericArguments = typeInfo.Type.GenericTypeArguments;
@@ -161,11 +161,11 @@ namespace Evtero.Json
             return resultDictionary;
         }
 
-        private static object CreateClassStructType(TypeInformation typeInfo, object obj)
+        private static object CreateClassStructType(TypeInformation typeInfo, object value)
         {
             object resultObject = null;
 
-            var typeValueDictionary = obj as Dictionary<string, object>;
+            var typeValueDictionary = value as Dictionary<string, object>;
             if (typeValueDictionary != null)
             {
                 // The instance is created before members are checked. A missing required member
@@ -191,10 +191,10 @@ namespace Evtero.Json
             return resultObject;
         }
 
-        private static object CreateType(Type type, object obj)
+        private static object CreateType(Type type, object value)
         {
             var typeInfo = GetTypeInformation(type);
-            return BuildFuncArray[typeInfo.TypeId](typeInfo, obj);
+            return BuildFuncArray[typeInfo.TypeId](typeInfo, value);
         }
 
         private static TypeInformation GetTypeInformation(Type type)

@@ -111,14 +111,14 @@ namespace Evtero.Utils
                 // Another caller may have cached the same key first. In that case the new instance
                 // is disposed and the cached one is returned, so there is never more than one
                 // resource per key.
-                if (!Resources.TryGetValue(description, out var resource2))
+                if (!Resources.TryGetValue(description, out var cachedResource))
                 {
                     Resources.Add(description, resource);
                 }
                 else
                 {
                     resource.Dispose();
-                    resource = resource2;
+                    resource = cachedResource;
                 }
                 _readWriteLock.ExitWriteLock();
             });

@@ -49,9 +49,9 @@ namespace Evtero.Utils
         /// <summary>
         /// The returned handle holds one reference until it is disposed.
         /// </summary>
-        public static IDisposable KeepReferences(this IDisposable obj)
+        public static IDisposable KeepReferences(this IDisposable disposable)
         {
-            return new Reference<IDisposable>(obj);
+            return new Reference<IDisposable>(disposable);
         }
 
         public static IDisposable KeepReferences(params IDisposable[] objects)
@@ -79,13 +79,13 @@ namespace Evtero.Utils
             _value.AddReference();
         }
 
-        public void ReAssign(T obj)
+        public void ReAssign(T value)
         {
             // The new reference is taken before the old one is released, so reassigning the same
             // object never lets its count reach zero.
             var old = _value;
-            obj.AddReference();
-            _value = obj;
+            value.AddReference();
+            _value = value;
             old.Release();
         }
 
@@ -111,17 +111,17 @@ namespace Evtero.Utils
         public ReferenceGroup(IEnumerable<IDisposable> objects)
         {
             _objects = objects;
-            foreach (var obj in _objects)
+            foreach (var disposable in _objects)
             {
-                obj.AddReference();
+                disposable.AddReference();
             }
         }
 
         public void Dispose()
         {
-            foreach (var obj in _objects)
+            foreach (var disposable in _objects)
             {
-                obj.Release();
+                disposable.Release();
             }
         }
     }

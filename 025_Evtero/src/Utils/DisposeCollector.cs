@@ -18,19 +18,19 @@ namespace Evtero.Utils
             _disposableOwnershipTable = new ConditionalWeakTable<object, List<IDisposable>>();
         }
 
-        public T Add<T>(object key, T obj) where T : IDisposable
+        public T Add<T>(object key, T disposable) where T : IDisposable
         {
             // Creates the owner's list on first use; adding the same object twice means it is
             // disposed twice.
-            _disposableOwnershipTable.GetOrCreateValue(key).Add(obj);
-            return obj;
+            _disposableOwnershipTable.GetOrCreateValue(key).Add(disposable);
+            return disposable;
         }
 
-        public T Remove<T>(object key, T obj) where T : IDisposable
+        public T Remove<T>(object key, T disposable) where T : IDisposable
         {
             // Also creates an empty list for an owner that had none.
-            _disposableOwnershipTable.GetOrCreateValue(key).Remove(obj);
-            return obj;
+            _disposableOwnershipTable.GetOrCreateValue(key).Remove(disposable);
+            return disposable;
         }
 
         public void DisposeAndRemove(object key)

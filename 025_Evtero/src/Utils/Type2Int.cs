@@ -79,15 +79,15 @@ namespace Evtero.Utils
         /// <summary>
         /// Returns the existing id for a value already seen; otherwise it takes the next free id.
         /// </summary>
-        public int RegisterType(T obj)
+        public int RegisterType(T value)
         {
             int result;
             lock (_dictionary)
             {
-                if (!_dictionary.TryGetValue(obj, out result))
+                if (!_dictionary.TryGetValue(value, out result))
                 {
                     result = _lastFreeId;
-                    _dictionary.Add(obj, result);
+                    _dictionary.Add(value, result);
                     _lastFreeId++;
                 }
             }

@@ -11,10 +11,10 @@ namespace Evtero.Utils
         public readonly WeakReference WeakReference;
         public readonly S Source;
 
-        protected WeakEventHandlerBase(S source, object obj)
+        protected WeakEventHandlerBase(S source, object subscriber)
         {
             Source = source;
-            WeakReference = new WeakReference(obj);
+            WeakReference = new WeakReference(subscriber);
         }
     }
 
@@ -27,7 +27,7 @@ namespace Evtero.Utils
         private readonly Action<S, Action> _unsubscribe;
         private readonly Action<C> _action;
 
-        public WeakEventHandler(S source, C obj, Action<C> action, Action<S, Action> unsub) : base(source, obj)
+        public WeakEventHandler(S source, C subscriber, Action<C> action, Action<S, Action> unsub) : base(source, subscriber)
         {
             _unsubscribe = unsub;
             _action = action;
@@ -37,10 +37,10 @@ namespace Evtero.Utils
         {
             // Target is read once into a local, so the object cannot be collected between the
             // check and the call.
-            var obj = WeakReference.Target;
-            if (obj != null)
+            var subscriber = WeakReference.Target;
+            if (subscriber != null)
             {
-                _action((C)obj);
+                _action((C)subscriber);
             }
             else
             {
@@ -67,7 +67,7 @@ namespace Evtero.Utils
         private readonly Action<S, Action<T>> _unsubscribe;
         private readonly Action<C, T> _action;
 
-        public WeakEventHandler(S source, C obj, Action<C, T> action, Action<S, Action<T>> unsub) : base(source, obj)
+        public WeakEventHandler(S source, C subscriber, Action<C, T> action, Action<S, Action<T>> unsub) : base(source, subscriber)
         {
             _unsubscribe = unsub;
             _action = action;
@@ -75,10 +75,10 @@ namespace Evtero.Utils
 
         public void OnEvent(T param)
         {
-            var obj = WeakReference.Target;
-            if (obj != null)
+            var subscriber = WeakReference.Target;
+            if (subscriber != null)
             {
-                _action((C)obj, param);
+                _action((C)subscriber, param);
             }
             else
             {
@@ -102,7 +102,7 @@ namespace Evtero.Utils
         private readonly Action<S, Action<T1, T2>> _unsubscribe;
         private readonly Action<C, T1, T2> _action;
 
-        public WeakEventHandler(S source, C obj, Action<C, T1, T2> action, Action<S, Action<T1, T2>> unsub) : base(source, obj)
+        public WeakEventHandler(S source, C subscriber, Action<C, T1, T2> action, Action<S, Action<T1, T2>> unsub) : base(source, subscriber)
         {
             _unsubscribe = unsub;
             _action = action;
@@ -110,10 +110,10 @@ namespace Evtero.Utils
 
         public void OnEvent(T1 param1, T2 param2)
         {
-            var obj = WeakReference.Target;
-            if (obj != null)
+            var subscriber = WeakReference.Target;
+            if (subscriber != null)
             {
-                _action((C)obj, param1, param2);
+                _action((C)subscriber, param1, param2);
             }
             else
             {
@@ -135,7 +135,7 @@ namespace Evtero.Utils
         private readonly Action<S, Action<T1, T2, T3>> _unsubscribe;
         private readonly Action<C, T1, T2, T3> _action;
 
-        public WeakEventHandler(S source, C obj, Action<C, T1, T2, T3> action, Action<S, Action<T1, T2, T3>> unsub) : base(source, obj)
+        public WeakEventHandler(S source, C subscriber, Action<C, T1, T2, T3> action, Action<S, Action<T1, T2, T3>> unsub) : base(source, subscriber)
         {
             _unsubscribe = unsub;
             _action = action;
@@ -143,10 +143,10 @@ namespace Evtero.Utils
 
         public void OnEvent(T1 param1, T2 param2, T3 param3)
         {
-            var obj = WeakReference.Target;
-            if (obj != null)
+            var subscriber = WeakReference.Target;
+            if (subscriber != null)
             {
-                _action((C)obj, param1, param2, param3);
+                _action((C)subscriber, param1, param2, param3);
             }
             else
             {
@@ -165,24 +165,24 @@ namespace Evtero.Utils
     /// </summary>
     public static class WeakEventHandler
     {
-        public static WeakEventHandler<S, C> Make<S, C>(S source, C obj, Action<C> action, Action<S, Action> unsub)
+        public static WeakEventHandler<S, C> Make<S, C>(S source, C subscriber, Action<C> action, Action<S, Action> unsub)
         {
-            return new WeakEventHandler<S, C>(source, obj, action, unsub);
+            return new WeakEventHandler<S, C>(source, subscriber, action, unsub);
         }
 
-        public static WeakEventHandler<S, C, T> Make<S, C, T>(S source, C obj, Action<C, T> action, Action<S, Action<T>> unsub)
+        public static WeakEventHandler<S, C, T> Make<S, C, T>(S source, C subscriber, Action<C, T> action, Action<S, Action<T>> unsub)
         {
-            return new WeakEventHandler<S, C, T>(source, obj, action, unsub);
+            return new WeakEventHandler<S, C, T>(source, subscriber, action, unsub);
         }
 
-        public static WeakEventHandler<S, C, T1, T2> Make<S, C, T1, T2>(S source, C obj, Action<C, T1, T2> action, Action<S, Action<T1, T2>> unsub)
+        public static WeakEventHandler<S, C, T1, T2> Make<S, C, T1, T2>(S source, C subscriber, Action<C, T1, T2> action, Action<S, Action<T1, T2>> unsub)
         {
-            return new WeakEventHandler<S, C, T1, T2>(source, obj, action, unsub);
+            return new WeakEventHandler<S, C, T1, T2>(source, subscriber, action, unsub);
         }
 
-        public static WeakEventHandler<S, C, T1, T2, T3> Make<S, C, T1, T2, T3>(S source, C obj, Action<C, T1, T2, T3> action, Action<S, Action<T1, T2, T3>> unsub)
+        public static WeakEventHandler<S, C, T1, T2, T3> Make<S, C, T1, T2, T3>(S source, C subscriber, Action<C, T1, T2, T3> action, Action<S, Action<T1, T2, T3>> unsub)
         {
-            return new WeakEventHandler<S, C, T1, T2, T3>(source, obj, action, unsub);
+            return new WeakEventHandler<S, C, T1, T2, T3>(source, subscriber, action, unsub);
         }
     }
 }

@@ -34,10 +34,10 @@ namespace Evtero.Scene.V2
 				o => o.TextBlockRenderer.FormatBounds);
 			map.Register<MultilineTextRendererSceneObject, int>("Markup",
 				(o, v) => o.TextBlockRenderer.MarkupCreator = MarkUpCollection.DefaultMarkup[v],
-				o => ((AbstractItem)o.TextBlockRenderer.MarkupCreator).IntType);
+				o => o.TextBlockRenderer.MarkupCreator.IntType);
 			map.Register<MultilineTextRendererSceneObject, int>("Tokenizer",
-				(o, v) => o.TextBlockRenderer.Tokenizer = (AbstractTokenizer)TokenizerCollection.DefaultTokenizer[v],
-				o => ((AbstractItem)o.TextBlockRenderer.Tokenizer).IntType);
+				(o, v) => o.TextBlockRenderer.Tokenizer = TokenizerCollection.DefaultTokenizer[v],
+				o => o.TextBlockRenderer.Tokenizer.IntType);
 			map.Register<MultilineTextRendererSceneObject, bool>("BestFit", (o, v) => o.TextBlockRenderer.BestFit = v,
 				o => o.TextBlockRenderer.BestFit);
 			return AbstractTextRendererSceneObject.RegisterProperties(map);

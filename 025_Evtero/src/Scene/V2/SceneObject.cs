@@ -131,7 +131,7 @@ namespace Evtero.Scene.V2
 		private IManualFramePulse _pulser;
 		private BaseState _stateMachine;
 
-		public SceneObject(Game game) : this(game, (IContentManager)null)
+		public SceneObject(Game game) : this(game, null)
 		{
 		}
 
@@ -276,12 +276,12 @@ namespace Evtero.Scene.V2
 				child.Dispose();
 		}
 
-		public override void SetInUpdateRenderLoop(bool flag)
+		public override void SetInUpdateRenderLoop(bool inLoop)
 		{
-			base.SetInUpdateRenderLoop(flag);
+			base.SetInUpdateRenderLoop(inLoop);
 			var children = _components.All;
 			for (int i = 0; i < children.Count; i++)
-				children[i].SetInUpdateRenderLoop(flag);
+				children[i].SetInUpdateRenderLoop(inLoop);
 		}
 
 		protected override void OnInitialize()

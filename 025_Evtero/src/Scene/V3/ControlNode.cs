@@ -58,10 +58,10 @@ namespace Evtero.Scene.V3
 			}
 		}
 
-		public override void SetInUpdateRenderLoop(bool flag)
+		public override void SetInUpdateRenderLoop(bool inLoop)
 		{
-			base.SetInUpdateRenderLoop(flag);
-			if (!flag && _framePulse != null)
+			base.SetInUpdateRenderLoop(inLoop);
+			if (!inLoop && _framePulse != null)
 				Game.PulserPass.Remove(_framePulse);
 		}
 

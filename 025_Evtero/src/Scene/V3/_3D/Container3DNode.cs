@@ -43,12 +43,12 @@ namespace Evtero.Scene.V3._3D
 				child.Dispose();
 		}
 
-		public override void SetInUpdateRenderLoop(bool flag)
+		public override void SetInUpdateRenderLoop(bool inLoop)
 		{
-			base.SetInUpdateRenderLoop(flag);
+			base.SetInUpdateRenderLoop(inLoop);
 			var children = _components.All;
 			for (int i = 0; i < children.Count; i++)
-				children[i].SetInUpdateRenderLoop(flag);
+				children[i].SetInUpdateRenderLoop(inLoop);
 		}
 
 		protected override void OnInitialize()
