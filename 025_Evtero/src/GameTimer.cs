@@ -147,7 +147,7 @@ namespace Evtero
 		/// <summary>The wait on a pulse with its token named as 311's bonus popup names it.</summary>
 		public static Task Wait<TPulse>(int milliseconds, TPulse pulse, CancellationToken cancellationToken) where TPulse : IFramePulse
 		{
-			return Wait(milliseconds, (IFramePulse)pulse, token: cancellationToken);
+			return Wait(milliseconds, pulse, token: cancellationToken);
 		}
 
 		public static Task Wait(int milliseconds, IFramePulse pulse = null, CancellationToken token = default)
