@@ -175,10 +175,10 @@ namespace ZALVETIA.Machines.Minigame
             return lose;
         }
 
-        private List<int> GetRestoredValues(object array, int index)
+        private List<int> GetRestoredValues(object savedDataByLevels, int index)
         {
             // savedDataByLevels is read as a list of per-level lists of ints.
-            return ((array as IList)[index] as IList).Cast<int>().ToList();
+            return ((savedDataByLevels as IList)[index] as IList).Cast<int>().ToList();
         }
     }
 }

@@ -549,10 +549,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame107
             return response.additionalIcons.SkipWhile(i => i != Bun).ToList();
         }
 
-        static string GetRandomItem(string[] array)
+        static string GetRandomItem(string[] items)
 	    {
 	        // The shared static Random is not synchronized, so this expects single-threaded use.
-	        return array[_rnd.Next(array.Length)];
+	        return items[_rnd.Next(items.Length)];
 	    }
 	    #endregion
 		#endregion

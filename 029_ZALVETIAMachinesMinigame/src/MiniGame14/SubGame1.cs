@@ -160,13 +160,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
             // entries. Only the first prize starts highlighted.
             for (int i = 0; i <= PinkometerFrames.Length; i++)
             {
-                var text = m_scene.FindById<BitmapTextSceneObject>(string.Format(TEXT_SELECTED, i + 1));
-                text.TextRenderer.Text = "" + values[i];
+                var selectedText = m_scene.FindById<BitmapTextSceneObject>(string.Format(TEXT_SELECTED, i + 1));
+                selectedText.TextRenderer.Text = "" + values[i];
 
-                var text2 = m_scene.FindById<BitmapTextSceneObject>(string.Format(TEXT_WIN_SELECTED, i + 1));
-                text2.TextRenderer.Text = "" + values[i];
+                var winSelectedText = m_scene.FindById<BitmapTextSceneObject>(string.Format(TEXT_WIN_SELECTED, i + 1));
+                winSelectedText.TextRenderer.Text = "" + values[i];
 
-                (i <= 0 ? text : text2).SetVisibility(false);
+                (i <= 0 ? selectedText : winSelectedText).SetVisibility(false);
             }
 
             // The intro plays unless this is a restore with picks already made; the next block

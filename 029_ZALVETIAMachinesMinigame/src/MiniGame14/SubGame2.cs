@@ -541,8 +541,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
 
             // Each round opens with panther_start. Idle, arrows and highlight begin only when it
             // ends.
-            var action2 = new VideoAction(m_pantherStart.VideoPlayer);
-            action2.Done += OnRoundStarted;
+            var pantherStartAction = new VideoAction(m_pantherStart.VideoPlayer);
+            pantherStartAction.Done += OnRoundStarted;
 
             m_panther.TransformModel.Position = m_pantherStartPosition;
             m_panther.TransformModel.Origin = Vector2D.Zero;
@@ -560,7 +560,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
                     eye.Parent.RemoveChild(eye, ComponentRemoveMode.Pop);
             }
 
-            RunAction(action2);
+            RunAction(pantherStartAction);
         }
 
         private void OnRoundStarted()
@@ -586,15 +586,15 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14
                     video.VideoName = Path + "videos/arrow.bik";
                     video.Initialize();
 
-                    var obj = m_roundScene.FindById<SceneObject>(string.Format("arrow{0}.video", i + 1));
+                    var arrowObject = m_roundScene.FindById<SceneObject>(string.Format("arrow{0}.video", i + 1));
 
                     video.VideoPlayer.Loop = false;
-                    obj.AddChild(video);
+                    arrowObject.AddChild(video);
 
                     video.VideoPlayer.Done += () =>
                     {
                         video.Visible = false;
-                        obj.RemoveChild(video, ComponentRemoveMode.Pop);
+                        arrowObject.RemoveChild(video, ComponentRemoveMode.Pop);
                         video.Dispose();
                     };
 

@@ -226,7 +226,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame166
         /// </summary>
         private IList<WheelItem> CreateCopy(IList<WheelItem> baseArray)
         {
-            var array = new List<WheelItem>();
+            var wheelCopies = new List<WheelItem>();
             foreach (var wheel in baseArray)
             {
                 var item = new WheelItem
@@ -235,29 +235,29 @@ namespace ZALVETIA.Machines.Minigame.MiniGame166
                     values = new double[wheel.values.Length]
                 };
                 wheel.values.CopyTo(item.values, 0);
-                array.Add(item);
+                wheelCopies.Add(item);
             }
 
-            return array;
+            return wheelCopies;
         }
 
         private IList<WheelItem> GetWheels(IList<WheelItem> wheels, string boostType)
         {
-            var array = CreateCopy(wheels);
+            var copiedWheels = CreateCopy(wheels);
             // A wheel boost changes no values. It only unlocks a wheel, which ReplayBoosts reports
             // through ActivatedWheels, so the copy is returned as it is.
             if (Slot166BoostsHelper.IsWheelBoost(boostType))
             {
-                return array;
+                return copiedWheels;
             }
 
             var action = Slot166BoostsHelper.IsStarsBoost(boostType) ? (Action<WheelItem>) ProcessStars : ProcessCoins;
-            foreach (var item in array)
+            foreach (var item in copiedWheels)
             {
                 action(item);
             }
 
-            return array;
+            return copiedWheels;
         }
 
         /// <summary>

@@ -353,16 +353,16 @@ namespace ZALVETIA.Machines.Minigame.MiniGame20
             bool isCandyRush = false;
             if (keysPositions != null && keysPositions.Count > 0)
             {
-                foreach (var num in keysPositions)
+                foreach (var keyPosition in keysPositions)
                 {
-                    if (num == indexSelection)
+                    if (keyPosition == indexSelection)
                     {
                         isCandyRush = true;
                         // The matched position is consumed, so a position listed twice marks two
                         // picks of the same index. This call changes the caller's list. Calling
                         // break straight after Remove keeps the foreach from running over the
                         // changed list.
-                        keysPositions.Remove(num);
+                        keysPositions.Remove(keyPosition);
                         break;
                     }
                 }

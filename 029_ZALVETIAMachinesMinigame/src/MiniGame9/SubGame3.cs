@@ -470,9 +470,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
             listActionMoveToBox.AddRange(Utils.BuildItemActions(m_scene, string.Format(PATTERN_TO_BOX, indexOfBox + 1, pickOfBox + 1), string.Format(ANIMATION_TO_BOX, indexOfBox + 1, pickOfBox + 1)));
             ParallelInterval actionMoveToBox = new ParallelInterval(listActionMoveToBox);
 
-            List<AbstractIntervalAction> list2 = new List<AbstractIntervalAction>();
-            list2.AddRange(Utils.BuildItemActions(m_scene, string.Format(PATTERN_BOX, indexOfBox + 1), string.Format(ANIMATION_BOX_SHINE, indexOfBox + 1)));
-            var boxShine = new ParallelInterval(list2);
+            List<AbstractIntervalAction> listActionBoxShine = new List<AbstractIntervalAction>();
+            listActionBoxShine.AddRange(Utils.BuildItemActions(m_scene, string.Format(PATTERN_BOX, indexOfBox + 1), string.Format(ANIMATION_BOX_SHINE, indexOfBox + 1)));
+            var boxShine = new ParallelInterval(listActionBoxShine);
 
             ParallelInterval parallel2 = new ParallelInterval(new[]
             {
@@ -497,17 +497,17 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
             Random random = new Random();
             int result;
 
-            bool flag;
+            bool isUnused;
             do
             {
                 result = random.Next(0, m_indexes[indexOfBox].Count);
                 if (m_indexes[indexOfBox].Contains(result))
                 {
-                    flag = false;
+                    isUnused = false;
                     continue;
                 }
-                flag = true;
-            } while (!flag);
+                isUnused = true;
+            } while (!isUnused);
 
             for (int i = 0; i < m_indexes[indexOfBox].Count; i++)
             {
@@ -537,13 +537,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9
             return -1;
         }
 
-        private void SetValueText(string obj, int value)
+        private void SetValueText(string boxId, int value)
         {
-            var scene = m_scene.FindById<SceneObject>(obj);
+            var scene = m_scene.FindById<SceneObject>(boxId);
             if (scene != null)
             {
-                var result2 = scene.FindByType<BitmapTextSceneObject>();
-                foreach (var bitmapText in result2)
+                var bitmapTexts = scene.FindByType<BitmapTextSceneObject>();
+                foreach (var bitmapText in bitmapTexts)
                 {
                     // The shown value is value / m_coefficent in integer division; for example,
                     // 1500 with a coefficient of 100 shows 15. m_coefficent must be non-zero.

@@ -425,13 +425,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 			// start jackpot popup
 			if (_currRound == 5 && isWinning)
 			{
-				AbstractIntervalAction action2 = BuildersHelper.CollectParallelAction(scene, "rays");
-				AbstractIntervalAction action1 = BuildersHelper.CollectParallelAction(scene, "anim");
+				AbstractIntervalAction raysAction = BuildersHelper.CollectParallelAction(scene, "rays");
+				AbstractIntervalAction animAction = BuildersHelper.CollectParallelAction(scene, "anim");
 
 				m_actionActivatorWinPopup = new ActionActivator(_game.FramePulse, 
 					new ParallelInterval(
-						new RepeatInterval(action1),
-						new RepeatInterval(action2)
+						new RepeatInterval(animAction),
+						new RepeatInterval(raysAction)
 					)
 				);
 				m_actionActivatorWinPopup.Start();

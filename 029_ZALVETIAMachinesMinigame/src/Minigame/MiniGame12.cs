@@ -788,7 +788,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 
                 // Picks one of two coin sounds, coins_picked0 or coins_picked1, because the upper
                 // bound of Next is exclusive.
-                var num = StaticRandom.Instance.Next(0, 2);
+                var coinSoundIndex = StaticRandom.Instance.Next(0, 2);
                 
                 var textResult = _mainScene.FindById<SceneObject>("text_result_" + localSelection);
 
@@ -798,7 +798,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 
                     additionalAnim.Beginning += () =>
                     {
-                        _soundManager.Play($"coins_picked{num}");
+                        _soundManager.Play($"coins_picked{coinSoundIndex}");
                     };
                 }
 

@@ -508,12 +508,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 			List<DistanceToObj> distances = new List<DistanceToObj>(controls.Count - m_localSelectionsMade.Count);
 			for(int i=0; i<controls.Count; i++)
 			{
-				SceneObject obj = controls[i];
-				if(obj.Visible
+				SceneObject control = controls[i];
+				if(control.Visible
 					&& !m_localSelectionsMade.Contains(i) && !m_extraShipsHit.Contains(i)
 					&& i != refCntrlIndex)
 				{
-					Vector2D c = obj.TransformModel.Position - refCntrlPos;
+					Vector2D c = control.TransformModel.Position - refCntrlPos;
 					DistanceToObj d = new DistanceToObj
 					{
 						index	 = i,

@@ -944,14 +944,14 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
         /// <summary>
         /// Builds fast disappear animation
         /// </summary>
-        private AbstractIntervalAction BuildFastDisappearAction(SceneObject obj, IContentManager cm, string roundPath, ActionBuilder actionBuilder)
+        private AbstractIntervalAction BuildFastDisappearAction(SceneObject sceneObject, IContentManager cm, string roundPath, ActionBuilder actionBuilder)
         {
             // The object is hidden once the tween ends, so it stays gone whatever the tween's last
             // frame leaves.
             Animation animDisappear = cm.Load<Animation[]>(roundPath + "disappear_fast.tween")[0];
 
-            var disappearAction = obj.BuildAction(animDisappear, actionBuilder, this._game);
-            disappearAction.Done += () => { SetVisibility(obj, false); };
+            var disappearAction = sceneObject.BuildAction(animDisappear, actionBuilder, this._game);
+            disappearAction.Done += () => { SetVisibility(sceneObject, false); };
 
             return disappearAction;
         }
@@ -959,19 +959,19 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
         /// <summary>
         /// Builds disappear animation
         /// </summary>
-        private AbstractIntervalAction BuildDisappearAction(SceneObject obj, IContentManager cm, string roundPath, ActionBuilder actionBuilder)
+        private AbstractIntervalAction BuildDisappearAction(SceneObject sceneObject, IContentManager cm, string roundPath, ActionBuilder actionBuilder)
         {
             Animation animDisappear = cm.Load<Animation[]>(roundPath + "disappear.tween")[0];
 
-            var disappearAction = obj.BuildAction(animDisappear, actionBuilder, this._game);
-            disappearAction.Done += () => { SetVisibility(obj, false); };
+            var disappearAction = sceneObject.BuildAction(animDisappear, actionBuilder, this._game);
+            disappearAction.Done += () => { SetVisibility(sceneObject, false); };
 
             return disappearAction;
         }
 
-        private void MakeDisappear(SceneObject obj, IContentManager cm, string roundPath, ActionBuilder actionBuilder, SlotsGame game)
+        private void MakeDisappear(SceneObject sceneObject, IContentManager cm, string roundPath, ActionBuilder actionBuilder, SlotsGame game)
         {
-            var activator = new ActionActivator(game.FramePulse, this.BuildDisappearAction(obj, cm, roundPath, actionBuilder));
+            var activator = new ActionActivator(game.FramePulse, this.BuildDisappearAction(sceneObject, cm, roundPath, actionBuilder));
             this.AddActivator(activator, false);
             activator.Start();
         }

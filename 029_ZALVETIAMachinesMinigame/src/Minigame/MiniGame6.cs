@@ -794,7 +794,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
         /// </summary>
         private AbstractIntervalAction BuildShowdownAction(int selection, double winAmount, bool showKey, bool isUserSelection)
         {
-            int num = selection + 1;
+            int selectionNumber = selection + 1;
             SceneObject selectionControl = _selectionControls[selection];
 
             AbstractIntervalAction beforeMainAction;
@@ -809,7 +809,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 
             // User picks and other positions write to different text objects:
             // "pic{n}selected.text" versus "pic{n}.text".
-            BitmapTextSceneObject text = m_mainSceneContainer.FindById<BitmapTextSceneObject>(string.Format(isUserSelection ? TEXT_SELECTED_PATTERN : TEXT_NOTSELECTED_PATTERN, num));
+            BitmapTextSceneObject text = m_mainSceneContainer.FindById<BitmapTextSceneObject>(string.Format(isUserSelection ? TEXT_SELECTED_PATTERN : TEXT_NOTSELECTED_PATTERN, selectionNumber));
 
             SetVisibility(text, false);
             text.TextRenderer.Text = StringFormater.StringSeparatedByCommaFromNumber(winAmount);
@@ -822,22 +822,22 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
             bool restoreSelectionPic = true;
             // An item is either a sprite or a video. A video item is not shown again after the
             // pick video.
-            SceneObject selectionPic = m_mainSceneContainer.FindById<SceneObject>(string.Format(SELECTION_PIC_SPRITE_PATTERN, num));
+            SceneObject selectionPic = m_mainSceneContainer.FindById<SceneObject>(string.Format(SELECTION_PIC_SPRITE_PATTERN, selectionNumber));
 
             if (selectionPic == null)
             {
-                selectionPic = m_mainSceneContainer.FindById<SceneObject>(string.Format(SELECTION_PIC_VIDEO_PATTERN, num));
+                selectionPic = m_mainSceneContainer.FindById<SceneObject>(string.Format(SELECTION_PIC_VIDEO_PATTERN, selectionNumber));
                 restoreSelectionPic = false;
             }
 
             // These positions also keep their picture hidden after the pick video: items 3 and 7
             // in round 1, and items 2 and 4 in round 4.
-            if ((_currRound == 1 && (num == 7 || num == 3)) || (_currRound == 4 && (num == 2 || num == 4)))
+            if ((_currRound == 1 && (selectionNumber == 7 || selectionNumber == 3)) || (_currRound == 4 && (selectionNumber == 2 || selectionNumber == 4)))
             {
                 restoreSelectionPic = false;
             }
 
-            SceneObject videoPlaceholder = m_mainSceneContainer.FindById<SceneObject>(string.Format(SELECTION_PIC_PLACEHOLDER_PATTERN, num));
+            SceneObject videoPlaceholder = m_mainSceneContainer.FindById<SceneObject>(string.Format(SELECTION_PIC_PLACEHOLDER_PATTERN, selectionNumber));
 
             if (videoPlaceholder == null)
             {
@@ -849,7 +849,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                 // Round 4 items 4 and 10 keep their scene DrawOrder. Every other placeholder drops
                 // to m_videosDrawOrder while its video plays and takes the picture's DrawOrder
                 // back when the video ends.
-                if (_currRound != 4 || _currRound == 4 && num != 4 && num != SELECTION_ITEMS_COUNT)
+                if (_currRound != 4 || _currRound == 4 && selectionNumber != 4 && selectionNumber != SELECTION_ITEMS_COUNT)
                 {
                     videoPlaceholder.DrawOrder = m_videosDrawOrder;
                 }
@@ -863,7 +863,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                 {
                     // if we are restoring, just wiggle planned image, otherwise,  replace image with video (image is later restored)
                     Animation selectionAnim = _roundContentManager.Load<Animation[]>(GetRoundPath() +
-                                                                                     string.Format("video{0}.tween", num))[0];
+                                                                                     string.Format("video{0}.tween", selectionNumber))[0];
                     formerMainAction = Utils.BuildAction(selectionPic, selectionAnim, m_actionBuilder, _game);
                     formerMainAction.Beginning += delegate
                     {
@@ -880,7 +880,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
                 {
                     VideoSceneObject videoSelection = new VideoSceneObject(_game, _roundContentManager)
                     {
-                        VideoName = GetRoundPath() + string.Format("video{0}.bik", num)
+                        VideoName = GetRoundPath() + string.Format("video{0}.bik", selectionNumber)
                     };
                     videoSelection.Initialize();
                     videoSelection.VideoPlayer.Loop = false;

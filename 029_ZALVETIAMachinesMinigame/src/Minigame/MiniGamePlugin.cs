@@ -857,25 +857,25 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 			}
 		}
 
-		protected void RemoveFromMainScene(GameComponent obj, bool dispose = true)
+		protected void RemoveFromMainScene(GameComponent component, bool dispose = true)
 		{
 			// The removal runs on the game thread, and the caller blocks until it has finished. An
 			// object with no parent is removed from the main scene instead.
 			this._dispatcher.ToGameThreadAsync(delegate()
 			{
-				if (!this.IsDisposed && obj != null)
+				if (!this.IsDisposed && component != null)
 				{
-					if (obj.GetParent() != null)
+					if (component.GetParent() != null)
 					{
-						ReelsEngine.V2ToV3Migration.GameComponentExtensions.RemoveChild(obj.GetParent(), obj, ComponentRemoveMode.Detach);
+						ReelsEngine.V2ToV3Migration.GameComponentExtensions.RemoveChild(component.GetParent(), component, ComponentRemoveMode.Detach);
 					}
 					else
 					{
-						ReelsEngine.V2ToV3Migration.GameComponentExtensions.RemoveChild(this._mainScene, obj, ComponentRemoveMode.Detach);
+						ReelsEngine.V2ToV3Migration.GameComponentExtensions.RemoveChild(this._mainScene, component, ComponentRemoveMode.Detach);
 					}
 					if (dispose)
 					{
-						obj.Dispose();
+						component.Dispose();
 					}
 				}
 			}).Wait();
@@ -911,9 +911,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame
 			pointsChanged(this, new CountChangedEventArgs(count, false));
 		}
 
-		protected static void SetVisibility(SceneObject obj, bool visible)
+		protected static void SetVisibility(SceneObject sceneObject, bool visible)
 		{
-			Utils.SetVisibility(obj, visible);
+			Utils.SetVisibility(sceneObject, visible);
 		}
 
 		protected async void BuildDelayedAction(MiniGamePlugin.DelayedAction action, double delay)

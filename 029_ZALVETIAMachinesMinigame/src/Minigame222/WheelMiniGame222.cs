@@ -134,12 +134,12 @@ namespace ZALVETIA.Machines.Minigame.Minigame222
       MiniGame222BonusLevelResponse response,
       string formula = null)
     {
-      bool flag = response.values.Contains(CustomConfig.JackieJackpotId);
+      bool hasJackpot = response.values.Contains(CustomConfig.JackieJackpotId);
       RoundMessage finishMessage = new RoundMessage(MessageResult.Finished);
       // A response containing the Jackie jackpot id switches the finish screen to its jackpot
       // variant.
-      string str = flag ? "win_jp" : "win";
-      finishMessage.SetValue("state", str);
+      string finishState = hasJackpot ? "win_jp" : "win";
+      finishMessage.SetValue("state", finishState);
       finishMessage.SetValue("TotalWin", _bonusResponse.totalWin.ToCommaSeparatedString());
       return finishMessage;
     }
@@ -188,8 +188,8 @@ namespace ZALVETIA.Machines.Minigame.Minigame222
     {
       _wheelControllerList = new List<MiniGame222WheelControllerFacade>();
       // An empty value list means the first level, where all three pointers are still active.
-      int num = !_bonusResponse.values.Any() ? 3 : _bonusResponse.values.Count;
-      for (int index = 0; index < num; ++index)
+      int wheelCount = !_bonusResponse.values.Any() ? 3 : _bonusResponse.values.Count;
+      for (int index = 0; index < wheelCount; ++index)
         _wheelControllerList.Add(CreateWheelController(_level, _activePointerIdList.ElementAt(index), _startSectorList[index]));
       // The start sectors are used up here; RotatePointer refills the list with the landing slots
       // for the next wheel.
@@ -245,11 +245,11 @@ namespace ZALVETIA.Machines.Minigame.Minigame222
       List<Wheel222Sector> wheel222SectorList = new List<Wheel222Sector>();
       // Each wheel owns 36 consecutive slots, so wheel 1 covers slots 36..71. Dividing by 3
       // repeats each response state three times: slots 36, 37 and 38 all map to state 12.
-      int num = index * 36;
-      for (int index1 = num; index1 < 36 + num; ++index1)
+      int firstSlot = index * 36;
+      for (int slot = firstSlot; slot < 36 + firstSlot; ++slot)
       {
-        int index2 = index1 / 3;
-        wheel222SectorList.Add(_bonusResponse.WheelStates[index2]);
+        int stateIndex = slot / 3;
+        wheel222SectorList.Add(_bonusResponse.WheelStates[stateIndex]);
       }
       return wheel222SectorList;
     }
@@ -303,9 +303,9 @@ namespace ZALVETIA.Machines.Minigame.Minigame222
         new EmptyIntervalAction(0)
       };
       intervalActionList.Add(new FuncIntervalAction(() => _winSectorSound.Play(), true));
-      foreach (int num in _bonusResponse.values)
+      foreach (int winSectorId in _bonusResponse.values)
       {
-        AbstractNode sectorObject = _wheelObject.FindById<AbstractNode>(string.Format("sector_{0}", num));
+        AbstractNode sectorObject = _wheelObject.FindById<AbstractNode>(string.Format("sector_{0}", winSectorId));
         intervalActionList.Add(new FuncIntervalAction(() => sectorObject.PostStateMachineEventAsync("anim", new System.Threading.CancellationToken()), true));
       }
       return new ParallelInterval(intervalActionList);
@@ -328,10 +328,10 @@ namespace ZALVETIA.Machines.Minigame.Minigame222
     private AbstractIntervalAction UpdateTopPanel(bool needToPlaySound = false)
     {
       // A zero multiplier is treated as 1 so the division above is defined.
-      int num = _bonusResponse.multiplayer != 0 ? (int)_bonusResponse.multiplayer : 1;
+      int multiplier = _bonusResponse.multiplayer != 0 ? (int)_bonusResponse.multiplayer : 1;
       // Once finished, the amount already includes the multiplier, so the panel shows the base win
       // beside it. For example, amount 300 with multiplier 3 shows 300 / 3 = 100 and x3.
-      double winAmount = BonusGameState == BonusState.Finished ? _bonusResponse.amount / num : _bonusResponse.amount;
+      double winAmount = BonusGameState == BonusState.Finished ? _bonusResponse.amount / multiplier : _bonusResponse.amount;
       List<AbstractIntervalAction> intervalActionList = new List<AbstractIntervalAction>
       {
         new FuncIntervalAction(() => _topPanelObject.FindById<AbstractTextRendererNode>("jackpotValue").TextRenderer.Text = winAmount.ToCommaSeparatedString(), true),
@@ -342,10 +342,10 @@ namespace ZALVETIA.Machines.Minigame.Minigame222
       {
         // Sounds play only when the multiplier or the win changed since the last update. The
         // stored values persist across levels.
-        if (num != _previousMultiplier)
+        if (multiplier != _previousMultiplier)
         {
           intervalActionList.Add(new FuncIntervalAction(() => _winMultiplierSound.Play(), true));
-          _previousMultiplier = num;
+          _previousMultiplier = multiplier;
         }
         if (winAmount != _previousCoinsAmount)
         {

@@ -189,12 +189,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
                 // Both the generic key and the round-specific key are registered, so either can be
                 // looked up later.
                 string[] states = new string[] { $"head_{i:d2}", this.GetRoundPath() + $"head_{i:d2}" };
-                string str = string.Format(DIMMED_PATTERN, i);
+                string dimmedId = string.Format(DIMMED_PATTERN, i);
                 // The list starts empty, so m_flies[i] only lines up with position i if this runs
                 // once, in this order.
                 this.m_flies.Add(new Fly(ref scene, this.m_flyStates, i));
                 this.m_chameleon[i] = new SelectedItem(ref scene, states, "chamilion", i);
-                this.m_dimmedAnimations[i] = new SelectedItem(ref scene, str, str, 0);
+                this.m_dimmedAnimations[i] = new SelectedItem(ref scene, dimmedId, dimmedId, 0);
                 // A random start delay of 100-999 ms keeps the flies from flapping in step.
                 this.m_flies[i].PlayAnimation(ref scene, "fly_state1", true, true);
             }
@@ -222,10 +222,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
             // locked instead.
             if ((userSelection != localSelection) && (this._mainScene != null))
             {
-                Evtero.Scene.V1.Widgets.StackedButton button = this._mainScene.FindById<Evtero.Scene.V1.Widgets.StackedButton>(this.GetButton(localSelection));
-                Evtero.Scene.V1.Widgets.StackedButton button2 = this._mainScene.FindById<Evtero.Scene.V1.Widgets.StackedButton>(this.GetButton(userSelection));
-                button.IsTouchable = true;
-                button2.IsTouchable = false;
+                Evtero.Scene.V1.Widgets.StackedButton localButton = this._mainScene.FindById<Evtero.Scene.V1.Widgets.StackedButton>(this.GetButton(localSelection));
+                Evtero.Scene.V1.Widgets.StackedButton userButton = this._mainScene.FindById<Evtero.Scene.V1.Widgets.StackedButton>(this.GetButton(userSelection));
+                localButton.IsTouchable = true;
+                userButton.IsTouchable = false;
             }
         }
 
@@ -236,7 +236,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
             this.m_localSelectionsMade.Add(localSelection);
             this.m_totalSelectionsAvailable--;
             int levelWin = (int) response.levelAmount;
-            Evtero.Actions.Interval.AbstractIntervalAction interval1;
+            Evtero.Actions.Interval.AbstractIntervalAction queuedAction;
             Evtero.Actions.Interval.AbstractIntervalAction animation;
             if (levelWin > 0)
             {
@@ -249,12 +249,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
                 this.m_totalSelectionsAvailable -= levelWin;
                 animation = this.m_flies[localSelection].GetAnimation("fly_state_win2");
             }
-            Evtero.Actions.Interval.AbstractIntervalAction action2 = this.m_chameleon[localSelection].GetAnimation(this.GetRoundPath() + $"head_{localSelection:d2}");
-            if (Math.Abs(action2.DurationInMilliseconds - -1f) < float.Epsilon)
+            Evtero.Actions.Interval.AbstractIntervalAction headAnimation = this.m_chameleon[localSelection].GetAnimation(this.GetRoundPath() + $"head_{localSelection:d2}");
+            if (Math.Abs(headAnimation.DurationInMilliseconds - -1f) < float.Epsilon)
             {
-                action2 = this.m_chameleon[localSelection].GetAnimation($"head_{localSelection:d2}");
+                headAnimation = this.m_chameleon[localSelection].GetAnimation($"head_{localSelection:d2}");
             }
-            Evtero.Actions.Interval.AbstractIntervalAction action = new Evtero.Actions.Interval.ParallelInterval(new Evtero.Actions.Interval.AbstractIntervalAction[] { animation, action2 });
+            Evtero.Actions.Interval.AbstractIntervalAction action = new Evtero.Actions.Interval.ParallelInterval(new Evtero.Actions.Interval.AbstractIntervalAction[] { animation, headAnimation });
             // Text, win display and sounds change when this pick's animation starts, not when the
             // response is handled.
             action.Beginning += delegate {
@@ -276,7 +276,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
                 // only unpicked ones are animated below.
                 for (int i = 0; i < response.icons.Count; i++)
                 {
-                    Evtero.Actions.Interval.AbstractIntervalAction action3 = null;
+                    Evtero.Actions.Interval.AbstractIntervalAction dimmedAnimation = null;
                     string animationDimmed = string.Format(DIMMED_PATTERN, i);
                     int levelResult = (int) response.icons[i];
                     this.m_dimmedAnimations[i].SetItemText(ref this._mainScene, i, Math.Abs(levelResult));
@@ -285,23 +285,23 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
                     // state after stopping that fly's idle loop.
                     if (levelResult > 0)
                     {
-                        action3 = this.m_dimmedAnimations[i].GetAnimation(animationDimmed);
+                        dimmedAnimation = this.m_dimmedAnimations[i].GetAnimation(animationDimmed);
                     }
                     else
                     {
-                        action3 = this.m_flies[i].GetAnimation("fly_state_dimmed2");
+                        dimmedAnimation = this.m_flies[i].GetAnimation("fly_state_dimmed2");
                         int localIndex = i;
-                        action3.Beginning += delegate {
+                        dimmedAnimation.Beginning += delegate {
                             this.m_flies[localIndex].StopAnimation();
                         };
                     }
                     if (!this.m_localSelectionsMade.Contains(i))
                     {
-                        this.m_notSelectedActions.Add(action3);
+                        this.m_notSelectedActions.Add(dimmedAnimation);
                     }
                 }
                 // The last pick plays first, then every unpicked reveal plays together.
-                interval1 = new Evtero.Actions.Interval.SequenceInterval(new Evtero.Actions.Interval.AbstractIntervalAction[] { action, new Evtero.Actions.Interval.ParallelInterval(this.m_notSelectedActions) });
+                queuedAction = new Evtero.Actions.Interval.SequenceInterval(new Evtero.Actions.Interval.AbstractIntervalAction[] { action, new Evtero.Actions.Interval.ParallelInterval(this.m_notSelectedActions) });
                 Evtero.Scene.V1.VideoSceneObject finalVideo = MiniGamePlugin.CreateFullScreenVideo(this.GetRoundPath() + "bonus_video.bik", this._game, this._roundContentManager);
                 if (Utils.IsIPad)
                 {
@@ -323,13 +323,13 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
                 Evtero.Actions.Interval.AbstractIntervalAction borderAction = this.m_border.GetAnimation("border");
                 // The border animation runs on its own activator, not the queue. The video starts
                 // 1000 ms after the border ends, independent of the reveal sequence.
-                interval1.Beginning += () => this.AddActivator(new Evtero.Actions.ActionActivator(this._game.FramePulse, borderAction), true);
+                queuedAction.Beginning += () => this.AddActivator(new Evtero.Actions.ActionActivator(this._game.FramePulse, borderAction), true);
                 borderAction.Beginning += () => this._soundManager.Play("LastPickLeadingToBonusEnd", false, false);
                 borderAction.Done += () => this.BuildDelayedAction(new MiniGamePlugin.DelayedAction(() => finalVideo.VideoPlayer.Start(0)), 1000.0);
             }
             else
             {
-                interval1 = action;
+                queuedAction = action;
                 int indexToAdd = -1;
                 // Requires at least one unpicked position out of 24; with all picked this loop
                 // never exits.
@@ -341,9 +341,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
                 this.m_flies[indexToAdd].StopAnimation();
                 this.m_flies[indexToAdd].PlayAnimation(ref this._mainScene, "fly_state2", true, false);
             }
-            interval1.Done += finishHandler;
+            queuedAction.Done += finishHandler;
             // Queued rather than started, so it waits for earlier pick animations.
-            this.ActivatorToQueue(new Evtero.Actions.ActionActivator(this._game.FramePulse, interval1));
+            this.ActivatorToQueue(new Evtero.Actions.ActionActivator(this._game.FramePulse, queuedAction));
         }
 
         private void AddFinalVideo(Evtero.Scene.V1.VideoSceneObject finalVideo)
@@ -400,19 +400,19 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
         {
             // Fly loops, queued activators and the running activator are all stopped before
             // base.Destroy.
-            using (List<Fly>.Enumerator enumerator = this.m_flies.GetEnumerator())
+            using (List<Fly>.Enumerator flyEnumerator = this.m_flies.GetEnumerator())
             {
-                while (enumerator.MoveNext())
+                while (flyEnumerator.MoveNext())
                 {
-                    enumerator.Current.Dispose();
+                    flyEnumerator.Current.Dispose();
                 }
             }
             this.m_flies.Clear();
-            using (Queue<Evtero.Actions.ActionActivator>.Enumerator enumerator2 = this.m_activatorsQueue.GetEnumerator())
+            using (Queue<Evtero.Actions.ActionActivator>.Enumerator activatorEnumerator = this.m_activatorsQueue.GetEnumerator())
             {
-                while (enumerator2.MoveNext())
+                while (activatorEnumerator.MoveNext())
                 {
-                    enumerator2.Current.Stop();
+                    activatorEnumerator.Current.Stop();
                 }
             }
             this.m_activatorsQueue.Clear();

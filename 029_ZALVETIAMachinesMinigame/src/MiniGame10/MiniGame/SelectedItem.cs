@@ -57,37 +57,37 @@ namespace ZALVETIA.Machines.Minigame.MiniGame10.MiniGame
         public void SetItemText(ref SceneObject scene, int selection, int text)
         {
             // If the item's object is not in the scene, nothing is changed.
-            SceneObject obj2 = scene.FindById<SceneObject>(this.GetItem(selection));
-            if (obj2 != null)
+            SceneObject itemObject = scene.FindById<SceneObject>(this.GetItem(selection));
+            if (itemObject != null)
             {
-                foreach (BitmapTextSceneObject obj3 in obj2.FindByType<BitmapTextSceneObject>())
+                foreach (BitmapTextSceneObject textObject in itemObject.FindByType<BitmapTextSceneObject>())
                 {
-                    obj3.TextRenderer.Text = StringFormater.StringSeparatedByCommaFromNumber(text);
+                    textObject.TextRenderer.Text = StringFormater.StringSeparatedByCommaFromNumber(text);
                 }
             }
         }
 
-        private List<AbstractIntervalAction> BuildItemActions(ref SceneObject scene, string obj, string animation)
+        private List<AbstractIntervalAction> BuildItemActions(ref SceneObject scene, string itemId, string animation)
         {
-            SceneObject obj2 = scene.FindById<SceneObject>(obj);
-            List<AbstractIntervalAction> list = new List<AbstractIntervalAction>();
-            if (obj2 != null)
+            SceneObject itemObject = scene.FindById<SceneObject>(itemId);
+            List<AbstractIntervalAction> actions = new List<AbstractIntervalAction>();
+            if (itemObject != null)
             {
-                foreach (SceneObject obj3 in obj2.FindByType<SceneObject>())
+                foreach (SceneObject childObject in itemObject.FindByType<SceneObject>())
                 {
-                    var enumerator = obj3.Actions.GetEnumerator();
+                    var enumerator = childObject.Actions.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
                         // Keys must match exactly. A missing object or name leaves the list empty,
                         // so that state becomes an empty ParallelInterval.
                         if (enumerator.Current.Key.Equals(animation))
                         {
-                            list.Add((AbstractIntervalAction)enumerator.Current.Value);
+                            actions.Add((AbstractIntervalAction)enumerator.Current.Value);
                         }
                     }
                 }
             }
-            return list;
+            return actions;
         }
 
         protected virtual string GetItem(int index) => 

@@ -204,11 +204,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14.MiniGame {
 			GetLegth();
 			for(int i = 0; i < m_countPartRoadFull+1; i++) {
 				var actions = new List<AbstractIntervalAction>();
-				int num = m_countPartRoadFull==i ? m_countSteps:m_bonusLobbyInfo[i+1].termToOpen;
-				actions.AddRange(Utils.BuildItemActions(m_containerScene, string.Format(PATTERN_NAME_ROAD, (i+1)), string.Format(PATTERN_ANIMATION_ROAD_MOVE, i+1, num)));
+				int segmentSteps = m_countPartRoadFull==i ? m_countSteps:m_bonusLobbyInfo[i+1].termToOpen;
+				actions.AddRange(Utils.BuildItemActions(m_containerScene, string.Format(PATTERN_NAME_ROAD, (i+1)), string.Format(PATTERN_ANIMATION_ROAD_MOVE, i+1, segmentSteps)));
 				var roadAction = new ParallelInterval(actions);
 				var actionsLight = new List<AbstractIntervalAction>();
-				actionsLight.AddRange(Utils.BuildItemActions(m_containerScene, string.Format(PATTERN_NAME_ROAD, (i+1)), string.Format(PATTERN_ANIMATION_STEPS, i+1, num)));
+				actionsLight.AddRange(Utils.BuildItemActions(m_containerScene, string.Format(PATTERN_NAME_ROAD, (i+1)), string.Format(PATTERN_ANIMATION_STEPS, i+1, segmentSteps)));
 				var stepsLightAction = new ParallelInterval(actionsLight);
 				AddActivator(new ActionActivator(_game.FramePulse, new ParallelInterval(roadAction, stepsLightAction)), true);
 			}
@@ -467,8 +467,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame14.MiniGame {
 					var appearingRoadAction = new List<AbstractIntervalAction>();
 					for (int i = 0; i < m_countPartRoadFull + 1; i++) {
 						var appearingRoadList = new List<AbstractIntervalAction>();
-						int num = m_countPartRoadFull==i ? m_countSteps+1:m_bonusLobbyInfo[i+1].termToOpen;
-						appearingRoadList.AddRange(Utils.BuildItemActions(m_containerScene, string.Format(PATTERN_NAME_ROAD, (i+1)), string.Format(PATTERN_ANIMATION_ROAD_LIGHT, (i+1), num)));
+						int segmentSteps = m_countPartRoadFull==i ? m_countSteps+1:m_bonusLobbyInfo[i+1].termToOpen;
+						appearingRoadList.AddRange(Utils.BuildItemActions(m_containerScene, string.Format(PATTERN_NAME_ROAD, (i+1)), string.Format(PATTERN_ANIMATION_ROAD_LIGHT, (i+1), segmentSteps)));
 						var progressRoadAction = new ParallelInterval(appearingRoadList);
 						appearingRoadAction.Add(progressRoadAction);
 					}

@@ -141,10 +141,10 @@ namespace ZALVETIA.Machines.Minigame.MiniGame35.MiniGame
             }.Start();
         }
 
-        private void SetYellowBorder(SceneObject arg1)
+        private void SetYellowBorder(SceneObject buttonContainer)
         {
             // The item's index picks the border state by ItemPattern.
-            int number = m_items.Select(x => x.FirstButtonContainer).ToList().IndexOf(arg1);
+            int number = m_items.Select(x => x.FirstButtonContainer).ToList().IndexOf(buttonContainer);
             string name = string.Format(m_configReader.ItemPattern, number);
             new ActionActivator(Game.FramePulse, (AbstractAction) null)
             {

@@ -260,9 +260,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame9.MiniGame
                         var action = BuildAction(coefTextSceneObject, animationText);
                         // Copies the loop variable so each lambda reads its own index rather than
                         // the final value of i.
-                        var i1 = i;
+                        var closureIndex = i;
                         action.Beginning += () =>
-                            coefTextSceneObject.TextRenderer.Text = "x" + (int)response.icons[i1];
+                            coefTextSceneObject.TextRenderer.Text = "x" + (int)response.icons[closureIndex];
                         action.DurationInMilliseconds = 1500;
                         actionsWithoutWinText.Add(action);
                     }

@@ -135,49 +135,49 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
         /// </summary>
         protected override void InitializeStartMessage(IRoundMessage initMessage, BonusLevelResponse bonusMessage)
 		{
-			List<int> list = new List<int>();
-			List<int> list2 = new List<int>();
+			List<int> openOnLevel = new List<int>();
+			List<int> stepsToOpen = new List<int>();
 			// Progress is summed over every lobby entry, so each level's open check compares
 			// against the combined total. With progress 2, 3 and 0 and a termToOpen of 4, the
 			// total is 5, that level opens, and it shows 4 - 5 = -1 in stepsToOpen if it is locked
 			// for its user level.
-			int num = _bonusLobbyInfo.Sum((BonusGameInfo param) => param.userProgress);
-			bool flag = false;
+			int totalProgress = _bonusLobbyInfo.Sum((BonusGameInfo param) => param.userProgress);
+			bool showCurrentLevel = false;
 			foreach (BonusGameInfo bonusInfo in _bonusLobbyInfo)
 			{
-				if (bonusInfo.availableFromlevel < _userLevel && bonusInfo.termToOpen <= num && bonusInfo.id > 0 && bonusInfo.id < 3)
+				if (bonusInfo.availableFromlevel < _userLevel && bonusInfo.termToOpen <= totalProgress && bonusInfo.id > 0 && bonusInfo.id < 3)
 				{
 					_openedLevels.Add(bonusInfo.id);
 					if (bonusInfo.userProgress == 0)
 					{
-						flag = true;
+						showCurrentLevel = true;
 					}
 				}
 				else if (bonusInfo.id > 0)
 				{
 					_lockedLevels.Add(bonusInfo.id);
-					list.Add(bonusInfo.availableFromlevel);
-					list2.Add(bonusInfo.termToOpen - num);
+					openOnLevel.Add(bonusInfo.availableFromlevel);
+					stepsToOpen.Add(bonusInfo.termToOpen - totalProgress);
 				}
 				else if (bonusInfo.id == 0 && bonusInfo.userProgress == 0)
 				{
-					flag = true;
+					showCurrentLevel = true;
 				}
 			}
-			int num2 = _openedLevels.Count;
-			if (num2 < 0)
+			int openedLevelCount = _openedLevels.Count;
+			if (openedLevelCount < 0)
 			{
-				num2 = 0;
+				openedLevelCount = 0;
 			}
 			// The lobby marker shows only when level 0 or an open level has zero progress. Its
 			// index is the count of open levels, so with levels 1 and 2 open it reads "level_2".
-			initMessage.SetValue("currentLevel", flag ? $"level_{num2}" : "hide");
+			initMessage.SetValue("currentLevel", showCurrentLevel ? $"level_{openedLevelCount}" : "hide");
 			initMessage.SetValue("openedLevels", _openedLevels);
 			initMessage.SetValue("lockedLevels", _lockedLevels);
 			// openOnLevel and stepsToOpen are parallel lists in the same order as lockedLevels. A
 			// client can only pair them by index.
-			initMessage.SetValue("openOnLevel", list);
-			initMessage.SetValue("stepsToOpen", list2);
+			initMessage.SetValue("openOnLevel", openOnLevel);
+			initMessage.SetValue("stepsToOpen", stepsToOpen);
 			base.InitializeStartMessage(initMessage, bonusMessage);
 		}
 
@@ -228,10 +228,10 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 			// falls by one per message and _step and _fail end where the live game left them.
 			_notSelectedIds = Enumerable.Range(0, 15).ToList();
 			_converter = round1;
-			List<float> list = new List<float>();
-			List<string> list2 = new List<string>();
-			List<float> list3 = new List<float>();
-			List<string> list4 = new List<string>();
+			List<float> winIcons = new List<float>();
+			List<string> winStates = new List<string>();
+			List<float> loseIcons = new List<float>();
+			List<string> loseStates = new List<string>();
 			RoundMessage roundMessage = new RoundMessage(MessageResult.Continue)
 			{
 				Result = MessageResult.StopPickingAfterAnimation
@@ -240,40 +240,35 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 			{
 				for (int i = 0; i < bonusMessage.icons.Count; i++)
 				{
-					RoundMessage roundMessage2 = new RoundMessage(MessageResult.Continue);
+					RoundMessage pickMessage = new RoundMessage(MessageResult.Continue);
 					// This assumes additionalIcons has at least as many entries as icons. A
 					// positive entry replays the pick as a win, and anything else replays it as a
 					// loss.
 					if (bonusMessage.additionalIcons[i] > 0)
 					{
-						roundMessage2.Result = MessageResult.StopPicking;
-						list.Add((float)bonusMessage.icons[i]);
-						list2.Add(_winIds[_random.Next(0, 3)]);
-						roundMessage2.SetValue("selectedIndex", bonusMessage.icons[i]);
+						pickMessage.Result = MessageResult.StopPicking;
+						winIcons.Add((float)bonusMessage.icons[i]);
+						winStates.Add(_winIds[_random.Next(0, 3)]);
+						pickMessage.SetValue("selectedIndex", bonusMessage.icons[i]);
 						// The whole list built so far is attached to each message, not just this
 						// pick's state. The same holds for loseState below.
-						roundMessage2.SetValue("winState", list2);
-						RoundMessage roundMessage3 = roundMessage2;
-						string key = "nextStep";
-						MiniGame14 obj = this;
-						int step = obj._step + 1;
-						obj._step = step;
-						roundMessage3.SetValue(key, step);
+						pickMessage.SetValue("winState", winStates);
+						pickMessage.SetValue("nextStep", ++_step);
 					}
 					else
 					{
-						roundMessage2.Result = MessageResult.StopPickingAfterLose;
-						list3.Add((float)bonusMessage.icons[i]);
-						list4.Add(_loseIds[_random.Next(0, 4)]);
-						roundMessage2.SetValue("selectedIndex", bonusMessage.icons[i]);
-						roundMessage2.SetValue("loseState", list4);
-						roundMessage2.SetValue("failState", $"fail_{_fail}");
-						roundMessage2.SetValue("nextFail", _fail);
+						pickMessage.Result = MessageResult.StopPickingAfterLose;
+						loseIcons.Add((float)bonusMessage.icons[i]);
+						loseStates.Add(_loseIds[_random.Next(0, 4)]);
+						pickMessage.SetValue("selectedIndex", bonusMessage.icons[i]);
+						pickMessage.SetValue("loseState", loseStates);
+						pickMessage.SetValue("failState", $"fail_{_fail}");
+						pickMessage.SetValue("nextFail", _fail);
 						_fail++;
 					}
 					_notSelectedIds.Remove((int)bonusMessage.icons[i]);
-					roundMessage2.Picks = _notSelectedIds.Count;
-					RestoreMessages.Add(roundMessage2);
+					pickMessage.Picks = _notSelectedIds.Count;
+					RestoreMessages.Add(pickMessage);
 				}
 			}
 			else
@@ -314,18 +309,18 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 			roundMessage.SetValue("pantherPos", (_step > 0) ? "idle_1" : "idle");
 			roundMessage.SetValue("totalWin", bonusMessage.amount);
 			RestoreMessages.Add(roundMessage);
-			RoundMessage roundMessage2 = new RoundMessage(MessageResult.Continue)
+			RoundMessage boardMessage = new RoundMessage(MessageResult.Continue)
 			{
 				Result = MessageResult.StopPickingAfterAnimation
 			};
 			if (_step == 0)
 			{
-				return new NextRoundMessage(3, roundMessage2)
+				return new NextRoundMessage(3, boardMessage)
 				{
 					PlayStartAnimation = false
 				};
 			}
-			return new NextRoundMessage(4, roundMessage2)
+			return new NextRoundMessage(4, boardMessage)
 			{
 				PlayStartAnimation = false
 			};
@@ -343,30 +338,30 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 			{
 				for (int i = 0; i < bonusMessage.icons.Count; i++)
 				{
-					RoundMessage roundMessage2 = new RoundMessage(MessageResult.Continue);
+					RoundMessage initPickMessage = new RoundMessage(MessageResult.Continue);
 					// The restored value has to equal a paytable entry. Otherwise pack is -1 and
 					// the _round3Steps lookup throws, because the dictionary has keys 0 to 3 only.
 					int pack = GetPack(bonusMessage.values[i]);
 					_notSelectedIds.Remove((int)bonusMessage.icons[i]);
-					roundMessage2.Result = MessageResult.InitItemPickState;
-					roundMessage2.SetValue("selectedItem", $"item_{pack}_{_round3Steps[pack]}");
-					roundMessage2.SetValue("selectedIndex", bonusMessage.icons[i]);
-					RoundMessage roundMessage3 = new RoundMessage(MessageResult.Continue);
+					initPickMessage.Result = MessageResult.InitItemPickState;
+					initPickMessage.SetValue("selectedItem", $"item_{pack}_{_round3Steps[pack]}");
+					initPickMessage.SetValue("selectedIndex", bonusMessage.icons[i]);
+					RoundMessage stopPickMessage = new RoundMessage(MessageResult.Continue);
 					_selectedIds.Add((int)bonusMessage.icons[i]);
-					roundMessage3.Result = MessageResult.StopPicking;
-					roundMessage3.SetValue("selectedIndex", bonusMessage.icons[i]);
-					roundMessage3.SetValue("selectedValue", bonusMessage.values[i]);
-					roundMessage3.SetValue("selectedPack", pack);
-					roundMessage3.SetValue("selectedItem", $"item_{pack}_{_round3Steps[pack]}");
-					roundMessage3.SetValue("pickedItem", $"picked_item_{pack}_{_round3Steps[pack]}");
-					roundMessage3.SetValue("selectedStep", _round3Steps[pack]);
-					roundMessage3.SetValue("shineState", (_round3Steps[pack] == 1) ? "show" : "default");
-					roundMessage3.Picks = _notSelectedIds.Count;
+					stopPickMessage.Result = MessageResult.StopPicking;
+					stopPickMessage.SetValue("selectedIndex", bonusMessage.icons[i]);
+					stopPickMessage.SetValue("selectedValue", bonusMessage.values[i]);
+					stopPickMessage.SetValue("selectedPack", pack);
+					stopPickMessage.SetValue("selectedItem", $"item_{pack}_{_round3Steps[pack]}");
+					stopPickMessage.SetValue("pickedItem", $"picked_item_{pack}_{_round3Steps[pack]}");
+					stopPickMessage.SetValue("selectedStep", _round3Steps[pack]);
+					stopPickMessage.SetValue("shineState", (_round3Steps[pack] == 1) ? "show" : "default");
+					stopPickMessage.Picks = _notSelectedIds.Count;
 					// Each pack's counter advances once per replayed pick. This keeps the
 					// item_{pack}_{step} names in line with the live round.
 					_round3Steps[pack]++;
-					RestoreMessages.Add(roundMessage2);
-					RestoreMessages.Add(roundMessage3);
+					RestoreMessages.Add(initPickMessage);
+					RestoreMessages.Add(stopPickMessage);
 				}
 			}
 			else
@@ -376,11 +371,10 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 					Picks = _notSelectedIds.Count
 				});
 			}
-			RoundMessage roundMessage4 = new RoundMessage(MessageResult.Continue)
+			roundMessage = new RoundMessage(MessageResult.Continue)
 			{
 				Result = MessageResult.StopPickingAfterAnimation
 			};
-			roundMessage = roundMessage4;
 			return new NextRoundMessage(5, roundMessage)
 			{
 				PlayStartAnimation = false
@@ -442,12 +436,7 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 			if (response.values.FirstOrDefault() > 0)
 			{
 				roundMessage.Result = MessageResult.StopPicking;
-				RoundMessage roundMessage2 = roundMessage;
-				string key = "nextStep";
-				MiniGame14 obj = this;
-				int step = obj._step + 1;
-				obj._step = step;
-				roundMessage2.SetValue(key, step);
+				roundMessage.SetValue("nextStep", ++_step);
 			}
 			else
 			{
@@ -495,10 +484,10 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 			roundMessage.SetValue("selectedIndex", response.userSelection);
 			roundMessage.SetValue("selectedBtn", $"Round_{_step}_fenceBtn_{response.userSelection}");
 			roundMessage.SetValue("totalWin", response.amount);
-			List<string> list = new List<string>();
-			List<float> list2 = new List<float>();
-			List<string> list3 = new List<string>();
-			List<float> list4 = new List<float>();
+			List<string> dimWin = new List<string>();
+			List<float> dimWinValue = new List<float>();
+			List<string> dimLose = new List<string>();
+			List<float> dimLoseValue = new List<float>();
 			// Every tile except the one just picked is revealed as dimmed, sorted into wins (icon
 			// above 0) and losses. This relies on _selectedIds holding only this round's pick,
 			// which the Clear below guarantees for the next round.
@@ -510,20 +499,20 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 				}
 				if (response.icons[i] > 0)
 				{
-					list.Add($"Round_{_step}_fenceBtn_{i}");
-					list2.Add((float)response.icons[i]);
+					dimWin.Add($"Round_{_step}_fenceBtn_{i}");
+					dimWinValue.Add((float)response.icons[i]);
 				}
 				else
 				{
-					list3.Add($"Round_{_step}_fenceBtn_{i}");
-					list4.Add((float)response.icons[i]);
+					dimLose.Add($"Round_{_step}_fenceBtn_{i}");
+					dimLoseValue.Add((float)response.icons[i]);
 				}
 			}
 			_selectedIds.Clear();
-			roundMessage.SetValue("dimWin", list);
-			roundMessage.SetValue("dimWinValue", list2);
-			roundMessage.SetValue("dimLose", list3);
-			roundMessage.SetValue("dimLoseValue", list4);
+			roundMessage.SetValue("dimWin", dimWin);
+			roundMessage.SetValue("dimWinValue", dimWinValue);
+			roundMessage.SetValue("dimLose", dimLose);
+			roundMessage.SetValue("dimLoseValue", dimLoseValue);
 			yield return roundMessage;
 			if (BonusGameState == BonusState.Win)
 			{
@@ -540,22 +529,17 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 			}
 			else
 			{
-				RoundMessage roundMessage2 = new RoundMessage(MessageResult.Continue)
+				RoundMessage nextRowMessage = new RoundMessage(MessageResult.Continue)
 				{
 					Result = MessageResult.StopPick,
 					SelectionArgs = GetSelectionArgs(response.userSelection)
 				};
 				// A non-winning fence pick moves the game to the next fence row. It allows one
 				// pick and raises _step, which is used in the next row's button ids.
-				roundMessage2.Picks = 1;
-				roundMessage2.SelectionArgs.RestoreDefaults = true;
-				RoundMessage roundMessage3 = roundMessage2;
-				string key = "nextRound";
-				MiniGame14 obj = this;
-				int step = obj._step + 1;
-				obj._step = step;
-				roundMessage3.SetValue(key, step);
-				yield return roundMessage2;
+				nextRowMessage.Picks = 1;
+				nextRowMessage.SelectionArgs.RestoreDefaults = true;
+				nextRowMessage.SetValue("nextRound", ++_step);
+				yield return nextRowMessage;
 			}
 		}
 
@@ -605,9 +589,9 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 					if (!_selectedIds.Contains(i))
 					{
 						indexes.Add(i);
-						int num = GetPack(response.icons[i]);
-						dimmedStates.Add($"item_{num}_{_round3Steps[num]}");
-						_round3Steps[num]++;
+						int iconPack = GetPack(response.icons[i]);
+						dimmedStates.Add($"item_{iconPack}_{_round3Steps[iconPack]}");
+						_round3Steps[iconPack]++;
 					}
 				}
 				for (int j = 0; j < indexes.Count; j++)
@@ -650,28 +634,28 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame14
 		private IMessageCore GetFinalMessage1(BonusLevelResponse response)
 		{
 			RoundMessage roundMessage = new RoundMessage(MessageResult.Finish);
-			List<int> list = new List<int>();
-			List<string> list2 = new List<string>();
-			List<int> list3 = new List<int>();
-			List<string> list4 = new List<string>();
-			list.AddRange(from item in response.zIcons
+			List<int> dimWin = new List<int>();
+			List<string> dimWinState = new List<string>();
+			List<int> dimLose = new List<int>();
+			List<string> dimLoseState = new List<string>();
+			dimWin.AddRange(from item in response.zIcons
 			where item.value > 0 && !_selectedIds.Contains(item.position)
 			select item.position);
-			list3.AddRange(from item in response.zIcons
+			dimLose.AddRange(from item in response.zIcons
 			where item.value <= 0 && !_selectedIds.Contains(item.position)
 			select item.position);
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < dimWin.Count; i++)
 			{
-				list2.Add(_winDimIds[_random.Next(0, 3)]);
+				dimWinState.Add(_winDimIds[_random.Next(0, 3)]);
 			}
-			for (int j = 0; j < list3.Count; j++)
+			for (int j = 0; j < dimLose.Count; j++)
 			{
-				list4.Add(_loseDimIds[_random.Next(0, 4)]);
+				dimLoseState.Add(_loseDimIds[_random.Next(0, 4)]);
 			}
-			roundMessage.SetValue("dimWin", list);
-			roundMessage.SetValue("dimWinState", list2);
-			roundMessage.SetValue("dimLose", list3);
-			roundMessage.SetValue("dimLoseState", list4);
+			roundMessage.SetValue("dimWin", dimWin);
+			roundMessage.SetValue("dimWinState", dimWinState);
+			roundMessage.SetValue("dimLose", dimLose);
+			roundMessage.SetValue("dimLoseState", dimLoseState);
 			return roundMessage;
 		}
 		

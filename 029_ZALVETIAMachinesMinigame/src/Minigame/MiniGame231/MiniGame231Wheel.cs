@@ -167,31 +167,31 @@ namespace ZALVETIA.Machines.Minigame.Minigame.MiniGame231
 
         public override IEnumerable<IMessageCore> ConvertResponseToMessage(Slot231BonusResponse response, int localSelection)
         {
-            var message1 = new RoundMessage(MessageResult.Final);
+            var wheelsMessage = new RoundMessage(MessageResult.Final);
             // levelAmount holds the won prize id, rounded to the nearest integer.
             var prizeId = (int)Math.Round(response.levelAmount);
             var wheelInfo = GetOuterWheelInfo();
-            message1.DynamicActions.Add("StartWheel", _wheelHelper.GetStartWheelAnimation(wheelInfo, response,
+            wheelsMessage.DynamicActions.Add("StartWheel", _wheelHelper.GetStartWheelAnimation(wheelInfo, response,
                 MiniGameEngine));
             // The stop animation gets the target sector from the prize's free-spins mode; the
             // inner wheel below uses its free-spins count.
-            message1.DynamicActions.Add("StopWheel", _wheelHelper.GetStopWheelAnimation(wheelInfo, GetFsCombinationSectorIndex(prizeId)));
+            wheelsMessage.DynamicActions.Add("StopWheel", _wheelHelper.GetStopWheelAnimation(wheelInfo, GetFsCombinationSectorIndex(prizeId)));
             var wheel1Info = GetInnerWheelInfo();
-            message1.DynamicActions.Add("StartWheel1", _wheelHelper.GetStartWheelAnimation(wheel1Info, response,
+            wheelsMessage.DynamicActions.Add("StartWheel1", _wheelHelper.GetStartWheelAnimation(wheel1Info, response,
                 MiniGameEngine));
-            message1.DynamicActions.Add("StopWheel1", _wheelHelper.GetStopWheelAnimation(wheel1Info, GetFsCountSectorIndex(prizeId)));
+            wheelsMessage.DynamicActions.Add("StopWheel1", _wheelHelper.GetStopWheelAnimation(wheel1Info, GetFsCountSectorIndex(prizeId)));
 
-            SetPrizesStates(message1, prizeId);
+            SetPrizesStates(wheelsMessage, prizeId);
 
-            yield return message1;
+            yield return wheelsMessage;
 
             // Only when the bonus has reached prize distribution does the minigame finish and free
             // spins start.
             if (response.GetBonusState() == BonusState.BonusPrizeDistribution)
             {
-                var message2 = new RoundMessage(MessageResult.Final);
-                message2.Result = MessageResult.FinishMinigame;
-                yield return message2;
+                var finishMessage = new RoundMessage(MessageResult.Final);
+                finishMessage.Result = MessageResult.FinishMinigame;
+                yield return finishMessage;
 
                 var prize = GetPrizeById(prizeId);
                 // Raised after the finishing message is yielded, so it fires only if the caller
