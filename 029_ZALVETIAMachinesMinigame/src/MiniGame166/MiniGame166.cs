@@ -94,7 +94,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame166
 
         private void OnWheelStopped(BonusLevelResponse response)
         {
-            ProcessJackpotWinResult((long)response.icons[response.userSelection]);
+            ProcessJackpotWinResult(response.icons[response.userSelection]);
             if (BonusGameState == BonusState.Finished || BonusGameState == BonusState.BonusEventSmall)
             {
                 ProcessEndMessages(response);

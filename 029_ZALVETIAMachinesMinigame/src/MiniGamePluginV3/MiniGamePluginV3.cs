@@ -83,7 +83,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGamePluginV3
             // The engine's rounds are V3 nodes; a version 2 game's scene is an older scene object that holds them (162's
             // goes into its slot's scene).
             _rounds = new ContainerNode(game);
-            Scene = startParams != null && startParams.SceneVersion == SceneVersion.V2 ? (GameComponent)new Evtero.Scene.V2ToV3Migration.SceneObject2Node(game, _rounds) : _rounds;
+            Scene = startParams != null && startParams.SceneVersion == SceneVersion.V2 ? new Evtero.Scene.V2ToV3Migration.SceneObject2Node(game, _rounds) : _rounds;
             _contentManager = CompositeContentManager.Build(game, null, string.Format("game{0}", subGameId), true);
             ResourceManager = new MinigameResourceManager(game, _contentManager);
         }
