@@ -9,7 +9,7 @@ using GameMessageResult = MinigameEngine.Infrastructure.Messaging.MessageResult;
 namespace ZALVETIA.Machines.Minigame.MiniGame196
 {
   /// <summary>
-  /// The rest of machine 196's bonus, written from MiniGame196.cs: the bonus it starts on (the start request's bonus
+  /// The rest of machine 196's bonus, beside MiniGame196.cs: the bonus it starts on (the start request's bonus
   /// id), its wheel (the first bonus: the answer's prizes on the wheel "wheel", spun by the player and stopped on the
   /// server's selection; an answer that names the second bonus, its bonusLevel 13, starts it, else the finished wheel
   /// shows its coins' or, with a jackpot, its jackpot's popup) and its 24 picks (the second bonus: each pick shows its
