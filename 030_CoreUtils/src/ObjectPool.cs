@@ -55,11 +55,11 @@ namespace Core.Utils
 		[Conditional("DEV_BUILD")]
 		private void VerifyIfInPool(T objectToReturn)
 		{
-			foreach (var obj in _queue)
+			foreach (var pooled in _queue)
 			{
 				//VerifyIfInPool isn't enough if we're
 				//dealing with value types or string...
-				if (ReferenceEquals(objectToReturn, obj))
+				if (ReferenceEquals(objectToReturn, pooled))
 				{
 					throw new AppException("Object is already returned to pool");
 				}

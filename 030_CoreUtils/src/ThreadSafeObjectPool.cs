@@ -56,8 +56,8 @@ namespace Core.Utils
             {
                 // Only objects currently in the queue are disposed; objects still taken out are
                 // not.
-                foreach (var obj in _queue.OfType<IDisposable>())
-                    obj.Dispose();
+                foreach (var disposable in _queue.OfType<IDisposable>())
+                    disposable.Dispose();
             }
         }
     }

@@ -96,7 +96,7 @@ namespace Core.Utils.TasksGraph
 
             if (ResultParents != null)
             {
-                results = await Task.WhenAll(ResultParents.Select(async kvp => await DependencyResultAsync(kvp)));
+                results = await Task.WhenAll(ResultParents.Select(async dependency => await DependencyResultAsync(dependency)));
             }
 
             return results;
@@ -155,8 +155,8 @@ namespace Core.Utils.TasksGraph
                 resultParents = new NodeDependency[dependencyIdentities.Count];
                 for (var i = 0; i < dependencyIdentities.Count; i++)
                 {
-                    var kvp = dependencyIdentities[i];
-                    resultParents[i] = new NodeDependency(parents[kvp.Identity], kvp.HandleResult);
+                    var dependencyIdentity = dependencyIdentities[i];
+                    resultParents[i] = new NodeDependency(parents[dependencyIdentity.Identity], dependencyIdentity.HandleResult);
                 }
             }
 
@@ -167,17 +167,17 @@ namespace Core.Utils.TasksGraph
         /// Without a handler, the parent's Result is read after its task completes. With a handler,
         /// the handler gets the parent task itself and may turn a fault into a substitute value.
         /// </summary>
-        private async Task<object> DependencyResultAsync(NodeDependency kvp)
+        private async Task<object> DependencyResultAsync(NodeDependency dependency)
         {
             object result;
-            if (kvp.HandleResult == null)
+            if (dependency.HandleResult == null)
             {
-                await kvp.Node.Task;
-                result = kvp.Node.Result;
+                await dependency.Node.Task;
+                result = dependency.Node.Result;
             }
             else
             {
-                result = await kvp.HandleResult(kvp.Node.Task);
+                result = await dependency.HandleResult(dependency.Node.Task);
             }
             CancellationToken.ThrowIfCancellationRequested();
             return result;
