@@ -38,15 +38,15 @@ namespace HttpListener.Contract.HttpCommands
             return (CommandName + MethodName).GetHashCode();
         }
 
-        private bool Equals(HttpCommand obj)
+        private bool Equals(HttpCommand other)
         {
-            if (obj == null)
+            if (other == null)
             {
                 return false;
             }
 
-            return CommandName.Equals(obj.CommandName) &&
-                   MethodName.Equals(obj.MethodName);
+            return CommandName.Equals(other.CommandName) &&
+                   MethodName.Equals(other.MethodName);
         }
     }
 }
