@@ -22,14 +22,14 @@ namespace HttpServer.Compression
 
         public IReadOnlyDictionary<string, string> Headers { get; }
 
-        public byte[] Compress(byte[] array)
+        public byte[] Compress(byte[] data)
         {
             using (var ms = new MemoryStream())
             {
                 // Disposing the deflate stream writes the final block; reading the memory stream
                 // before this would return incomplete data.
                 using (DeflateStream stream = new DeflateStream(ms, CompressionLevel.Optimal))
-                    stream.Write(array, 0, array.Length);
+                    stream.Write(data, 0, data.Length);
 
                 // ToArray still works after the memory stream is closed by the inner dispose.
                 return ms.ToArray();

@@ -21,14 +21,14 @@ namespace HttpServer.Compression
 
         public IReadOnlyDictionary<string, string> Headers { get; }
 
-        public byte[] Compress(byte[] array)
+        public byte[] Compress(byte[] data)
         {
             using (var ms = new MemoryStream())
             {
                 // The gzip trailer is written only when this stream is disposed, so ToArray must
                 // come after the using block.
                 using (GZipStream stream = new GZipStream(ms, CompressionLevel.Optimal))
-                    stream.Write(array, 0, array.Length);
+                    stream.Write(data, 0, data.Length);
 
                 return ms.ToArray();
             }

@@ -9,6 +9,6 @@ namespace HttpServer.Compression
     {
         IReadOnlyDictionary<string, string> Headers { get; }
 
-        byte[] Compress(byte[] array);
+        byte[] Compress(byte[] data);
     }
 }

@@ -16,9 +16,9 @@ namespace HttpServer.Compression
 
         public IReadOnlyDictionary<string, string> Headers { get; }
 
-        public byte[] Compress(byte[] array)
+        public byte[] Compress(byte[] data)
         {
-            return array;
+            return data;
         }
     }
 }

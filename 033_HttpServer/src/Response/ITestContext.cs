@@ -13,7 +13,7 @@ namespace HttpServer.Response
         HttpCommand HttpCommand { get;  }
         IReadOnlyDictionary<string, string> Query { get; }
         void SendAsJson(object payload, int restCode);
-        void SendByteArray(byte[] array, int restCode);
+        void SendByteArray(byte[] bytes, int restCode);
         void SendAsString(string body, int restCode);
         string GetPayloadAsString();
         Stream GetPayloadAsStream();

@@ -43,9 +43,9 @@ namespace HttpServer.Response
         /// Sends the bytes exactly as given and adds no Content-Encoding header, so the caller must
         /// set any encoding it used.
         /// </summary>
-        public void SendByteArray(byte[] array, int restCode)
+        public void SendByteArray(byte[] bytes, int restCode)
         {
-            _context.Response.Payload = array;
+            _context.Response.Payload = bytes;
             _context.Response.RestCode = restCode;
             _context.Flush();
         }
