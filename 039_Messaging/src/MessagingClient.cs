@@ -736,7 +736,7 @@ namespace Messaging
             (IMessagingSubscription[]?, int) FilterSubscriptions(MessageData data)
             {
                 int length = 0;
-                IMessagingSubscription[]? array = null;
+                IMessagingSubscription[]? rentedSubscriptions = null;
                 lock (_subscriptionsSync)
                 {
                     // Empty sets are left in the dictionary after Unsubscribe, so an entry whose
@@ -745,12 +745,12 @@ namespace Messaging
                     {
                         length = subscriptions.Count;
                         // It is safe to manage subscriptions reference here, because _subscriptionsSync is used then.
-                        array = SubscriptionsArrayPool.Rent(length);
-                        subscriptions.CopyTo(array);
+                        rentedSubscriptions = SubscriptionsArrayPool.Rent(length);
+                        subscriptions.CopyTo(rentedSubscriptions);
                     }
                 }
 
-                return (array, length);
+                return (rentedSubscriptions, length);
             }
         }
 
