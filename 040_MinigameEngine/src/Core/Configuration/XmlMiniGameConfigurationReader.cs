@@ -142,8 +142,8 @@ namespace MinigameEngine.Core.Configuration
         /// </summary>
         private static bool GetBoolAttributeValue(XmlNode element, string name, bool defaultValue)
         {
-            string temp = element.Attribute(name);
-            return temp == null ? defaultValue :  bool.Parse(temp);
+            string attributeValue = element.Attribute(name);
+            return attributeValue == null ? defaultValue :  bool.Parse(attributeValue);
         }
 
         #endregion

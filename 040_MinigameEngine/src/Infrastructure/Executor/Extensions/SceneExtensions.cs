@@ -22,7 +22,7 @@ namespace MinigameEngine.Infrastructure.Executor.Extensions
         {
             var childIds = uniqueId.Split(separator);
             IEnumerable<AbstractNode> current = new List<AbstractNode> { scene };
-            return childIds.Aggregate(current, (current1, id) => current1.SelectMany(x => x.FindAllById<AbstractNode>(id)));
+            return childIds.Aggregate(current, (nodes, id) => nodes.SelectMany(x => x.FindAllById<AbstractNode>(id)));
         }
 
         /// <summary>

@@ -85,9 +85,9 @@ namespace MinigameEngine.Infrastructure.Executor.Message
         {
             object result = Eval(expression, format);
             // Strings are enumerable but are wrapped as one item, not split into characters.
-            if (result is IEnumerable result1 && result.GetType() != typeof(string))
+            if (result is IEnumerable resultAsEnum && result.GetType() != typeof(string))
             {
-                return result1;
+                return resultAsEnum;
             }
 
             return new[] { result };
