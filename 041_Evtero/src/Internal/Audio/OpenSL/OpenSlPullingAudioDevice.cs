@@ -45,7 +45,7 @@ namespace Evtero.Internal.Audio.OpenSL
         /// A change in master volume is applied again to every voice. The lock on AllAudioVoices is
         /// the same one the polling thread takes.
         /// </summary>
-        private void MasteringVoice_VolumeChange(float obj)
+        private void MasteringVoice_VolumeChange(float volume)
         {
             lock (AllAudioVoices)
             {

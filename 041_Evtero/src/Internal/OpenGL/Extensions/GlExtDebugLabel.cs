@@ -17,10 +17,10 @@ namespace Evtero.Internal.OpenGL.Extensions
 
         public string GetObjectlabel(int type, int id)
         {
-            StringBuilder stringBuilder2 = new StringBuilder(64);
+            StringBuilder label = new StringBuilder(64);
             // Labels longer than 64 characters come back cut short.
-            GL.Ext.GetObjectLabel((All)type, id, 64, out var length, stringBuilder2);
-            return stringBuilder2.ToString();
+            GL.Ext.GetObjectLabel((All)type, id, 64, out var length, label);
+            return label.ToString();
         }
     }
 }

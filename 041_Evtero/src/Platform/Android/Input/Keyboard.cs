@@ -27,19 +27,19 @@ namespace Evtero.Platform.Android.Input
 			_view.KeyUp += _view_KeyUp;
 		}
 
-		private void _view_KeyUp(KeyEvent obj)
+		private void _view_KeyUp(KeyEvent keyEvent)
 		{
 			MarshalEvent(() =>
 			{
-				DoKeyUp(obj);
+				DoKeyUp(keyEvent);
 			});
 		}
 
-		private void _view_KeyDown(KeyEvent obj)
+		private void _view_KeyDown(KeyEvent keyEvent)
 		{
 			MarshalEvent(() =>
 			{
-				DoKeyDown(obj);
+				DoKeyDown(keyEvent);
 			});
 		}
 

@@ -70,9 +70,9 @@ namespace Evtero.Platform.Android.Video {
 					if (bitrate <= 0) {
 						// When the video format reports no bitrate, the bitrate from the media
 						// source's track format is used instead; a negative result becomes 0.
-						var format2 = _mediaSourceEventListener.TrackFormat;
-						if ( format2 != null ) {
-							bitrate = format2.Bitrate;
+						var trackFormat = _mediaSourceEventListener.TrackFormat;
+						if ( trackFormat != null ) {
+							bitrate = trackFormat.Bitrate;
 						}
 					}
 					if (bitrate < 0) {
