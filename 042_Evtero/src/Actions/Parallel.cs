@@ -44,15 +44,15 @@ namespace Evtero.Actions
 
         protected override bool Update(float elapsedtime, float lastupdatetime)
         {
-            bool flag = true;
+            bool allDone = true;
             for (int i = 0; i < ChildActions.Length; ++i)
             {
                 // The & operator does not short-circuit, so every child is stepped each frame even
                 // after one reports not done. Finished children just return true.
-                flag &= ChildActions[i].Step(lastupdatetime);
+                allDone &= ChildActions[i].Step(lastupdatetime);
 
             }
-            return flag;
+            return allDone;
         }
 
         public override IReadOnlyList<AbstractAction> GetInnerActions()

@@ -37,11 +37,11 @@ namespace Evtero.Fsm
             childs.ComponentAdded += OnChildrenAdded;
         }
 
-        private void OnChildrenAdded(AbstractState obj)
+        private void OnChildrenAdded(AbstractState child)
         {
             // The first child added becomes the entering state, unless InitialState was already
             // set.
-            if (_initialState == null) _initialState = obj;
+            if (_initialState == null) _initialState = child;
         }
 
         /// <summary>

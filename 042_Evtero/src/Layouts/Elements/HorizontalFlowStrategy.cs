@@ -166,7 +166,7 @@ namespace Evtero.Layouts.Elements
             linearStrategy.CalculateSegments(in segmentParameters, segmentInfo, heights, segments);
             // The rows keep element order, so a running index lines each element up with its
             // rectangle.
-            int num = 0;
+            int elementIndex = 0;
             
             
             for (int c = 0; c < widths.Count; c++)
@@ -178,8 +178,8 @@ namespace Evtero.Layouts.Elements
 
                 for (int d = 0; d < segment.Count; d++)
                 {
-                    elements[num].Position = new Vector2D(widthSegments[d].Position, segments[c].Position);
-                    elements[num++].Size = new SizeF(widthSegments[d].Size, segments[c].Size);
+                    elements[elementIndex].Position = new Vector2D(widthSegments[d].Position, segments[c].Position);
+                    elements[elementIndex++].Size = new SizeF(widthSegments[d].Size, segments[c].Size);
                 }
             }
         }

@@ -143,7 +143,7 @@ namespace Evtero.Layouts.Elements
             linearStrategy.CalculateSegments(in segmentParameters, in segmentInfo, heights, segments);
             // Rows are stored from the end backwards, so the index counts down from the last
             // element.
-            int num = elementInfos.Count - 1;
+            int elementIndex = elementInfos.Count - 1;
             
             
             for (int c = 0; c < widths.Count; c++)
@@ -157,8 +157,8 @@ namespace Evtero.Layouts.Elements
                 // order.
                 for (int d = segment.Count - 1; d >= 0; d--)
                 {
-                    elements[num].Position = new Vector2D(widthSegments[d].Position, segments[c].Position);
-                    elements[num--].Size = new SizeF(widthSegments[d].Size, segments[c].Size);
+                    elements[elementIndex].Position = new Vector2D(widthSegments[d].Position, segments[c].Position);
+                    elements[elementIndex--].Size = new SizeF(widthSegments[d].Size, segments[c].Size);
                 }
             }
         }

@@ -114,42 +114,42 @@ namespace Evtero.Physics.Common
         /// Each overload matches one pool type and is chosen at compile time from the field's
         /// declared type. Buckets are emptied, not removed.
         /// </summary>
-        private static void Destroy<T>(string name, StructArrayPool<T> obj)
+        private static void Destroy<T>(string name, StructArrayPool<T> pool)
             where T : struct
         {
-            Dev.Log.Debug(name + ": " + obj);
+            Dev.Log.Debug(name + ": " + pool);
 
-            foreach (Stack<T[]> stack in obj.Buckets)
+            foreach (Stack<T[]> stack in pool.Buckets)
             {
                 stack.Clear();
             }
         }
 
-        private static void Destroy<T>(string name, PreallocatedClassArrayPool<T> obj)
+        private static void Destroy<T>(string name, PreallocatedClassArrayPool<T> pool)
             where T : class, new()
         {
-            Dev.Log.Debug(name + ": " + obj);
+            Dev.Log.Debug(name + ": " + pool);
 
-            obj.Arrays.Clear();
+            pool.Arrays.Clear();
         }
 
-        private static void Destroy<T>(string name, ClassArrayPool<T> obj)
+        private static void Destroy<T>(string name, ClassArrayPool<T> pool)
             where T : class
         {
-            Dev.Log.Debug(name + ": " + obj);
+            Dev.Log.Debug(name + ": " + pool);
 
-            foreach (Stack<T[]> stack in obj.Buckets)
+            foreach (Stack<T[]> stack in pool.Buckets)
             {
                 stack.Clear();
             }
         }
 
-        private static void Destroy<T>(string name, ClassObjectPool<T> obj)
+        private static void Destroy<T>(string name, ClassObjectPool<T> pool)
             where T : class, new()
         {
-            Dev.Log.Debug(name + ": " + obj);
+            Dev.Log.Debug(name + ": " + pool);
 
-            obj.Objects.Clear();
+            pool.Objects.Clear();
         }
 
     }
