@@ -130,9 +130,9 @@ namespace Evtero.Resource.Package
         /// </summary>
         public UnsafeArray<int> GetIntArray(uint index)
         {
-            var array = Section<ArrayData>(SectionFetcher.IntArraySection)[index];
+            var arrayData = Section<ArrayData>(SectionFetcher.IntArraySection)[index];
             var ints = _fetcher.Sections[SectionFetcher.IntSection];
-            return new UnsafeArray<int>(ints.Pointer + array.Offset * sizeof(int), array.Count);
+            return new UnsafeArray<int>(ints.Pointer + arrayData.Offset * sizeof(int), arrayData.Count);
         }
 
         public UnsafeArray<T> Section<T>(int section) where T : struct

@@ -138,188 +138,188 @@ namespace Evtero.Resource.Package {
         private static readonly Func<SectionFetcher, UnsafeBinaryReader, UnsafeArrayDescription>[] Fetchers = MakeFetchers();
 
         private static Func<SectionFetcher, UnsafeBinaryReader, UnsafeArrayDescription>[] MakeFetchers() {
-            var array = new Func<SectionFetcher, UnsafeBinaryReader, UnsafeArrayDescription>[MaxSectionCount];
-            array[Vector2DSection] = (_, r) => FetchValue<Vector2D>(r);
-            array[Vector3DSection] = (_, r) => FetchValue<Vector3D>(r);
-            array[SizeSection] = (_, r) => FetchValue<Size>(r);
-            array[IntSection] = (_, r) => FetchValue<int>(r);
-            array[StringSection] = (_, r) => FetchValue<StringData>(r);
-            array[IntArraySection] = (_, r) => FetchValue<ArrayData>(r);
-            array[RectangleSection] = (_, r) => FetchValue<Rectangle>(r);
-            array[ColorFSection] = (_, r) => FetchValue<ColorF>(r);
-            array[DataSection] = (_, r) => FetchValue<DataDecription>(r);
-            array[PropertySection] = (_, r) => FetchValue<PropertyData>(r);
-            array[MethodSection] = (_, r) => FetchValue<MethodData>(r);
-            array[NodeTypeSection] = (_, r) => FetchValue<NodeTypeData>(r);
-            array[SpriteSheetSection] = (_, r) => FetchValue<SpriteSheetData>(r);
-            array[SpriteFrameSection] = (_, r) => FetchValue<SpriteFrameResource>(r);
-            array[GlyphFrameSection] = (_, r) => FetchValue<GlyphResource>(r);
-            array[GlyphMapSection] = (_, r) => FetchValue<GlyphMapData>(r);
-            array[SceneV31Section] = (_, r) => FetchValue<SceneData2>(r);
-            array[BlendSection] = (_, r) => FetchValue<BlendData>(r);
-            array[SamplerSection] = (_, r) => FetchValue<SamplerData>(r);
-            array[RasterizerSection] = (_, r) => FetchValue<RasterizerData>(r);
-            array[DepthStencilSection] = (_, r) => FetchValue<DepthStencilData>(r);
-            array[ProjectionSection] = (_, r) => FetchValue<ProjectionData>(r);
-            array[BlendStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
-            array[SamplerStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
-            array[RasterizerStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
-            array[StencilStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
-            array[ProjectionStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
-            array[EffectSection] = (_, r) => FetchValue<EffectData>(r);
-            array[TextureOutputsSection] = (_, r) => FetchValue<TextureOutputData>(r);
-            array[ActionConnectionsSection] = (_, r) => FetchValue<ActionConnectionData>(r);
-            array[StateBindingSection] = (_, r) => FetchValue<StateBindingData>(r);
-            array[OnEnterConnectionSection] = (_, r) => FetchValue<OnEnterConnectionData>(r);
-            array[OnEnteringConnectionSection] = (_, r) => FetchValue<OnEnterConnectionData>(r);
-            array[TransitionSection] = (_, r) => FetchValue<TransitionData>(r);
-            array[NodeSignalTranslatorSection] = (_, r) => FetchValue<SignalEventTranslatorData>(r);
-            array[StateSignalTranslatorSection] = (_, r) => FetchValue<SignalEventTranslatorData>(r);
-            array[StateSection] = (_, r) => FetchValue<StateData>(r);
-            array[ParticleEmitterLegacySection] = (_, r) => FetchValue<EmitterDataLegacy>(r);
-            array[ParticleLayerLegacySection] = (_, r) => FetchValue<ParticleLayerDataLegacy>(r);
-            array[ParticlesSection] = (_, r) => FetchValue<ParticlesData>(r);
-            array[MeshSection] = (_, r) => FetchValue<MeshData>(r);
-            array[MeshVertexSection] = (_, r) => FetchValue<VertexPosition2DTexture>(r);
-            array[SkinnedVertexSection] = (_, r) => FetchValue<SkinnedVertex>(r);
-            array[BoneVertexSection] = (_, r) => FetchValue<BoneVertex>(r);
-            array[SkinnedMeshSection] = (_, r) => FetchValue<SkinnedMeshData>(r);
-            array[ParentModelBindingSection] = (_, r) => FetchValue<ParentModelBindingData>(r);
-            array[LightMapNodeBindingSection] = (_, r) => FetchValue<LightMapNodeBindingData>(r);
-            array[ByteSection] = (_, r) => FetchValue<byte>(r);
-            array[PolylineSection] = (_, r) => FetchValue<PolylineData>(r);
-            array[ActionBindingSection] = (_, r) => FetchValue<ActionBindingData>(r);
-            array[OnTransitionConnectionSection] = (_, r) => FetchValue<OnTransitionConnectionData>(r);
-            array[LayoutElementBindingSection] = (_, r) => FetchValue<LayoutElementBindingData>(r);
-            array[LayoutContentBindingSection] = (_, r) => FetchValue<LayoutContentBindingData>(r);
-            array[LayeredGlyphMapSection] = (_, r) => FetchValue<SubGlyphMapData>(r);
-            array[SubGlyphSection] = (_, r) => FetchValue<SubGlyphResource>(r);
-            array[TextureOptionSection] = (_, r) => FetchValue<TextureOptionData>(r);
-            array[TextEditorBindingSection] = (_, r) => FetchValue<TextEditorBindingData>(r);
-            array[ImageHitTesterSection] = (_, r) => FetchValue<ImageHitTesterData>(r);
-            array[ImageHitTesterBindingSection] = (_, r) => FetchValue<HitTesterBindingData>(r);
-            array[ScrollBarBindingSection] = (_, r) => FetchValue<ScrollBarBindingData>(r);
-            array[ScrollContentBindingSection] = (_, r) => FetchValue<ScrollContentBindingData>(r);
-            array[ParticleKeyFrameSection] = (_, r) => FetchValue<KeyFrame>(r);
-            array[ParticleEmitterSection] = (_, r) => FetchValue<EmitterData>(r);
-            array[ParticleLayerSection] = (_, r) => FetchValue<ParticleLayerData>(r);
-            array[TextureSheetSection] = (_, r) => FetchValue<uint>(r);
-            array[ParticleLayer2Section] = (_, r) => FetchValue<ParticleLayerData2>(r);
-            array[ParticleEmitter2Section] = (_, r) => FetchValue<EmitterData2>(r);
-            array[ParticleKeyFrame2Section] = (_, r) => FetchValue<KeyFrame2>(r);
-            array[Ik3BindingSection] = (_, r) => FetchValue<InverseKinematic3BindingData>(r);
-            array[Ik2BindingSection] = (_, r) => FetchValue<InverseKinematic2BindingData>(r);
-            array[BlendTransformBindingSection] = (_, r) => FetchValue<BlendTransformBindingData>(r);
-            array[BoneBindingSection] = (_, r) => FetchValue<BoneBindingData>(r);
-            array[MaterialSection] = (_, r) => FetchValue<MaterialData>(r);
-            array[RenderPassBindingSection] = (_, r) => FetchValue<RenderPassBindingData>(r);
-            array[CameraNodeBindingSection] = (_, r) => FetchValue<CameraNodeBindingData>(r);
-            array[ViewNodeBindingSection] = (_, r) => FetchValue<ViewNodeBindingData>(r);
-            array[PointLightNodeBindingSection] = (_, r) => FetchValue<PointLightNodeBindingData>(r);
-            array[DirectionLightBindingSection] = (_, r) => FetchValue<DirectionLightNodeBindingData>(r);
-            array[BlendPositionBindingSection] = (_, r) => FetchValue<BlendPositionBindingData>(r);
-            array[MagneticPointBindingSection] = (_, r) => FetchValue<MagneticPointBindingData>(r);
-            array[SpineActionBindingSection] = (_, r) => FetchValue<SpineActionBindingData>(r);
-            array[CompressedDataSection] = (_, r) => FetchValue<DataDecription>(r);
+            var fetchers = new Func<SectionFetcher, UnsafeBinaryReader, UnsafeArrayDescription>[MaxSectionCount];
+            fetchers[Vector2DSection] = (_, r) => FetchValue<Vector2D>(r);
+            fetchers[Vector3DSection] = (_, r) => FetchValue<Vector3D>(r);
+            fetchers[SizeSection] = (_, r) => FetchValue<Size>(r);
+            fetchers[IntSection] = (_, r) => FetchValue<int>(r);
+            fetchers[StringSection] = (_, r) => FetchValue<StringData>(r);
+            fetchers[IntArraySection] = (_, r) => FetchValue<ArrayData>(r);
+            fetchers[RectangleSection] = (_, r) => FetchValue<Rectangle>(r);
+            fetchers[ColorFSection] = (_, r) => FetchValue<ColorF>(r);
+            fetchers[DataSection] = (_, r) => FetchValue<DataDecription>(r);
+            fetchers[PropertySection] = (_, r) => FetchValue<PropertyData>(r);
+            fetchers[MethodSection] = (_, r) => FetchValue<MethodData>(r);
+            fetchers[NodeTypeSection] = (_, r) => FetchValue<NodeTypeData>(r);
+            fetchers[SpriteSheetSection] = (_, r) => FetchValue<SpriteSheetData>(r);
+            fetchers[SpriteFrameSection] = (_, r) => FetchValue<SpriteFrameResource>(r);
+            fetchers[GlyphFrameSection] = (_, r) => FetchValue<GlyphResource>(r);
+            fetchers[GlyphMapSection] = (_, r) => FetchValue<GlyphMapData>(r);
+            fetchers[SceneV31Section] = (_, r) => FetchValue<SceneData2>(r);
+            fetchers[BlendSection] = (_, r) => FetchValue<BlendData>(r);
+            fetchers[SamplerSection] = (_, r) => FetchValue<SamplerData>(r);
+            fetchers[RasterizerSection] = (_, r) => FetchValue<RasterizerData>(r);
+            fetchers[DepthStencilSection] = (_, r) => FetchValue<DepthStencilData>(r);
+            fetchers[ProjectionSection] = (_, r) => FetchValue<ProjectionData>(r);
+            fetchers[BlendStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
+            fetchers[SamplerStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
+            fetchers[RasterizerStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
+            fetchers[StencilStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
+            fetchers[ProjectionStateBindingSection] = (_, r) => FetchValue<GpuStateBindingData>(r);
+            fetchers[EffectSection] = (_, r) => FetchValue<EffectData>(r);
+            fetchers[TextureOutputsSection] = (_, r) => FetchValue<TextureOutputData>(r);
+            fetchers[ActionConnectionsSection] = (_, r) => FetchValue<ActionConnectionData>(r);
+            fetchers[StateBindingSection] = (_, r) => FetchValue<StateBindingData>(r);
+            fetchers[OnEnterConnectionSection] = (_, r) => FetchValue<OnEnterConnectionData>(r);
+            fetchers[OnEnteringConnectionSection] = (_, r) => FetchValue<OnEnterConnectionData>(r);
+            fetchers[TransitionSection] = (_, r) => FetchValue<TransitionData>(r);
+            fetchers[NodeSignalTranslatorSection] = (_, r) => FetchValue<SignalEventTranslatorData>(r);
+            fetchers[StateSignalTranslatorSection] = (_, r) => FetchValue<SignalEventTranslatorData>(r);
+            fetchers[StateSection] = (_, r) => FetchValue<StateData>(r);
+            fetchers[ParticleEmitterLegacySection] = (_, r) => FetchValue<EmitterDataLegacy>(r);
+            fetchers[ParticleLayerLegacySection] = (_, r) => FetchValue<ParticleLayerDataLegacy>(r);
+            fetchers[ParticlesSection] = (_, r) => FetchValue<ParticlesData>(r);
+            fetchers[MeshSection] = (_, r) => FetchValue<MeshData>(r);
+            fetchers[MeshVertexSection] = (_, r) => FetchValue<VertexPosition2DTexture>(r);
+            fetchers[SkinnedVertexSection] = (_, r) => FetchValue<SkinnedVertex>(r);
+            fetchers[BoneVertexSection] = (_, r) => FetchValue<BoneVertex>(r);
+            fetchers[SkinnedMeshSection] = (_, r) => FetchValue<SkinnedMeshData>(r);
+            fetchers[ParentModelBindingSection] = (_, r) => FetchValue<ParentModelBindingData>(r);
+            fetchers[LightMapNodeBindingSection] = (_, r) => FetchValue<LightMapNodeBindingData>(r);
+            fetchers[ByteSection] = (_, r) => FetchValue<byte>(r);
+            fetchers[PolylineSection] = (_, r) => FetchValue<PolylineData>(r);
+            fetchers[ActionBindingSection] = (_, r) => FetchValue<ActionBindingData>(r);
+            fetchers[OnTransitionConnectionSection] = (_, r) => FetchValue<OnTransitionConnectionData>(r);
+            fetchers[LayoutElementBindingSection] = (_, r) => FetchValue<LayoutElementBindingData>(r);
+            fetchers[LayoutContentBindingSection] = (_, r) => FetchValue<LayoutContentBindingData>(r);
+            fetchers[LayeredGlyphMapSection] = (_, r) => FetchValue<SubGlyphMapData>(r);
+            fetchers[SubGlyphSection] = (_, r) => FetchValue<SubGlyphResource>(r);
+            fetchers[TextureOptionSection] = (_, r) => FetchValue<TextureOptionData>(r);
+            fetchers[TextEditorBindingSection] = (_, r) => FetchValue<TextEditorBindingData>(r);
+            fetchers[ImageHitTesterSection] = (_, r) => FetchValue<ImageHitTesterData>(r);
+            fetchers[ImageHitTesterBindingSection] = (_, r) => FetchValue<HitTesterBindingData>(r);
+            fetchers[ScrollBarBindingSection] = (_, r) => FetchValue<ScrollBarBindingData>(r);
+            fetchers[ScrollContentBindingSection] = (_, r) => FetchValue<ScrollContentBindingData>(r);
+            fetchers[ParticleKeyFrameSection] = (_, r) => FetchValue<KeyFrame>(r);
+            fetchers[ParticleEmitterSection] = (_, r) => FetchValue<EmitterData>(r);
+            fetchers[ParticleLayerSection] = (_, r) => FetchValue<ParticleLayerData>(r);
+            fetchers[TextureSheetSection] = (_, r) => FetchValue<uint>(r);
+            fetchers[ParticleLayer2Section] = (_, r) => FetchValue<ParticleLayerData2>(r);
+            fetchers[ParticleEmitter2Section] = (_, r) => FetchValue<EmitterData2>(r);
+            fetchers[ParticleKeyFrame2Section] = (_, r) => FetchValue<KeyFrame2>(r);
+            fetchers[Ik3BindingSection] = (_, r) => FetchValue<InverseKinematic3BindingData>(r);
+            fetchers[Ik2BindingSection] = (_, r) => FetchValue<InverseKinematic2BindingData>(r);
+            fetchers[BlendTransformBindingSection] = (_, r) => FetchValue<BlendTransformBindingData>(r);
+            fetchers[BoneBindingSection] = (_, r) => FetchValue<BoneBindingData>(r);
+            fetchers[MaterialSection] = (_, r) => FetchValue<MaterialData>(r);
+            fetchers[RenderPassBindingSection] = (_, r) => FetchValue<RenderPassBindingData>(r);
+            fetchers[CameraNodeBindingSection] = (_, r) => FetchValue<CameraNodeBindingData>(r);
+            fetchers[ViewNodeBindingSection] = (_, r) => FetchValue<ViewNodeBindingData>(r);
+            fetchers[PointLightNodeBindingSection] = (_, r) => FetchValue<PointLightNodeBindingData>(r);
+            fetchers[DirectionLightBindingSection] = (_, r) => FetchValue<DirectionLightNodeBindingData>(r);
+            fetchers[BlendPositionBindingSection] = (_, r) => FetchValue<BlendPositionBindingData>(r);
+            fetchers[MagneticPointBindingSection] = (_, r) => FetchValue<MagneticPointBindingData>(r);
+            fetchers[SpineActionBindingSection] = (_, r) => FetchValue<SpineActionBindingData>(r);
+            fetchers[CompressedDataSection] = (_, r) => FetchValue<DataDecription>(r);
             
-            array[ParameterRuleSection] = (p, r) => {
+            fetchers[ParameterRuleSection] = (p, r) => {
                 p.RuleSectionsOrder.Add(ParameterRuleSection);
                 return FetchValue<ParameterRuleData>(r);
             };
-            array[AllRuleSection] = (p, r) => {
+            fetchers[AllRuleSection] = (p, r) => {
                 p.RuleSectionsOrder.Add(AllRuleSection);
                 return FetchValue<AllRuleData>(r);
             };
-            array[SwitchRuleSection] = (p, r) => {
+            fetchers[SwitchRuleSection] = (p, r) => {
                 p.RuleSectionsOrder.Add(SwitchRuleSection);
                 return FetchValue<SwitchRuleData>(r);
             };
             
-            array[NodeSection] = (p, r) => {
+            fetchers[NodeSection] = (p, r) => {
                 p.NodeSectionsOrder.Add(NodeSection);
                 return FetchValue<NodeData>(r);
             };
-            array[ContainerSection] = (p, r) => {
+            fetchers[ContainerSection] = (p, r) => {
                 p.NodeSectionsOrder.Add(ContainerSection);
                 return FetchValue<ContainerNodeData>(r);
             };
             
-            array[SpineAddAnimationSection] = (p, r) => {
+            fetchers[SpineAddAnimationSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(SpineAddAnimationSection);
                 return FetchValue<SpineAnimationActionData>(r);
             };
-            array[SpineSetAnimationSection] = (p, r) => {
+            fetchers[SpineSetAnimationSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(SpineSetAnimationSection);
                 return FetchValue<SpineAnimationActionData>(r);
             };
-            array[DiscreteSection] = (p, r) => {
+            fetchers[DiscreteSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(DiscreteSection);
                 return FetchValue<DiscreteActionData>(r);
             };
-            array[LinearInterpolateSection] = (p, r) => {
+            fetchers[LinearInterpolateSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(LinearInterpolateSection);
                 return FetchValue<LinearInterpolateActionData>(r);
             };
-            array[InterpolateSection] = (p, r) => {
+            fetchers[InterpolateSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(InterpolateSection);
                 return FetchValue<InterpolateActionData>(r);
             };
-            array[SequenceSection] = (p, r) => {
+            fetchers[SequenceSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(SequenceSection);
                 return FetchValue<int>(r);
             };
-            array[ParallelSection] = (p, r) => {
+            fetchers[ParallelSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(ParallelSection);
                 return FetchValue<int>(r);
             };
-            array[RepeatSection] = (p, r) => {
+            fetchers[RepeatSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(RepeatSection);
                 return FetchValue<RepeatActionData>(r);
             };
-            array[TimedSection] = (p, r) => {
+            fetchers[TimedSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(TimedSection);
                 return FetchValue<TimedActionData>(r);
             };
-            array[TimedSection2] = (p, r) => {
+            fetchers[TimedSection2] = (p, r) => {
                 p.ActionSectionsOrder.Add(TimedSection2);
                 return FetchValue<TimedActionData2>(r);
             };
-            array[SequenceExSection] = (p, r) => {
+            fetchers[SequenceExSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(SequenceExSection);
                 return FetchValue<SequenceExData>(r);
             };
-            array[EmptySection] = (p, r) => {
+            fetchers[EmptySection] = (p, r) => {
                 p.ActionSectionsOrder.Add(EmptySection);
                 return FetchValue<int>(r);
             };
-            array[MethodActionSection] = (p, r) => {
+            fetchers[MethodActionSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(MethodActionSection);
                 return FetchValue<MethodActionData>(r);
             };
-            array[HitTesterActionSection] = (p, r) => {
+            fetchers[HitTesterActionSection] = (p, r) => {
                 p.ActionSectionsOrder.Add(HitTesterActionSection);
                 return FetchValue<HitTesterActionData>(r);
             };
-            array[PhysicsCircleShapeSection] = (_, r) => FetchValue<PhysicsCircleShapeData>(r);
-            array[PhysicsPolygonShapeSection] = (_, r) => FetchValue<PhysicsPolygonShapeData>(r);
-            array[PhysicsChainShapeSection] = (_, r) => FetchValue<PhysicsChainShapeData>(r);
-            array[PhysicsEdgeShapeSection] = (_, r) => FetchValue<PhysicsEdgeShapeData>(r);
-            array[PhysicsFixtureDefSection] = (_, r) => FetchValue<PhysicsFixtureDefData>(r);
-            array[PhysicsFixtureBindingSection] = (_, r) => FetchValue<PhysicsFixtureBindingData>(r);
-            array[PhysicsBodyDefSection] = (_, r) => FetchValue<PhysicsBodyDefData>(r);
-            array[PhysicsBodyBindingSection] = (_, r) => FetchValue<PhysicsBodyBindingData>(r);
-            array[PhysicsDistanceJointDefSection] = (_, r) => FetchValue<PhysicsDistanceJointDefData>(r);
-            array[PhysicsFrictionJointDefSection] = (_, r) => FetchValue<PhysicsFrictionJointDefData>(r);
-            array[PhysicsGearJointDefSection] = (_, r) => FetchValue<PhysicsGearJointDefData>(r);
-            array[PhysicsMotorJointDefSection] = (_, r) => FetchValue<PhysicsMotorJointDefData>(r);
-            array[PhysicsPrismaticJointDefSection] = (_, r) => FetchValue<PhysicsPrismaticJointDefData>(r);
-            array[PhysicsPulleyJointDefSection] = (_, r) => FetchValue<PhysicsPulleyJointDefData>(r);
-            array[PhysicsRevoluteJointDefSection] = (_, r) => FetchValue<PhysicsRevoluteJointDefData>(r);
-            array[PhysicsRopeJointDefSection] = (_, r) => FetchValue<PhysicsRopeJointDefData>(r);
-            array[PhysicsWeldJointDefSection] = (_, r) => FetchValue<PhysicsWeldJointDefData>(r);
-            array[PhysicsWheelJointDefSection] = (_, r) => FetchValue<PhysicsWheelJointDefData>(r);
-            array[PhysicsJointBindingSection] = (_, r) => FetchValue<PhysicsJointBindingData>(r);
-            return array;
+            fetchers[PhysicsCircleShapeSection] = (_, r) => FetchValue<PhysicsCircleShapeData>(r);
+            fetchers[PhysicsPolygonShapeSection] = (_, r) => FetchValue<PhysicsPolygonShapeData>(r);
+            fetchers[PhysicsChainShapeSection] = (_, r) => FetchValue<PhysicsChainShapeData>(r);
+            fetchers[PhysicsEdgeShapeSection] = (_, r) => FetchValue<PhysicsEdgeShapeData>(r);
+            fetchers[PhysicsFixtureDefSection] = (_, r) => FetchValue<PhysicsFixtureDefData>(r);
+            fetchers[PhysicsFixtureBindingSection] = (_, r) => FetchValue<PhysicsFixtureBindingData>(r);
+            fetchers[PhysicsBodyDefSection] = (_, r) => FetchValue<PhysicsBodyDefData>(r);
+            fetchers[PhysicsBodyBindingSection] = (_, r) => FetchValue<PhysicsBodyBindingData>(r);
+            fetchers[PhysicsDistanceJointDefSection] = (_, r) => FetchValue<PhysicsDistanceJointDefData>(r);
+            fetchers[PhysicsFrictionJointDefSection] = (_, r) => FetchValue<PhysicsFrictionJointDefData>(r);
+            fetchers[PhysicsGearJointDefSection] = (_, r) => FetchValue<PhysicsGearJointDefData>(r);
+            fetchers[PhysicsMotorJointDefSection] = (_, r) => FetchValue<PhysicsMotorJointDefData>(r);
+            fetchers[PhysicsPrismaticJointDefSection] = (_, r) => FetchValue<PhysicsPrismaticJointDefData>(r);
+            fetchers[PhysicsPulleyJointDefSection] = (_, r) => FetchValue<PhysicsPulleyJointDefData>(r);
+            fetchers[PhysicsRevoluteJointDefSection] = (_, r) => FetchValue<PhysicsRevoluteJointDefData>(r);
+            fetchers[PhysicsRopeJointDefSection] = (_, r) => FetchValue<PhysicsRopeJointDefData>(r);
+            fetchers[PhysicsWeldJointDefSection] = (_, r) => FetchValue<PhysicsWeldJointDefData>(r);
+            fetchers[PhysicsWheelJointDefSection] = (_, r) => FetchValue<PhysicsWheelJointDefData>(r);
+            fetchers[PhysicsJointBindingSection] = (_, r) => FetchValue<PhysicsJointBindingData>(r);
+            return fetchers;
         }
         
         public unsafe SectionFetcher(byte* buffer, uint sectionCount) {

@@ -458,57 +458,57 @@ namespace Evtero.Resource.Pod
         private unsafe Vector3D[] ReadVectorArray(Stream stream, uint length)
         {
             CheckBufferLength(length);
-            var array = new Vector3D[length / sizeof(Vector3D)];
+            var vectors = new Vector3D[length / sizeof(Vector3D)];
             fixed (byte* buffer = _buffer) {
                 stream.ReadAtLeast(_buffer.AsSpan(0, (int) length), (int) length, false);
                 var bufferPtr = (Vector3D*) buffer;
-                for (var i = 0; i < array.Length; i++)
-                    array[i] = *bufferPtr++;
+                for (var i = 0; i < vectors.Length; i++)
+                    vectors[i] = *bufferPtr++;
             }
 
-            return array;
+            return vectors;
         }
 
         private unsafe Scale[] ReadScaleArray(Stream stream, uint length)
         {
             CheckBufferLength(length);
-            var array = new Scale[length / sizeof(Scale)];
+            var scales = new Scale[length / sizeof(Scale)];
             fixed (byte* buffer = _buffer) {
                 stream.ReadAtLeast(_buffer.AsSpan(0, (int) length), (int) length, false);
                 var bufferPtr = (Scale*) buffer;
-                for (var i = 0; i < array.Length; i++)
-                    array[i] = *bufferPtr++;
+                for (var i = 0; i < scales.Length; i++)
+                    scales[i] = *bufferPtr++;
             }
 
-            return array;
+            return scales;
         }
 
         private unsafe Rotation[] ReadRotationArray(Stream stream, uint length)
         {
             CheckBufferLength(length);
-            var array = new Rotation[length / sizeof(Rotation)];
+            var rotations = new Rotation[length / sizeof(Rotation)];
             fixed (byte* buffer = _buffer) {
                 stream.ReadAtLeast(_buffer.AsSpan(0, (int) length), (int) length, false);
                 var bufferPtr = (Rotation*) buffer;
-                for (var i = 0; i < array.Length; i++)
-                    array[i] = *bufferPtr++;
+                for (var i = 0; i < rotations.Length; i++)
+                    rotations[i] = *bufferPtr++;
             }
 
-            return array;
+            return rotations;
         }
 
         private unsafe Matrix4D[] ReadMatrixArray(Stream stream, uint length)
         {
             CheckBufferLength(length);
-            var array = new Matrix4D[length / sizeof(Matrix4D)];
+            var matrices = new Matrix4D[length / sizeof(Matrix4D)];
             fixed (byte* buffer = _buffer) {
                 stream.ReadAtLeast(_buffer.AsSpan(0, (int) length), (int) length, false);
                 var bufferPtr = (Matrix4D*) buffer;
-                for (var i = 0; i < array.Length; i++)
-                    array[i] = *bufferPtr++;
+                for (var i = 0; i < matrices.Length; i++)
+                    matrices[i] = *bufferPtr++;
             }
 
-            return array;
+            return matrices;
         }
 
         private byte[] ReadData(Stream stream, uint length)
