@@ -277,16 +277,16 @@ namespace Evtero.Components
         }
 
         /// <summary>
-        /// Registers obj to be disposed together with this component and returns it for chaining.
+        /// Registers disposable for disposal with this component and returns it for chaining.
         /// </summary>
-        public T AddOwnership<T>(T obj) where T : IDisposable
+        public T AddOwnership<T>(T disposable) where T : IDisposable
         {
-            return Game.DisposeCollector.Add(this, obj);
+            return Game.DisposeCollector.Add(this, disposable);
         }
         
-        public T RemoveOwnership<T>(T obj) where T : IDisposable
+        public T RemoveOwnership<T>(T disposable) where T : IDisposable
         {
-            return Game.DisposeCollector.Remove(this, obj);
+            return Game.DisposeCollector.Remove(this, disposable);
         }
 
         protected virtual void Dispose(bool disposing)
@@ -304,10 +304,10 @@ namespace Evtero.Components
         /// <summary>
         /// The read-modify-write on _states can lose concurrent flag changes.
         /// </summary>
-        public virtual void SetInUpdateRenderLoop(bool flag)
+        public virtual void SetInUpdateRenderLoop(bool inLoop)
         {
             uint localState = _states;
-            if (flag)
+            if (inLoop)
             {
                 localState |= GameComponentState.InUpdateRenderLoop;
             }

@@ -72,12 +72,12 @@ public class PrimitiveRenderBuffer : Disposable, IPrimitiveRenderBuffer
 		var count = _indicesAllocator.AllocatedElements;
 		if (count > 0)
 		{
-			var bufferEx1 = (IndexBufferView)_indicesWriter.EndWrite(_indicesAllocator.ElementsToWrite);
-			var bufferEx2 = (VertexBufferView)_verticesWriter.EndWrite(_verticesAllocator.ElementsToWrite);
+			var indexBuffer = (IndexBufferView)_indicesWriter.EndWrite(_indicesAllocator.ElementsToWrite);
+			var vertexBuffer = (VertexBufferView)_verticesWriter.EndWrite(_verticesAllocator.ElementsToWrite);
 
 			// The draw starts at the chunk's first index because ContinueWrite may hand back a
 			// chunk that starts past data already drawn.
-			DoRender(bufferEx1, bufferEx2, _indicesAllocator.StartElement, count);
+			DoRender(indexBuffer, vertexBuffer, _indicesAllocator.StartElement, count);
 		}
 	}
 
@@ -113,12 +113,12 @@ public class PrimitiveRenderBuffer : Disposable, IPrimitiveRenderBuffer
 
 			// EndWrite is called here even when nothing was allocated, so the writers are always
 			// closed before BeginWrite.
-			var bufferEx1 = (IndexBufferView)_indicesWriter.EndWrite(_indicesAllocator.ElementsToWrite);
-			var bufferEx2 = (VertexBufferView)_verticesWriter.EndWrite(_verticesAllocator.ElementsToWrite);
+			var indexBuffer = (IndexBufferView)_indicesWriter.EndWrite(_indicesAllocator.ElementsToWrite);
+			var vertexBuffer = (VertexBufferView)_verticesWriter.EndWrite(_verticesAllocator.ElementsToWrite);
 			if (count > 0)
 			{
 				SetInterruptBatchReason(_indicesAllocator, indicesCount, _verticesAllocator, verticesCount);
-				DoRender(bufferEx1, bufferEx2,
+				DoRender(indexBuffer, vertexBuffer,
 					_indicesAllocator.StartElement, count);
 			}
 
@@ -132,10 +132,10 @@ public class PrimitiveRenderBuffer : Disposable, IPrimitiveRenderBuffer
 			if (count > 0)
 			{
 				SetInterruptBatchReason(_primitiveType, primitiveType, _texture, texture);
-				var bufferEx1 = (IndexBufferView)_indicesWriter.EndWrite(_indicesAllocator.ElementsToWrite);
-				var bufferEx2 = (VertexBufferView)_verticesWriter.EndWrite(_verticesAllocator.ElementsToWrite);
+				var indexBuffer = (IndexBufferView)_indicesWriter.EndWrite(_indicesAllocator.ElementsToWrite);
+				var vertexBuffer = (VertexBufferView)_verticesWriter.EndWrite(_verticesAllocator.ElementsToWrite);
 
-				DoRender(bufferEx1, bufferEx2, _indicesAllocator.StartElement, count);
+				DoRender(indexBuffer, vertexBuffer, _indicesAllocator.StartElement, count);
 
 				_indicesAllocator.SetBufferChunk(_indicesWriter.ContinueWrite());
 				_verticesAllocator.SetBufferChunk(_verticesWriter.ContinueWrite());

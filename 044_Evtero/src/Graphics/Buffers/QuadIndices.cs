@@ -8,18 +8,18 @@ namespace Evtero.Graphics.Buffers
         /// Fills the array with two triangles per quad: 0,1,2 and 0,2,3, then 4,5,6 and 4,6,7, and
         /// so on. Trailing slots that cannot hold a full six are left untouched.
         /// </summary>
-        public static void Generate(ushort[] array)
+        public static void Generate(ushort[] indices)
         {
             ushort firstIndex = 0;
 
-            for (int index = 0; index + 5 < array.Length; firstIndex += 4)
+            for (int index = 0; index + 5 < indices.Length; firstIndex += 4)
             {
-                array[index++] = firstIndex;
-                array[index++] = (ushort)(firstIndex + 1);
-                array[index++] = (ushort)(firstIndex + 2);
-                array[index++] = firstIndex;
-                array[index++] = (ushort)(firstIndex + 2);
-                array[index++] = (ushort)(firstIndex + 3);
+                indices[index++] = firstIndex;
+                indices[index++] = (ushort)(firstIndex + 1);
+                indices[index++] = (ushort)(firstIndex + 2);
+                indices[index++] = firstIndex;
+                indices[index++] = (ushort)(firstIndex + 2);
+                indices[index++] = (ushort)(firstIndex + 3);
             }
         }
     }
@@ -61,9 +61,9 @@ namespace Evtero.Graphics.Buffers
         /// </summary>
         private unsafe void Init()
         {
-            fixed (ushort* array = Indices)
+            fixed (ushort* pointer = Indices)
             {
-                ((IDeviceContext)GraphicsDevice.ImmediateContext).SetData(IndexBuffer.DataBuffer, Indices.Length * IndexBuffer.Stride, new IntPtr(array));
+                ((IDeviceContext)GraphicsDevice.ImmediateContext).SetData(IndexBuffer.DataBuffer, Indices.Length * IndexBuffer.Stride, new IntPtr(pointer));
             }
             Dev.Log.Info("Create quad indices buffer with size {0}", Indices.Length);
         }
