@@ -26,28 +26,28 @@ namespace Evtero.Ext
             return @this;
         }
 
-        public static AbstractIntervalAction GetAnimateTextLabelDigitActionV3(this AbstractNode obj, long to,
+        public static AbstractIntervalAction GetAnimateTextLabelDigitActionV3(this AbstractNode node, long to,
             int duration, string template = null)
         {
-            return new AnimateTextLabelLongValueActionV3(obj.FindByType<TextRendererNode>(), to, duration, template);
+            return new AnimateTextLabelLongValueActionV3(node.FindByType<TextRendererNode>(), to, duration, template);
         }
 
         /// <summary>
         /// The returned task completes when the bezier move reports Done, and it cannot be
         /// cancelled.
         /// </summary>
-        public static Task QuadraticBezierMoveAsync(this AbstractNode obj, int duration, Vector2D p0, Vector2D p1, Vector2D p2)
+        public static Task QuadraticBezierMoveAsync(this AbstractNode node, int duration, Vector2D p0, Vector2D p1, Vector2D p2)
         {
-            var action = new QuadraticBezierMoveActionV3(obj, duration, p0, p1, p2);
+            var action = new QuadraticBezierMoveActionV3(node, duration, p0, p1, p2);
 
-            return obj.StartActionAsync(action);
+            return node.StartActionAsync(action);
         }
 
-        public static AbstractIntervalAction GetMoveAction(this AbstractNode obj, AbstractNode to, int duration, AbstractNode @from = null)
+        public static AbstractIntervalAction GetMoveAction(this AbstractNode node, AbstractNode to, int duration, AbstractNode @from = null)
         {
             // With no explicit start node the action starts from the moving node itself, so Begin
             // copies its own position back onto it.
-            var moveAction = new MoveFromToObjectActionV3(obj, from ?? obj, to)
+            var moveAction = new MoveFromToObjectActionV3(node, from ?? node, to)
                 .WithInterpolateFunction((a, b, c) => a + (b - a) * c);
 
             return moveAction.WithDuration(duration);

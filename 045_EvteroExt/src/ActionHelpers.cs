@@ -24,15 +24,15 @@ namespace Evtero.Ext
         /// </summary>
         private static readonly HashSet<ActionActivator> ActionActivators = new HashSet<ActionActivator>();
 
-        public static TransitionSceneObject PrepareCircleTransition(this SceneObject obj, Vector2D position, Size shadeSize, float startRadius, Vector2D? circlePosition = null, bool visibleAtStart = false)
+        public static TransitionSceneObject PrepareCircleTransition(this SceneObject sceneObject, Vector2D position, Size shadeSize, float startRadius, Vector2D? circlePosition = null, bool visibleAtStart = false)
         {
-            var transition = new TransitionSceneObject(obj.Game, obj.ContentManager, new Vector2D(0, 0), shadeSize, startRadius, MathHelper.ToRadians(2), circlePosition);
-            obj.AddChild(transition);
+            var transition = new TransitionSceneObject(sceneObject.Game, sceneObject.ContentManager, new Vector2D(0, 0), shadeSize, startRadius, MathHelper.ToRadians(2), circlePosition);
+            sceneObject.AddChild(transition);
             transition.Visible = visibleAtStart;
             transition.Model.Position = position;
-            // Puts the transition above every object under obj. Max throws on an empty sequence,
-            // which the shown code can only rule out if FindByType also yields obj itself.
-            transition.DrawOrder = obj.FindByType<SceneObject>().Select(o => o.DrawOrder).Max() + 1;
+            // Puts the transition above every object under sceneObject. Max throws on an empty sequence,
+            // which the shown code can only rule out if FindByType also yields sceneObject itself.
+            transition.DrawOrder = sceneObject.FindByType<SceneObject>().Select(o => o.DrawOrder).Max() + 1;
             return transition;
         }
 
@@ -40,29 +40,29 @@ namespace Evtero.Ext
         /// Runs in order: show, animate the radius from its current value to endRadius, then
         /// optionally remove and dispose the object.
         /// </summary>
-        public static Task CircleTransition(this TransitionSceneObject obj, float endRadius, float duration, bool isNeedRemove = true)
+        public static Task CircleTransition(this TransitionSceneObject transition, float endRadius, float duration, bool isNeedRemove = true)
         {
             var actions = new List<AbstractIntervalAction>
             {
                 new FuncIntervalAction(
                         () =>
                         {
-                            obj.Visible = true;
+                            transition.Visible = true;
                         }, true),
-                new AnimateTransitionAction(obj, obj.CircleRadius, endRadius, duration)
+                new AnimateTransitionAction(transition, transition.CircleRadius, endRadius, duration)
             };
 
             if (isNeedRemove)
                 actions.Add(new FuncIntervalAction(
                         () =>
                         {
-                            obj.SceneParent.RemoveChild(obj, ComponentRemoveMode.Dispose);
+                            transition.SceneParent.RemoveChild(transition, ComponentRemoveMode.Dispose);
                             // Clears only the captured variable, so the disposed object is no
                             // longer reachable through this closure.
-                            obj = null;
+                            transition = null;
                         }, false));
 
-            return obj.StartActionAsync(new SeriesAction(actions));
+            return transition.StartActionAsync(new SeriesAction(actions));
         }
 
         public static async Task<TransitionSceneObject> CenterScreenTransition(this SceneObject sceneObject, float duration, bool isFadeOut)
@@ -97,27 +97,27 @@ namespace Evtero.Ext
             return transition;
         }
 
-        public static void Rotate(this SceneObject obj, float accelerationTime, float rotationTime, float brakingTime, float rotationSpeed, float endAngle, bool useBlur = false,
+        public static void Rotate(this SceneObject sceneObject, float accelerationTime, float rotationTime, float brakingTime, float rotationSpeed, float endAngle, bool useBlur = false,
             Action<SceneObject> onStartAccelerating = null,
             Action<SceneObject> onFullyAccelerated = null,
             Action<SceneObject> onStartBraking = null,
             Action<SceneObject> onFullyStopped = null)
         {
-            var action = new RotateWheelAction(obj, accelerationTime, rotationTime, brakingTime, rotationSpeed, endAngle, useBlur, onStartAccelerating, onFullyAccelerated, onStartBraking, onFullyStopped);
-            obj.StartAction(action);
+            var action = new RotateWheelAction(sceneObject, accelerationTime, rotationTime, brakingTime, rotationSpeed, endAngle, useBlur, onStartAccelerating, onFullyAccelerated, onStartBraking, onFullyStopped);
+            sceneObject.StartAction(action);
         }
 
-        public static Task RotateAsync(this SceneObject obj, float accelerationTime, float rotationTime, float brakingTime, float rotationSpeed, float endAngle, bool useBlur = false,
+        public static Task RotateAsync(this SceneObject sceneObject, float accelerationTime, float rotationTime, float brakingTime, float rotationSpeed, float endAngle, bool useBlur = false,
             Action<SceneObject> onStartAccelerating = null,
             Action<SceneObject> onFullyAccelerated = null,
             Action<SceneObject> onStartBraking = null,
             Action<SceneObject> onFullyStopped = null)
         {
-            var action = new RotateWheelAction(obj, accelerationTime, rotationTime, brakingTime, rotationSpeed, endAngle, useBlur, onStartAccelerating, onFullyAccelerated, onStartBraking, onFullyStopped);
-            return obj.StartActionAsync(action);
+            var action = new RotateWheelAction(sceneObject, accelerationTime, rotationTime, brakingTime, rotationSpeed, endAngle, useBlur, onStartAccelerating, onFullyAccelerated, onStartBraking, onFullyStopped);
+            return sceneObject.StartActionAsync(action);
         }
 
-        public static void Rotate(this SceneObject obj, Vector2D from, Vector2D to)
+        public static void Rotate(this SceneObject sceneObject, Vector2D from, Vector2D to)
         {
             // Y is negated so a target that is higher on screen yields a positive angle.
             var direction = new Vector2D(to.X - from.X, -(to.Y - from.Y));
@@ -130,81 +130,81 @@ namespace Evtero.Ext
             var formatAngle = direction.X >= 0 ? angle : Math.PI + angle;
 
             // Converted to degrees with the sign flipped back to the model's angle convention.
-            obj.Model.Angle = -Convert.ToSingle(180 * formatAngle / Math.PI);
+            sceneObject.Model.Angle = -Convert.ToSingle(180 * formatAngle / Math.PI);
         }
 
-        public static void AnimateDigitValue(this SceneObject obj, long to, float duration)
+        public static void AnimateDigitValue(this SceneObject sceneObject, long to, float duration)
         {
-            obj.StartAction(GetAnimateTextLabelDigitAction(obj, to, duration));
+            sceneObject.StartAction(GetAnimateTextLabelDigitAction(sceneObject, to, duration));
         }
 
-        public static Task AnimateDigitValueAsync(this SceneObject obj, long to, float duration)
+        public static Task AnimateDigitValueAsync(this SceneObject sceneObject, long to, float duration)
         {
-            return obj.StartActionAsync(GetAnimateTextLabelDigitAction(obj, to, duration));
+            return sceneObject.StartActionAsync(GetAnimateTextLabelDigitAction(sceneObject, to, duration));
         }
 
         /// <summary>
         /// Every TextSceneObject under obj is animated together, and the first one found supplies
         /// the start value.
         /// </summary>
-        private static AbstractAction GetAnimateTextLabelDigitAction(this SceneObject obj, long to, float duration)
+        private static AbstractAction GetAnimateTextLabelDigitAction(this SceneObject sceneObject, long to, float duration)
         {
-            var sceneObjects = obj.FindByType<TextRendererSceneObject>();
+            var sceneObjects = sceneObject.FindByType<TextRendererSceneObject>();
             var action = new AnimateTextLabelLongValueAction(sceneObjects, to, duration);
             return action;
         }
 
-        public static void Move(this SceneObject obj, SceneObject to, int duration = 00, SceneObject from = null)
+        public static void Move(this SceneObject sceneObject, SceneObject to, int duration = 00, SceneObject from = null)
         {
-            obj.StartAction(GetMoveAction(obj, to, duration, from));
+            sceneObject.StartAction(GetMoveAction(sceneObject, to, duration, from));
         }
 
-        public static Task MoveAsync(this SceneObject obj, SceneObject to, int duration = 00, SceneObject from = null)
+        public static Task MoveAsync(this SceneObject sceneObject, SceneObject to, int duration = 00, SceneObject from = null)
         {
-            return obj.StartActionAsync(GetMoveAction(obj, to, duration, from));
+            return sceneObject.StartActionAsync(GetMoveAction(sceneObject, to, duration, from));
         }
 
-        public static AbstractIntervalAction GetMoveAction(this SceneObject obj, SceneObject to, int duration = 00, SceneObject from = null)
+        public static AbstractIntervalAction GetMoveAction(this SceneObject sceneObject, SceneObject to, int duration = 00, SceneObject from = null)
         {
             // Linear interpolation: the value equals a at f = 0 and b at f = 1.
-            return new MoveFromToObjectAction(obj, from ?? obj, to).WithInterpolateFunction((a, b, f) => a + ((b - a) * f)).WithDuration(duration);
+            return new MoveFromToObjectAction(sceneObject, from ?? sceneObject, to).WithInterpolateFunction((a, b, f) => a + ((b - a) * f)).WithDuration(duration);
         }
 
-        public static void ScaleTo(this SceneObject obj, Vector2D to, int duration = 0)
+        public static void ScaleTo(this SceneObject sceneObject, Vector2D to, int duration = 0)
         {
-            obj.StartAction(GetScaleAction(obj, to, duration));
+            sceneObject.StartAction(GetScaleAction(sceneObject, to, duration));
         }
 
-        public static Task ScaleToAsync(this SceneObject obj, Vector2D to, int duration = 0)
+        public static Task ScaleToAsync(this SceneObject sceneObject, Vector2D to, int duration = 0)
         {
-            return obj.StartActionAsync(GetScaleAction(obj, to, duration));
+            return sceneObject.StartActionAsync(GetScaleAction(sceneObject, to, duration));
         }
 
-        public static AbstractIntervalAction GetScaleAction(this SceneObject obj, Vector2D to, int duration = 0)
+        public static AbstractIntervalAction GetScaleAction(this SceneObject sceneObject, Vector2D to, int duration = 0)
         {
             var scaleAction = new InterpolateIntervalAction<Vector2D>();
             scaleAction.ValueChange += scale =>
             {
-                obj.Model.Scale = scale;
+                sceneObject.Model.Scale = scale;
             };
             // The start scale is captured now, when the action is built, not when it begins.
-            return scaleAction.WithValues(obj.Model.Scale, to).WithInterpolateFunction((a, b, f) => a + ((b - a) * f)).WithDuration(duration);
+            return scaleAction.WithValues(sceneObject.Model.Scale, to).WithInterpolateFunction((a, b, f) => a + ((b - a) * f)).WithDuration(duration);
         }
 
-        public static Task WaitAsync(this SceneObject obj, float duration)
+        public static Task WaitAsync(this SceneObject sceneObject, float duration)
         {
             // The float duration is truncated to int.
-            return GameTimer.Wait((int)duration, pulse: obj.FramePulse);
+            return GameTimer.Wait((int)duration, pulse: sceneObject.FramePulse);
         }
 
-        public static void AnimateValue(this ProgressBar obj, float to, float duration)
+        public static void AnimateValue(this ProgressBar progressBar, float to, float duration)
         {
-            obj.StartAction(GetAnimateProgressBarValueAction(obj, to, duration));
+            progressBar.StartAction(GetAnimateProgressBarValueAction(progressBar, to, duration));
         }
 
-        private static AbstractAction GetAnimateProgressBarValueAction(this ProgressBar obj, float to, float duration)
+        private static AbstractAction GetAnimateProgressBarValueAction(this ProgressBar progressBar, float to, float duration)
         {
-            var action = new AnimateProgressBarValueAction(obj, to, duration);
+            var action = new AnimateProgressBarValueAction(progressBar, to, duration);
             return action;
         }
 
@@ -212,9 +212,9 @@ namespace Evtero.Ext
         /// The Done handler removes itself so the stopped activator is released and the action
         /// keeps no reference to it.
         /// </summary>
-        public static void StartAction(this SceneObject obj, AbstractAction abstractAction)
+        public static void StartAction(this SceneObject sceneObject, AbstractAction abstractAction)
         {
-            var activator = new ActionActivator(obj.FramePulse, abstractAction);
+            var activator = new ActionActivator(sceneObject.FramePulse, abstractAction);
             ActionActivators.Add(activator);
 
             Action onDone = null;
@@ -229,9 +229,9 @@ namespace Evtero.Ext
             activator.Start();
         }
 
-        public static Task StartSequenceAsync(this SceneObject obj, params AbstractIntervalAction[] actions)
+        public static Task StartSequenceAsync(this SceneObject sceneObject, params AbstractIntervalAction[] actions)
         {
-            return obj.StartActionAsync(new SeriesAction(actions));
+            return sceneObject.StartActionAsync(new SeriesAction(actions));
         }
 
         /// <summary>
@@ -253,9 +253,9 @@ namespace Evtero.Ext
             return ActionExtensions.StartActionAsync(node, abstractAction);
         }
 
-        public static async Task StartActionAsync(this SceneObject obj, AbstractAction abstractAction)
+        public static async Task StartActionAsync(this SceneObject sceneObject, AbstractAction abstractAction)
         {
-            var activator = new ActionActivator(obj.FramePulse, abstractAction);
+            var activator = new ActionActivator(sceneObject.FramePulse, abstractAction);
             ActionActivators.Add(activator);
 
             activator.Start();

@@ -168,11 +168,11 @@ namespace Evtero.Ext
             node.TouchEvent += OnTouchEvent;
         }
 
-        private static void OnTouchEvent(WidgetNode w, AbstractTouchEvent arg2)
+        private static void OnTouchEvent(WidgetNode w, AbstractTouchEvent touchEvent)
         {
-            if (!arg2.IsAccepted)
+            if (!touchEvent.IsAccepted)
             {
-                arg2.Accept();
+                touchEvent.Accept();
             }
         }
 
@@ -218,7 +218,7 @@ namespace Evtero.Ext
         /// Collects ids like "item{0}" from startIndex upward and stops at the first missing index,
         /// so a gap ends the search.
         /// </summary>
-        public static IList<T> GetAllChildByPattern<T>(this AbstractNode obj, string pattern, int startIndex = 0) where T :GameComponent
+        public static IList<T> GetAllChildByPattern<T>(this AbstractNode node, string pattern, int startIndex = 0) where T :GameComponent
         {
             var index = startIndex;
             var results = new List<T>();
@@ -226,7 +226,7 @@ namespace Evtero.Ext
             T result;
             do
             {
-                result = obj.FindById<T>(string.Format(pattern, index));
+                result = node.FindById<T>(string.Format(pattern, index));
 
                 if (result != null)
                 {
@@ -256,17 +256,17 @@ namespace Evtero.Ext
             return false;
         }
 
-        public static void SetSingleChild(this ContainerNode obj, AbstractNode child, ComponentRemoveMode mode = ComponentRemoveMode.NoDisposeNoUnload, Vector2D pos = default)
+        public static void SetSingleChild(this ContainerNode node, AbstractNode child, ComponentRemoveMode mode = ComponentRemoveMode.NoDisposeNoUnload, Vector2D pos = default)
         {
             // The position is set before AddChild, and world parameters are recalculated
             // afterwards so the new child renders in place at once.
             child.TransformModel.Position = pos;
 
-            obj.RemoveAllChildren(mode);
+            node.RemoveAllChildren(mode);
 
-            obj.AddChild(child);
+            node.AddChild(child);
 
-            child.TransformModel.CalculateWorldParams(obj.TransformModel);
+            child.TransformModel.CalculateWorldParams(node.TransformModel);
         }
 
         public static void AddChildWithRemoveParent(this ContainerNode container, AbstractNode child)
@@ -281,12 +281,12 @@ namespace Evtero.Ext
             return scene.StateMachine.GetActiveStates()[0].Id;
         }
 
-        public static AbstractIntervalAction PostStateMachineEventAndWait(this ControlNode obj, string actionName, float duration = 0.0f)
+        public static AbstractIntervalAction PostStateMachineEventAndWait(this ControlNode node, string actionName, float duration = 0.0f)
         {
-            var state = obj.StateMachine.FindStateById(actionName);
+            var state = node.StateMachine.FindStateById(actionName);
             if (state != null)
             {
-                return new SequenceInterval(new FuncIntervalAction(() => obj.PostStateMachineEvent(actionName), true),
+                return new SequenceInterval(new FuncIntervalAction(() => node.PostStateMachineEvent(actionName), true),
                                             new EmptyIntervalAction(0)
                                             {
                                                 DurationInMilliseconds = (int)Math.Round(duration) > 0 ? (int)Math.Round(duration) : state.EnterAction?.DurationInMilliseconds ?? 0

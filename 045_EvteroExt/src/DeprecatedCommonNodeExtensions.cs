@@ -92,9 +92,9 @@ namespace Evtero.Ext
         }
 
         [Obsolete("Try to avoid usage of this method, since AbstractNode does not guarantee that that node is actually a text node. If you need to work with node text, use concreete node instead.")]
-        public static void ChangeText(this AbstractNode obj, long value)
+        public static void ChangeText(this AbstractNode node, long value)
         {
-            obj.ChangeText(value.ToCommaSeparatedString());
+            node.ChangeText(value.ToCommaSeparatedString());
         }
     }
 }

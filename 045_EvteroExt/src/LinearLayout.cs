@@ -42,37 +42,37 @@ namespace Evtero.Ext
         /// </summary>
         public void Layout()
         {
-            Vector2D xd = Vector2D.Zero;
-            foreach (SceneObject obj2 in this._childs)
+            Vector2D position = Vector2D.Zero;
+            foreach (SceneObject child in this._childs)
             {
                 if (this._direction == Direction.Horizontal)
                 {
                     // Skips writes for drift within 0.01 to avoid needless position updates.
-                    if (Math.Abs((float) (obj2.TransformModel.Position.X - xd.X)) > 0.01f)
+                    if (Math.Abs((float) (child.TransformModel.Position.X - position.X)) > 0.01f)
                     {
-                        obj2.TransformModel.Position = new Vector2D(xd.X, obj2.TransformModel.Position.Y);
+                        child.TransformModel.Position = new Vector2D(position.X, child.TransformModel.Position.Y);
                     }
-                    xd.X += obj2.Size.Width;
+                    position.X += child.Size.Width;
                 }
                 else
                 {
-                    if (Math.Abs((float) (obj2.TransformModel.Position.Y - xd.Y)) > 0.01f)
+                    if (Math.Abs((float) (child.TransformModel.Position.Y - position.Y)) > 0.01f)
                     {
-                        obj2.TransformModel.Position = new Vector2D(obj2.TransformModel.Position.X, xd.Y);
+                        child.TransformModel.Position = new Vector2D(child.TransformModel.Position.X, position.Y);
                     }
-                    xd.Y += obj2.Size.Height;
+                    position.Y += child.Size.Height;
                 }
             }
             if (this._childs.Count > 0)
             {
-                SceneObject obj3 = this._childs[this._childs.Count - 1];
+                SceneObject lastChild = this._childs[this._childs.Count - 1];
                 // Size comes from the last child's position plus its size, truncated to int. On
                 // the cross axis only the last child counts.
-                Size size2 = new Size(((int) obj3.TransformModel.Position.X) + obj3.Size.Width, ((int) obj3.TransformModel.Position.Y) + obj3.Size.Height);
+                Size newSize = new Size(((int) lastChild.TransformModel.Position.X) + lastChild.Size.Width, ((int) lastChild.TransformModel.Position.Y) + lastChild.Size.Height);
                 // Assigned only on change to avoid redundant Size updates.
-                if ((base.Size.Width != size2.Width) || (base.Size.Height != size2.Height))
+                if ((base.Size.Width != newSize.Width) || (base.Size.Height != newSize.Height))
                 {
-                    base.Size = size2;
+                    base.Size = newSize;
                 }
             }
             else if ((base.Size.Width != Evtero.Size.Empty.Width) || (base.Size.Height != Evtero.Size.Empty.Height))

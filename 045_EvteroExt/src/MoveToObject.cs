@@ -16,8 +16,8 @@ namespace Evtero.Ext
         {
             this._source = source;
             this._dest = new SceneObjectWrapper(dest);
-            base.ValueChange += delegate (Vector2D obj) {
-                this._source.TransformModel.Position = obj;
+            base.ValueChange += delegate (Vector2D position) {
+                this._source.TransformModel.Position = position;
             };
         }
 
@@ -25,8 +25,8 @@ namespace Evtero.Ext
         {
             this._source = source;
             this._dest = dest;
-            base.ValueChange += delegate (Vector2D obj) {
-                this._source.TransformModel.Position = obj;
+            base.ValueChange += delegate (Vector2D position) {
+                this._source.TransformModel.Position = position;
             };
         }
 

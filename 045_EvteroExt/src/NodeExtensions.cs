@@ -29,22 +29,21 @@ namespace Evtero.Ext
         public static List<AbstractNode> ExtractChildren(this ContainerNode node)
         {
             // Snapshot first because RemoveAllChildren changes Children.
-            List<AbstractNode> list = node.Children.ToList<AbstractNode>();
+            List<AbstractNode> children = node.Children.ToList<AbstractNode>();
             node.RemoveAllChildren(ComponentRemoveMode.RemoveFromParent);
-            List<AbstractNode> list2 = new List<AbstractNode>(list.Count);
-            foreach (AbstractNode node2 in list)
+            List<AbstractNode> wrappers = new List<AbstractNode>(children.Count);
+            foreach (AbstractNode child in children)
             {
                 // Each child gets its own new container carrying over DrawOrder and Id, so lookups
                 // by Id and draw order still match the wrapper.
-                ContainerNode item = new ContainerNode(node2.Game) {
-                    DrawOrder = node2.DrawOrder
+                ContainerNode wrapper = new ContainerNode(child.Game) {
+                    DrawOrder = child.DrawOrder
                 };
-                item.Id = node2.Id;
-                ContainerNode node4 = item;
-                node4.AddChild(node2);
-                list2.Add(node4);
+                wrapper.Id = child.Id;
+                wrapper.AddChild(child);
+                wrappers.Add(wrapper);
             }
-            return list2;
+            return wrappers;
         }
 
         /// <summary>
@@ -146,28 +145,28 @@ namespace Evtero.Ext
         /// </summary>
         private static float GetXCharOffset(BitmapTextNode node, int charIndex)
         {
-            float num = 0f;
+            float offset = 0f;
             switch (node.TextLineRenderer.HorizontalAlignment)
             {
                 case HAlignment.Left:
-                    num = 0f;
+                    offset = 0f;
                     break;
 
                 case HAlignment.Center:
-                    num = (node.TextLineRenderer.Size.Width - node.TextLineRenderer.TextBounds.Width) / 2f;
+                    offset = (node.TextLineRenderer.Size.Width - node.TextLineRenderer.TextBounds.Width) / 2f;
                     break;
 
                 case HAlignment.Right:
-                    num = node.TextLineRenderer.Size.Width - node.TextLineRenderer.TextBounds.Width;
+                    offset = node.TextLineRenderer.Size.Width - node.TextLineRenderer.TextBounds.Width;
                     break;
             }
             var glyphLine = node.TextLineRenderer.GlyphLineProvider.GetGlyphLine();
             for (int i = 0; i < charIndex; i++)
             {
-                num += glyphLine.Advance[i].X;
+                offset += glyphLine.Advance[i].X;
             }
-            num += glyphLine.Advance[charIndex].X / 2f;
-            return num;
+            offset += glyphLine.Advance[charIndex].X / 2f;
+            return offset;
         }
 
         /// <summary>
@@ -176,22 +175,22 @@ namespace Evtero.Ext
         /// </summary>
         private static float GetYCharOffset(BitmapTextNode node, int charIndex)
         {
-            float num = 0f;
+            float offset = 0f;
             switch (node.TextLineRenderer.VerticalAlignment)
             {
                 case VAlignment.Top:
-                    num = 0f;
+                    offset = 0f;
                     break;
 
                 case VAlignment.Center:
-                    num = (node.TextLineRenderer.Size.Height - node.TextLineRenderer.TextBounds.Height) / 2f;
+                    offset = (node.TextLineRenderer.Size.Height - node.TextLineRenderer.TextBounds.Height) / 2f;
                     break;
 
                 case VAlignment.Bottom:
-                    num = node.TextLineRenderer.Size.Height - node.TextLineRenderer.TextBounds.Height;
+                    offset = node.TextLineRenderer.Size.Height - node.TextLineRenderer.TextBounds.Height;
                     break;
             }
-            return (num + (node.TextLineRenderer.TextBounds.Height / 2f));
+            return (offset + (node.TextLineRenderer.TextBounds.Height / 2f));
         }
     }
 }

@@ -46,12 +46,12 @@ namespace Evtero.Ext
             sceneObject.TouchEvent += OnTouchEvent;
         }
 
-        private static void OnTouchEvent(SceneObject arg1, AbstractTouchEvent arg2)
+        private static void OnTouchEvent(SceneObject sender, AbstractTouchEvent touchEvent)
         {
             // The check avoids accepting an event twice when another handler has already accepted
             // it.
-            if (!arg2.IsAccepted)
-                arg2.Accept();
+            if (!touchEvent.IsAccepted)
+                touchEvent.Accept();
         }
 
         public static T GetFirstChild<T>(this SceneObject sceneObject) where T : GameComponent
@@ -62,12 +62,12 @@ namespace Evtero.Ext
         }
 
         /// <summary>The objects named by the pattern with consecutive indices from startIndex, as GetAllChildByPattern finds them.</summary>
-        public static IList<SceneObject> FindAllByPattern(this SceneObject obj, string pattern, int startIndex = 0)
+        public static IList<SceneObject> FindAllByPattern(this SceneObject sceneObject, string pattern, int startIndex = 0)
         {
-            return obj.GetAllChildByPattern<SceneObject>(pattern, startIndex);
+            return sceneObject.GetAllChildByPattern<SceneObject>(pattern, startIndex);
         }
 
-        public static IList<T> GetAllChildByPattern<T>(this SceneObject obj, string pattern, int startIndex = 0)
+        public static IList<T> GetAllChildByPattern<T>(this SceneObject sceneObject, string pattern, int startIndex = 0)
             where T : GameComponent
         {
             int index = startIndex;
@@ -77,7 +77,7 @@ namespace Evtero.Ext
             {
 				// The pattern is formatted with consecutive indices. Collection stops at the first
 				// missing id, so any gap ends the list.
-				current = obj.FindById<T>(string.Format(pattern, index));
+				current = sceneObject.FindById<T>(string.Format(pattern, index));
                 if (current != null)
                 {
                     result.Add(current);
@@ -112,32 +112,32 @@ namespace Evtero.Ext
         /// The V2 twin of CommonNodeExtensions.SetSingleChild: the child, placed at pos, takes the place of
         /// all the object's children and is in its world place at once.
         /// </summary>
-        public static void SetSingleChild(this SceneObject obj, SceneObject child, ComponentRemoveMode mode = ComponentRemoveMode.NoDisposeNoUnload, Vector2D pos = default)
+        public static void SetSingleChild(this SceneObject sceneObject, SceneObject child, ComponentRemoveMode mode = ComponentRemoveMode.NoDisposeNoUnload, Vector2D pos = default)
         {
             child.TransformModel.Position = pos;
-            obj.RemoveAllChildren(mode);
-            obj.AddChild(child);
-            child.TransformModel.CalculateWorldParams(obj.TransformModel);
+            sceneObject.RemoveAllChildren(mode);
+            sceneObject.AddChild(child);
+            child.TransformModel.CalculateWorldParams(sceneObject.TransformModel);
         }
 
-        public static void PostStateMachineEvent(this SceneObject obj, string eventId)
+        public static void PostStateMachineEvent(this SceneObject sceneObject, string eventId)
         {
-            obj.PostToStateMachine(new ParamEvent<string>(eventId));
+            sceneObject.PostToStateMachine(new ParamEvent<string>(eventId));
         }
-        public static float FindStateDuration(this SceneObject obj, string eventId)
+        public static float FindStateDuration(this SceneObject sceneObject, string eventId)
         {
-            return obj.StateMachine.FindStateById(eventId).EnterAction.DurationInMilliseconds;
+            return sceneObject.StateMachine.FindStateById(eventId).EnterAction.DurationInMilliseconds;
         }
-        public static AbstractIntervalAction GetStateMachineAction (this SceneObject obj, string eventId)
+        public static AbstractIntervalAction GetStateMachineAction (this SceneObject sceneObject, string eventId)
         {
-            var state = obj.StateMachine.FindStateById(eventId);
+            var state = sceneObject.StateMachine.FindStateById(eventId);
             return state != null  ? state.EnterAction : null;
         }
 
-        public static Task PostStateMachineEventAsync(this SceneObject obj, string eventId)
+        public static Task PostStateMachineEventAsync(this SceneObject sceneObject, string eventId)
         {
             var taskSource = new TaskCompletionSource<Unit>();
-            var state = obj.StateMachine.FindStateById(eventId);
+            var state = sceneObject.StateMachine.FindStateById(eventId);
             if (state != null)
             {
                 var action = state.EnterAction;
@@ -157,7 +157,7 @@ namespace Evtero.Ext
                     action.Done += lambda;
                 }
             }
-            obj.PostToStateMachine(new ParamEvent<string>(eventId));
+            sceneObject.PostToStateMachine(new ParamEvent<string>(eventId));
             // When there is no state or no enter action, the task completes at once.
             if (state == null || state.EnterAction == null)
             {
@@ -214,13 +214,13 @@ namespace Evtero.Ext
             }
             return null;
         }
-        public static Task AnimateDoubleValueAsync(this SceneObject obj, double to, float duration)
+        public static Task AnimateDoubleValueAsync(this SceneObject sceneObject, double to, float duration)
         {
-            return ActionHelpers.StartActionAsync(obj, GetAnimateDoubleValueAction(obj, to, duration));
+            return ActionHelpers.StartActionAsync(sceneObject, GetAnimateDoubleValueAction(sceneObject, to, duration));
         }
-        public static AbstractAction GetAnimateDoubleValueAction(this SceneObject obj, double to, float duration)
+        public static AbstractAction GetAnimateDoubleValueAction(this SceneObject sceneObject, double to, float duration)
         {
-            var texts = obj.FindByType<TextRendererSceneObject>();
+            var texts = sceneObject.FindByType<TextRendererSceneObject>();
             var result = new AnimateTextLabelDoubleValueAction(texts, to, duration);
             return result;
         }

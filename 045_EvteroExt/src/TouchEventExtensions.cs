@@ -24,52 +24,52 @@ namespace Evtero.Ext
             {
                 return new SwipeEvent(@event.Touch, direction);
             }
-            float num2 = 0f;
-            float num3 = 0f;
+            float directionX = 0f;
+            float directionY = 0f;
             switch (direction)
             {
                 case SwipeDirection.Right:
-                    num2 = 1f;
+                    directionX = 1f;
                     break;
 
                 case SwipeDirection.Left:
-                    num2 = -1f;
+                    directionX = -1f;
                     break;
 
                 case SwipeDirection.Down:
-                    num3 = 1f;
+                    directionY = 1f;
                     break;
 
                 case SwipeDirection.Up:
-                    num3 = -1f;
+                    directionY = -1f;
                     break;
             }
-            Vector2D xd = new Vector2D(num2, num3);
-            Matrix2D xd2 = transformModel.WorldTransform.Transform;
-            Matrix2D xd3 = default(Matrix2D);
+            Vector2D directionVector = new Vector2D(directionX, directionY);
+            Matrix2D worldTransform = transformModel.WorldTransform.Transform;
+            Matrix2D inverseTransform = default(Matrix2D);
             // Example: a world transform mirrored on X turns Right into Left.
-            Matrix2D.Invert(det, in xd2, out xd3);
-            Matrix2D.Multiply(ref xd3, ref xd, out xd);
-            float num4 = (xd.X < 0f) ? -xd.X : xd.X;
-            float num5 = (xd.Y < 0f) ? -xd.Y : xd.Y;
-            if (num4 > num5)
+            Matrix2D.Invert(det, in worldTransform, out inverseTransform);
+            Matrix2D.Multiply(ref inverseTransform, ref directionVector, out directionVector);
+            float absX = (directionVector.X < 0f) ? -directionVector.X : directionVector.X;
+            float absY = (directionVector.Y < 0f) ? -directionVector.Y : directionVector.Y;
+            if (absX > absY)
             {
-                if (xd.X > 0f)
+                if (directionVector.X > 0f)
                 {
                     direction = SwipeDirection.Right;
                 }
-                else if (xd.X < 0f)
+                else if (directionVector.X < 0f)
                 {
                     direction = SwipeDirection.Left;
                 }
             }
-            else if (num4 < num5)
+            else if (absX < absY)
             {
-                if (xd.Y > 0f)
+                if (directionVector.Y > 0f)
                 {
                     direction = SwipeDirection.Down;
                 }
-                else if (xd.Y < 0f)
+                else if (directionVector.Y < 0f)
                 {
                     direction = SwipeDirection.Up;
                 }

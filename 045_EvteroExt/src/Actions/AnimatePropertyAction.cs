@@ -160,11 +160,11 @@ namespace Evtero.Ext.Actions
 
         protected override void SetValue(double value)
         {
-            foreach (var obj in _textSceneObjects)
+            foreach (var textObject in _textSceneObjects)
             {
                 // N2 adds thousands separators and two decimals, then trailing zeros and the dot
                 // are trimmed. For 1234.50 this gives "1,234.5", and for 1000.00 it gives "1,000".
-                obj.Text = value.ToString("N2", CultureInfo.InvariantCulture).TrimEnd('0').TrimEnd('.');
+                textObject.Text = value.ToString("N2", CultureInfo.InvariantCulture).TrimEnd('0').TrimEnd('.');
             }
         }
     }
@@ -223,22 +223,22 @@ namespace Evtero.Ext.Actions
 
         protected override void SetValue(long value)
         {
-            foreach (var obj in _textSceneObjects)
+            foreach (var textObject in _textSceneObjects)
             {
                 // For a whole number, trimming removes ".00", so 1200 shows as "1,200". Trailing
                 // zeros of the integer itself are kept because the dot stops the trim.
-                obj.Text = value.ToString("N2", CultureInfo.InvariantCulture).TrimEnd('0').TrimEnd('.');
+                textObject.Text = value.ToString("N2", CultureInfo.InvariantCulture).TrimEnd('0').TrimEnd('.');
             }
         }
     }
 
     public class AnimateTransitionAction : AnimatePropertyAction<float>
     {
-        private readonly TransitionSceneObject _obj;
+        private readonly TransitionSceneObject _transition;
 
-        public AnimateTransitionAction(TransitionSceneObject obj, float fromRadius, float toRadius, float duration)
+        public AnimateTransitionAction(TransitionSceneObject transition, float fromRadius, float toRadius, float duration)
         {
-            _obj = obj;
+            _transition = transition;
 
             StartValue = fromRadius;
             EndValue = toRadius;
@@ -262,8 +262,8 @@ namespace Evtero.Ext.Actions
         {
             // After CircleTransition removes the object, this field still holds the disposed
             // instance.
-            if (_obj != null)
-                _obj.CircleRadius = value;
+            if (_transition != null)
+                _transition.CircleRadius = value;
         }
     }
 }

@@ -5,11 +5,11 @@ namespace Evtero.Ext.Actions
 {
     public class RotateObjectByAngleAction : AnimatePropertyAction<float>
     {
-        private readonly SceneObject _obj;
+        private readonly SceneObject _sceneObject;
 
-        public RotateObjectByAngleAction(SceneObject obj, float angle, int duration)
+        public RotateObjectByAngleAction(SceneObject sceneObject, float angle, int duration)
         {
-            _obj = obj;
+            _sceneObject = sceneObject;
             Delta = angle;
             DurationInMilliseconds = duration;
         }
@@ -18,7 +18,7 @@ namespace Evtero.Ext.Actions
         {
             // The angle is read when the action begins, not at construction, so the rotation is
             // relative to whatever angle the object has then.
-            StartValue = _obj.TransformModel.Angle;
+            StartValue = _sceneObject.TransformModel.Angle;
             EndValue = StartValue + Delta;
             IsDecrementing = Delta < 0;
             base.Begin();
@@ -37,7 +37,7 @@ namespace Evtero.Ext.Actions
 
         protected override void SetValue(float value)
         {
-            _obj.TransformModel.Angle = value;
+            _sceneObject.TransformModel.Angle = value;
         }
     }
 }

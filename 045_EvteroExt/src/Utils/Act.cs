@@ -143,31 +143,31 @@ namespace Evtero.Ext.Utils
         public static AbstractIntervalAction ChangeStateAndWait(IEnumerable<SceneObject> sceneObjects, string eventId)
         {
             var changestateActions = new List<AbstractIntervalAction>();
-            foreach (var obj in sceneObjects)
+            foreach (var sceneObject in sceneObjects)
             {
-                changestateActions.Add(ChangeStateAndWait(obj, eventId));
+                changestateActions.Add(ChangeStateAndWait(sceneObject, eventId));
             }
             return new ParallelInterval(changestateActions);
         }
 
-        public static AbstractIntervalAction Move(SceneObject obj, SceneObject to, int duration, SceneObject from = null)
+        public static AbstractIntervalAction Move(SceneObject sceneObject, SceneObject to, int duration, SceneObject from = null)
         {
-            return ActionHelpers.GetMoveAction(obj, to, duration, from);
+            return ActionHelpers.GetMoveAction(sceneObject, to, duration, from);
         }
 
-        public static AbstractIntervalAction Move(SceneObject obj, AbstractNode to, int duration, SceneObject from = null)
+        public static AbstractIntervalAction Move(SceneObject sceneObject, AbstractNode to, int duration, SceneObject from = null)
         {
-            return ActionHelpers.GetMoveAction(obj, to, duration, from);
+            return ActionHelpers.GetMoveAction(sceneObject, to, duration, from);
         }
 
-        public static AbstractIntervalAction Move(SceneObject obj, SceneObject to)
+        public static AbstractIntervalAction Move(SceneObject sceneObject, SceneObject to)
         {
-            return ActionHelpers.GetMoveAction(obj, to);
+            return ActionHelpers.GetMoveAction(sceneObject, to);
         }
 
-        public static AbstractIntervalAction MoveConstSpeed(SceneObject obj, SceneObject to, float speed, SceneObject from = null)
+        public static AbstractIntervalAction MoveConstSpeed(SceneObject sceneObject, SceneObject to, float speed, SceneObject from = null)
         {
-            return ActionHelpers.GetMoveConstantSpeedAction(obj, to, speed, from);
+            return ActionHelpers.GetMoveConstantSpeedAction(sceneObject, to, speed, from);
         }
     }
 }

@@ -16,10 +16,10 @@ namespace Evtero.Ext.Utils
         /// Throws exception if not found.
         /// Use it only instead SceneObject.FindById(). 
         /// </summary>
-        public static SceneObject ById(this SceneObject obj, string id)
+        public static SceneObject ById(this SceneObject sceneObject, string id)
         {
             // Turns a null lookup into an exception, so callers never get null back from here.
-            var result = obj.FindById<SceneObject>(id);
+            var result = sceneObject.FindById<SceneObject>(id);
             if (result == null)
             {
                 throw new SceneObjectNotFoundException($"\"{id}\" can not be found");
@@ -32,9 +32,9 @@ namespace Evtero.Ext.Utils
         /// Throws exception if not found.
         /// Use it only instead SceneObject.FindById(). 
         /// </summary>
-        public static T ById<T>(this SceneObject obj, string id) where T : SceneObject
+        public static T ById<T>(this SceneObject sceneObject, string id) where T : SceneObject
         {
-            var result = obj.FindById<T>(id);
+            var result = sceneObject.FindById<T>(id);
             if (result == null)
             {
                 throw new SceneObjectNotFoundException($"{typeof(T)} with id \"{id}\" can not be found");
@@ -47,9 +47,9 @@ namespace Evtero.Ext.Utils
         /// Throws exception if not found.
         /// Use it only instead SceneObject.FindById(). 
         /// </summary>
-        public static IEnumerable<T> AllById<T>(this SceneObject obj, string id) where T : SceneObject
+        public static IEnumerable<T> AllById<T>(this SceneObject sceneObject, string id) where T : SceneObject
         {
-            var result = obj.FindAllById<T>(id);
+            var result = sceneObject.FindAllById<T>(id);
             // Only a null result throws; an empty collection is returned as it is.
             if (result == null)
             {
@@ -58,30 +58,30 @@ namespace Evtero.Ext.Utils
             return result;
         }
 
-        public static void AddChildWithId(this SceneObject obj, SceneObject child, string id)
+        public static void AddChildWithId(this SceneObject sceneObject, SceneObject child, string id)
         {
             // The id is set before the child is added, so it can already be found by id once it is
             // attached.
             child.Id = id;
 
-            obj.AddChild(child);
+            sceneObject.AddChild(child);
         }
 
-        public static void AddChildWithId(this SceneObject obj, SceneObject child, string id, string placeholderId)
+        public static void AddChildWithId(this SceneObject sceneObject, SceneObject child, string id, string placeholderId)
         {
             // Throws SceneObjectNotFoundException when the placeholder is missing, and in that
             // case the child is never added.
-            obj.ById(placeholderId)
+            sceneObject.ById(placeholderId)
                 .AddChildWithId(child, id);
         }
 
         public static void RemoveChildById(
-            this SceneObject obj, string id,
+            this SceneObject sceneObject, string id,
             ComponentRemoveMode mode = ComponentRemoveMode.WithChildren)
         {
             // A missing id throws before anything is removed.
-            var found = obj.ById(id);
-            obj.RemoveChild(found, mode);
+            var found = sceneObject.ById(id);
+            sceneObject.RemoveChild(found, mode);
         }
     }
 }

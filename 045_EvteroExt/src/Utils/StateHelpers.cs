@@ -18,35 +18,35 @@ namespace Evtero.Ext.Utils
         /// Send event to SceneObject FSM, that indendet to force transition between states. 
         /// Optional parametr fromStateId intended to ignore switching state, if current SceneObject state is not equal to fromStateId.
         /// </summary>
-        public static void ToState(this SceneObject obj, string eventId, string fromStateId = null)
+        public static void ToState(this SceneObject sceneObject, string eventId, string fromStateId = null)
         {
 
             // The event id also has to be the id of a state; an unknown id throws before any event
             // is sent.
-            if (obj.StateMachine.FindStateById(eventId) == null)
+            if (sceneObject.StateMachine.FindStateById(eventId) == null)
             {
                 throw new StateNotFoundException($"Can not find state with id \"{eventId}\"");
             }
 
             if (fromStateId != null)
             {
-                var prevState = obj.StateMachine.FindStateById<BaseState>(fromStateId);
+                var prevState = sceneObject.StateMachine.FindStateById<BaseState>(fromStateId);
                 // A null prevState, for an unknown fromStateId, is not in the active set, so the
                 // change is skipped without any error.
-                bool isPrevStateNotActive = !obj.StateMachine.GetActiveStates().Contains(prevState);
+                bool isPrevStateNotActive = !sceneObject.StateMachine.GetActiveStates().Contains(prevState);
                 if (isPrevStateNotActive)
                 {
                     return;
                 }
             }
-            obj.StateMachine.SendEvent(new ParamEvent<string>(eventId));
+            sceneObject.StateMachine.SendEvent(new ParamEvent<string>(eventId));
         }
 
         public static void ToState(this IEnumerable<SceneObject> sceneObjects, string eventId, string fromStateId = null)
         {
-            foreach (var obj in sceneObjects)
+            foreach (var sceneObject in sceneObjects)
             {
-                obj.ToState(eventId, fromStateId);
+                sceneObject.ToState(eventId, fromStateId);
             }
         }
 
@@ -66,10 +66,10 @@ namespace Evtero.Ext.Utils
         /// This method is indended only for source transition states.
         /// SceneObject FSM also send second event to source state, that indended to transit this state to target state.
         /// </summary>
-        public static void ToTransitionState(this SceneObject obj, string eventId)
+        public static void ToTransitionState(this SceneObject sceneObject, string eventId)
         {         
             // Sends no state check and does no fromState filtering, unlike ToState.
-            obj.StateMachine.SendEvent(new ParamEvent<string>(eventId));
+            sceneObject.StateMachine.SendEvent(new ParamEvent<string>(eventId));
         }
 
         /// <summary>
@@ -77,23 +77,23 @@ namespace Evtero.Ext.Utils
         /// Optional parametr fromStateId intended to ignore switching state, if current SceneObject state is not equal to fromStateId.
         /// <returns>Return System.Threading.Tasks.Task for asynchronous processing.</returns>
         /// </summary>
-        public static Task ToStateAsync(this SceneObject obj, string eventId, string fromStateId = null)
+        public static Task ToStateAsync(this SceneObject sceneObject, string eventId, string fromStateId = null)
         {
             var taskSource = new TaskCompletionSource<Unit>();
-            return obj.ToStateAsync(eventId, taskSource, fromStateId);
+            return sceneObject.ToStateAsync(eventId, taskSource, fromStateId);
         }
 
         /// <summary>
         /// The task completes once the target state's enter action signals Done, or at once if
         /// there is no such action.
         /// </summary>
-        public static Task ToStateAsync(this SceneObject obj, string eventId,
+        public static Task ToStateAsync(this SceneObject sceneObject, string eventId,
             TaskCompletionSource<Unit> taskSource, string fromStateId = null)
         {
             if (fromStateId != null)
             {
-                var prevState = obj.StateMachine.FindStateById(fromStateId);
-                bool isPrevStateNotActive = !obj.StateMachine.GetActiveStates().Contains(prevState);
+                var prevState = sceneObject.StateMachine.FindStateById(fromStateId);
+                bool isPrevStateNotActive = !sceneObject.StateMachine.GetActiveStates().Contains(prevState);
                 if (isPrevStateNotActive)
                 {
                     // When the guard state is not active, the task completes at once and no event
@@ -103,7 +103,7 @@ namespace Evtero.Ext.Utils
                 }
             }
 
-            var state = obj.StateMachine.FindStateById(eventId);
+            var state = sceneObject.StateMachine.FindStateById(eventId);
             if (state != null)
             {
                 var onEnterAction = state.EnterAction;
@@ -125,7 +125,7 @@ namespace Evtero.Ext.Utils
 
             // ToState throws for an unknown state id before this point, so the check below for a
             // null state only matters when ToState fails.
-            ToState(obj, eventId, fromStateId);
+            ToState(sceneObject, eventId, fromStateId);
 
             // With no enter action there is nothing to wait for, so the task completes at once.
             if (state == null || state.EnterAction == null)

@@ -16,13 +16,13 @@ namespace Evtero.Ext.Utils
         /// Sets the text on every bitmap text node in the subtree, both single-line and multi-line;
         /// with no match, nothing changes.
         /// </summary>
-        public static void ChangeText(this AbstractNode obj, string value)
+        public static void ChangeText(this AbstractNode node, string value)
         {
-            foreach (var component in obj.FindByType<BitmapTextNode>())
+            foreach (var component in node.FindByType<BitmapTextNode>())
             {
                 component.TextRenderer.Text = value;
             }
-            foreach (var component in obj.FindByType<MultilineBitmapTextNode>())
+            foreach (var component in node.FindByType<MultilineBitmapTextNode>())
             {
                 component.TextRenderer.Text = value;
             }
@@ -31,48 +31,48 @@ namespace Evtero.Ext.Utils
         /// <summary>
         /// Same as the overload above, but for the scene-object text types.
         /// </summary>
-        public static void ChangeText(this SceneObject obj, string value)
+        public static void ChangeText(this SceneObject sceneObject, string value)
         {
-            foreach (var component in obj.FindByType<BitmapTextSceneObject>())
+            foreach (var component in sceneObject.FindByType<BitmapTextSceneObject>())
             {
                 component.Text = value;
             }
-            foreach (var component in obj.FindByType<MultilineBitmapTextSceneObject>())
+            foreach (var component in sceneObject.FindByType<MultilineBitmapTextSceneObject>())
             {
                 component.Text = value;
             }
         }
 
-        public static void ChangeText(this SceneObject obj, string template, long value)
+        public static void ChangeText(this SceneObject sceneObject, string template, long value)
         {
-            ChangeText(obj, string.Format(template, value));
+            ChangeText(sceneObject, string.Format(template, value));
         }
 
-        public static void ChangeText(this AbstractNode obj, long value)
+        public static void ChangeText(this AbstractNode node, long value)
         {
-            ChangeText(obj, value.ToCommaSeparatedString());
+            ChangeText(node, value.ToCommaSeparatedString());
         }
 
-        public static void ChangeText(this SceneObject obj, int value)
+        public static void ChangeText(this SceneObject sceneObject, int value)
         {
-            ChangeText(obj, value.ToCommaSeparatedString());
+            ChangeText(sceneObject, value.ToCommaSeparatedString());
         }
 
-        public static void ChangeText(this SceneObject obj, long value)
+        public static void ChangeText(this SceneObject sceneObject, long value)
         {
-            ChangeText(obj, value.ToCommaSeparatedString());
+            ChangeText(sceneObject, value.ToCommaSeparatedString());
         }
 
-        public static void ChangeText(this SceneObject obj, double value)
+        public static void ChangeText(this SceneObject sceneObject, double value)
         {
-            ChangeText(obj, value.ToCommaSeparatedString());
+            ChangeText(sceneObject, value.ToCommaSeparatedString());
         }
 
         public static void ChangeText(this IEnumerable<SceneObject> sceneObjects, string value)
         {
-            foreach (var obj in sceneObjects)
+            foreach (var sceneObject in sceneObjects)
             {
-                obj.ChangeText(value);
+                sceneObject.ChangeText(value);
             }
         }
 

@@ -24,22 +24,22 @@ namespace Evtero.Ext.Scene.Renderers
             Primitive.SetSize(rect.Width, rect.Height);
             // The origin is shifted by the rectangle's offset so the rectangle sits at the plane
             // position, not at the zero point.
-            Vector2D origin2 = origin;
-            origin2.X -= rect.X;
-            origin2.Y -= rect.Y;
+            Vector2D shiftedOrigin = origin;
+            shiftedOrigin.X -= rect.X;
+            shiftedOrigin.Y -= rect.Y;
 
-            var color2 = color;
+            var fadedColor = color;
             // Every channel, alpha included, is scaled by progress, so the colour goes from
             // transparent black at 0 to the full colour at 1.
-            color2.R = (byte)(progress * _color.R);
-            color2.G = (byte)(progress * _color.G);
-            color2.B = (byte)(progress * _color.B);
-            color2.A = (byte)(progress * _color.A);
+            fadedColor.R = (byte)(progress * _color.R);
+            fadedColor.G = (byte)(progress * _color.G);
+            fadedColor.B = (byte)(progress * _color.B);
+            fadedColor.A = (byte)(progress * _color.A);
 
             // The colour is not premultiplied, so it is drawn with non-premultiplied alpha
             // blending.
             renderContext.BatchStateManager.PushStates(RenderSupport.BlendStatesManager.NonPremultAlphaBlend);
-            PrimitiveRender.Render(renderContext.MeshBatch, Primitive, ref position, ref origin2, ref transform, ref color2);
+            PrimitiveRender.Render(renderContext.MeshBatch, Primitive, ref position, ref shiftedOrigin, ref transform, ref fadedColor);
             renderContext.BatchStateManager.PopStates();
         }
    }

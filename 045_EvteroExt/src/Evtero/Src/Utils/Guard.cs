@@ -71,14 +71,14 @@ namespace Evtero.Src.Utils
             GameThread = singleThread;
         }
 
-        public static void IsFalse(bool flag, string message = "")
+        public static void IsFalse(bool condition, string message = "")
         {
-            Assert(!flag, message);
+            Assert(!condition, message);
         }
 
-        public static void IsTrue(bool flag, string message = "")
+        public static void IsTrue(bool condition, string message = "")
         {
-            Assert(flag, message);
+            Assert(condition, message);
         }
 
         public static void Fail(string msg)
@@ -86,7 +86,7 @@ namespace Evtero.Src.Utils
             Assert(false, msg);
         }
 
-        private static void Assert(bool flag, string msg = null)
+        private static void Assert(bool condition, string msg = null)
         {
         }
 
