@@ -54,10 +54,10 @@ namespace Evtero.Scene.V2ToV3Migration
 			base.OnDeinitialize();
 		}
 
-		public override void SetInUpdateRenderLoop(bool flag)
+		public override void SetInUpdateRenderLoop(bool inLoop)
 		{
-			base.SetInUpdateRenderLoop(flag);
-			SceneObject.SetInUpdateRenderLoop(flag);
+			base.SetInUpdateRenderLoop(inLoop);
+			SceneObject.SetInUpdateRenderLoop(inLoop);
 		}
 
 		public override void Update(GameTime time, TransformModel transformModel, AbstractModel[] customModels)

@@ -47,10 +47,10 @@ namespace Evtero.Scene.V2ToV3Migration
 			Node.RestartStateMachine();
 		}
 
-		public override void SetInUpdateRenderLoop(bool flag)
+		public override void SetInUpdateRenderLoop(bool inLoop)
 		{
-			base.SetInUpdateRenderLoop(flag);
-			Node.SetInUpdateRenderLoop(flag);
+			base.SetInUpdateRenderLoop(inLoop);
+			Node.SetInUpdateRenderLoop(inLoop);
 		}
 
 		public override void Update(GameTime time, TransformModel transformModel, ColorCorrectionModel colorModel, AbstractModel[] customModels)
