@@ -111,11 +111,11 @@ namespace Evtero.Physics
             Vector2D v = new Vector2D(center.X - radius, center.Y - radius);
             Vector2D p = Matrix2D.Multiply(Matrix, v) + Position;
 
-            var mesh1 = _emptyCircle;
-            mesh1.SetRadius(radius);
-            _meshBatch.PrepareNextBatch(mesh1.PrimitiveType, null, mesh1.IndicesCount, mesh1.VerticesCount);
+            var circleMesh = _emptyCircle;
+            circleMesh.SetRadius(radius);
+            _meshBatch.PrepareNextBatch(circleMesh.PrimitiveType, null, circleMesh.IndicesCount, circleMesh.VerticesCount);
             Color clr = new Color(color.R, color.G, color.B, color.A);
-            _meshBatch.AddMesh(mesh1.Indices, mesh1.Vertices, ref p, ref Zero, ref Matrix, ref clr);
+            _meshBatch.AddMesh(circleMesh.Indices, circleMesh.Vertices, ref p, ref Zero, ref Matrix, ref clr);
 
             var mesh = _segment;
 
