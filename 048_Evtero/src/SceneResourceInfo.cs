@@ -36,17 +36,17 @@ namespace Evtero
         /// </summary>
         public override bool Equals(ResourceInfo other)
         {
-            var b = false;
+            var equal = false;
             var typed = other is SceneResourceInfo;
 
             if (typed)
             {
                 var info = (SceneResourceInfo)other;
                 // string.Equals treats two null scene object names as equal.
-                b = string.Equals(_sceneObjectName, info._sceneObjectName) && base.Equals(other);
+                equal = string.Equals(_sceneObjectName, info._sceneObjectName) && base.Equals(other);
             }
 
-            return b;
+            return equal;
         }
     }
 }

@@ -111,8 +111,8 @@ namespace Evtero.Content
 
             // Uses Path.Combine here, unlike OpenStream, which uses the wrapped manager's
             // CombinePath. The two may disagree on separators.
-            var r1 = resourceInfo.NewInstance(Path.Combine(_basePath, resourceInfo.Name));
-            res = _contentManager.Load(r1);
+            var rebasedResourceInfo = resourceInfo.NewInstance(Path.Combine(_basePath, resourceInfo.Name));
+            res = _contentManager.Load(rebasedResourceInfo);
             if(res == null) {
                 res = _contentManager.Load(resourceInfo);
             }

@@ -79,13 +79,13 @@ namespace Evtero.Scene.V2
 			Renderer = new BlurTextureRenderer(RenderSupport);
 		}
 
-		public override void SetInUpdateRenderLoop(bool flag)
+		public override void SetInUpdateRenderLoop(bool inLoop)
 		{
-			base.SetInUpdateRenderLoop(flag);
+			base.SetInUpdateRenderLoop(inLoop);
 
 			// Leaving the update/render loop must take the renderer out of the pass, otherwise it
 			// keeps rendering after the object is gone.
-			if(!flag)
+			if(!inLoop)
 			{
 				Game.RenderTargetPass.Remove(Renderer);
 			}

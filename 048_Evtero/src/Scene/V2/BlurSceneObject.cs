@@ -132,13 +132,13 @@ namespace Evtero.Scene.V2
 			BlurRenderer.Dirty = true;
 		}
 
-		public override void SetInUpdateRenderLoop(bool flag)
+		public override void SetInUpdateRenderLoop(bool inLoop)
 		{
-			base.SetInUpdateRenderLoop(flag);
+			base.SetInUpdateRenderLoop(inLoop);
 
 			// Both renderers were added to the pass, so both must come out when the object leaves
 			// the loop.
-			if(!flag)
+			if(!inLoop)
 			{
 				Game.RenderTargetPass.Remove(Renderer);
 				Game.RenderTargetPass.Remove(BlurRenderer);

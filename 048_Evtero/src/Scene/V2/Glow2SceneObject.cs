@@ -89,13 +89,13 @@ namespace Evtero.Scene.V2
 			Renderer.Function = TextureFunction.Glow;
 		}
 
-		public override void SetInUpdateRenderLoop(bool flag)
+		public override void SetInUpdateRenderLoop(bool inLoop)
 		{
-			base.SetInUpdateRenderLoop(flag);
+			base.SetInUpdateRenderLoop(inLoop);
 
 			// Removal is needed because Update re-adds the renderer every frame while the object
 			// stays in the loop.
-			if(!flag)
+			if(!inLoop)
 			{
 				Game.RenderTargetPass.Remove(Renderer);
 			}

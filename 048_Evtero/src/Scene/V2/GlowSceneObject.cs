@@ -102,13 +102,13 @@ namespace Evtero.Scene.V2
             _renderTargetTextureRenderer.Dirty = true;
         }
 
-        public override void SetInUpdateRenderLoop(bool flag)
+        public override void SetInUpdateRenderLoop(bool inLoop)
         {
-            base.SetInUpdateRenderLoop(flag);
+            base.SetInUpdateRenderLoop(inLoop);
 
             // While out of the loop the passes are removed, so no stale target is rendered; Update
             // adds them back each frame.
-            if (!flag)
+            if (!inLoop)
             {
                 Game.RenderTargetPass.Remove(_renderTargetTextureRenderer);
                 Game.RenderTargetPass.Remove(BlurRenderer);

@@ -117,10 +117,10 @@ namespace Evtero.Scene.V2
 			OnInvalidate();
 		}
 
-		public override void SetInUpdateRenderLoop(bool flag)
+		public override void SetInUpdateRenderLoop(bool inLoop)
 		{
-			base.SetInUpdateRenderLoop(flag);
-			if (!flag)
+			base.SetInUpdateRenderLoop(inLoop);
+			if (!inLoop)
 			{
 				// Leaving the loop takes the renderer out of the pass so it no longer renders
 				// offscreen.

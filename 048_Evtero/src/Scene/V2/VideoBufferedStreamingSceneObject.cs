@@ -144,7 +144,7 @@ namespace Evtero.Scene.V2
         /// Like the end handler, it reports only the first exception and stops playback on the game
         /// thread.
         /// </summary>
-        private void Stream_ExceptionOccured(PrecacheBufferedStream stream, Exception obj)
+        private void Stream_ExceptionOccured(PrecacheBufferedStream stream, Exception exception)
         {
             stream.ExceptionOccured -= Stream_ExceptionOccured;
 
@@ -154,7 +154,7 @@ namespace Evtero.Scene.V2
                 IsBuffering = false;
                 if (ExceptionOccured != null)
                 {
-                    ExceptionOccured(obj);
+                    ExceptionOccured(exception);
                 }
             });
         }

@@ -36,58 +36,58 @@ namespace Evtero.Scene.Builders.V2
         {
             // RegisterType is called for every type before LastFreeId is read below, so the array
             // is large enough for every id assigned here.
-            int booleanTypeId4 = Type2Int.Default.RegisterType<bool>();
-            int singleTypeId6 = Type2Int.Default.RegisterType<float>();
-            int stringTypeId8 = Type2Int.Default.RegisterType<string>();
-            int int32TypeId10 = Type2Int.Default.RegisterType<int>();
+            int booleanTypeId = Type2Int.Default.RegisterType<bool>();
+            int singleTypeId = Type2Int.Default.RegisterType<float>();
+            int stringTypeId = Type2Int.Default.RegisterType<string>();
+            int int32TypeId = Type2Int.Default.RegisterType<int>();
 
-            int colorTypeId6 = Type2Int.Default.RegisterType<Color>();
-            int colorFTypeId8 = Type2Int.Default.RegisterType<ColorF>();
-            int sizeTypeId8 = Type2Int.Default.RegisterType<Size>();
-            int rectangleTypeId10 = Type2Int.Default.RegisterType<Rectangle>();
-            int rectangleFTypeId12 = Type2Int.Default.RegisterType<RectangleF>();
-            int vector2DTypeId10 = Type2Int.Default.RegisterType<Vector2D>();
-            int vector3DTypeId12 = Type2Int.Default.RegisterType<Vector3D>();
-            int HAlignmentTypeId2 = Type2Int.Default.RegisterType<HAlignment>();
-            int VAlignmentTypeId12 = Type2Int.Default.RegisterType<VAlignment>();
-            int StretchModeTypeId14 = Type2Int.Default.RegisterType<StretchMode>();
-            int StretchDirectionTypeId16 = Type2Int.Default.RegisterType<StretchDirection>();
-            int BlurModeTypeId16 = Type2Int.Default.RegisterType<BlurMode>();
-            int BlendDescriptionTypeId18 = Type2Int.Default.RegisterType<BlendDescription>();
-            int StencilDescriptionTypeId20 = Type2Int.Default.RegisterType<DepthStencilDescription>();
-            int SamplerDescriptionTypeId18 = Type2Int.Default.RegisterType<SamplerDescription>();
-            int SoftInputTypeTypeId6 = Type2Int.Default.RegisterType<SoftInputType>();
+            int colorTypeId = Type2Int.Default.RegisterType<Color>();
+            int colorFTypeId = Type2Int.Default.RegisterType<ColorF>();
+            int sizeTypeId = Type2Int.Default.RegisterType<Size>();
+            int rectangleTypeId = Type2Int.Default.RegisterType<Rectangle>();
+            int rectangleFTypeId = Type2Int.Default.RegisterType<RectangleF>();
+            int vector2DTypeId = Type2Int.Default.RegisterType<Vector2D>();
+            int vector3DTypeId = Type2Int.Default.RegisterType<Vector3D>();
+            int hAlignmentTypeId = Type2Int.Default.RegisterType<HAlignment>();
+            int vAlignmentTypeId = Type2Int.Default.RegisterType<VAlignment>();
+            int stretchModeTypeId = Type2Int.Default.RegisterType<StretchMode>();
+            int stretchDirectionTypeId = Type2Int.Default.RegisterType<StretchDirection>();
+            int blurModeTypeId = Type2Int.Default.RegisterType<BlurMode>();
+            int blendDescriptionTypeId = Type2Int.Default.RegisterType<BlendDescription>();
+            int stencilDescriptionTypeId = Type2Int.Default.RegisterType<DepthStencilDescription>();
+            int samplerDescriptionTypeId = Type2Int.Default.RegisterType<SamplerDescription>();
+            int softInputTypeTypeId = Type2Int.Default.RegisterType<SoftInputType>();
 
             // Ids of types registered later elsewhere are at or past this length, and indexing
             // this table with them throws IndexOutOfRangeException.
             var convertersArray = new Delegate[Type2Int.Default.LastFreeId];
 
-            convertersArray[booleanTypeId4] = new Func<object, bool, bool>(BoolConvert);
-            convertersArray[singleTypeId6] = new Func<object, float, float>(FloatConvert);
+            convertersArray[booleanTypeId] = new Func<object, bool, bool>(BoolConvert);
+            convertersArray[singleTypeId] = new Func<object, float, float>(FloatConvert);
             // string and int have no converter. Convert<T> returns a value of the exact type
             // unchanged, and any other input falls back to the default.
-            convertersArray[stringTypeId8] = null;
-            convertersArray[int32TypeId10] = null;
+            convertersArray[stringTypeId] = null;
+            convertersArray[int32TypeId] = null;
 
-            convertersArray[colorTypeId6] = new Func<object, Color, Color>(ColorConvert);
-            convertersArray[colorFTypeId8] = new Func<object, ColorF, ColorF>(ColorFConvert);
+            convertersArray[colorTypeId] = new Func<object, Color, Color>(ColorConvert);
+            convertersArray[colorFTypeId] = new Func<object, ColorF, ColorF>(ColorFConvert);
 
-            convertersArray[sizeTypeId8] = new Func<object, Size, Size>(SizeConvert);
-            convertersArray[rectangleTypeId10] = new Func<object, Rectangle, Rectangle>(RectangleConvert);
-            convertersArray[rectangleFTypeId12] = new Func<object, RectangleF, RectangleF>(RectangleFConvert);
+            convertersArray[sizeTypeId] = new Func<object, Size, Size>(SizeConvert);
+            convertersArray[rectangleTypeId] = new Func<object, Rectangle, Rectangle>(RectangleConvert);
+            convertersArray[rectangleFTypeId] = new Func<object, RectangleF, RectangleF>(RectangleFConvert);
 
-            convertersArray[vector2DTypeId10] = new Func<object, Vector2D, Vector2D>(Vector2DConvert);
-            convertersArray[vector3DTypeId12] = new Func<object, Vector3D, Vector3D>(Vector3DConvert);
+            convertersArray[vector2DTypeId] = new Func<object, Vector2D, Vector2D>(Vector2DConvert);
+            convertersArray[vector3DTypeId] = new Func<object, Vector3D, Vector3D>(Vector3DConvert);
 
-            convertersArray[HAlignmentTypeId2] = new Func<object, HAlignment, HAlignment>(EnumConvert<HAlignment>);
-            convertersArray[VAlignmentTypeId12] = new Func<object, VAlignment, VAlignment>(EnumConvert<VAlignment>);
-            convertersArray[StretchModeTypeId14] = new Func<object, StretchMode, StretchMode>(EnumConvert<StretchMode>);
-            convertersArray[StretchDirectionTypeId16] = new Func<object, StretchDirection, StretchDirection>(EnumConvert<StretchDirection>);
-            convertersArray[BlurModeTypeId16] = new Func<object, BlurMode, BlurMode>(EnumConvert<BlurMode>);
-            convertersArray[BlendDescriptionTypeId18] = new Func<object, BlendDescription, BlendDescription>(BlendDescriptionConvert);
-            convertersArray[StencilDescriptionTypeId20] = new Func<object, DepthStencilDescription, DepthStencilDescription>(StencilDescriptionConvert);
-            convertersArray[SamplerDescriptionTypeId18] = new Func<object, SamplerDescription, SamplerDescription>(SamplerDescriptionConvert);
-            convertersArray[SoftInputTypeTypeId6] = new Func<object, SoftInputType, SoftInputType>(EnumConvert<SoftInputType>);
+            convertersArray[hAlignmentTypeId] = new Func<object, HAlignment, HAlignment>(EnumConvert<HAlignment>);
+            convertersArray[vAlignmentTypeId] = new Func<object, VAlignment, VAlignment>(EnumConvert<VAlignment>);
+            convertersArray[stretchModeTypeId] = new Func<object, StretchMode, StretchMode>(EnumConvert<StretchMode>);
+            convertersArray[stretchDirectionTypeId] = new Func<object, StretchDirection, StretchDirection>(EnumConvert<StretchDirection>);
+            convertersArray[blurModeTypeId] = new Func<object, BlurMode, BlurMode>(EnumConvert<BlurMode>);
+            convertersArray[blendDescriptionTypeId] = new Func<object, BlendDescription, BlendDescription>(BlendDescriptionConvert);
+            convertersArray[stencilDescriptionTypeId] = new Func<object, DepthStencilDescription, DepthStencilDescription>(StencilDescriptionConvert);
+            convertersArray[samplerDescriptionTypeId] = new Func<object, SamplerDescription, SamplerDescription>(SamplerDescriptionConvert);
+            convertersArray[softInputTypeTypeId] = new Func<object, SoftInputType, SoftInputType>(EnumConvert<SoftInputType>);
             return convertersArray;
         }
 
@@ -97,54 +97,54 @@ namespace Evtero.Scene.Builders.V2
         /// </summary>
         private static Action<IReflectComponent, IPropertyHolder, object>[] GetSettersArray()
         {
-            int booleanTypeId4 = Type2Int.Default.RegisterType<bool>();
-            int singleTypeId6 = Type2Int.Default.RegisterType<float>();
-            int stringTypeId8 = Type2Int.Default.RegisterType<string>();
-            int int32TypeId10 = Type2Int.Default.RegisterType<int>();
+            int booleanTypeId = Type2Int.Default.RegisterType<bool>();
+            int singleTypeId = Type2Int.Default.RegisterType<float>();
+            int stringTypeId = Type2Int.Default.RegisterType<string>();
+            int int32TypeId = Type2Int.Default.RegisterType<int>();
 
-            int colorTypeId6 = Type2Int.Default.RegisterType<Color>();
-            int colorFTypeId8 = Type2Int.Default.RegisterType<ColorF>();
-            int sizeTypeId8 = Type2Int.Default.RegisterType<Size>();
-            int rectangleTypeId10 = Type2Int.Default.RegisterType<Rectangle>();
-            int rectangleFTypeId12 = Type2Int.Default.RegisterType<RectangleF>();
-            int vector2DTypeId10 = Type2Int.Default.RegisterType<Vector2D>();
-            int vector3DTypeId12 = Type2Int.Default.RegisterType<Vector3D>();
-            int HAlignmentTypeId2 = Type2Int.Default.RegisterType<HAlignment>();
-            int VAlignmentTypeId12 = Type2Int.Default.RegisterType<VAlignment>();
-            int StretchModeTypeId14 = Type2Int.Default.RegisterType<StretchMode>();
-            int StretchDirectionTypeId16 = Type2Int.Default.RegisterType<StretchDirection>();
-            int BlurModeTypeId16 = Type2Int.Default.RegisterType<BlurMode>();
-            int BlendDescriptionTypeId18 = Type2Int.Default.RegisterType<BlendDescription>();
-            int StencilDescriptionTypeId20 = Type2Int.Default.RegisterType<DepthStencilDescription>();
-            int SamplerDescriptionTypeId18 = Type2Int.Default.RegisterType<SamplerDescription>();
-            int SoftInputTypeTypeId6 = Type2Int.Default.RegisterType<SoftInputType>();
+            int colorTypeId = Type2Int.Default.RegisterType<Color>();
+            int colorFTypeId = Type2Int.Default.RegisterType<ColorF>();
+            int sizeTypeId = Type2Int.Default.RegisterType<Size>();
+            int rectangleTypeId = Type2Int.Default.RegisterType<Rectangle>();
+            int rectangleFTypeId = Type2Int.Default.RegisterType<RectangleF>();
+            int vector2DTypeId = Type2Int.Default.RegisterType<Vector2D>();
+            int vector3DTypeId = Type2Int.Default.RegisterType<Vector3D>();
+            int hAlignmentTypeId = Type2Int.Default.RegisterType<HAlignment>();
+            int vAlignmentTypeId = Type2Int.Default.RegisterType<VAlignment>();
+            int stretchModeTypeId = Type2Int.Default.RegisterType<StretchMode>();
+            int stretchDirectionTypeId = Type2Int.Default.RegisterType<StretchDirection>();
+            int blurModeTypeId = Type2Int.Default.RegisterType<BlurMode>();
+            int blendDescriptionTypeId = Type2Int.Default.RegisterType<BlendDescription>();
+            int stencilDescriptionTypeId = Type2Int.Default.RegisterType<DepthStencilDescription>();
+            int samplerDescriptionTypeId = Type2Int.Default.RegisterType<SamplerDescription>();
+            int softInputTypeTypeId = Type2Int.Default.RegisterType<SoftInputType>();
 
             var settersArray = new Action<IReflectComponent, IPropertyHolder, object>[Type2Int.Default.LastFreeId];
 
-            settersArray[booleanTypeId4] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<bool>);
-            settersArray[singleTypeId6] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<float>);
-            settersArray[stringTypeId8] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<string>);
-            settersArray[int32TypeId10] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<int>);
+            settersArray[booleanTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<bool>);
+            settersArray[singleTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<float>);
+            settersArray[stringTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<string>);
+            settersArray[int32TypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<int>);
 
-            settersArray[colorTypeId6] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Color>);
-            settersArray[colorFTypeId8] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<ColorF>);
+            settersArray[colorTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Color>);
+            settersArray[colorFTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<ColorF>);
 
-            settersArray[sizeTypeId8] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Size>);
-            settersArray[rectangleTypeId10] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Rectangle>);
-            settersArray[rectangleFTypeId12] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<RectangleF>);
+            settersArray[sizeTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Size>);
+            settersArray[rectangleTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Rectangle>);
+            settersArray[rectangleFTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<RectangleF>);
 
-            settersArray[vector2DTypeId10] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Vector2D>);
-            settersArray[vector3DTypeId12] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Vector3D>);
+            settersArray[vector2DTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Vector2D>);
+            settersArray[vector3DTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<Vector3D>);
 
-            settersArray[HAlignmentTypeId2] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<HAlignment>);
-            settersArray[VAlignmentTypeId12] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<VAlignment>);
-            settersArray[StretchModeTypeId14] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<StretchMode>);
-            settersArray[StretchDirectionTypeId16] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<StretchDirection>);
-            settersArray[BlurModeTypeId16] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<BlurMode>);
-            settersArray[BlendDescriptionTypeId18] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<BlendDescription>);
-            settersArray[StencilDescriptionTypeId20] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<DepthStencilDescription>);
-            settersArray[SamplerDescriptionTypeId18] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<SamplerDescription>);
-            settersArray[SoftInputTypeTypeId6] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<SoftInputType>);
+            settersArray[hAlignmentTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<HAlignment>);
+            settersArray[vAlignmentTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<VAlignment>);
+            settersArray[stretchModeTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<StretchMode>);
+            settersArray[stretchDirectionTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<StretchDirection>);
+            settersArray[blurModeTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<BlurMode>);
+            settersArray[blendDescriptionTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<BlendDescription>);
+            settersArray[stencilDescriptionTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<DepthStencilDescription>);
+            settersArray[samplerDescriptionTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<SamplerDescription>);
+            settersArray[softInputTypeTypeId] = new Action<IReflectComponent, IPropertyHolder, object>(SetObject<SoftInputType>);
             return settersArray;
         }
 
@@ -155,54 +155,54 @@ namespace Evtero.Scene.Builders.V2
         /// </summary>
         private static Func<object, object, object>[] GetGettersArray()
         {
-            int booleanTypeId4 = Type2Int.Default.RegisterType<bool>();
-            int singleTypeId6 = Type2Int.Default.RegisterType<float>();
-            int stringTypeId8 = Type2Int.Default.RegisterType<string>();
-            int int32TypeId10 = Type2Int.Default.RegisterType<int>();
+            int booleanTypeId = Type2Int.Default.RegisterType<bool>();
+            int singleTypeId = Type2Int.Default.RegisterType<float>();
+            int stringTypeId = Type2Int.Default.RegisterType<string>();
+            int int32TypeId = Type2Int.Default.RegisterType<int>();
 
-            int colorTypeId6 = Type2Int.Default.RegisterType<Color>();
-            int colorFTypeId8 = Type2Int.Default.RegisterType<ColorF>();
-            int sizeTypeId8 = Type2Int.Default.RegisterType<Size>();
-            int rectangleTypeId10 = Type2Int.Default.RegisterType<Rectangle>();
-            int rectangleFTypeId12 = Type2Int.Default.RegisterType<RectangleF>();
-            int vector2DTypeId10 = Type2Int.Default.RegisterType<Vector2D>();
-            int vector3DTypeId12 = Type2Int.Default.RegisterType<Vector3D>();
-            int HAlignmentTypeId2 = Type2Int.Default.RegisterType<HAlignment>();
-            int VAlignmentTypeId12 = Type2Int.Default.RegisterType<VAlignment>();
-            int StretchModeTypeId14 = Type2Int.Default.RegisterType<StretchMode>();
-            int StretchDirectionTypeId16 = Type2Int.Default.RegisterType<StretchDirection>();
-            int BlurModeTypeId16 = Type2Int.Default.RegisterType<BlurMode>();
-            int BlendDescriptionTypeId18 = Type2Int.Default.RegisterType<BlendDescription>();
-            int StencilDescriptionTypeId20 = Type2Int.Default.RegisterType<DepthStencilDescription>();
-            int SamplerDescriptionTypeId18 = Type2Int.Default.RegisterType<SamplerDescription>();
-            int SoftInputTypeTypeId6 = Type2Int.Default.RegisterType<SoftInputType>();
+            int colorTypeId = Type2Int.Default.RegisterType<Color>();
+            int colorFTypeId = Type2Int.Default.RegisterType<ColorF>();
+            int sizeTypeId = Type2Int.Default.RegisterType<Size>();
+            int rectangleTypeId = Type2Int.Default.RegisterType<Rectangle>();
+            int rectangleFTypeId = Type2Int.Default.RegisterType<RectangleF>();
+            int vector2DTypeId = Type2Int.Default.RegisterType<Vector2D>();
+            int vector3DTypeId = Type2Int.Default.RegisterType<Vector3D>();
+            int hAlignmentTypeId = Type2Int.Default.RegisterType<HAlignment>();
+            int vAlignmentTypeId = Type2Int.Default.RegisterType<VAlignment>();
+            int stretchModeTypeId = Type2Int.Default.RegisterType<StretchMode>();
+            int stretchDirectionTypeId = Type2Int.Default.RegisterType<StretchDirection>();
+            int blurModeTypeId = Type2Int.Default.RegisterType<BlurMode>();
+            int blendDescriptionTypeId = Type2Int.Default.RegisterType<BlendDescription>();
+            int stencilDescriptionTypeId = Type2Int.Default.RegisterType<DepthStencilDescription>();
+            int samplerDescriptionTypeId = Type2Int.Default.RegisterType<SamplerDescription>();
+            int softInputTypeTypeId = Type2Int.Default.RegisterType<SoftInputType>();
 
             var gettersArray = new Func<object, object, object>[Type2Int.Default.LastFreeId];
 
-            gettersArray[booleanTypeId4] = new Func<object, object, object>(ConvertObject<bool>);
-            gettersArray[singleTypeId6] = new Func<object, object, object>(ConvertObject<float>);
-            gettersArray[stringTypeId8] = new Func<object, object, object>(ConvertObject<string>);
-            gettersArray[int32TypeId10] = new Func<object, object, object>(ConvertObject<int>);
+            gettersArray[booleanTypeId] = new Func<object, object, object>(ConvertObject<bool>);
+            gettersArray[singleTypeId] = new Func<object, object, object>(ConvertObject<float>);
+            gettersArray[stringTypeId] = new Func<object, object, object>(ConvertObject<string>);
+            gettersArray[int32TypeId] = new Func<object, object, object>(ConvertObject<int>);
 
-            gettersArray[colorTypeId6] = new Func<object, object, object>(ConvertObject<Color>);
-            gettersArray[colorFTypeId8] = new Func<object, object, object>(ConvertObject<ColorF>);
+            gettersArray[colorTypeId] = new Func<object, object, object>(ConvertObject<Color>);
+            gettersArray[colorFTypeId] = new Func<object, object, object>(ConvertObject<ColorF>);
 
-            gettersArray[sizeTypeId8] = new Func<object, object, object>(ConvertObject<Size>);
-            gettersArray[rectangleTypeId10] = new Func<object, object, object>(ConvertObject<Rectangle>);
-            gettersArray[rectangleFTypeId12] = new Func<object, object, object>(ConvertObject<RectangleF>);
+            gettersArray[sizeTypeId] = new Func<object, object, object>(ConvertObject<Size>);
+            gettersArray[rectangleTypeId] = new Func<object, object, object>(ConvertObject<Rectangle>);
+            gettersArray[rectangleFTypeId] = new Func<object, object, object>(ConvertObject<RectangleF>);
 
-            gettersArray[vector2DTypeId10] = new Func<object, object, object>(ConvertObject<Vector2D>);
-            gettersArray[vector3DTypeId12] = new Func<object, object, object>(ConvertObject<Vector3D>);
+            gettersArray[vector2DTypeId] = new Func<object, object, object>(ConvertObject<Vector2D>);
+            gettersArray[vector3DTypeId] = new Func<object, object, object>(ConvertObject<Vector3D>);
 
-            gettersArray[HAlignmentTypeId2] = new Func<object, object, object>(ConvertObject<HAlignment>);
-            gettersArray[VAlignmentTypeId12] = new Func<object, object, object>(ConvertObject<VAlignment>);
-            gettersArray[StretchModeTypeId14] = new Func<object, object, object>(ConvertObject<StretchMode>);
-            gettersArray[StretchDirectionTypeId16] = new Func<object, object, object>(ConvertObject<StretchDirection>);
-            gettersArray[BlurModeTypeId16] = new Func<object, object, object>(ConvertObject<BlurMode>);
-            gettersArray[BlendDescriptionTypeId18] = new Func<object, object, object>(ConvertObject<BlendDescription>);
-            gettersArray[StencilDescriptionTypeId20] = new Func<object, object, object>(ConvertObject<DepthStencilDescription>);
-            gettersArray[SamplerDescriptionTypeId18] = new Func<object, object, object>(ConvertObject<SamplerDescription>);
-            gettersArray[SoftInputTypeTypeId6] = new Func<object, object, object>(ConvertObject<SoftInputType>);
+            gettersArray[hAlignmentTypeId] = new Func<object, object, object>(ConvertObject<HAlignment>);
+            gettersArray[vAlignmentTypeId] = new Func<object, object, object>(ConvertObject<VAlignment>);
+            gettersArray[stretchModeTypeId] = new Func<object, object, object>(ConvertObject<StretchMode>);
+            gettersArray[stretchDirectionTypeId] = new Func<object, object, object>(ConvertObject<StretchDirection>);
+            gettersArray[blurModeTypeId] = new Func<object, object, object>(ConvertObject<BlurMode>);
+            gettersArray[blendDescriptionTypeId] = new Func<object, object, object>(ConvertObject<BlendDescription>);
+            gettersArray[stencilDescriptionTypeId] = new Func<object, object, object>(ConvertObject<DepthStencilDescription>);
+            gettersArray[samplerDescriptionTypeId] = new Func<object, object, object>(ConvertObject<SamplerDescription>);
+            gettersArray[softInputTypeTypeId] = new Func<object, object, object>(ConvertObject<SoftInputType>);
             return gettersArray;
         }
 
@@ -250,14 +250,14 @@ namespace Evtero.Scene.Builders.V2
         /// <summary>
         /// A null input yields default(T) rather than any holder default.
         /// </summary>
-        public static T Convert<T>(object obj)
+        public static T Convert<T>(object value)
         {
-            if (obj == null)
+            if (value == null)
             {
                 return default(T);
             }
 
-            return Convert<T>(obj, default(T));
+            return Convert<T>(value, default(T));
         }
 
         /// <summary>

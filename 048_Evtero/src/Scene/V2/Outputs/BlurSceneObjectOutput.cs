@@ -8,16 +8,16 @@ namespace Evtero.Scene.V2.Outputs
 	/// </summary>
 	public class BlurSceneObjectOutput : IOutput<Texture2D>
 	{
-		private readonly Blur2SceneObject _obj;
+		private readonly Blur2SceneObject _blurObject;
 
-		public BlurSceneObjectOutput(Blur2SceneObject obj)
+		public BlurSceneObjectOutput(Blur2SceneObject blurObject)
 		{
-			_obj = obj;
+			_blurObject = blurObject;
 		}
 
 		public void SetData(Texture2D data)
 		{
-			_obj.Renderer.Texture = data;
+			_blurObject.Renderer.Texture = data;
 		}
 	}
 }

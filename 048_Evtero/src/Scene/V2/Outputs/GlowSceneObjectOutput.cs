@@ -8,16 +8,16 @@ namespace Evtero.Scene.V2.Outputs
 	/// </summary>
 	public class GlowSceneObjectOutput : IOutput<Texture2D>
 	{
-		private readonly Glow2SceneObject _obj;
+		private readonly Glow2SceneObject _glowObject;
 
-		public GlowSceneObjectOutput(Glow2SceneObject obj)
+		public GlowSceneObjectOutput(Glow2SceneObject glowObject)
 		{
-			_obj = obj;
+			_glowObject = glowObject;
 		}
 
 		public void SetData(Texture2D data)
 		{
-			_obj.Renderer.Texture = data;
+			_glowObject.Renderer.Texture = data;
 		}
 	}
 }

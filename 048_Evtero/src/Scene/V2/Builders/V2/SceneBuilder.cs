@@ -270,15 +270,15 @@ namespace Evtero.Scene.V2.Builders.V2
         /// </summary>
         public T BuildObject<T>(object sor) where T : class
         {
-            T obj = default(T);
+            T result = default(T);
             Func<Game, object, object> func;
             ObjectBuildFuncs.TryGetValue(sor.GetType(), out func);
             if (func != null)
             {
-                obj = func(this._game, sor) as T;
+                result = func(this._game, sor) as T;
             }
 
-            return obj;
+            return result;
         }
 
         public T BuildObject<T>(string name, SceneResource sr) where T : class
@@ -344,15 +344,15 @@ namespace Evtero.Scene.V2.Builders.V2
         protected T BuildSceneObjectInternal<T>(string name, SceneResource sr)
             where T : SceneObject
         {
-            T obj = default(T);
+            T sceneObject = default(T);
 
             object resource = null;
             if (sr.Objects != null && sr.Objects.TryGetValue(name, out resource))
             {
-                obj = BuildSceneObjectInternal<T>(resource as SceneObjectResource, sr);
+                sceneObject = BuildSceneObjectInternal<T>(resource as SceneObjectResource, sr);
             }
 
-            return obj;
+            return sceneObject;
         }
 
         /// <summary>
@@ -362,15 +362,15 @@ namespace Evtero.Scene.V2.Builders.V2
         protected T BuildSceneObjectInternal<T>(SceneObjectResource gcr, SceneResource sr)
             where T : SceneObject
         {
-            SceneObject obj = null;
+            SceneObject sceneObject = null;
             string type = null;
             SceneObjectResource template = null;
 
             if (!string.IsNullOrEmpty(gcr.Template))
             {
-                object template2;
-                sr.Objects.TryGetValue(gcr.Template, out template2);
-                template = template2 as SceneObjectResource;
+                object templateObject;
+                sr.Objects.TryGetValue(gcr.Template, out templateObject);
+                template = templateObject as SceneObjectResource;
                 if (template != null)
                 {
                     type = template.Type;
@@ -384,19 +384,18 @@ namespace Evtero.Scene.V2.Builders.V2
             if (type != null)
             {
                 SceneObjectResource resource = gcr;
-                SceneObjectResource template2 = template;
-                var so = BuildSceneObjectInternal<SceneObject>(type, resource, template2, sr);
+                var so = BuildSceneObjectInternal<SceneObject>(type, resource, template, sr);
                 if (so != null)
                 {
                     // Children, effects and GPU states are taken whole from the object when it has
                     // them, otherwise from the template. The two lists are never merged.
-                    this.BuildChildren(so, resource.Children != null ? resource : template2, sr);
-                    this.BuildEffects(so, resource.Effect != null ? resource : template2, sr);
-                    this.BuildGpuStates(so, resource.GpuStates != null ? resource : template2, sr);
+                    this.BuildChildren(so, resource.Children != null ? resource : template, sr);
+                    this.BuildEffects(so, resource.Effect != null ? resource : template, sr);
+                    this.BuildGpuStates(so, resource.GpuStates != null ? resource : template, sr);
 
                     // An empty own name is not null, so it still overrides the template's and no
                     // state machine is loaded.
-                    string stateMachine = resource.StateMachine ?? (template2 != null ? template2.StateMachine : null);
+                    string stateMachine = resource.StateMachine ?? (template != null ? template.StateMachine : null);
                     if (!string.IsNullOrEmpty(stateMachine))
                     {
                         StateMachineResource smr = ContentManager.Load<StateMachineResource>(stateMachine);
@@ -426,17 +425,17 @@ namespace Evtero.Scene.V2.Builders.V2
                         rendererList.Add(renderer);
                     }
 
-                    obj = so;
+                    sceneObject = so;
                 }
             }
 
-            return obj as T;
+            return sceneObject as T;
         }
 
         protected T BuildSceneObjectInternal<T>(string type, SceneObjectResource sor, SceneObjectResource template, SceneResource sr)
             where T : SceneObject
         {
-            T obj = default(T);
+            T sceneObject = default(T);
             if (type != null)
             {
                 Func<Game, IContentManager, SceneObject> func = null;
@@ -445,27 +444,27 @@ namespace Evtero.Scene.V2.Builders.V2
 
                 if (func != null)
                 {
-                    obj = func(_game, ContentManager) as T;
+                    sceneObject = func(_game, ContentManager) as T;
 
                     // Own properties are applied first. Names with no property holder are skipped
                     // without error.
                     if (sor.Properties != null)
                     {
-                        PropertyMap pm = obj.GetPropertyMap();
+                        PropertyMap pm = sceneObject.GetPropertyMap();
 
                         foreach (string pr in sor.Properties.Keys)
                         {
                             IPropertyHolder ph = pm.GetPropertyHolder(pr);
                             if (ph != null)
                             {
-                                ResourceConverter.SetObject(obj, ph, sor.Properties[pr]);
+                                ResourceConverter.SetObject(sceneObject, ph, sor.Properties[pr]);
                             }
                         }
                     }
 
                     if (template != null && template.Properties != null)
                     {
-                        PropertyMap pm = obj.GetPropertyMap();
+                        PropertyMap pm = sceneObject.GetPropertyMap();
 
                         foreach (string pr in template.Properties.Keys)
                         {
@@ -476,7 +475,7 @@ namespace Evtero.Scene.V2.Builders.V2
                                 IPropertyHolder ph = pm.GetPropertyHolder(pr);
                                 if (ph != null)
                                 {
-                                    ResourceConverter.SetObject(obj, ph, template.Properties[pr]);
+                                    ResourceConverter.SetObject(sceneObject, ph, template.Properties[pr]);
                                 }
                             }
                         }
@@ -484,7 +483,7 @@ namespace Evtero.Scene.V2.Builders.V2
 
                     // Animations are only queued when a scene resource is given. An empty own name
                     // falls back to the template's.
-                    if (obj != null && sr != null)
+                    if (sceneObject != null && sr != null)
                     {
                         string animation = null;
                         if (!string.IsNullOrEmpty(sor.Animation))
@@ -502,14 +501,14 @@ namespace Evtero.Scene.V2.Builders.V2
                             if (ar != null)
                             {
                                 // Queued and built at the end of the tree build, not here.
-                                _actions.Add(obj, ar);
+                                _actions.Add(sceneObject, ar);
                             }
                         }
                     }
                 }
             }
 
-            return obj;
+            return sceneObject;
         }
 
 
@@ -521,9 +520,9 @@ namespace Evtero.Scene.V2.Builders.V2
         {
             if (sor != null && sor.Children != null)
             {
-                foreach (object obj in sor.Children)
+                foreach (object child in sor.Children)
                 {
-                    var name = obj as string;
+                    var name = child as string;
                     SceneObject res = null;
                     if (name != null)
                     {
@@ -531,7 +530,7 @@ namespace Evtero.Scene.V2.Builders.V2
                     }
                     else
                     {
-                        res = BuildSceneObjectInternal<SceneObject>(obj as SceneObjectResource, sr);
+                        res = BuildSceneObjectInternal<SceneObject>(child as SceneObjectResource, sr);
                     }
 
                     if (res != null)
@@ -590,9 +589,9 @@ namespace Evtero.Scene.V2.Builders.V2
         {
             if (sor != null && sor.GpuStates != null)
             {
-                foreach (object obj in sor.GpuStates)
+                foreach (object gpuState in sor.GpuStates)
                 {
-                    var id = obj as string;
+                    var id = gpuState as string;
                     object gc = null;
                     if (id != null)
                     {
@@ -600,7 +599,7 @@ namespace Evtero.Scene.V2.Builders.V2
                     }
                     else
                     {
-                        gc = BuildObject<object>(obj);
+                        gc = BuildObject<object>(gpuState);
                     }
 
                     so.SpriteBatchStates = gc;
@@ -612,11 +611,11 @@ namespace Evtero.Scene.V2.Builders.V2
         {
             if (sor != null && sor.Effect != null)
             {
-                var obj = sor.Effect;
-                var key = obj as string;
+                var effect = sor.Effect;
+                var key = effect as string;
                 // A string is a key resolved through the scene, and anything else is treated as an
                 // inline effects resource.
-                so.RenderStates.Effect = key != null ? _effectBuilder.BuildEffect(key, sr) : _effectBuilder.BuildEffect(obj as EffectsResource);
+                so.RenderStates.Effect = key != null ? _effectBuilder.BuildEffect(key, sr) : _effectBuilder.BuildEffect(effect as EffectsResource);
             }
         }
 

@@ -414,11 +414,11 @@ namespace Evtero.Scene.V2.Builders.V3
             {
                 ParentModelBindingData bindResource = resources[bindIndices[i]];
 
-                SceneObject obj = nodes[bindResource.NodeIndex];
+                SceneObject node = nodes[bindResource.NodeIndex];
 
                 // The node follows another node's transform model. The parent node must already
                 // have a TransformModel when this runs.
-                obj.ParentTransformModel = nodes[bindResource.ParentModelNodeIndex].TransformModel;
+                node.ParentTransformModel = nodes[bindResource.ParentModelNodeIndex].TransformModel;
             }
         }
 
@@ -433,11 +433,11 @@ namespace Evtero.Scene.V2.Builders.V3
             {
                 StateBindingData bindResource = resources[bindIndices[i]];
 
-                SceneObject obj = nodes[bindResource.NodeIndex];
+                SceneObject node = nodes[bindResource.NodeIndex];
 
                 // The state becomes the node's state machine. A later binding for the same node
                 // replaces it.
-                obj.StateMachine = (BaseState)states[bindResource.StateIndex];
+                node.StateMachine = (BaseState)states[bindResource.StateIndex];
             }
         }
 
@@ -453,11 +453,11 @@ namespace Evtero.Scene.V2.Builders.V3
             {
                 ActionBindingData bindResource = resources[bindIndices[i]];
 
-                SceneObject obj = nodes[bindResource.NodeIndex];
+                SceneObject node = nodes[bindResource.NodeIndex];
 
                 // Actions are stored under their name taken from the string table. Whether a
                 // duplicate name replaces the entry or throws depends on the Actions collection.
-                obj.Actions.Add(strings[bindResource.NameIndex], actions[bindResource.ActionIndex]);
+                node.Actions.Add(strings[bindResource.NameIndex], actions[bindResource.ActionIndex]);
             }
         }
 
@@ -732,11 +732,11 @@ namespace Evtero.Scene.V2.Builders.V3
             {
                 GpuStateBindingData bindResource = resources[blendBindingIndices[i]];
 
-                SceneObject obj = nodes[bindResource.NodeIndex];
+                SceneObject node = nodes[bindResource.NodeIndex];
 
                 // When two bindings target the same node, the last one wins. The same applies to
                 // every bind step below.
-                obj.RenderStates.BlendState = states[bindResource.StateIndex];
+                node.RenderStates.BlendState = states[bindResource.StateIndex];
             }
         }
 
@@ -751,9 +751,9 @@ namespace Evtero.Scene.V2.Builders.V3
             {
                 GpuStateBindingData bindResource = resources[samplerBindingIndices[i]];
 
-                SceneObject obj = nodes[bindResource.NodeIndex];
+                SceneObject node = nodes[bindResource.NodeIndex];
 
-                obj.RenderStates.SamplerState = states[bindResource.StateIndex];
+                node.RenderStates.SamplerState = states[bindResource.StateIndex];
             }
         }
 
@@ -768,9 +768,9 @@ namespace Evtero.Scene.V2.Builders.V3
             {
                 GpuStateBindingData bindResource = resources[rasterizerBindingIndices[i]];
 
-                SceneObject obj = nodes[bindResource.NodeIndex];
+                SceneObject node = nodes[bindResource.NodeIndex];
 
-                obj.RenderStates.RasterizerContext = contexts[bindResource.StateIndex];
+                node.RenderStates.RasterizerContext = contexts[bindResource.StateIndex];
             }
         }
 
@@ -785,9 +785,9 @@ namespace Evtero.Scene.V2.Builders.V3
             {
                 GpuStateBindingData bindResource = resources[stencilBindingIndices[i]];
 
-                SceneObject obj = nodes[bindResource.NodeIndex];
+                SceneObject node = nodes[bindResource.NodeIndex];
 
-                obj.RenderStates.DepthStencilState = states[bindResource.StateIndex];
+                node.RenderStates.DepthStencilState = states[bindResource.StateIndex];
             }
         }
 
@@ -802,9 +802,9 @@ namespace Evtero.Scene.V2.Builders.V3
             {
                 GpuStateBindingData bindResource = resources[projectionBindingIndices[i]];
 
-                SceneObject obj = nodes[bindResource.NodeIndex];
+                SceneObject node = nodes[bindResource.NodeIndex];
 
-                obj.RenderStates.ProjectionState = states[bindResource.StateIndex];
+                node.RenderStates.ProjectionState = states[bindResource.StateIndex];
             }
         }
 
@@ -818,11 +818,11 @@ namespace Evtero.Scene.V2.Builders.V3
             for (int i = 0; i < (int)effectIndices.Length; i++)
             {
                 EffectResource effectResource = resources[effectIndices[i]];
-                SceneObject obj = nodes[effectResource.NodeIndex];
+                SceneObject node = nodes[effectResource.NodeIndex];
 
                 // A new effect is built for each resource entry, so nodes do not share effect
                 // instances.
-                obj.RenderStates.Effect = _effectBuilder.BuildEffect(effectResource.Effects);
+                node.RenderStates.Effect = _effectBuilder.BuildEffect(effectResource.Effects);
             }
         }
 

@@ -7,19 +7,19 @@ namespace Evtero.Scene.V2
 	/// </summary>
 	public class SceneObjectLayer : ISceneLayer<SceneObject>
 	{
-		public SceneObject GetRoot(SceneObject obj)
+		public SceneObject GetRoot(SceneObject sceneObject)
 		{
-			return obj.Root;
+			return sceneObject.Root;
 		}
 
-		public void SendEvent(SceneObject obj, Event e)
+		public void SendEvent(SceneObject sceneObject, Event e)
 		{
-			obj.SendEvent(e);
+			sceneObject.SendEvent(e);
 		}
 
-		public void ProcessEvent(SceneObject obj, Event e)
+		public void ProcessEvent(SceneObject sceneObject, Event e)
 		{
-			obj.ProcessEvent(e);
+			sceneObject.ProcessEvent(e);
 		}
 	}
 
