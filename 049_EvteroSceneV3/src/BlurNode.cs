@@ -57,11 +57,11 @@ public class BlurNode : AbstractNode
         Renderer = new BlurTextureRenderer(RenderSupport);
     }
 
-    public override void SetInUpdateRenderLoop(bool flag)
+    public override void SetInUpdateRenderLoop(bool inLoop)
     {
-        base.SetInUpdateRenderLoop(flag);
+        base.SetInUpdateRenderLoop(inLoop);
 
-        if (!flag)
+        if (!inLoop)
         {
             // Leaving the loop takes the renderer out of the render target pass; Update only adds
             // it back while the node keeps being updated.

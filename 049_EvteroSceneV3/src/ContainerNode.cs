@@ -241,14 +241,14 @@ public class ContainerNode : AbstractNode
         }
     }
 
-    public override void SetInUpdateRenderLoop(bool flag)
+    public override void SetInUpdateRenderLoop(bool inLoop)
     {
-        base.SetInUpdateRenderLoop(flag);
+        base.SetInUpdateRenderLoop(inLoop);
 
         // The whole list is read on each step, so every child, visible or not, gets the flag.
         for (int i = 0; i < _components.All.Count; i++)
         {
-            _components.All[i].SetInUpdateRenderLoop(flag);
+            _components.All[i].SetInUpdateRenderLoop(inLoop);
         }
     }
 

@@ -93,13 +93,13 @@ namespace Evtero.Scene.V3
             Renderer.Function = TextureFunction.Reference;
         }
 
-        public override void SetInUpdateRenderLoop(bool flag)
+        public override void SetInUpdateRenderLoop(bool inLoop)
         {
-            base.SetInUpdateRenderLoop(flag);
+            base.SetInUpdateRenderLoop(inLoop);
 
             // Leaving the update-render loop removes the renderer from the render-target pass, so
             // it stops being drawn while inactive.
-            if (!flag)
+            if (!inLoop)
             {
                 Game.RenderTargetPass.Remove(Renderer);
             }

@@ -134,10 +134,10 @@ namespace Evtero.Scene.V3
         /// Leaving the loop takes the renderer out of the render-target pass, because Update only
         /// adds it.
         /// </summary>
-        public override void SetInUpdateRenderLoop(bool flag)
+        public override void SetInUpdateRenderLoop(bool inLoop)
         {
-            base.SetInUpdateRenderLoop(flag);
-            if (!flag)
+            base.SetInUpdateRenderLoop(inLoop);
+            if (!inLoop)
             {
                 Game.RenderTargetPass.Remove(LightMapRenderer);
             }

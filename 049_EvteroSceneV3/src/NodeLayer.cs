@@ -9,19 +9,19 @@ namespace Evtero.Scene.V3
     public class NodeLayer
         : ISceneLayer<AbstractNode>
     {
-        public AbstractNode GetRoot(AbstractNode obj)
+        public AbstractNode GetRoot(AbstractNode node)
         {
-            return obj.Root;
+            return node.Root;
         }
 
-        public void SendEvent(AbstractNode obj, Event e)
+        public void SendEvent(AbstractNode node, Event e)
         {
-            obj.SendEvent(e);
+            node.SendEvent(e);
         }
 
-        public void ProcessEvent(AbstractNode obj, Event e)
+        public void ProcessEvent(AbstractNode node, Event e)
         {
-            obj.ProcessEvent(e);
+            node.ProcessEvent(e);
         }
     }
 }

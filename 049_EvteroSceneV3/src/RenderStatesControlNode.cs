@@ -64,11 +64,11 @@ namespace Evtero.Scene.V3 {
     public IFramePulse FramePulse { get { return _framePulse ?? (_framePulse = new ManualFramePulse()); } }
 
 
-    public override void SetInUpdateRenderLoop(bool flag)
+    public override void SetInUpdateRenderLoop(bool inLoop)
     {
-      base.SetInUpdateRenderLoop(flag);
+      base.SetInUpdateRenderLoop(inLoop);
       // Leaving the update loop removes the pulse so the state machine stops receiving frames.
-      if(!flag) Game.PulserPass.Remove(_framePulse);
+      if(!inLoop) Game.PulserPass.Remove(_framePulse);
     }
 
 

@@ -126,11 +126,11 @@ namespace Evtero.Scene.V3
             OnInvalidate();
         }
 
-        public override void SetInUpdateRenderLoop(bool flag)
+        public override void SetInUpdateRenderLoop(bool inLoop)
         {
-            base.SetInUpdateRenderLoop(flag);
+            base.SetInUpdateRenderLoop(inLoop);
             // Leaving the loop removes the renderer so the pass stops drawing a detached target.
-            if (!flag)
+            if (!inLoop)
             {
                 Game.RenderTargetPass.Remove(Renderer);
             }

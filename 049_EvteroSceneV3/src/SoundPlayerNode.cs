@@ -105,11 +105,11 @@ namespace Evtero.Scene.V3
             Player.Resume();
         }
 
-        public override void SetInUpdateRenderLoop(bool flag)
+        public override void SetInUpdateRenderLoop(bool inLoop)
         {
-            base.SetInUpdateRenderLoop(flag);
+            base.SetInUpdateRenderLoop(inLoop);
 
-            if (flag == false)
+            if (inLoop == false)
                 Game.PulserPass.Remove(_framePulse);
         }
 

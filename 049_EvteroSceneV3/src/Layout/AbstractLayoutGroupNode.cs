@@ -32,10 +32,10 @@ namespace Evtero.Scene.V3.Layout
 			// found there is ignored.
 			if (node is ILayoutElementHolder layoutElementHolder)
 			{
-				int num = AbstractLayoutGroup.IndexOf(layoutElementHolder.LayoutElementInterface);
-				if (num >= 0)
+				int index = AbstractLayoutGroup.IndexOf(layoutElementHolder.LayoutElementInterface);
+				if (index >= 0)
 				{
-					AbstractLayoutGroup.RemoveElementAt(num);
+					AbstractLayoutGroup.RemoveElementAt(index);
 				}
 			}
 			base.OnChildRemoved(node, mode);

@@ -410,8 +410,8 @@ namespace Evtero.Scene.V3.Widgets
                     TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref point,
                         out var src);
 
-                    var point2 = new Vector2D(tapMoveEvent.MoveTouch.Location);
-                    TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref point2,
+                    var movePoint = new Vector2D(tapMoveEvent.MoveTouch.Location);
+                    TransformOrigin2D.InvertTransformVector(ref TransformModel.WorldTransform, ref movePoint,
                         out var dst);
 
                     _tapBehaviour.OnMove(src, dst);

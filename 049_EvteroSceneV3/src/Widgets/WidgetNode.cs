@@ -286,12 +286,12 @@ namespace Evtero.Scene.V3.Widgets
 				bool result = true;
 				for (int i = 0; i < _hitTesters.Count; i++)
 				{
-					AbstractHitTester abstractHitTester = _hitTesters[i];
-					if (!abstractHitTester.Active)
+					AbstractHitTester hitTester = _hitTesters[i];
+					if (!hitTester.Active)
 					{
 						continue;
 					}
-					result = abstractHitTester.HitTest(v, a);
+					result = hitTester.HitTest(v, a);
 					if (result)
 					{
 						break;
@@ -310,26 +310,26 @@ namespace Evtero.Scene.V3.Widgets
 		{
 			if (!Disabled)
 			{
-				AbstractPointerEvent abstractPointerEvent = e as AbstractPointerEvent;
-				if (abstractPointerEvent != null)
+				AbstractPointerEvent pointerEvent = e as AbstractPointerEvent;
+				if (pointerEvent != null)
 				{
-					Touch touch = abstractPointerEvent.Touch;
+					Touch touch = pointerEvent.Touch;
 					if (touch.IsPrimary)
 					{
-						bool flag = IsInPoint(touch.Location);
-						AbstractTouchEvent abstractTouchEvent = e as AbstractTouchEvent;
-						if (abstractTouchEvent != null)
+						bool isInPoint = IsInPoint(touch.Location);
+						AbstractTouchEvent touchEvent = e as AbstractTouchEvent;
+						if (touchEvent != null)
 						{
 							if (e is TouchEvent)
 							{
 								// A touch-down decides capture: later move events reach the widget
 								// even outside its area while it holds the touch.
-								CaptureTouch = flag;
+								CaptureTouch = isInPoint;
 							}
-							if (CaptureTouch || flag)
+							if (CaptureTouch || isInPoint)
 							{
-								OnTouch(abstractTouchEvent);
-								DoTouchEvent(abstractTouchEvent);
+								OnTouch(touchEvent);
+								DoTouchEvent(touchEvent);
 							}
 							// Capture is cleared after dispatch, so the final up or cancel event
 							// is still delivered to the capturing widget.
@@ -338,7 +338,7 @@ namespace Evtero.Scene.V3.Widgets
 								CaptureTouch = false;
 							}
 						}
-						if (e is PointerMoveEvent && flag)
+						if (e is PointerMoveEvent && isInPoint)
 						{
 							e.Accept(this);
 						}

@@ -194,13 +194,13 @@ namespace Evtero.Scene.V3.Builders.V3
 					break;
 				case 2:
 				{
-					string name3 = nodeResource.NodeType.PropertyTypes[(int)actionConnectionData.MemberIndex].Name;
-					FieldInfo runtimeField5 = action.GetType().GetRuntimeField("StartValue");
-					FieldInfo runtimeField6 = action.GetType().GetRuntimeField("EndValue");
+					string propertyName = nodeResource.NodeType.PropertyTypes[(int)actionConnectionData.MemberIndex].Name;
+					FieldInfo startValueField = action.GetType().GetRuntimeField("StartValue");
+					FieldInfo endValueField = action.GetType().GetRuntimeField("EndValue");
 					// Reads StartValue and EndValue by reflection on the concrete action type.
 					// This needs public fields with exactly those names; otherwise GetRuntimeField
 					// returns null and GetValue throws.
-					string.Format("{0}.{1}={2}  -->  {3}", node.Id ?? "[]", name3, runtimeField5.GetValue(action), runtimeField6.GetValue(action));
+					string.Format("{0}.{1}={2}  -->  {3}", node.Id ?? "[]", propertyName, startValueField.GetValue(action), endValueField.GetValue(action));
 					break;
 				}
 				case 7:
@@ -291,11 +291,11 @@ namespace Evtero.Scene.V3.Builders.V3
 			for (int i = 0; i < signalIndices.Length; i++)
 			{
 				ref SignalEventTranslatorResource reference = ref resources[signalIndices[i]];
-				object obj = (object)sources[reference.SourceIndex];
+				object source = (object)sources[reference.SourceIndex];
 				UnsafeArray<int> targetRules = reference.TargetRules;
 				for (int j = 0; j < targetRules.Length; j++)
 				{
-					((SignalRule)rules[targetRules[j]]).SetContext(obj, reference.SignalName);
+					((SignalRule)rules[targetRules[j]]).SetContext(source, reference.SignalName);
 				}
 				UnsafeArray<int> targetStates = reference.TargetStates;
 				IEventListener[] eventListeners = new IEventListener[targetStates.Length];
@@ -310,11 +310,11 @@ namespace Evtero.Scene.V3.Builders.V3
 				// ignored.
 				if (parameterTypes.Length == 0)
 				{
-					SignalEventTranslator.Register(obj, reference.SignalName, eventListeners);
+					SignalEventTranslator.Register(source, reference.SignalName, eventListeners);
 				}
 				else
 				{
-					TranslatorFunc[parameterTypes[0]](obj, reference.SignalName, eventListeners);
+					TranslatorFunc[parameterTypes[0]](source, reference.SignalName, eventListeners);
 				}
 			}
 		}
@@ -400,30 +400,30 @@ namespace Evtero.Scene.V3.Builders.V3
 		/// </summary>
 		private AbstractTransition[] BuildTransitions(AbstractState[] states, IRule[] rules, UnsafeArray<int> transitionIndices, UnsafeArray<TransitionData> resources)
 		{
-			AbstractTransition[] array = new AbstractTransition[transitionIndices.Length];
+			AbstractTransition[] transitions = new AbstractTransition[transitionIndices.Length];
 			for (int i = 0; i < transitionIndices.Length; i++)
 			{
 				ref TransitionData reference = ref resources[transitionIndices[i]];
 				IRule rule = rules[(int)reference.RuleIndex];
-				AbstractState abstractState = states[(int)reference.SourceStateIndex];
-				AbstractState abstractState2 = states[(int)reference.TargetStateIndex];
+				AbstractState sourceState = states[(int)reference.SourceStateIndex];
+				AbstractState targetState = states[(int)reference.TargetStateIndex];
 				// Both states must share the same ParentState, including both being top-level with
 				// a null parent. Otherwise the whole build aborts.
-				if (abstractState.ParentState == abstractState2.ParentState)
+				if (sourceState.ParentState == targetState.ParentState)
 				{
 					// The second constructor argument is passed as null explicitly; only the
 					// target state and the rule are supplied.
-					RuleTransition ruleTransition = new RuleTransition(abstractState2, (BaseState)null)
+					RuleTransition ruleTransition = new RuleTransition(targetState, (BaseState)null)
 					{
 						Rule = rule
 					};
-					array[i] = ruleTransition;
-					((BaseState)abstractState).AddTransition(ruleTransition);
+					transitions[i] = ruleTransition;
+					((BaseState)sourceState).AddTransition(ruleTransition);
 					continue;
 				}
 				throw new ArgumentException("source and target state parent not equal");
 			}
-			return array;
+			return transitions;
 		}
 
 		/// <summary>
@@ -436,14 +436,14 @@ namespace Evtero.Scene.V3.Builders.V3
 			UnsafeArray<int> connectionIndices = sceneV3Resource.ConnectionIndices;
 			UnsafeArray<ActionConnectionData> connections = sceneV3Resource.Connections;
 			UnsafeArray<int> nodesIndices = sceneV3Resource.NodesIndices;
-			NodeResource[] nodes2 = sceneV3Resource.Nodes;
+			NodeResource[] nodeResources = sceneV3Resource.Nodes;
 			for (int i = 0; i < connectionIndices.Length; i++)
 			{
 				ref ActionConnectionData reference = ref connections[connectionIndices[i]];
 				IConnector connector = action.Connectors[(int)reference.ActionIndex];
 				// This takes the node type id from the node's own resource, the same key that
 				// indexes _reflectInfos.
-				ref NodeReflectInfo reflectInfo = ref _reflectInfos[nodes2[nodesIndices[reference.NodeIndex]].NodeType.Type];
+				ref NodeReflectInfo reflectInfo = ref _reflectInfos[nodeResources[nodesIndices[reference.NodeIndex]].NodeType.Type];
 				// Passes the cached info by ref, so a connector works directly on the cache entry
 				// rather than on a copy.
 				connector.Connect(action.Actions[reference.ActionIndex], (IReflectComponent)nodes[reference.NodeIndex], ref reflectInfo, reference.MemberIndex);
@@ -465,12 +465,12 @@ namespace Evtero.Scene.V3.Builders.V3
 				// With exactly one output type, the output is used directly with no group wrapper.
 				if (reference.OutputTypes.Length > 1)
 				{
-					IOutput<Texture2D>[] array = new IOutput<Texture2D>[reference.OutputTypes.Length];
+					IOutput<Texture2D>[] textureOutputs = new IOutput<Texture2D>[reference.OutputTypes.Length];
 					for (int j = 0; j < reference.OutputTypes.Length; j++)
 					{
-						array[j] = CreateTextureOutput(nodes, reference, j);
+						textureOutputs[j] = CreateTextureOutput(nodes, reference, j);
 					}
-					output = new OutputGroup<Texture2D>(array);
+					output = new OutputGroup<Texture2D>(textureOutputs);
 				}
 				else
 				{
@@ -493,33 +493,33 @@ namespace Evtero.Scene.V3.Builders.V3
 		private static IOutput<Texture2D> CreateTextureOutput(GameComponent[] nodes, TextureOutputResource resource, int outputIndex)
 		{
 			IOutput<Texture2D> result = null;
-			int num = (int)resource.OutputTypes[outputIndex];
-			GameComponent gameComponent = nodes[resource.OutputNodeIndices[outputIndex]];
-			switch (num)
+			int outputType = (int)resource.OutputTypes[outputIndex];
+			GameComponent outputNode = nodes[resource.OutputNodeIndices[outputIndex]];
+			switch (outputType)
 			{
 			case 0:
-				result = new TextureRendererNodeOutput((TextureRendererNode)gameComponent);
+				result = new TextureRendererNodeOutput((TextureRendererNode)outputNode);
 				break;
 			case 1:
-				result = new MaskModelNodeOutput((MaskModelNode)gameComponent);
+				result = new MaskModelNodeOutput((MaskModelNode)outputNode);
 				break;
 			case 2:
-				result = new BlurOutput((BlurNode)gameComponent);
+				result = new BlurOutput((BlurNode)outputNode);
 				break;
 			case 3:
-				result = new GlowOutput((GlowNode)gameComponent);
+				result = new GlowOutput((GlowNode)outputNode);
 				break;
 			case 4:
-				result = new MeshOutput((AbstractMeshRendererNode)gameComponent);
+				result = new MeshOutput((AbstractMeshRendererNode)outputNode);
 				break;
 			case 5:
-				result = new SkinnedMeshOutput((AbstractSkinnedMeshRendererNode)gameComponent);
+				result = new SkinnedMeshOutput((AbstractSkinnedMeshRendererNode)outputNode);
 				break;
 			case 6:
-				result = new LightMapOutput((LightMapRendererNode)gameComponent);
+				result = new LightMapOutput((LightMapRendererNode)outputNode);
 				break;
 			case 7:
-				result = new QuadMeshOutput((QuadMeshRendererNode)gameComponent);
+				result = new QuadMeshOutput((QuadMeshRendererNode)outputNode);
 				break;
 			}
 			return result;
@@ -532,60 +532,60 @@ namespace Evtero.Scene.V3.Builders.V3
 		/// </summary>
 		public BlendState[] BuildBlendStates(UnsafeArray<int> blendIndices, BlendDescription[] descriptions)
 		{
-			BlendState[] array = new BlendState[blendIndices.Length];
+			BlendState[] blendStates = new BlendState[blendIndices.Length];
 			for (int i = 0; i < blendIndices.Length; i++)
 			{
-				array[i] = _game.RenderSupport.BlendStatesManager.GetResource(ref descriptions[blendIndices[i]]);
+				blendStates[i] = _game.RenderSupport.BlendStatesManager.GetResource(ref descriptions[blendIndices[i]]);
 			}
-			return array;
+			return blendStates;
 		}
 
 		public SamplerState[] BuildSamplerStates(UnsafeArray<int> samplerIndices, SamplerDescription[] descriptions)
 		{
-			SamplerState[] array = new SamplerState[samplerIndices.Length];
+			SamplerState[] samplerStates = new SamplerState[samplerIndices.Length];
 			for (int i = 0; i < samplerIndices.Length; i++)
 			{
-				array[i] = _game.RenderSupport.SamplerStatesManager.GetResource(ref descriptions[samplerIndices[i]]);
+				samplerStates[i] = _game.RenderSupport.SamplerStatesManager.GetResource(ref descriptions[samplerIndices[i]]);
 			}
-			return array;
+			return samplerStates;
 		}
 
 		public RasterizerContext[] BuildRasterizerContexts(UnsafeArray<int> rasterizerIndices, RasterizerContextDescription[] descriptions)
 		{
-			RasterizerContext[] array = new RasterizerContext[rasterizerIndices.Length];
+			RasterizerContext[] rasterizerContexts = new RasterizerContext[rasterizerIndices.Length];
 			for (int i = 0; i < rasterizerIndices.Length; i++)
 			{
 				ref RasterizerContextDescription reference = ref descriptions[rasterizerIndices[i]];
 				// Only the two enable flags select the shared rasterizer state. Scissor and
 				// viewport are per-context values, so each entry gets its own RasterizerContext.
-				array[i] = new RasterizerContext(_game.RenderSupport.RasterizerStatesManager.GetState(reference.ViewPortEnable, reference.ScissorTestEnable))
+				rasterizerContexts[i] = new RasterizerContext(_game.RenderSupport.RasterizerStatesManager.GetState(reference.ViewPortEnable, reference.ScissorTestEnable))
 				{
 					Scissor = reference.Scissor,
 					ViewPort = reference.ViewPort
 				};
 			}
-			return array;
+			return rasterizerContexts;
 		}
 
 		public DepthStencilState[] BuildStencilStates(UnsafeArray<int> stencilIndices, DepthStencilDescription[] descriptions)
 		{
-			DepthStencilState[] array = new DepthStencilState[stencilIndices.Length];
+			DepthStencilState[] stencilStates = new DepthStencilState[stencilIndices.Length];
 			for (int i = 0; i < stencilIndices.Length; i++)
 			{
-				array[i] = _game.RenderSupport.DepthStencilStatesManager.GetResource(ref descriptions[stencilIndices[i]]);
+				stencilStates[i] = _game.RenderSupport.DepthStencilStatesManager.GetResource(ref descriptions[stencilIndices[i]]);
 			}
-			return array;
+			return stencilStates;
 		}
 
 		public ProjectionState[] BuildProjectionStates(UnsafeArray<int> projectionIndices, ProjectionDescription[] descriptions)
 		{
-			ProjectionState[] array = new ProjectionState[projectionIndices.Length];
+			ProjectionState[] projectionStates = new ProjectionState[projectionIndices.Length];
 			for (int i = 0; i < projectionIndices.Length; i++)
 			{
 				// Projection states are always created new, never shared.
-				array[i] = new ProjectionState(descriptions[projectionIndices[i]]);
+				projectionStates[i] = new ProjectionState(descriptions[projectionIndices[i]]);
 			}
-			return array;
+			return projectionStates;
 		}
 
 		/// <summary>
@@ -651,11 +651,11 @@ namespace Evtero.Scene.V3.Builders.V3
 			for (int i = 0; i < layoutElementBindingIndices.Length; i++)
 			{
 				ref LayoutElementBindingData reference = ref resources[layoutElementBindingIndices[i]];
-				AbstractLayoutGroupNode abstractLayoutGroupNode = (AbstractLayoutGroupNode)nodes[reference.LayoutGroupNodeIndex];
+				AbstractLayoutGroupNode layoutGroupNode = (AbstractLayoutGroupNode)nodes[reference.LayoutGroupNodeIndex];
 				ILayoutElementHolder layoutElementHolder = (ILayoutElementHolder)nodes[reference.LayoutElementNodeIndex];
 				// Elements are added in binding order, which may decide their order within the
 				// group.
-				abstractLayoutGroupNode.AbstractLayoutGroup.AddElement(layoutElementHolder.LayoutElementInterface);
+				layoutGroupNode.AbstractLayoutGroup.AddElement(layoutElementHolder.LayoutElementInterface);
 			}
 		}
 
@@ -734,21 +734,21 @@ namespace Evtero.Scene.V3.Builders.V3
 		{
 			UnsafeArray<int> imageHitTesterIndices = sceneV3Resource.ImageHitTesterIndices;
 			UnsafeArray<ImageHitTesterData> imageHitTesterResources = sceneV3Resource.ImageHitTesterResources;
-			ImageHitTester[] array = new ImageHitTester[imageHitTesterIndices.Length];
+			ImageHitTester[] imageHitTesters = new ImageHitTester[imageHitTesterIndices.Length];
 			for (int i = 0; i < imageHitTesterIndices.Length; i++)
 			{
 				ref ImageHitTesterData reference = ref imageHitTesterResources[imageHitTesterIndices[i]];
-				GameComponent gameComponent = nodes[reference.TransformNodeIndex];
-				GameComponent component = nodes[reference.FilterNodeIndex];
+				GameComponent transformNode = nodes[reference.TransformNodeIndex];
+				GameComponent filterNode = nodes[reference.FilterNodeIndex];
 				ImageHitTester imageHitTester = new ImageHitTester(_manager);
 				imageHitTester.ImageName = sceneV3Resource.Strings[reference.ImageNameIndex];
-				imageHitTester.TransformModel = ((AbstractNode)gameComponent).TransformModel;
+				imageHitTester.TransformModel = ((AbstractNode)transformNode).TransformModel;
 				// Edge is narrowed to byte, so values above 255 wrap.
 				imageHitTester.Edge = (byte)reference.Edge;
-				((WidgetNode)component).AddHitTester(imageHitTester);
-				array[i] = imageHitTester;
+				((WidgetNode)filterNode).AddHitTester(imageHitTester);
+				imageHitTesters[i] = imageHitTester;
 			}
-			return array;
+			return imageHitTesters;
 		}
 
 		public void BindImageHitTester(AbstractIntervalAction[] actions, ImageHitTester[] testers, UnsafeArray<int> bindingIndices, UnsafeArray<HitTesterBindingData> resources)
@@ -823,12 +823,12 @@ namespace Evtero.Scene.V3.Builders.V3
 				ref BoneBindingResource reference = ref resources[bindingIndices[i]];
 				// The order of the bone models follows BoneNodeIndices, which must match the
 				// skinning data of the mesh.
-				TransformModel[] array = new TransformModel[reference.BoneNodeIndices.Length];
+				TransformModel[] boneModels = new TransformModel[reference.BoneNodeIndices.Length];
 				for (int j = 0; j < reference.BoneNodeIndices.Length; j++)
 				{
-					array[j] = ((AbstractNode)nodes[(int)reference.BoneNodeIndices[j]]).TransformModel;
+					boneModels[j] = ((AbstractNode)nodes[(int)reference.BoneNodeIndices[j]]).TransformModel;
 				}
-				((AbstractSkinnedMeshRendererNode)nodes[reference.SkinnerNodeIndex]).BoneModels = array;
+				((AbstractSkinnedMeshRendererNode)nodes[reference.SkinnerNodeIndex]).BoneModels = boneModels;
 			}
 		}
 

@@ -20,14 +20,14 @@ namespace Evtero.Content
         {
             try
             {
-                var s = package.ReadResource<SceneV3Resource>(info.Name);
+                var sceneResource = package.ReadResource<SceneV3Resource>(info.Name);
                 // A missing scene resource yields null rather than an exception.
-                if (s == null)
+                if (sceneResource == null)
                     return null;
-                var b = new SceneBuilder(manager.Game, manager.Support.ContentManager);
+                var builder = new SceneBuilder(manager.Game, manager.Support.ContentManager);
                 // Caching is turned off for this resource so each read builds a fresh tree.
                 info.DisableCaching();
-                return b.BuildScene(s);
+                return builder.BuildScene(sceneResource);
             }
             catch (System.Exception ex)
             {
