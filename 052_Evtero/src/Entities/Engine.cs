@@ -82,12 +82,12 @@ namespace Evtero.Entities
     /// </summary>
     public IArrayHolder<Entity> GetEntities(Filter filter)
     {
-      SetArray<Entity> array;
-      _entitiesMap.TryGetValue(filter, out array);
-      if (array == null)
+      SetArray<Entity> matchingEntities;
+      _entitiesMap.TryGetValue(filter, out matchingEntities);
+      if (matchingEntities == null)
       {
-        array = new SetArray<Entity>();
-        _entitiesMap[filter] = array;
+        matchingEntities = new SetArray<Entity>();
+        _entitiesMap[filter] = matchingEntities;
         var entities = _allEntities.Array;
         // The new set is filled from all current entities only once; later changes arrive via the
         // register and filter-change handlers.
@@ -95,10 +95,10 @@ namespace Evtero.Entities
         {
           var e = entities[i];
           if ((e.Filter.Mask & filter.Mask) == filter.Mask)
-            array.Add(e);
+            matchingEntities.Add(e);
         }
       }
-      return array;
+      return matchingEntities;
     }
 
     public void RegisterEntity(Entity entity)

@@ -37,18 +37,18 @@ namespace Evtero.Entities
       _collectionChanged = true;
     }
 
-    void CollectionComponentRemoved(AbstractSystem arg1, ComponentRemoveMode arg2)
+    void CollectionComponentRemoved(AbstractSystem system, ComponentRemoveMode mode)
     {
       // Handlers are detached on removal so a removed system no longer marks the cache dirty.
-      arg1.ActiveChanged -= OnComponentStateChanged;
-      arg1.UpdateOrderChanged -= OnComponentStateChanged;
+      system.ActiveChanged -= OnComponentStateChanged;
+      system.UpdateOrderChanged -= OnComponentStateChanged;
       _collectionChanged = true;
     }
 
-    void CollectionComponentAdded(AbstractSystem obj)
+    void CollectionComponentAdded(AbstractSystem system)
     {
-      obj.ActiveChanged += this.OnComponentStateChanged;
-      obj.UpdateOrderChanged += OnComponentStateChanged;
+      system.ActiveChanged += this.OnComponentStateChanged;
+      system.UpdateOrderChanged += OnComponentStateChanged;
       _collectionChanged = true;
     }
 

@@ -34,33 +34,33 @@ namespace Evtero.MVC
 			DataModel.DataChanged += _model_DataChanged;
 		}
 
-		private void _model_DataChanged(Index arg1, Index arg2, int arg3)
+		private void _model_DataChanged(Index leftTop, Index rightBottom, int role)
 		{
 			// Indices are rebuilt to point at this wrapper, so listeners map them back to the
 			// model they subscribed to.
-			var l1 = new Index(this, arg1.Row, arg1.Column);
-			var l2 = new Index(this, arg2.Row, arg2.Column);
-			_context.Post(s => DataChanged?.Invoke(l1, l2, arg3), default);
+			var ownLeftTop = new Index(this, leftTop.Row, leftTop.Column);
+			var ownRightBottom = new Index(this, rightBottom.Row, rightBottom.Column);
+			_context.Post(s => DataChanged?.Invoke(ownLeftTop, ownRightBottom, role), default);
 		}
 
-		private void _model_RowsRemoved(int arg1, int arg2)
+		private void _model_RowsRemoved(int startRow, int count)
 		{
-			_context.Post(s => RowsRemoved?.Invoke(arg1, arg2), default);
+			_context.Post(s => RowsRemoved?.Invoke(startRow, count), default);
 		}
 
-		private void _model_RowsInserted(int arg1, int arg2)
+		private void _model_RowsInserted(int startRow, int count)
 		{
-			_context.Post(s => RowsInserted?.Invoke(arg1, arg2), default);
+			_context.Post(s => RowsInserted?.Invoke(startRow, count), default);
 		}
 
-		private void _model_ColumnsRemoved(int arg1, int arg2)
+		private void _model_ColumnsRemoved(int startColumn, int count)
 		{
-			_context.Post(s => ColumnsRemoved?.Invoke(arg1, arg2), default);
+			_context.Post(s => ColumnsRemoved?.Invoke(startColumn, count), default);
 		}
 
-		private void _model_ColumnsInserted(int arg1, int arg2)
+		private void _model_ColumnsInserted(int startColumn, int count)
 		{
-			_context.Post(s => ColumnsInserted?.Invoke(arg1, arg2), default);
+			_context.Post(s => ColumnsInserted?.Invoke(startColumn, count), default);
 		}
 
 		public void AssignSyncContext()

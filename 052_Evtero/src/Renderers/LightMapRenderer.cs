@@ -212,10 +212,10 @@ namespace Evtero.Renderers
             batchStateManager.PushStates(_blendState, null, RasterizerContext, null,
                 _distanceProjection, null);
 
-            var renderObjectBuffer = batchStateManager.UseRenderObjectBuffer();
+            var distanceMapObjectBuffer = batchStateManager.UseRenderObjectBuffer();
             renderObject = _scanLineRenderObject.RenderObject;
             
-            renderObjectBuffer.Render((Texture)_occlusionMap, renderObject, 0,
+            distanceMapObjectBuffer.Render((Texture)_occlusionMap, renderObject, 0,
                 _scanLineRenderObject.Mesh.IndicesCount);
 
             batchStateManager.End();
@@ -229,10 +229,10 @@ namespace Evtero.Renderers
             batchStateManager.PushStates(RenderSupport.BlendStatesManager.Disabled, null, RasterizerContext, null,
                 _lightMapProjection, _lightMapEffect);
 
-            var renderObjectBuffer1 = batchStateManager.UseRenderObjectBuffer();
+            var lightMapObjectBuffer = batchStateManager.UseRenderObjectBuffer();
             renderObject = _reverseRayCastRenderObject.RenderObject;
             
-            renderObjectBuffer1.Render((Texture)_distanceMap, renderObject, 0,
+            lightMapObjectBuffer.Render((Texture)_distanceMap, renderObject, 0,
                 _reverseRayCastRenderObject.Mesh.IndicesCount);
 
             batchStateManager.End();

@@ -191,7 +191,7 @@ namespace Evtero.Particles.Emotion
                         // When the probability roll fails, ElapsedTime starts at float.MinValue.
                         // At that magnitude, adding a frame's seconds leaves it unchanged, so it
                         // stays far below any start-emit window.
-                        emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? (float)0 : float.MinValue;
+                        emitterContext.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0f : float.MinValue;
 
                         layer.ParticlesCount--;
 

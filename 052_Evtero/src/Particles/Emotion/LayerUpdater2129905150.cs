@@ -540,7 +540,7 @@ namespace Evtero.Particles.Emotion
 			}
 			else
 			{
-				particle->DeltaColorR = (float)0.0;
+				particle->DeltaColorR = 0.0f;
 			}
 			
 			// Color Green.
@@ -552,7 +552,7 @@ namespace Evtero.Particles.Emotion
 			}
 			else
 			{
-				particle->DeltaColorG = (float)0.0;
+				particle->DeltaColorG = 0.0f;
 			}
 			
 			// Color Blue.
@@ -564,7 +564,7 @@ namespace Evtero.Particles.Emotion
 			}
 			else
 			{
-				particle->DeltaColorB = (float)0.0;
+				particle->DeltaColorB = 0.0f;
 			}
 			
 			// Color Alpha.
@@ -576,7 +576,7 @@ namespace Evtero.Particles.Emotion
 			}
 			else
 			{
-				particle->DeltaColorA = (float)0.0;
+				particle->DeltaColorA = 0.0f;
 			}
 			
 			// Size X.
@@ -587,7 +587,7 @@ namespace Evtero.Particles.Emotion
 			}
 			else
 			{
-				particle->DeltaSizeX = (float)0.0;
+				particle->DeltaSizeX = 0.0f;
 			}
 			
 			// Size Y.
@@ -598,7 +598,7 @@ namespace Evtero.Particles.Emotion
 			}
 			else
 			{
-				particle->DeltaSizeY = (float)0.0;
+				particle->DeltaSizeY = 0.0f;
 			}
 			
 			// Frame.

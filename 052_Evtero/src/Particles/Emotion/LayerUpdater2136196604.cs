@@ -22,7 +22,7 @@ namespace Evtero.Particles.Emotion
 
             // Maps the random draw to a signed spread, so each base value receives a variance on
             // either side of it. Every later "var" line follows the same pattern.
-            float var = 1f - random.NextFloat() * (float)2.0;
+            float var = 1f - random.NextFloat() * 2.0f;
 
             particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * var;
             particle->KeyFrameIndex = 0;
@@ -39,11 +39,11 @@ namespace Evtero.Particles.Emotion
             layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out emitOffset);
 
             pos.X = random.NextFloat();
-            emitOffset.X += (pos.X * (float)2.0 - (float)1.0) * emitter.PositionVariance.X;
+            emitOffset.X += (pos.X * 2.0f - 1.0f) * emitter.PositionVariance.X;
             emitOffset.X += emitter.EmitterPosition.X - origin.X;
 
             pos.Y = random.NextFloat();
-            emitOffset.Y += (pos.Y * (float)2.0 - (float)1.0) * emitter.PositionVariance.Y;
+            emitOffset.Y += (pos.Y * 2.0f - 1.0f) * emitter.PositionVariance.Y;
             emitOffset.Y += emitter.EmitterPosition.Y - origin.Y;
 
             // Only the linear 2x2 part of the transform is applied. The local offset is rotated
@@ -54,22 +54,22 @@ namespace Evtero.Particles.Emotion
             particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
             particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * var), out float cosP, out float sinP);
             // The direction goes through the same 2x2 transform, so the emit angle follows the
             // layer's rotation.
             particle->Direction.X = transform.A * cosP + transform.B * sinP;
             particle->Direction.Y = transform.C * cosP + transform.D * sinP;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             float magnitude = emitter.Speed + emitter.SpeedVariance * var;
             particle->Direction.X *= magnitude;
             particle->Direction.Y *= magnitude;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             particle->RadialAccel = emitter.RadialAccel + emitter.RadialAccelVariance * var;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             particle->TangentialAccel = emitter.TangentialAccel + emitter.TangentialAccelVariance * var;
 
             // Inheritance adds a share of the emitter's own motion after the speed scaling, so it
@@ -77,38 +77,38 @@ namespace Evtero.Particles.Emotion
             particle->Direction.X += emitterContext.Direction.X * emitter.SpeedInheritance;
             particle->Direction.Y += emitterContext.Direction.Y * emitter.SpeedInheritance;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             particle->ColorR = layer.KeyFrames[0].Color.R;
             // A linear blend between the keyframe colour and the emitter colour: inheritance 0
             // keeps the keyframe value and 1 takes the emitter's.
-            particle->ColorR = particle->ColorR * ((float)1.0 - emitter.ColorInheritance) + emitterContext.Color.R * emitter.ColorInheritance;
+            particle->ColorR = particle->ColorR * (1.0f - emitter.ColorInheritance) + emitterContext.Color.R * emitter.ColorInheritance;
             particle->ColorR += layer.KeyFrames[0].ColorVariance.R * var;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             particle->ColorG = layer.KeyFrames[0].Color.G;
-            particle->ColorG = particle->ColorG * ((float)1.0 - emitter.ColorInheritance) + emitterContext.Color.G * emitter.ColorInheritance;
+            particle->ColorG = particle->ColorG * (1.0f - emitter.ColorInheritance) + emitterContext.Color.G * emitter.ColorInheritance;
             particle->ColorG += layer.KeyFrames[0].ColorVariance.G * var;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             particle->ColorB = layer.KeyFrames[0].Color.B;
-            particle->ColorB = particle->ColorB * ((float)1.0 - emitter.ColorInheritance) + emitterContext.Color.B * emitter.ColorInheritance;
+            particle->ColorB = particle->ColorB * (1.0f - emitter.ColorInheritance) + emitterContext.Color.B * emitter.ColorInheritance;
             particle->ColorB += layer.KeyFrames[0].ColorVariance.B * var;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             particle->ColorA = layer.KeyFrames[0].Color.A;
-            particle->ColorA = particle->ColorA * ((float)1.0 - emitter.ColorInheritance) + emitterContext.Color.A * emitter.ColorInheritance;
+            particle->ColorA = particle->ColorA * (1.0f - emitter.ColorInheritance) + emitterContext.Color.A * emitter.ColorInheritance;
             particle->ColorA += layer.KeyFrames[0].ColorVariance.A * var;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             particle->SizeX = layer.KeyFrames[0].Size.X;
-            particle->SizeX = particle->SizeX * ((float)1.0 - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
+            particle->SizeX = particle->SizeX * (1.0f - emitter.SizeInheritance) + emitterContext.Size.X * emitter.SizeInheritance;
             particle->SizeX += layer.KeyFrames[0].SizeVariance.X * var;
             particle->RenderSizeX = particle->SizeX;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             particle->Frame = layer.KeyFrames[0].Frame + layer.KeyFrames[0].FrameVariance * var;
 
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             particle->FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * var;
         }
 
@@ -437,7 +437,7 @@ namespace Evtero.Particles.Emotion
             // Channels whose flag is not set hold their current value through the segment.
             if ((flags & ParticlesFlags.ColorR) != 0)
             {
-                var = (float)1 - random.NextFloat() * (float)2;
+                var = 1f - random.NextFloat() * 2f;
                 offset = keyFrame2.Color.R;
                 particle->DeltaColorR = (offset + keyFrame2.ColorVariance.R * var - particle->ColorR) * invFrameDelta;
             }
@@ -445,7 +445,7 @@ namespace Evtero.Particles.Emotion
 
             if ((flags & ParticlesFlags.ColorG) != 0)
             {
-                var = (float)1 - random.NextFloat() * (float)2;
+                var = 1f - random.NextFloat() * 2f;
                 offset = keyFrame2.Color.G;
                 particle->DeltaColorG = (offset + keyFrame2.ColorVariance.G * var - particle->ColorG) * invFrameDelta;
             }
@@ -453,7 +453,7 @@ namespace Evtero.Particles.Emotion
 
             if ((flags & ParticlesFlags.ColorB) != 0)
             {
-                var = (float)1 - random.NextFloat() * (float)2;
+                var = 1f - random.NextFloat() * 2f;
                 offset = keyFrame2.Color.B;
                 particle->DeltaColorB = (offset + keyFrame2.ColorVariance.B * var - particle->ColorB) * invFrameDelta;
             }
@@ -461,7 +461,7 @@ namespace Evtero.Particles.Emotion
 
             if ((flags & ParticlesFlags.ColorA) != 0)
             {
-                var = (float)1 - random.NextFloat() * (float)2;
+                var = 1f - random.NextFloat() * 2f;
                 offset = keyFrame2.Color.A;
                 particle->DeltaColorA = (offset + keyFrame2.ColorVariance.A * var - particle->ColorA) * invFrameDelta;
             }
@@ -469,14 +469,14 @@ namespace Evtero.Particles.Emotion
 
             if ((flags & ParticlesFlags.SizeX) != 0)
             {
-                var = (float)1 - random.NextFloat() * (float)2;
+                var = 1f - random.NextFloat() * 2f;
                 particle->DeltaSizeX = (keyFrame2.Size.X + keyFrame2.SizeVariance.X * var - particle->SizeX) * invFrameDelta;
             }
             else particle->DeltaSizeX = 0f;
 
             // Drawn whether or not the Frame flag is set, so the random sequence advances the same
             // way on both paths.
-            var = (float)1 - random.NextFloat() * (float)2;
+            var = 1f - random.NextFloat() * 2f;
             if ((flags & ParticlesFlags.Frame) != 0) particle->FrameSpeed = (keyFrame2.Frame + keyFrame2.FrameVariance * var - particle->Frame) * invFrameDelta;
             else particle->FrameSpeed = emitter.FrameSpeed + emitter.FrameSpeedVariance * var;
 

@@ -34,10 +34,10 @@ namespace Evtero.Particles.Emotion
 
 			// r = 1 − 2 * NextFloat, which spreads each variance symmetrically around its base
 			// value.
-			r = 1.0f - random.NextFloat() * ((float)2.000000f);
+			r = 1.0f - random.NextFloat() * 2.000000f;
 			particle->LifeTime = emitter.LifeTime + emitter.LifeTimeVariance * r;
 			particle->KeyFrameIndex = 0;
-			particle->ElapsedTime = (float)0.0;
+			particle->ElapsedTime = 0.0f;
 
 			// Set the position of the particle
 			Vector2D vector;
@@ -50,11 +50,11 @@ namespace Evtero.Particles.Emotion
 			layer.EmitterFunction.Emit(random, layer.EmitterFunctionParameters, out pos);
 
 			v2.X = random.NextFloat();
-			pos.X += (v2.X * ((float)2.0f) - 1.0f) * emitter.PositionVariance.X;
+			pos.X += (v2.X * 2.0f - 1.0f) * emitter.PositionVariance.X;
 			pos.X += emitter.EmitterPosition.X - origin.X;
 
 			v2.Y = random.NextFloat();
-			pos.Y += (v2.Y * ((float)2.0f) - 1.0f) * emitter.PositionVariance.Y;
+			pos.Y += (v2.Y * 2.0f - 1.0f) * emitter.PositionVariance.Y;
 			pos.Y += emitter.EmitterPosition.Y - origin.Y;
 
 			// Only the 2×2 part of the transform is applied, to the local offset and direction.
@@ -236,7 +236,7 @@ namespace Evtero.Particles.Emotion
 					{
 						// Queued initial particles are emitted all at once, at the context's
 						// current position (delta 0).
-						InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], (float)0.0);
+						InitParticle(random, layer, ref emitterContext, origin, transform, &particles[layer.ParticlesCount], 0.0f);
 						NextKeyFrame(random, layer.Emitter, layer.KeyFrames, &particles[layer.ParticlesCount]);
 
 						ref EmitterContext context = ref birthLayer.AddEmitter();
@@ -250,7 +250,7 @@ namespace Evtero.Particles.Emotion
 						context.Size.X = particles[layer.ParticlesCount].RenderSizeX;
 						context.Size.Y = particles[layer.ParticlesCount].RenderSizeY;
 						context.EmitParticleCount = birthLayer.EmitterEnvironment.InitialParticleCount;
-						context.EmitCount = (float)0.0;
+						context.EmitCount = 0.0f;
 						context.LifeTime = particles[layer.ParticlesCount].LifeTime;
 						context.ElapsedTime = random.NextFloat() <= birthLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 						layer.ParticlesCount++;
@@ -275,7 +275,7 @@ namespace Evtero.Particles.Emotion
 						{
 							// The start/end window, scaled by the emitter context's LifeTime, is
 							// only checked when it is not the full `0..1` range.
-							if (emitterEnvironment.StartEmitTimePercent != (float)0.0f || emitterEnvironment.EndEmitTimePercent != (float)1.0f)
+							if (emitterEnvironment.StartEmitTimePercent != 0.0f || emitterEnvironment.EndEmitTimePercent != 1.0f)
 							{
 								float startTime = emitterEnvironment.StartEmitTimePercent * emitterContext.LifeTime;
 								float stopTime = emitterEnvironment.EndEmitTimePercent * emitterContext.LifeTime;
@@ -483,7 +483,7 @@ namespace Evtero.Particles.Emotion
 			// A byte in the range 0..255 is mapped to -1..1. For example, 0 becomes -1, 255
 			// becomes 1 and 128 becomes about 0.004.
 			Vector2D.Multiply(newPos, 2.0f / 255.0f, out newPos);
-			Vector2D.Subtract(newPos, ((float)1.0f), out newPos);
+			Vector2D.Subtract(newPos, 1.0f, out newPos);
 			Vector2D.Multiply(newPos, physicsEnvironment.TurbulenceAffectPosition*t2, out Vector2D newPos2);
 			Vector2D.Add(particle->RenderPosition, newPos2, out particle->RenderPosition);
 			float newSizeMul = physicsEnvironment.TurbulenceAffectSize * t2;
@@ -517,7 +517,7 @@ namespace Evtero.Particles.Emotion
 					return false;
 				}
 				particle->KeyFrameIndex = 0;
-				particle->ElapsedTime = (float)0.0;
+				particle->ElapsedTime = 0.0f;
 			}
 
 			ref KeyFrame2 currentKeyFrame = ref keyframes[particle->KeyFrameIndex];
@@ -530,85 +530,85 @@ namespace Evtero.Particles.Emotion
 			// ri is the reciprocal of the seconds left until the next key frame. Each delta below
 			// is therefore a per-second rate that reaches the target value exactly at that key
 			// frame. A zero span makes ri infinite.
-			ri = (float)1.0f / (nextKeyFrame.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
+			ri = 1.0f / (nextKeyFrame.StartTimePercent * particle->LifeTime - particle->ElapsedTime);
 
 			if ((updateFlags & ParticlesFlags.ColorR) != 0)
 			{
-				r = (float)1.0f - random.NextFloat() * 2.0f;
+				r = 1.0f - random.NextFloat() * 2.0f;
 				float color = nextKeyFrame.Color.R;
 				particle->DeltaColorR = (color + nextKeyFrame.ColorVariance.R * r - particle->ColorR) * ri;
 			}
 			else
 			{
-				particle->DeltaColorR = (float)0.0f;
+				particle->DeltaColorR = 0.0f;
 			}
 
 			if ((updateFlags & ParticlesFlags.ColorG) != 0)
 			{
-				r = (float)1.0f - random.NextFloat() * 2.0f;
+				r = 1.0f - random.NextFloat() * 2.0f;
 				float color = nextKeyFrame.Color.G;
 				particle->DeltaColorG = (color + nextKeyFrame.ColorVariance.G * r - particle->ColorG) * ri;
 			}
 			else
 			{
-				particle->DeltaColorG = (float)0.0f;
+				particle->DeltaColorG = 0.0f;
 			}
 
 			if ((updateFlags & ParticlesFlags.ColorB) != 0)
 			{
-				r = (float)1.0f - random.NextFloat() * 2.0f;
+				r = 1.0f - random.NextFloat() * 2.0f;
 				float color = nextKeyFrame.Color.B;
 				particle->DeltaColorB = (color + nextKeyFrame.ColorVariance.B * r - particle->ColorB) * ri;
 			}
 			else
 			{
-				particle->DeltaColorB = (float)0.0f;
+				particle->DeltaColorB = 0.0f;
 			}
 
 			if ((updateFlags & ParticlesFlags.ColorA) != 0)
 			{
-				r = (float)1.0f - random.NextFloat() * 2.0f;
+				r = 1.0f - random.NextFloat() * 2.0f;
 				float color = nextKeyFrame.Color.A;
 				particle->DeltaColorA = (color + nextKeyFrame.ColorVariance.A * r - particle->ColorA) * ri;
 			}
 			else
 			{
-				particle->DeltaColorA = (float)0.0f;
+				particle->DeltaColorA = 0.0f;
 			}
 
 			if ((updateFlags & ParticlesFlags.SizeX) != 0)
 			{
-				r = (float)1.0f - random.NextFloat() * 2.0f;
+				r = 1.0f - random.NextFloat() * 2.0f;
 				particle->DeltaSizeX = (nextKeyFrame.Size.X + nextKeyFrame.SizeVariance.X * r - particle->SizeX) * ri;
 			}
 			else
 			{
-				particle->DeltaSizeX = (float)0.0f;
+				particle->DeltaSizeX = 0.0f;
 			}
 
 			if ((updateFlags & ParticlesFlags.SizeY) != 0)
 			{
-				r = (float)1.0f - random.NextFloat() * 2.0f;
+				r = 1.0f - random.NextFloat() * 2.0f;
 				particle->DeltaSizeY = (nextKeyFrame.Size.Y + nextKeyFrame.SizeVariance.Y * r - particle->SizeY) * ri;
 			}
 			else
 			{
-				particle->DeltaSizeY = (float)0.0f;
+				particle->DeltaSizeY = 0.0f;
 			}
 
 			if ((updateFlags & ParticlesFlags.Rotate) != 0)
 			{
-				r = (float)1.0f - random.NextFloat() * 2.0f;
+				r = 1.0f - random.NextFloat() * 2.0f;
 				particle->DeltaRotate = (nextKeyFrame.Rotate + nextKeyFrame.RotateVariance * r - particle->Rotate) * ri;
 			}
 			else
 			{
-				particle->DeltaRotate = (float)0.0f;
+				particle->DeltaRotate = 0.0f;
 			}
 
 			// This draw happens whether or not the Frame flag is set, so the number of random
 			// values used does not depend on the flags.
-			r = (float)1.0f - random.NextFloat() * 2.0f;
+			r = 1.0f - random.NextFloat() * 2.0f;
 			if ((updateFlags & ParticlesFlags.Frame) != 0)
 			{
 				particle->FrameSpeed = (nextKeyFrame.Frame + nextKeyFrame.FrameVariance * r - particle->Frame) * ri;

@@ -79,8 +79,8 @@ namespace Evtero.Particles.Emotion
 
             // Only the linear part of the transform is applied. The offset is relative to
             // EmitPosition, so translation already comes from the emitter context.
-            particle->Position.X = (float)(transform.A * posDelta.X + transform.B * posDelta.Y);
-            particle->Position.Y = (float)(transform.C * posDelta.X + transform.D * posDelta.Y);
+            particle->Position.X = transform.A * posDelta.X + transform.B * posDelta.Y;
+            particle->Position.Y = transform.C * posDelta.X + transform.D * posDelta.Y;
 
             particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
             particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
@@ -92,8 +92,8 @@ namespace Evtero.Particles.Emotion
                 {
                     var = 1 - random.NextFloat() * 2;
                     MathHelper.CosSin(MathHelper.ToRadians(emitter.Angle + emitter.AngleVariance * var), out float cos, out float sin);
-                    particle->Direction.X = (float)(transform.A * cos + transform.B * sin);
-                    particle->Direction.Y = (float)(transform.C * cos + transform.D * sin);
+                    particle->Direction.X = transform.A * cos + transform.B * sin;
+                    particle->Direction.Y = transform.C * cos + transform.D * sin;
                 }
                 else
                 {
@@ -106,8 +106,8 @@ namespace Evtero.Particles.Emotion
                     {
                         Vector2D.Normalize(in posDelta, out posDelta);
                     }
-                    particle->Direction.X = (float)(transform.A * posDelta.X + transform.B * posDelta.Y);
-                    particle->Direction.Y = (float)(transform.C * posDelta.X + transform.D * posDelta.Y);
+                    particle->Direction.X = transform.A * posDelta.X + transform.B * posDelta.Y;
+                    particle->Direction.Y = transform.C * posDelta.X + transform.D * posDelta.Y;
                 }
                 if ((_flags & ParticlesFlags.Speed) != 0)
                 {
