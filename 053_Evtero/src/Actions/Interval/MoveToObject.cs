@@ -16,9 +16,9 @@ namespace Evtero.Actions.Interval
 			_source = source;
 			_dest = dest;
 
-			ValueChange += obj => 
+			ValueChange += position => 
 			{
-			    _source.TransformModel.Position = obj;
+			    _source.TransformModel.Position = position;
 			};
 		}
 

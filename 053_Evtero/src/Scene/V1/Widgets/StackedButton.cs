@@ -21,8 +21,8 @@ namespace Evtero.Scene.V1.Widgets
             layout = new StackedLayout(this);
             layout.CurrentComponentChanged += OnCurrentComponentChange;
             activator = new ActionActivator(game.FramePulse);
-            EnabledChanged += (arg1, arg2) => { UpdateState(); };
-            StateChanged += (arg1, arg2) => { UpdateState(); };
+            EnabledChanged += (sender, e) => { UpdateState(); };
+            StateChanged += (sender, e) => { UpdateState(); };
         }
 
         public StackedLayout Layout

@@ -305,12 +305,12 @@ namespace Evtero.Scene.V1.Builders.V1
         /// </summary>
         protected virtual object BuildObject(Game game, IContentManager manager, SceneObjectResource sod)
         {
-            object obj = null;
+            object result = null;
             if (_objectBuildFunctions.ContainsKey(sod.GetType()))
             {
-                obj = _objectBuildFunctions[sod.GetType()](game, manager, sod);
+                result = _objectBuildFunctions[sod.GetType()](game, manager, sod);
             }
-            return obj;
+            return result;
         }
 
         /// <summary>
@@ -320,18 +320,18 @@ namespace Evtero.Scene.V1.Builders.V1
         protected virtual SceneObject BuildSceneObject(Game game, IContentManager cm, SceneObjectResource sod,
             SceneResource sd)
         {
-            SceneObject obj = null;
+            SceneObject sceneObject = null;
             if (_sceneObjectBuildFunctions.ContainsKey(sod.GetType()))
             {
-                obj = _sceneObjectBuildFunctions[sod.GetType()](game, cm, sod, sd);
-                if ((obj != null) && (sd != null))
+                sceneObject = _sceneObjectBuildFunctions[sod.GetType()](game, cm, sod, sd);
+                if ((sceneObject != null) && (sd != null))
                 {
                     // If sod is not a PlaceHolderResource, the 'as' yields null and CopyGpuStates
                     // throws when it reads pod.GpuStates.
-                    CopyGpuStates(obj, sod as PlaceHolderResource, cm, sd);
+                    CopyGpuStates(sceneObject, sod as PlaceHolderResource, cm, sd);
                 }
             }
-            return obj;
+            return sceneObject;
         }
 
         private SceneObject BuildParent(Game game, IContentManager cm, PlaceHolderResource sod, SceneResource sd)
@@ -345,9 +345,9 @@ namespace Evtero.Scene.V1.Builders.V1
             return parent;
         }
 
-        protected void CopyPlaceHolderResource(object obj, SceneObjectResource res)
+        protected void CopyPlaceHolderResource(object target, SceneObjectResource res)
         {
-            var so = obj as SceneObject;
+            var so = target as SceneObject;
             var holderResource = res as PlaceHolderResource;
 
             if ((holderResource != null) && (so != null))
@@ -381,12 +381,12 @@ namespace Evtero.Scene.V1.Builders.V1
             }
         }
 
-        protected void CopySpriteResource(object obj, SceneObjectResource res)
+        protected void CopySpriteResource(object target, SceneObjectResource res)
         {
-            CopyPlaceHolderResource(obj, res);
+            CopyPlaceHolderResource(target, res);
 
             var spriteObjectResource = res as SpriteSceneObjectResource;
-            var spriteSceneObject = obj as SpriteSceneObject;
+            var spriteSceneObject = target as SpriteSceneObject;
             if ((spriteObjectResource != null) && (spriteSceneObject != null))
             {
                 spriteSceneObject.SpriteName = spriteObjectResource.SpriteName;
@@ -394,12 +394,12 @@ namespace Evtero.Scene.V1.Builders.V1
             }
         }
 
-        protected void CopyTileResource(object obj, SceneObjectResource res)
+        protected void CopyTileResource(object target, SceneObjectResource res)
         {
-            CopyPlaceHolderResource(obj, res);
+            CopyPlaceHolderResource(target, res);
 
             var tileResource = res as TileResource;
-            var tileSceneObject = obj as TileSceneObject;
+            var tileSceneObject = target as TileSceneObject;
             if ((tileResource != null) && (tileSceneObject != null))
             {
                 tileSceneObject.SpriteName = tileResource.SpriteName;
@@ -409,12 +409,12 @@ namespace Evtero.Scene.V1.Builders.V1
             }
         }
 
-        protected void CopyNinePatchResource(object obj, SceneObjectResource res)
+        protected void CopyNinePatchResource(object target, SceneObjectResource res)
         {
-            CopyPlaceHolderResource(obj, res);
+            CopyPlaceHolderResource(target, res);
 
             var ninePatchResource = res as NinePatchResource;
-            var ninePatchSceneObject = obj as NinePatchSceneObject;
+            var ninePatchSceneObject = target as NinePatchSceneObject;
             if ((ninePatchResource != null) && (ninePatchSceneObject != null))
             {
                 ninePatchSceneObject.SpriteName = ninePatchResource.SpriteName;
@@ -423,12 +423,12 @@ namespace Evtero.Scene.V1.Builders.V1
         }
 
 
-        protected void CopyMaskResource(object obj, SceneObjectResource res)
+        protected void CopyMaskResource(object target, SceneObjectResource res)
         {
-            CopyPlaceHolderResource(obj, res);
+            CopyPlaceHolderResource(target, res);
 
             var maskResource = res as MaskSceneObjectResource;
-            var maskSceneObject = obj as MaskTextureSceneObject;
+            var maskSceneObject = target as MaskTextureSceneObject;
             if ((maskResource != null) && (maskSceneObject != null))
             {
                 maskSceneObject.TextureName = maskResource.TextureName;
@@ -447,22 +447,22 @@ namespace Evtero.Scene.V1.Builders.V1
         }
 
 
-        protected void CopyParticlesResource(object obj, SceneObjectResource res)
+        protected void CopyParticlesResource(object target, SceneObjectResource res)
         {
-            CopyPlaceHolderResource(obj, res);
+            CopyPlaceHolderResource(target, res);
             var particlesResource = res as ParticlesSceneObjectResource;
-            var particleSceneObject = obj as ParticleSceneObject;
+            var particleSceneObject = target as ParticleSceneObject;
             if ((particlesResource != null) && (particleSceneObject != null))
             {
                 particleSceneObject.ParticlesName = particlesResource.ParticlesName;
             }
         }
 
-        protected void CopyVideoResource(object obj, SceneObjectResource res)
+        protected void CopyVideoResource(object target, SceneObjectResource res)
         {
-            CopyPlaceHolderResource(obj, res);
+            CopyPlaceHolderResource(target, res);
             var videoResource = res as VideoSceneObjectResource;
-            var videoSceneObject = obj as VideoSceneObject;
+            var videoSceneObject = target as VideoSceneObject;
             if ((videoResource != null) && (videoSceneObject != null))
             {
                 videoSceneObject.VideoName = videoResource.VideoName;
@@ -477,11 +477,11 @@ namespace Evtero.Scene.V1.Builders.V1
             }
         }
 
-        protected void CopyTextResource(object obj, SceneObjectResource res)
+        protected void CopyTextResource(object target, SceneObjectResource res)
         {
-            CopyPlaceHolderResource(obj, res);
+            CopyPlaceHolderResource(target, res);
             var textResource = res as TextSceneObjectResource;
-            var textSceneObject = obj as BitmapTextSceneObject;
+            var textSceneObject = target as BitmapTextSceneObject;
             if ((textResource != null) && (textSceneObject != null))
             {
                 textSceneObject.TextLineRenderer.Text = textResource.Text;
@@ -493,17 +493,17 @@ namespace Evtero.Scene.V1.Builders.V1
             }
         }
 
-        protected void CopyWidgetResource(object obj, SceneObjectResource res)
+        protected void CopyWidgetResource(object target, SceneObjectResource res)
         {
-            CopyPlaceHolderResource(obj, res);
+            CopyPlaceHolderResource(target, res);
         }
 
-        protected void CopyButtonResource(object obj, SceneObjectResource res)
+        protected void CopyButtonResource(object target, SceneObjectResource res)
         {
-            CopyWidgetResource(obj, res);
+            CopyWidgetResource(target, res);
 
             var buttonResource = res as AbstractButtonResource;
-            var button = obj as AbstractButton;
+            var button = target as AbstractButton;
             if ((buttonResource != null) && (button != null))
             {
                 button.SpriteName = buttonResource.SpriteName;
@@ -513,12 +513,12 @@ namespace Evtero.Scene.V1.Builders.V1
             }
         }
 
-        protected void CopyProgressResource(object obj, SceneObjectResource res)
+        protected void CopyProgressResource(object target, SceneObjectResource res)
         {
-            CopyWidgetResource(obj, res);
+            CopyWidgetResource(target, res);
 
             ProgressBarResource progressResource = res as ProgressBarResource;
-            ProgressBar bar = obj as ProgressBar;
+            ProgressBar bar = target as ProgressBar;
             if ((progressResource != null) && (bar != null))
             {
                 bar.SpriteName = progressResource.SpriteName;
@@ -530,13 +530,13 @@ namespace Evtero.Scene.V1.Builders.V1
             }
         }
 
-        protected void CopyStackedResource(object obj, SceneObjectResource res)
+        protected void CopyStackedResource(object target, SceneObjectResource res)
         {
             // The base button fields are copied first. The four visual states are then filled from
             // the same resource.
-            CopyButtonResource(obj, res);
+            CopyButtonResource(target, res);
             var complicatedButtonResource = res as ComplicatedButtonResource;
-            var stacked = obj as IStacked;
+            var stacked = target as IStacked;
             if ((complicatedButtonResource != null) && (stacked != null))
             {
                 FillStacked(stacked, complicatedButtonResource);
@@ -610,10 +610,10 @@ namespace Evtero.Scene.V1.Builders.V1
             return desc;
         }
 
-        protected static void CopyProgressBarStyleResource(object obj, SceneObjectResource res)
+        protected static void CopyProgressBarStyleResource(object target, SceneObjectResource res)
         {
             ProgressBarStyleResource style = res as ProgressBarStyleResource;
-            ProgressBarStyle st = obj as ProgressBarStyle;
+            ProgressBarStyle st = target as ProgressBarStyle;
             if ((style != null) && (st != null))
             {
                 st.MinColor = style.MinColor;
@@ -647,20 +647,20 @@ namespace Evtero.Scene.V1.Builders.V1
             SceneResource sd)
         {
             var placeHolder = sod as PlaceHolderResource;
-            var obj = new SceneObject(game);
-            CopyPlaceHolderResource(obj, placeHolder);
-            LoadResources(obj, placeHolder, cm, game);
-            return obj;
+            var sceneObject = new SceneObject(game);
+            CopyPlaceHolderResource(sceneObject, placeHolder);
+            LoadResources(sceneObject, placeHolder, cm, game);
+            return sceneObject;
         }
 
         protected SceneObject BuildSpriteSceneObject(Game game, IContentManager cm, SceneObjectResource sod,
             SceneResource sd)
         {
             var spriteResource = sod as SpriteSceneObjectResource;
-            var obj = new SpriteSceneObject(game, cm);
-            CopySpriteResource(obj, spriteResource);
-            LoadResources(obj, spriteResource, cm, game);
-            return obj;
+            var sceneObject = new SpriteSceneObject(game, cm);
+            CopySpriteResource(sceneObject, spriteResource);
+            LoadResources(sceneObject, spriteResource, cm, game);
+            return sceneObject;
         }
 
 
@@ -668,10 +668,10 @@ namespace Evtero.Scene.V1.Builders.V1
             SceneResource sd)
         {
             var ninePatch = sod as NinePatchResource;
-            var obj = new NinePatchSceneObject(game, cm);
-            CopyNinePatchResource(obj, ninePatch);
-            LoadResources(obj, ninePatch, cm, game);
-            return obj;
+            var sceneObject = new NinePatchSceneObject(game, cm);
+            CopyNinePatchResource(sceneObject, ninePatch);
+            LoadResources(sceneObject, ninePatch, cm, game);
+            return sceneObject;
         }
 
 
@@ -679,10 +679,10 @@ namespace Evtero.Scene.V1.Builders.V1
             SceneResource sd)
         {
             var tileResource = sod as TileResource;
-            var obj = new TileSceneObject(game, cm);
-            CopyTileResource(obj, tileResource);
-            LoadResources(obj, tileResource, cm, game);
-            return obj;
+            var sceneObject = new TileSceneObject(game, cm);
+            CopyTileResource(sceneObject, tileResource);
+            LoadResources(sceneObject, tileResource, cm, game);
+            return sceneObject;
         }
 
 
@@ -690,10 +690,10 @@ namespace Evtero.Scene.V1.Builders.V1
             SceneResource sd)
         {
             var maskResource = sod as MaskSceneObjectResource;
-            var obj = new MaskTextureSceneObject(game, cm);
-            CopyMaskResource(obj, maskResource);
-            LoadResources(obj, maskResource, cm, game);
-            return obj;
+            var sceneObject = new MaskTextureSceneObject(game, cm);
+            CopyMaskResource(sceneObject, maskResource);
+            LoadResources(sceneObject, maskResource, cm, game);
+            return sceneObject;
         }
 
 
@@ -714,20 +714,20 @@ namespace Evtero.Scene.V1.Builders.V1
             SceneResource sd)
         {
             var tsd = sod as TextSceneObjectResource;
-            var obj = new BitmapTextSceneObject(game, cm);
-            CopyTextResource(obj, tsd);
-            LoadResources(obj, tsd, cm, game);
-            return obj;
+            var sceneObject = new BitmapTextSceneObject(game, cm);
+            CopyTextResource(sceneObject, tsd);
+            LoadResources(sceneObject, tsd, cm, game);
+            return sceneObject;
         }
 
         protected SceneObject BuildButtonSceneObject(Game game, IContentManager cm, SceneObjectResource sod,
             SceneResource sd)
         {
             var button = sod as ButtonResource;
-            var obj = new Button(game, cm);
-            CopyButtonResource(obj, button);
-            LoadResources(obj, button, cm, game);
-            return obj;
+            var sceneObject = new Button(game, cm);
+            CopyButtonResource(sceneObject, button);
+            LoadResources(sceneObject, button, cm, game);
+            return sceneObject;
         }
 
         protected SceneObject BuildProgressBarSceneObject(Game game, IContentManager cm, SceneObjectResource sod,
@@ -736,10 +736,10 @@ namespace Evtero.Scene.V1.Builders.V1
             var bar = sod as ProgressBarResource;
             // The style is built before the bar, because the bar's constructor takes it. The style
             // is null when none resolves.
-            var obj = new ProgressBar(game, cm, BuildStyle(game, cm, bar, sd));
-            CopyProgressResource(obj, bar);
-            LoadResources(obj, bar, cm, game);
-            return obj;
+            var sceneObject = new ProgressBar(game, cm, BuildStyle(game, cm, bar, sd));
+            CopyProgressResource(sceneObject, bar);
+            LoadResources(sceneObject, bar, cm, game);
+            return sceneObject;
         }
 
 
@@ -749,10 +749,10 @@ namespace Evtero.Scene.V1.Builders.V1
             // Typed as the shared base resource, so one builder method serves both stacked buttons
             // and stacked check boxes.
             var stackedButton = sod as ComplicatedButtonResource;
-            var obj = new StackedButton(game, cm);
-            CopyStackedResource(obj, stackedButton);
-            LoadResources(obj, stackedButton, cm, game);
-            return obj;
+            var sceneObject = new StackedButton(game, cm);
+            CopyStackedResource(sceneObject, stackedButton);
+            LoadResources(sceneObject, stackedButton, cm, game);
+            return sceneObject;
         }
 
 
@@ -760,10 +760,10 @@ namespace Evtero.Scene.V1.Builders.V1
             SceneResource sd)
         {
             var scbr = sod as ComplicatedButtonResource;
-            var obj = new StackedCheckBox(game, cm);
-            CopyStackedResource(obj, scbr);
-            LoadResources(obj, scbr, cm, game);
-            return obj;
+            var sceneObject = new StackedCheckBox(game, cm);
+            CopyStackedResource(sceneObject, scbr);
+            LoadResources(sceneObject, scbr, cm, game);
+            return sceneObject;
         }
 
 
@@ -771,10 +771,10 @@ namespace Evtero.Scene.V1.Builders.V1
             SceneResource sd)
         {
             var cbr = sod as CheckBoxResource;
-            var obj = new CheckBox(game, cm);
-            CopyButtonResource(obj, cbr);
-            LoadResources(obj, cbr, cm, game);
-            return obj;
+            var sceneObject = new CheckBox(game, cm);
+            CopyButtonResource(sceneObject, cbr);
+            LoadResources(sceneObject, cbr, cm, game);
+            return sceneObject;
         }
 
 
@@ -784,10 +784,10 @@ namespace Evtero.Scene.V1.Builders.V1
             var vr = sod as VideoSceneObjectResource;
             // Constructed with no video name. The name is set by CopyVideoResource, which then
             // initializes the player.
-            var obj = new VideoSceneObject(game, cm, null);
-            CopyVideoResource(obj, vr);
-            LoadResources(obj, vr, cm, game);
-            return obj;
+            var sceneObject = new VideoSceneObject(game, cm, null);
+            CopyVideoResource(sceneObject, vr);
+            LoadResources(sceneObject, vr, cm, game);
+            return sceneObject;
         }
 
         #endregion

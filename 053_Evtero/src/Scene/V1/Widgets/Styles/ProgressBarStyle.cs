@@ -78,7 +78,7 @@ namespace Evtero.Scene.V1.Widgets.Styles
 
             // Paired with the PopStates at the end; every path reaches it unless a draw throws.
             renderContext.BatchStateManager.PushStates(_effect);
-            int num = 0;
+            int fillFrameOffset = 0;
 
             // Sheets with more than five frames hold background frames 0 to 2 and shift the fill
             // frames by three. Smaller sheets use frames 0 to 2 for the fill.
@@ -95,14 +95,14 @@ namespace Evtero.Scene.V1.Widgets.Styles
                        model.WorldColor,
                        renderContext.QuadBatch);
                 }
-                // num2 is the space between the two background caps. Width 200 with caps 10 and 12
-                // gives 178.
-                int num2 = size.Width - (_tileRenderer.SpriteFrameSheet.FrameArray[1].Width + _tileRenderer.SpriteFrameSheet.FrameArray[2].Width);
+                // middleWidth is the space between the two background caps. Width 200 with caps 10 and
+                // 12 gives 178.
+                int middleWidth = size.Width - (_tileRenderer.SpriteFrameSheet.FrameArray[1].Width + _tileRenderer.SpriteFrameSheet.FrameArray[2].Width);
                 // The middle piece starts just after the left cap, frame 1. A negative offset
                 // moves drawing right.
                 Vector2D offset = new Vector2D(-_tileRenderer.SpriteFrameSheet.FrameArray[1].Width + model.Origin.X, model.Origin.Y);
                 _tileRenderer.Frame = 0;
-                _tileRenderer.Size = new Size(num2, CurrentFrame.Height);
+                _tileRenderer.Size = new Size(middleWidth, CurrentFrame.Height);
                 if (!CurrentFrameIsEmpty)
                 {
                     _tileRenderer.Draw(
@@ -114,7 +114,7 @@ namespace Evtero.Scene.V1.Widgets.Styles
                 }
                 // The right cap starts after the left cap plus the middle, at size.Width minus its
                 // own width.
-                offset.X = -_tileRenderer.SpriteFrameSheet.FrameArray[1].Width - num2 + model.Origin.X;
+                offset.X = -_tileRenderer.SpriteFrameSheet.FrameArray[1].Width - middleWidth + model.Origin.X;
                 _tileRenderer.Frame = 2;
                 _tileRenderer.Size = new Size(CurrentFrame.Width, CurrentFrame.Height);
                 if (!CurrentFrameIsEmpty)
@@ -126,13 +126,13 @@ namespace Evtero.Scene.V1.Widgets.Styles
                     model.WorldColor,
                     renderContext.QuadBatch);
                 }
-                num = 3;
+                fillFrameOffset = 3;
             }
-            int num5 = (int)(size.Width * b);
+            int fillWidth = (int)(size.Width * b);
 
-            // The fill uses frames num, 1+num and 2+num. Height for all three pieces comes from
-            // 1+num.
-            if (num5 > 0 && _tileRenderer.SpriteFrameSheet.FrameCount > 2)
+            // The fill uses frames fillFrameOffset, 1+fillFrameOffset and 2+fillFrameOffset. Height
+            // for all three pieces comes from 1+fillFrameOffset.
+            if (fillWidth > 0 && _tileRenderer.SpriteFrameSheet.FrameCount > 2)
             {
                 Color draw_color;
                 // Two-part blend: b 0.25 is halfway from Min to Middle, and b 0.75 is halfway from
@@ -147,18 +147,18 @@ namespace Evtero.Scene.V1.Widgets.Styles
                 }
                 // The blend is tinted by the node's world colour.
                 draw_color = Color.Multiply(model.WorldColor, draw_color);
-                int width = _tileRenderer.SpriteFrameSheet.FrameArray[1 + num].Width;
-                int height = _tileRenderer.SpriteFrameSheet.FrameArray[1 + num].Height;
-                int width2 = num5;
+                int width = _tileRenderer.SpriteFrameSheet.FrameArray[1 + fillFrameOffset].Width;
+                int height = _tileRenderer.SpriteFrameSheet.FrameArray[1 + fillFrameOffset].Height;
+                int drawWidth = fillWidth;
 
                 // The left piece is clipped to the fill, so a fill of 6 with a piece 10 wide draws
                 // 6.
-                if (width2 > width)
+                if (drawWidth > width)
                 {
-                    width2 = width;
+                    drawWidth = width;
                 }
-                _tileRenderer.Size = new Size(width2, height);
-                _tileRenderer.Frame = 1 + num;
+                _tileRenderer.Size = new Size(drawWidth, height);
+                _tileRenderer.Frame = 1 + fillFrameOffset;
                 if (!CurrentFrameIsEmpty)
                 {
                     _tileRenderer.Draw(
@@ -168,41 +168,41 @@ namespace Evtero.Scene.V1.Widgets.Styles
                     draw_color,
                     renderContext.QuadBatch);
                 }
-                if (num5 > width)
+                if (fillWidth > width)
                 {
-                    int num11 = _tileRenderer.SpriteFrameSheet.FrameArray[2 + num].Width;
-                    width2 = num5 - width;
+                    int rightPieceWidth = _tileRenderer.SpriteFrameSheet.FrameArray[2 + fillFrameOffset].Width;
+                    drawWidth = fillWidth - width;
                     // The middle piece stops where the right piece begins. Width 200 with pieces
                     // 10 and 12 caps it at 178.
-                    if (width2 > size.Width - width - num11)
+                    if (drawWidth > size.Width - width - rightPieceWidth)
                     {
-                        width2 = size.Width - width - num11;
+                        drawWidth = size.Width - width - rightPieceWidth;
                     }
-                    Vector2D offset2 = new Vector2D(-width + model.Origin.X, model.Origin.Y);
-                    _tileRenderer.Size = new Size(width2, height);
-                    _tileRenderer.Frame = num;
+                    Vector2D fillOffset = new Vector2D(-width + model.Origin.X, model.Origin.Y);
+                    _tileRenderer.Size = new Size(drawWidth, height);
+                    _tileRenderer.Frame = fillFrameOffset;
                     if (!CurrentFrameIsEmpty)
                     {
                         _tileRenderer.Draw(
                        model.WorldTransform.Position,
-                       offset2,
+                       fillOffset,
                        model.WorldTransform.Transform,
                        draw_color,
                        renderContext.QuadBatch);
                     }
                     // The right piece grows only once the fill passes size.Width minus its width.
                     // A fill of 195 on 200 with a 12-wide piece draws 7.
-                    if (num5 > size.Width - num11)
+                    if (fillWidth > size.Width - rightPieceWidth)
                     {
-                        width2 = num5 - (size.Width - num11);
-                        offset2.X = -(size.Width - num11) + model.Origin.X;
-                        _tileRenderer.Size = new Size(width2, height);
-                        _tileRenderer.Frame = 2 + num;
+                        drawWidth = fillWidth - (size.Width - rightPieceWidth);
+                        fillOffset.X = -(size.Width - rightPieceWidth) + model.Origin.X;
+                        _tileRenderer.Size = new Size(drawWidth, height);
+                        _tileRenderer.Frame = 2 + fillFrameOffset;
                         if (!CurrentFrameIsEmpty)
                         {
                             _tileRenderer.Draw(
                            model.WorldTransform.Position,
-                           offset2,
+                           fillOffset,
                            model.WorldTransform.Transform,
                            draw_color,
                            renderContext.QuadBatch);
