@@ -91,9 +91,9 @@ namespace UserService.API.Utils
         {
             // This runs only when the DEV_BUILD symbol is defined. Otherwise, calls to it are
             // removed by the Conditional attribute.
-            foreach (var tmp in _queue)
+            foreach (var pooled in _queue)
             {
-                if (ReferenceEquals(tmp, objectToReturn))
+                if (ReferenceEquals(pooled, objectToReturn))
                 {
                     throw new InvalidOperationException("Object is already returned to pool");
                 }
