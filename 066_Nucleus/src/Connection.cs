@@ -100,19 +100,19 @@ namespace Nucleus
             // type.
             var transportRequest = CreateTransportRequest(request);
 
-            var transportSideChannel1 = Channel.CreateUnbounded<Job<byte[]>>();
-            var transportSideChannel2 = Channel.CreateUnbounded<byte[]>();
+            var sendJobsChannel = Channel.CreateUnbounded<Job<byte[]>>();
+            var receivedPayloadsChannel = Channel.CreateUnbounded<byte[]>();
             
             // Channel completions are observed here so that a faulted completion does not surface
             // as an unobserved task exception.
-            transportSideChannel1.Reader.Completion.AvoidUnobserved(_logContext);
-            transportSideChannel2.Reader.Completion.AvoidUnobserved(_logContext);
+            sendJobsChannel.Reader.Completion.AvoidUnobserved(_logContext);
+            receivedPayloadsChannel.Reader.Completion.AvoidUnobserved(_logContext);
 
             // The two channels are crossed: what the transport writes to the second channel the
             // protocol reads, and jobs the protocol writes to the first channel the transport
             // reads.
-            var transportSide = ChannelConnection.Create(transportSideChannel1, transportSideChannel2);
-            var protocolSide = ChannelConnection.Create(transportSideChannel2, transportSideChannel1);
+            var transportSide = ChannelConnection.Create(sendJobsChannel, receivedPayloadsChannel);
+            var protocolSide = ChannelConnection.Create(receivedPayloadsChannel, sendJobsChannel);
 
             // The transport must be running, with the state set to Connected, before the protocol
             // is created over the channels.

@@ -16,8 +16,8 @@ namespace Nucleus.Extensions
         // overlap; an exception from one stops the rest.
         foreach (var @delegate in funcOfTask.GetInvocationList())
         {
-          var tasks = (Func<T1, Task>) @delegate;
-          await tasks(arg1).ConfigureAwait(false);
+          var handler = (Func<T1, Task>) @delegate;
+          await handler(arg1).ConfigureAwait(false);
         }
       }
     }
@@ -28,8 +28,8 @@ namespace Nucleus.Extensions
       {
         foreach (var @delegate in funcOfTask.GetInvocationList())
         {
-          var tasks = (Func<T1, T2, Task>) @delegate;
-          await tasks(arg1, arg2).ConfigureAwait(false);
+          var handler = (Func<T1, T2, Task>) @delegate;
+          await handler(arg1, arg2).ConfigureAwait(false);
         }
       }
     }
