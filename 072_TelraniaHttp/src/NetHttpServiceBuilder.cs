@@ -33,7 +33,7 @@ namespace Telrania.Http
             if (allowUntrustedHosts)
             {
 #pragma warning disable CA5359
-                httpClientHandler.ServerCertificateCustomValidationCallback = (message, certificate2, arg3, arg4) => true;
+                httpClientHandler.ServerCertificateCustomValidationCallback = (message, certificate, chain, sslPolicyErrors) => true;
 #pragma warning restore CA5359
             }
 
