@@ -133,22 +133,22 @@ namespace ReelsEngine
             _syperSymbols = symbols;
 
             // Groups the symbols by base icon index, since one icon can have several sizes.
-            Dictionary<int, List<Symbol>> dictTemp = new Dictionary<int, List<Symbol>>();
+            Dictionary<int, List<Symbol>> symbolsByIndex = new Dictionary<int, List<Symbol>>();
 
             foreach (var symbol in symbols.ToArray())
             {
-                if (!dictTemp.TryGetValue(symbol.Index, out var list))
+                if (!symbolsByIndex.TryGetValue(symbol.Index, out var sameIndexSymbols))
                 {
-                    list = new List<Symbol>();
-                    dictTemp[symbol.Index] = list;
+                    sameIndexSymbols = new List<Symbol>();
+                    symbolsByIndex[symbol.Index] = sameIndexSymbols;
                 }
-                list.Add(symbol);
+                sameIndexSymbols.Add(symbol);
             }
 
             var symbolComparer = new SymbolComparer();
 
-            _symbols = new Dictionary<int, Symbol[]>(dictTemp.Count);
-            foreach (var kvp in dictTemp)
+            _symbols = new Dictionary<int, Symbol[]>(symbolsByIndex.Count);
+            foreach (var kvp in symbolsByIndex)
             {
                 // Sorting puts the candidates in SymbolComparer order. Both FirstOrDefault and
                 // MapFullSymbols take the first match, so this order decides which size wins.

@@ -183,7 +183,7 @@ namespace ReelsEngine.BaseGame
                 var velocity = new Vector2D(0, config.AnticipatedSpinSpeed);
                 // Stop is called before Play so the stop sound restarts on each direction change
                 // instead of overlapping or being ignored while it is already playing.
-                Action<int> playstop = (obj) => 
+                Action<int> playstop = (reel) => 
                 {
                     var sound = sounds.GetStopReelSound();
                     if (sound != null)
@@ -280,10 +280,10 @@ namespace ReelsEngine.BaseGame
 
                                     // This is a per-iteration copy so the closure sees this
                                     // anticipator index, not the loop variable's final value.
-                                    var num = anticipatorNum;
+                                    var activatorIndex = anticipatorNum;
                                     actions.Add(new FuncIntervalAction(() =>
                                     { 
-                                        anticipatorActivators[num].Start(
+                                        anticipatorActivators[activatorIndex].Start(
                                             closureReel, 
                                             closureAnticipator, 
                                             config.AnticipationIcons[closureAnticipator], 
@@ -306,7 +306,7 @@ namespace ReelsEngine.BaseGame
                                         actions.Add(WaitForStopReel(engine, closureReel));
                                         actions.Add(ActionPlans.Sounds.Stop(sounds.GetReelAccelerationSound()));
 
-                                        var num = anticipatorNum;
+                                        var activatorIndex = anticipatorNum;
                                         var isLose = anticipatorIconFound[anticipatorNum] < config.MinIconsForWin[0];
                                         actions.Add(new FuncIntervalAction(() =>
                                         {
@@ -317,7 +317,7 @@ namespace ReelsEngine.BaseGame
                                             {
                                                 if (isLose)
                                                 {
-                                                    anticipatorActivators[num].Stop(
+                                                    anticipatorActivators[activatorIndex].Stop(
                                                         config.AnticipationReels[closureAnticipator][reel], 
                                                         closureAnticipator, 
                                                         config.AnticipationIcons[closureAnticipator], 
@@ -491,9 +491,9 @@ namespace ReelsEngine.BaseGame
                                 var wild = -1;
                                 // This keeps the last wild in the batch, and its cycle duration
                                 // then overrides the icon animation time.
-                                foreach (var icon2 in animationData[index].IconsBatch.Where(batchIcon => wildIcons.Any(wildIcon => wildIcon.IconIndex == batchIcon.DrawableIndex)))
+                                foreach (var wildBatchIcon in animationData[index].IconsBatch.Where(batchIcon => wildIcons.Any(wildIcon => wildIcon.IconIndex == batchIcon.DrawableIndex)))
                                 {
-                                    wild = icon2.DrawableIndex;
+                                    wild = wildBatchIcon.DrawableIndex;
                                 }
 
                                 if (wild != -1)

@@ -560,38 +560,38 @@ namespace ReelsEngine.BaseGame
             List<List<int>> viewReels, List<AbstractIntervalAction> startWilds,
             List<AbstractIntervalAction> stopWilds, AnimationLinesData data, ISpinConfig config, IReelSoundModel sounds, int blinkIterations)
         {
-            var list = new List<AbstractIntervalAction>();
+            var actions = new List<AbstractIntervalAction>();
             // The looping spin sound is stopped first, since this path may run without the regular
             // stop sequence fading it.
-            list.Add(ActionPlans.Sounds.Stop(sounds.GetStartSpinSound()));
-            list.Add(new ParallelInterval(startWilds));
-            list.Add(BuildAnimationBeforeLinesPlay());
+            actions.Add(ActionPlans.Sounds.Stop(sounds.GetStartSpinSound()));
+            actions.Add(new ParallelInterval(startWilds));
+            actions.Add(BuildAnimationBeforeLinesPlay());
             // The line blinking and the per-line sound run side by side with the same blink
             // duration and count, so they stay in step.
-            list.Add(new ParallelInterval(
+            actions.Add(new ParallelInterval(
                 ActionPlans.Line.StartLineAnimations(engine, lineRenderer, data,
                     animationName, config.BlinkDuration, blinkIterations, WildIcons, WildEnumerator, viewReels, wildActivator),
                 ActionPlans.Sounds.StartLineSound(engine, data,
                     animationName, config.BlinkDuration, blinkIterations, sounds, WildIcons, WildEnumerator, viewReels, wildActivator)
             ));
-             list.Add(new ParallelInterval(stopWilds));
-             return list;
+             actions.Add(new ParallelInterval(stopWilds));
+             return actions;
         }
 
         protected virtual List<AbstractIntervalAction> MakeRegularLineSequenceActions (List<List<int>> viewReels, List<AbstractIntervalAction> startWilds, List<AbstractIntervalAction> stopWilds, AnimationLinesData data, ISpinConfig config, IReelSoundModel sounds, int blinkIterations)
         {
-            var list = new List<AbstractIntervalAction>();
-            list.Add(new ParallelInterval(startWilds));
-            list.Add(BuildAnimationBeforeLinesPlay());
-            list.Add(new ParallelInterval(
+            var actions = new List<AbstractIntervalAction>();
+            actions.Add(new ParallelInterval(startWilds));
+            actions.Add(BuildAnimationBeforeLinesPlay());
+            actions.Add(new ParallelInterval(
                     new ParallelInterval(
                     ActionPlans.Line.StartLineAnimations(engine, lineRenderer, data,
                     animationName, config.BlinkDuration, blinkIterations, WildIcons, WildEnumerator, viewReels, wildActivator)),
                     ActionPlans.Sounds.StartLineSound(engine, data,
                     animationName, config.BlinkDuration, blinkIterations, sounds, WildIcons, WildEnumerator, viewReels, wildActivator)
             ));
-            list.Add(new ParallelInterval(stopWilds));
-            return list;
+            actions.Add(new ParallelInterval(stopWilds));
+            return actions;
         }
         #endregion
     }

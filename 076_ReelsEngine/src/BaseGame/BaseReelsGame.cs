@@ -594,7 +594,7 @@ namespace ReelsEngine.BaseGame
                 OnSlotStop?.Invoke();
             };
 
-            GameLogic.StoppingToStop.Triggered += (obj) =>
+            GameLogic.StoppingToStop.Triggered += (arg) =>
             {
                 // Ends the running stop animation early when the player asks to stop.
                 GameLogic.Stopping.EnterAction.End();
@@ -660,7 +660,7 @@ namespace ReelsEngine.BaseGame
             if (reels == null)
                 return _startGameSpinnedReels;
 
-            var list = new List<List<int>>();
+            var spinnedReels = new List<List<int>>();
 
             var minReelSize = reels[0].Length;
             for (int i = 1; i < reels.Length; i++)
@@ -673,10 +673,10 @@ namespace ReelsEngine.BaseGame
                 for (int j = 0; j < reels.Length; j++)
                     reel.Add(reels[j][i]);
 
-                list.Add(reel);
+                spinnedReels.Add(reel);
             }
 
-            return list;
+            return spinnedReels;
         }
 
         /// <summary>

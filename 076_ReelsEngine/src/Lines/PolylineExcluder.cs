@@ -66,9 +66,9 @@ namespace ReelsEngine.Lines
 					// segment so far is hidden and drawing resumes at the crossing.
 					if (excludedReelNumber % 2 == 0)
 					{
-						PolylinePoint p0 = muttedPolyline[i];
-						p0.Color = Color.Transparent;
-						muttedPolyline[i] = p0;
+						PolylinePoint point = muttedPolyline[i];
+						point.Color = Color.Transparent;
+						muttedPolyline[i] = point;
 						Boolean isVertical;
 						if (isVerticalCrossing.TryGetValue(intersections[z], out isVertical))
 						{

@@ -42,8 +42,8 @@ namespace ReelsEngine.ReelsSceneObjects
 					DrawableIcons.Sort(IconDrawOrderComparer);
 				}
 
-				int num = DrawableIcons.Count;
-				for (int i = 0; i < num; ++i)
+				int iconCount = DrawableIcons.Count;
+				for (int i = 0; i < iconCount; ++i)
 				{
 					GameComponent icon = DrawableIcons[i].Icon;
 					// Icons that are null are skipped, not drawn.
@@ -70,8 +70,8 @@ namespace ReelsEngine.ReelsSceneObjects
 		{
 			base.OnDeinitialize();
 			// Only icons still in the list at teardown are deinitialized.
-			int num = DrawableIcons.Count;
-			for (int i = 0; i < num; ++i)
+			int iconCount = DrawableIcons.Count;
+			for (int i = 0; i < iconCount; ++i)
 			{
 				GameComponent icon = DrawableIcons[i].Icon;
 				if (icon != null)
@@ -106,8 +106,8 @@ namespace ReelsEngine.ReelsSceneObjects
 					DrawableIcons.Sort(IconDrawOrderComparer);
 				}
 
-				int num = DrawableIcons.Count;
-				for (int i = 0; i < num; ++i)
+				int iconCount = DrawableIcons.Count;
+				for (int i = 0; i < iconCount; ++i)
 				{
 					GameComponent icon = DrawableIcons[i].Icon;
 					if (icon == null)
@@ -128,8 +128,8 @@ namespace ReelsEngine.ReelsSceneObjects
 		protected override void OnDeinitialize()
 		{
 			base.OnDeinitialize();
-			int num = DrawableIcons.Count;
-			for ( int i = 0; i < num; ++i )
+			int iconCount = DrawableIcons.Count;
+			for ( int i = 0; i < iconCount; ++i )
 			{
 				GameComponent icon = DrawableIcons[i].Icon;
 				if (icon != null)

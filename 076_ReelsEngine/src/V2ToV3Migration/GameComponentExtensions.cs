@@ -851,23 +851,23 @@ namespace ReelsEngine.V2ToV3Migration
                 return;
             }
 
-            var @object1 = gameComponent as SceneObject;
-            var @object2 = child as SceneObject;
+            var sceneObject = gameComponent as SceneObject;
+            var childSceneObject = child as SceneObject;
 
             // The case where both parent and child are V2.
-            if (@object1 != null && @object2 != null)
+            if (sceneObject != null && childSceneObject != null)
             {
-                @object1.RemoveChild(@object2, mode);
+                sceneObject.RemoveChild(childSceneObject, mode);
                 return;
             }
 
-            var adapter1 = gameComponent as Node2SceneObject;
-            var @object3 = child as SceneObject;
+            var node2SceneObject = gameComponent as Node2SceneObject;
+            var adapterChild = child as SceneObject;
 
             // A V2 child under a V3 adapter is attached to the adapter's wrapped SceneObject.
-            if (adapter1 != null && @object3 != null)
+            if (node2SceneObject != null && adapterChild != null)
             {
-                adapter1.SceneObject.RemoveChild(@object3, mode);
+                node2SceneObject.SceneObject.RemoveChild(adapterChild, mode);
                 return;
             }
 
@@ -883,10 +883,10 @@ namespace ReelsEngine.V2ToV3Migration
             }
 
             // A V3 child under a V2 parent is taken out with the adapter that holds it.
-            var holder = @object1?.Children.OfType<SceneObject2Node>().FirstOrDefault(a => a.Node == abstractNode);
+            var holder = sceneObject?.Children.OfType<SceneObject2Node>().FirstOrDefault(a => a.Node == abstractNode);
             if (holder != null)
             {
-                @object1.RemoveChild(holder, mode);
+                sceneObject.RemoveChild(holder, mode);
                 return;
             }
             // The message names 'AddContent', not RemoveChild.
@@ -949,23 +949,23 @@ namespace ReelsEngine.V2ToV3Migration
                 return;
             }
 
-            var @object1 = gameComponent as SceneObject;
-            var @object2 = child as SceneObject;
+            var sceneObject = gameComponent as SceneObject;
+            var childSceneObject = child as SceneObject;
 
             // The case where both parent and child are V2.
-            if (@object1 != null && @object2 != null)
+            if (sceneObject != null && childSceneObject != null)
             {
-                @object1.AddChild(@object2);
+                sceneObject.AddChild(childSceneObject);
                 return;
             }
 
-            var adapter1 = gameComponent as Node2SceneObject;
-            var @object3 = child as SceneObject;
+            var node2SceneObject = gameComponent as Node2SceneObject;
+            var adapterChild = child as SceneObject;
 
             // A V2 child under a V3 adapter goes onto the adapter's wrapped SceneObject.
-            if (adapter1 != null && @object3 != null)
+            if (node2SceneObject != null && adapterChild != null)
             {
-                adapter1.SceneObject.AddChild(@object3);
+                node2SceneObject.SceneObject.AddChild(adapterChild);
                 return;
             }
 
@@ -981,27 +981,27 @@ namespace ReelsEngine.V2ToV3Migration
             }
             
             var adapter = gameComponent as SceneObject2Node;
-            var node3 = child as ContainerNode;
+            var containerChild = child as ContainerNode;
 
             // A V3 child under a V2 adapter is added only when it is a ContainerNode. Other V3
             // nodes, and a null child that matched nothing above, throw.
-            if (adapter != null && node3 != null)
+            if (adapter != null && containerChild != null)
             {
-                adapter.Node.AddChild(node3);
+                adapter.Node.AddChild(containerChild);
                 return;
             }
 
             // A V3 child under a V2 parent goes in through an adapter that holds it.
-            if (@object1 != null && abstractNode != null)
+            if (sceneObject != null && abstractNode != null)
             {
-                @object1.AddChild(new SceneObject2Node(@object1.Game, abstractNode));
+                sceneObject.AddChild(new SceneObject2Node(sceneObject.Game, abstractNode));
                 return;
             }
 
             // A V2 child under a V3 parent (113's multiplier on the footer) goes in through an adapter that holds it.
-            if (node != null && @object2 != null)
+            if (node != null && childSceneObject != null)
             {
-                node.AddChild(new Node2SceneObject(node.Game, @object2));
+                node.AddChild(new Node2SceneObject(node.Game, childSceneObject));
                 return;
             }
             throw new ArgumentException($"Can not cast.{ gameComponent } in 'AddChild' { (gameComponent == null ? " Component is null" : string.Empty) }");
@@ -1011,38 +1011,38 @@ namespace ReelsEngine.V2ToV3Migration
         /// <summary>
         /// Changes text (V2.AbstractTextRendererSceneObject.TextRenderer / V3.AbstractTextRendererNode.TextRenderer).
         /// </summary>
-        /// <param name="obj">Game component.</param>
+        /// <param name="gameComponent">Game component.</param>
         /// <param name="value">Text.</param>
-        public static void ChangeText(this GameComponent obj, long value)
+        public static void ChangeText(this GameComponent gameComponent, long value)
         {
             // The number is formatted with comma group separators before display, for example
             // 1234567 becomes "1,234,567".
-            obj.ChangeText(value.ToCommaSeparatedString());
+            gameComponent.ChangeText(value.ToCommaSeparatedString());
         }
     
 
         /// <summary>
         /// Changes text (V2.AbstractTextRendererSceneObject.TextRenderer / V3.AbstractTextRendererNode.TextRenderer).
         /// </summary>
-        /// <param name="obj">Game component.</param>
+        /// <param name="gameComponent">Game component.</param>
         /// <param name="value">Text.</param>
-        public static void ChangeText(this GameComponent obj, int value)
+        public static void ChangeText(this GameComponent gameComponent, int value)
         {
 
             // Uses the same comma grouping as the long overload.
-            obj.ChangeText(value.ToCommaSeparatedString());
+            gameComponent.ChangeText(value.ToCommaSeparatedString());
         }
     
 
         /// <summary>
         /// Changes text (V2.AbstractTextRendererSceneObject.TextRenderer / V3.AbstractTextRendererNode.TextRenderer).
         /// </summary>
-        /// <param name="obj">Game component.</param>
+        /// <param name="gameComponent">Game component.</param>
         /// <param name="value">Text.</param>
-        public static void ChangeText(this GameComponent obj, double value)
+        public static void ChangeText(this GameComponent gameComponent, double value)
         {
             // The formatting of the fractional part is left to ToCommaSeparatedString.
-            obj.ChangeText(value.ToCommaSeparatedString());
+            gameComponent.ChangeText(value.ToCommaSeparatedString());
         }
     
 
@@ -1362,11 +1362,11 @@ namespace ReelsEngine.V2ToV3Migration
             // name that leads to it. A missing state throws before any event is sent.
             if (gameComponent is SceneObject)
             {
-                SceneObject obj = (SceneObject) gameComponent;
+                SceneObject sceneObject = (SceneObject) gameComponent;
                 
                 // This dereferences StateMachine without a null check. A V2 object without a state
                 // machine throws NullReferenceException.
-                if (obj.StateMachine.FindStateById(eventId) == null) {
+                if (sceneObject.StateMachine.FindStateById(eventId) == null) {
                     throw new StateNotFoundException($"Can not find state with id \"{ eventId }\"");
                 }
                 
@@ -1375,18 +1375,18 @@ namespace ReelsEngine.V2ToV3Migration
                 if (fromStateId != null)
                 {
                     
-                    BaseState state = obj.StateMachine.FindStateById<BaseState>(fromStateId);
+                    BaseState state = sceneObject.StateMachine.FindStateById<BaseState>(fromStateId);
 
                     // A missing fromStateId yields null, and the active states never contain null,
                     // so the call returns.
-                    if (!obj.StateMachine.GetActiveStates().Contains(state))
+                    if (!sceneObject.StateMachine.GetActiveStates().Contains(state))
                     {
                         return;
                     }
                 }
                 // SendEvent acts right away instead of queueing like PostStateMachineEvent, so
                 // this transition can jump ahead of events already posted.
-                obj.StateMachine.SendEvent(new ParamEvent<string>(eventId));
+                sceneObject.StateMachine.SendEvent(new ParamEvent<string>(eventId));
                 return ;
             }
 
@@ -1463,22 +1463,22 @@ namespace ReelsEngine.V2ToV3Migration
         /// <summary>
         /// Creates an action that moves the game component to the placeholder.
         /// </summary>
-        /// <param name="obj">The game component.</param>
+        /// <param name="gameComponent">The game component.</param>
         /// <param name="placeholder">The placeholder game component.</param>
         /// <returns>Action.</returns>
-        public static InterpolateIntervalAction<Vector2D> MoveToObject(this GameComponent obj, GameComponent placeholder)
+        public static InterpolateIntervalAction<Vector2D> MoveToObject(this GameComponent gameComponent, GameComponent placeholder)
         {
-            if (obj is SceneObject)
+            if (gameComponent is SceneObject)
             {
                 // The "as" cast yields a null placeholder when the versions differ. The mismatch
                 // is passed to the action rather than reported here.
-                return new Evtero.Ext.MoveToObject((SceneObject) obj, placeholder as SceneObject);
+                return new Evtero.Ext.MoveToObject((SceneObject) gameComponent, placeholder as SceneObject);
             }
-            if (obj is AbstractNode)
+            if (gameComponent is AbstractNode)
             {
-                return new MoveToObjectV3((AbstractNode) obj, placeholder as AbstractNode);
+                return new MoveToObjectV3((AbstractNode) gameComponent, placeholder as AbstractNode);
             }
-            throw new ArgumentException($"Can not cast.{ obj } in 'MoveToObject'");
+            throw new ArgumentException($"Can not cast.{ gameComponent } in 'MoveToObject'");
         }
     
 
@@ -1525,22 +1525,22 @@ namespace ReelsEngine.V2ToV3Migration
         /// <summary>
         /// Posts the finite state machine event and wait.
         /// </summary>
-        /// <param name="obj">The object.</param>
+        /// <param name="gameComponent">The game component.</param>
         /// <param name="actionName">Name of the action.</param>
         /// <param name="duration">The duration.</param>
         /// <returns>Action.</returns>
-        public static AbstractIntervalAction PostStateMachineEventAndWait(this GameComponent obj, string actionName, float duration = 0)
+        public static AbstractIntervalAction PostStateMachineEventAndWait(this GameComponent gameComponent, string actionName, float duration = 0)
         {
             // actionName is used both as the state id to look up and as the event to post, so the
             // two must match.
-            var stateActionExists = obj.GetStateMachine().FindStateById(actionName);
+            var stateActionExists = gameComponent.GetStateMachine().FindStateById(actionName);
 
             if (stateActionExists != null)
             {
                 // Builds a sequence that posts the event, then waits. A duration that rounds to
                 // more than 0 is used in milliseconds, for example 149.6 gives 150. Otherwise the
                 // wait is the target state's EnterAction duration, or 0 without one.
-                return new SequenceInterval(new FuncIntervalAction(() => obj.PostStateMachineEvent(actionName), true), new EmptyIntervalAction(0){DurationInMilliseconds = Math.Round(duration) > 0 ? (int)Math.Round(duration) : stateActionExists.EnterAction?.DurationInMilliseconds ?? 0});
+                return new SequenceInterval(new FuncIntervalAction(() => gameComponent.PostStateMachineEvent(actionName), true), new EmptyIntervalAction(0){DurationInMilliseconds = Math.Round(duration) > 0 ? (int)Math.Round(duration) : stateActionExists.EnterAction?.DurationInMilliseconds ?? 0});
             }
             // Null, not an empty action, when the state is missing, so callers have to check the
             // result.
