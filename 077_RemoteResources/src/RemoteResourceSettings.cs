@@ -28,16 +28,16 @@ namespace RemoteResources
         /// </summary>
         public void Set(TBundleId bundleId, List<TResource> resources)
         {
-            var localList = GetInternal(bundleId);
-            localList.Clear();
-            localList.AddRange(resources);
+            var bundleResources = GetInternal(bundleId);
+            bundleResources.Clear();
+            bundleResources.AddRange(resources);
             Save();
         }
 
         public void Update(TResource resource)
         {
-            var list = GetInternal(resource.BundleId);
-            var matching = list.Find(r => r.FileName == resource.FileName);
+            var bundleResources = GetInternal(resource.BundleId);
+            var matching = bundleResources.Find(r => r.FileName == resource.FileName);
             if (matching != null)
             {
                 // Only the offset is copied onto a stored entry with the same file name; other
@@ -46,18 +46,18 @@ namespace RemoteResources
             }
             else
             {
-                list.Add(resource);
+                bundleResources.Add(resource);
             }
             Save();
         }
 
         public void Delete(TResource resource)
         {
-            var list = GetInternal(resource.BundleId);
-            var matching = list.Find(r => r.FileName == resource.FileName);
+            var bundleResources = GetInternal(resource.BundleId);
+            var matching = bundleResources.Find(r => r.FileName == resource.FileName);
             if (matching != null)
             {
-                list.Remove(matching);
+                bundleResources.Remove(matching);
             }
             // Saves even when nothing matched and nothing was removed.
             Save();
