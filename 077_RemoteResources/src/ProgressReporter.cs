@@ -73,7 +73,7 @@ namespace RemoteResources
         {
             lock (_progress)
             {
-                return _states.TryGetValue(bundleId, out var state) ? state : (ProgressState?)null;
+                return _states.TryGetValue(bundleId, out var state) ? state : null;
             }
         }
 
