@@ -66,16 +66,16 @@ namespace Slots.Android
 		{
 			using (var editor = _sharedPrefs.Edit())
 			{
-				string s;
+				string json;
 				if (typeof(T) == typeof(DateTime))
 				{
-					s = JsonConvert.SerializeObject(((DateTime)(object)value).Ticks);
+					json = JsonConvert.SerializeObject(((DateTime)(object)value).Ticks);
 				}
 				else
 				{
-					s = JsonConvert.SerializeObject(value);
+					json = JsonConvert.SerializeObject(value);
 				}
-				editor.PutString(key, s);
+				editor.PutString(key, json);
 				// Commit writes synchronously before the editor is disposed.
 				editor.Commit();
 			}
