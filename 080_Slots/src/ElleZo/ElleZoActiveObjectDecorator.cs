@@ -37,7 +37,7 @@ namespace ElleZo
             return Enqueue(async () =>
             {
                 await _elleZo.Logout();
-                return (ElleZoId)null;
+                return null;
             });
         }
 
