@@ -1,4 +1,4 @@
-// Stand-in tool: makes the missing art's blank placeholders. The first commit holds none of the
+// Stand-in tool: makes the missing art's blank placeholders. The source tree holds none of the
 // scenes that the lobby and the machines read (V3 scenes come only in the engine's binary packages,
 // .bip), nor the machines' packages; this writes, from a plain-text list of the nodes that the code
 // looks up (scenes.txt, machines.txt), one package a folder with those scenes: each node its type and

@@ -37,9 +37,9 @@ namespace StandIns
         protected override void Map(WebApplication app)
         {
             var getOrHead = new[] { "GET", "HEAD" };
-            app.MapMethods("/files/{**path}", getOrHead, (Func<string, Task<IResult>>)File);
+            app.MapMethods("/files/{**path}", getOrHead, File);
             app.MapGet("/bundles", Bundles);
-            app.MapMethods("/bundles/{name}.zip", getOrHead, (Func<string, IResult>)Bundle);
+            app.MapMethods("/bundles/{name}.zip", getOrHead, Bundle);
         }
 
         private string[] BundleFolders()

@@ -33,8 +33,8 @@ namespace Android.Runtime
     public struct JValue
     {
         readonly long value;
-        public JValue(IntPtr value) { this.value = (long)value; }
-        public JValue(IJavaObject value) { this.value = value == null ? 0 : (long)value.Handle; }
+        public JValue(IntPtr value) { this.value = value; }
+        public JValue(IJavaObject value) { this.value = value == null ? 0 : value.Handle; }
         public JValue(bool value) { this.value = value ? 1 : 0; }
         public JValue(sbyte value) { this.value = value; }
         public JValue(char value) { this.value = value; }

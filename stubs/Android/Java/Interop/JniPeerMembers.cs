@@ -88,8 +88,8 @@ namespace Java.Interop
     public struct JniArgumentValue
     {
         readonly long value;
-        public JniArgumentValue(IntPtr value) { this.value = (long)value; }
-        public JniArgumentValue(JniObjectReference value) { this.value = (long)value.Handle; }
+        public JniArgumentValue(IntPtr value) { this.value = value; }
+        public JniArgumentValue(JniObjectReference value) { this.value = value.Handle; }
         public JniArgumentValue(bool value) { this.value = value ? 1 : 0; }
         public JniArgumentValue(int value) { this.value = value; }
         public JniArgumentValue(long value) { this.value = value; }

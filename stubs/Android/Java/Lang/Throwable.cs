@@ -13,7 +13,7 @@ namespace Java.Lang
         IntPtr handle;
 
         public Throwable() : this((string)null) { }
-        public Throwable(string message) : this(message, (Throwable)null) { }
+        public Throwable(string message) : this(message, null) { }
         public Throwable(string message, Throwable cause) : base(message, cause) { SetHandle(JNIEnv.NewHandle(null), JniHandleOwnership.TransferLocalRef); }
         public Throwable(Throwable cause) : this(cause?.Message, cause) { }
         public Throwable(IntPtr handle, JniHandleOwnership transfer) { SetHandle(handle, transfer); }
