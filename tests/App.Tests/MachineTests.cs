@@ -147,7 +147,7 @@ namespace App.Tests
                 // (a big win, or a mega win where another line wins beside the cheat's: the server's win type)
                 Assert.Equal(ZALVETIA.Machines.Slot.ExtraWinsComponents.ExtraWinHelper.IsMegaWin(slot.ReelsGame.CurrentResponse.WinType)
                     ? ZALVETIA.Machines.ExtraWinType.MegaWin : ZALVETIA.Machines.ExtraWinType.BigWin, bigWins[0]);
-                var bet = GameServer.StartingBalance + (long)slot.ResponseWrapper.SpinResult.winAmount - servers.Game.Balance;
+                var bet = GameServer.StartingBalance + slot.ResponseWrapper.SpinResult.winAmount - servers.Game.Balance;
                 // The spin's bet times the answer's experience multiplier is the player's experience.
                 Assert.Equal(bet, container.Resolve<ExperienceController>().Experience);
                 Assert.True(StartedApp.LoggedErrors().Length == 0, "logged: " + string.Join("\n", StartedApp.LoggedErrors()));
@@ -696,7 +696,7 @@ namespace App.Tests
                     configuration.Reels = strips;
                     Assert.True(icon == null || (icon == configuration.ScatterIcon ? answer.freeSpins > 0 : answer.winAmount > 0), $"{icon} won");
                     // (the first spin's bet taken and its win paid)
-                    Assert.True(icon != null || servers.Game.Balance == GameServer.StartingBalance - slot.FooterComponent.Footer.TotalBet + (long)answer.winAmount);
+                    Assert.True(icon != null || servers.Game.Balance == GameServer.StartingBalance - slot.FooterComponent.Footer.TotalBet + answer.winAmount);
                     if (icon == configuration.ScatterIcon)
                     {
                         // Left by the lobby's button during its free spins and opened again, it goes on with those left (the start's last
@@ -943,7 +943,7 @@ namespace App.Tests
         }
 
         /// <summary>
-        /// 9's bonus left under way (issue 80): opened by a spin, left at its intro by a touch on the lobby's button, and 9 opened
+        /// 9's bonus left under way: opened by a spin, left at its intro by a touch on the lobby's button, and 9 opened
         /// again from the lobby's row, which offers it in its restore popup (a node scene of the lobby's newer form, from the shipped
         /// packages); a touch on the popup's play restores it, and the player's fingers play it to its win, paid on the server, as
         /// from the spin; the machine is idle and spins on.

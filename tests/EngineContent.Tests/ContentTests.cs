@@ -126,7 +126,7 @@ namespace EngineContent.Tests
 
             var container = Assert.IsType<ContainerNode>(root);
             var child = Assert.Single(container.Children);
-            Assert.Equal(new Vector2D(12, 34), ((AbstractNode)child).TransformModel.Position);
+            Assert.Equal(new Vector2D(12, 34), child.TransformModel.Position);
             Assert.NotSame(root, manager.Load<AbstractNode>("lobby/scene.object"));
         }
 
@@ -143,7 +143,7 @@ namespace EngineContent.Tests
             var root = t.Game.ContentManager.Load<Evtero.Scene.V2.SceneObject>("ui/scene.json");
 
             var child = Assert.Single(root.Children);
-            Assert.Equal(new Vector2D(3, 4.5f), ((Evtero.Scene.V2.SceneObject)child).TransformModel.Position);
+            Assert.Equal(new Vector2D(3, 4.5f), child.TransformModel.Position);
             Assert.True(root.Actions.ContainsKey("show"));
             var machine = Assert.IsType<Evtero.Fsm.ExclusiveState>(root.StateMachine);
             Assert.Equal("idle", machine.InitialState.Id);

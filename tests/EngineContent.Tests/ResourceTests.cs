@@ -65,7 +65,7 @@ namespace EngineContent.Tests
             Assert.Equal("fonts/main.png", font.TextureName);
             Assert.Equal(new[] { (int)'A', 'V' }, new[] { font.Glyphs[0].Id, font.Glyphs[1].Id });
             Assert.Equal((12, 10), (font.LineHeight, font.BaseLine));
-            Assert.Equal(-2, font.Kernings[(uint)(('A' << 16) | 'V')]);
+            Assert.Equal(-2, font.Kernings[('A' << 16) | 'V']);
 
             var option = package.ReadResource<TextureOptionResource>("ui/buttons.png");
             Assert.True(option.GenerateMips);

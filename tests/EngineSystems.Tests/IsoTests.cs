@@ -64,7 +64,7 @@ namespace EngineSystems.Tests
 			node.Update(new GameTime(2, TimeSpan.FromMilliseconds(16), TimeSpan.FromMilliseconds(16)));
 			Assert.Same(map.GetData(new TileIndex(2, 2)).View, view.Parent);
 			Assert.Equal(new Vector2D(5.0f, 2.5f - 6.0f), view.TransformModel.Position);
-			Assert.Equal(0, ((ContainerNode)map.GetData(new TileIndex(1, 2)).View).Children.Count);
+			Assert.Equal(0, map.GetData(new TileIndex(1, 2)).View.Children.Count);
 		}
 
 		[Fact]

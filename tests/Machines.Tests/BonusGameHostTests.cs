@@ -1039,7 +1039,7 @@ namespace Machines.Tests
 
             // The player leaves while it reveals: the game closes, and its reveal ends with it (the rest of the photos, which it would
             // reveal next, are gone with its scene).
-            host.OnGameThread(() => ((Slots.Common.Navigation.INavigationBackSupport)bonusHost.MiniGame).OnNavigateBack());
+            host.OnGameThread(() => bonusHost.MiniGame.OnNavigateBack());
             host.RunUntil(() => bonusHost.MiniGame == null, "the game closes");
             var frames = 0;
             host.RunUntil(() => ++frames > 120, "the reveal's time has passed");
@@ -1139,7 +1139,7 @@ namespace Machines.Tests
                 }
                 var (before, state) = (host.Server.Balance, State(target));
                 picked.Add(target.Id);
-                SmartMiniGameTests.Tap(host, (SceneObject)target.Parent, target.Id);
+                SmartMiniGameTests.Tap(host, target.Parent, target.Id);
                 // (paid, and its answer heard: the picked item plays it, where it has states)
                 host.RunUntil(() => (lost || host.Server.Balance > before) && (target.StateMachine == null || State(target) != state) || host.LoggedErrors.Count > 0, target.Id + " is paid");
                 Assert.Empty(host.LoggedErrors);

@@ -712,7 +712,7 @@ namespace Machines.Tests
             host.RunUntil(() => Seen() && visited.Contains("Idle") && ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle), "the re-spins end in idle");
             Assert.Equal(new[] { "Stop", "BeginRespins", "Stop", "Stop", "Stop", "EndOfRespins", "Idle" }, visited);
             var reSpinsWin = machine.GetStop().CurrentResponse.WinAmount;
-            Assert.Equal(new[] { ((long)reSpinsWin).ToString("N0", System.Globalization.CultureInfo.InvariantCulture) }, endPopup);
+            Assert.Equal(new[] { reSpinsWin.ToString("N0", System.Globalization.CultureInfo.InvariantCulture) }, endPopup);
             Assert.Equal(GameServer.StartingBalance - configuration.Bets[0] + wins[0] + reSpinsWin, server.Balance);
             Assert.Equal(server.Balance, machineScope.Resolve<GameSession>().CurrentCoins);
             Assert.Equal(reSpinsWin, machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.Footer.WinAmount.FooterWinAmountController>().CurrentWinAmount);

@@ -1277,7 +1277,7 @@ namespace Machines.Tests
                 var spins = 0;
                 stateMachine.Scatter.Entering += () => opened = game.ResponseWrapper.SpinResult.minigameId;
                 long won = 0;
-                stateMachine.MakeRequest.ParamedEntered += (answer, _) => (spins, won) = (spins + 1, won + (long)answer.WinAmount);
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => (spins, won) = (spins + 1, won + answer.WinAmount);
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 // (117's scatter win is its plan builder's: a yellow bound round each scatter.)
                 if (machine == 117)
@@ -1447,7 +1447,7 @@ namespace Machines.Tests
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 var spins = 0;
                 long won = 0;
-                stateMachine.MakeRequest.ParamedEntered += (answer, _) => (spins, won) = (spins + 1, won + (long)answer.WinAmount);
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => (spins, won) = (spins + 1, won + answer.WinAmount);
                 for (var spin = 1; spin <= 2; spin++)
                 {
                     environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
@@ -1892,7 +1892,7 @@ namespace Machines.Tests
                 Assert.Equal(scenes, Scenes().Count);
                 // (taken away once: the engine warned of no second dispose)
                 Assert.DoesNotContain(host.LoggedWarnings, warning => warning.StartsWith("Double dispose"));
-                Assert.Equal(GameServer.StartingBalance - bet + (long)answers[0].WinAmount, server.Balance);
+                Assert.Equal(GameServer.StartingBalance - bet + answers[0].WinAmount, server.Balance);
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
             });
         }
@@ -1931,7 +1931,7 @@ namespace Machines.Tests
                 foreach (var state in new[] { stateMachine.BeginFreeSpins, stateMachine.FreeSpin, stateMachine.EndOfFreeSpins })
                     state.Entering += () => states.Add(state.Id);
                 var wins = new List<long>();
-                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add(answer.WinAmount);
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
                 // Their start's popup holds them; once it closes they play, and their end's popup holds the slot.
@@ -3220,7 +3220,7 @@ namespace Machines.Tests
                     environment.EventAggregator.AddListener(listener);
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 var wins = new List<long>();
-                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add(answer.WinAmount);
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
                 Evtero.Scene.V3.Widgets.ButtonNode dice = null;
@@ -3559,7 +3559,7 @@ namespace Machines.Tests
                 environment.EventAggregator.AddListener(games);
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 var wins = new List<long>();
-                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add(answer.WinAmount);
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
 
                 host.RunUntil(() => freeSpins.Start != null, "the wheel's free spins start");
@@ -3711,10 +3711,10 @@ namespace Machines.Tests
                 var environment = (ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment;
                 var stateMachine = environment.GetGameStateMachine<ReelsEngine.BaseGame.GameStateMachine.GameStateMachine<SpinResponse>>();
                 var wins = new List<long>();
-                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add(answer.WinAmount);
                 // (93's free spin after a winning one is asked through its free-fall state machine's respin request.)
                 if (stateMachine is ZALVETIA.Machines.Slot.SlotCommon.Slot57.FreeFallGameStateMachine<SpinResponse> freeFall)
-                    freeFall.Respin.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                    freeFall.Respin.ParamedEntered += (answer, _) => wins.Add(answer.WinAmount);
                 foreach (var round in new[] { "first", "second" })
                 {
                     var freeSpins = new FreeSpinsPopups();
@@ -3871,7 +3871,7 @@ namespace Machines.Tests
 
                 host.RunUntil(Watch, "the re-spins end in their idle state");
                 var reSpin = answers.Last();
-                Assert.Equal(GameServer.StartingBalance - bet + answers.Sum(answer => (long)answer.WinAmount), server.Balance);
+                Assert.Equal(GameServer.StartingBalance - bet + answers.Sum(answer => answer.WinAmount), server.Balance);
                 host.RunUntil(() => reSpin.WinAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "the footer shows the re-spin's win");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
                 if (feature == 1)
@@ -3944,7 +3944,7 @@ namespace Machines.Tests
                 Assert.Equal(feature, Assert.Single(finished));
                 // (The special icons' re-spins end early where their icons fill the view.)
                 Assert.InRange(answers.Count, 1, feature == 3 ? server.Configuration(machine).DanceBoardReSpinsWon : 1);
-                Assert.Equal(GameServer.StartingBalance - bet + played + answers.Sum(answer => (long)answer.WinAmount), server.Balance);
+                Assert.Equal(GameServer.StartingBalance - bet + played + answers.Sum(answer => answer.WinAmount), server.Balance);
                 var reSpin = answers.Last();
                 host.RunUntil(() => reSpin.WinAmount.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "the footer shows the re-spins' win");
                 Assert.True(played > 0);
@@ -4125,7 +4125,7 @@ namespace Machines.Tests
                 var freeSpins = new FreeSpinsPopups();
                 environment.EventAggregator.AddListener(freeSpins);
                 var wins = new List<long>();
-                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add((long)answer.WinAmount);
+                stateMachine.MakeRequest.ParamedEntered += (answer, _) => wins.Add(answer.WinAmount);
                 environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.FreeSpin;
                 host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                 host.RunUntil(() => freeSpins.Start != null, "the orbs' free spins start");
@@ -4433,7 +4433,7 @@ namespace Machines.Tests
 
                 host.RunUntil(() => answers.Count == 3 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s re-spins end in its idle state");
                 Assert.Equal(machine == 200 ? 1 : 0, closed.Count);
-                var won = (long)answers.Last().WinAmount;
+                var won = answers.Last().WinAmount;
                 host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the re-spins' win");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
                 Assert.Equal(GameServer.StartingBalance - bet + won, server.Balance);
@@ -4503,7 +4503,7 @@ namespace Machines.Tests
                 Assert.Equal(Enumerable.Range(0, 4).Select(answer => answer == landing ? 3 : 0), answers.Select(answer => answer.ViewReels[wildReel].Count(icon => icon == wild)));
                 Assert.Empty(Drawn());
                 Assert.Single(closed);
-                var won = (long)answers.Last().WinAmount;
+                var won = answers.Last().WinAmount;
                 Assert.Equal(GameServer.StartingBalance - bet + won, server.Balance);
                 host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, "machine 200's footer shows the re-spins' win");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
@@ -4581,7 +4581,7 @@ namespace Machines.Tests
                 host.RunUntil(() => answers.Count == 2 && answers.Last().ReSpinCount == 0 && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"machine {machine}'s re-spins end in its idle state");
                 Assert.Equal(machine == 200 ? 1 : 0, closed.Count);
                 Assert.True(played > 0);
-                var won = (long)answers.Last().WinAmount;
+                var won = answers.Last().WinAmount;
                 Assert.Equal(GameServer.StartingBalance - bet + won, server.Balance);
                 host.RunUntil(() => won.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text, $"machine {machine}'s footer shows the re-spins' win");
                 Assert.Equal(server.Balance, environment.GameSession.CurrentCoins);
@@ -4976,7 +4976,7 @@ namespace Machines.Tests
                 Action back = null;
                 host.RunUntil(() => popups.Count == 1 && (back = FindButton(host.Game, "back_button")) != null, "the jackpot's popup shows");
                 // (The jackpot: what the server paid beyond the spin's lines.)
-                var win = (long)game.ResponseWrapper.SpinResult.winAmount;
+                var win = game.ResponseWrapper.SpinResult.winAmount;
                 var jackpot = server.Balance - (GameServer.StartingBalance - bet + win);
                 Assert.True(jackpot > 10 * bet, $"the jackpot paid {jackpot:N0}");
                 string Text(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetFormattedTextLine(ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch(popups[0], id)).Text;
@@ -5031,7 +5031,7 @@ namespace Machines.Tests
                 string Text(string id) => ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetFormattedTextLine(ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch(popups[1], id)).Text;
                 Assert.Equal(jackpot.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture), Text("total_win_text"));
                 host.OnGameThread(back);
-                var win = (long)game.ResponseWrapper.SpinResult.winAmount + jackpot;
+                var win = game.ResponseWrapper.SpinResult.winAmount + jackpot;
                 Assert.Equal(GameServer.StartingBalance - bet + win, server.Balance);
                 host.RunUntil(() => stateMachine.ActiveStateIs(stateMachine.Idle.Id) && win.ToString("N0") == game.FooterComponent.Footer.SlotFooter.WinText.TextRenderer.Text,
                     "the machine is back in idle, its footer showing the jackpot and the spin's win");
@@ -5452,7 +5452,7 @@ namespace Machines.Tests
                 var fall = Assert.Single(answers);
                 Assert.False(fall.ProceedEvaluation);
                 Assert.All(Enumerable.Range(0, 5).SelectMany(reel => Enumerable.Range(0, 3).Select(row => game.ReelsGame.ReelEngine.GetStopedIconIndex(reel, row))), icon => Assert.Equal(6, icon));
-                Assert.Equal(balance + (long)fall.WinAmount, server.Balance);
+                Assert.Equal(balance + fall.WinAmount, server.Balance);
                 Assert.Equal(server.Balance, ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).GameSession.CurrentCoins);
             });
         }
@@ -5479,7 +5479,7 @@ namespace Machines.Tests
                     environment.CheatArea.LastCheat = Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Line;
                     host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
                     host.RunUntil(() => spins == spin && stateMachine.ActiveStateIs(stateMachine.Idle.Id), $"the spin with {icon} on the middle reel ends in idle");
-                    won += (long)stateMachine.Stop.CurrentResponse.WinAmount;
+                    won += stateMachine.Stop.CurrentResponse.WinAmount;
                 }
 
                 Assert.Equal(GameServer.StartingBalance - 2 * bet + won, server.Balance);
@@ -5883,7 +5883,7 @@ namespace Machines.Tests
 
                 var result = game.ResponseWrapper.SpinResult;
                 // (Machine 83's win is its magician's re-spin's, which its show puts on the stop's answer: the spin's and the clones'.)
-                var win = machine == 83 ? (long)stateMachine.Stop.CurrentResponse.WinAmount : result.winAmount;
+                var win = machine == 83 ? stateMachine.Stop.CurrentResponse.WinAmount : result.winAmount;
                 Assert.Equal(GameServer.StartingBalance - bet + win, server.Balance);
                 // The reels stop on the server's view, read row by row (viewReels[row][reel]): its first row (machine 210's
                 // last: its short reels' first cell is no real position, where its spin request puts a filler icon).
