@@ -3,11 +3,27 @@
 // Every public property that has a setter travels, whatever its JSON attributes say, and so do public fields;
 // properties without a setter are left out. An object met a second time is written as a reference to the first
 // and read back as that same object, so graphs with cycles (a selector chain's StartFrom and Next) travel too.
+// The library's binary settings can name a TypeNameConverter: the types named in a read graph are then resolved by it.
+using System;
 using System.IO;
 using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using Newtonsoft.Json.Serialization;
+using Polenter.Serialization.Advanced.Serializing;
+
+namespace Polenter.Serialization.Advanced.Serializing
+{
+    /// <summary>
+    /// Converts a type to its name and a name back to its type.
+    /// </summary>
+    public interface ITypeNameConverter
+    {
+        string ConvertToTypeName(Type type);
+
+        Type ConvertToType(string typeName);
+    }
+}
 
 namespace Polenter.Serialization
 {
@@ -25,6 +41,13 @@ namespace Polenter.Serialization
         public SharpSerializer(bool binarySerialization)
         {
             _binarySerialization = binarySerialization;
+        }
+
+        public SharpSerializer(SharpSerializerBinarySettings settings)
+            : this(binarySerialization: true)
+        {
+            if (settings.AdvancedSettings.TypeNameConverter != null)
+                _serializer.SerializationBinder = new ConverterBinder(settings.AdvancedSettings.TypeNameConverter);
         }
 
         /// <summary>
@@ -87,9 +110,43 @@ namespace Polenter.Serialization
             }
         }
 
+        /// <summary>
+        /// Names types as before and reads them through the converter; the stand-in's own envelope is no type of the graph.
+        /// </summary>
+        private sealed class ConverterBinder : DefaultSerializationBinder
+        {
+            private readonly ITypeNameConverter _converter;
+
+            public ConverterBinder(ITypeNameConverter converter)
+            {
+                _converter = converter;
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (typeName == typeof(Envelope).FullName && assemblyName == typeof(Envelope).Assembly.GetName().Name)
+                    return typeof(Envelope);
+
+                return _converter.ConvertToType(assemblyName == null ? typeName : typeName + ", " + assemblyName);
+            }
+        }
+
         private sealed class Envelope
         {
             public object Value { get; set; }
         }
+    }
+
+    public sealed class SharpSerializerBinarySettings
+    {
+        public AdvancedSharpSerializerBinarySettings AdvancedSettings { get; set; } = new AdvancedSharpSerializerBinarySettings();
+    }
+
+    public sealed class AdvancedSharpSerializerBinarySettings
+    {
+        /// <summary>
+        /// Resolves the type names read; null resolves any type by its name.
+        /// </summary>
+        public ITypeNameConverter TypeNameConverter { get; set; }
     }
 }

@@ -72,6 +72,42 @@ namespace Automation.Tests
             }
         }
 
+        /// <summary>A type that is none of the communicator's: it counts the instances made of it.</summary>
+        public sealed class NotACommand
+        {
+            public static int Made;
+
+            public NotACommand()
+            {
+                Made++;
+            }
+        }
+
+        [Fact]
+        public async Task APayloadOfATypeOutsideTheCommunicatorIsRefusedUnread()
+        {
+            using var host = new GameHost(BuildScene);
+            var port = Net.FreePort();
+            var server = new TestPluginServer(new HttpListenerDefaultFactory(), HostingPlatform.Win32LocalHost, port, new JsonConverter(), new CommunicationPlugin(host.Game));
+            server.Start();
+            try
+            {
+                var request = new MemoryStream();
+                new SharpSerializer(binarySerialization: true).Serialize(new NotACommand(), request);
+                NotACommand.Made = 0;
+
+                var response = await Net.Send(port, HttpMethod.Post, "/communicator/processCommand?commandName=" + nameof(GetObjectCommand), new ByteArrayContent(request.ToArray()));
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Equal(0, NotACommand.Made);
+                // The communicator's own commands are read as before.
+                Assert.IsType<SceneNode>(await PostCommand(port, new GetObjectCommand { Selector = ById("c"), State = ObjectState.None }));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
         [Fact]
         public async Task UnsupportedCommandsAndFailingHandlersAnswerMinusOne()
         {
