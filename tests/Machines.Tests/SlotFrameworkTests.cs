@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using ReelsEngine.BaseGame.Config;
 using ReelsEngine.BaseGame.GameStateMachine;
 using ReelsEngine.BaseGame.GameStateMachine.Events;
+using ReelsEngine.BaseGame.GameStateMachine.Transitions;
 using ReelsEngine.BaseGame.ReelNetAPI;
 using ZALVETIA.Machines.Slot.Common.Infra;
 using ZALVETIA.Machines.Slot.Components.LandingAnimator;
@@ -65,6 +66,18 @@ namespace Machines.Tests
             holder.PreviousResponse = Response(1);
             Assert.True(end.EventTest(new ResponseEvent<SpinResponse>(Response(0))));
             Assert.False(begin.EventTest(new ResponseEvent<SpinResponse>(Response(3, scatter: true))));
+        }
+
+        [Fact]
+        public void AFreeSpinWithABonusOrAScatterLeavesTheRequestByTheirTransitions()
+        {
+            var holder = new ResponseHolder<SpinResponse>();
+            var freeSpin = new MakeRequestToStopFreeSpin<SpinResponse>(null, holder);
+            holder.PreviousResponse = new SpinResponse { FreeSpins = new FreeSpin { Count = 3 } };
+
+            Assert.True(freeSpin.EventTest(new ResponseEvent<SpinResponse>(new SpinResponse { FreeSpins = new FreeSpin { Count = 2 } })));
+            Assert.False(freeSpin.EventTest(new ResponseEvent<SpinResponse>(new SpinResponse { IsBonus = true, FreeSpins = new FreeSpin { Count = 2 } })));
+            Assert.False(freeSpin.EventTest(new ResponseEvent<SpinResponse>(new SpinResponse { IsScatter = true, FreeSpins = new FreeSpin { Count = 2 } })));
         }
 
         [Fact]

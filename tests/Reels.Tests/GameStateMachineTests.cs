@@ -79,6 +79,29 @@ namespace Reels.Tests
             Assert.True(machine.ActiveStateIs("Stop"));
         }
 
+        [Fact]
+        public void A_bonus_in_free_spins_stops_through_the_bonus_transition()
+        {
+            var requestor = new Requestor();
+            requestor.Responses.Enqueue(Response(3, begin: true));
+            var bonus = Response(2);
+            bonus.IsBonus = true;
+            requestor.Responses.Enqueue(bonus);
+            var machine = Create(requestor);
+            var taken = new List<string>();
+            machine.GetTransition<MakeRequestToStopBonus<SpinResponse>>("MakeRequest", "Stop").Triggered += e => taken.Add("bonus");
+            machine.GetTransition<MakeRequestToStopFreeSpin<SpinResponse>>("MakeRequest", "Stop").Triggered += e => taken.Add("free spin");
+
+            machine.DoStart(Response());
+            machine.DoSpin();
+            machine.Resume();
+            // The first free spin is requested once the free spins are announced; its response holds a bonus.
+            machine.Resume();
+
+            Assert.Equal(2, requestor.Requests);
+            Assert.Equal(new[] { "bonus" }, taken);
+        }
+
         /// <summary>
         /// A machine's behaviour that needs a kind (its sounds') which no behaviour it is given has, and leads out of a
         /// state another behaviour adds.

@@ -13,7 +13,8 @@ public class MakeRequestToStopFreeSpin<TResponse> : ResponseTransition<TResponse
     protected override bool ResponseEventTest(ResponseEvent<TResponse> re)
     {
         // Free Spin has a lower priority than the normal spin so we need to make sure it is not the begin and previous spin contains free spins
-        if (re.Response.FreeSpins.IsBegin)
+        // bonus and scatter have priority over free spin
+        if (re.Response.IsBonus || re.Response.IsScatter || re.Response.FreeSpins.IsBegin)
         {
             return false;
         }
