@@ -388,6 +388,48 @@ namespace Lobby.Tests
         }
 
         [Fact]
+        public async Task ThePinkPanthersPopupClosedDuringItsFirstRunWaitShowsTheInfoTooltipWhenOpenedAgain()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            var folder = Path.Combine(Path.GetTempPath(), "lobby-chase-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(folder, "ValentinePinkPantherChase", "PinkPantherChasePopup"));
+            var scenes = new ChaseScenes(game);
+            using var storage = new FileStorage(folder);
+            using var content = new ContentProvider(new ContentHierarchy(new ContentHierarchyBuilder(scenes).Build(storage), null));
+            var settings = new Settings();
+            using var container = Container(game, scenes, content, "valentinePanther", settings: settings);
+
+            var popup = Assert.IsType<PinkPantherChasePopup>(await container.Resolve<IChallengeChaseScreenFactory>().CreateChasePopupAsync());
+            var challenge = new ChallengeInfo { ChallengeId = 7, Reward = { Coins = 1500000 } };
+            foreach (var value in new[] { 10.0, 25.0, 50.0, 80.0 })
+            {
+                var mission = new ChallengeMission { Value = value, Coins = 1000 };
+                mission.UpdateProgress(Math.Min(value, 30));
+                challenge.Mission.Add(mission);
+            }
+            popup.InitializeData(challenge, new CountdownWrapper(), null, null, 0, false);
+            var scene = popup.SceneObject;
+
+            // Closed during the first run's wait, then opened again: the wait runs again and ends
+            // on the info tooltip, which is stored as shown.
+            popup.Open();
+            popup.Close();
+            popup.Open();
+            Assert.True(scene.FindById<ButtonNode>("CloseBtn").Hidden);
+            for (var waited = 0; waited < 12000 && !settings.ContainsKey("PinkPantherChase_7"); waited += 100)
+            {
+                await Task.Delay(100);
+            }
+            Assert.True(settings.ContainsKey("PinkPantherChase_7"));
+            Assert.IsType<PinkPantherChaseTooltipUiControl>(Assert.Single(scene.FindById<ContainerNode>("tooltipsPlaceholder").Children));
+            popup.Close();
+            popup.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public async Task TheStPatricksPopupShowsTheScreenBeforeTheGainAndLeavesItOnceTheGainPassesItsMilestone()
         {
             using var platform = new NullPlatform(new NullPlatformOptions());

@@ -77,7 +77,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.AztecDigChase {
 		/// </summary>
 		private const int ProgressPerScene = 10;
 		private const int FirstRunPresentationTimeMs = 1000;
-		private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+		private CancellationTokenSource _cts = new CancellationTokenSource();
 		private CountdownWrapper _countdownWrapper;
 		private Dictionary<int, Action> _chestStates;
 		private ChestInfo _chestInfo;
@@ -235,6 +235,10 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.AztecDigChase {
 		/// closing.
 		/// </summary>
 		private async void PopupOpened() {
+			// A source cancelled by an earlier close is replaced, so the first-run delay waits again.
+			if (_cts.IsCancellationRequested) {
+				_cts = new CancellationTokenSource();
+			}
 			HandleFirstTimeUserFlow();
 			try {
 				// Kept in a field so Dispose can stop the walk and any reward awaits still
@@ -252,13 +256,16 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.AztecDigChase {
 		private async void HandleFirstTimeUserFlow() {
 			if (_challengeInfo != null && !_keyValueStorage.Contains(ChaseInfoKey)) {
 				_closeBtn.Hidden = true;
+				// Kept, so the check below reads this open's token even once a reopen has replaced
+				// the source.
+				var token = _cts.Token;
 				try {
-					await Task.Delay(FirstRunPresentationTimeMs, _cts.Token);
+					await Task.Delay(FirstRunPresentationTimeMs, token);
 				} catch (OperationCanceledException) {}
 
 				// If the popup closed during the delay, no tooltip is shown and nothing is stored.
 				// The flow will then run again on the next open.
-				if (_cts.IsCancellationRequested) {
+				if (token.IsCancellationRequested) {
 					return;
 				}
 

@@ -65,9 +65,9 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.PinkPantherChase
 
         /// <summary>
         /// Cancelled when the popup closes, so a pending first-run delay stops and does not open
-        /// the tooltip on a closed popup.
+        /// the tooltip on a closed popup; replaced when the popup opens again.
         /// </summary>
-        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private CancellationTokenSource _cts = new CancellationTokenSource();
         private readonly IKeyValueStorage _keyValueStorage;
         private CountdownWrapper _countdownWrapper;
         private IList<ChallengeChaseProgressTooltipLine> _progressLines;
@@ -289,6 +289,10 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.PinkPantherChase
         /// </summary>
         private void HandlePopupOpen() {
 
+            // A source cancelled by an earlier close is replaced, so the first-run delay waits again.
+            if (_cts.IsCancellationRequested) {
+                _cts = new CancellationTokenSource();
+            }
             HandleFirstTimeUserFlow();
             AnimateAcornsProgress();
         }
@@ -307,17 +311,20 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.PinkPantherChase
             }
             
             _closeBtn.Hidden = true;
+            // Kept, so the check below reads this open's token even once a reopen has replaced
+            // the source.
+            var token = _cts.Token;
             try {
                 // The cancellation exception is swallowed. The check below decides whether to
                 // continue.
-                await Task.Delay(FirstRunPresentationTime, _cts.Token);
+                await Task.Delay(FirstRunPresentationTime, token);
             } catch (OperationCanceledException) {
                 // ignored
             }
 
             // Closing the popup during the delay returns here with the close button still hidden
             // and no key stored. The next open of the same challenge repeats the flow.
-            if (_cts.IsCancellationRequested) {
+            if (token.IsCancellationRequested) {
                 return;
             }
             // Subscribed before Show so the hide event cannot be missed. OnTooltipHide

@@ -98,7 +98,7 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.StPatrickChase
 
         #region Constructors
 
-        private readonly CancellationTokenSource _cts = new CancellationTokenSource();
+        private CancellationTokenSource _cts = new CancellationTokenSource();
 
         public StPatrickChasePopup(ContainerNode root, IKeyValueStorage keyValueStorage) : base(root)
         {
@@ -194,6 +194,9 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.StPatrickChase
 
         private void HandlePopupOpen()
         {
+            // A source cancelled by an earlier close is replaced, so the open flow runs again.
+            if (_cts.IsCancellationRequested)
+                _cts = new CancellationTokenSource();
             HandleFirstTimeUserFlow();
         }
 
