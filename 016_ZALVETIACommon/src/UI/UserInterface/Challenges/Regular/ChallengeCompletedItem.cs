@@ -172,14 +172,14 @@ namespace ZALVETIA.Common.UI.UserInterface.Challenges.Regular
             var ticketModel = _ticketsDataProvider.GetTicketModelByChallengeType(ChallengeInfo.Type);
             
             // The order of these awaits is the order the controls are appended to the benefits
-            // holder, so it is the on-screen order: chest, crown, badge and coins, then tickets.
+            // holder, so it is the on-screen order: chest, crown, tickets, then badge and coins.
             // The chest, crown and ticket steps each add a plus after their own control, so the
-            // badge and coins group has to come after at least one of them for the plus signs to
-            // sit between entries.
+            // badge and coins group has to come after all of them for the plus signs to sit
+            // between entries.
             await SetCollectiblesValueAsync();
             await SetBarRewardAsync(ChallengeInfo.Reward.BarReward);
-            await SetFormulaAsync();
             await SetTicketsValueAsync(ticketModel);
+            await SetFormulaAsync();
             // Zero or a negative completion time means none is known, so the time row is hidden
             // instead of showing 00:00.
             if (ChallengeInfo.CompletedTime > 0)
