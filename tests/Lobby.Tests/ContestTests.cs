@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Evtero;
@@ -15,6 +16,8 @@ using ZALVETIA.Common.UI.UserInterface.Contests.MachineLeftSideInteractivePanel;
 using ZALVETIA.Common.UI.UserInterface.Contests.Panels;
 using ZALVETIA.Common.UserInterface.Contests;
 using ZALVETIA.Common.UserInterface.Contests.Data;
+using ZALVETIA.Common.UserInterface.Contests.History;
+using ZALVETIA.Common.UserInterface.GameIconFactory.SceneItems;
 using static Lobby.Tests.BlankScene;
 
 namespace Lobby.Tests
@@ -111,6 +114,38 @@ namespace Lobby.Tests
             panel.Update(Contest(dto, Row("Bob", 1000, 500, 1, true), Row("Ann", 900, 0, 2, false)));
             Assert.Equal("1. Bob 1,000", TextOf(shown, "Line0"));
             Assert.Equal(1, passed);
+        }
+
+        /// <summary>
+        /// A machine's lobby icon that is only its node.
+        /// </summary>
+        public class Icon : DispatchProxy
+        {
+            public AbstractNode Node;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name == "get_Node" ? Node : null;
+        }
+
+        [Fact]
+        public void AWonContestsHistoryRowShowsTheDayTheContestEndedOn()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            SynchronizationContext.SetSynchronizationContext(null);
+            BitmapTextNode Text(string id) => Node(new BitmapTextNode(game, null), id);
+            using var row = new ContestHistoryUiControl(Node(new ContainerNode(game), "root",
+                Node(new ControlNode(game), "ForIcon"), Text("CoinsText"), Text("TitlePlaceText"), Text("PlaceText"), Text("TimeText")));
+            row.Initialize();
+            var icon = DispatchProxy.Create<ILobbyIconUiControl, Icon>();
+            ((Icon)(object)icon).Node = new ControlNode(game);
+
+            // Noon of 15 March 1972, after the first leap day since 1970, in the server's
+            // milliseconds since 1970.
+            var dto = new WinningHistoryItem { Amount = 500, Rank = 2, ContestEndTs = 69508800000 };
+            row.SetData(new ContestWinningHistoryItemData(dto, new Lazy<ILobbyIconUiControl>(() => icon)));
+
+            Assert.Equal("15/03/1972", TextOf(row, "TimeText"));
+            Assert.Equal("2", TextOf(row, "PlaceText"));
         }
 
         [Fact]

@@ -12,6 +12,7 @@ using Evtero.Xml;
 using Evtero.Content;
 using Evtero.Ext;
 using Slots.Common;
+using Slots.Common.Config;
 using Slots.Common.Scene;
 using Slots.Common.Scene.Resources;
 using Slots.Common.Utils;
@@ -51,13 +52,12 @@ public class ContestHistoryUiControl : ScrollItemUiControl
 
 		this._placeText.TextRenderer.Text = data.Dto.Rank.ToString(CultureInfo.InvariantCulture);
 
-		var date = DateTime.MinValue;
-		// ContestEndTs is in milliseconds, so multiplying by 0.001 gives seconds. For example,
-		// 86400000 becomes 86400 seconds, which is one day.
+		var date = ConstantsAndOverrides.UnixTime;
+		// ContestEndTs is in milliseconds since the Unix epoch, so multiplying by 0.001 gives
+		// seconds. For example, 86400000 becomes 86400 seconds, which is one day.
 		date = date.AddSeconds(data.Dto.ContestEndTs*0.001);
-		// Adding 1969 years to year 1 gives a 1970 base, so the timestamp reads as Unix time. The
-		// date is formatted with literal slashes, so the culture's date separator does not apply.
-		date = date.AddYears(1969);
+		// The date is formatted with literal slashes, so the culture's date separator does not
+		// apply.
 		this._timeText.TextRenderer.Text = date.ToString("dd'/'MM'/'yyyy");
 		// The icon node is shared through a Lazy, so it is detached from any earlier parent before
 		// it is moved into this row.
