@@ -6,8 +6,12 @@ using Newtonsoft.Json;
 using Slots.Common;
 using Slots.Common.API.Model.LobbyService.Games;
 using Slots.Common.Machines;
+using ZALVETIA.Common.Model.Jackpot;
 using ZALVETIA.Common.Model.Plugins;
+using ZALVETIA.Common.UserInterface.Jackpot;
 using ZALVETIA.Common.UserInterface.Plugin;
+using static Lobby.Tests.BlankScene;
+using V3 = Evtero.Scene.V3;
 
 // Each game registers its scene readers in the engine's shared default reader managers, which two games made
 // at once break: one test at a time, as the device runs one game.
@@ -119,6 +123,37 @@ namespace Lobby.Tests
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
 
             Assert.Equal(new[] { ("first", System.Environment.CurrentManagedThreadId), ("second", System.Environment.CurrentManagedThreadId) }, heard);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TheJackpotTickerQueuesAWinnerAgainAfterItsPassAndKeepsItAlive()
+        {
+            using var platform = new NullPlatform(new NullPlatformOptions());
+            using var game = new SlotsGame(platform);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            V3.BitmapTextNode Text(string id)
+            {
+                var text = Node(new V3.BitmapTextNode(game, null), id);
+                text.TextRenderer.Text = "{0}";
+                return text;
+            }
+            var holder = new V3.ContainerNode(game);
+            holder.BoundingRect = new Evtero.Rectangle(new Evtero.Size(10, 10));
+            var item = new JackpotRunningTickerUiControl(Node(new V3.ContainerNode(game), "root",
+                Node(new V3.ControlNode(game), "WinnerItem", Node(new V3.ControlNode(game), "WinnerIcon"),
+                    Node(new V3.ControlNode(game), "CoinsContainer", Text("CoinsText")), Text("MachineName"), Text("WinnerName"))));
+            item.Initialize();
+            var winner = new WinnerModel(item, new JackpotWinnerInfo("Ann", "Slot", 1000, size => null), holder, null);
+
+            // A pass over a holder 10 wide takes a fifth of a second, so the winner runs several.
+            var runner = new JackpotWinnerRunner(holder);
+            runner.UpdateWinners(new System.Collections.Generic.List<WinnerModel> { winner });
+            await System.Threading.Tasks.Task.Delay(1000);
+            runner.Dispose();
+            await System.Threading.Tasks.Task.Delay(400);
+
+            Assert.False(item.IsDisposed);
+            Assert.Same(item, Assert.Single(holder.Children));
         }
 
         private sealed class Heard : System.Collections.Generic.List<(string, int)>, IListener<string>

@@ -91,8 +91,8 @@ namespace ZALVETIA.Common.UserInterface.Jackpot {
 				return;
 			}
 
-			// The item is removed with dispose mode and then added back at the end of the queue.
-			_winnersHolder.RemoveChild(winner.WinnerItem, ComponentRemoveMode.Dispose);
+			// The item is taken out, kept alive, and then added back at the end of the queue.
+			_winnersHolder.RemoveChild(winner.WinnerItem, ComponentRemoveMode.Remove);
 			AddWinner(winner);
 			winner.Run(Run);
 		}
