@@ -739,9 +739,44 @@ namespace Machines.Tests
             host.RunUntil(() => game.GameFeatureManager.FeatureValue != bet && price.Text == (2.5 * game.GameFeatureManager.FeatureValue).ToString(), "the credit icon shows its price at the bet raised");
         }
 
+        [Fact]
+        public async Task Slot442s_fast_spin_without_the_double_paying_symbols_feature_lays_no_doubling_overlay()
+        {
+            const int slot442 = 442;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot442);
+            // Its field as the stand-in gives it, no scatters (no free spins, no gems), its last reel all of icon 0 (its settings' empty
+            // icon); the answer names no random feature, so no double paying symbol (its model's id left 0).
+            var configuration = server.Configuration(slot442);
+            configuration.ScattersForFreeSpins = int.MaxValue;
+            configuration.Reels = configuration.Reels.Select((strip, reel) => strip.ConvertAll(icon => reel == 5 ? 0 : icon == 10 ? 1 : icon)).ToList();
+            // (the double paying symbols' holder, overlay and sound, as Slot442_built_...'s)
+            var files = Slot442Files();
+            files["slot/scene.object"] += "\nnode sticky_holder_0 500x300";
+            files["slot/sounds.object"] = "control icon_doubled_sound\nsound icon_doubled_player @icon_doubled_sound";
+            files["slot/sticky_wild/multiplier.object"] = "control root show win static";
+            var (game, machineScope) = await StartSlot442Async(host, server, files,
+                builder => builder.RegisterInstance(new FastSpinFeature()).As<Slots.Common.FeatureChecker.IFeaturesChecker>());
+            var machine = machineScope.Resolve<IGameStateMachine<SpinResponse>>();
+            var start = game.ResponseWrapper.REStartGameResponse;
+            var holder = ReelsEngine.V2ToV3Migration.GameComponentExtensions.FindById<ContainerNode>(
+                machineScope.Resolve<ZALVETIA.Machines.Slot.Scene.ISlotSceneProvider>().SlotScene, "sticky_holder_0");
+            var overlays = 0;
+            holder.ComponentAdded += _ => overlays++;
+
+            // A fast spin (the player's choice, the feature on) stops as its stop worker plays it: no doubling overlay is laid on the
+            // cells of icon 0 (one was on each: its feature played on every fast spin).
+            machineScope.Resolve<ZALVETIA.Machines.Shared.Slot.FastSpin.Provider.FastSpinDataProvider>().SetFastSpinEnabled(true);
+            host.OnGameThread(game.FooterComponent.Footer.SlotFooter.SpinButton.DoClick);
+            host.RunUntil(() => ReelsStates.ActiveStateIs(game.ReelsGame.GameLogic, ReelsStates.Idle) && machine.ActiveStateIs("Idle")
+                && machine.GetStop().CurrentResponse != start.SpinResponse, "the spin ends");
+            Assert.Equal(new[] { 0, 0, 0, 0, 0 }, machine.GetStop().CurrentResponse.ViewReels[5]);
+            Assert.Equal(0, overlays);
+        }
+
         /// <summary>442's machine built by its builder through the factory on its files and config: the game and its module's scope.</summary>
         private static async Task<(GraphicsSlotGame<BaseReelsGame> Game, ILifetimeScope Scope)> StartSlot442Async(MiniGameHost host, GameServer server,
-            Dictionary<string, string> files)
+            Dictionary<string, string> files, System.Action<ContainerBuilder> register = null)
         {
             ILifetimeScope machineScope = null;
             var game = await SlotFactoryTests.StartAsync(host, server, 442, typeof(Slot442Builder), new EventAggregator(), register: builder =>
@@ -754,6 +789,7 @@ namespace Machines.Tests
                     .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
                 builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
                     machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+                register?.Invoke(builder);
             }, files: files, customConfig: Slot442Config, gameConfig: Slot442GameConfig);
             return (game, machineScope);
         }

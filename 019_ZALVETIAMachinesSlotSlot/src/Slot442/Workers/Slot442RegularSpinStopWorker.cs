@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using ZALVETIA.Machines.Core.Conditions;
 using ZALVETIA.Machines.Core.ReelNetAPI;
 using ZALVETIA.Machines.Shared.Slot.FastSpin;
 using ZALVETIA.Machines.Shared.Slot.WorkersInfra.Workers;
@@ -21,6 +22,7 @@ public class Slot442RegularSpinStopWorker : IWorker
     private readonly IFramePulse _framePulse;
     private readonly ISlotActionProvider _slotActionProvider;
     private readonly ISlotFastSpinConditionProvider _fastSpinConditionProvider;
+    private readonly ICondition _doublePaySymbolsFeature;
 
     public Slot442RegularSpinStopWorker(
         IResponseProvider<SpinResponse> responseProvider,
@@ -28,7 +30,8 @@ public class Slot442RegularSpinStopWorker : IWorker
         IFramePulse framePulse,
         ISlotActionProvider slotActionProvider,
         ISlotFastSpinConditionProvider fastSpinConditionProvider,
-        Slot442DoublePayingSymbolsFeatureController doublePayingSymbolsFeatureController)
+        Slot442DoublePayingSymbolsFeatureController doublePayingSymbolsFeatureController,
+        IConditionProvider conditionProvider)
     {
         _responseProvider = responseProvider;
         _landingAnimators = landingAnimators;
@@ -36,11 +39,12 @@ public class Slot442RegularSpinStopWorker : IWorker
         _slotActionProvider = slotActionProvider;
         _fastSpinConditionProvider = fastSpinConditionProvider;
         _doublePayingSymbolsFeatureController = doublePayingSymbolsFeatureController;
+        _doublePaySymbolsFeature = conditionProvider.GetCondition<ICondition>("IsDoublePayingSymbolFeature");
     }
 
     /// <summary>
-    /// On fast spin, landing animations are skipped and the double paying symbols feature runs
-    /// together with the stop action.
+    /// On fast spin, landing animations are skipped and the double paying symbols feature, when the
+    /// spin triggered it, runs together with the stop action.
     /// </summary>
     public Task DoWorkAsync(CancellationToken token)
     {
@@ -48,7 +52,9 @@ public class Slot442RegularSpinStopWorker : IWorker
         {
             return Task.WhenAll(
                 _framePulse.StartActionSafeAsync(_slotActionProvider.GetAction(), token).WithCancellation(token),
-                _doublePayingSymbolsFeatureController.PlayFeatureAsync(token));
+                _doublePaySymbolsFeature.IsSatisfied()
+                    ? _doublePayingSymbolsFeatureController.PlayFeatureAsync(token)
+                    : Task.CompletedTask);
         }
 
         // Landing animators need both the current and previous response, so this must run before
