@@ -2152,6 +2152,32 @@ namespace Machines.Tests
             Assert.Empty(errors.Errors);
         }
 
+        [Fact]
+        public async Task Slot451_win_lines_play_the_reel_sounds_of_their_spins_kind()
+        {
+            const int slot451 = 451;
+            using var host = CheckedHost();
+            await using var server = await GameServer.StartAsync(0, slot451);
+            ILifetimeScope machineScope = null;
+            await SlotFactoryTests.StartAsync(host, server, slot451, typeof(Slot451Builder), new EventAggregator(), register: builder =>
+            {
+                builder.RegisterInstance(host.Game).As<Game>().ExternallyOwned();
+                builder.RegisterInstance(new FeatureErrors()).As<Slots.Common.Analytics.EventStreaming.IFeaturesErrorsEventStream>();
+                builder.RegisterInstance(new RequestConveyorWithSessionCheck(server.Url, () => new HttpClient())).As<IRequestConveyorWithSessionCheck>();
+                builder.RegisterType<AppServices>().As<Slots.Common.Scene.Resources.IFaceliftFeatureChecker>()
+                    .As<Slots.Common.Scene.Resources.ISkinableUnitKeeper>().As<Slots.Common.FeatureChecker.IFeaturesChecker>().SingleInstance();
+                builder.RegisterBuildCallback(container => container.ChildLifetimeScopeBeginning += (_, machine) =>
+                    machine.LifetimeScope.ChildLifetimeScopeBeginning += (_, module) => machineScope ??= module.LifetimeScope);
+            }, files: Slot451Files(), customConfig: Slot451Config, gameConfig: Slot442GameConfig);
+
+            // The regular spin's win lines play the regular reel sounds, the single slot's free spins' lines the free spins' ones.
+            static object Sounds(object provider) => provider.GetType().GetField("_soundModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(provider);
+            Assert.Same(machineScope.ResolveNamed<ZALVETIA.Machines.Core.Sounds.IReelSoundModel>("RegularSounds"),
+                Sounds(machineScope.Resolve<ISlotActionProvider<ZALVETIA.Machines.Slot.Actions.Lines.WinLineActionType>>()));
+            Assert.Same(machineScope.ResolveNamed<ZALVETIA.Machines.Core.Sounds.IReelSoundModel>("FreeSpinsSounds"),
+                Sounds(machineScope.ResolveKeyed<ISlotActionProvider<ZALVETIA.Machines.Slot.Actions.Lines.WinLineActionType>>("SingleSlot")));
+        }
+
         /// <summary>
         /// The kinds of 451's free spins (the bowls its scatters fill, each on a reel from the last on), begun as the mini game's
         /// answer gives them (their background, and the double grid's switch for the kinds with yellow), the flights that its

@@ -380,16 +380,15 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot451.Module
                 .Keyed<ISlotActionProvider>(SpinType.Default);
             
             // Both win-line providers are registered as ISlotActionProvider<WinLineActionType>,
-            // and the later one (regular spin) is the default for a single resolve. Note that the
-            // free-spins provider takes "RegularSounds" and the regular one takes
-            // "FreeSpinsSounds", as written.
+            // and the later one (regular spin) is the default for a single resolve. The free-spins
+            // provider takes "FreeSpinsSounds" and the regular one takes "RegularSounds".
             builder.RegisterType<Slot451FreeSpinsWinLineActionProvider>().AsSelf().As<ISlotActionProvider<WinLineActionType>>()
                 .Keyed<ISlotActionProvider<WinLineActionType>>("SingleSlot") // the single slot's free spins' lines
-                .WithParameter(ResolvedParameter.ForNamed<IReelSoundModel>("RegularSounds"))
+                .WithParameter(ResolvedParameter.ForNamed<IReelSoundModel>("FreeSpinsSounds"))
                 .InstancePerLifetimeScope();
             
             builder.RegisterType<Slot451RegularSpinWinLineActionProvider>().AsSelf().As<ISlotActionProvider<WinLineActionType>>()
-                .WithParameter(ResolvedParameter.ForNamed<IReelSoundModel>("FreeSpinsSounds"))
+                .WithParameter(ResolvedParameter.ForNamed<IReelSoundModel>("RegularSounds"))
                 .InstancePerLifetimeScope();
         }
         
