@@ -57,6 +57,32 @@ namespace Machines.Tests
             await Assert.ThrowsAsync<HttpRequestException>(() => api.SpinAsync("unknown", Guid.NewGuid().ToString()));
         }
 
+        [Fact]
+        public async Task A455BonusPickSendsThePickedItemWithItsRequestGuid()
+        {
+            var conveyor = new BodyConveyor();
+            var api = new ZALVETIA.Machines.Slot.Slot.Slot455.Api.Slot455MaasApi(conveyor, new CurrentSlotIdStorage(455),
+                new ZALVETIA.Machines.Shared.SharedServices.SlotSharedDataStorage());
+
+            await api.PlayBonusAsync(3, "guid");
+
+            Assert.Equal(3, (int)conveyor.Body["choice"]);
+            Assert.Equal("guid", (string)conveyor.Body["requestGUID"]);
+        }
+
+        /// <summary>Keeps the body a request would post (as its serializer writes it) and answers nothing.</summary>
+        private sealed class BodyConveyor : IRequestConveyorWithSessionCheck
+        {
+            public Newtonsoft.Json.Linq.JObject Body;
+
+            public Task<T> MakeRequestAsync<T>(ApiCommunication.Network.RpcAddress address, Func<object> requestFactory,
+                Func<object, string> serializer = null, string contentType = null)
+            {
+                Body = Newtonsoft.Json.Linq.JObject.Parse(serializer(requestFactory()));
+                return Task.FromResult(default(T));
+            }
+        }
+
         private sealed class SpinApi : ApiBaseWithSessionCheck
         {
             private readonly ApiCommunication.Network.RpcAddress _startGame;

@@ -99,9 +99,10 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot455.Api
 
         public Task<Slot455BonusResponse> PlayBonusAsync(int pickId, string requestGuid)
         {
-	        // The pick id passed in is not put into the request. Only the request GUID is sent.
+	        // The picked item goes as the request's choice, next to the request GUID.
 	        return RequestConveyor.MakeRequestAsync<Slot455BonusResponse>(_playBonus, () => new Slot455PickBonusRequest
 	        {
+		        choice = pickId,
 		        requestGUID = requestGuid
 	        }, JsonConvert.SerializeObject);
 	    }
