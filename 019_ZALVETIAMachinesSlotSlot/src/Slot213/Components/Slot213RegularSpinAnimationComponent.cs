@@ -7,7 +7,7 @@ using Evtero.Actions.Interval;
 namespace ZALVETIA.Machines.Slot.Slot.Slot213.Components
 {
 	/// <summary>
-	/// Regular-spin counterpart of the bonus component; it also passes the free-spin config for
+	/// Regular-spin counterpart of the bonus component; it passes the regular-spin config for
 	/// each engine.
 	/// </summary>
 	internal class Slot213RegularSpinAnimationComponent : MultiEngineRegularSpinAnimationComponent
@@ -31,7 +31,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot213.Components
 					i,
 					_reelEngines[i],
 					_responseHolder.SubViewReels[i],
-					_gameConfigs[i].FreeSpinConfig,
+					_gameConfigs[i].RegularSpinConfig,
 					_gameConfigs[i].AnticipationConfig,
 					GetRegularSoundModel(),
 					MachineEnvironment.AnticipatorActivator[i],

@@ -9,7 +9,7 @@ using ReelsEngine.BaseGame.ReelNetAPI;
 namespace ZALVETIA.Machines.Slot.Slot.Slot222.Components
 {
     /// <summary>
-    /// The regular spin's stop (as 213's, each engine's free spins' config): the landing animators take the response, then every engine stops in series with 222's anticipation
+    /// The regular spin's stop (as 213's, each engine's regular spins' config): the landing animators take the response, then every engine stops in series with 222's anticipation
     /// (up to its most icons for a win).
     /// </summary>
     internal class Slot222RegularSpinAnimationComponent : MultiEngineRegularSpinAnimationComponent
@@ -31,7 +31,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot222.Components
                     i,
                     _reelEngines[i],
                     _responseHolder.SubViewReels[i],
-                    _gameConfigs[i].FreeSpinConfig,
+                    _gameConfigs[i].RegularSpinConfig,
                     _gameConfigs[i].AnticipationConfig,
                     GetRegularSoundModel(),
                     MachineEnvironment.AnticipatorActivator[i],
