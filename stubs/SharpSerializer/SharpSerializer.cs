@@ -15,12 +15,10 @@ using Polenter.Serialization.Advanced.Serializing;
 namespace Polenter.Serialization.Advanced.Serializing
 {
     /// <summary>
-    /// Converts a type to its name and a name back to its type.
+    /// Converts a type's name back to its type.
     /// </summary>
     public interface ITypeNameConverter
     {
-        string ConvertToTypeName(Type type);
-
         Type ConvertToType(string typeName);
     }
 }

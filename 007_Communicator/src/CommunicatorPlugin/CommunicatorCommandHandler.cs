@@ -41,11 +41,6 @@ namespace CommunicatorPlugin
         /// </summary>
         private sealed class CommunicatorTypeNameConverter : ITypeNameConverter
         {
-            public string ConvertToTypeName(Type type)
-            {
-                return type.AssemblyQualifiedName;
-            }
-
             public Type ConvertToType(string typeName)
             {
                 var type = Type.GetType(typeName, true);
