@@ -380,6 +380,8 @@ namespace Machines.Tests
             });
             var tooltip = Assert.Single(scene.FindByType<ZALVETIA.Machines.VideoSlot.Tooltip>());
             Assert.Equal("Unlocks at level 5", tooltip.Text);
+            // Its text split into the lines its text area takes, every word kept.
+            Assert.Equal("Unlocks at level 5", string.Concat(tooltip.SplitText()).Trim());
             host.RunUntil(() => !scene.FindByType<ZALVETIA.Machines.VideoSlot.Tooltip>().Any(), "the tooltip fades out");
             host.OnGameThread(plugin.Stop);
             host.OnGameThread(plugin.Destroy);

@@ -349,7 +349,7 @@ namespace ZALVETIA.Machines.VideoSlot
                     }
                 }
 
-                arr.Where(p => p != null).Select(p => p.ToString()).ToList();
+                return arr.Where(p => p != null).Select(p => p.ToString()).ToArray();
             }
 
             return new string[] { };
