@@ -212,11 +212,14 @@ namespace ZALVETIA.Machines.VideoSlot.Slot35.VideoSlot {
                 var msg = new RoundMessage(MessageResult.OK);
                 msg.DynamicActions.Add("WildFlippingAction",
                     new SequenceInterval(BuildFlippingAnimation(spinResult.spinResult)));
-                m_executor.OnExecuteEnded += (sender, args) =>
+                EventHandler<ExecuteArgs> onExecuteEnded = null;
+                onExecuteEnded = (sender, args) =>
                 {
+                    m_executor.OnExecuteEnded -= onExecuteEnded;
                     m_executor.CleanUp(false);
                     base.StopSpin(spinResult, force);
                 };
+                m_executor.OnExecuteEnded += onExecuteEnded;
                 // Started after the end handler is attached, so the end event cannot be missed.
                 m_executor.Execute(new Evtero.Scene.V2ToV3Migration.Node2SceneObject(m_game, m_fogScene), "flippingWildAnim", msg);
 
