@@ -51,7 +51,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
 
             // The landing animator variant without delay is inserted right after
             // LandedIconComponent, so it has to follow that component's addition.
-            // CustomFreeSpinsIndicatorComponent is added twice in this chain.
             Bootstrapper.AddComponent<MultiEngineDefaultReelEngineComponent>(0)
                     .AddComponent<OutOfCoinsComponent>()
                     .AddComponent<PaytablePopupComponent>()
@@ -71,7 +70,6 @@ namespace ZALVETIA.Machines.Slot.Factory.Components
                     .AddComponent<CustomFreeSpinsIndicatorComponent>()
                     .AddComponent<AnticipationComponent>()
                     .AddComponent<Slot409SjPanelAnticipationComponent>()
-                    .AddComponent<CustomFreeSpinsIndicatorComponent>()
                     .AddComponent<MultiEngineIconsDrawOrderComponent>()
                     .ConfigureMaasComponents();
 
