@@ -55,9 +55,9 @@ namespace ZALVETIA.Machines.Minigame.MiniGame28.MiniGame
             // or restores are not lost.
             currentRound.RoundItemSelected += RoundItemSelected;
             currentRound.FinishAnimationCompleted += CurrentRoundOnFinishAnimationCompleted;
+            m_currentRound = currentRound;
             currentRound.Create(_roundContentManager, m_response, _soundManager, _startParams);
             _rootScene.AddChild(currentRound.Scene);
-            m_currentRound = currentRound;
         }
 
         protected override void CurrentRoundOnFinishAnimationCompleted(object sender, System.EventArgs e)
