@@ -1006,12 +1006,21 @@ namespace Machines.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)] // its first pick a fail (the stand-in's BonusFailPicks: the answer's first icon 0, this pick's amount): its first heart, then its last pick
-        public void The_photo_games_reveal_ends_with_the_game_when_the_player_leaves_during_it(bool fail)
+        [InlineData(false, true)] // its package's map names its photos' one appear tween (slot/map.xml's appearAnimation), in place of its fogging, text and appear tweens
+        public void The_photo_games_reveal_ends_with_the_game_when_the_player_leaves_during_it(bool fail, bool mapped = false)
         {
             using var host = new MiniGameHost();
             host.Game.MediaProviders.AddProvider(typeof(IResourceProvider), new DefaultResourceProvider());
             host.Game.MediaProviders.AddProvider(typeof(Evtero.Media.IImageProvider), new BlankPictures());
-            host.WritePackage(8, PhotoGamePackage());
+            var package = PhotoGamePackage();
+            if (mapped)
+            {
+                package["bonus/round0/photo.tween"] = package["bonus/round0/appear.tween"];
+                foreach (var tween in new[] { "fogging", "text", "appear" })
+                    package.Remove($"bonus/round0/{tween}.tween");
+                package["slot/map.xml"] = "<map><scatter><item name=\"appearAnimation\" value=\"bonus/round0/photo.tween\"/></scatter></map>";
+            }
+            host.WritePackage(8, package);
             host.WritePackage("game8_common", new Dictionary<string, string>());
             // (its one pick the last: its server names the bonus's end CLOSED, as the smart games read it)
             host.OpenBonusAsync(8, picks: fail ? 2 : 1).Wait();

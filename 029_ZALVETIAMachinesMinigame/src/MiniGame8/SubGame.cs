@@ -84,6 +84,12 @@ namespace ZALVETIA.Machines.Minigame.MiniGame8
             m_scene = sceneBuilder.BuildScene(game, contentManager, sceneResource);
 
             activator = new ActionActivator(game.FramePulse, null);
+            using (var mapStream = Utils.GetPackageStorageStream(game.Platform, "game8.zip", "slot/map.xml"))
+            {
+                if (mapStream.Value != null)
+                    LoadMap(mapStream.Value);
+            }
+
             string appearAnimation;
             // If the map holds "appearAnimation", that one path replaces the fogging, text and
             // appear tweens. The black-and-white tween always comes from Path.
@@ -92,12 +98,6 @@ namespace ZALVETIA.Machines.Minigame.MiniGame8
             m_textAnimation = contentManager.Load<Animation[]>(appearAnimation ?? Path + "text.tween")[0];
             animAppear = contentManager.Load<Animation[]>(appearAnimation ?? Path + "appear.tween")[0];
             animAppearBlackAndWhite = contentManager.Load<Animation[]>(Path + "appearBW.tween")[0];
-
-            using (var mapStream = Utils.GetPackageStorageStream(game.Platform, "game8.zip", "slot/map.xml"))
-            {
-                if (mapStream.Value != null)
-                    LoadMap(mapStream.Value);
-            }
 
             for (int i = 0; i < FotosCount; i++)
             {
