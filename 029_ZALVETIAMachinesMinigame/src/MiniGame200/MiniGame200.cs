@@ -266,11 +266,11 @@ namespace ZALVETIA.Machines.Minigame.MiniGame200
       initRoundMesage.SetValue("selectedIndexes", userSelectedItemsIndexes);
       initRoundMesage.SetValue("selectedValues", winValuesOfSelectedItems);
 
+      // bonusMaxLevel becomes the remaining pick count after a restore.
+      _picksLeft = bonusMessage.bonusMaxLevel;
       SetMessageValues(initRoundMesage, _notSelectedItems, _betValue);
       initRoundMesage.SelectionArgs = new SelectionEventArgs(restoreMessage, -1);
 
-      // bonusMaxLevel becomes the remaining pick count after a restore.
-      _picksLeft = bonusMessage.bonusMaxLevel;
       _currentWin = totalWin;
 
       SetCurrentAmount(initRoundMesage, totalWin);
