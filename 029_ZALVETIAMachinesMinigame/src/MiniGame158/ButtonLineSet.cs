@@ -14,8 +14,8 @@ namespace ZALVETIA.Machines.Minigame.MiniGame158
         public ButtonLineSet(IList<IButtonSet> buttons)
         {
             _buttons = buttons;
-            // Count is the total number of buttons across all lines, fixed at construction.
-            Count = buttons.Sum(x => x.ButtonList.Count);
+            // Count is the number of lines, fixed at construction.
+            Count = buttons.Count;
         }
 
         public IList<int> GetButtonsOnLine(int lineId)
