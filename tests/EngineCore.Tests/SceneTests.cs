@@ -141,5 +141,21 @@ namespace EngineCore.Tests
 
 			Assert.Same(field, opened);
 		}
+
+		[Fact]
+		public void AProportionalThumbAtTheContentsEndEndsAtTheTracksEndAfterThePageGrows()
+		{
+			var bar = new Evtero.Scene.V3.Widgets.NumericBar(new Evtero.Utils.ProportionalStrategy());
+			bar.SetVirtualContentParameters(20, 200);
+			bar.SetContentParameters(900, 100, 1000);
+			Assert.Equal(20, bar.Value.VirtPageSize);
+			Assert.Equal(180f, bar.Value.VirtPos);
+
+			// Half the content in a page: the thumb is half the track and ends at its end.
+			bar.SetContentParameters(500, 500, 1000);
+
+			Assert.Equal(100, bar.Value.VirtPageSize);
+			Assert.Equal(100f, bar.Value.VirtPos);
+		}
 	}
 }

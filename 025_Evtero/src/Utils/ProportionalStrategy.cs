@@ -36,8 +36,8 @@ namespace Evtero.Utils
                 invRange = parameters.PageSize / (float)elementSize;
             }
 
-            // This reads result.VirtPageSize before it is reassigned below. The track range
-            // therefore comes from the value the caller passed in.
+            result.VirtPageSize = (int)Math.Max(parameters.MinDefaultVirtPageSize, (invRange * parameters.VirtContentSize));
+            // The track range is what the new thumb size leaves of the track.
             float maxScrollRange = parameters.VirtContentSize - result.VirtPageSize;
             float range = elementSize - parameters.PageSize;
             if (range <= 0)
@@ -49,7 +49,6 @@ namespace Evtero.Utils
                 range = maxScrollRange / range;
             }
 
-            result.VirtPageSize = (int)Math.Max(parameters.MinDefaultVirtPageSize, (invRange * parameters.VirtContentSize));
             result.VirtPos = position * range;
         }
     }
