@@ -59,10 +59,11 @@ namespace Evtero.Ext
                         taskSource.TrySetResult(Unit.Nothing);
                     };
 
-                    // A token that is already cancelled completes the task straight away, before
-                    // the event is posted.
+                    // A token that is already cancelled completes the task straight away; the event
+                    // is still posted, as it is when the token is cancelled later.
                     if (cancellationToken.IsCancellationRequested)
                     {
+                        node.PostStateMachineEvent(eventId);
                         taskSource.TrySetResult(Unit.Nothing);
                         return taskSource.Task;
                     }

@@ -80,5 +80,22 @@ namespace EngineCore.Tests
 			pulse.Pulsate(7, 200);
 			Assert.Equal(3, loops);
 		}
+
+		[Fact]
+		public void AStateEventPostedWithAnAlreadyCancelledTokenIsStillSent()
+		{
+			using var game = new Game(new NullPlatform(new NullPlatformOptions()), 1);
+			var machine = new Evtero.Fsm.ExclusiveState();
+			var hidden = new Evtero.Fsm.ExclusiveState(machine) { Id = "hidden" };
+			var shown = new Evtero.Fsm.ExclusiveState(machine) { Id = "shown", EnterAction = new Evtero.Actions.Interval.EmptyIntervalAction(100) };
+			new Evtero.Fsm.RuleTransition(shown, hidden) { Rule = new Evtero.Rules.ParameterRule<string>("shown") };
+			var node = new ControlNode(game) { StateMachine = machine };
+			machine.Start();
+
+			Task posted = node.PostStateMachineEventAsync("shown", new CancellationToken(true));
+
+			Assert.True(posted.IsCompleted);
+			Assert.True(node.IsInState("shown"));
+		}
 	}
 }
