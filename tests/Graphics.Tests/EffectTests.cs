@@ -222,5 +222,16 @@ namespace Graphics.Tests
             Assert.Equal(new byte[] { 255, 255, 255, 255 }, platform.View.ReadPixel(10, 16));
             Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(28, 16));
         }
+
+        [Fact]
+        public void ALightMapBegunWithNoTextureInTheFirstSlotTakesTheNoTextureProgram()
+        {
+            using var platform = new GlTestPlatform(16, 16);
+            using var game = new Game(platform);
+            IDeviceContext context = game.GraphicsDevice.ImmediateContext;
+            context.Textures[0] = null;
+
+            Assert.NotNull(new LightMap(game.RenderSupport).Begin(context, 0));
+        }
     }
 }

@@ -89,9 +89,9 @@ namespace Evtero.Graphics.Effects
             // gives 0b111 << 13. The radius must stay small enough that the shift fits in 64 bits.
             defs |= ((1ul << _blurRadius) - 1ul) << StartBit;
             var texture = context.Textures[0];
-            // The hard cast means texture slot 0 must hold a Texture2D here. If the slot is null,
-            // this line throws before the fallback on the next line is reached.
-            _parameters.InvWidth = ((Texture2D) texture).InverseWidth;
+            // The hard cast means texture slot 0 must hold a Texture2D here. An empty slot gives
+            // an inverse width of 0, as a texture of no width does.
+            _parameters.InvWidth = ((Texture2D) texture)?.InverseWidth ?? 0f;
             // When slot 0 holds no texture, the program defines fall back to 2.
             var program = GetProgram((1 << 3), (texture?.ProgramDefines ?? 2ul) | defs);
             context.SetData(program, ref _parameters);
