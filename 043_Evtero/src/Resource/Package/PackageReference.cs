@@ -26,8 +26,8 @@ namespace Evtero.Resource.Package
                     _package = _packageSource.RetainPackage();
                 }
                 _package.AddReference();
+                return _package;
             }
-            return _package;
         }
 
         public void ReleasePackage(Package package)
