@@ -67,14 +67,14 @@ namespace Evtero.Internal.Audio.OpenSL
         /// </summary>
         protected override void DoEnqueBuffer(AudioBuffer buffer)
         {
-            if (_buffers.Count == 0)
-            {
-                var openSlBuffer = (OpenSlAudioBuffer)buffer;
-                ((OpenSlPullingAudioDevice)AudioDevice).SetBuffer(Player, openSlBuffer.Data, openSlBuffer.DataSize);
-            }
-
             lock (_buffers)
             {
+                if (_buffers.Count == 0)
+                {
+                    var openSlBuffer = (OpenSlAudioBuffer)buffer;
+                    ((OpenSlPullingAudioDevice)AudioDevice).SetBuffer(Player, openSlBuffer.Data, openSlBuffer.DataSize);
+                }
+
                 _buffers.Enqueue((OpenSlAudioBuffer)buffer);
             }
         }
