@@ -130,6 +130,19 @@ namespace EngineCore.Tests
 		}
 
 		[Fact]
+		public void AScreenObjectAlignedRightAndCentreSitsAtThatPointOfTheScreen()
+		{
+			using var game = NewGame();
+			game.RenderSupport.DefaultProjectionState = new Evtero.Graphics.States.ProjectionState(Evtero.Graphics.States.ProjectionDescription.Orthogonal(0, 0, 800, 600));
+			var screen = new ScreenSceneObject(game) { HAlignment = Evtero.Renderers.HAlignment.Right, VAlignment = Evtero.Renderers.VAlignment.Center };
+
+			Vector2D position = screen.CalculateTransformModel().WorldTransform.Position;
+
+			Assert.Equal(800, position.X);
+			Assert.Equal(300, position.Y);
+		}
+
+		[Fact]
 		public void TappingATextFieldWithNoTextOpensTheKeyboard()
 		{
 			using var game = NewGame();

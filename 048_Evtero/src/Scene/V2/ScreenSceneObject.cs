@@ -70,6 +70,7 @@ namespace Evtero.Scene.V2
 		public override TransformModel CalculateTransformModel()
 		{
 			var transformModel = base.CalculateTransformModel();
+			_projection = RenderSupport.DefaultProjectionState.Description.Planes;
 			// This runs after the base calculation, so the pinned axes replace whatever world
 			// position the base produced.
 			StickToScreenEdge(transformModel);
