@@ -143,6 +143,28 @@ namespace EngineCore.Tests
 		}
 
 		[Fact]
+		public void APodNodeTurnedAboutTwoAxesAtOnceGetsAnglesThatRebuildItsTurn()
+		{
+			using var game = NewGame();
+			// A quarter turn about (1, 0, 1).
+			var key = new Evtero.Resource.Pod.Rotation { Xyz = new Vector3D(0.5f, 0f, 0.5f), W = (float)Math.Sqrt(0.5) };
+			var scene = new Evtero.Resource.Pod.PodScene
+			{
+				NodeCount = 1, Nodes = new[] { new Evtero.Resource.Pod.Node { ParentIndex = -1, Rotations = new[] { key } } },
+				Materials = new Evtero.Resource.Pod.Material[0], Textures = new Evtero.Resource.Pod.Texture[0], Meshes = new Evtero.Resource.Pod.Mesh[0],
+				Lights = new Evtero.Resource.Pod.Light[0], Cameras = new Evtero.Resource.Pod.Camera[0]
+			};
+
+			var node = new Evtero.Scene.Builders.Pod.NodeBuilder(game, null).BuildNodes(scene)[0];
+
+			Matrix4D.CreateFromRotationXYZ(node.TransformModel.AngleInRadians, out var turned);
+			Matrix4D.CreateFromQuaternion(new Quaternion(key.Xyz.X, key.Xyz.Y, key.Xyz.Z, key.W), out var expected);
+			Assert.Equal(expected.M12, turned.M12, 4);
+			Assert.Equal(expected.M13, turned.M13, 4);
+			Assert.Equal(expected.M23, turned.M23, 4);
+		}
+
+		[Fact]
 		public void TappingATextFieldWithNoTextOpensTheKeyboard()
 		{
 			using var game = NewGame();

@@ -144,12 +144,12 @@ namespace Evtero.Scene.Builders.Pod
             if (node.Rotations != null)
             {
                 var rotation = node.Rotations[0];
-                // Each angle is twice the arcsine of the quaternion's vector part, with Y negated;
-                // example: a vector component of 0.5 gives 2 * asin(0.5), about 1.047 radians.
-                abstractNode.TransformModel.AngleInRadians = new Vector3D(
-                    (float)Math.Asin(rotation.Xyz.X) * 2,
-                    (float)Math.Asin(-rotation.Xyz.Y) * 2,
-                    (float)Math.Asin(rotation.Xyz.Z) * 2);
+                // The quaternion, with Y negated, is read back as the X, Y, Z angles that the
+                // node's transform rebuilds it from; example: a turn by t about X alone gives
+                // (t, 0, 0).
+                Matrix4D.CreateFromQuaternion(new Quaternion(rotation.Xyz.X, -rotation.Xyz.Y, rotation.Xyz.Z, rotation.W), out var rotationMatrix);
+                Matrix4D.DecomposeXYZ(rotationMatrix, out var angle);
+                abstractNode.TransformModel.AngleInRadians = angle;
             }
 
             if (node.Scales != null)
