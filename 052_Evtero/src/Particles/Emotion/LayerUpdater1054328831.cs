@@ -10,10 +10,10 @@ namespace Evtero.Particles.Emotion
             Vector2D uvRandom;
             Vector2D emitOffset;
             float speed;
-            // 1 minus a value in [-1,1) gives a random scale in (0,2], not centred on zero, so the
-            // variance only adds to the base value. The same form is used for every variance in
-            // this method.
-            float sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            // 1 minus a value in [0,2] gives a random scale in [-1,1], centred on zero, so the
+            // variance spreads both ways around the base value. The same form is used for every
+            // variance in this method.
+            float sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->LifeTime = emitter.LifeTime + (emitter.LifeTimeVariance * sclS);
             particle->KeyFrameIndex = 0;
             particle->ElapsedTime = 0.0f;
@@ -40,21 +40,21 @@ namespace Evtero.Particles.Emotion
             particle->RenderPosition.X = particle->EmitPosition.X + particle->Position.X;
             particle->RenderPosition.Y = particle->EmitPosition.Y + particle->Position.Y;
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             float cosA, sinA;
             Evtero.Utils.MathHelper.CosSin(Evtero.Utils.MathHelper.ToRadians(emitter.Angle + (emitter.AngleVariance * sclS)), out cosA, out sinA);
             particle->Direction.X = transform.A * cosA + transform.B * sinA;
             particle->Direction.Y = transform.C * cosA + transform.D * sinA;
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             speed = emitter.Speed + (emitter.SpeedVariance * sclS);
             particle->Direction.X *= speed;
             particle->Direction.Y *= speed;
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->RadialAccel = emitter.RadialAccel + (emitter.RadialAccelVariance * sclS);
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->TangentialAccel = emitter.TangentialAccel + (emitter.TangentialAccelVariance * sclS);
 
             particle->Direction.X += emitterContext.Direction.X * emitter.SpeedInheritance;
@@ -75,7 +75,7 @@ namespace Evtero.Particles.Emotion
             uvcf.B = uvcc.B * (1.0f / 255.0f);
             uvcf.A = uvcc.A * (1.0f / 255.0f);
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->ColorR = emitter.KeyFrames[0].Color.R;
             particle->ColorMaskR = uvcf.R;
             particle->ColorR *= uvcf.R;
@@ -84,40 +84,40 @@ namespace Evtero.Particles.Emotion
             particle->ColorR = (particle->ColorR * (1 - emitter.ColorInheritance)) + (emitterContext.Color.R * emitter.ColorInheritance);
             particle->ColorR += (emitter.KeyFrames[0].ColorVariance.R * sclS);
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->ColorG = emitter.KeyFrames[0].Color.G;
             particle->ColorMaskG = uvcf.G;
             particle->ColorG *= uvcf.G;
             particle->ColorG = (particle->ColorG * (1 - emitter.ColorInheritance)) + (emitterContext.Color.G * emitter.ColorInheritance);
             particle->ColorG += (emitter.KeyFrames[0].ColorVariance.G * sclS);
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->ColorB = emitter.KeyFrames[0].Color.B;
             particle->ColorMaskB = uvcf.B;
             particle->ColorB *= uvcf.B;
             particle->ColorB = (particle->ColorB * (1 - emitter.ColorInheritance)) + (emitterContext.Color.B * emitter.ColorInheritance);
             particle->ColorB += (emitter.KeyFrames[0].ColorVariance.B * sclS);
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->ColorA = emitter.KeyFrames[0].Color.A;
             particle->ColorMaskA = uvcf.A;
             particle->ColorA *= uvcf.A;
             particle->ColorA = (particle->ColorA * (1 - emitter.ColorInheritance)) + (emitterContext.Color.A * emitter.ColorInheritance);
             particle->ColorA += (emitter.KeyFrames[0].ColorVariance.A * sclS);
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->SizeX = emitter.KeyFrames[0].Size.X;
             particle->SizeX = (particle->SizeX * (1 - emitter.SizeInheritance)) + (emitterContext.Size.X * emitter.SizeInheritance);
             particle->SizeX += (emitter.KeyFrames[0].SizeVariance.X * sclS);
             particle->RenderSizeX = particle->SizeX;
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->Rotate = emitter.KeyFrames[0].Rotate + (emitter.KeyFrames[0].RotateVariance * sclS);
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->Frame = emitter.KeyFrames[0].Frame + (emitter.KeyFrames[0].FrameVariance * sclS);
 
-            sclS = 1.0f - ((random.NextFloat() * 2.0f) - 1.0f);
+            sclS = 1.0f - (random.NextFloat() * 2.0f);
             particle->FrameSpeed = emitter.FrameSpeed + (emitter.FrameSpeedVariance * sclS);
         }
 
