@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
             (*particle).ElapsedTime = 0.0f;
             Vector2D fVariance, emitPosition;
             var blendPosition = emitterContext.PrevPosition;
-            // EmitPosition = Position + (Position - PrevPosition) * delta, which places the
-            // particle along the emitter's movement.
-            Vector2D.Subtract(in emitterContext.Position, in emitterContext.PrevPosition, out blendPosition);
+            // EmitPosition = Position + (PrevPosition - Position) * delta, which places the
+            // particle back along the emitter's movement.
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out blendPosition);
             Vector2D.Multiply(in blendPosition, delta, out blendPosition);
             Vector2D.Add(in emitterContext.Position, in blendPosition, out (*particle).EmitPosition);
             emitter.Function.Function(random, emitter, out emitPosition);
