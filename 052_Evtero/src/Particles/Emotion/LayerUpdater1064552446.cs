@@ -239,9 +239,13 @@ namespace Evtero.Particles.Emotion
                                         &particles[layer.ParticlesCount], numToAdd * frameDeltaTime);
                                     NextKeyFrame(random, description, &particles[layer.ParticlesCount]);
                                     // The new particle is advanced by its share of the frame. If
-                                    // that already takes it past its first keyframe, the count is
-                                    // not raised and the slot is reused.
-                                    if (ProcessLifeTime(&particles[layer.ParticlesCount], description.KeyFrames, numToAdd))
+                                    // that passes a keyframe, it moves on to its next keyframe as a
+                                    // live particle does, and it is not counted only when
+                                    // NextKeyFrame ends it.
+                                    bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], description.KeyFrames, numToAdd);
+                                    while (!kept && NextKeyFrame(random, description, &particles[layer.ParticlesCount]))
+                                        kept = ProcessLifeTime(&particles[layer.ParticlesCount], description.KeyFrames, 0);
+                                    if (kept)
                                     {
                                         StepParticle(description, &particles[layer.ParticlesCount], numToAdd);
                                         layer.ParticlesCount++;
