@@ -122,9 +122,9 @@ namespace Evtero.Particles.Emotion {
                             ctx.EmitCount = 0;
                             ctx.LifeTime = pCur[pn].LifeTime;
                             // float.MinValue marks an emitter that failed the probability roll.
-                            // Its elapsed time can then never reach the start-percent window. If
-                            // Duration is -1 and the start and end percents are 0 and 1, the
-                            // window is skipped and the emitter still emits.
+                            // Its elapsed time then stays below zero, and the rate loop skips it
+                            // even when Duration is -1 and the start and end percents are 0 and 1,
+                            // where the window is not checked.
                             ctx.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
                             layer.ParticlesCount--;
                             // The dead particle is replaced by the last live one, so the array

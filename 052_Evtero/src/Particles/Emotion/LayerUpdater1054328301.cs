@@ -251,7 +251,7 @@ namespace Evtero.Particles.Emotion
                         birthEmitterContext.LifeTime = base_particle[layer.ParticlesCount].LifeTime;
                         // A child that fails the EmitProbability roll starts at float.MinValue
                         // elapsed time; adding frame time barely moves that value, so the child
-                        // stays outside any start-time window and never emits by rate.
+                        // stays below zero, which the rate loop skips, and never emits by rate.
                         birthEmitterContext.ElapsedTime = random.NextFloat() <= birthLayer.EmitterEnvironment.EmitProbability ? 0f : float.MinValue;
                         layer.ParticlesCount++;
 

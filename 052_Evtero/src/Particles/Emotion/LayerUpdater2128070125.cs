@@ -263,8 +263,8 @@ namespace Evtero.Particles.Emotion
 						newEmitterContext.EmitCount = 0;
 						newEmitterContext.LifeTime = particles[layer.ParticlesCount].LifeTime;
 						// An emitter loses its emission chance by starting at float.MinValue;
-						// adding frame times never brings it back near zero, so it stays outside
-						// Duration and the emit window.
+						// adding frame times never brings it back near zero, and the rate loop
+						// skips a context below zero.
 						newEmitterContext.ElapsedTime = random.NextFloat() <=
 							layerBirth.EmitterEnvironment.EmitProbability
 							? 0f

@@ -205,7 +205,7 @@ namespace Evtero.Particles.Emotion
 	                        emitter.EmitCount = 0.0f;
 	                        emitter.LifeTime = particle->LifeTime;
 	                        // Float.MinValue marks an emitter that lost the probability roll: its
-	                        // elapsed time stays far below any start window or duration, so it
+	                        // elapsed time stays below zero, which the rate loop skips, so it
 	                        // never emits by rate.
 	                        emitter.ElapsedTime = random.NextFloat() <= deathLayer.EmitterEnvironment.EmitProbability ? 0.0f : float.MinValue;
 	                        // Removal is by swap with the last particle, so order is not kept; the
