@@ -24,9 +24,9 @@ namespace Evtero.Particles.Emotion
             (*particle).ElapsedTime = 0.0f;
             Vector2D fVariance, emitPosition;
             var blendPosition = emitterContext.PrevPosition;
-            // EmitPosition = Position + (Position - PrevPosition) * delta, which places the
-            // particle along the emitter's movement.
-            Vector2D.Subtract(in emitterContext.Position, in emitterContext.PrevPosition, out blendPosition);
+            // EmitPosition = Position + (PrevPosition - Position) * delta, which places the
+            // particle back along the emitter's movement.
+            Vector2D.Subtract(in emitterContext.PrevPosition, in emitterContext.Position, out blendPosition);
             Vector2D.Multiply(in blendPosition, delta, out blendPosition);
             Vector2D.Add(in emitterContext.Position, in blendPosition, out (*particle).EmitPosition);
             emitter.Function.Function(random, emitter, out emitPosition);
@@ -239,9 +239,13 @@ namespace Evtero.Particles.Emotion
                                         &particles[layer.ParticlesCount], numToAdd * frameDeltaTime);
                                     NextKeyFrame(random, description, &particles[layer.ParticlesCount]);
                                     // The new particle is advanced by its share of the frame. If
-                                    // that already takes it past its first keyframe, the count is
-                                    // not raised and the slot is reused.
-                                    if (ProcessLifeTime(&particles[layer.ParticlesCount], description.KeyFrames, numToAdd))
+                                    // that passes a keyframe, it moves on to its next keyframe as a
+                                    // live particle does, and it is not counted only when
+                                    // NextKeyFrame ends it.
+                                    bool kept = ProcessLifeTime(&particles[layer.ParticlesCount], description.KeyFrames, numToAdd);
+                                    while (!kept && NextKeyFrame(random, description, &particles[layer.ParticlesCount]))
+                                        kept = ProcessLifeTime(&particles[layer.ParticlesCount], description.KeyFrames, 0);
+                                    if (kept)
                                     {
                                         StepParticle(description, &particles[layer.ParticlesCount], numToAdd);
                                         layer.ParticlesCount++;
