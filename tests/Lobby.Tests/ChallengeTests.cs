@@ -112,6 +112,23 @@ namespace Lobby.Tests
         }
 
         [Fact]
+        public void ABoardsProgressWithoutRewardInfoUpdatesTheBoardWithNoReward()
+        {
+            var location = new InfinityChallengeLocation(new LocationInfo { Id = 18, Boards = new List<BoardInfo> { new BoardInfo { Id = 1 } } });
+
+            location.UpdateProgressInfo(new LocationProgressInfoResponse
+            {
+                Id = 18,
+                Status = "IN_PROGRESS",
+                Boards = new List<BoardProgressInfoResponse> { new BoardProgressInfoResponse { Id = 1, Status = "IN_PROGRESS" } }
+            });
+
+            var board = location.Boards.Single();
+            Assert.Equal(InfinityChallengeStatus.InProgress, board.Progress.Status);
+            Assert.Null(board.Reward);
+        }
+
+        [Fact]
         public void ChaseIndicatorShowsTheCurrentMissionsProgressAndCompletion()
         {
             using var platform = new NullPlatform(new NullPlatformOptions());

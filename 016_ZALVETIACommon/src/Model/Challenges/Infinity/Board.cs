@@ -44,8 +44,8 @@ namespace ZALVETIA.Common.Model.Challenges.Infinity
         public void UpdateProgress(BoardProgressInfoResponse progressInfo)
         {
             Progress = new BoardProgress(progressInfo);
-            // Unlike BoardProgress, this runs without a null check on RewardInfo.
-            Reward = new BoardRewardInfo(progressInfo.RewardInfo);
+            // As in BoardProgress, Reward stays null when the response carries no reward info.
+            Reward = progressInfo.RewardInfo != null ? new BoardRewardInfo(progressInfo.RewardInfo) : null;
         }
     }
 }
