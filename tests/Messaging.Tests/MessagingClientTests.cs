@@ -146,6 +146,22 @@ namespace Messaging.Tests
             await client.DisposeAsync().WaitAsync(Wait);
         }
 
+        [Fact]
+        public void A_number_the_json_formatter_wrote_reads_back_under_a_comma_decimal_culture()
+        {
+            var formatter = new DtoFormatter.PrimitiveTypeDtoFormatter(new JsonDtoFormatter());
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5, formatter.Deserialize<double>(formatter.Serialize(1.5)));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
         public void Dispose()
         {
             _server.Dispose();

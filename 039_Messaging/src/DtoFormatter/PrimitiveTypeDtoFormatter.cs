@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Telrania.Serialization;
 
 namespace Messaging.DtoFormatter {
@@ -32,8 +33,8 @@ namespace Messaging.DtoFormatter {
                 // namespace is parsed here too.
                 switch (type.Name) {
                     case nameof(Boolean):
-                        // Parse uses the current culture for numbers, so "1,5" versus "1.5"
-                        // depends on the thread culture.
+                        // Fractions are read in the invariant culture, as the default formatter
+                        // writes them, so "1.5" reads the same whatever the thread culture.
                         return bool.Parse(value);
                     case nameof(Int64):
                         return long.Parse(value);
@@ -42,9 +43,9 @@ namespace Messaging.DtoFormatter {
                     case nameof(Int16):
                         return short.Parse(value);
                     case nameof(Double):
-                        return double.Parse(value);
+                        return double.Parse(value, CultureInfo.InvariantCulture);
                     case nameof(Decimal):
-                        return decimal.Parse(value);
+                        return decimal.Parse(value, CultureInfo.InvariantCulture);
                     case nameof(String):
                         // String payloads are returned as-is, with no unquoting by the default
                         // formatter.
