@@ -1,3 +1,4 @@
+using System.Linq;
 using MinigameEngine.Core.Messaging;
 using MinigameEngine.Infrastructure.Configuration;
 using MinigameEngine.Infrastructure.Parameters;
@@ -56,6 +57,39 @@ namespace Reels.Tests
             counter.Step(500);
 
             Assert.Equal("1,000,000,050", text.TextRenderer.Text);
+        }
+
+        private sealed class TwiceStateSwitch : MinigameEngine.Infrastructure.Executor.Container.ComponentExecuteContainer
+        {
+            public TwiceStateSwitch() => IterationCount = 2;
+        }
+
+        [Fact]
+        public void A_state_switch_played_twice_from_a_state_that_is_not_active_leaves_the_target_unentered()
+        {
+            using var game = new Evtero.Game(new Evtero.Platform.Null.NullPlatform(new Evtero.Platform.Null.NullPlatformOptions()), 1);
+            var machine = new Evtero.Fsm.ExclusiveState();
+            var states = new[] { "idle", "from", "target" }.Select(id => new Evtero.Fsm.ExclusiveState(machine) { Id = id }).ToList();
+            foreach (var from in states)
+            {
+                foreach (var to in states)
+                {
+                    new Evtero.Fsm.RuleTransition(to, from) { Rule = new Evtero.Rules.ParameterRule<string>(to.Id) };
+                }
+            }
+            var node = new Evtero.Scene.V3.ControlNode(game) { Id = "chest", StateMachine = machine };
+            var scene = new Evtero.Scene.V3.ContainerNode(game);
+            scene.AddChild(node);
+            machine.Start();
+            var step = new TwiceStateSwitch { ElementId = "chest", EventId = "target", FromState = "from" }
+                .GetExecutor(scene, new RoundMessage(), null).Single();
+            var done = 0;
+            step.Done += (sender, args) => done++;
+
+            step.Start();
+
+            Assert.Equal(1, done);
+            Assert.Equal("idle", machine.GetActiveStates().Single().Id);
         }
     }
 }

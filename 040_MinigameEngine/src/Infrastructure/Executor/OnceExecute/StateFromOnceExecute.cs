@@ -33,8 +33,9 @@ namespace MinigameEngine.Infrastructure.Executor.OnceExecute
                 return;
             }
 
-            // Treated as the state having ended, so the iteration count and done event follow the
-            // normal path.
+            // The source state is not active, so the target is skipped: no iterations are left and
+            // the step ends with its done event.
+            _iteration = 0;
             this.StateEnded();
         }
     }

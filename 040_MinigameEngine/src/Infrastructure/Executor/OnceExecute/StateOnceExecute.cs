@@ -14,7 +14,7 @@ namespace MinigameEngine.Infrastructure.Executor.OnceExecute
         private readonly bool _isLoop;
         protected readonly BaseState Machine;
         protected readonly AbstractState State;
-        private int _iteration;
+        protected int _iteration;
 
         public StateOnceExecute(BaseState machine, AbstractState state, bool loop, bool isInitial, int iteration) : base(isInitial)
         {
