@@ -4717,6 +4717,24 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public async Task Slot105_surprise_wilds_oil_comes_into_its_holder_alive()
+        {
+            // The oil is taken out of the tower's scene to play in the holder: it arrives there as it was, not disposed.
+            var arrived = new List<bool>();
+            await PlayFeatureAsync(105, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c => { c.ScatterIcon = 1; c.WildIcon = 19; c.SurpriseWilds = 3; },
+                new Dictionary<string, string>
+                {
+                    ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop\ncontrol feature_holder",
+                    ["slot/feature/scene.object"] = "control tower show\ncontrol oil show",
+                }, game =>
+                {
+                    var scene = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene;
+                    ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch<ContainerNode>(scene, "feature_holder").ComponentAdded += oil => arrived.Add(oil.IsDisposed);
+                    return (server, bet) => Assert.Equal(new[] { false }, arrived);
+                }));
+        }
+
+        [Fact]
         public async Task Slot98_super_stack_answer_shows_its_multiplier_over_the_stack()
         {
             // Its first reel all nines, under the line cheat's nines: a stack of multiplier 2.

@@ -113,7 +113,7 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot105
         /// </summary>
         private void CorrectOilPosition(ControlNode oil)
         {
-            _videoScene.RemoveChild(oil);
+            _videoScene.RemoveChild(oil, ComponentRemoveMode.RemoveFromParent);
             _featureHolder.AddChild(oil);
             oil.TransformModel.Position = Vector2D.Zero;
         }
