@@ -4735,6 +4735,31 @@ namespace Machines.Tests
         }
 
         [Fact]
+        public async Task Slot105_surprise_wilds_scene_and_its_oil_are_disposed_once_played()
+        {
+            // The tower's scene, loaded anew for each feature, and its oil, moved into the holder, are let go as it ends.
+            var loaded = new List<Evtero.Components.GameComponent>();
+            await PlayFeatureAsync(105, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c => { c.ScatterIcon = 1; c.WildIcon = 19; c.SurpriseWilds = 3; },
+                new Dictionary<string, string>
+                {
+                    ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop\ncontrol feature_holder",
+                    ["slot/feature/scene.object"] = "control tower show\ncontrol oil show",
+                }, game =>
+                {
+                    var scene = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene;
+                    ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch<ContainerNode>(scene, "feature_holder").ComponentAdded += loaded.Add;
+                    foreach (var bridge in ReelsEngine.V2ToV3Migration.GameComponentExtensions.GetChildren(scene).OfType<Evtero.Scene.V2ToV3Migration.SceneObject2Node>())
+                        if (bridge.Node is ContainerNode container)
+                            container.ComponentAdded += loaded.Add;
+                    return (server, bet) =>
+                    {
+                        Assert.Equal(new[] { "oil", "root" }, loaded.Select(node => node.Id).Order());
+                        Assert.All(loaded, node => Assert.True(node.IsDisposed, node.Id));
+                    };
+                }));
+        }
+
+        [Fact]
         public async Task Slot98_super_stack_answer_shows_its_multiplier_over_the_stack()
         {
             // Its first reel all nines, under the line cheat's nines: a stack of multiplier 2.

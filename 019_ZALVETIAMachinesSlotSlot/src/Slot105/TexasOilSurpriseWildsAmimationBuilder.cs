@@ -181,12 +181,12 @@ namespace ZALVETIA.Machines.Slot.Slot.Slot105
         {
             if (_featureHolder != null)
             {
-                _featureHolder.RemoveAllChildren(ComponentRemoveMode.RemoveFromParent);
+                _featureHolder.RemoveAllChildren(ComponentRemoveMode.Dispose);
             }
 
             if (_gameScene != null)
             {
-                _gameScene.RemoveChild(_videoScene, ComponentRemoveMode.RemoveFromParent);
+                _gameScene.RemoveChild(_videoScene, ComponentRemoveMode.Dispose);
             }
 
             _videoScene = null;
