@@ -101,5 +101,24 @@ namespace EngineCore.Tests
 			Assert.Equal(2, holder.Get<int>(second));
 			Assert.False(other.HasComponent<int>(second));
 		}
+
+		[Fact]
+		public void AFilterThatSwapsComponentsMovesTheEntityBetweenTheFilteredSets()
+		{
+			using var game = NewGame();
+			var engine = new Evtero.Entities.Engine(game, 2);
+			var entity = new Evtero.Entities.Entity(engine);
+			var first = engine.GetFilterByName("first");
+			var second = engine.GetFilterByName("second");
+			entity.Filter = first;
+			entity.Register();
+			var withFirst = engine.GetEntities(first);
+			var withSecond = engine.GetEntities(second);
+
+			entity.Filter = second;
+
+			Assert.Empty(withFirst.Array);
+			Assert.Equal(new[] { entity }, withSecond.Array);
+		}
 	}
 }

@@ -125,11 +125,11 @@ namespace Evtero.Entities
 
     protected void OnFilterChange(Entity entity)
     {
-      // Comparing masks as numbers decides between add and remove; if components were swapped at
-      // once only one branch runs, so one side of the change is not applied.
-      if (entity.OldFilter.Mask < entity.Filter.Mask)
+      // Bits set only in the new mask were added and bits set only in the old one removed; a
+      // mask that swaps components at once runs both.
+      if ((entity.Filter.Mask & ~entity.OldFilter.Mask) != 0)
         this.OnComponentAdded(entity);
-      else
+      if ((entity.OldFilter.Mask & ~entity.Filter.Mask) != 0)
         this.OnComponentRemoved(entity);
     }
 
