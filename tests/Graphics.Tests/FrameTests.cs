@@ -1,6 +1,10 @@
+using System;
 using Evtero;
 using Evtero.Components;
 using Evtero.Graphics;
+using Evtero.Graphics.Buffers;
+using Evtero.Graphics.RenderObjects;
+using Evtero.Graphics.VertexLayout;
 using Evtero.Renderers;
 
 namespace Graphics.Tests
@@ -48,6 +52,59 @@ namespace Graphics.Tests
             Assert.Equal(new byte[] { 255, 0, 0, 255 }, platform.View.ReadPixel(10, 29));
             Assert.Equal(new byte[] { 0, 0, 255, 255 }, platform.View.ReadPixel(9, 20));
             Assert.Equal(new byte[] { 0, 0, 255, 255 }, platform.View.ReadPixel(40, 40));
+        }
+
+        /// <summary>
+        /// Draws a triangle over the frame whose vertex colour is four half floats.
+        /// </summary>
+        private sealed class HalfColorComponent : GameComponent
+        {
+            private RenderObject _triangle;
+
+            public HalfColorComponent(Game game) : base(game)
+            {
+            }
+
+            public override unsafe void Draw(RenderContext renderContext)
+            {
+                if (_triangle == null)
+                {
+                    // x, y as floats, then red 1.0, green 0, blue 0, alpha 1.0 as half floats.
+                    var layout = new LayoutDescription(CommonDefines.Coloring, new[] { new SlotDescription(16, new[] {
+                        new VertexElement(0, VertexFormat.Vector2D, VertexUsage.Position),
+                        new VertexElement(8, VertexFormat.HalfVector4, VertexUsage.Color) }) });
+                    var vertices = new float[12];
+                    var halves = new ushort[] { 0x3C00, 0, 0, 0x3C00 };
+                    float[] corners = { -10, -10, 100, -10, -10, 100 };
+                    for (int i = 0; i < 3; i++)
+                    {
+                        vertices[i * 4] = corners[i * 2];
+                        vertices[i * 4 + 1] = corners[i * 2 + 1];
+                        Buffer.BlockCopy(halves, 0, vertices, i * 16 + 8, 8);
+                    }
+                    var indices = new ushort[] { 0, 1, 2 };
+                    fixed (float* v = vertices)
+                    fixed (ushort* n = indices)
+                        _triangle = new RenderObject(Game.GraphicsDevice, PrimitiveType.TriangleList, IndexSize.UnsignedShort, layout,
+                            3, 3, new IntPtr(n), new IntPtr(v), BufferUsage.Static, BufferUsage.Static);
+                }
+                renderContext.DeviceContext.Clear(new Color(0, 0, 0, 255));
+                renderContext.BatchStateManager.PushStates();
+                renderContext.BatchStateManager.UseRenderObjectBuffer().Render(null, _triangle, 0, 3);
+                renderContext.BatchStateManager.PopStates();
+            }
+        }
+
+        [Fact]
+        public void AVertexColourOfHalfFloatsIsDrawnAsThoseHalfFloats()
+        {
+            using var platform = new GlTestPlatform(16, 16);
+            using var game = new Game(platform);
+            game.AddChild(new HalfColorComponent(game));
+
+            game.RunOneFrame();
+
+            Assert.Equal(new byte[] { 255, 0, 0, 255 }, platform.View.ReadPixel(4, 4));
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Evtero.Internal.OpenGL
                     Size = 4;
                     break;
                 case VertexFormat.HalfVector4:
-                    Type = VertexAttribPointerType.Float;
+                    Type = (VertexAttribPointerType)All.HalfFloatOes;
                     Size = 4;
                     break;
             }
