@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Evtero;
 using Evtero.Glyph;
+using Evtero.Graphics;
+using Evtero.Graphics.Batching;
 using Evtero.Renderers;
 using Evtero.Text;
 using Evtero.TtfFont;
@@ -79,6 +81,38 @@ namespace EngineSystems.Tests
 			render.HorizontalClip = true;
 			line = render.GetRenderGlyphLine();
 			Assert.Equal(1, line.Count);
+		}
+
+		/// <summary> Keeps the arguments of each AddGlyphs call made on it. </summary>
+		public class GlyphCalls : System.Reflection.DispatchProxy
+		{
+			public readonly List<object[]> Calls = new List<object[]>();
+
+			protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
+			{
+				if (method.Name == "AddGlyphs")
+					Calls.Add(args);
+				return null;
+			}
+		}
+
+		[Fact]
+		public void SubLayersOfAStretchedLineTakeTheScaleOfItsGlyphs()
+		{
+			var line = new RenderGlyphLine { RenderGlyphs = new RenderQuad[1], RenderSubGlyphs = new RenderQuad[1, 1], Count = 1, Scale = new Vector2D(2, 2) };
+			var batch = System.Reflection.DispatchProxy.Create<IQuadBatch, GlyphCalls>();
+			var position = Vector2D.Zero;
+			var origin = new Vector2D(10, 10);
+			var transform = Matrix2D.Identity;
+			var color = Color.White;
+
+			new RenderGlyphLineRenderer().Render(in line, 0, 1, 1, ref position, ref origin, ref transform, ref color, batch);
+
+			// The shadow layer first, then the glyphs: both with the same origin and transform.
+			var calls = ((GlyphCalls)(object)batch).Calls;
+			Assert.Equal(2, calls.Count);
+			Assert.Equal(calls[1][4], calls[0][4]);
+			Assert.Equal(calls[1][5], calls[0][5]);
 		}
 
 		[Fact]

@@ -41,8 +41,8 @@ namespace Evtero.Renderers
             Vector2D[] subLayerPositions,
             Color[] subLayerColors)
         {
-            // Copies are scaled so the caller's origin and transform stay unchanged for the
-            // unscaled sub layer path and for later calls.
+            // Copies are scaled so the caller's origin and transform stay unchanged for later
+            // calls.
             Vector2D b_origin = origin;
             Matrix2D b_transform = transform;
             Vector2D scale = renderGlyphLine.Scale;
@@ -88,12 +88,12 @@ namespace Evtero.Renderers
                 }
                 else
                 {
-                    // Without arrays, sub layers share the main position and color and use the
-                    // unscaled origin and transform.
+                    // Without arrays, sub layers share the main position, color, origin and
+                    // transform.
                     for (int i = 0; i < subLayersCount; i++)
                     {
                         quadBatch.AddGlyphs(renderGlyphLine.RenderSubGlyphs, offset, renderGlyphsPerLayerCount, ref position,
-                            ref origin, ref transform, ref color, i);
+                            ref b_origin, ref b_transform, ref color, i);
                     }
                 }
                 //RenderGlyphs
