@@ -30,7 +30,7 @@ namespace Graphics.Tests
             }
         }
 
-        private static unsafe BitmapGlyphMap WhiteBlockFont(IGraphicsDevice device)
+        private static unsafe BitmapGlyphMap WhiteBlockFont(IGraphicsDevice device, SubGlyph[,] subGlyphs = null)
         {
             // One glyph, 'A': a 4x4 white block on an 8x8 texture, 4 pixels wide and high.
             var pixels = new uint[8 * 8];
@@ -42,7 +42,7 @@ namespace Graphics.Tests
                 texture = device.CreateTexture<Texture2D>(SurfaceFormat.Rgba8888, 8, 8, true, new IntPtr(data));
             var glyph = new Glyph(65, new Rectangle(0, 0, 4, 4), Point.Zero, new Size(4, 4), 1f / 8, 1f / 8);
             return new BitmapGlyphMap(texture, new Dictionary<int, int> { { 65, 0 } }, new[] { glyph },
-                AbstractGlyphMap.EmptySubGlyphs, new Dictionary<uint, int>(), 4, 4);
+                subGlyphs ?? AbstractGlyphMap.EmptySubGlyphs, new Dictionary<uint, int>(), 4, 4);
         }
 
         [Fact]
@@ -70,6 +70,28 @@ namespace Graphics.Tests
             Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(1, 1));
             Assert.Equal(new byte[] { 255, 255, 255, 255 }, platform.View.ReadPixel(17, 1));
             Assert.Equal(new byte[] { 255, 255, 255, 255 }, platform.View.ReadPixel(22, 1));
+        }
+
+        [Fact]
+        public void AStretchedLineScalesItsSubLayersWithItsGlyphs()
+        {
+            using var platform = new GlTestPlatform(32, 16);
+            using var game = new Game(platform);
+            var component = new TextComponent(game);
+            // A shadow layer of the same block, 4 pixels right of the glyph; the line is
+            // stretched from 4x4 to 8x8.
+            var shadow = new SubGlyph(new Rectangle(0, 0, 4, 4), new Point(4, 0), 1f / 8, 1f / 8);
+            component.Renderer.GlyphMap = WhiteBlockFont(game.GraphicsDevice, new SubGlyph[,] { { shadow } });
+            component.Renderer.Text = "A";
+            component.Renderer.Size = new Size(8, 8);
+            component.Renderer.StretchMode = StretchMode.Fill;
+            game.AddChild(component);
+
+            game.RunOneFrame();
+
+            Assert.Equal(new byte[] { 255, 255, 255, 255 }, platform.View.ReadPixel(6, 6));
+            Assert.Equal(new byte[] { 255, 255, 255, 255 }, platform.View.ReadPixel(12, 6));
+            Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(20, 6));
         }
     }
 }

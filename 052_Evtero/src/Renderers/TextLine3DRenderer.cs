@@ -53,8 +53,8 @@ namespace Evtero.Renderers
 
         /// <summary>
         /// Draws the laid-out line in 3D space: the line's stretch scale acts before the
-        /// transform, style sub layers (unscaled, as the 2D renderer draws them) go under the
-        /// glyphs, all in one colour.
+        /// transform, style sub layers (scaled with the glyphs, as the 2D renderer draws them) go
+        /// under the glyphs, all in one colour.
         /// </summary>
         public void Draw(Matrix4D transform, Color color, QuadBatch3D quadBatch)
         {
@@ -82,7 +82,7 @@ namespace Evtero.Renderers
                 for (int layer = 0; layer < subLayersCount; layer++)
                 {
                     for (int i = offset; i < offset + chunk; i++)
-                        quadBatch.AddQuad(subGlyphs[layer, i], transform, color);
+                        quadBatch.AddQuad(subGlyphs[layer, i], scaledTransform, color);
                 }
 
                 quadBatch.AddGlyphs(renderGlyphLine.RenderGlyphs, offset, chunk, scaledTransform, color);
