@@ -330,16 +330,16 @@ namespace Evtero.Platform.Android
 
             switch(androidOrientation)
             {
-                // Rotation 90 maps to LandscapeRight and 270 to LandscapeLeft, the reverse of what
-                // ConvertOrientation sends for those values.
+                // Rotation 90 maps to LandscapeLeft and 270 to LandscapeRight, the rotations that
+                // ConvertOrientation's Landscape and ReverseLandscape give.
                 case SurfaceOrientation.Rotation90:
-                    evteroOrientation = ScreenOrientation.LandscapeRight;
+                    evteroOrientation = ScreenOrientation.LandscapeLeft;
                     break;
                 case SurfaceOrientation.Rotation0:
                     evteroOrientation = ScreenOrientation.PortraitUp;
                     break;
                 case SurfaceOrientation.Rotation270:
-                    evteroOrientation = ScreenOrientation.LandscapeLeft;
+                    evteroOrientation = ScreenOrientation.LandscapeRight;
                     break;
                 case SurfaceOrientation.Rotation180:
                     evteroOrientation = ScreenOrientation.PortraitDown;
