@@ -4697,16 +4697,19 @@ namespace Machines.Tests
             }
         }
 
-        [Fact]
-        public async Task Slot105_surprise_wilds_answer_plays_its_oil_tower_and_turns_them_into_wilds()
-        {
-            // Its scatter (1) and wild (19); the tower's scene and holder.
-            await PlayFeatureAsync(105, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c => { c.ScatterIcon = 1; c.WildIcon = 19; c.SurpriseWilds = 3; },
+        /// <summary>105's surprise wilds: its scatter (1) and wild (19); the tower's scene and holder.</summary>
+        private static Feature Slot105SurpriseWilds(Func<GraphicsSlotGame<ReelsEngine.BaseGame.BaseReelsGame>, Action<GameServer, long>> watch) =>
+            new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c => { c.ScatterIcon = 1; c.WildIcon = 19; c.SurpriseWilds = 3; },
                 new Dictionary<string, string>
                 {
                     ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop\ncontrol feature_holder",
                     ["slot/feature/scene.object"] = "control tower show\ncontrol oil show",
-                }, game => (server, bet) =>
+                }, watch);
+
+        [Fact]
+        public async Task Slot105_surprise_wilds_answer_plays_its_oil_tower_and_turns_them_into_wilds()
+        {
+            await PlayFeatureAsync(105, Slot105SurpriseWilds(game => (server, bet) =>
                 {
                     var result = game.ResponseWrapper.SpinResult;
                     Assert.Equal(3, result.wildPositions.Count);
@@ -4721,12 +4724,7 @@ namespace Machines.Tests
         {
             // The oil is taken out of the tower's scene to play in the holder: it arrives there as it was, not disposed.
             var arrived = new List<bool>();
-            await PlayFeatureAsync(105, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c => { c.ScatterIcon = 1; c.WildIcon = 19; c.SurpriseWilds = 3; },
-                new Dictionary<string, string>
-                {
-                    ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop\ncontrol feature_holder",
-                    ["slot/feature/scene.object"] = "control tower show\ncontrol oil show",
-                }, game =>
+            await PlayFeatureAsync(105, Slot105SurpriseWilds(game =>
                 {
                     var scene = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene;
                     ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch<ContainerNode>(scene, "feature_holder").ComponentAdded += oil => arrived.Add(oil.IsDisposed);
@@ -4739,12 +4737,7 @@ namespace Machines.Tests
         {
             // The tower's scene, loaded anew for each feature, and its oil, moved into the holder, are let go as it ends.
             var loaded = new List<Evtero.Components.GameComponent>();
-            await PlayFeatureAsync(105, new Feature(Slots.Common.Network.ApiRequests.ApiRequest.Cheat.Wild, c => { c.ScatterIcon = 1; c.WildIcon = 19; c.SurpriseWilds = 3; },
-                new Dictionary<string, string>
-                {
-                    ["slot/scene.object"] = "node icons_holder 500x300\ncontrol anim_icons_holder\nsound wild_stop\ncontrol feature_holder",
-                    ["slot/feature/scene.object"] = "control tower show\ncontrol oil show",
-                }, game =>
+            await PlayFeatureAsync(105, Slot105SurpriseWilds(game =>
                 {
                     var scene = ((ZALVETIA.Machines.Slot.EnvironmentComponents.MachineEnvironment)game.ReelsGame.GameEnvironment).SlotScene;
                     ReelsEngine.V2ToV3Migration.GameComponentExtensions.BfSearch<ContainerNode>(scene, "feature_holder").ComponentAdded += loaded.Add;
