@@ -33,8 +33,6 @@ namespace Messaging.DtoFormatter {
                 // namespace is parsed here too.
                 switch (type.Name) {
                     case nameof(Boolean):
-                        // Fractions are read in the invariant culture, as the default formatter
-                        // writes them, so "1.5" reads the same whatever the thread culture.
                         return bool.Parse(value);
                     case nameof(Int64):
                         return long.Parse(value);
@@ -43,6 +41,8 @@ namespace Messaging.DtoFormatter {
                     case nameof(Int16):
                         return short.Parse(value);
                     case nameof(Double):
+                        // Fractions are read in the invariant culture, as the default formatter
+                        // writes them, so "1.5" reads the same whatever the thread culture.
                         return double.Parse(value, CultureInfo.InvariantCulture);
                     case nameof(Decimal):
                         return decimal.Parse(value, CultureInfo.InvariantCulture);
