@@ -119,6 +119,58 @@ namespace Graphics.Tests
             Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(7, 4));
         }
 
+        /// <summary>
+        /// Draws the texture at (0, 0) under the first effect and at (8, 0) under the second, one
+        /// after the other in the same frame.
+        /// </summary>
+        private sealed class TwoEffectsComponent : GameComponent
+        {
+            private readonly TextureRenderer _renderer = new TextureRenderer();
+            private readonly Effect _first;
+            private readonly Effect _second;
+
+            public TwoEffectsComponent(Game game, Texture2D texture, Effect first, Effect second) : base(game)
+            {
+                _renderer.Texture = texture;
+                _renderer.Size = new Size(texture.Width, texture.Height);
+                _first = first;
+                _second = second;
+            }
+
+            public override void Draw(RenderContext renderContext)
+            {
+                renderContext.DeviceContext.Clear(new Color(0, 0, 0, 255));
+                renderContext.BatchStateManager.PushStates(effect: _first);
+                _renderer.Draw(Vector2D.Zero, Vector2D.Zero, Matrix2D.Identity, Color.White, renderContext.QuadBatch);
+                renderContext.BatchStateManager.PopStates();
+                renderContext.BatchStateManager.PushStates(effect: _second);
+                _renderer.Draw(new Vector2D(8, 0), Vector2D.Zero, Matrix2D.Identity, Color.White, renderContext.QuadBatch);
+                renderContext.BatchStateManager.PopStates();
+            }
+        }
+
+        [Fact]
+        public void TwoEdgeMasksAtTheSameEdgeEachMaskWithTheirOwnTexture()
+        {
+            using var platform = new GlTestPlatform(16, 16);
+            using var game = new Game(platform);
+            var texture = CreateTexture(game.GraphicsDevice, 8, 8, (x, y) => 0xFF0000FFu);
+            // An opaque mask is past the edge everywhere and hides what is drawn; a clear one shows it.
+            var hiding = new EdgeMask(game.RenderSupport) { Edge = 0.5f, SmoothStep = 0.1f };
+            hiding.SetTexture(CreateTexture(game.GraphicsDevice, 2, 2, (x, y) => 0xFFFFFFFFu));
+            var showing = new EdgeMask(game.RenderSupport) { Edge = 0.5f, SmoothStep = 0.1f };
+            showing.SetTexture(CreateTexture(game.GraphicsDevice, 2, 2, (x, y) => 0u));
+            var placement = TransformOrigin2D.Identity;
+            hiding.SetParameters(ref placement);
+            showing.SetParameters(ref placement);
+            game.AddChild(new TwoEffectsComponent(game, texture, hiding, showing));
+
+            game.RunOneFrame();
+
+            Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(4, 4));
+            Assert.Equal(new byte[] { 255, 0, 0, 255 }, platform.View.ReadPixel(12, 4));
+        }
+
         [Theory]
         [InlineData(true, 96, 192)]
         [InlineData(false, 64, 160)]

@@ -133,11 +133,15 @@ namespace Evtero.Graphics.Effects {
             context.Textures[7] = null;
         }
 
-        public override bool Equals(Effect other) {
+        public override unsafe bool Equals(Effect other) {
             EdgeMask em = other as EdgeMask;
-            // Only Factor is compared, so two masks with different textures, transforms or
-            // SmoothStep values count as equal.
-            return (em != null) && (_parameters.Factor == em._parameters.Factor);
+            // Begin draws with the texture, Enable and the whole parameter block, so two masks are
+            // equal only when all of them are.
+            if ((em == null) || (em._texture != _texture) || (em.Enable != Enable))
+                return false;
+            fixed (DefaultProgramParams* o = &em._parameters)
+            fixed (DefaultProgramParams* t = &_parameters)
+                return Evtero.Utils.UnsafeExtension.Compare((byte*) o, (byte*) t, sizeof(DefaultProgramParams));
         }
     }
 }
