@@ -235,6 +235,8 @@ namespace Machines.Tests
                     Pick(carrot);
                 }
                 _host.RunUntil(() => Scene().Children.OfType<ControlNode>().Any(popup => popup.FindByUniqueId("collect", '.') != null && State(popup) == finish), "the finish popup shows " + finish);
+                // The finish popup dims the board with a live overlay (the intro's popup dimmed it with the same one, taken out alive as it ended).
+                Assert.Equal(new[] { false }, Scene().Children.OfType<Evtero.Ext.Scene.FadeWidgetNode>().Select(dim => dim.IsDisposed));
                 _host.Click(Scene, "collect");
                 _host.RunUntil(() => _closed == 1, "the game asks to close");
                 Game.Stop();

@@ -396,7 +396,7 @@ namespace ZALVETIA.Machines.Minigame.MiniGame25
                 {
                     if (scene.Children.Contains(_dimmedScene.SceneElement))
                     {
-                        scene.RemoveChild(_dimmedScene.SceneElement as AbstractNode, ComponentRemoveMode.Dispose);
+                        scene.RemoveChild(_dimmedScene.SceneElement as AbstractNode, ComponentRemoveMode.RemoveFromParent);
                     }
                 }
             }
