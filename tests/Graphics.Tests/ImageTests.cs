@@ -99,6 +99,20 @@ namespace Graphics.Tests
             Assert.Equal(new byte[] { 4, 5, 6, 7 }, Bytes(image.GetData() + 4, 4));
         }
 
+        [Fact]
+        public void AndroidImageKeepingItsAspectFitsInsideOutSize()
+        {
+            var png = new MemoryStream();
+            using (var bitmap = new SkiaSharp.SKBitmap(100, 50))
+                bitmap.Encode(png, SkiaSharp.SKEncodedImageFormat.Png, 100);
+            png.Position = 0;
+            var option = new ImageOption { Scale = Option.Scale.FitOutSize | Option.Scale.KeepAspectRatio, OutSize = new Size(40, 40) };
+
+            using Image image = Evtero.Platform.Android.AndroidImage.CreateImage(png, option);
+
+            Assert.Equal(new[] { 40, 20 }, new[] { image.GetWidth(), image.GetHeight() });
+        }
+
         [System.Runtime.InteropServices.DllImport("libwebp")]
         private static extern unsafe UIntPtr WebPEncodeLosslessRGBA(byte* rgba, int width, int height, int stride, out IntPtr output);
 

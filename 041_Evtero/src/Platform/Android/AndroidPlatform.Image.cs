@@ -32,7 +32,7 @@ namespace Evtero.Platform.Android {
 
 					if ((option.Scale & Option.Scale.KeepAspectRatio) != 0) {
 						var target = new Size(op.OutWidth, op.OutHeight);
-						Stretch.CalculateScale(StretchMode.Uniform, StretchDirection.Both, ref option.OutSize, ref target, out unit);
+						Stretch.CalculateScale(StretchMode.Fit, StretchDirection.Both, ref option.OutSize, ref target, out unit);
 
 						// OutSize is rewritten to the aspect-correct size, rounded to nearest,
 						// e.g. 1000x500 into 400x400 gives 400x200.
