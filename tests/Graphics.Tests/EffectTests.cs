@@ -15,12 +15,14 @@ namespace Graphics.Tests
     public class EffectTests
     {
         /// <summary>
-        /// Draws a texture at (0, 0) in its own size, under the effect and sampler given.
+        /// Draws a texture at (0, 0) in its own size, under the effect and sampler given, and, when
+        /// SecondEffect is set, once more beside it under that effect in the same frame.
         /// </summary>
         private sealed class TextureComponent : GameComponent
         {
             private readonly TextureRenderer _renderer = new TextureRenderer();
             public Effect Effect;
+            public Effect SecondEffect;
             public SamplerState SamplerState;
             public Vector2D Scale = new Vector2D(1, 1);
 
@@ -36,6 +38,11 @@ namespace Graphics.Tests
                 renderContext.BatchStateManager.PushStates(samplerState: SamplerState, effect: Effect);
                 Matrix2D.CreateScale(Scale.X, Scale.Y, out var transform);
                 _renderer.Draw(Vector2D.Zero, Vector2D.Zero, transform, Color.White, renderContext.QuadBatch);
+                renderContext.BatchStateManager.PopStates();
+                if (SecondEffect == null)
+                    return;
+                renderContext.BatchStateManager.PushStates(effect: SecondEffect);
+                _renderer.Draw(new Vector2D(_renderer.Size.Width, 0), Vector2D.Zero, transform, Color.White, renderContext.QuadBatch);
                 renderContext.BatchStateManager.PopStates();
             }
         }
@@ -119,36 +126,6 @@ namespace Graphics.Tests
             Assert.Equal(new byte[] { 0, 0, 0, 255 }, platform.View.ReadPixel(7, 4));
         }
 
-        /// <summary>
-        /// Draws the texture at (0, 0) under the first effect and at (8, 0) under the second, one
-        /// after the other in the same frame.
-        /// </summary>
-        private sealed class TwoEffectsComponent : GameComponent
-        {
-            private readonly TextureRenderer _renderer = new TextureRenderer();
-            private readonly Effect _first;
-            private readonly Effect _second;
-
-            public TwoEffectsComponent(Game game, Texture2D texture, Effect first, Effect second) : base(game)
-            {
-                _renderer.Texture = texture;
-                _renderer.Size = new Size(texture.Width, texture.Height);
-                _first = first;
-                _second = second;
-            }
-
-            public override void Draw(RenderContext renderContext)
-            {
-                renderContext.DeviceContext.Clear(new Color(0, 0, 0, 255));
-                renderContext.BatchStateManager.PushStates(effect: _first);
-                _renderer.Draw(Vector2D.Zero, Vector2D.Zero, Matrix2D.Identity, Color.White, renderContext.QuadBatch);
-                renderContext.BatchStateManager.PopStates();
-                renderContext.BatchStateManager.PushStates(effect: _second);
-                _renderer.Draw(new Vector2D(8, 0), Vector2D.Zero, Matrix2D.Identity, Color.White, renderContext.QuadBatch);
-                renderContext.BatchStateManager.PopStates();
-            }
-        }
-
         [Fact]
         public void TwoEdgeMasksAtTheSameEdgeEachMaskWithTheirOwnTexture()
         {
@@ -163,7 +140,7 @@ namespace Graphics.Tests
             var placement = TransformOrigin2D.Identity;
             hiding.SetParameters(ref placement);
             showing.SetParameters(ref placement);
-            game.AddChild(new TwoEffectsComponent(game, texture, hiding, showing));
+            game.AddChild(new TextureComponent(game, texture) { Effect = hiding, SecondEffect = showing });
 
             game.RunOneFrame();
 
